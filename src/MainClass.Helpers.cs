@@ -1,0 +1,666 @@
+using Microsoft.Win32;
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Text;
+using System.Linq;
+using System.Management;
+using System.Security.Cryptography;
+using System.Security.Principal;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using TextBox = System.Windows.Forms.TextBox;
+using TreeView = System.Windows.Forms.TreeView;
+
+namespace XmlEditor
+{
+    public partial class XmlGridEditor : IDisposable
+    {
+        /// <summary>
+        /// Searches forward from node in a fixed order: the node itself from startIndex, then its
+        /// group members if it leads a group, then the later nodes of its source group (wrapping to
+        /// the first), then each child and its subtree, and, only at top level, every following
+        /// node. A negative startIndex skips the node's own text. Excluded nodes yield an empty
+        /// result, but the wrap check still runs for them.
+        /// </summary>
+        private FindResult FindMatch(XmlTreeNode node, int startIndex, ExecutionFlags options, FindResult origin, bool isNested, List<XmlTreeNode> excludedNodes)
+        {
+            var result = new FindResult(null);
+            // Returned when the search comes back round to origin. It carries origin.Node with no
+            // match position, and callers treat "node equals CurrentMatch.Node and Start < 0" as
+            // the end of the search.
+            var wrappedResult = new FindResult(origin.Node);
+            bool isExcluded = false;
+            if (node == null)
+            {
+                return result;
+            }
+            if (startIndex >= 0)
+            {
+                isExcluded = excludedNodes.Contains(node);
+                // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                if (!isExcluded)
+                {
+                    result = FindInNode(node, startIndex, options);
+                }
+                // A top-level call checks for coming back to the start only once a whole-document
+                // pass has begun, marked by origin.Length == -1. Otherwise the first search from
+                // the origin node would stop at once.
+                if ((isNested || origin.Length == -1) && origin.ReachedStart(node, result))
+                {
+                    // nicht bei Wiederholung
+                    return wrappedResult;
+                }
+
+                if (IsMatch(result))
+                {
+                    return result;
+                }
+            }
+
+            // Only the leader at group position 0 walks the members. This keeps each member from
+            // being searched once per member.
+            if (node.IsGroupLeader && node.GroupPosition == 0 && node.Group != null && !isExcluded)
+            {
+                foreach (var member in node.Group.Members)
+                {
+                    // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                    if (!excludedNodes.Contains(member))
+                    {
+                        result = FindInNode(member, 0, options);
+                    }
+                    else
+                    {
+                        result = new FindResult(null);
+                    }
+                    if (origin.ReachedStart(member, result))
+                    {
+                        return wrappedResult;
+                    }
+
+                    if (IsMatch(result))
+                    {
+                        return result;
+                    }
+                }
+            }
+            // Nächster: hier
+            if (node.IsFirstChildOfGroup && node.Parent == null)
+            {
+                var index = node.SourceIndex;
+                var group = node.Group;
+                if (index >= 0 && group != null)
+                {
+                    while (index < group.Count)
+                    {
+                        index += 1;
+                        if (index >= group.Count)
+                        {
+                            {
+                                var firstNode = group.Nodes[0];
+                                node = firstNode;
+                            }
+
+                            break;
+                        }
+
+                        {
+                            var nextNode = group.GetNode(index);
+                            node = nextNode;
+                        }
+                        // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                        if (!excludedNodes.Contains(node))
+                        {
+                            result = FindInNode(node, 0, options);
+                        }
+                        else
+                        {
+                            result = new FindResult(null);
+                        }
+                        if (origin.ReachedStart(node, result))
+                        {
+                            return wrappedResult;
+                        }
+
+                        if (IsMatch(result))
+                        {
+                            return result;
+                        }
+                    }
+                }
+            }
+
+            if (!isExcluded)
+            {
+                foreach (var child in node.ChildrenOrEmpty)
+                {
+                    bool isChildExcluded = excludedNodes.Contains(child);
+                    // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                    if (!isChildExcluded)
+                    {
+                        result = FindInNode(child, 0, options);
+                    }
+                    else
+                    {
+                        result = new FindResult(null);
+                    }
+                    if (origin.ReachedStart(child, result))
+                    {
+                        return wrappedResult;
+                    }
+
+                    if (IsMatch(result))
+                    {
+                        return result;
+                    }
+                    // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                    if (!isChildExcluded)
+                    {
+                        // Runs after the child's own text was checked at 131. The nested call
+                        // passes no start index here, so the child's own text may be searched
+                        // again before its subtree.
+                        result = FindMatch(child, 0, options, origin, true);
+                    }
+                    else
+                    {
+                        result = new FindResult(null);
+                    }
+                    if (IsMatch(result))
+                    {
+                        return result;
+                    }
+                }
+            }
+
+            if (!isNested)
+            {
+                // Only the outermost call walks the following nodes. Nested calls return to it, so
+                // each sibling chain is walked once.
+                for (var nextNode = node.NextNode; nextNode != null; nextNode = nextNode.NextNode)
+                {
+                    // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
+                    if (!excludedNodes.Contains(nextNode))
+                    {
+                        result = FindMatch(nextNode, 0, options, origin, true);
+                    }
+                    else
+                    {
+                        result = new FindResult(null);
+                    }
+                    if (origin.ReachedStart(nextNode, result))
+                    {
+                        return wrappedResult;
+                    }
+
+                    if (IsMatch(result))
+                    {
+                        return result;
+                    }
+                }
+            }
+            return new FindResult(null);
+        }
+
+        /// <summary>
+        /// Replaces match.Length characters at match.Start and returns the new text. replacementEnd
+        /// is the index of the last inserted character relative to match.Start, and is -1 for an
+        /// empty replacement. For example, a match at 4 of length 3 replaced by "ab" gives
+        /// replacementEnd 1, so the caller resumes at 4 + 1 + 1 = 6, just past the insertion.
+        /// </summary>
+        public string ReplaceInText(string text, FindResult match, FindCommand command, ExecutionFlags options, out int replacementEnd, out string replacement)
+        {
+
+            string newText = "";
+
+            replacementEnd = 0;
+            replacement = "";
+            if (!command.IsRegex)
+            {
+                string before = text.Substring(0, match.Start);
+                string after = text.Substring(match.Start + match.Length);
+
+                string replaceText = command.ReplaceText;
+                if (options.UseEscapes)
+                {
+                    replaceText = UiHelper.Unescape(replaceText);
+                }
+
+                newText = before + replaceText + after;
+                replacement = replaceText;
+                replacementEnd = replaceText.Length - 1;
+            }
+            else
+            {
+                string matchedText = text.Substring(match.Start, match.Length);
+                string expanded = "";
+                // Regex replacements expand group references against the stored Match, then pass
+                // through FormatText. Plain replacements are only unescaped, and only when
+                // UseEscapes is set.
+                expanded = command.ExpandReplacement(match.Match, options, matchedText);
+                string prefix = text.Substring(0, match.Start);
+                string suffix = text.Substring(match.Start + match.Length);
+                expanded = UiHelper.FormatText(expanded, false);
+                newText = prefix + expanded + suffix;
+                replacement = expanded;
+                replacementEnd = expanded.Length - 1;
+            }
+            return newText;
+        }
+
+
+        /// <summary>
+        /// Reads what is needed to find a grouped node again after CommitEdit. Nodes outside a
+        /// group give an empty name and a null groupFirst, so ResolveNode keeps them as they are.
+        /// </summary>
+        private void ReadNodeInfo(XmlTreeNode node, out string name, out XmlTreeNode groupFirst, out bool isDeleted)
+        {
+            name = "";
+            groupFirst = null;
+            isDeleted = false;
+            if (node != null && node.IsFirstChildOfGroup && node.Group != null)
+            {
+                name = node.Name;
+                groupFirst = node.Group.FirstNode;
+                isDeleted = node.IsDeleted;
+            }
+        }
+
+        /// <summary>
+        /// Looks the node up again by name and deleted state in its group, and falls back to the
+        /// node passed in when no node is found there.
+        /// </summary>
+        private XmlTreeNode ResolveNode(XmlTreeNode node, string name, XmlTreeNode groupFirst, bool isDeleted)
+        {
+            if (groupFirst != null)
+            {
+                var resolved = groupFirst.Group.GetNode(groupFirst.Group.IndexOf(name, isDeleted));
+                if (resolved != null)
+                {
+                    return resolved;
+                }
+            }
+            return node;
+        }
+
+
+        /// <summary>
+        /// Finds the next match from startNode and startIndex, selects it and scrolls to it, and
+        /// opens the cell editor with the match selected when editing in cells is on.
+        /// screenPosition stays (-1, -1) when nothing is found. startNode is by ref because the
+        /// commit can replace nodes.
+        /// </summary>
+        public FindResult SelectMatch(ref XmlTreeNode startNode, int startIndex, ExecutionFlags options, out Point screenPosition, bool showWaitCursor = true)
+        {
+            string editorText;
+            var match = new FindResult(null);
+            screenPosition = new Point(-1, -1);
+            lastKey = Keys.None;
+            var oldCursor = Cursors.Default;
+
+            if (showWaitCursor)
+            {
+                oldCursor = UiHelper.SetCursor(Cursors.WaitCursor);
+            }
+
+            // nach einem Knoten hat man ein neues Suchergebnis
+            if (CurrentMatch.Node == null || AnchorMatch.Node != startNode || Editor.Visible && (Editor.CharIndex2 != AnchorMatch.Start || Editor.GutterWidth != AnchorMatch.Length))
+            {
+                CurrentMatch.Node = startNode;
+                CurrentMatch.Length = 0;
+                if (Editor.Visible)
+                {
+                    CurrentMatch.Start = Editor.CharIndex2;
+                }
+                else
+                {
+                    CurrentMatch.Start = 0;
+                }
+            }
+
+            if (Editor.Visible && (Editor.Tag as XmlTreeNode) == startNode)
+            {
+                editorText = Editor.PlainText;
+                if (editorText.Length >= startIndex && MatchesFilter(startNode, options))
+                {
+                    // Replaces only when the editor still selects exactly the last result and
+                    // FindInText finds the same span at that place again. Text edited by hand
+                    // since then is left alone.
+                    if (options.Replace && Editor.CharIndex2 == AnchorMatch.Start && Editor.GutterWidth == AnchorMatch.Length && startNode == AnchorMatch.Node)
+                    {
+                        string originalText = editorText;
+                        var anchorCheck = FindInText(ref originalText, AnchorMatch.Start, options);
+                        if (anchorCheck.Start == AnchorMatch.Start && anchorCheck.Length == AnchorMatch.Length)
+                        {
+                            var command = new FindCommand(this, options);
+                            editorText = ReplaceInText(originalText, AnchorMatch, command, options, out int replacementEnd, out string replacement);
+                            Editor.PlainText = editorText;
+                            // Resumes just past the inserted text, so the replacement itself
+                            // cannot match again.
+                            startIndex = AnchorMatch.Start + replacementEnd + 1;
+
+                            if (CurrentMatch.Node == AnchorMatch.Node && AnchorMatch.Start < CurrentMatch.Start)
+                            {
+                                CurrentMatch.Start += replacementEnd - AnchorMatch.Length;
+                            }
+                        }
+                    }
+
+                    string searchText = editorText;
+                    match = FindInText(ref searchText, startIndex, options);
+                    if (match.Start >= 0)
+                    {
+                        // Once the whole-document pass has begun (Length == -1), a match at or
+                        // past the starting position in the starting node means the search has
+                        // gone all the way round.
+                        if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1 && match.Start >= CurrentMatch.Start)
+                        {
+                            // Wiederholung nicht finden -> Suche ist zuende
+                            return new FindResult(null);
+                        }
+
+                        match.Node = startNode;
+                        match.Text = searchText;
+                    }
+                    else
+                    {
+                        if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1)
+                        {
+                            // Wiederholung nicht finden -> Suche ist zuende
+                            return new FindResult(null);
+                        }
+
+                        // With no match left in the editor text, the tree search below skips this
+                        // node's own text.
+                        startIndex = -1;
+                    }
+                }
+            }
+
+            // Any replacement has already happened above, so the later steps only search and
+            // select.
+            options.Replace = false;
+
+            if (match.Node == null)
+            {
+                match = FindMatch(startNode, startIndex, options, CurrentMatch, false);
+                if (match.Node == CurrentMatch.Node && match.Start < 0)
+                {
+                    // Wiederholung nicht finden, hier ist die Suche out
+                    match = new FindResult(null);
+                }
+                else if (match.Node == null)
+                {
+                    // suche überall
+                    CurrentMatch.Length = -1;
+                    match = FindMatch(RootNode, 0, options, CurrentMatch, false);
+                    if (match.Node == CurrentMatch.Node && match.Start < 0)
+                    {
+                        // Wiederholung nicht finden -> Suche out
+                        match = new FindResult(null);
+                    }
+                }
+            }
+
+            var foundNode = match.Node;
+            if (foundNode != null)
+            {
+                bool keepEditor = false;
+
+                if (Editor.Visible)
+                {
+                    if ((Editor.Tag as XmlTreeNode) != foundNode)
+                    {
+                        XmlTreeNode editedNode = Editor.Tag as XmlTreeNode;
+                        XmlTreeNode originBeforeCommit = DragOrigin;
+                        XmlTreeNode matchGroupFirst = null;
+                        XmlTreeNode currentGroupFirst = null;
+
+                        string matchName = "";
+                        string currentName = "";
+
+                        bool matchDeleted = false;
+                        bool currentDeleted = false;
+
+
+                        // Name and group are taken before CommitEdit, because committing can
+                        // replace grouped nodes. The references are then looked up again
+                        // afterwards.
+                        ReadNodeInfo(match.Node, out matchName, out matchGroupFirst, out matchDeleted);
+                        ReadNodeInfo(CurrentMatch.Node, out currentName, out currentGroupFirst, out currentDeleted);
+
+                        // Marks bulk runs (ReplaceAll or MarkAll) for the duration of the commit.
+                        // It is cleared straight after.
+                        isCommittingEdit = options.ReplaceAll || options.MarkAll;
+                        CommitEdit(false);
+                        isCommittingEdit = false;
+
+                        match.Node = ResolveNode(match.Node, matchName, matchGroupFirst, matchDeleted);
+                        CurrentMatch.Node = ResolveNode(CurrentMatch.Node, currentName, currentGroupFirst, currentDeleted);
+
+                        // When the commit changed DragOrigin or touched a grouped source node,
+                        // every held node reference is swapped for its current instance.
+                        if (originBeforeCommit != DragOrigin || editedNode.IsInGroup && editedNode.SourceIndex >= 0)
+                        {
+                            foundNode = foundNode.GetCurrent();
+                            match.Node = foundNode;
+                            if (CurrentMatch.Node != null)
+                            {
+                                CurrentMatch.Node = CurrentMatch.Node.GetCurrent();
+                            }
+                            if (AnchorMatch.Node != null)
+                            {
+                                AnchorMatch.Node = AnchorMatch.Node.GetCurrent();
+                            }
+                            if (startNode != null)
+                            {
+                                startNode = startNode.GetCurrent();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        // nichts machen, bei Wiederholung
+                        keepEditor = true;
+                    }
+                }
+
+                {
+                    var withBlock6 = foundNode;
+
+                    // Knoten auswählen
+                    if (!withBlock6.IsLastInDocument)
+                    {
+                        withBlock6.MakeVisible();
+                        RebuildGrid(false, true);
+                        ShowCell(false);
+                    }
+
+                    // Als Endknoten sichtbar machen
+                    if (!options.ReplaceAll && !options.MarkAll)
+                    {
+                        selection.Clear(true);
+                        selection.Select(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
+                    }
+
+                    // Statusanzeige Anfang
+                    selection.SetAnchor(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
+                    ScrollToCell(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
+                    // info f. Ausgabe wird gebraucht
+                    RefreshCell();
+
+                    if (CanCompare && CanEditCell)
+                    {
+                        RevealNode(withBlock6, false);
+                    }
+                    if (Options3.EditInCell && withBlock6.IsEditable(withBlock6.Row, withBlock6.Column))
+                    {
+                        // When the match lies in the cell already being edited, the open editor is
+                        // reused and only its selection moves.
+                        if (!keepEditor)
+                        {
+                            pendingText = "";
+
+                            // select the current cell
+                            Grid.Refresh();
+                            {
+                                var withBlock7 = Grid;
+                                CurrentCell = withBlock7.Rows[withBlock6.Row - RowOffset].Cells[withBlock6.Column];
+                            }
+                            isCommittingEdit = options.ReplaceAll || options.MarkAll;
+                            AutoSizeColumn(withBlock6.Row, withBlock6.Column);
+                            Grid.BeginEdit(false);
+                            isCommittingEdit = false;
+                        }
+
+                        // select the filter text
+                        if (match.Start < 0)
+                        {
+                            Editor.CharIndex2 = 0;
+                        }
+                        else
+                        {
+                            Editor.CharIndex2 = match.Start;
+                        }
+                        Editor.GutterWidth = match.Length;
+                        {
+                            var withBlock8 = Editor;
+                            withBlock8.RefreshLayout();
+                            withBlock8.Refresh();
+
+                            screenPosition = withBlock8.PointToScreen(new Point(withBlock8.CaretX, withBlock8.CaretY));
+                        }
+                    }
+                    else
+                    {
+                        {
+                            var withBlock9 = GetCellRectangle(Grid, withBlock6.Column, withBlock6.Row, true);
+                            screenPosition = Grid.PointToScreen(new Point(withBlock9.Left, withBlock9.Top));
+                        }
+                    }
+                }
+            }
+
+
+            // Start-Cursor
+            if (showWaitCursor)
+            {
+                UiHelper.SetCursor(oldCursor);
+            }
+
+            return match;
+        }
+
+
+        /// <summary>
+        /// Gathers every match in startNode's subtree, and in its group when it leads one, in the
+        /// same order FindMatch uses, but without wrap-around or excluded nodes. includeSelf adds
+        /// the node's own matches first.
+        /// </summary>
+        public List<FindResult> CollectMatches(XmlTreeNode startNode, ExecutionFlags options, bool includeSelf)
+        {
+            var matches = new List<FindResult>();
+            lastKey = Keys.None;
+            CollectMatchesInto(startNode, options, ref matches, includeSelf);
+            return matches;
+        }
+
+        private void CollectMatchesInto(XmlTreeNode node, ExecutionFlags options, ref List<FindResult> matches, bool includeSelf)
+        {
+            if (node == null)
+            {
+                return;
+            }
+
+            // zu erst den eigenen Node suchen wg. allen Treffern
+            if (includeSelf)
+            {
+                AddMatchesAt(node, options, ref matches);
+            }
+            // dann den Ablauf
+            if (node.IsGroupLeader && node.GroupPosition == 0 && node.Group != null)
+            {
+                foreach (var member in node.Group.Members)
+                {
+                    AddMatchesAt(member, options, ref matches);
+                }
+            }
+            {
+                {
+                    if (node.IsFirstChildOfGroup && node.Parent == null)
+                    {
+                        var index = node.SourceIndex;
+                        var group = node.Group;
+                        if (index >= 0 && group != null)
+                        {
+                            while (index < group.Count)
+                            {
+                                index += 1;
+                                if (index >= group.Count)
+                                {
+                                    {
+                                        var firstNode = group.Nodes[0];
+                                        node = firstNode;
+                                    }
+
+                                    break;
+                                }
+
+                                {
+                                    var nextNode = group.GetNode(index);
+                                    node = nextNode;
+                                }
+                                AddMatchesAt(node, options, ref matches);
+                            }
+                        }
+                    }
+                    // first the child nodes ..
+                    foreach (var child in node.ChildrenOrEmpty)
+                    {
+                        AddMatchesAt(child, options, ref matches);
+                        // then collect the childs
+                        CollectMatchesInto(child, options, ref matches, false);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds every match in one node by searching again from just past the previous match. It
+        /// stops at the first null or non-matching result.
+        /// </summary>
+        private void AddMatchesAt(XmlTreeNode node, ExecutionFlags options, ref List<FindResult> matches)
+        {
+            int position = 0;
+            do
+            {
+                object found = FindAt(node, position, options);
+                position = -1;
+                if (found != null)
+                {
+                    var match = (FindResult)found;
+                    if ((IsMatch(match)))
+                    {
+                        matches.Add(match);
+                        position = match.Start + match.Length;
+                    }
+                }
+            }
+            while (position >= 0);
+        }
+
+        /// <summary>
+        /// A hidden group member with no grid row cannot be shown, so the node is replaced by its
+        /// group's first node.
+        /// </summary>
+        public void MoveToParentIfHidden(ref XmlTreeNode node)
+        {
+            if (node != null && node.Row < 0 && node.IsHiddenInGroup && node.Group != null)
+            {
+                node = node.Group.FirstNode;
+            }
+        }
+
+
+    }
+}

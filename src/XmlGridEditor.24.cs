@@ -1,0 +1,755 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using System.Xml.Serialization;
+using System.Xml.Schema;
+using System.Xml.XPath;
+using System.Xml.Xsl;
+using System.Text.RegularExpressions;
+using System.Security.Policy;
+using Microsoft.Win32;
+using System.Resources;
+using System.IO.Compression;
+using System.Runtime.InteropServices;
+
+namespace XmlEditor {
+	public partial class XmlGridEditor : IDisposable {
+
+		/// <summary>
+		/// Turns the selected comments back into content: comments holding markup are parsed and inserted
+		/// as nodes, other comments become the text of their parent element.
+		/// Returns the number of changed nodes.
+		/// </summary>
+		internal int FormatCommentNodes() {
+			int changedCount = 0; // number of changed nodes
+			bool rebuildFromRoot; // true if the tree has to be rebuilt from the root element
+
+			if (!Options3.CommentConversionEnabled || AllowCellOverflow || selection == null)
+				return 0;
+
+			rebuildFromRoot = false;
+			XmlTreeNode node;
+			XmlTreeNode contentNode;
+			string commentText;
+
+			System.Collections.Generic.List<XmlTreeNode> changedNodes = new System.Collections.Generic.List<XmlTreeNode>();
+
+			PreservingXmlDocument fragmentDocument = new PreservingXmlDocument();
+			fragmentDocument.XmlResolver = null;
+			fragmentDocument.PreserveWhitespace = true;
+
+			Context.Dispatcher.Dispatch(this, EditCommand.AddHandleLine, new object[] { -1 });
+
+			System.Collections.Generic.List<XmlTreeNode> selectedNodes = GetSelectedNodes2();
+			// Walks backwards so that removing an entry does not shift the entries still to be
+			// visited.
+			for (int index = selectedNodes.Count - 1; index >= 0; index--) {
+
+				node = selectedNodes[index];
+
+				// children of the root element are skipped
+				if (node.Parent == RootNode) {
+
+					selectedNodes.RemoveAt(index);
+
+				}
+				// Any comment that has a source index or belongs to a group forces a full rebuild
+				// from the root after the changes.
+				rebuildFromRoot |= node.SourceIndex >= 0 || node.IsGrouped && node.Group != null;
+			}
+
+			// If there's nothing to do, don't do anything
+			if (selectedNodes.Count == 0)
+				return 0;
+
+			SaveEditPosition();
+			CommitPendingEdit(true, true);
+
+			// Drawing stays suspended until the end of the method; an exception escaping the loop
+			// would leave the grid undrawn.
+			UiHelper.SuspendDrawing(Grid);
+
+			for (int position = 0; position < selectedNodes.Count; position++) {
+
+				node = selectedNodes[position];
+
+				if (node.NodeType == XmlNodeType.Comment) {
+
+					contentNode = node.ContentNode;
+
+					if (contentNode != null) {
+
+						commentText = contentNode.Name;
+
+						bool startsWithTag = false;
+						bool endsWithTag = false;
+
+						int length = commentText.Length;
+						// Only a comment whose first and last non-whitespace characters are '<'
+						// and '>' is treated as markup; anything else becomes the parent's text.
+						for (int first = 0; first < length; first++) {
+
+							if (!char.IsWhiteSpace(commentText, first)) {
+
+								if (commentText[first] != '<')
+									break;
+
+								startsWithTag = true;
+								break;
+							}
+						}
+
+						if (startsWithTag) {
+
+							for (int last = length - 1; last >= 0; last--) {
+
+								if (!char.IsWhiteSpace(commentText, last)) {
+
+									if (commentText[last] != '>')
+										break;
+
+									endsWithTag = true;
+									break;
+								}
+							}
+						}
+
+						if (startsWithTag && endsWithTag != false) {
+
+							bool handled = false;
+
+							string decodedText = DecodeDashes(commentText);
+
+							string trimmedText = decodedText.Trim();
+							// The last test makes sure the "-->" found is the closing marker, so
+							// text holding more than one comment is parsed as markup instead.
+							if (trimmedText.StartsWith("<!--", StringComparison.Ordinal) && trimmedText.EndsWith("-->", StringComparison.Ordinal) && trimmedText.IndexOf("-->") == trimmedText.Length - 3) {
+
+								// a single nested comment: only its markers are removed
+								contentNode.Name = decodedText.Replace("<!--", "").Replace("-->", "");
+								contentNode.MarkAncestorsModified();
+								ApplyNodeChanges(contentNode);
+
+								IsModified = true;
+								handled = true;
+							}
+							if (!handled) {
+								try {
+									// The text is wrapped in two elements so that markup with
+									// several top-level nodes, or only text around tags, still
+									// forms one well-formed document; a parse failure is swallowed
+									// by the empty catch and the comment is left unchanged.
+									fragmentDocument.LoadXml("<r><c>" + decodedText + "</c></r>");
+
+									XmlNode fragmentRoot = fragmentDocument.FirstChild;
+									XmlDocument document = Document;
+									XmlNode importedRoot = document.ImportNode(fragmentRoot, true);
+
+									// Importing changes the tree structure, so the rebuild from
+									// the root is always needed once markup was parsed.
+									rebuildFromRoot = true;
+
+									XmlTreeNode importedTree = new XmlTreeNode(0, importedRoot, null, Changes);
+
+									BuildNodeTree(importedTree, importedRoot, null, Changes, false, true);
+
+									CopyNamespaceDeclarations(node, importedTree, fragmentDocument, document, namespaceManager);
+
+									ReplaceRootNode(importedTree, true);
+
+									XmlTreeNode targetParent = null;
+									XmlTreeNode fixedSibling = null;
+									XmlTreeNode sibling = null;
+									bool skipMatching = false;
+									bool removed = false;
+
+									if (node.IsGrouped && node.Group != null) {
+
+										// a comment heading a single column group keeps its place before its next sibling
+										if (node.Group.FirstNode != null && node.Group.FirstNode.NodeType == XmlNodeType.Comment && node.Group.ColumnCount == 1 && node.SourceIndex < 0) {
+
+											fixedSibling = node.NextSibling;
+											if (fixedSibling == null)
+												skipMatching = true;
+										}
+
+										targetParent = node.Parent;
+
+										XmlTreeNode mergedNode = MergeRowSpan(node.Group, node.GroupIndex, 1);
+
+										if (node.Group.RowCount == 1 && !IsLocked2) {
+											DetachNode(node, mergedNode);
+										}
+
+										removed = true;
+
+									} else if (node.SourceIndex >= 0) {
+
+										targetParent = node.Parent;
+
+										ApplyNodeChange(node, true, true, true);
+
+										removed = true;
+									}
+									if (removed) {
+
+										// The first child of the imported tree is the inner
+										// wrapper element; its children are the nodes parsed from
+										// the comment.
+										XmlTreeNode wrapper = importedTree.ChildrenOrEmpty[0];
+
+										if (targetParent.XmlNode == null) {
+											targetParent.CreateXmlNode(AllowCellOverflow);
+										}
+
+										foreach (XmlTreeNode newChild in wrapper.ChildrenOrEmpty) {
+
+											sibling = fixedSibling;
+											if (sibling == null && !skipMatching) {
+												// Without a fixed sibling, the new node goes before
+												// the first existing child that matches it, so it
+												// lands next to nodes of the same kind.
+												foreach (XmlTreeNode candidate in targetParent.ChildrenOrEmpty) {
+													if (candidate.Matches(newChild)) {
+														sibling = candidate;
+														break;
+													}
+												}
+											}
+
+											if (sibling != null) {
+
+												XmlTreeNode previous = sibling.GetPreviousNode(true);
+
+												// A placeholder cell is replaced outright; a real
+												// sibling keeps its place and the new node is
+												// inserted in front of it.
+												if (sibling.IsPlaceholder) {
+													targetParent.ReplaceChild(newChild, sibling, true);
+												} else {
+													targetParent.InsertChildAt(sibling.Index, newChild, false);
+												}
+
+												// The XML node must be placed explicitly because
+												// inserting into the tree alone does not move it;
+												// any leading whitespace goes first so the
+												// indentation stays with the node.
+												if (previous != null) {
+													if (newChild.LeadingWhitespace != null) {
+														targetParent.XmlNode.InsertAfter(newChild.LeadingWhitespace, previous.XmlNode);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+													} else {
+														if (newChild.XmlNode != null) {
+															targetParent.XmlNode.InsertAfter(newChild.XmlNode, previous.XmlNode);
+															newChild.SetNodeRecursiveFlag(previous.XmlNode);
+														}
+													}
+												} else {
+													if (newChild.LeadingWhitespace != null) {
+														targetParent.XmlNode.PrependChild(newChild.LeadingWhitespace);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+													} else {
+														targetParent.XmlNode.PrependChild(newChild.XmlNode);
+													}
+												}
+
+												XmlTreeNode next = newChild.NextSibling;
+												if (next != null) {
+													next.SetNodeRecursiveFlag(newChild.XmlNode);
+												}
+
+											} else {
+
+												XmlTreeNode referenceNode = null;
+
+												if (targetParent.ChildCount > 0) {
+													referenceNode = targetParent.ChildrenOrEmpty[targetParent.ChildCount - 1].GetPreviousNode(true);
+												}
+
+												targetParent.InsertChildAt(-1, newChild, false);
+
+												if (newChild.LeadingWhitespace != null) {
+
+													// When the parent ends with whitespace (the
+													// indentation before its closing tag), the new node
+													// is put before it so the closing tag keeps its
+													// indentation.
+													if (UiHelper.IsWhitespaceNode(targetParent.XmlNode.LastChild)) {
+														targetParent.XmlNode.InsertBefore(newChild.LeadingWhitespace, targetParent.XmlNode.LastChild);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+													} else {
+														targetParent.XmlNode.AppendChild(newChild.LeadingWhitespace);
+														targetParent.XmlNode.AppendChild(newChild.XmlNode);
+													}
+												} else {
+													if (referenceNode != null) {
+														newChild.SetNodeRecursiveFlag(referenceNode.XmlNode);
+													}
+
+													targetParent.XmlNode.AppendChild(newChild.XmlNode);
+												}
+											}
+
+											targetParent.IsModified = true;
+										}
+
+										changedNodes.AddRange(wrapper.ChildrenOrEmpty);
+
+									} else {
+
+										// A comment that is neither grouped nor from the source is
+										// merged into the tree instead of being inserted.
+										GroupResult mergeResult = MergeChildNodes(node, importedTree, importedTree.ChildrenOrEmpty[0], true, null);
+										changedNodes.AddRange(mergeResult.Nodes);
+									}
+
+									// count nr of changed nodes
+									changedCount++;
+
+								} catch {
+								}
+							}
+						} else {
+							XmlTreeNode
+							parent = node.Parent;
+							if (parent != null && !parent.IsDeleted) {
+								XmlTreeNode textChild = parent.TextChild;
+								if (textChild == null) {
+									textChild = new XmlTreeNode();
+									textChild.Name = "";
+									textChild.IsTextNode = true;
+									textChild.Parent = parent;
+									textChild.NodeType = parent.NodeType;
+									if (textChild.NodeType != XmlNodeType.None)
+										textChild.IsTyped = true;
+									// The new text child gets the index after the last existing
+									// child.
+									textChild.Index = parent.ChildCount;
+									parent.SetTextChild(textChild);
+								}
+								// Comment text only replaces an empty, ungrouped text child;
+								// existing text is never overwritten, and in that case the comment
+								// is kept.
+								if (textChild.Name.Length == 0 && !textChild.IsGrouped) {
+									if (node.IsGrouped && node.Group != null) {
+										XmlTreeNode mergedNode = MergeRowSpan(node.Group, node.GroupIndex, 1);
+										if (node.Group.RowCount == 1 && !IsLocked2) {
+											DetachNode(node, mergedNode);
+										}
+									} else {
+										ApplyNodeChange(node, true, true, true);
+									}
+
+									textChild.Name = commentText;
+									textChild.SetMarkedState(false);
+									textChild.MarkAncestorsModified();
+									textChild.UpdateXmlNode(Options3, Changes, namespaceManager);
+									changedCount++;
+								}
+							}
+						}
+					}
+				}
+			}
+
+			// The flag is raised around the rebuild so handlers can tell the changes come from
+			// this method.
+			isUpdating = true;
+
+			if (rebuildFromRoot) {
+				ReplaceRootNode(RootNode, false);
+			}
+			RebuildGrid(false, false);
+			isUpdating = false;
+
+			ShowCell(false);
+
+			SelectNodes(changedNodes);
+
+			UiHelper.ResumeDrawing(Grid);
+			UpdateStatus();
+			CloseEditor(false);
+
+			return changedCount;
+		}
+
+		/// <summary>
+		/// Adds the comment nodes at or below the given node to the list, each only once.
+		/// The text node of a comment stands for its grand parent.
+		/// </summary>
+		private void CollectComments(XmlTreeNode node, System.Collections.Generic.List<XmlTreeNode> comments, System.Collections.Generic.HashSet<XmlTreeNode> seen) {
+			if (node.NodeType == XmlNodeType.Comment) {
+				if (node.IsTextNode) {
+					// The text node of a comment stands for the comment's grand parent, which is
+					// the node that gets collected.
+					node = node.GrandParent;
+				}
+				// The seen set keeps a comment reached through several cells from being counted
+				// twice.
+				if (!seen.Contains(node)) {
+					comments.Add(node);
+					seen.Add(node);
+				}
+			} else {
+				foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
+					CollectComments(child, comments, seen);
+				}
+			}
+		}
+
+		/// <summary>
+		/// the comment nodes within the selected cells
+		/// </summary>
+		private System.Collections.Generic.List<XmlTreeNode> GetSelectedNodes2() {
+
+			XmlTreeNode node;
+			System.Collections.Generic.List<XmlTreeNode> nodes = new System.Collections.Generic.List<XmlTreeNode>();
+			System.Collections.Generic.HashSet<XmlTreeNode> seen = new System.Collections.Generic.HashSet<XmlTreeNode>();
+
+			if (selection.StartRow >= 0 && selection.StartColumn >= 0) {
+
+				if (CanEditCurrent()) {
+
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
+					if (node.IsGrouped && !node.IsExpanded && node.Group != null) {
+
+						NodeGroup group = node.Group;
+
+						// The row offset of 2 is taken from the group's first row before mapping
+						// the selected rows into group indexes.
+						int firstIndex = node.LayoutSource.MapRow(selection.StartRow - group.FirstNode.Row - 2);
+						int lastIndex = node.LayoutSource.MapRow(selection.EndRow - group.FirstNode.Row - 2);
+
+						for (int groupIndex = firstIndex; groupIndex <= lastIndex; groupIndex++) {
+							CollectComments(node.Group.Nodes[groupIndex], nodes, seen);
+						}
+
+						return nodes;
+					}
+				}
+
+				for (int row = selection.StartRow; row <= selection.EndRow; row++) { // for each selected row
+
+					XmlTreeNode
+					previousNode = null;
+
+					int rowSkip = 0;
+					int columnSkip = 0;
+
+					for (int column = selection.StartColumn; column <= selection.EndColumn; column++) { // for each selected column
+
+						if (selection.IsCellSelected(row, column)) {
+
+							columnSkip = 0;
+							node = selection.GetNode(row, column);
+
+							// Only the cell where a node starts is handled, and a node linked to
+							// the node just handled in the same row is skipped, so spanning cells
+							// are counted once.
+							if (node != null && node.Row == row && node.Column == column && node.LinkedNode != previousNode) {
+
+								rowSkip = Math.Max(rowSkip, node.RowSpan);
+								columnSkip = node.ColumnSpan;
+
+								// the head of a group stands for all the nodes of the group
+								if (node.IsGrouped && node.GroupIndex == 0 && node.Row == row) {
+
+									NodeGroup group = node.Group;
+
+									foreach (XmlTreeNode member in group.Nodes) {
+										CollectComments(member, nodes, seen);
+									}
+
+									column += columnSkip;
+									continue;
+								}
+
+								// On the first selected row, a multi-row node from the source is
+								// skipped because the selection starts inside it.
+								if (row == selection.StartRow && node.IsMultiRow && node.SourceIndex >= 0) {
+
+									column += columnSkip;
+									continue;
+								}
+
+								if (node.IsFirstChildOfGroup || node.IsDeleted || node.IsPlaceholder) {
+
+									column += columnSkip;
+									continue;
+								}
+
+								// prefer the linked comment
+								XmlTreeNode linkedNode = node.LinkedNode;
+								if (linkedNode != null && linkedNode.SourceIndex >= 0 && linkedNode.NodeType == XmlNodeType.Comment) {
+									node = linkedNode;
+								}
+
+								CollectComments(node, nodes, seen);
+							}
+						}
+
+						column += columnSkip;
+					}
+
+					// skip the rows covered by cells spanning several rows
+					row += rowSkip;
+
+				}
+			}
+
+			return nodes;
+		}
+		private void EnsureDummyElements(System.Xml.XmlDocument document, XmlTreeNode sourceNode, bool reduceLevel) {
+
+			// wrap the root's content in dummy elements when it is too flat to be shown as a table
+			System.Xml.XmlNode root = document.DocumentElement;
+			if (root != null) {
+
+				System.Xml.XmlNode
+				singleChild = null;
+				int topCount;
+				int childCount;
+				// With more than three children the root is treated as holding several items
+				// without counting them.
+				if (root.ChildNodes.Count <= 3) {
+					topCount = root.ChildNodes.Count;
+					foreach (System.Xml.XmlNode topNode in root.ChildNodes) {
+						if (UiHelper.IsWhitespaceNode(topNode)) {
+							topCount--;
+						} else {
+							singleChild = topNode;
+						}
+					}
+				} else {
+					topCount = 2;
+				}
+				if (topCount == 1 && singleChild != null) {
+
+					// A single child with attributes counts as two items, because its attributes
+					// need a column of their own.
+					if (singleChild.Attributes != null && singleChild.Attributes.Count > 0)
+						topCount++;
+
+					if (singleChild.ChildNodes.Count <= 3) {
+						childCount = singleChild.ChildNodes.Count;
+						foreach (System.Xml.XmlNode childNode in singleChild.ChildNodes) {
+							if (UiHelper.IsWhitespaceNode(childNode)) {
+								childCount--;
+							}
+						}
+					} else {
+						childCount = 2;
+					}
+				} else {
+					childCount = 2;
+				}
+				int wrapLevels = 0;
+				// Several top-level items need both a row and a column wrapper; several items
+				// under one child need only a column wrapper.
+				if (topCount > 1) {
+					wrapLevels = 2;
+				} else if (childCount > 1) {
+					wrapLevels = 1;
+				}
+
+				// One wrapper level is saved when the source node is not an empty text run, or
+				// when reduceLevel is asked for without a source node.
+				if (sourceNode != null) {
+					if (!sourceNode.IsEmptyTextRun)
+						wrapLevels--;
+				} else {
+					if (reduceLevel)
+						wrapLevels--;
+				}
+
+				while (wrapLevels > 0) {
+					System.Xml.XmlNode wrapper;
+					// The outer wrapper is created first and the inner one later, so the result is
+					// root, DummyRow, DummyColumn, content.
+					if (wrapLevels > 1) {
+						wrapper = document.CreateElement("DummyRow");
+					} else {
+						wrapper = document.CreateElement("DummyColumn");
+					}
+					// Moves every child, whitespace included, into the new wrapper before it is
+					// attached to the root.
+					while (root.HasChildNodes) {
+						wrapper.AppendChild(root.FirstChild);
+					}
+					root.AppendChild(wrapper);
+					wrapLevels--;
+				}
+			}
+		}
+		/// <summary>
+		/// Loads the xml text into the document. If that fails, ampersands which don't start a known
+		/// entity are escaped and loading is tried again. Returns the last error, or null on success.
+		/// </summary>
+		public System.Exception TryLoadXml(ref PreservingXmlDocument document, string xmlText, XmlEntityProtector entityProtector) {
+
+			bool failed = false;
+			bool hasAmpersand;
+			System.Exception lastError = null;
+
+			string text = xmlText;
+
+			// Entity protection runs on the copy before either load, so both attempts see the same
+			// protected text.
+			entityProtector.TryProtectEntities(ref text);
+
+			try {
+				document.XmlResolver = null;
+				document.LoadXml(text);
+
+			} catch (System.Exception firstError) {
+				lastError = firstError;
+				failed = true;
+			}
+
+			if (!failed)
+				return null;
+
+			foreach (string entityName in entityProtector.builtInEntities) {
+
+				text = text.Replace("&" + entityName, "+\uF000B" + entityName);
+			}
+			// If every ampersand started a known entity, escaping changes nothing and a second
+			// load would fail the same way, so the first error is returned.
+			hasAmpersand = text.Contains("&");
+
+			if (!hasAmpersand)
+				return lastError;
+
+			text = text.Replace("&", "&amp;");
+			// Restores the parked entity references only after the stray ampersands were escaped,
+			// otherwise they would be turned into "&amp;" too.
+			text = text.Replace("+\uF000B", "&");
+			failed = false;
+			try {
+				// The document may hold a partial state from the failed first load; it is emptied
+				// before the second attempt.
+				document.RemoveAll();
+				document.LoadXml(text);
+
+			} catch (System.Exception secondError) {
+				lastError = secondError;
+				failed = true;
+			}
+
+			if (!failed)
+				return null;
+
+			return lastError;
+		}
+
+		/// <summary>
+		/// Parses clipboard text that looks like XML or JSON into the given document (JSON is converted to XML).
+		/// On failure the user is warned and false is returned.
+		/// </summary>
+		public bool PasteFromClipboard(ref PreservingXmlDocument document, string clipboardText, bool useSelectedNamespace) {
+			return PasteFromClipboard(ref document, clipboardText, useSelectedNamespace, true);
+		}
+
+		/// <summary>
+		/// Parses clipboard text that looks like XML or JSON into the given document (JSON is converted to XML).
+		/// On failure the user is warned (if requested) and false is returned.
+		/// </summary>
+		public bool PasteFromClipboard(ref PreservingXmlDocument document, string clipboardText, bool useSelectedNamespace, bool showErrors) {
+
+			string errorPrefix = "In the clipboard there is no well-formed inner part of ";
+
+			// Drops a fixed leading marker whose length equals that of ">XiMpLe<>"; a shorter text
+			// throws here, so callers must pass text that still carries the marker.
+			clipboardText = clipboardText.Remove(0, ">XiMpLe<>".Length);
+
+			int contentKind = ClassifyContent(clipboardText);
+
+			if (contentKind == 2) { // JSON
+
+				XmlJsonConverter converter = new XmlJsonConverter(clipboardText);
+
+				converter.TryParse(null, FragmentParser, CanEditCurrent());
+
+				if (!converter.HasError) {
+					document = converter.Document;
+
+					// Leading whitespace nodes are removed so that the first child is the element.
+					while (document.FirstChild != null && document.FirstChild.NodeType == XmlNodeType.Whitespace) {
+						document.RemoveChild(document.FirstChild);
+					}
+
+					if (!AllowCellOverflow) {
+						ReindentChildren(document.DocumentElement, 0, FormatSettings.IndentChar, FormatSettings.IndentSize, FormatSettings.NewLine);
+					}
+
+				} else {
+					if (showErrors) {
+						UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, errorPrefix + "json" + System.Environment.NewLine + converter.ErrorMessage, MessageBoxButtons.OK);
+					}
+					return false;
+				}
+			}
+
+			if (contentKind == 1) { // XML
+				string prefix = "";
+				string namespaceUri = "";
+				XmlTreeNode selectedNode;
+
+				// The selected node's default namespace is used only if the pasted text declares
+				// no default namespace of its own.
+				if (useSelectedNamespace && clipboardText.IndexOf("xmlns=") < 0 && clipboardText.IndexOf("xmlns ") < 0 && selection.StartRow >= 0 && selection.StartColumn >= 0) {
+					// take over the default namespace of the selected node:
+
+					selectedNode = selection.GetNode(selection.StartRow, selection.StartColumn);
+					if (selectedNode != null) {
+						namespaceUri = selectedNode.GetNamespace(out prefix);
+					}
+				}
+				string rootStart = "<root>";
+				if (namespaceUri.Length > 0) {
+					rootStart = "<root xmlns=\"" + namespaceUri + "\">";
+				}
+				// The pasted text is wrapped in one root element so that several top-level
+				// elements still load as a single document.
+				string wrappedText = rootStart + clipboardText + "</root>";
+
+				System.Exception loadError = TryLoadXml(ref document, wrappedText, Changes);
+				if (loadError != null) {
+
+					if (showErrors) {
+						UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, errorPrefix + "xml" + System.Environment.NewLine + loadError.Message, MessageBoxButtons.OK);
+					}
+					return false;
+				}
+			}
+			return true;
+		}
+
+		/// <summary>
+		/// Formats the text taken from the clipboard while the wait cursor is shown.
+		/// </summary>
+		internal bool FormatWithWaitCursor(bool insert, bool showErrors) {
+			// The previous cursor is restored only on the normal path; an exception in between
+			// leaves the wait cursor shown.
+			System.Windows.Forms.Cursor previousCursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
+
+			string clipboardText = UiHelper.GetClipboardText(Context.IsAborted, Context.IsSyntaxHighlighted);
+
+			SaveEditPosition();
+
+			bool result = FormatDocument(ref clipboardText, insert, new MergeOptions(), true, false, showErrors);
+
+			CloseEditor(false);
+
+			UiHelper.SetCursor(previousCursor);
+			return result;
+		}
+
+		private bool FormatDocument(ref string text, bool insert, MergeOptions options, bool formatAll) {
+			return FormatDocument(ref text, insert, options, formatAll, false, true);
+		}
+	}
+
+}

@@ -1,0 +1,788 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.IO.Compression;
+using System.Management;
+using System.Text;
+using System.Windows.Forms;
+using System.Xml.XPath;
+using System.Xml.Schema;
+using TextEditor;
+using System.Security.Cryptography;
+using System.Linq;
+using System.Numerics;
+using System.Security.AccessControl;
+
+namespace XmlEditor
+{
+	public partial class XmlGridEditor
+	{
+		public bool ShowCompare(bool alwaysUseTextEditors, bool verifyResult)
+		{
+			XmlGridEditor partner = CellWriter.GetPartner(this);
+			GridModel otherTableRows = partner.selection;
+			XmlTreeNode thisRow = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+			XmlTreeNode otherRow = otherTableRows.GetNodeAt(otherTableRows.CurrentRow, otherTableRows.CurrentColumn);
+			// When a table cell is selected, its row node in the child table is used instead, if
+			// there is one.
+			if (thisRow != null && thisRow.IsTable && thisRow.ChildTable != null) {
+				XmlTreeNode r = thisRow.ChildTable.GetRowNode(selection.CurrentRow);
+				if (r != null) {
+					thisRow = r;
+				}
+			}
+			if (otherRow != null && otherRow.IsTable && otherRow.ChildTable != null) {
+				XmlTreeNode s = otherRow.ChildTable.GetRowNode(otherTableRows.CurrentRow);
+				if (s != null) {
+					otherRow = s;
+				}
+			}
+			// swapped is passed by ref to UpdateCursor, which may change it before it is used for
+			// selection and display.
+			bool swapped = CellWriter.CanSwapEnds(this, thisRow, otherRow);
+			// When the stored bounds no longer match, both analyzers are reset so stale results
+			// from an earlier compare are not reused; otherwise a stored result pair replaces the
+			// grid selection.
+			if (!CellWriter.BoundsMatch()) {
+				Analyzer.Reset();
+				partner.Analyzer.Reset();
+			}
+			else if (Analyzer.resultNode != null && Analyzer.resultLink != null) {
+				thisRow = Analyzer.resultNode;
+				otherRow = Analyzer.resultLink;
+			}
+			XmlTreeNode thisResult = Analyzer.UpdateCursor(
+				Analyzer,
+				thisRow,
+				partner.Analyzer,
+				otherRow,
+				alwaysUseTextEditors,
+				out XmlTreeNode otherResult,
+				ref swapped);
+
+			// Suspended stays set across both ShowCompareResult calls and is cleared only after
+			// the partner finishes, so selection changes made while showing results are not
+			// written back.
+			CellWriter.Suspended = true;
+
+			bool otherEscaping = false;
+			if (otherResult != null) {
+				// Escaping is only looked up when the ends were not swapped; a swapped pair always
+				// passes false to the partner.
+				otherEscaping = !swapped & partner.Analyzer.IsEscaping<XmlTreeNode>(otherResult);
+			}
+
+			CellWriter.SetSelected(this, thisResult, otherResult, swapped);
+
+			EditorView otherGrid = partner.Grid;
+			// The partner grid shows its result on its own UI thread while this side shows its
+			// result; EndInvoke then waits so CellWriter stays suspended until both sides are
+			// done.
+			IAsyncResult asyncResult = otherGrid.BeginInvoke((Action)(() => {
+				partner.ShowCompareResult(otherResult, thisResult, otherEscaping, alwaysUseTextEditors, false);
+			}));
+			ShowCompareResult(thisResult, otherResult, swapped, alwaysUseTextEditors, true);
+			try {
+				otherGrid.EndInvoke(asyncResult);
+			}
+			catch {
+			}
+
+			CellWriter.Suspended = false;
+
+			// Bounds are stored unless a verified result exists and every node involved, including
+			// an attribute's parent, has already been read and the analyzer is not in phase 2.
+			if (verifyResult && thisResult != null) {
+				TabContainer activeTabs = compareView.ActiveTabs;
+				bool isPartnerActive = activeTabs != null ? activeTabs.ActiveEditor == partner : false;
+				FlowState partnerFlow = Analyzer.Owner;
+				if (!isPartnerActive) {
+					if (!Analyzer.IsRead<XmlTreeNode>(thisResult) || !partnerFlow.IsRead<XmlTreeNode>(otherResult) || Analyzer.Phase == 2 || thisResult.Parent != null && thisResult.IsAttribute && !Analyzer.IsRead<XmlTreeNode>(thisResult.Parent)) {
+						CellWriter.StoreBounds();
+					}
+				}
+				else if (!partnerFlow.IsRead<XmlTreeNode>(otherResult) || !Analyzer.IsRead<XmlTreeNode>(thisResult) || Analyzer.Phase == 2 || otherResult.Parent != null && otherResult.IsAttribute && !partnerFlow.IsRead<XmlTreeNode>(otherResult.Parent)) {
+					CellWriter.StoreBounds();
+				}
+			}
+			else {
+				CellWriter.StoreBounds();
+			}
+			// True only when this side produced a result; the partner's result may still be null.
+			return thisResult != null;
+		}
+
+		public void FocusOtherSide()
+		{
+			if (HasFocus) {
+				try {
+					XmlGridEditor ise = null;
+					TabContainer tc1 = Settings.LeftTabs;
+					TabContainer tc2 = Settings.RightTabs;
+					// Four parents up from the grid is the tab container; the editor on the
+					// opposite container's selected page gets the focus.
+					if (Grid.Parent.Parent.Parent.Parent == tc1) {
+						ise = tc1.GetEditorForPage(tc2.SelectedTab);
+					}
+					if (Grid.Parent.Parent.Parent.Parent == tc2) {
+						ise = tc2.GetEditorForPage(tc1.SelectedTab);
+					}
+					if (ise != null && ise.Grid != null && ise.Grid.CanFocus) {
+						ise.FocusEditor();
+					}
+				}
+				catch {
+				}
+			}
+		}
+		
+		public void ResetView()
+		{
+			ChangeTracker.Invalidate(RootNode);
+			ChangeTracker.Flush();
+			compareView.UpdateLayout();
+		}
+
+		internal int GetHostIndex()
+		{
+			return Context.GetHostIndex();
+		}
+
+		public void CompareIfReady()
+		{
+			if (Options2.CompareOnSelect) {
+				if (CanShowCompare()) {
+					OpenCompareWindow();
+				}
+			}
+		}
+
+		public bool CanShowCompare()
+		{
+			if (CanCompare && CanEditCell) {
+				XmlGridEditor thisDocumentTable = CellWriter.GetPartner(this);
+				XmlTreeNode thisRow = selection.CurrentNode;
+				XmlTreeNode otherRow = thisDocumentTable.selection.CurrentNode;
+				if (thisRow != null && otherRow != null && thisRow.IsTextNode && otherRow.IsTextNode &&
+					thisRow.Column == selection.CurrentColumn &&
+					otherRow.Column == thisDocumentTable.selection.CurrentColumn &&
+					thisRow.IsEditable() &&
+					otherRow.IsEditable()) {
+					// Without AlwaysUseTextEditors, both text nodes need the same parent and must
+					// not have been read by their analyzers yet.
+					if (Options2.AlwaysUseTextEditors ||
+						thisRow.Parent.IsSameAs(otherRow.Parent) &&
+						!Analyzer.IsRead<XmlTreeNode>(thisRow) &&
+						!thisDocumentTable.Analyzer.IsRead<XmlTreeNode>(otherRow)) {
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		private void OpenCompareWindow()
+		{
+			string[] allTexts = new string[2] { "", "" };
+			string[] thisTexts = new string[2] { "", "" };
+			XmlGridEditor[] sides = new XmlGridEditor[2];
+			XmlGridEditor left = compareView.LeftTabs.ActiveEditor;
+			XmlGridEditor right = compareView.RightTabs.ActiveEditor;
+			XmlGridEditor[] documentTables = new XmlGridEditor[] { left, right };
+			XmlTreeNode thisRow;
+			XmlTreeNode otherRow;
+
+			if (left == null || right == null) {
+				return;
+			}
+
+			bool alwaysUseTextEditors = Options2.AlwaysUseTextEditors;
+			if (compareView.ActiveTabs == compareView.LeftTabs) {
+				thisRow = left.selection.CurrentNode;
+				if (alwaysUseTextEditors) {
+					otherRow = right.selection.CurrentNode;
+				}
+				else {
+					// Without AlwaysUseTextEditors the node is taken from FindErrorCell on the
+					// active side rather than the other side's selection.
+					otherRow = left.FindErrorCell(thisRow);
+				}
+			}
+			else {
+				otherRow = right.selection.CurrentNode;
+				if (alwaysUseTextEditors) {
+					thisRow = left.selection.CurrentNode;
+				}
+				else {
+					thisRow = right.FindErrorCell(otherRow);
+				}
+			}
+			if (thisRow != null && thisRow.IsTextNode) {
+				allTexts[0] = thisRow.Name;
+				// The ">"-prefixed node path names each pane's tab; the same keys are removed from
+				// LayoutManager after the dialog closes.
+				thisTexts[0] = ">" + left.GetNodePath(thisRow, false);
+			}
+			else {
+				thisRow = null;
+			}
+			// The right node is always taken again from the right selection, overriding the value
+			// chosen above.
+			otherRow = right.selection.CurrentNode;
+			if (otherRow != null && otherRow.IsTextNode) {
+				allTexts[1] = otherRow.Name;
+				thisTexts[1] = ">" + right.GetNodePath(otherRow, false);
+			}
+			else {
+				otherRow = null;
+			}
+			if (thisRow == null || otherRow == null) {
+				return;
+			}
+			XmlTreeNode[] rows = new XmlTreeNode[] { thisRow, otherRow };
+			
+			Size formSize = hostControl.MinimumSize;
+			// Default size is the host size divided by 1.2, never below the host minimum; e.g. a
+			// 1200x720 host gives 1000x600, centred with at least a 10 pixel margin.
+			int formWidth = Math.Max(
+				formSize.Width,
+				(int) (hostControl.Width / 1.2));
+			formSize = hostControl.MinimumSize;
+			int formHeight = Math.Max(
+				formSize.Height,
+				(int) (hostControl.Height / 1.2));
+			
+			int left2 = hostControl.Left + Math.Max(
+				10,
+				(hostControl.Width - formWidth) / 2);
+			int top = hostControl.Top + Math.Max(
+				10,
+				(hostControl.Height - formHeight) / 2);
+
+			Rectangle leftTopWidthHeight = Settings.CompareBounds;
+			// A stored rectangle with nonzero width overrides the computed position and size, so
+			// the dialog reopens where it was last closed.
+			if (leftTopWidthHeight.Width != 0) {
+				left2 = leftTopWidthHeight.Left;
+				top = leftTopWidthHeight.Top;
+				formWidth = leftTopWidthHeight.Width;
+				formHeight = leftTopWidthHeight.Height;
+			}
+
+			Form form = new Form {
+				ClientSize = new Size(784, 366),
+				FormBorderStyle = FormBorderStyle.Sizable,
+				Text = "Compare",
+				StartPosition = FormStartPosition.Manual,
+				Left = left2,
+				Top = top,
+			};
+			DiagramStyle documentTable = new DiagramStyle(Options2);
+			documentTable.NodeColor = documentTable.CompareNodeColor;
+			documentTable.TextColor = documentTable.CompareTextColor;
+			documentTable.LineColor = documentTable.CompareLineColor;
+			SplitEditorPanel compareLocal = new SplitEditorPanel(
+				hostControl,
+				form.ClientSize,
+				documentTable,
+				false);
+			compareLocal.SetNavigationVisible(false);
+			compareLocal.ShowToolbar(false);
+			compareLocal.ShowNavigation(false);
+			compareLocal.ShiftButtonsLeft(5);
+			compareLocal.SetCompareMode(true);
+			form.Controls.Add(compareLocal);
+			form.Size = new Size(formWidth, formHeight);
+			form.Icon = UiHelper.CreateAppIcon(); 
+			form.FormClosing += OnCompareFormClosing;
+			form.Shown += OnCompareFormShown;
+			TabContainer[] thisTextEditors = new TabContainer[] { compareLocal.LeftTabs, compareLocal.RightTabs };
+			for (int N = 0; N <= 1; N++) {
+				using (MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(allTexts[N]))) {
+					thisTextEditors[N].Load(memoryStream, Encoding.UTF8, thisTexts[N], true);
+				}
+				sides[N] = compareLocal.GetEditorForPage(thisTextEditors[N].SelectedTab);
+				// Freshly loaded values are marked unmodified so loading itself does not count as
+				// an edit.
+				sides[N].IsModified = false;
+				sides[N].IsDirty = false;
+			}
+			compareLocal.ArrangePanes(true, false);
+
+			if (hostControl.documentTabs != null) {
+				hostControl.documentTabs.Hide();
+				if (hostControl.ViewController != null) {
+					hostControl.ViewController.Hide();
+				}
+				if (hostControl.SelectionController != null) {
+					hostControl.SelectionController.Hide();
+				}
+				if (hostControl.recentFileList != null) {
+					hostControl.recentFileList.Hide();
+				}
+			}
+			if (hostControl.tabWatcher != null) {
+				hostControl.tabWatcher.Hide();
+			}
+			if (hostControl.findPanel != null) {
+				hostControl.findPanel.Hide();
+			}
+			if (hostControl.outlinePanel != null) {
+				hostControl.outlinePanel.Hide();
+			}
+			if (hostControl.tabCollection != null) {
+				hostControl.tabCollection.Hide();
+			}
+
+			CompareState compareState = new CompareState(
+				compareView,
+				compareLocal,
+				sides,
+				rows);
+			form.Tag = compareState;
+			compareLocal.UpdateLayout();
+			// ShowDialog blocks here; the closing handler may cancel the close for invalid values
+			// or set Discarded.
+			form.ShowDialog();
+
+			Options2.SplitPosition = documentTable.SplitPosition;
+			Options2.ZoomLevel = documentTable.ZoomLevel;
+			Settings.CompareBounds = new Rectangle(
+				form.Left,
+				form.Top,
+				form.Width,
+				form.Height);
+			hostControl.LayoutManager.RemoveEntry(thisTexts[0]);
+			hostControl.LayoutManager.RemoveEntry(thisTexts[1]);
+			form.FormClosing -= OnCompareFormClosing;
+			form.Shown -= OnCompareFormShown;
+			form.Icon.Dispose();
+			form = null;
+
+			// A discarded session writes nothing back, but the bounds and settings above are still
+			// saved.
+			if (compareState.Discarded) {
+				return;
+			}
+
+			{
+				bool[] changed = new bool[2];
+				for (int N = 0; N <= 1; N++) {
+					sides[N].Buffer.ReadAllText(ref allTexts[N]);
+					if (rows[N].Name != allTexts[N]) {
+						// Each side is written only if its text changed and CanApplyValue accepts
+						// it, so one side can be applied while the other is left alone.
+						if (documentTables[N].CanApplyValue(rows[N], allTexts[N])) {
+							changed[N] = true;
+							bool xmlns = false;
+							// Undo is recorded before the name is overwritten so the old value can
+							// be restored.
+							documentTables[N].RecordUndo(rows[N], false);
+							string name = rows[N].Name;
+							rows[N].Name = allTexts[N];
+							rows[N].MarkAncestorsModified();
+							rows[N].UpdateText(
+								documentTables[N].Options3,
+								documentTables[N].Changes,
+								documentTables[N].namespaceManager);
+							// If the update deleted the node and its parent is an xmlns:
+							// attribute, the namespace change is applied with the old and new
+							// values and the whole root is rebuilt instead of just this node.
+							if (rows[N].IsDeleted && rows[N].Parent != null) {
+								string value = rows[N].Parent.Name;
+								if (value.StartsWith("xmlns:", StringComparison.Ordinal)) {
+									documentTables[N].ApplyAttributeChange(ref value, ref name);
+									xmlns = true;
+								}
+							}
+							documentTables[N].IsModified = true;
+							// Drawing is suspended during the rebuild so the grid does not repaint
+							// for each intermediate step.
+							UiHelper.SuspendDrawing(documentTables[N].Grid);
+							if (xmlns) {
+								documentTables[N].ReplaceRootNode(documentTables[N].rootNode, false);
+								documentTables[N].ChangeTracker.Invalidate(documentTables[N].rootNode);
+							}
+							else {
+								documentTables[N].ChangeTracker.Invalidate(rows[N]);
+							}
+							documentTables[N].RebuildGrid(false, false);
+							documentTables[N].ShowCell(false);
+							UiHelper.ResumeDrawing(documentTables[N].Grid);
+							documentTables[N].ChangeTracker.Flush();
+						}
+					}
+				}
+
+				if (changed[0] || changed[1]) {
+					if (changed[0]) {
+						left.SaveEditPosition();
+						left.UpdateStatus();
+						left.CloseEditor(false);
+					}
+					if (changed[1]) {
+						right.SaveEditPosition();
+						right.UpdateStatus();
+						right.CloseEditor(false);
+					}
+				}
+			}
+		}
+
+		private void OnCompareFormClosing(object sender, FormClosingEventArgs e)
+		{
+			string[] allTexts = new string[2] { "", "" };
+			string[] thisTexts = new string[2] { "", "" };
+			bool[] thisModified = new bool[2];
+			bool[] clearFilesEquals = new bool[2];
+			if (sender is Form form) {
+				if (form.Tag is CompareState compareState) {
+					XmlGridEditor left = compareState.SourcePanel.LeftTabs.ActiveEditor;
+					XmlGridEditor right = compareState.SourcePanel.RightTabs.ActiveEditor;
+					XmlGridEditor[] documentTables = new XmlGridEditor[] { left, right };
+					for (int N = 0; N <= 1; N++) {
+						compareState.Editors[N].Buffer.ReadAllText(ref allTexts[N]);
+						// LastValues remembers the text at the previous close attempt; equal text
+						// on both sides means the user tried to close again without editing.
+						if (compareState.LastValues[N] == allTexts[N]) {
+							clearFilesEquals[N] = true;
+						}
+						else {
+							compareState.LastValues[N] = allTexts[N];
+						}
+						if (compareState.Nodes[N].Name != allTexts[N]) {
+							thisTexts[N] = documentTables[N].GetValueError(compareState.Nodes[N], allTexts[N]);
+							if (thisTexts[N] != null) {
+								thisModified[N] = true;
+							}
+						}
+					}
+					
+					if (thisModified[0] || thisModified[1]) {
+						// The discard prompt appears only on a second close attempt with
+						// unchanged, still invalid values; answering Yes lets the form close and
+						// marks the session discarded.
+						if (compareState.WarningShown && 
+							clearFilesEquals[0] && 
+							clearFilesEquals[1] &&
+							DialogResult.Yes == UiHelper.ShowMessage(
+								16,
+								"Discard changes?",
+								"Do you want to discard all changes?" +
+								Environment.NewLine +
+								Environment.NewLine,
+								MessageBoxButtons.YesNo,
+								MessageBoxDefaultButton.Button2)) {
+
+							compareState.Discarded = true;
+							return;
+						}
+
+						string text;
+						string text2;
+						if (thisModified[0] && thisModified[1]) {
+							text = "Values on both sides are not valid.";
+							text2 =
+								"Left: " +
+								Environment.NewLine +
+								thisTexts[0] +
+								Environment.NewLine +
+								Environment.NewLine +
+								"Right: " +
+								Environment.NewLine +
+								thisTexts[1];
+						}
+						else if (thisModified[0]) {
+							text = "The value on left side is not valid.";
+							text2 = thisTexts[0];
+						}
+						else {
+							text = "The value on right side is not valid.";
+							text2 = "Right: " + thisTexts[1];
+						}
+						UiHelper.ShowMessage(
+							8,
+							TableConstants.SecondDecodedText, 
+							text +
+							Environment.NewLine +
+							Environment.NewLine +
+							text2,
+							MessageBoxButtons.OK);
+						// Invalid values cancel the close and set WarningShown, so the next
+						// unchanged attempt offers to discard.
+						e.Cancel = true;
+						compareState.WarningShown = true;
+						return;
+					}
+					// A valid close clears the warning so a later invalid edit starts over with a
+					// plain error message.
+					compareState.WarningShown = false;
+				}
+			}
+		}
+
+		private void OnCompareFormShown(object sender, EventArgs e)
+		{
+			if (sender is Form form) {
+				if (form.Tag is CompareState compareState) {
+					SplitEditorPanel thisState = compareState.SourcePanel;
+					SplitEditorPanel otherState = compareState.ComparePanel;
+					XmlGridEditor focusTarget = null;
+					// Focus goes to the compare pane on the same side as the pane active in the
+					// main view.
+					if (thisState.ActiveTabs == thisState.RightTabs) {
+						focusTarget = otherState.RightTabs.ActiveEditor;
+					}
+					else {
+						focusTarget = otherState.LeftTabs.ActiveEditor;
+					}
+					if (focusTarget != null) {
+						focusTarget.Buffer.Focus();
+					}
+				}
+			}
+		}
+
+		internal int EditValueInPopup(MergeOptions compareParameters, bool useSelectedText)
+		{
+			if (selection.CurrentRow >= 0 &&
+				selection.CurrentColumn >= 0) {
+
+				XmlTreeNode currentRow = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+				if (currentRow != null &&
+					currentRow.IsTable) {
+
+					int occurrenceCount = 0;
+					bool isXml = false;
+
+					// Any extension containing "xml" in any case switches the dialog to XML mode.
+					if (Context.tabNotifierExtra.Extension.IndexOf("xml", StringComparison.OrdinalIgnoreCase) >= 0) {
+						isXml = true;
+					}
+
+					MergeTargetDialog form = new MergeTargetDialog(
+						currentRow.ChildTable,
+						isXml,
+						compareParameters != null ? compareParameters : refreshHandler);
+
+					// The dialog opens to the right of and above the cursor, clamped to the
+					// screen; the right edge is clamped but a negative left is not.
+					Point point = Cursor.Position;
+					int left = point.X + 100;
+					int top = Cursor.Position.Y - 400;
+					if (left + form.Width >= AppContext.ScreenBounds.Width) {
+						left = AppContext.ScreenBounds.Width - form.Width;
+					}
+					if (top < 0) {
+						top = 0;
+					}
+					if (top + form.Height >= AppContext.ScreenBounds.Height) {
+						top = AppContext.ScreenBounds.Height - form.Height;
+					}
+					form.Left = left;
+					form.Top = top;
+
+					DialogResult result = DialogResult.OK;
+					// Passing merge options skips the dialog and applies the selection directly,
+					// treating it as confirmed.
+					if (compareParameters == null) {
+						result = form.ShowDialog();
+					}
+					else {
+						form.ApplySelection();
+					}
+
+					if (result == DialogResult.OK) {
+						Cursor oldCursor = UiHelper.SetCursor(Cursors.WaitCursor);
+
+						string text = UiHelper.GetSelectionText(
+							Context.IsAborted,
+							Context.IsSyntaxHighlighted);
+						SaveEditPosition();
+
+						refreshHandler = new MergeOptions(form.Options);
+
+						// The count is the rise in ReplaceCount across FormatDocument, e.g. 12
+						// before and 15 after gives 3.
+						int count_1 = currentRow.ChildTable.ReplaceCount;
+						FormatDocument(ref text, false, refreshHandler, true, false, useSelectedText);
+						occurrenceCount = currentRow.ChildTable.ReplaceCount - count_1;
+
+						CloseEditor(false);
+						UiHelper.SetCursor(oldCursor);
+					}
+
+					form = null;
+					return occurrenceCount;
+				}
+			}
+			// -1 means no cell or no table cell was selected, unlike 0, which means no
+			// replacements or a cancelled dialog.
+			return -1;
+		}
+
+		internal XmlTreeNode CreateNodeFromTemplate(
+			bool leftSide,
+			InsertRequest filterParameters)
+		{
+			XmlTreeNode row = null;
+			MainForm inputState = Context;
+			InsertRequest newFilterParameters;
+			bool validFilter;
+			// Passed parameters are copied and used without a dialog; otherwise the last request,
+			// or Table, 0, 2 when there is no context, seeds the insert dialog.
+			if (filterParameters != null) {
+				newFilterParameters = new InsertRequest(filterParameters);
+				validFilter = true;
+			}
+			else {
+				if (inputState != null) {
+					newFilterParameters = new InsertRequest(inputState.LastInsertRequest);
+				}
+				else {
+					newFilterParameters = new InsertRequest(
+						"Table",
+						0,
+						2);
+				}
+				validFilter = ShowInsertDialog(ref newFilterParameters);
+			}
+
+			if (validFilter) {
+				if (inputState != null) {
+					inputState.LastInsertRequest = new InsertRequest(newFilterParameters);
+				}
+				// Nothing is inserted when the element and attribute counts add up to zero, and
+				// null is returned.
+				if (newFilterParameters.ElementCount + newFilterParameters.AttributeCount > 0) {
+					row = InsertNodeWithCursor(leftSide, newFilterParameters);
+				}
+			}
+
+			return row;
+		}
+
+		internal void OnSearchRequested(object sender, EventArgs e)
+		{
+			if (PathTextBox is TextBox tbx) {
+				string keyword = tbx.Text.Trim();
+				if (keyword.Length > 0) {
+					UiHelper.Search(
+						keyword,
+						Context.IsAborted,
+						Context.IsSyntaxHighlighted);
+				}
+			}
+		}
+
+		internal void OnNamespaceSearchRequested(object sender, EventArgs e)
+		{
+			if (PathTextBox is TextBox tbx) {
+				string keyword = tbx.Text.Trim();
+				// Namespace prefixes are dropped from path steps and from the start, so
+				// "xmlns:a/xmlns:b" searches for "a/b".
+				keyword = keyword.Replace("/xmlns:", "/");
+				if (keyword.StartsWith("xmlns:", StringComparison.Ordinal)) {
+					keyword = keyword.Substring("xmlns:".Length);
+				}
+				if (keyword.Length > 0) {
+					UiHelper.Search(
+						keyword,
+						Context.IsAborted,
+						Context.IsSyntaxHighlighted);
+				}
+			}
+		}
+
+		private XmlGridEditor HideRootPopups(XmlGridEditor root)
+		{
+			XmlGridEditor thisDocumentTable = root;
+			// Popups belong to the outermost owner document, so the chain is walked to its root.
+			while (thisDocumentTable.ownerDocument != null) {
+				thisDocumentTable = thisDocumentTable.ownerDocument;
+			}
+			if (thisDocumentTable.hostControl.documentTabs != null) {
+				if (thisDocumentTable.hostControl.documentTabs.Visible) {
+					// Tag records whether each control was visible (1) or not (0) so it can later
+					// be restored to that state.
+					thisDocumentTable.hostControl.documentTabs.Tag = 1;
+					thisDocumentTable.hostControl.documentTabs.Hide();
+					if (thisDocumentTable.hostControl.ViewController != null &&
+						thisDocumentTable.hostControl.ViewController.Visible) {
+
+						thisDocumentTable.hostControl.ViewController.Hide();
+					}
+					if (thisDocumentTable.hostControl.SelectionController != null &&
+						thisDocumentTable.hostControl.SelectionController.Visible) {
+
+						thisDocumentTable.hostControl
+							.SelectionController.Hide(true);
+					}
+					if (thisDocumentTable.hostControl.recentFileList != null &&
+						thisDocumentTable.hostControl.recentFileList.Visible) {
+
+						thisDocumentTable.hostControl
+							.recentFileList.Hide();
+					}
+				}
+				else {
+					thisDocumentTable.hostControl.documentTabs.Tag = 0;
+				}
+			}
+			return thisDocumentTable;
+		}
+
+		private XmlGridEditor HideRootBalloon(XmlGridEditor root)
+		{
+			XmlGridEditor thisDocumentTable = root;
+			while (thisDocumentTable.ownerDocument != null) {
+				thisDocumentTable = thisDocumentTable.ownerDocument;
+			}
+
+			if (thisDocumentTable.hostControl.tabWatcher != null) {
+				if (thisDocumentTable.hostControl.tabWatcher.Visible) {
+					thisDocumentTable.hostControl.tabWatcher.Tag = 1;
+					thisDocumentTable.hostControl.tabWatcher.Hide();
+				}
+				else {
+					thisDocumentTable.hostControl.tabWatcher.Tag = 0;
+				}
+			}
+			return thisDocumentTable;
+		}
+
+		internal bool ShowToolWindow(bool includeParent)
+		{
+			Form owner = ActiveForm;
+
+			Context.Dispatcher.Execute(
+				this,
+				EditCommand.AddPendingLines,
+				null);
+
+			OpacityForm contextMenu = OpenSubTable();
+			if (contextMenu != null) {
+				Context.Dispatcher.Execute(
+					this,
+					EditCommand.OpenToolWindow,
+					null);
+
+				// The owner is disabled while the tool window is up; it is shown directly only
+				// when the parent is excluded and auto refresh is on, otherwise it only gets its
+				// owner set.
+				owner.Enabled = false;
+				if (!includeParent &&
+					Context.IsAutoRefresh) {
+
+					contextMenu.Show(owner);
+				}
+				else {
+					contextMenu.Owner = owner;
+				}
+				return true;
+			}
+			return false;
+		}
+	}
+}

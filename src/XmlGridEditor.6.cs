@@ -1,0 +1,757 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace XmlEditor
+{
+    public partial class XmlGridEditor : IDisposable
+    {
+        /// <summary>
+        /// Rebuilds the grid from rootNode; with preserveLayout the grid keeps its current state,
+        /// otherwise it is refilled. With suspendDrawing the grid does not repaint between fill and
+        /// final layout.
+        /// </summary>
+        public void RebuildGrid(bool preserveLayout, bool suspendDrawing)
+        {
+            // With no document loaded there is nothing to build; the old model and layout stay
+            // attached.
+            if (rootNode == null) { return; }
+            // The namespace manager is rebuilt each time so that it shares the current document's
+            // name table. The cast assumes rootNode wraps an XmlDocument.
+            namespaceManager = new XmlNamespaceManager(((XmlDocument)rootNode.XmlNode).NameTable);
+            declaredNodes.Clear();
+            CollectXmlnsAttributes(rootNode, namespaceManager);
+            // Both renderers are detached from the current model before they get the new one, so
+            // the old model is not painted while it is being replaced.
+            primaryRenderer.Detach(selection);
+            secondaryRenderer.Detach(selection);
+            pendingModel = new GridModel(primaryRenderer, secondaryRenderer);
+            primaryRenderer.Source = pendingModel;
+            secondaryRenderer.Source = pendingModel;
+            // The old layout and model are kept in locals so they can be released after the swap,
+            // not before.
+            TextLayout oldLayout = textLayout;
+            GridModel oldModel = selection;
+            layoutRenderer.Detach(oldLayout);
+            textLayout = new TextLayout(rootNode, layoutRenderer);
+            layoutRenderer.Source = textLayout;
+            textLayout.Prepare();
+            // The new layout fills pendingModel from the top-left origin (0, 0).
+            textLayout.Build(0, 0, pendingModel);
+            if (suspendDrawing) { UiHelper.SuspendDrawing(Grid); }
+            // State is copied from the old model into the new one before selection is reassigned,
+            // because after that line the old model can only be reached through oldModel.
+            pendingModel.CopyStateFrom(selection, this);
+            selection = pendingModel;
+            // Called again after the grid is filled, since filling and applying columns can move
+            // the current row.
+            SyncSelectionWithRow();
+            // RowOffset is saved here because LayoutRows and GetTopRowIndex below may change it;
+            // it is put back at the end so the view does not jump.
+            int savedOffset = RowOffset;
+            // Releasing the old layout and model runs on a separate thread so the UI thread does
+            // not wait for it. This holds only while nothing but these locals still refers to
+            // them, since the renderers were already pointed at the new objects.
+            Thread cleanupThread = new Thread(delegate () {
+                if (oldLayout != null) { oldLayout.Release(); }
+                if (oldModel != null) { oldModel.Release(); }
+            });
+            cleanupThread.Start();
+            // With preserveLayout the grid options are applied again and the grid keeps its state
+            // while filling; otherwise it is filled fresh.
+            if (preserveLayout)
+            {
+                Grid.ApplyOptions(Options3);
+                selection.FillGridKeepingState(Grid, Options3, cellStyles);
+            }
+            else
+            { selection.FillGrid(Grid, Options3, cellStyles); }
+            selection.ApplyColumns(Grid);
+            SyncSelectionWithRow();
+            ResizeGridToParent(Grid, preserveLayout);
+            // Adding one row covers a part-visible row at the bottom. For example, a visible
+            // height of 410 with 20-pixel rows gives 410 / 20 + 1 = 21 rows.
+            int visibleRows = GetVisibleHeight(Grid) / Grid.RowTemplate.Height + 1;
+            LayoutRows(Grid, RowOffset, visibleRows);
+            ColumnLimit = GetTopRowIndex(Grid, selection);
+            RowOffset = savedOffset;
+            // EndRebuild comes last, after columns, rows and offsets are final.
+            selection.EndRebuild();
+            if (suspendDrawing) { UiHelper.ResumeDrawing(Grid); }
+        }
+
+        /// <summary>
+        /// Rebuilds the grid and tries to keep the selection. With selectAtCell, the node at (row,
+        /// column) becomes focus and range only if every existing focus and range end encloses it
+        /// and no cell edit is possible.
+        /// </summary>
+        public void NavigateToCell(int row, int column, bool selectAtCell)
+        {
+            UiHelper.SuspendDrawing(Grid);
+            XmlTreeNode target;
+            XmlTreeNode focus = selection.FocusNode;
+            XmlTreeNode rangeStart = selection.RangeStart;
+            XmlTreeNode rangeEnd = selection.RangeEnd;
+            // Focus, range and the parent flag are read before the rebuild, since RebuildGrid
+            // replaces the selection model.
+            bool includesParent = selection.IncludesParent;
+            if (selectAtCell)
+            {
+                target = selection.GetNodeAt(row, column);
+                if (target != null) {
+                    bool canSelect = true;
+                    if (focus != null) { canSelect &= focus.Encloses(target, false); }
+                    if (rangeStart != null) { canSelect &= rangeStart.Encloses(target, false); }
+                    if (rangeEnd != null) { canSelect &= rangeEnd.Encloses(target, false); }
+                    // While the current cell can be edited, the selection does not move.
+                    if (CanEditCurrent()) { canSelect = false; }
+                    if (canSelect) {
+                        includesParent = false;
+                        focus = target;
+                        rangeStart = target;
+                        rangeEnd = target;
+                        selection.FocusNode = target;
+                        selection.RangeStart = target;
+                        selection.RangeEnd = target;
+                    }
+                }
+                // A grouped node with a source index is swapped for its group header, since the
+                // header is what stays in the grid.
+                if (focus != null && focus.IsGrouped && focus.SourceIndex >= 0)
+                {
+                    focus = focus.Group.Header;
+                    selection.FocusNode = focus;
+                }
+                if (rangeStart != null)
+                {
+                    if (rangeStart.IsGrouped && rangeStart.SourceIndex >= 0)
+                    {
+                        rangeStart = rangeStart.Group.Header;
+                        selection.RangeStart = rangeStart;
+                    }
+                    else if (!rangeStart.IsExpanded)
+                    {
+                        XmlTreeNode ancestor = rangeStart;
+                        do {
+                            ancestor = ancestor.Parent;
+                            if (ancestor != null && ancestor.IsExpanded) { break; }
+                        } while (ancestor != null);
+                        if (ancestor != null) {
+                            selection.RangeStart = ancestor;
+                            rangeStart = ancestor;
+                        }
+                    }
+                }
+                if (rangeEnd != null)
+                {
+                    if (rangeEnd.IsGrouped && rangeEnd.SourceIndex >= 0)
+                    {
+                        rangeEnd = rangeEnd.Group.Header;
+                        selection.RangeEnd = rangeEnd;
+                    }
+                    else if (!rangeEnd.IsExpanded)
+                    {
+                        XmlTreeNode endAncestor = rangeEnd;
+                        do {
+                            endAncestor = endAncestor.Parent;
+                            if (endAncestor != null && endAncestor.IsExpanded) { break; }
+                        } while (endAncestor != null);
+                        if (endAncestor != null) {
+                            selection.RangeEnd = endAncestor;
+                            rangeEnd = endAncestor;
+                        }
+                    }
+                }
+            }
+            RebuildGrid(false, false);
+            // Row < 0 means the node got no row in the rebuilt grid; in that case the value the
+            // new model kept is used instead.
+            if (focus != null && focus.Row < 0) { focus = selection.FocusNode; includesParent = selection.IncludesParent; }
+            if (rangeStart != null && rangeStart.Row < 0) { rangeStart = selection.RangeStart; }
+            if (rangeEnd != null && rangeEnd.Row < 0) { rangeEnd = selection.RangeEnd; }
+            // When the rebuilt model has no current row, the cell at (row, column) can be
+            // selected, depending on an option. The grid's current cell is cleared in every case.
+            if (selection.CurrentRow < 0)
+            {
+                if (Options3.SelectOnRebuild)
+                {
+                    target = selection.GetNodeAt(row, column);
+                    if (target != null) { ApplyCell(target, true, false, false, false); }
+                }
+                Grid.CurrentCell = null;
+            }
+            else if (focus != null)
+            {
+                if (rangeStart != null || rangeEnd != null) {
+                    // When the parent is part of the selection, the shown area reaches one column
+                    // to the left and becomes one column wider.
+                    int offset = includesParent ? 1 : 0;
+                    ShowCell(selection.RootGroup, focus.Row, focus.Column - offset, focus.RowSpan, focus.ColumnSpan + offset, false);
+                    if (rangeStart != null) { selection.AddToSelection(rangeStart, true); }
+                    if (rangeEnd != null) { selection.AddToSelection(rangeEnd, true); }
+                }
+            }
+            ScrollToColumn(column, selectAtCell);
+            UiHelper.ResumeDrawing(Grid);
+        }
+
+        internal void ReloadWithWaitCursor()
+        {
+            // Reloads only when undo is possible, a document is loaded, and the two options hold
+            // the stated values. The wait cursor is always set back afterwards.
+            if (CanUndo && rootNode != null && TrimWhitespace != Options.Default &&
+                IsLocked2 == Options.Default)
+            {
+                Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
+                ReloadAll();
+                UiHelper.SetCursor(previousCursor);
+            }
+        }
+
+        /// <summary>
+        /// Records a pending change first, then rebuilds the tree from the same root, then rebuilds
+        /// the grid with drawing suspended.
+        /// </summary>
+        internal void ReloadAll()
+        {
+            TryRecordChange(false, false);
+            ReplaceRootNode(rootNode, false);
+            RebuildGrid(false, true);
+        }
+
+        internal void BeginCellEdit(Rectangle bounds)
+        {
+            // A negative X in bounds means there is no place to open the editor.
+            if (Grid != null && bounds.X >= 0)
+            {
+                XmlTreeNode node = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+                if (node != null)
+                {
+                    Grid.Refresh();
+                    // Grid rows are counted from RowOffset, so the node's document row is shifted
+                    // into the visible row range.
+                    CurrentCell = Grid.Rows[node.Row - RowOffset].Cells[node.Column];
+                    AutoSizeColumn(node.Row, node.Column);
+                    Grid.BeginEdit(false);
+                    Editor.Bounds = bounds;
+                    Editor.Open();
+                }
+            }
+        }
+
+        /// <summary>
+        /// -1 means no position was saved. CloseEditor restores the position and then sets it back
+        /// to -1.
+        /// </summary>
+        public void SaveEditPosition()
+        {
+            savedPosition = -1;
+            if (CanDeleteEmptyNodes && !IsEmbedded)
+            { savedPosition = Anchor.RenderCache.Capture(this); }
+        }
+
+        internal void ApplyValidationResult(bool starting, bool skipMarkers, bool keepList,
+                                   XmlGridEditor activeEditor, XmlGridEditor originEditor)
+        {
+            // Called from the validation thread, so the call is sent on to the UI thread with
+            // BeginInvoke, which does not wait for it.
+            if (hostControl.InvokeRequired)
+            {
+                NodePairAction action = new NodePairAction(ApplyValidationResult);
+                hostControl.BeginInvoke(action, new object[] {starting, skipMarkers, keepList,
+                activeEditor, originEditor});
+            }
+            else
+            {
+                if (TabHost == null || Model == null) { return; }
+                // starting marks the list busy and clears it, unless it belongs to the active
+                // editor or keepList is set. The second call fills the list, refreshes the views
+                // and merges linked results.
+                if (starting)
+                {
+                    hostControl.SearchButton.Text = "Validating...";
+                    if (hostControl.LeftPane.ActiveEditor != this && !keepList) {
+                        hostControl.ItemsTertiary.Items.Clear(); }
+                    hostControl.ItemsTertiary.IsBusy = true;
+                    if (!IsEditing) { hostControl.LeftPane.BeginValidation(this); }
+                }
+                else
+                {
+                    if (!keepList)
+                    {
+                        hostControl.LeftPane.EndValidation(this, Anchor);
+                        Model.ApplyFilter(hostControl.IsInferenceEnabled, hostControl.SearchBox.Text);
+                        Model.FillList(hostControl.ItemsTertiary);
+                    }
+                    if (CanUndo) { ShowCell(false); }
+                    if (CanRedo) { Buffer.Refresh(); }
+                    if (!skipMarkers) { UpdateErrorMarkers(); }
+                    // Results of the active editor are merged into the editor that started
+                    // validation; the worker sets both only when they are linked.
+                    if (originEditor != null)
+                    { originEditor.Model.MergeResults(activeEditor); }
+                    hostControl.SearchButton.Text = "Validate";
+                    hostControl.ItemsTertiary.IsBusy = false;
+                    hostControl.ItemsTertiary.Refresh();
+                    if (activeEditor != null) { activeEditor.ShowCell(false, false); }
+                    if (hostControl.tabCollection != null && hostControl.tabCollection.Visible &&
+                        hostControl.tabCollection.FocusPending)
+                    {
+                        hostControl.tabCollection.Focus();
+                        hostControl.tabCollection.FocusPending = false;
+                    }
+                }
+            }
+        }
+
+        public void CloseEditor(bool skipValidation = false)
+        {
+            // Only an open, uncancelled edit that has changes reaches the node: it is hidden when
+            // the node is gone or the editor is unavailable.
+            if (editorOpen && !editCancelled && editChanged)
+            {
+                if (editedNode == null || IsEditorUnavailable) { HideEditor(); }
+                else { NotifyNodeSelected(editedNode); }
+            }
+            editedNode = null;
+            editChanged = false;
+            if (Buffer != null && Buffer.Pending != null && IsDirty)
+            { Buffer.Pending.Flush(); }
+            Host.SetMode(Options.Idle);
+            // skipValidation skips validation, comparing and button updates; the edit state above
+            // is already reset.
+            if (skipValidation) { return; }
+            if (CanDeleteEmptyNodes && !IsEmbedded)
+            {
+                if (hostControl.tabCollection != null && hostControl.tabCollection.Visible)
+                { hostControl.tabCollection.CommitEdit(); }
+                // The render position saved by SaveEditPosition is restored before validation
+                // starts.
+                Anchor.RenderCache.Restore(savedPosition);
+                savedPosition = -1;
+                if (CanUndo)
+                {
+                    // A running validation is stopped before a new thread is started, so there are
+                    // never two workers at once.
+                    if (validationThread != null && IsWorkerRunning)
+                    {
+                        Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
+                        StopWorker();
+                        UiHelper.SetCursor(previousCursor);
+                    }
+                    Model.Aborted = false;
+                    if (Host.IsBusy)
+                    {
+                        Cursor waitCursor = UiHelper.SetCursor(Cursors.WaitCursor);
+                        // Waits on the UI thread, checking every 5 ms, until the host is no longer
+                        // busy. The UI blocks for that whole time.
+                        while (Host.IsBusy) { Thread.Sleep(5); }
+                        UiHelper.SetCursor(waitCursor);
+                    }
+                    // These values are read on the UI thread and captured, so the worker does not
+                    // touch the form's state.
+                    MainForm xForm1 = Anchor;
+                    XmlGridEditor xmlFormActive = xForm1.GetActiveTab();
+                    bool bShowWarnings = xForm1.flatMenuItem.Checked;
+                    XmlGridEditor xProtectOrigForm = hostControl.ValidationOrigin;
+                    // This editor becomes the validation origin. The old origin is kept so linked
+                    // editors can share its list.
+                    hostControl.ValidationOrigin = this;
+                    XmlGridEditor xCurrForm = this;
+                    validationThread = new Thread(delegate ()
+                    {
+                        bool clearList = true;
+                        // A linked editor keeps the origin's list instead of clearing it.
+                        if (xProtectOrigForm != null && xCurrForm != xProtectOrigForm &&
+                            xProtectOrigForm.Model.LinkedEditors.Includes(xCurrForm))
+                        { clearList = false; }
+                        ApplyValidationResult(true, false, !clearList, null, null);
+                        xCurrForm.Model.Validate(false, xCurrForm.IsLocked, bShowWarnings);
+                        bool mergeResults = false;
+                        bool keepOrigin = true;
+                        if (!Model.Aborted && xProtectOrigForm != null && xProtectOrigForm.Model != null)
+                        {
+                            // With no errors in a linked editor, the origin goes back to the
+                            // earlier editor and the list is not kept.
+                            if (Model.ErrorCount == 0 && xCurrForm != xProtectOrigForm &&
+                               xProtectOrigForm.Model.LinkedEditors.Includes(xCurrForm))
+                            {
+                                xForm1.ValidationOrigin = xProtectOrigForm;
+                                keepOrigin = false;
+                            }
+                            if (xmlFormActive != xProtectOrigForm &&
+                                xProtectOrigForm.Model.LinkedEditors.Includes(xmlFormActive)) { mergeResults = true; }
+                        }
+                        // Results of an aborted validation are not shown; the busy state set by
+                        // the starting call stays as it is.
+                        if (!Model.Aborted)
+                        {
+                            ApplyValidationResult(false, false, !keepOrigin, mergeResults ? xmlFormActive : null, mergeResults ? xProtectOrigForm : null);
+                        }
+                    });
+                    validationThread.Start();
+                }
+            }
+            // In compare mode, changes are recorded on both sides and compared again, with drawing
+            // suspended on both grids until the compare ends.
+            if (CanEditCell && !IsEmbedded)
+            {
+                if (CellWriter != null)
+                {
+                    XmlGridEditor counterpart = CellWriter.GetCounterpart(this);
+                    if (TryRecordChange(true, true)) { ChangeTracker.HasChanges = true; }
+                    if (counterpart.TryRecordChange(true, true)) { counterpart.ChangeTracker.HasChanges = true; }
+                    UiHelper.SuspendDrawing(Grid);
+                    UiHelper.SuspendDrawing(counterpart.Grid);
+                    compareView.Recompare();
+                    UiHelper.ResumeDrawing(counterpart.Grid);
+                    UiHelper.ResumeDrawing(Grid);
+                }
+                else if (Options.AutoCompare)
+                {
+                    compareView.Recompare();
+                }
+            }
+            UpdateButtonStates();
+        }
+
+        public void HandleKeyDown(KeyEventArgs keyArgs)
+        {
+            if (CanEditCell && CanCompare)
+            {
+                bool usedParent = false;
+                XmlTreeNode node = selection.FocusNode;
+                // When the parent is part of the selection, the reveal starts from the parent. A
+                // parent with a source index is skipped to its own parent.
+                if (selection.IncludesParent && node != null)
+                {
+                    XmlTreeNode parent = node.Parent;
+                    if (parent != null && parent.SourceIndex >= 0) { parent = parent.Parent; }
+                    if (parent != null) { node = parent; usedParent = true; }
+                }
+                Grid.Refresh();
+                CellWriter.GetCounterpart(this);
+                RevealNode(node, usedParent);
+                UpdateButtonStates();
+            }
+            UpdateErrorMarkers();
+            Context.Dispatcher.NotifyChanged(this, keyArgs);
+        }
+
+        public void RefreshView(bool updateAll = false)
+        {
+            if (updateAll)
+            {
+                UpdateButtonStates();
+                UpdateErrorMarkers();
+            }
+            Context.Dispatcher.NotifyChanged(this, null);
+        }
+
+        public void ResetState()
+        {
+        }
+
+        public void UpdateErrorMarkers()
+        {
+            if (CanDeleteEmptyNodes)
+            {
+                XmlTreeNode focus = selection.FocusNode;
+                List<int> errorRows = Model.GetErrorRows(focus);
+                hostControl.ItemsTertiary.MarkRows(errorRows);
+            }
+        }
+
+        public void UpdateButtonStates()
+        {
+            // Without a compare view there are no buttons to update. A filtered view disables them
+            // all.
+            if (compareView == null) { return; }
+            if (IsFiltered) { compareView.DisableAll(); return; }
+            if (CanCompare)
+            {
+                // Only the active side sets copy and navigation buttons, so the two editors do not
+                // overwrite each other.
+                if (compareView.GetActiveEditor() == this)
+                {
+                    bool canCopyLeft = CellWriter.CanCopyLeft(this, selection.FocusNode,
+                        CellWriter.GetCounterpart(this).selection.FocusNode);
+                    bool canCopyRight = CellWriter.CanCopyRight(this, selection.FocusNode,
+                        CellWriter.GetCounterpart(this).selection.FocusNode);
+                    compareView.EnableCopy(true, canCopyLeft);
+                    compareView.EnableCopy(false, canCopyRight);
+                    bool leftAvailable;
+                    bool rightAvailable;
+                    bool canPrevious;
+                    bool canNext;
+                    bool canLast;
+                    CellWriter.GetNavigationState(out leftAvailable, out rightAvailable, out canPrevious, out canNext, out canLast);
+                    compareView.EnableNavigation(true, leftAvailable, canPrevious, canNext, canLast);
+                    compareView.EnableNavigation(false, rightAvailable, canPrevious, canNext, canLast);
+                }
+            }
+            else if (HasFocus)
+            {
+                compareView.EnableCopy(true, false);
+                compareView.EnableCopy(false, false);
+                // Outside compare mode only the last navigation flag stays on, on both sides.
+                compareView.EnableNavigation(true, false, false, false, true);
+                compareView.EnableNavigation(false, false, false, false, true);
+            }
+            if (HasFocus && compareView.IsComparing)
+            {
+                compareView.SetCompareMode(true);
+                compareView.EnableOpen(false);
+                compareView.EnableClose(true);
+                compareView.EnableSave(false);
+                compareView.EnableReload(false);
+                compareView.EnableSwap(CanShowCompare());
+                compareView.EnableSync(true);
+                compareView.SetIgnoreOrder(Options2.IgnoreOrder);
+            }
+            else
+            {
+                compareView.SetCompareMode(false);
+                bool hasDocument = compareView.HasDocument;
+                compareView.EnableOpen(hasDocument);
+                compareView.EnableClose(false);
+                compareView.EnableSave(hasDocument);
+                compareView.EnableReload(hasDocument);
+            }
+            XmlGridEditor leftEditor = compareView.LeftSide.Editor;
+            XmlGridEditor rightEditor = compareView.RightSide.Editor;
+            if (leftEditor != null) {
+                compareView.EnableSaveSide(true, leftEditor.CanSave);
+                compareView.EnablePrintSide(true, leftEditor.CanPrint);
+            }
+            if (rightEditor != null) {
+                compareView.EnableSaveSide(false, rightEditor.CanSave);
+                compareView.EnablePrintSide(false, rightEditor.CanPrint);
+            }
+        }
+
+        public void ApplyCellBounds(int row, int column, int rowSpan, int columnSpan,
+                               bool extend, bool setAnchor, bool scroll, bool force)
+        {
+            // Extend is set before the range, and the range before the anchor, so each call sees
+            // the mode already in place.
+            selection.SetExtend(extend);
+            selection.SetRange(row, column, rowSpan, columnSpan);
+            if (setAnchor)
+            { selection.SetAnchor(row, column, rowSpan, columnSpan); }
+            if (scroll) { ScrollToCell(row, column, rowSpan, columnSpan, false, force); }
+            RefreshCell();
+        }
+
+        public void ApplyCell(XmlTreeNode node, bool extend, bool setAnchor,
+            bool scroll, bool force, bool reveal, bool expandParents)
+        {
+            if (node != null)
+            {
+                ApplyCellBounds(node.Row, node.Column, node.RowSpan, node.ColumnSpan,
+                           extend, setAnchor, scroll, force);
+                if (reveal) { RevealNode(node, expandParents); }
+                RefreshView(true);
+            }
+        }
+
+        public void ApplyCell(XmlTreeNode node, bool extend, bool setAnchor,
+            bool scroll, bool force)
+        {
+            ApplyCell(node, extend, setAnchor, scroll, force, true, false);
+        }
+
+        XmlTreeNode FindErrorCell(XmlTreeNode node)
+        {
+            bool isUnmatched;
+            bool usedParent;
+            bool groupUnmatched;
+            return FindErrorCell(node, false, false, out isUnmatched, out usedParent, out groupUnmatched);
+        }
+
+        /// <summary>
+        /// Finds the cell in the other document that matches node. With no direct match it falls
+        /// back to the group's match, an earlier sibling or the owner. isUnmatched, usedParent and
+        /// groupUnmatched report which fallback was taken.
+        /// </summary>
+        XmlTreeNode FindErrorCell(XmlTreeNode node, bool useGroup, bool expand,
+                       out bool isUnmatched, out bool usedParent, out bool groupUnmatched)
+        {
+            isUnmatched = false;
+            usedParent = false;
+            groupUnmatched = false;
+            if (node == null || !CanCompare) { return null; }
+            if (node.HasGroup)
+            {
+                if (useGroup)
+                {
+                    // With no match for the group, the search starts again from the node before
+                    // the group header. If there is no such node, the node itself is searched.
+                    XmlTreeNode groupMatch = Analyzer.GetMatch<NodeGroup>(node.Group);
+                    if (groupMatch == null)
+                    {
+                        XmlTreeNode previous = node.Group.Header.PreviousNode;
+                        if (previous != null)
+                        {
+                            bool previousInGroup = false;
+                            if (previous.HasGroup)
+                            {
+                                previous = previous.Group.Header;
+                                previousInGroup = true;
+                            }
+                            // The out values from this recursive call are thrown away, so the
+                            // caller gets the three flags as false.
+                            return FindErrorCell(previous, previousInGroup, expand, out bool previousUnmatched,
+                                                out bool previousUsedParent, out bool previousGroupUnmatched);
+                        }
+                    }
+                    else { return groupMatch; }
+                }
+            }
+            XmlTreeNode current = node;
+            if (Analyzer.IsDifferent<XmlTreeNode>(node))
+            {
+                if (node.IsTextNode)
+                {
+                    XmlTreeNode grandParent = null;
+                    XmlTreeNode parent = node.Parent;
+                    if (parent != null)
+                    {
+                        // A text node's parent with a source index is a value holder, so its
+                        // grandparent is used. Otherwise the search starts again from the parent.
+                        if (parent.SourceIndex >= 0) { grandParent = parent.Parent; }
+                        else
+                        {
+                            return FindErrorCell(parent, useGroup, expand, out isUnmatched, out usedParent, out groupUnmatched);
+                        }
+                    }
+                    if (grandParent != null && grandParent.HasGroup && grandParent.GroupIndex >= 0 &&
+                        !Analyzer.IsUnmatched<XmlTreeNode>(grandParent))
+                    {
+                        XmlTreeNode found = FindErrorCell(grandParent, false, expand, out isUnmatched, out usedParent,
+                            out groupUnmatched);
+                        if (found != null && !isUnmatched && found.HasGroup && found.Group != null)
+                        {
+                            // When the matched grandparent is grouped, the match is found through
+                            // the parent's index in the matched group, after expanding the group
+                            // first if expand is set.
+                            int childIndex = found.Group.FindIndex(parent.Name, parent.IsDeleted);
+                            if (childIndex >= 0)
+                            {
+                                if (expand)
+                                {
+                                    bool headerFolded;
+
+                                    if (found.Group.Header != null) { headerFolded = found.Group.Header.IsFolded; }
+                                    else { headerFolded = false; }
+                                    if (!found.IsExpanded || headerFolded)
+                                    {
+                                        UiHelper.SuspendDrawing(Grid);
+                                        found.Expand();
+                                        // Expanding changes the rows, so the grid is rebuilt
+                                        // before moving to the header's column.
+                                        RebuildGrid(false, false);
+                                        ScrollToColumn(found.Group.Header.Column, false);
+                                        UiHelper.ResumeDrawing(Grid);
+                                    }
+                                }
+                                XmlTreeNode child = found.FindChildByValue(childIndex);
+                                if (child != null) {
+                                    found = child.LinkedNode;
+                                    return found;
+                                }
+                            }
+                            else
+                            {
+                                XmlTreeNode parentMatch = Analyzer.GetMatch<XmlTreeNode>(parent);
+                                if (parentMatch != null) { return parentMatch; }
+                            }
+                        }
+                    }
+                }
+                if (Analyzer.IsUnmatched<XmlTreeNode>(node))
+                {
+                    isUnmatched = true;
+                    XmlTreeNode ancestor = current;
+                    // Climbs while the ancestors are unmatched, so current ends up as the highest
+                    // unmatched node.
+                    while (ancestor.Parent != null)
+                    {
+                        ancestor = ancestor.Parent;
+                        if (!Analyzer.IsUnmatched<XmlTreeNode>(ancestor)) { break; }
+                        current = ancestor;
+                    }
+                    bool useGroupMatch = true;
+                    XmlTreeNode owner = current.Parent;
+                    XmlTreeNode sibling = null;
+                    if (current.HasGroup && current.GroupIndex >= 0 && owner != null)
+                    {
+                        if (!Analyzer.IsUnmatched<NodeGroup>(current.Group))
+                        {
+                            int groupId = current.GroupId;
+                            // Looks back through same-group siblings for a matched one to use. If
+                            // there is none, the group's match is used.
+                            for (int index = current.IndexInParent - 1; index >= 0; index--)
+                            {
+                                XmlTreeNode candidate = owner.Children[index];
+                                if (candidate.GroupId != groupId) { break; }
+                                if (!Analyzer.IsUnmatched<XmlTreeNode>(candidate))
+                                {
+                                    useGroupMatch = false;
+                                    sibling = candidate;
+                                    break;
+                                }
+                            }
+                        }
+                        else { groupUnmatched = true; }
+                    }
+                    if (current.HasGroup)
+                    {
+                        if (useGroupMatch)
+                        {
+                            ancestor = Analyzer.GetMatch<NodeGroup>(current.Group);
+                            if (ancestor != null)
+                            {
+                                usedParent = !groupUnmatched;
+                                return ancestor;
+                            }
+                        }
+                    }
+                    if (!current.HasGroup && owner != null)
+                    {
+                        for (int index = current.IndexInParent - 1; index >= 0; index--)
+                        {
+                            XmlTreeNode candidate = owner.Children[index];
+                            if (!Analyzer.IsUnmatched<XmlTreeNode>(candidate))
+                            {
+                                if (candidate.HasGroup && candidate.Group != null)
+                                { candidate = candidate.Group.Header; }
+                                // A placeholder sibling stops the search without being used.
+                                if (candidate.IsPlaceholder) { break; }
+                                sibling = candidate;
+                                break;
+                            }
+                        }
+                        // As a last resort the owner's first child is used, but only when it shows
+                        // no difference.
+                        if (sibling == null && owner.ChildCount > 0 &&
+                            !Analyzer.IsDifferent<XmlTreeNode>(owner.Children[0]))
+                        { sibling = owner.Children[0]; }
+                    }
+                    if (owner != null)
+                    {
+                        // With no usable sibling, the owner's match is returned and usedParent
+                        // marks it.
+                        if (sibling == null) { sibling = owner; usedParent = true; }
+                        current = sibling;
+                    }
+                }
+            }
+            return Analyzer.GetMatch<XmlTreeNode>(current);
+        }
+
+    }
+}
