@@ -61,7 +61,7 @@ namespace XmlEditor
         /// <param name="leftLine">The Line in the first editor we want to get the diff of</param>
         /// <param name="rightLine">The Line in the 2nd editor we want to get the diff of</param>
         /// <returns></returns>
-        public DiffView GetMatch(TextEditor.TextBoxEditor editor, int leftLine, int rightLine)
+        public DiffView GetMatch(TextEditor.EditorBox editor, int leftLine, int rightLine)
         {
             DiffView xMResult;
             int index;

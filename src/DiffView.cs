@@ -8,8 +8,8 @@ namespace XmlEditor
 {
     public class DiffView
     {
-        private TextEditor.TextBoxEditor leftEditor = null;
-        private TextEditor.TextBoxEditor rightEditor = null;
+        private TextEditor.EditorBox leftEditor = null;
+        private TextEditor.EditorBox rightEditor = null;
         private Panel viewPanel = null;
         private SequenceTable leftSnapshot = null;
         private SequenceTable rightSnapshot = null;
@@ -70,7 +70,7 @@ namespace XmlEditor
             rightBarHeight = -1;
             rightBarMaximum = -1;
         }
-        public DiffView(TextEditor.TextBoxEditor left, TextEditor.TextBoxEditor right, Panel panel, bool empty) : this()
+        public DiffView(TextEditor.EditorBox left, TextEditor.EditorBox right, Panel panel, bool empty) : this()
         {
             leftEditor = left;
             rightEditor = right;
@@ -297,15 +297,15 @@ namespace XmlEditor
             set { rightCursorLine = value; }
             get { return rightCursorLine; }
         }
-        public TextEditor.TextBoxEditor LeftEditor
+        public TextEditor.EditorBox LeftEditor
         {
             get { return leftEditor; }
         }
-        public TextEditor.TextBoxEditor RightEditor
+        public TextEditor.EditorBox RightEditor
         {
             get { return rightEditor; }
         }
-        public TextEditor.TextBoxEditor VisibleEditor
+        public TextEditor.EditorBox VisibleEditor
         {
             get {
                 // The panel's mirrored state decides which editor is on the visible side.
@@ -317,7 +317,7 @@ namespace XmlEditor
                 return leftEditor;
             }
         }
-        public TextEditor.TextBoxEditor HiddenEditor
+        public TextEditor.EditorBox HiddenEditor
         {
             get {
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
@@ -332,27 +332,27 @@ namespace XmlEditor
         {
             get { return viewPanel; }
         }
-        public TextEditor.TextBoxEditor GetOtherEditor(TextEditor.TextBoxEditor editor)
+        public TextEditor.EditorBox GetOtherEditor(TextEditor.EditorBox editor)
         {
             if (editor == leftEditor) { return rightEditor; }
             if (editor == rightEditor) { return leftEditor; }
             return null;
         }
-        public int[] GetMatchedLines(TextEditor.TextBoxEditor editor)
+        public int[] GetMatchedLines(TextEditor.EditorBox editor)
         {
             if (alignment == null) { return null; }
             if (editor == leftEditor) { return alignment.ResultIndex; }
             if (editor == rightEditor) { return alignment.ResultValue; }
             return null;
         }
-        public int[] GetOppositeLines(TextEditor.TextBoxEditor editor)
+        public int[] GetOppositeLines(TextEditor.EditorBox editor)
         {
             if (alignment == null) { return null; }
             if (editor == leftEditor) { return alignment.ResultValue; }
             if (editor == rightEditor) { return alignment.ResultIndex; }
             return null;
         }
-        public long GetLineCount(TextEditor.TextBoxEditor editor)
+        public long GetLineCount(TextEditor.EditorBox editor)
         {
             if (editor != null)
             {
@@ -368,7 +368,7 @@ namespace XmlEditor
             }
             return 0;
         }
-        public byte[] GetLineFlags(TextEditor.TextBoxEditor editor, out bool changed)
+        public byte[] GetLineFlags(TextEditor.EditorBox editor, out bool changed)
         {
             changed = false;
             if (alignment == null) { return null; }
@@ -405,7 +405,7 @@ namespace XmlEditor
             return null;
         }
 
-        public int FindPreviousHunk(TextEditor.TextBoxEditor editor, int line)
+        public int FindPreviousHunk(TextEditor.EditorBox editor, int line)
         {
             var matched = GetMatchedLines(editor);
             var opposite = GetOppositeLines(editor);
@@ -457,7 +457,7 @@ namespace XmlEditor
             }
             return -1;
         }
-        public int FindNextHunk(TextEditor.TextBoxEditor editor, int line)
+        public int FindNextHunk(TextEditor.EditorBox editor, int line)
         {
             var matched = GetMatchedLines(editor);
             var opposite = GetOppositeLines(editor);
@@ -497,7 +497,7 @@ namespace XmlEditor
             }
             return -1;
         }
-        public int FindNextHunk(TextEditor.TextBoxEditor editor, int line, out DiffRange thisRange, out DiffRange otherRange)
+        public int FindNextHunk(TextEditor.EditorBox editor, int line, out DiffRange thisRange, out DiffRange otherRange)
         {
             thisRange = null;
             otherRange = null;
@@ -528,7 +528,7 @@ namespace XmlEditor
             }
             return dstLine;
         }
-        public int MapLine(TextEditor.TextBoxEditor editor, int line)
+        public int MapLine(TextEditor.EditorBox editor, int line)
         {
             var matched = GetMatchedLines(editor);
             var opposite = GetOppositeLines(editor);
@@ -558,7 +558,7 @@ namespace XmlEditor
             }
             return opposite[index];
         }
-        public int FindUnmatchedLine(TextEditor.TextBoxEditor editor, int line)
+        public int FindUnmatchedLine(TextEditor.EditorBox editor, int line)
         {
             var matched = GetMatchedLines(editor);
             var opposite = GetOppositeLines(editor);
@@ -580,7 +580,7 @@ namespace XmlEditor
             }
             return -1;
         }
-        public bool TryMatchBlocks(TextEditor.TextBoxEditor source, TextEditor.TextBoxEditor target, bool fill,
+        public bool TryMatchBlocks(TextEditor.EditorBox source, TextEditor.EditorBox target, bool fill,
             out DiffRange sourceRange, out DiffRange targetRange)
         {
             int sourceLine = source.AnchorIndex + source.CurrentLineIndex;
@@ -770,7 +770,7 @@ namespace XmlEditor
             return false;
         }
 
-        public Rectangle GetHunkRectangle(TextEditor.TextBoxEditor editor, int line)
+        public Rectangle GetHunkRectangle(TextEditor.EditorBox editor, int line)
         {
             var result = new Rectangle(-1, -1, -1, -1);
             var matched = GetMatchedLines(editor);
@@ -953,7 +953,7 @@ namespace XmlEditor
                 if (rightEditor != null) { rightEditor.LineBuffer.SetSelection(-1, -1, -1, -1, 0, (int)rightEditor.LineBuffer.ByteLength); }
             }
         }
-        public DiffView GetOrCreateView(TextEditor.TextBoxEditor editor, int line, int otherLine)
+        public DiffView GetOrCreateView(TextEditor.EditorBox editor, int line, int otherLine)
         {
             if (Factory == null)
             {
@@ -1577,7 +1577,7 @@ namespace XmlEditor
             RecomputeAlignment(-1, true, (min < 100000));
         }
 
-        public int GetCursorLine(TextEditor.TextBoxEditor editor)
+        public int GetCursorLine(TextEditor.EditorBox editor)
         {
             if (editor == leftEditor)
             {
@@ -1597,7 +1597,7 @@ namespace XmlEditor
             }
         }
 
-        public bool TrySelectHunk(TextEditor.TextBoxEditor editor, int line, ref DiffView view)
+        public bool TrySelectHunk(TextEditor.EditorBox editor, int line, ref DiffView view)
         {
             if (editor == null) { return false; }
             if (editor != leftEditor && editor != rightEditor) { return false; }
@@ -1614,7 +1614,7 @@ namespace XmlEditor
 
             return (view != null);
         }
-        public int FindMatchingHunk(TextEditor.TextBoxEditor editor, int offset, int direction, DiffView view, out int hunk)
+        public int FindMatchingHunk(TextEditor.EditorBox editor, int offset, int direction, DiffView view, out int hunk)
         {
             int position = 0;
             hunk = -1;
@@ -1690,7 +1690,7 @@ namespace XmlEditor
             }
         }
 
-        public int GetHunkBoundary(TextEditor.TextBoxEditor editor, int index, DiffView view)
+        public int GetHunkBoundary(TextEditor.EditorBox editor, int index, DiffView view)
         {
             if (view == null || !HasCursorLines) { return -1; }
             if (editor == leftEditor)
@@ -1729,7 +1729,7 @@ namespace XmlEditor
             }
             return -1;
         }
-        public void ComputeHunkRanges(TextEditor.TextBoxEditor editor,
+        public void ComputeHunkRanges(TextEditor.EditorBox editor,
             int hunk, DiffView view, bool useChars,
             out DiffRange thisRange, out DiffRange otherRange)
         {
@@ -1931,7 +1931,7 @@ namespace XmlEditor
             }
         }
 
-        private int GetIndent(TextEditor.TextBoxEditor editor, int line, int maxLength, int fallback, ref string tabText)
+        private int GetIndent(TextEditor.EditorBox editor, int line, int maxLength, int fallback, ref string tabText)
         {
             if (line < 0)
             {
@@ -1963,7 +1963,7 @@ namespace XmlEditor
             }
             return fallback;
         }
-        public int FindIndentMatch(int index, TextEditor.TextBoxEditor editor, int first, int second, int limit, bool stopAtLimit)
+        public int FindIndentMatch(int index, TextEditor.EditorBox editor, int first, int second, int limit, bool stopAtLimit)
         {
             int bestIndent;
             int bestLine = -1;

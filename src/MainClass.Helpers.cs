@@ -24,13 +24,13 @@ namespace XmlEditor
         /// node. A negative startIndex skips the node's own text. Excluded nodes yield an empty
         /// result, but the wrap check still runs for them.
         /// </summary>
-        private FindResult FindMatch(XmlTreeNode node, int startIndex, ExecutionFlags options, FindResult origin, bool isNested, List<XmlTreeNode> excludedNodes)
+        private Line FindMatch(XmlTreeNode node, int startIndex, ControlFrame options, Line origin, bool isNested, List<XmlTreeNode> excludedNodes)
         {
-            var result = new FindResult(null);
+            var result = new Line(null);
             // Returned when the search comes back round to origin. It carries origin.Node with no
             // match position, and callers treat "node equals CurrentMatch.Node and Start < 0" as
             // the end of the search.
-            var wrappedResult = new FindResult(origin.Node);
+            var wrappedResult = new Line(origin.Node);
             bool isExcluded = false;
             if (node == null)
             {
@@ -72,7 +72,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        result = new FindResult(null);
+                        result = new Line(null);
                     }
                     if (origin.ReachedStart(member, result))
                     {
@@ -116,7 +116,7 @@ namespace XmlEditor
                         }
                         else
                         {
-                            result = new FindResult(null);
+                            result = new Line(null);
                         }
                         if (origin.ReachedStart(node, result))
                         {
@@ -143,7 +143,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        result = new FindResult(null);
+                        result = new Line(null);
                     }
                     if (origin.ReachedStart(child, result))
                     {
@@ -164,7 +164,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        result = new FindResult(null);
+                        result = new Line(null);
                     }
                     if (IsMatch(result))
                     {
@@ -186,7 +186,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        result = new FindResult(null);
+                        result = new Line(null);
                     }
                     if (origin.ReachedStart(nextNode, result))
                     {
@@ -199,7 +199,7 @@ namespace XmlEditor
                     }
                 }
             }
-            return new FindResult(null);
+            return new Line(null);
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace XmlEditor
         /// empty replacement. For example, a match at 4 of length 3 replaced by "ab" gives
         /// replacementEnd 1, so the caller resumes at 4 + 1 + 1 = 6, just past the insertion.
         /// </summary>
-        public string ReplaceInText(string text, FindResult match, FindCommand command, ExecutionFlags options, out int replacementEnd, out string replacement)
+        public string ReplaceInText(string text, Line match, EditOperation command, ControlFrame options, out int replacementEnd, out string replacement)
         {
 
             string newText = "";
@@ -290,10 +290,10 @@ namespace XmlEditor
         /// screenPosition stays (-1, -1) when nothing is found. startNode is by ref because the
         /// commit can replace nodes.
         /// </summary>
-        public FindResult SelectMatch(ref XmlTreeNode startNode, int startIndex, ExecutionFlags options, out Point screenPosition, bool showWaitCursor = true)
+        public Line SelectMatch(ref XmlTreeNode startNode, int startIndex, ControlFrame options, out Point screenPosition, bool showWaitCursor = true)
         {
             string editorText;
-            var match = new FindResult(null);
+            var match = new Line(null);
             screenPosition = new Point(-1, -1);
             lastKey = Keys.None;
             var oldCursor = Cursors.Default;
@@ -332,7 +332,7 @@ namespace XmlEditor
                         var anchorCheck = FindInText(ref originalText, AnchorMatch.Start, options);
                         if (anchorCheck.Start == AnchorMatch.Start && anchorCheck.Length == AnchorMatch.Length)
                         {
-                            var command = new FindCommand(this, options);
+                            var command = new EditOperation(this, options);
                             editorText = ReplaceInText(originalText, AnchorMatch, command, options, out int replacementEnd, out string replacement);
                             Editor.PlainText = editorText;
                             // Resumes just past the inserted text, so the replacement itself
@@ -356,7 +356,7 @@ namespace XmlEditor
                         if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1 && match.Start >= CurrentMatch.Start)
                         {
                             // Wiederholung nicht finden -> Suche ist zuende
-                            return new FindResult(null);
+                            return new Line(null);
                         }
 
                         match.Node = startNode;
@@ -367,7 +367,7 @@ namespace XmlEditor
                         if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1)
                         {
                             // Wiederholung nicht finden -> Suche ist zuende
-                            return new FindResult(null);
+                            return new Line(null);
                         }
 
                         // With no match left in the editor text, the tree search below skips this
@@ -387,7 +387,7 @@ namespace XmlEditor
                 if (match.Node == CurrentMatch.Node && match.Start < 0)
                 {
                     // Wiederholung nicht finden, hier ist die Suche out
-                    match = new FindResult(null);
+                    match = new Line(null);
                 }
                 else if (match.Node == null)
                 {
@@ -397,7 +397,7 @@ namespace XmlEditor
                     if (match.Node == CurrentMatch.Node && match.Start < 0)
                     {
                         // Wiederholung nicht finden -> Suche out
-                        match = new FindResult(null);
+                        match = new Line(null);
                     }
                 }
             }
@@ -557,15 +557,15 @@ namespace XmlEditor
         /// same order FindMatch uses, but without wrap-around or excluded nodes. includeSelf adds
         /// the node's own matches first.
         /// </summary>
-        public List<FindResult> CollectMatches(XmlTreeNode startNode, ExecutionFlags options, bool includeSelf)
+        public List<Line> CollectMatches(XmlTreeNode startNode, ControlFrame options, bool includeSelf)
         {
-            var matches = new List<FindResult>();
+            var matches = new List<Line>();
             lastKey = Keys.None;
             CollectMatchesInto(startNode, options, ref matches, includeSelf);
             return matches;
         }
 
-        private void CollectMatchesInto(XmlTreeNode node, ExecutionFlags options, ref List<FindResult> matches, bool includeSelf)
+        private void CollectMatchesInto(XmlTreeNode node, ControlFrame options, ref List<Line> matches, bool includeSelf)
         {
             if (node == null)
             {
@@ -629,7 +629,7 @@ namespace XmlEditor
         /// Adds every match in one node by searching again from just past the previous match. It
         /// stops at the first null or non-matching result.
         /// </summary>
-        private void AddMatchesAt(XmlTreeNode node, ExecutionFlags options, ref List<FindResult> matches)
+        private void AddMatchesAt(XmlTreeNode node, ControlFrame options, ref List<Line> matches)
         {
             int position = 0;
             do
@@ -638,7 +638,7 @@ namespace XmlEditor
                 position = -1;
                 if (found != null)
                 {
-                    var match = (FindResult)found;
+                    var match = (Line)found;
                     if ((IsMatch(match)))
                     {
                         matches.Add(match);

@@ -724,7 +724,7 @@ namespace XmlEditor
 			}
 			return null;
 		}
-		public void OpenFilesCommand(IIIllllllII tabControl)
+		public void OpenFilesCommand(TabContainer tabControl)
 		{
 			string[] fileNames = ShowOpenDialog();
 			if (fileNames != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using XmlEditor.TextEditor;
 
 namespace XmlEditor
 {
@@ -695,13 +694,13 @@ namespace XmlEditor
         /// Unlike the panel lookup, this has no fallback and returns null unless the sender's tag
         /// is a text editor.
         /// </summary>
-        private TextBoxEditor GetEditorFromMenuItem(object sender)
+        private TextEditor.EditorBox GetEditorFromMenuItem(object sender)
         {
             ToolStripMenuItem toolStripMenuItem = sender as ToolStripMenuItem;
-            TextBoxEditor result = null;
+            TextEditor.EditorBox result = null;
             if (toolStripMenuItem != null)
             {
-                result = (toolStripMenuItem.Tag as TextBoxEditor);
+                result = (toolStripMenuItem.Tag as TextEditor.EditorBox);
             }
             return result;
         }
@@ -749,7 +748,7 @@ namespace XmlEditor
         /// </summary>
         private void OnEditorOrHostClick(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor != null)
             {
                 UiHelper.BeginUpdate(textEditor);
@@ -803,7 +802,7 @@ namespace XmlEditor
         /// </summary>
         private void OnEditorOrHostSecondary(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor != null)
             {
                 UiHelper.BeginUpdate(textEditor);
@@ -938,7 +937,7 @@ namespace XmlEditor
             LanguageMenuItem.Tag = target;
             LanguageMenuItem.Enabled = false;
             bool flag = false;
-            TextBoxEditor textEditor = null;
+            TextEditor.EditorBox textEditor = null;
             XmlGridEditor editor = null;
             if (target is SplitEditorPanel)
             {
@@ -950,9 +949,9 @@ namespace XmlEditor
             }
             // A direct text editor replaces any buffer found through a panel. flag marks this
             // case, where no grid editor is involved.
-            if (target is TextBoxEditor)
+            if (target is TextEditor.EditorBox)
             {
-                textEditor = (target as TextBoxEditor);
+                textEditor = (target as TextEditor.EditorBox);
                 flag = true;
             }
             if (editor != null || (flag && textEditor != null))
@@ -1048,7 +1047,7 @@ namespace XmlEditor
         /// </summary>
         public void OnCloseRequested(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
@@ -1065,7 +1064,7 @@ namespace XmlEditor
         /// </summary>
         private void OnSaveRequested2(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
@@ -1087,7 +1086,7 @@ namespace XmlEditor
         /// </summary>
         private void OnPasteRequested(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
@@ -1108,7 +1107,7 @@ namespace XmlEditor
         /// </summary>
         private void OnSelectAllRequested(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
@@ -1129,7 +1128,7 @@ namespace XmlEditor
         /// </summary>
         private void OnUndoRequested(object sender, EventArgs e)
         {
-            TextBoxEditor textEditor = GetEditorFromMenuItem(sender);
+            TextEditor.EditorBox textEditor = GetEditorFromMenuItem(sender);
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);

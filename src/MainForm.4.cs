@@ -19,27 +19,6 @@ namespace XmlEditor
 {
   public partial class MainForm : Form
   {
-    internal SplitEditorPanel MainPanel;
-    internal ScriptRecorder Dispatcher;
-    private AppSettings DocumentModel;
-    private bool IsSplitMode;
-    private int ZoomLevel;
-    private XmlGridEditor CurrentEntry;
-    internal SchemaEntryList StatusBarModel;
-    private OpenFileDialog OpenFileDialog;
-    private SaveFileDialog SaveFileDialog;
-    public ToolTip toolTip;
-    internal IdentifiedPanel ItemsPrimary;
-    internal DropDownList2 ItemsTertiary;
-    internal TextBox SearchBox;
-    internal ActionButton AddressPanel;
-    internal NodeTreeView LeftPane;
-    internal ContextMenuStrip contextMenu;
-    private ToolStripMenuItem tabMenuItem;
-    internal ToolStripMenuItem flatMenuItem;
-
-    public TabContainer ActiveTabControl { get; set; }
-
         private void GenerateSchema(object sender, EventArgs e)
         {
             bool hasDocument;

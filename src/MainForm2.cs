@@ -213,7 +213,7 @@ namespace XmlEditor
 		// options of the sample editors are reapplied when their text box is invalidated
 		void OnPreviewInvalidated(object sender, InvalidateEventArgs e)
 		{
-			TextEditor.TextBoxEditor editor = sender as TextEditor.TextBoxEditor;
+			TextEditor.EditorBox editor = sender as TextEditor.EditorBox;
 			if (editor != null) ApplyPreviewOptions(editor.Context.Options3);
 		}
 		//--------------------------------------

@@ -18,7 +18,7 @@ namespace XmlEditor
         /// Return and Space are compared by KeyData, so they only count without modifiers. F5 is
         /// compared by KeyCode, so it is forwarded with any modifiers.
         /// </summary>
-        private void OnTreeKeyDown(object sender, KeyEventArgs e)
+        private void OnAssemblyTreeKeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyData == Keys.Return || e.KeyData == Keys.Space)
             {
@@ -96,7 +96,7 @@ namespace XmlEditor
                         PendingItems.Clear();
 
                         ScriptFile compilerInfo = null;
-                        ParseResult compilerfr = null;
+                        NodeBuilder compilerfr = null;
 
                         // Cached compile results are discarded so that every run reads current
                         // sources.
@@ -395,7 +395,7 @@ namespace XmlEditor
 
             if (FontSizeLevel == 1)
             {
-                ParseResult fr = null;
+                NodeBuilder fr = null;
 
                 Compiler.MarkAllDirty(); //Reset caching!
 
@@ -472,11 +472,11 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Clears the output and shows a single error line. The ParseResult is stored at the same
+        /// Clears the output and shows a single error line. The NodeBuilder is stored at the same
         /// index in PendingItems as its text in OutputList, so a list entry can be mapped back to
         /// its result.
         /// </summary>
-        private void ShowError(ParseResult result)
+        private void ShowError(NodeBuilder result)
         {
             if (result != null && (result.Success == false))
             {
@@ -599,7 +599,7 @@ namespace XmlEditor
                 return false;
             }
 
-            ParseResult fr;
+            NodeBuilder fr;
             ScriptFile cmplr = null;
             Compiler.MarkAllDirty(); //Reset caching!
             cmplr = Compiler.LoadFile(path, null, out fr);

@@ -9,6 +9,10 @@ namespace XmlEditor
     /// </summary>
     public class RowResizeHandler
     {
+        /// <summary>
+        /// Width and height of the toolbar buttons beside the splitter row.
+        /// </summary>
+        public const int ButtonSize = 20;
 
         #region Private Fields
 

@@ -7,7 +7,7 @@ namespace XmlEditor
 	public partial class SearchForm : Form
 	{
 		SplitEditorPanel owner;
-		AppContext appContext;
+		global::AppContext appContext;
 		SearchDialog searchDialog;
 		ReplaceNumberForm replaceNumberForm;
 		AppSettings settings;
@@ -48,7 +48,7 @@ namespace XmlEditor
 			textGroupBox.MouseClick += new MouseEventHandler(OnFormClick);
 		}
 
-		public SearchForm(SplitEditorPanel ownerPanel, SearchDialog dialog, ReplaceNumberForm numberForm, AppSettings appSettings, AppContext context)
+		public SearchForm(SplitEditorPanel ownerPanel, SearchDialog dialog, ReplaceNumberForm numberForm, AppSettings appSettings, global::AppContext context)
 		{
 			owner = ownerPanel;
 			appContext = context;

@@ -954,7 +954,7 @@ namespace XmlEditor
                     // A negative line means no position is known, and nothing is selected.
                     if (line >= 0)
                     {
-                        TextEditor.TextBoxEditor buffer = editor.Buffer;
+                        TextEditor.EditorBox buffer = editor.Buffer;
                         buffer.SelectPosition(line, column, false);
 
                         bool replaced = editor.TryReplaceText(errorPath, line, column);

@@ -230,10 +230,6 @@ namespace XmlEditor {
 				ChangeTracker.Refresh(RootNode);
 			}
 		}
-		private XmlTreeNode rootNode;
-
-		public Refresher ChangeTracker;
-		private XmlNamespaceManager namespaceManager;
 		/// <summary>
 		/// Inserts one new row after index for each child of source and returns how many rows were
 		/// attached. An index of -1 inserts before the first item. The XML content of each source
@@ -352,12 +348,5 @@ namespace XmlEditor {
 			}
 			return inserted;
 		}
-		public bool AllowCellOverflow { get; set; }
-		public EditorSettings Options3;
-		public XmlTreeNode RootNode { get; }
-		public AppSettings Options;
-		public XmlEntityProtector Changes;
-
-		private GridModel selection;
 	}
 }

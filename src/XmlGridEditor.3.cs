@@ -498,19 +498,19 @@ namespace XmlEditor
             Grid.Focus();
         }
 
-        public int Load(string filePath, TextPosition position) {
+        public int Load(string filePath, LoadOptions position) {
             // Redirect to to a common function
             return LoadFile(filePath, null, position, 1);
         }
 
-        public int Load(string filePath, TextPosition position, int promptMode) {
+        public int Load(string filePath, LoadOptions position, int promptMode) {
             // Redirect to to a common function
             return LoadFile(filePath, null, position, promptMode);
         }
 
         public int Load(MemoryStream stream, bool asText) {
             // Redirect to to a common function
-            return LoadFile(null, stream, (asText ? new TextPosition(0, 0) : null), 1);
+            return LoadFile(null, stream, (asText ? new LoadOptions(0, 0) : null), 1);
         }
 
         /// <summary>
@@ -518,7 +518,7 @@ namespace XmlEditor
         /// </summary>
         /// <param name="filePath">Filepath</param>
         /// <returns></returns>
-        private int LoadFile(string filePath, MemoryStream stream, TextPosition position, int promptMode) {
+        private int LoadFile(string filePath, MemoryStream stream, LoadOptions position, int promptMode) {
             bool isLoadAfterWrite = false;
             bool mustResetIntelliSense = false;
             string sFileData = "";
@@ -577,7 +577,7 @@ namespace XmlEditor
                 if (position != null || (new FileInfo(filePath)).Length >= 100000000) {
                     // If no position had been specified, default to top-left
                     if (position == null)
-                        position = new TextPosition(0, 0);
+                        position = new LoadOptions(0, 0);
 
                     // Flag last browsed file
                     this.AddRecentFile(filePath);

@@ -75,7 +75,7 @@ namespace XmlEditor
 							if (args != null) {
 								args.Cancel = true;
 							}
-							TextEditor.TextBoxEditor editor = Editor;
+							TextEditor.EditorBox editor = Editor;
 							IAsyncResult invokeResult = editor.BeginInvoke((System.Action)(() => {
 								if (!IsClosing) {
 									UiHelper.ShowMessage(8, "", error.Message, System.Windows.Forms.MessageBoxButtons.OK);
@@ -337,7 +337,7 @@ namespace XmlEditor
 				var found = Buffer.GetTextSpan(line, column, length);
 				if (found == expected) {
 					var caretColumn = Buffer.CaretLine + Buffer.CaretCharWidth;
-					Buffer.SetCaretSelection(line, caretColumn, UiHelper.GetTextLength(ref found));
+					Buffer.SetCaretSelection(line, caretColumn, UiHelper.GetDisplayLength(ref found));
 					Buffer.ClearSelectionAt(1);
 					return true;
 				}

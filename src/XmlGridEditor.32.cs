@@ -569,7 +569,7 @@ namespace XmlEditor
 				{
 					Thread.Sleep(10);
 				}
-				PendingRequest entry = Host.UndoCurrentEntry;
+				HistoryEntry entry = Host.UndoCurrentEntry;
 				string text = entry.Text;
 				GetPathStrings(out var startPath, out var currentPath, out var endPath);
 				bool isInternal = entry.IsInternal;

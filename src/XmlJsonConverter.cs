@@ -303,7 +303,7 @@ namespace XmlEditor
 				{
 					errorColumn = length;
 					string line = text.Substring( lineStart, length );
-					column = UiHelper.MeasureColumn( ref line );
+					column = UiHelper.GetDisplayLength( ref line );
 				}
 			}
 			errorMessage = message + " Line " + ( errorLine + 1 ) + ", position " + column + ".";

@@ -52,7 +52,7 @@ namespace XmlEditor
         /// Parses and compiles text that is not backed by a file. The result is never stored in the
         /// cache, so each call builds a fresh ScriptFile.
         /// </summary>
-        public ScriptFile LoadFromText(string path, string text, ScriptFile parent, out ParseResult result)
+        public ScriptFile LoadFromText(string path, string text, ScriptFile parent, out NodeBuilder result)
         {
             ScriptFile file = new ScriptFile(form, parent, path, text, out result);
             if (!result.Success)
@@ -71,7 +71,7 @@ namespace XmlEditor
         /// Otherwise it parses and compiles again and caches the new file. Returns null, with
         /// errors in result, when the file is missing or fails to parse or compile.
         /// </summary>
-        public ScriptFile LoadFile(string path, ScriptFile parent, out ParseResult result)
+        public ScriptFile LoadFile(string path, ScriptFile parent, out NodeBuilder result)
         {
             // Lower-casing makes the lookup case-insensitive, so paths differing only in case
             // share one entry.
@@ -81,7 +81,7 @@ namespace XmlEditor
             // served from the cache until it is marked dirty.
             if (index < 0 && !File.Exists(path))
             {
-                result = new ParseResult(path);
+                result = new NodeBuilder(path);
                 result.AddError("File " + path + " not found");
                 return null;
             }
@@ -117,7 +117,7 @@ namespace XmlEditor
             ScriptFile file;
             if (index >= 0)
             {
-                result = new ParseResult(path);
+                result = new NodeBuilder(path);
                 // A fresh ScriptFile wraps the cached one so each caller gets its own node list
                 // and Frame assignment, while the parsed nodes stay shared.
                 file = new ScriptFile(files[index]);
@@ -166,7 +166,7 @@ namespace XmlEditor
         private ExpressionParser parser;
         private List<ExpressionNode> nodes;
 
-        public ScriptFile(MainForm mainForm, ScriptFile parentFile, string path, string text, out ParseResult result) 
+        public ScriptFile(MainForm mainForm, ScriptFile parentFile, string path, string text, out NodeBuilder result) 
         {
             form = mainForm;
             parent = parentFile;
@@ -188,7 +188,7 @@ namespace XmlEditor
             }
             parser = new ExpressionParser(scope);
             nodes = new List<ExpressionNode>();
-            result = new ParseResult(filePath);
+            result = new NodeBuilder(filePath);
             List<string> lines = new List<string>();
             if (text == null)
             {
@@ -280,7 +280,7 @@ namespace XmlEditor
         /// through JumpTarget. A Loop and its EndLoop point at each other. ExitLoop jumps to
         /// EndLoop + 1 and ContinueLoop jumps to EndLoop.
         /// </summary>
-        private ParseResult CheckBlocks()
+        private NodeBuilder CheckBlocks()
         {
             int count = StatementCount;
             Stack<int> ifStack = new Stack<int>();
@@ -289,7 +289,7 @@ namespace XmlEditor
             Stack<int> loopStack = new Stack<int>();
             Stack<int> exitStack = new Stack<int>();
             Stack<int> continueStack = new Stack<int>();
-            ParseResult result = new ParseResult(filePath);
+            NodeBuilder result = new NodeBuilder(filePath);
             for (int index = 0; index < count; index++)
             {
                 // Null nodes are skipped here and also when the script runs.
@@ -564,9 +564,9 @@ namespace XmlEditor
             }
             return -1;
         }
-        private ParseResult CheckNesting()
+        private NodeBuilder CheckNesting()
         {
-            ParseResult result = new ParseResult(filePath);
+            NodeBuilder result = new NodeBuilder(filePath);
             // A start of -1 lets the top level be scanned like a block body, from index 0 up to
             // StatementCount.
             int errorIndex = LinkBlocks(-1, StatementCount);
@@ -591,9 +591,9 @@ namespace XmlEditor
         /// Block pairing must run before the nesting check, because LinkBlocks reads the JumpTarget
         /// values that CheckBlocks writes.
         /// </summary>
-        public ParseResult Compile()
+        public NodeBuilder Compile()
         {
-            ParseResult result = CheckBlocks();
+            NodeBuilder result = CheckBlocks();
             if (!result.Success)
             {
                 return result;
@@ -626,7 +626,7 @@ namespace XmlEditor
         /// Only the top-level file, where parent is null, sets up and restores the busy window
         /// state. Included files run inside it.
         /// </summary>
-        public ParseResult Execute()
+        public NodeBuilder Execute()
         {
             int statementCounter = 0;
             int count = StatementCount;

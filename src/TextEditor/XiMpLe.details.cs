@@ -10,7 +10,7 @@ namespace TextEditor
 {
     public partial class EditorBox : RichTextBox
     {
-        private XmlEditor.AppContext FontFactoryAccess
+        private global::AppContext FontFactoryAccess
         {
             get
             {

@@ -1,0 +1,9 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// One entry of LargeArrayCache.
+    /// </summary>
+    public struct CacheEntry
+    {
+    }
+}

@@ -1,0 +1,16 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// Compare settings and colours.
+    /// </summary>
+    public class DiagramStyle
+    {
+        public DiagramStyle()
+        {
+        }
+
+        public DiagramStyle(DiagramStyle source)
+        {
+        }
+    }
+}

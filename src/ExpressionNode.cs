@@ -1,0 +1,16 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// A node of a parsed script expression.
+    /// </summary>
+    public class ExpressionNode
+    {
+        public ExpressionNode()
+        {
+        }
+
+        public ExpressionNode(object value)
+        {
+        }
+    }
+}

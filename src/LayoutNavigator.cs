@@ -1,0 +1,9 @@
+namespace XmlEditor
+{
+    public class LayoutNavigator
+    {
+        public LayoutNavigator(MainForm form, AppSettings settings)
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// The start-up check of where the program runs from.
+    /// </summary>
+    internal static class LocationCheck
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace XmlEditor
+{
+    /// <summary>
+    /// An operator or function of the script engine, applied to its argument nodes.
+    /// </summary>
+    internal delegate object OperatorDelegate(List<ExpressionNode> arguments);
+}

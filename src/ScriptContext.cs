@@ -1,0 +1,12 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// Run state of a script.
+    /// </summary>
+    public class ScriptContext
+    {
+        public ScriptContext()
+        {
+        }
+    }
+}

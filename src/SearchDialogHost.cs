@@ -1,0 +1,9 @@
+namespace XmlEditor
+{
+    public class SearchDialogHost
+    {
+        public SearchDialogHost()
+        {
+        }
+    }
+}

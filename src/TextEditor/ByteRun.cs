@@ -1,0 +1,9 @@
+namespace TextEditor
+{
+    /// <summary>
+    /// An undo payload of bytes (see UndoStack.Record).
+    /// </summary>
+    public class ByteRun
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TextEditor
+{
+    /// <summary>
+    /// An undo payload of a reader (see UndoStack.Record).
+    /// </summary>
+    public class ReaderRun
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace TextEditor
+{
+    /// <summary>
+    /// An undo payload of a string (see UndoStack.Record).
+    /// </summary>
+    public class StringRun
+    {
+    }
+}
