@@ -9,7 +9,11 @@ namespace XmlEditor
         {
         }
 
-        public InsertRequest(string name, int first, int second, string firstKind, string secondKind)
+        public InsertRequest(string tableName, int tableCount, int attributeCount)
+        {
+        }
+
+        public InsertRequest(string tableName, int tableCount, int attributeCount, string attributeName, string elementName)
         {
         }
     }

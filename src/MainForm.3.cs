@@ -1156,7 +1156,7 @@ namespace XmlEditor
 
         private void OnLayoutSecondClick(object sender, EventArgs e)
         {
-            HandleViewChange(MainPanel, MainForm.ControlKind.Split);
+            HandleViewChange(MainPanel, MainForm.ControlKind.Compact);
             // In compact mode, switching to split merges the panes when each pane holds exactly
             // one tab.
             if (IsCompactMode && MainPanel.LeftTabs.TabCount > 0 && (MainPanel.LeftTabs.TabCount == 1 && MainPanel.RightTabs.TabCount == 1))

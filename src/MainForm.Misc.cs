@@ -29,7 +29,21 @@ namespace XmlEditor
             First = 1,
             Second = 2,
             Third = 3,
-            Fourth = 4
+            Fourth = 4,
+            // The names the callers use: HandleViewChange's layouts (Normal, Compact, Split,
+            // Wide), the layout menu's (Single, Grid, Source), the script's view modes (Focused,
+            // DeleteEmpty, Filtered) and Output, the wide layout where the output list shows.
+            Normal = First,
+            Single = First,
+            Compact = Second,
+            Focused = Second,
+            Split = Third,
+            Grid = Third,
+            DeleteEmpty = Third,
+            Wide = Fourth,
+            Source = Fourth,
+            Filtered = Fourth,
+            Output = Fourth
         }
         #endregion
     }

@@ -5,5 +5,5 @@ namespace XmlEditor
     /// <summary>
     /// An operator or function of the script engine, applied to its argument nodes.
     /// </summary>
-    internal delegate object OperatorDelegate(List<ExpressionNode> arguments);
+    public delegate object OperatorDelegate(List<ExpressionNode> arguments);
 }

@@ -1,0 +1,12 @@
+namespace XmlEditor
+{
+    public enum CompareOp
+    {
+        Equal,
+        NotEqual,
+        Less,
+        LessOrEqual,
+        Greater,
+        GreaterOrEqual
+    }
+}

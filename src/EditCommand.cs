@@ -1,0 +1,62 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// Commands the ScriptRecorder records. EditFinished is EndEdit and InsertTable is AddRangeLine
+    /// under the names their callers use.
+    /// </summary>
+    public enum EditCommand
+    {
+        None2,
+        EndEdit,
+        AddSetSizeLine,
+        AddLoadLine,
+        AddMoveLine,
+        AddTypeLine,
+        AddClearLine,
+        AddReturnLine,
+        AddSwitchLine,
+        AddCallLine,
+        AddPendingLines,
+        AddTextLine,
+        AddRowLine,
+        MoveNode,
+        AddRangeLine,
+        AddColumnLine,
+        AddLevelLine,
+        AddModeLine,
+        AddEndLine,
+        AddSortLine,
+        AddNestedLine,
+        AddIdLine,
+        AddPairLine,
+        AddKeyLine,
+        AddPointLine,
+        AddRefreshLine,
+        AddResetLine,
+        AddHandleLine,
+        ClickAction,
+        RenameAction,
+        RemoveAction,
+        AddCountLine,
+        AddTrackedLine,
+        AddTrackedDataLine,
+        AddTrackedSelectLine,
+        AddNamedLine,
+        AddSkippedLine,
+        AddIndexedLine,
+        MoveLines,
+        MoveCells,
+        CopyText,
+        CopySelection,
+        Cut,
+        DeleteCells,
+        DeleteSelection,
+        Format,
+        Outline,
+        KeyStroke,
+        InsertText,
+        OpenToolWindow,
+        EditFinished = EndEdit,
+        InsertTable = AddRangeLine
+    }
+}

@@ -1,0 +1,9 @@
+namespace XmlEditor
+{
+    public enum LogicOp
+    {
+        And,
+        Or,
+        Not
+    }
+}

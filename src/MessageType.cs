@@ -1,0 +1,10 @@
+namespace XmlEditor
+{
+    /// <summary>
+    /// Kind of a message box.
+    /// </summary>
+    public enum MessageType
+    {
+        Error
+    }
+}
