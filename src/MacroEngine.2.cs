@@ -1041,7 +1041,7 @@ namespace XmlEditor
 
                     Rectangle SelectionRect = GetSelectionRect();
 
-                    UiHelper.ShowMessageBox(0, TableConstants.SecondDecodedText + UiHelper.Decode(new byte[] { 72, 27, 11, 26, 1, 24, 28 }, 104), MessageText, MessageBoxButtons.OK);
+                    UiHelper.ShowMessage(0, TableConstants.SecondDecodedText + UiHelper.Decode(new byte[] { 72, 27, 11, 26, 1, 24, 28 }, 104), MessageText, MessageBoxButtons.OK);
 
 
                     FocusRect(SelectionRect);

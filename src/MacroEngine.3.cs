@@ -853,7 +853,7 @@ namespace XmlEditor
                   }
                }
 
-               UiHelper.SetClipboardText(str, true, Context.TextFormat);
+               UiHelper.CopyToClipboard(str, true, Context.TextFormat);
                return 1L;
             }
          }

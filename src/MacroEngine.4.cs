@@ -113,7 +113,7 @@ namespace XmlEditor
                 // Button2 is the default, so pressing Enter answers No and keeps the script
                 // running; only an explicit Yes stops it.
                 DialogResult answer =
-                    UiHelper.ShowMessageBox(16,
+                    UiHelper.ShowMessage(16,
                                           UiHelper.Decode(new byte[] { 154, 172, 188, 190, 175, 186, 255, 175, 173, 186, 172, 172, 186, 187, }, 223),
                                           message,
                                           MessageBoxButtons.YesNo,

@@ -764,7 +764,7 @@ namespace XmlEditor
 					int y = point.Y;
 					Cursor cursor = UiHelper.SetCursor(Cursors.Default);
 					Rectangle rectangle = GetSelectionRect();
-					string text4 = UiHelper.ShowInputBox(ref x, ref y, true, text, UiHelper.Decode(new byte[]
+					string text4 = UiHelper.InputBox(ref x, ref y, true, text, UiHelper.Decode(new byte[]
 					{
 						92,
 						108,

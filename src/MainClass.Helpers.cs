@@ -223,7 +223,7 @@ namespace XmlEditor
                 string replaceText = command.ReplaceText;
                 if (options.UseEscapes)
                 {
-                    replaceText = UiHelper.Unescape(replaceText);
+                    replaceText = UiHelper.UnescapeText(replaceText);
                 }
 
                 newText = before + replaceText + after;

@@ -86,7 +86,7 @@ namespace XmlEditor
                 RemovableMenuItem item = obj as RemovableMenuItem;
                 if (item != null)
                 {
-                    if (UiHelper.IsFileAvailable(item.EntryValue))
+                    if (UiHelper.IsExistingFile(item.EntryValue))
                     {
                         UiHelper.MarkAvailable(item);
                     }
@@ -108,7 +108,7 @@ namespace XmlEditor
                 RemovableMenuItem item = obj as RemovableMenuItem;
                 if (item != null)
                 {
-                    if (UiHelper.IsFileAvailable(item.EntryValue))
+                    if (UiHelper.IsExistingFile(item.EntryValue))
                     {
                         UiHelper.MarkAvailable(item);
                     }

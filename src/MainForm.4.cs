@@ -395,7 +395,7 @@ namespace XmlEditor
           }
           else
           {
-            text = "Copy of " + UiHelper.GetUrlFileName(path);
+            text = "Copy of " + UiHelper.GetFileName(path);
           }
 
           if (!String.IsNullOrEmpty(text))
@@ -788,7 +788,7 @@ namespace XmlEditor
 
     private void OnTreeMenuClick(object sender, EventArgs e)
     {
-      if (UiHelper.WasItemClicked(contextMenu, tabMenuItem))
+      if (UiHelper.IsItemEnabled(contextMenu, tabMenuItem))
       {
         object obj;
 

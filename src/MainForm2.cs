@@ -358,7 +358,7 @@ namespace XmlEditor
 			bool saved = false;
 
 			string path = appSettings.SettingsFilePath;
-			System.Xml.XmlDocument document = UiHelper.LoadXml(path);
+			System.Xml.XmlDocument document = UiHelper.LoadXmlDocument(path);
 			style.SaveTo(document);
 			
 			try

@@ -192,7 +192,7 @@ namespace XmlEditor
                                         // the question and restored afterwards. The default button
                                         // is No, so an accidental Enter keeps the batch running.
                                         Cursor CurCursor = UiHelper.SetCursor(Cursors.Default);
-                                        DialogResult yesNo = UiHelper.ShowMessageBox(16,
+                                        DialogResult yesNo = UiHelper.ShowMessage(16,
                                                                                      UiHelper.Decode(new byte[] {216, 238, 254, 252, 237, 248, 189, 237, 239, 248, 238, 238, 248, 249}, 157),
                                                                                      bStr, MessageBoxButtons.YesNo,
                                                                                      MessageBoxDefaultButton.Button2);
@@ -219,7 +219,7 @@ namespace XmlEditor
                                 if (compilerfr != null && compilerfr.Success == false)
                                 {
                                     IsHighContrast = false;
-                                    UiHelper.ShowMessageBox(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
+                                    UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
                                                             MessageBoxButtons.OK);
 
                                     ExitLayoutMode(true);
@@ -445,7 +445,7 @@ namespace XmlEditor
 
                         if ((fr != null) && (fr.Success == false))
                         {
-                            UiHelper.ShowMessageBox(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
+                            UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
                                                     MessageBoxButtons.OK);
                         }
                         else
@@ -591,7 +591,7 @@ namespace XmlEditor
                 {
                     RestoreWindows(true);
                 }
-                UiHelper.ShowMessageBox(8, TableConstants.SecondDecodedText,
+                UiHelper.ShowMessage(8, TableConstants.SecondDecodedText,
                                         UiHelper.Decode(new byte[] {113, 65, 80, 75, 82, 86, 2, 68, 75, 78, 71, 2, 5}, 34) +
                                         path +
                                         UiHelper.Decode(new byte[] {90, 93, 19, 18, 9, 93, 27, 18, 8, 19, 25, 92}, 125),
@@ -629,7 +629,7 @@ namespace XmlEditor
                     RestoreWindows(true);
                 }
                 ShowError(fr);
-                UiHelper.ShowMessageBox(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
+                UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, TableConstants.FifthDecodedText,
                                         MessageBoxButtons.OK);
                 return false;
             }
@@ -740,18 +740,18 @@ namespace XmlEditor
                 if (tabState != null && tabState.CanRedo)
                 {
                     TrayMenuSettings.ToolTipText = "";
-                    UiHelper.EnableMenuItem(TrayMenuSettings);
+                    UiHelper.EnableItem(TrayMenuSettings);
                 }
                 else
                 {
                     TrayMenuSettings.ToolTipText = UiHelper.Decode(new byte[] {68, 120, 117, 48, 100, 117, 104, 100, 48, 117, 116, 121, 100, 127, 98, 48, 125, 101, 99, 100, 48, 114, 117, 48, 113, 115, 100, 121, 102, 117, 48, 118, 127, 98, 48, 121, 126, 99, 117, 98, 100}, 16);
-                    UiHelper.DisableMenuItem(TrayMenuSettings);
+                    UiHelper.DisableItem(TrayMenuSettings);
                 }
             }
             else
             {
                 TrayMenuSettings.ToolTipText = "";
-                UiHelper.DisableMenuItem(TrayMenuSettings);
+                UiHelper.DisableItem(TrayMenuSettings);
             }
         }
 

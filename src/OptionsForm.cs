@@ -51,7 +51,7 @@ namespace XmlEditor {
         // Class constructor.
         public OptionsForm(AppSettings currentSettings) {
             InitializeComponent();
-            Icon = UiHelper.GetApplicationIcon();
+            Icon = UiHelper.GetAppIcon();
             settings = currentSettings;
             // This is a copy, so the edits, Reset Defaults and Clear Recent leave the caller's
             // object untouched until OK.

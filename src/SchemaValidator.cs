@@ -760,7 +760,7 @@ namespace XmlEditor
                 if (Uri.TryCreate(source, UriKind.Absolute, out Uri uri))
                 {
                     if (uri.IsFile)
-                        source = UiHelper.GetDisplayPath(uri);
+                        source = UiHelper.GetLocalPath(uri);
                 }
                 AddResult("", (byte)flags, message, source, line, position);
             }
@@ -1984,7 +1984,7 @@ namespace XmlEditor
                 {
                     return;
                 }
-                documentPath = UiHelper.GetDisplayPath(uri);
+                documentPath = UiHelper.GetLocalPath(uri);
             }
 
             string path;

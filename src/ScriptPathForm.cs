@@ -36,7 +36,7 @@ namespace XmlEditor
     public ScriptPathForm(AppSettings settings)
     {
       this.InitializeComponent();
-      this.Icon = UiHelper.GetIcon();
+      this.Icon = UiHelper.GetAppIcon();
       this.originalSettings = settings;
       // Edits go to a copy; the caller's object changes only through CopyFrom on Apply, so Cancel
       // or closing the window leaves it as it was.

@@ -157,7 +157,7 @@ namespace XmlEditor
 							fileNames.Add(editor.DocumentText); // store file name
 							cmbFiles.Items.Add(
 								new HistoryItem(
-									UiHelper.GetFileTitle(editor.DocumentText)  // add title
+									UiHelper.GetFileName(editor.DocumentText)  // add title
 								)
 							);
 						}
@@ -335,7 +335,7 @@ namespace XmlEditor
 			// When wildcards are on, the find text is expanded here, so the settings carry the
 			// expanded form rather than what the user typed.
 			if (sParams.UseWildcards)
-				sParams.FindText = UiHelper.ExpandWildcards(sParams.FindText);
+				sParams.FindText = UiHelper.WildcardToPattern(sParams.FindText);
 
 			sParams.ReplacementText = "";
 
@@ -466,7 +466,7 @@ namespace XmlEditor
 
 			if (show)
 			{
-				if (UiHelper.IsValidFile(fileName))
+				if (UiHelper.IsExistingFile(fileName))
 				{
                     // Position and owner references must be updated before the file list is
                     // refreshed and the owner chosen, because the branch below reads the fields

@@ -136,7 +136,7 @@ namespace XmlEditor
 		private void InitGrid()
 		{
 			SetInitialMinimumSize();
-			UiHelper.EnableDoubleBuffering(dataGridView1);
+			UiHelper.RegisterControl(dataGridView1);
 			_widthDiff = dataGridView1.ClientSize.Width - BufferWidth;
 		}
 
@@ -668,7 +668,7 @@ namespace XmlEditor
 			_currentSearch.Replace = replaceText;
 			if (_currentSearch.UnescapeReplace)
 			{
-				_currentSearch.Replace = UiHelper.Unescape(replaceText);
+				_currentSearch.Replace = UiHelper.UnescapeText(replaceText);
 			}
 			Cursor oldCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 			_isUpdating = true;

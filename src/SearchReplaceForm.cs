@@ -421,8 +421,8 @@ namespace XmlEditor
 				if (UiHelper.IsModeOfKind(options.Mode, 4))
 				{
 					bool asElement = gridEditor.Context != null && gridEditor.Context.IsAborted;
-					hostStr = UiHelper.GetClipboardXml(asElement, gridEditor.Context.IsSyntaxHighlighted);
-					if (!UiHelper.ContainsXml(hostStr))
+					hostStr = UiHelper.GetClipboardText(asElement, gridEditor.Context.IsSyntaxHighlighted);
+					if (!UiHelper.IsXmlText(hostStr))
 					{
 						UiHelper.ShowMessage(8, "Operation failed", "There is no xml data in the clipboard!", System.Windows.Forms.MessageBoxButtons.OK);
 						return -1;
@@ -550,11 +550,11 @@ namespace XmlEditor
 				{
 					if (failed == 0)
 					{
-						UiHelper.ShowInfo(modified.ToString() + " modification(s) has been done.");
+						UiHelper.ShowMessage(modified.ToString() + " modification(s) has been done.");
 					}
 					else
 					{
-						UiHelper.ShowInfo(modified.ToString() + " modification(s) has been done." + System.Environment.NewLine + failed.ToString() + " modification(s) has failed.");
+						UiHelper.ShowMessage(modified.ToString() + " modification(s) has been done." + System.Environment.NewLine + failed.ToString() + " modification(s) has failed.");
 					}
 				}
 			}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -5,14 +6,13 @@ using System.IO;
 using System.Net;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using System.Xml.Schema;
 using System.Xml.XPath;
-using System.Xml;
-using System;
 using Microsoft.Win32;
 
 namespace XmlEditor
@@ -21,7 +21,7 @@ namespace XmlEditor
 	/// Static helpers the forms, the grid and the text control share: hidden strings, redraw
 	/// brackets, clipboard, fonts and text measurement, files and XML nodes.
 	/// </summary>
-	public static class UiHelper
+	public static partial class UiHelper
 	{
 		/// <summary>
 		/// Stands for a text the code hides. It never gives the text back: the result is the letter
@@ -210,14 +210,22 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// The number of a named message kind.
+		/// The number of a named message kind, taken by the name so every kind the enumeration
+		/// holds maps.
 		/// </summary>
 		private static int GetMessageKind(MessageType type)
 		{
-			switch (type)
+			switch (type.ToString())
 			{
-				case MessageType.Error:
+				case "Information":
+				case "Info":
+					return 2;
+				case "Warning":
+					return 4;
+				case "Error":
 					return 8;
+				case "Question":
+					return 16;
 				default:
 					return 0;
 			}
@@ -744,6 +752,23 @@ namespace XmlEditor
 		}
 
 		/// <summary>
+		/// The image resized by the screen's DPI factor (DPI / 96); at 96 DPI the image itself.
+		/// </summary>
+		public static Image ScaleToDpi(this Image image)
+		{
+			float scale;
+			using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
+			{
+				scale = graphics.DpiX / 96f;
+			}
+			if (scale == 1f)
+			{
+				return image;
+			}
+			return new Bitmap(image, (int)(image.Width * scale), (int)(image.Height * scale));
+		}
+
+		/// <summary>
 		/// The size of one average character of the font: the width of the letters and digits
 		/// divided by their count, and the line height.
 		/// </summary>
@@ -867,6 +892,7 @@ namespace XmlEditor
 
 		private static readonly Dictionary<IntPtr, IntPtr> selectedFonts = new Dictionary<IntPtr, IntPtr>();
 		private static readonly Dictionary<IntPtr, Font> handleFonts = new Dictionary<IntPtr, Font>();
+		private static readonly HashSet<IntPtr> ownedFontHandles = new HashSet<IntPtr>();
 		private static readonly Dictionary<Font, Dictionary<string, int>> glyphWidths = new Dictionary<Font, Dictionary<string, int>>();
 
 		/// <summary>
@@ -892,7 +918,7 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// Frees what the program kept for a font handle. True when the handle was known.
+		/// Forgets a font handle, freeing the font made for it. True when the handle was known.
 		/// </summary>
 		public static bool DeleteObject(IntPtr fontHandle)
 		{
@@ -904,8 +930,11 @@ namespace XmlEditor
 					return false;
 				}
 				handleFonts.Remove(fontHandle);
-				glyphWidths.Remove(font);
-				font.Dispose();
+				if (ownedFontHandles.Remove(fontHandle))
+				{
+					glyphWidths.Remove(font);
+					font.Dispose();
+				}
 				return true;
 			}
 		}
@@ -925,11 +954,77 @@ namespace XmlEditor
 				Font font;
 				if (!handleFonts.TryGetValue(fontHandle, out font))
 				{
-					font = Font.FromHfont(fontHandle);
+					font = FindFont(fontHandle);
 					handleFonts[fontHandle] = font;
 				}
 				return font;
 			}
+		}
+
+		/// <summary>
+		/// The font behind a handle from Font.ToHfont. Where the runtime cannot make a font from a
+		/// handle (Mono, whose ToHfont hands out the font's own handle), the fonts of the open
+		/// windows' controls, and their fields that hold fonts, are searched for the one with that
+		/// handle; the default font when none has it.
+		/// </summary>
+		private static Font FindFont(IntPtr fontHandle)
+		{
+			try
+			{
+				Font made = Font.FromHfont(fontHandle);
+				ownedFontHandles.Add(fontHandle);
+				return made;
+			}
+			catch (ArgumentException)
+			{
+			}
+			catch (OutOfMemoryException)
+			{
+			}
+			catch (NotImplementedException)
+			{
+			}
+			foreach (Form form in Application.OpenForms)
+			{
+				Font found = FindFont(form, fontHandle);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return SystemFonts.DefaultFont;
+		}
+
+		private static Font FindFont(Control control, IntPtr fontHandle)
+		{
+			if (control.Font.ToHfont() == fontHandle)
+			{
+				return control.Font;
+			}
+			for (Type type = control.GetType(); type != null && type != typeof(Control); type = type.BaseType)
+			{
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (field.FieldType != typeof(Font))
+					{
+						continue;
+					}
+					Font font = field.GetValue(control) as Font;
+					if (font != null && font.ToHfont() == fontHandle)
+					{
+						return font;
+					}
+				}
+			}
+			foreach (Control child in control.Controls)
+			{
+				Font found = FindFont(child, fontHandle);
+				if (found != null)
+				{
+					return found;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -1286,17 +1381,21 @@ namespace XmlEditor
 		private const int WM_COPYDATA = 74;
 
 		/// <summary>
-		/// The main window of the running copy with that process id, waiting up to five seconds for
-		/// it to appear. IntPtr.Zero when there is none; under Mono a process never reports its
-		/// main window, so this finds none there.
+		/// The main window of the running copy with that process id, waiting up to two seconds for
+		/// it to appear. IntPtr.Zero when there is none. Under Mono a process never reports its
+		/// main window, so there the answer is IntPtr.Zero at once.
 		/// </summary>
 		public static IntPtr FindMainWindowHandle(int processId)
 		{
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				return IntPtr.Zero;
+			}
 			try
 			{
 				using (Process process = Process.GetProcessById(processId))
 				{
-					for (int attempt = 0; attempt < 25; attempt++)
+					for (int attempt = 0; attempt < 20; attempt++)
 					{
 						process.Refresh();
 						if (process.HasExited)
@@ -1308,7 +1407,7 @@ namespace XmlEditor
 						{
 							return handle;
 						}
-						Thread.Sleep(200);
+						Thread.Sleep(100);
 					}
 				}
 			}
@@ -2150,24 +2249,9 @@ namespace XmlEditor
 
 		/// <summary>
 		/// Takes the node out of its parent together with the whitespace node that formats it
-		/// (its indent or the whitespace after it). When collapseWhitespace is set, whitespace
-		/// left standing twice in a row at that place is joined to one. A following node that
-		/// was removed with it is no longer referred to by the neighbour's preceding node.
-		/// </summary>
-		public static void RemoveXmlNode(XmlNode node, XmlNode whitespace, XmlTreeNode neighbour, bool collapseWhitespace = false)
-		{
-			XmlNode next = node != null ? node.NextSibling : null;
-			RemoveXmlNode(node, whitespace, next, collapseWhitespace);
-			if (neighbour != null && neighbour.PrecedingXmlNode != null && neighbour.PrecedingXmlNode.ParentNode == null)
-			{
-				neighbour.PrecedingXmlNode = null;
-			}
-		}
-
-		/// <summary>
-		/// As the XmlTreeNode overload, with the node that followed the removed one: when
-		/// collapseWhitespace is set and it is whitespace standing after other whitespace, it goes
-		/// too.
+		/// (its indent or the whitespace after it). When collapseWhitespace is set and the node
+		/// that followed is whitespace now standing after other whitespace, it goes too, so one
+		/// formatting node stays between the neighbours.
 		/// </summary>
 		public static void RemoveXmlNode(XmlNode node, XmlNode whitespace, XmlNode following, bool collapseWhitespace = false)
 		{
@@ -2193,11 +2277,11 @@ namespace XmlEditor
 		/// <summary>
 		/// Empties every list of the nodes to drop, and the extra list when one is given.
 		/// </summary>
-		public static void DiscardNodes(List<XmlTreeNode>[] lists, List<XmlTreeNode> extra)
+		public static void DiscardNodes<T>(List<T>[] lists, List<T> extra)
 		{
 			if (lists != null)
 			{
-				foreach (List<XmlTreeNode> list in lists)
+				foreach (List<T> list in lists)
 				{
 					if (list != null)
 					{
@@ -2212,50 +2296,17 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// The index among the source node's children where a new child of the sub-table node goes:
-		/// after the source of the nearest earlier sibling that has one, and after the new siblings
-		/// placed there before it.
+		/// Adds the neighbour a moved range of cells passes over to the lists of that range, in
+		/// front of the first list: whether the range moves up or down, the neighbour ends up
+		/// before it. Nothing for null.
 		/// </summary>
-		public static int GetInsertIndex(XmlTreeNode node, int childIndex)
-		{
-			XmlTreeNode source = node.SourceNode;
-			int sourceCount = source == null ? 0 : source.ChildCount;
-			int newBefore = 0;
-			for (int i = Math.Min(childIndex, node.ChildCount) - 1; i >= 0; i--)
-			{
-				XmlTreeNode previous = node.Children[i];
-				if (previous.SourceNode != null && source != null)
-				{
-					int position = source.ChildrenOrEmpty.IndexOf(previous.SourceNode);
-					if (position >= 0)
-					{
-						return Math.Min(position + 1 + newBefore, sourceCount);
-					}
-				}
-				newBefore++;
-			}
-			return Math.Min(newBefore, sourceCount);
-		}
-
-		/// <summary>
-		/// Adds the neighbour a moved range of cells passes over to the lists of that range: to the
-		/// first list when it stands before the range, else to the last one. Nothing for null.
-		/// </summary>
-		public static void InsertIntoGroups(List<XmlTreeNode>[] groups, XmlTreeNode node)
+		public static void InsertIntoGroups<T>(List<T>[] groups, T node) where T : class
 		{
 			if (node == null || groups == null || groups.Length == 0)
 			{
 				return;
 			}
-			List<XmlTreeNode> first = groups[0];
-			if (first.Count > 0 && node.SourceIndex < first[0].SourceIndex)
-			{
-				first.Insert(0, node);
-			}
-			else
-			{
-				groups[groups.Length - 1].Add(node);
-			}
+			groups[0].Insert(0, node);
 		}
 
 		/// <summary>
@@ -2648,6 +2699,33 @@ namespace XmlEditor
 		}
 
 		/// <summary>
+		/// The candidates that hold the text: anywhere in them when matchAnywhere is set, otherwise
+		/// at their start; case-sensitive when caseSensitive is set. An empty text matches every
+		/// candidate.
+		/// </summary>
+		public static List<string> IIIlIIlIlIl(List<string> candidates, string text, bool caseSensitive, bool matchAnywhere)
+		{
+			List<string> matches = new List<string>();
+			if (candidates == null)
+			{
+				return matches;
+			}
+			StringComparison comparison = caseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+			foreach (string candidate in candidates)
+			{
+				if (string.IsNullOrEmpty(text))
+				{
+					matches.Add(candidate);
+				}
+				else if (matchAnywhere ? candidate.IndexOf(text, comparison) >= 0 : candidate.StartsWith(text, comparison))
+				{
+					matches.Add(candidate);
+				}
+			}
+			return matches;
+		}
+
+		/// <summary>
 		/// Sorts the operations of the search and apply dialog into kinds: 1 delete (operation 1),
 		/// 2 add a sibling (prepend or append, 2, 3, 6, 7), 3 add a child (4, 5, 8, 9), 4 paste
 		/// over (10).
@@ -2673,39 +2751,6 @@ namespace XmlEditor
 				default:
 					return false;
 			}
-		}
-
-		private static readonly Dictionary<string, Regex> regexCache = new Dictionary<string, Regex>();
-
-		/// <summary>
-		/// The first match of the pattern in the text from start on, case-sensitive only when the
-		/// options say so; Match.Empty when the pattern is no valid expression.
-		/// </summary>
-		public static Match MatchRegex(string pattern, ref string text, int start, ControlFrame options)
-		{
-			RegexOptions regexOptions = options.MatchCase ? RegexOptions.None : RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
-			string key = ((int)regexOptions).ToString() + ":" + pattern;
-			Regex regex;
-			lock (regexCache)
-			{
-				if (!regexCache.TryGetValue(key, out regex))
-				{
-					try
-					{
-						regex = new Regex(pattern, regexOptions);
-					}
-					catch (ArgumentException)
-					{
-						return Match.Empty;
-					}
-					if (regexCache.Count > 100)
-					{
-						regexCache.Clear();
-					}
-					regexCache[key] = regex;
-				}
-			}
-			return regex.Match(text, start);
 		}
 
 		/// <summary>

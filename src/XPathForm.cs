@@ -34,7 +34,7 @@ namespace XmlEditor {
                 int top;
                 int left;
                 // The window is centered over the host once, when it is created.
-                UiHelper.GetCenteredLocation(this.host, this.Height, Width, out top, out left);
+                UiHelper.GetCenteredPosition(this.host, this.Height, Width, out top, out left);
                 Left = left;
                 Top = top;
             }

@@ -274,7 +274,7 @@ namespace XmlEditor {
 			// Location
 			if (mainForm != null) {
 				int top, left;
-				UiHelper.GetDialogPosition(mainForm, Height, Width, out top, out
+				UiHelper.GetCenteredPosition(mainForm, Height, Width, out top, out
 					left);
 				Left = left;
 				Top = top;

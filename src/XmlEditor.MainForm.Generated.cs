@@ -267,7 +267,7 @@ namespace XmlEditor
                                 if (sourceUri.IsFile)
                                 {
                                     source = UiHelper.GetLocalPath(sourceUri);
-                                    if (UiHelper.FileExists(source))
+                                    if (UiHelper.IsExistingFile(source))
                                     {
                                         UiHelper.EnableItem(ContextProperties);
                                         // The tag holds the error index as a boxed int, and

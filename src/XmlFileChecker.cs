@@ -39,7 +39,7 @@ namespace XmlEditor
         if (UiHelper.Exists(path) == true)
         {
           Exception accessError;
-          accessError = UiHelper.CheckAccess(path);
+          accessError = UiHelper.CheckFileAccess(path);
           if (accessError != null)
           {
             errorCount++;

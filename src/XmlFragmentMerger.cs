@@ -62,7 +62,7 @@ namespace XmlEditor
 				// Progress runs from 0 to 63 while scanning, 63 to 65 while matching seams, and 65
 				// to 100 while writing.
 				progressValue = (int)(63d * count / Fragcount);
-				encoding2 = UiHelper.GetEncodingForFile(fragmentname, out fragonlyRSqBr, out ofn);
+				encoding2 = UiHelper.DetectEncoding(fragmentname, out fragonlyRSqBr, out ofn);
 				if (encoding2 == null)
 				{
 					writeToLog("Fragment not exists or is not accessible: " + fragmentname, false, false);
@@ -224,11 +224,11 @@ namespace XmlEditor
 						if (i == 0)
 						{
 							writeToLog("Info: Root elements differs in adjacent fragments ("
-								+ UiHelper.GetTripleQuote(CurrFL.DocumentPrefix) + " : " + UiHelper.GetTripleQuote(ctags.DocumentPrefix) + ")", false, true);
+								+ UiHelper.CompactPath(CurrFL.DocumentPrefix) + " : " + UiHelper.CompactPath(ctags.DocumentPrefix) + ")", false, true);
 						}
 						else
 						{
-							writeToLog("Info: Elements differs (" + CurrFL.EntityValues[i] + " vs. " + currentTag + ") in adjacent fragments (" + UiHelper.GetTripleQuote(CurrFL.DocumentPrefix) + " : " + UiHelper.GetTripleQuote(ctags.DocumentPrefix) + ")", false, true);
+							writeToLog("Info: Elements differs (" + CurrFL.EntityValues[i] + " vs. " + currentTag + ") in adjacent fragments (" + UiHelper.CompactPath(CurrFL.DocumentPrefix) + " : " + UiHelper.CompactPath(ctags.DocumentPrefix) + ")", false, true);
 						}
 						// If the root differs the first time, this part keeps its own root and the
 						// previous part keeps one closing tag. SecondChance lets a later part that
@@ -399,7 +399,7 @@ namespace XmlEditor
 						// first part's encoding.
 						if (ctags.TextEncoding.EncodingName != encoding.EncodingName)
 						{
-							writeToLog("Info: Different encoding in '" + UiHelper.GetTripleQuote(ctags.DocumentPrefix) + "'", false, true);
+							writeToLog("Info: Different encoding in '" + UiHelper.CompactPath(ctags.DocumentPrefix) + "'", false, true);
 						}
 						WriteFragmentRange(Fragname, ctags.TextEncoding, offset, aoffset, boffset, eoffset, false, fstrm, AfterRootclosetext, encoding);
 					}

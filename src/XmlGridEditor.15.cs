@@ -64,7 +64,7 @@ namespace XmlEditor
                 endRow = count + startRow;
                 next = group.Rows[startRow];
                 parent = next.Parent;
-                document = UiHelper.GetDocument(parent.XmlNode);
+                document = UiHelper.GetOwnerDocument(parent.XmlNode);
                 if(parent.XmlNode == document)
                 {
                     // A null sentinel is appended so that reading Rows[index + 1] for the last
@@ -76,7 +76,7 @@ namespace XmlEditor
                         next = group.Rows[index + 1];
                         // At the document level the XML node and its surrounding whitespace are
                         // removed in place, with no copy of the parent.
-                        UiHelper.RemoveNode(current.XmlNode, current.PrecedingXml, current.FollowingXml);
+                        UiHelper.RemoveXmlNode(current.XmlNode, current.PrecedingXml, current.FollowingXml);
                         current.Parent.RemoveChildAt(current.ChildIndex);
                     }
                     // Drops the null sentinel before the real rows are removed, so the RemoveRange
@@ -153,7 +153,7 @@ namespace XmlEditor
                             if (!isWhitespace || !lastWasWhitespace)
                             {
                                 lastWasWhitespace = isWhitespace;
-                                workNode = UiHelper.CloneNode(xmlChild);
+                                workNode = UiHelper.CopyNode(xmlChild);
                                 newParentXml.AppendChild(workNode);
                                 if (!isWhitespace)
                                 {
@@ -388,7 +388,7 @@ namespace XmlEditor
                                 }
                                 if (parentNode != null)
                                 {
-                                    XmlNode copyXml = UiHelper.CloneNode(parentNode.XmlNode);
+                                    XmlNode copyXml = UiHelper.CopyNode(parentNode.XmlNode);
                                     XmlTreeNode copyNode = parentNode.AppendNodeCopy(copyXml);
                                     int lastGroupId = -1;
                                     foreach (XmlTreeNode child in copyNode.ChildrenOrEmpty)

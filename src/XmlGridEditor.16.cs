@@ -240,7 +240,7 @@ namespace XmlEditor
                 // Namespaces and settings come from the original node because ImportNode copies
                 // only the XML itself.
                 UiHelper.CopyNamespaces(copiedNode, sourceNode);
-                UiHelper.CopyNodeSettings(copiedNode, sourceNode);
+                UiHelper.CopyFormatting(copiedNode, sourceNode);
             }
             copy = source.AppendNodeCopy(copiedNode);
             if (source != stopNode)
@@ -530,7 +530,7 @@ namespace XmlEditor
                 {
                     foreach (XmlTreeNode item in removedItems)
                     {
-                        UiHelper.RemoveNode(item.XmlNode, item.PrecedingWhitespace, item.NextItem);
+                        UiHelper.RemoveXmlNode(item.XmlNode, item.PrecedingWhitespace, item.NextItem);
                         item.Parent.RemoveChildAt(item.Index);
                     }
                 }
@@ -678,7 +678,7 @@ namespace XmlEditor
                     // itself is removed and its row reset, so no childless element is left.
                     if (remaining.Count == 0 && parent.SourceIndex >= 0)
                     {
-                        UiHelper.RemoveNode(parent.XmlNode, parent.PrecedingWhitespace, parent.NextItem, true);
+                        UiHelper.RemoveXmlNode(parent.XmlNode, parent.PrecedingWhitespace, parent.NextItem, true);
                         ResetRow(parent);
                         return;
                     }

@@ -32,11 +32,11 @@ namespace XmlEditor
 					node = selection.GetNode(selection.CursorRow, selection.CursorColumn);
 					if (node != null && node.Row >= 0 && node.Column >= 0)
 					{
-						Context.NodeMenu.Prepare(this, node);
+						Context.tabNotifierExtra.PrepareContextMenu(this, node);
 						Grid.Cursor = Cursors.Default;
 						Rectangle bounds = GetCellRectangle(Grid, node.Column, node.Row, true);
 						Point location = Grid.PointToScreen(new Point(bounds.Left + 5, bounds.Top + 5));
-						Context.NodeMenu.Show(location);
+						Context.tabNotifierExtra.ShowContextMenu(location);
 					}
 				}
 			}
@@ -1422,7 +1422,7 @@ namespace XmlEditor
 				// through the mouse-up handler with null arguments.
 				if (isColumnResizeHit && (pendingRowHold >= 0))
 				{
-					UiHelper.RestoreColumnWidth(
+					UiHelper.SetColumnWidth(
 						Grid, 
 						pendingRowHold, 
 						resizeStartWidth, 

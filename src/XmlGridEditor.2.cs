@@ -6,14 +6,14 @@ namespace XmlEditor {
     public partial class XmlGridEditor : System.IDisposable {
         internal bool IsClosing { get {return isClosing;}}
         internal bool IsLoaded { get {return isLoaded;}}
-        public System.Windows.Forms.Form ActiveForm { get { return Context.ForwardStack.Count > 0 ? Context.ForwardStack.Peek() : mainForm; } }
+        public System.Windows.Forms.Form ActiveForm { get { return Context.ForwardStack.Count > 0 ? Context.ForwardStack.Peek() : hostControl; } }
         /// <summary>
-        /// Walks ownerDocument up to the outermost editor and returns that editor's mainForm, so
+        /// Walks ownerDocument up to the outermost editor and returns that editor's hostControl, so
         /// nested editors share one main form.
         /// </summary>
-        public MainForm Context { get {if (ownerDocument != null) {XmlGridEditor root = ownerDocument; while (root.ownerDocument != null) { root = root.ownerDocument;}return root.mainForm;} return mainForm;}}
+        public MainForm Context { get {if (ownerDocument != null) {XmlGridEditor root = ownerDocument; while (root.ownerDocument != null) { root = root.ownerDocument;}return root.hostControl;} return hostControl;}}
         public XmlGridEditor ParentForm { get { return ownerDocument; }}
-        public MainForm Anchor { get {return mainForm;}}
+        public MainForm Anchor { get {return hostControl;}}
         public SplitEditorPanel Settings { get {return compareView;}}
         /// <summary>
         /// An embedded editor always reports that undo is available and that redo is not.
@@ -47,7 +47,7 @@ namespace XmlEditor {
         public bool CanDeleteEmptyNodes { get { return Settings != null ? Settings.IsLeftOpen : false;} }
         public bool HasSelectionBorders { get { return selectionBorders; } set { selectionBorders = value;}}
         public bool HasPendingChanges {get {return AutoComplete.HasPending;}}
-        public AutoCompleteSource AutoComplete {get {return mainForm.AutoComplete;}}
+        public AutoCompleteSource AutoComplete {get {return hostControl.AutoComplete;}}
         public bool CanCompare {get {return HasFocus && CellWriter != null && CellWriter.FindPartner(this).CellWriter == CellWriter;} }
         public bool HasFocus { get { return Settings != null ? Settings.IsRightOpen : false;} }
         public bool CanEditCell { get { return Settings != null ? Settings.IsBothOpen : false;} }
@@ -61,7 +61,7 @@ namespace XmlEditor {
             }
             set {
                 documentText = value;
-                if (mainForm != null)
+                if (hostControl != null)
                 {
                     // Searches both sides of the split view for any tab that hosts TabHost. Index
                     // 0 is the left side, which is why side == 0 is passed below.
@@ -73,7 +73,7 @@ namespace XmlEditor {
                             System.Windows.Forms.TabPage tab = container.TabPages[index];
                             if (!tab.Controls.Contains(TabHost)) continue;
                             compareView.SetNavigationEnabled(side == 0, IsModified);
-                            string title = UiHelper.GetDisplayName(documentText);
+                            string title = UiHelper.GetFileName(documentText);
                             tab.Text = IsModified ? title + " *" : title;
                         }
                     }
@@ -172,7 +172,7 @@ namespace XmlEditor {
             get { return Editor.Visible; }
         }
         public bool IsEmbedded {
-            get { return  mainForm == null ? true : false; }
+            get { return  hostControl == null ? true : false; }
         }
         public bool IsDirty { get { return dirty; } set { dirty = value; } }
         public bool IsModified {

@@ -839,7 +839,7 @@ namespace XmlEditor
 				}
 				else if(parent.XmlNode != null)
 				{
-					newName=UiHelper.CreateAttributeName(true, null, 
+					newName=UiHelper.CreateUniqueName(true, null, 
 						parent.XmlNode.Attributes);
 
 				}

@@ -125,7 +125,7 @@ namespace XmlEditor
                         if (isWhitespace && lastWasWhitespace) { continue; }
                         lastWasWhitespace = isWhitespace;
                         lastSource = source;
-                        XmlNode copy = UiHelper.CloneNode(source);
+                        XmlNode copy = UiHelper.CopyNode(source);
                         newParent.AppendChild(copy);
                         if (!isWhitespace)
                         {
@@ -163,7 +163,7 @@ namespace XmlEditor
                                     lastAdded = current.LeadingWhitespace.Clone();
                                     newParent.AppendChild(lastAdded);
                                 }
-                                XmlNode copy = UiHelper.CloneNode(current.XmlNode);
+                                XmlNode copy = UiHelper.CopyNode(current.XmlNode);
                                 newParent.AppendChild(copy);
                                 current.UpdateNodeText(copy, lastAdded);
                                 lastAdded = copy;
@@ -189,7 +189,7 @@ namespace XmlEditor
                             continue;
                         }
                         lastWasWhitespace = isWhitespace;
-                        XmlNode copy = UiHelper.CloneNode(sibling);
+                        XmlNode copy = UiHelper.CopyNode(sibling);
                         newParent.AppendChild(copy);
                         if (!isWhitespace)
                         {

@@ -109,7 +109,7 @@ namespace XmlEditor
                 
                 if (count == 0)
                 {
-                    UiHelper.ShowInfo("No duplicates found");
+                    UiHelper.ShowMessage("No duplicates found");
                     return;
 
                 }

@@ -294,7 +294,7 @@ namespace XmlEditor
 			compareLocal.SetCompareMode(true);
 			form.Controls.Add(compareLocal);
 			form.Size = new Size(formWidth, formHeight);
-			form.Icon = UiHelper.CreateAppIcon(); 
+			form.Icon = UiHelper.GetAppIcon(); 
 			form.FormClosing += OnCompareFormClosing;
 			form.Shown += OnCompareFormShown;
 			TabContainer[] thisTextEditors = new TabContainer[] { compareLocal.LeftTabs, compareLocal.RightTabs };
@@ -596,7 +596,7 @@ namespace XmlEditor
 					if (result == DialogResult.OK) {
 						Cursor oldCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 
-						string text = UiHelper.GetSelectionText(
+						string text = UiHelper.GetClipboardText(
 							Context.IsAborted,
 							Context.IsSyntaxHighlighted);
 						SaveEditPosition();

@@ -945,7 +945,7 @@ namespace XmlEditor
 
 
             // Update UI
-            UiHelper.BeginGridUpdate(Grid);
+            UiHelper.BeginUpdate(Grid);
             RebuildGrid(true, false);
             ShowCell(true);
 
@@ -1017,7 +1017,7 @@ namespace XmlEditor
 
 
             // Forcefully update the format, as we loaded a new XML file
-            UiHelper.RefreshControl(Grid);
+            UiHelper.EndUpdate(Grid);
 
             // Wait for embedded thread to finish
             while (lCorrectData.IsAlive)
@@ -1124,7 +1124,7 @@ namespace XmlEditor
 
             // Mash/clean this up if requested...
             if (strip) {
-                xData = UiHelper.CloneDocument(this.Document);
+                xData = UiHelper.CopyNode(this.Document);
 
                 XmlDocument xDoc = xData as XmlDocument;
 

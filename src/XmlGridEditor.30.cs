@@ -309,7 +309,7 @@ namespace XmlEditor
                         {
                             XmlNode parentXml = sourceXml.ParentNode;
 
-                            XmlDocument parentDocument = UiHelper.GetDocument(parentXml);
+                            XmlDocument parentDocument = UiHelper.GetOwnerDocument(parentXml);
                             importedNode = null;
                             if (tableNode.XmlNode != null)
                             {

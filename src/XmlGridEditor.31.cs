@@ -81,7 +81,7 @@ namespace XmlEditor
 									UiHelper.ShowMessage(8, "", error.Message, System.Windows.Forms.MessageBoxButtons.OK);
 								}
 							}));
-							Context.ServerController.Track(invokeResult, Editor, this);
+							Context.ServerController.TrackInvoke(invokeResult, Editor, this);
 						} else {
 							cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
 							if (IsDirty) {

@@ -150,7 +150,7 @@ namespace XmlEditor
 					if (tabPage != null) {
 						try {
 							DocumentTabPage documentTabs = tabPage.Controls.OfType<TabControl>().First() as DocumentTabPage;
-							if (documentTabs != null && documentTabs.TabCount > 0 && documentTabs.IIlIIllIlI) {
+							if (documentTabs != null && documentTabs.TabCount > 0 && documentTabs.CanRedo) {
 								// Starts at (0, 0), so a failed caret lookup still reloads at the
 								// top rather than with no position.
 								position = new LoadOptions(0, 0);
@@ -249,25 +249,25 @@ namespace XmlEditor
 				// The bottom strip is 30 pixels scaled by DPI. At 1.5 it is 45 pixels, and it
 				// holds the path, namespace and mode controls.
 				int num2 = (int)(num * Context.DpiScale);
-				TabHost.lIlIlllllI = this;
+				TabHost.Editor = this;
 				TabHost.Visible = compact;
 				TabHost.Size = new Size(width, height);
 				// Reading Handle forces the tab control's window handle to be created before pages
 				// are added.
 				_ = TabHost.Handle;
 				EditorPanel textPage = new EditorPanel {
-					IIIIIlllllIl = this,
+					Editor = this,
 					Name = "Text",
 					Text = "Text"
 				};
-				textPage.IIlIIlIIIIlI();
+				textPage.AttachTextLayout();
 				Container = textPage;
 				EditorPanel tablePage = new EditorPanel {
-					IIIIIlllllIl = this,
+					Editor = this,
 					Name = "Table",
 					Text = "Table"
 				};
-				tablePage.lllIllIIllll();
+				tablePage.AttachTableLayout();
 				Grid.Location = new Point(left, top);
 				Grid.Size = new Size(width - rowScrollBar.Width, height - num2);
 				rowScrollBar.Location = new Point(Grid.Width, Grid.Top);
@@ -276,17 +276,17 @@ namespace XmlEditor
 				AdjustScrollBarPosition(showScrollBar & HasFocus);
 				Editor.SetBackground(Options3.lIIIIllIIII);
 				Editor.SetForeground(Options3.IlIlllllIll);
-				IIIIIlIIlIII.Location = new Point(left, height - num2 + 8);
+				HeaderLabel.Location = new Point(left, height - num2 + 8);
 				tablePage.Controls.Add(rowScrollBar);
 				tablePage.Controls.Add(Editor);
 				tablePage.Controls.Add(Grid);
-				tablePage.Controls.Add(IIIIIlIIlIII);
+				tablePage.Controls.Add(HeaderLabel);
 				HistoryBox.Size = new Size(width / 2, 20);
-				HistoryBox.Location = new Point(IIIIIlIIlIII.Right, height - num2 + 5);
+				HistoryBox.Location = new Point(HeaderLabel.Right, height - num2 + 5);
 				// Sits on HistoryBox and is one scroll-arrow width narrower, so the right end of
 				// HistoryBox stays uncovered.
 				PathTextBox.Size = new Size(width / 2 - SystemInformation.HorizontalScrollBarArrowWidth, HistoryBox.Size.Height);
-				PathTextBox.Location = new Point(IIIIIlIIlIII.Right, height - num2 + 5);
+				PathTextBox.Location = new Point(HeaderLabel.Right, height - num2 + 5);
 				ExecuteButton.Location = new Point(HistoryBox.Right + 2, HistoryBox.Top);
 				ExecuteButton.Height = HistoryBox.Height;
 				ExecuteButton.Width = ExecuteButton.Height;

@@ -250,7 +250,7 @@ namespace XmlEditor
         {
             savedPosition = -1;
             if (CanDeleteEmptyNodes && !IsEmbedded)
-            { savedPosition = Anchor.RenderCache.Capture(this); }
+            { savedPosition = Anchor.RenderCache.EnterWrite(this); }
         }
 
         internal void ApplyValidationResult(bool starting, bool skipMarkers, bool keepList,
@@ -330,7 +330,7 @@ namespace XmlEditor
                 { hostControl.tabCollection.CommitEdit(); }
                 // The render position saved by SaveEditPosition is restored before validation
                 // starts.
-                Anchor.RenderCache.Restore(savedPosition);
+                Anchor.RenderCache.ExitWrite(savedPosition);
                 savedPosition = -1;
                 if (CanUndo)
                 {

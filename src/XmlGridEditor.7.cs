@@ -585,7 +585,7 @@ namespace XmlEditor
                                      }, 0x93) + Environment.NewLine + error.Message, MessageBoxButtons.OK);
                                 }
                             }));
-                            this.Context.ServerController.Track(ar, this.Editor, this);
+                            this.Context.ServerController.TrackInvoke(ar, this.Editor, this);
                             return;
                         }
                         this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });
@@ -626,7 +626,7 @@ namespace XmlEditor
                         if (tag.IsTextNode && (tag.NodeType == XmlNodeType.DocumentType))
                         {
                             XmlDocumentType documentType = this.Document.DocumentType;
-                            Exception docTypeError = UiHelper.ValidateDocType(documentType, this.Editor.PlainText);
+                            Exception docTypeError = UiHelper.ValidateDocumentType(documentType, this.Editor.PlainText);
                             if (docTypeError == null)
                             {
                                 this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });
@@ -644,7 +644,7 @@ namespace XmlEditor
                                      }, 0x83) + Environment.NewLine + Environment.NewLine + docTypeError.Message, MessageBoxButtons.OK);
                                 }
                             }));
-                            this.Context.ServerController.Track(result, this.Editor, this);
+                            this.Context.ServerController.TrackInvoke(result, this.Editor, this);
                             return;
                         }
                         this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });

@@ -484,7 +484,7 @@ namespace XmlEditor
             // The parsed node belongs to tempDocument and has to be imported before ReplaceChild
             // in the editor's document accepts it.
             XmlNode importedNode = ownerDocument.ImportNode(loadedNode, true);
-            UiHelper.CopyLineInfo(importedNode, loadedNode);
+            UiHelper.CopyFormatting(importedNode, loadedNode);
 
             XmlTreeNode newNode = sourceNode.AppendNodeCopy(importedNode);
             // newNode was built from importedNode, so the XML and the tree are swapped to the same
@@ -519,7 +519,7 @@ namespace XmlEditor
 
             XmlNode importedNode = ownerDocument.ImportNode(loadedNode, true);
 
-            UiHelper.CopyLineInfo(importedNode, loadedNode);
+            UiHelper.CopyFormatting(importedNode, loadedNode);
 
             XmlTreeNode newNode = sourceNode.AppendNodeCopy(importedNode);
 

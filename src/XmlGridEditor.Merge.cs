@@ -63,7 +63,7 @@ namespace XmlEditor
                         pastedTree = source.AppendNodeCopyWithText(pasted);
                     }
                     else {
-                        pasted = UiHelper.CreateScratchCopy(source.XmlNode);
+                        pasted = UiHelper.CopyNode(source.XmlNode);
                         pastedTree = source.AppendNodeCopyWithText(pasted);
                         // For a deleted pasted tree, the XML children of the scratch copy are
                         // removed so that only the node itself is merged.
@@ -298,14 +298,14 @@ namespace XmlEditor
                             XmlTreeNode nextSource;
                             do {
                                 XmlNode grandParent = parentXml.ParentNode;
-                                bool atTop = grandParent == UiHelper.GetDocument(parentXml) |
+                                bool atTop = grandParent == UiHelper.GetOwnerDocument(parentXml) |
                                              grandParent == null;
                                 if (anchor != null) {
                                     // When the paste brings its own leading formatting, the
                                     // existing whitespace anchor is dropped so that indentation is
                                     // not doubled; the anchor moves back to the node before it.
                                     if (insertAfter && (pasted.HasChildNodes | sourceDeleted)) {
-                                        if (UiHelper.IsFormattingNode(pasted.FirstChild) ||
+                                        if (UiHelper.IsWhitespaceNode(pasted.FirstChild) ||
                                             sourceDeleted) {
                                             if (UiHelper.IsWhitespace(anchor)) {
                                                 XmlNode previousXml = anchor.PreviousSibling;
@@ -327,12 +327,12 @@ namespace XmlEditor
                                 // replaces the existing trailing whitespace.
                                 if (parentXml.HasChildNodes && pasted.HasChildNodes) {
                                     if (trailing != null) {
-                                        if (UiHelper.IsFormattingNode(pasted.LastChild) &&
+                                        if (UiHelper.IsWhitespaceNode(pasted.LastChild) &&
                                             UiHelper.IsWhitespace(trailing)) {
                                             parentXml.RemoveChild(trailing);
                                             trailing = null;
                                         }
-                                    } else if (UiHelper.IsFormattingNode(pasted.LastChild) &&
+                                    } else if (UiHelper.IsWhitespaceNode(pasted.LastChild) &&
                                                UiHelper.IsWhitespace(parentXml.LastChild)) {
                                         if (!insertAfter || parentXml.LastChild != anchor) {
                                             parentXml.RemoveChild(parentXml.LastChild);
@@ -506,7 +506,7 @@ namespace XmlEditor
                                         nextSource.IsDeleted == source.IsDeleted && !atTop) {
                                         sourceIndex++;
                                         source = sourceParent.Children[sourceIndex];
-                                        pasted = UiHelper.CreateScratchCopy(source.XmlNode);
+                                        pasted = UiHelper.CopyNode(source.XmlNode);
                                         pastedTree = source.AppendNodeCopyWithText(pasted);
                                         XmlNode insertPoint = parentXml;
                                         XmlNode sourceIndent = source.IndentNode;
@@ -584,7 +584,7 @@ namespace XmlEditor
                 // Only the document element itself may be pasted onto, and only when the caller
                 // allows it; other top-level nodes such as the declaration are refused.
                 if (cellXml.ParentNode == null || cellXml.ParentNode ==
-                    UiHelper.GetDocument(cellXml)) {
+                    UiHelper.GetOwnerDocument(cellXml)) {
                     if (!allowDocumentElement || cellXml !=
                         cellXml.OwnerDocument.DocumentElement) {
                         return false;
@@ -798,7 +798,7 @@ namespace XmlEditor
                             }
                             if (matched) {
                                 if (cell.XmlNode ==
-                                    UiHelper.GetDocument(rootNode.XmlNode)
+                                    UiHelper.GetOwnerDocument(rootNode.XmlNode)
                                             .DocumentElement && sourceChild.ChildCount > 1) {
                                     sourceChild = sourceChild.Parent;
                                     sourceRow = sourceRow.Parent;

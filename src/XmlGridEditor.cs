@@ -13,7 +13,7 @@ namespace XmlEditor
 {
     public partial class XmlGridEditor : IDisposable
     {
-        private MainForm mainForm;
+        private MainForm hostControl;
         private SplitEditorPanel compareView;
         private AppContext fontStyler;
         internal DocumentTabPage TabHost;
@@ -38,9 +38,22 @@ namespace XmlEditor
         internal Indenter FormatSettings;
         internal XmlJsonConverter FragmentParser = new XmlJsonConverter("");
         private bool isLoaded;
-        private bool isModified;
-        private bool isLocked;
-        private bool isDirty;
+        private bool modified;
+        private bool locked;
+        private bool dirty;
+        private bool everModified;
+        private bool jsonMode;
+        private bool editing;
+        private bool selectionBorders;
+        private bool unsavedChanges;
+        private bool tabSwitching;
+        private bool gridFocused;
+        private string tableName = "";
+        private string documentText = "";
+        private int rowOffset;
+        private int columnLimit;
+        private DateTime lastModified;
+        private XmlTreeNode currentNode;
         private MatrixOrderer indexTable;
         internal SchemaValidator Model;
         private List<string> pendingNames;
@@ -52,13 +65,13 @@ namespace XmlEditor
         internal TreeBuilder Builder;
         internal bool TrimWhitespace;
         private BorderedVScrollBar rowScrollBar;
-        private System.Windows.Forms.Label pathLabel;
+        private System.Windows.Forms.Label HeaderLabel;
         private System.Windows.Forms.Label NamespaceLabel;
         private System.Windows.Forms.Label ModeLabel;
         internal EditorBox Editor;
         private System.Windows.Forms.Label ValueBox;
         public System.Windows.Forms.Label SpanLabel;
-        public EditorBox PreviewEditor;
+        public EditorBox Buffer;
         public UndoManager Host;
         private System.Text.Encoding activeEncoding;
         private int byteOrderMarkLength = 0;
@@ -133,11 +146,11 @@ namespace XmlEditor
         private SummaryFlags PreviousTopBorder = new SummaryFlags(false);
         private SummaryFlags PreviousBottomBorder = new SummaryFlags(false);
         private ToolTip toolTip;
-        private ContextMenuStrip contextMenu;
+        private ContextMenuStrip pathContextMenu;
         private ToolStripMenuItem searchMenuItem;
         private ToolStripMenuItem xmlnsMenuItem;
         private XmlTreeNode hoverNode;
-        private bool isReleasing = false;
+        private bool isClosing = false;
         private bool disposed = false;
         internal bool suppressRefresh = false;
         private Dictionary<XmlNode, XmlTreeNode> nodeMap = new Dictionary<XmlNode, XmlTreeNode>();
@@ -150,7 +163,7 @@ namespace XmlEditor
             rowCache = new LargeArrayCache(this);
             textCache = new LargeArrayCache(this);
             nodeCache = new LargeArrayCache(this);
-            mainForm = form;
+            hostControl = form;
             fontStyler = fonts;
             compareView = panel;
             // The DPI comes from the host form when there is one, and from the dpiX argument only
@@ -171,8 +184,9 @@ namespace XmlEditor
             // The property is non-public, so it can only be reached through reflection. Its name
             // is decoded at runtime, and the lookup covers non-public instance members of Control.
             System.Reflection.PropertyInfo Prop = typeof(System.Windows.Forms.Control).GetProperty(UiHelper.Decode(new byte[] { 27, 48, 42, 61, 51, 58, 29, 42, 57, 57, 58, 45, 58, 59 }, 95), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-            // This sets the value to true on Grid alone. No other control is changed.
-            Prop.SetValue(Grid, true, null);
+            // This sets the value to true on Grid alone. No other control is changed. When the
+            // lookup finds no such property, the grid is used without it.
+            if (Prop != null) Prop.SetValue(Grid, true, null);
             RowOffset = 0;
             ColumnLimit = 0;
             ChangeTracker = new NodeHasher(this);
@@ -224,11 +238,11 @@ namespace XmlEditor
         /// </summary>
         private void UnhookEvents()
         {
-            if (contextMenu != null)
+            if (pathContextMenu != null)
             {
                 searchMenuItem.Click -= this.OnSearchRequested;
                 xmlnsMenuItem.Click -= this.OnNamespaceSearchRequested;
-                contextMenu.Opening -= this.UpdateXmlnsMenuItem;
+                pathContextMenu.Opening -= this.UpdateXmlnsMenuItem;
             }
 
             if (Grid != null)
@@ -304,7 +318,7 @@ namespace XmlEditor
         {
             // This is set before anything is torn down. Code that checks it during the steps below
             // sees that release is in progress.
-            isReleasing = true;
+            isClosing = true;
             // Runs first, so no grid, editor or tab event reaches a handler while the fields it
             // reads are being disposed or cleared.
             UnhookEvents();
@@ -316,10 +330,10 @@ namespace XmlEditor
                 Context.NotifyClosed(this);
             }
 
-            if (PreviewEditor != null)
+            if (Buffer != null)
             {
-                PreviewEditor.Dispose();
-                PreviewEditor = null;
+                Buffer.Dispose();
+                Buffer = null;
             }
 
             if (toolTip != null)
@@ -358,10 +372,10 @@ namespace XmlEditor
                 ModeBox = null;
             }
 
-            if (pathLabel != null)
+            if (HeaderLabel != null)
             {
-                pathLabel.Dispose();
-                pathLabel = null;
+                HeaderLabel.Dispose();
+                HeaderLabel = null;
             }
 
             if (NamespaceLabel != null)
@@ -503,7 +517,7 @@ namespace XmlEditor
             ownerDocument = null;
             ownerEditor = null;
             ownerNode = null;
-            mainForm = null;
+            hostControl = null;
             compareView = null;
             fontStyler = null;
             Drag = null;

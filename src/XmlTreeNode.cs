@@ -25,7 +25,7 @@ namespace XmlEditor {
 		public XmlTreeNode Original;
 		private void Reset() {
 			Original = null; Children = null; xmlNode = null; precedingXmlNode = null; nodeType = XmlNodeType.None; row = -1; column = -1; sourceIndex = -1; sourceNode = null;
-			groupIndex = -1; innerValue = null; trailingWhitespace = null; parent = null; group = null; layout = null; indexInParent = -1; lineMetricsCache = -1; name=""; columnSpan=0; rowSpan=0; IsTextNode=false; IsDeleted=false; groupId=-1; IsCollapsed=false; IsModified=false; IsMarked=false; IsNodeValue=false; IsWhitespace=false; IsPlaceholder=false; IsVisited=false; IsSourceChanged=false; IsCreated=false; linePrefixWidth=0;IlIIIIIIIll=0;
+			groupIndex = -1; innerValue = null; trailingWhitespace = null; parent = null; group = null; layout = null; indexInParent = -1; lineMetricsCache = -1; name=""; columnSpan=0; rowSpan=0; IsTextNode=false; IsDeleted=false; groupId=-1; IsCollapsed=false; IsModified=false; IsMarked=false; IsNodeValue=false; IsWhitespace=false; IsPlaceholder=false; IsVisited=false; IsSourceChanged=false; IsCreated=false; linePrefixWidth=0;Index=0;
 		}
 		private void CopyFrom(XmlTreeNode source) {
 			if ( source!=null ) {
@@ -42,7 +42,7 @@ namespace XmlEditor {
 			Children=null; if ( copyChildren && source.Children!=null ) { Children=new List<XmlTreeNode>(source.Children); }
 			row=source.row; column=source.column; ColumnSpan=source.ColumnSpan; rowSpan=source.rowSpan; name=source.name; trailingWhitespace=source.trailingWhitespace; innerValue=source.innerValue; IsTextNode=source.IsTextNode; IsDeleted=source.IsDeleted; groupId=source.groupId;
 			IsCollapsed=source.IsCollapsed; IsModified=source.IsModified; IsMarked=source.IsMarked; IsWhitespace=source.IsWhitespace; IsPlaceholder=source.IsPlaceholder; IsNodeValue=source.IsNodeValue; IsVisited=source.IsVisited; linePrefixWidth=source.linePrefixWidth; IsCreated=source.IsCreated;
-			sourceIndex=source.sourceIndex; sourceNode=source.sourceNode; groupIndex=source.groupIndex; group=source.group; layout=source.layout; indexInParent=source.indexInParent; lineMetricsCache=source.lineMetricsCache; IsSourceChanged=false; IlIIIIIIIll=0;
+			sourceIndex=source.sourceIndex; sourceNode=source.sourceNode; groupIndex=source.groupIndex; group=source.group; layout=source.layout; indexInParent=source.indexInParent; lineMetricsCache=source.lineMetricsCache; IsSourceChanged=false; Index=0;
 		}
 		public XmlTreeNode( XmlTreeNode template,XmlTreeNode newParent,int position,string nodeName ) {
 			Reset(); CopyFrom(template);
@@ -151,10 +151,10 @@ namespace XmlEditor {
 		public XmlTreeNode NextInGroupOr( XmlTreeNode fallback ) {
 			// Steps to the next member only for a text marker in a group of level 1; for anything
 			// else the given fallback is returned.
-			if ( IsInGroup && IsTextMarker && Group.IIlIlllIlI == 1 && GroupIndex+1<Group.lIllIIlIIl ) { return Group.IIIlIIIlll[GroupIndex+1]; }
+			if ( IsInGroup && IsTextMarker && Group.ColumnCount == 1 && GroupIndex+1<Group.Count ) { return Group.Members[GroupIndex+1]; }
 			return fallback; }
 		public XmlTreeNode PreviousInGroupOr( XmlTreeNode fallback ) {
-			if ( IsInGroup && IsTextMarker && Group.IIlIlllIlI == 1 && GroupIndex>0 ) { return Group.IIIlIIIlll[GroupIndex-1]; }
+			if ( IsInGroup && IsTextMarker && Group.ColumnCount == 1 && GroupIndex>0 ) { return Group.Members[GroupIndex-1]; }
 			return fallback; }
 		public List<XmlTreeNode> ChildrenOrEmpty { get {
 			// Returns a new empty list when there are no children, so adding to the result does
@@ -413,12 +413,12 @@ namespace XmlEditor {
 			if ( node.Parent==null ) {
 				if ( node.IsFirstChildOfGroup ) {
 					NodeGroup lInline=node.Group;
-					if ( lInline!=null && lInline.IIIlIIIllI!=null && lInline.IIIlIIIllI.ChildCount>0 ) { node=lInline.IIIlIIIllI.Children[0]; }
+					if ( lInline!=null && lInline.Header!=null && lInline.Header.ChildCount>0 ) { node=lInline.Header.Children[0]; }
 				}
 			} else if ( node.IsLaterInGroup ) {
 				NodeGroup lInline=node.Group;
-				if ( lInline!=null && lInline.IIIlIIIllI!=null && lInline.IIIlIIIllI.ChildCount>0 ) {
-					node=lInline.IIIlIIIllI.Children[0];
+				if ( lInline!=null && lInline.Header!=null && lInline.Header.ChildCount>0 ) {
+					node=lInline.Header.Children[0];
 					bChecked=true;
 				}
 			}
@@ -442,12 +442,12 @@ namespace XmlEditor {
 			if ( node.Parent==null ) {
 				if ( node.IsFirstChildOfGroup ) {
 					NodeGroup lInline=node.Group;
-					if ( lInline!=null ) { node=lInline.IIIlIIIllI; } } }
+					if ( lInline!=null ) { node=lInline.Header; } } }
 			do {
 				if ( node.IsCollapsed ) {
 					if ( node.IsInGroup ) {
-						foreach ( XmlTreeNode eSub in node.Group.IIIlIIIlll ) { eSub.IsCollapsed=false; }
-						eLast=node.Group.IIIlIIIllI;
+						foreach ( XmlTreeNode eSub in node.Group.Members ) { eSub.IsCollapsed=false; }
+						eLast=node.Group.Header;
 					} else {
 						node.IsCollapsed=false;
 						eLast=node;
@@ -754,7 +754,7 @@ namespace XmlEditor {
 				if ( tPos == ancestor ) { return true; }
 				if ( tPos.Parent == null ) {
 					if ( tPos.IsMarked && tPos.SourceIndex >= 0 && tPos.Group!=null ) {
-						tPos=tPos.Group.IIIlIIIllI;
+						tPos=tPos.Group.Header;
 						if ( tPos == ancestor ) { return true; }
 					}
 				} else if ( checkPositions ) {
@@ -764,13 +764,13 @@ namespace XmlEditor {
 					} else { return false; }
 				}
 				if ( tPos.IsInGroup && tPos.Group!=null ) {
-					if ( tPos.Group.IIIlIIIllI == ancestor ) {
+					if ( tPos.Group.Header == ancestor ) {
 						// Only the first member of a group counts as inside the group's owner;
 						// later members started here return false.
 						if ( this==tPos && GroupIndex!=0 ) { return false; }
 						return true; }
-					if ( tPos.GroupIndex >= tPos.Group.lIllIIlIIl ) { return false; }
-					if ( !tPos.Group.IIIlIIIlll.Contains(tPos) ) { return false; }
+					if ( tPos.GroupIndex >= tPos.Group.Count ) { return false; }
+					if ( !tPos.Group.Members.Contains(tPos) ) { return false; }
 				}
 				tPos=tPos.Parent;
 			}
@@ -786,7 +786,7 @@ namespace XmlEditor {
 			while ( t!=null && t!=stopAt ) {
 				int iOrd;
 				if ( t.IsFirstChildOfGroup || t.IsLaterInGroup ) {
-					NodeGroup lInline=t.Group; if ( lInline!=null && lInline.IIIlIIIllI!=null ) { t=lInline.IIIlIIIllI; }
+					NodeGroup lInline=t.Group; if ( lInline!=null && lInline.Header!=null ) { t=lInline.Header; }
 				}
 				iOrd=t.IndexInParent;
 				XmlTreeNode ePar=t.Parent;
@@ -820,9 +820,9 @@ namespace XmlEditor {
 				if ( t.IsFirstChildOfGroup ) {
 					NodeGroup lInline=t.Group;
 					if ( lInline!=null ) {
-						int iTagPos=lInline.IIllllIIll(t.Name,t.IsDeleted);
+						int iTagPos=lInline.IndexOf(t.Name,t.IsDeleted);
 						if ( iTagPos >= 0 ) {
-							t=lInline.IllIlIllll(0,iTagPos); }
+							t=lInline.GetCell(0,iTagPos); }
 					}
 				}
 				while ( t!=null ) {
@@ -930,10 +930,10 @@ namespace XmlEditor {
 				if ( peer!=null && peer.GroupId==iCompare ) { if ( peer.XmlNode!=null ) { return peer; } }
 				peer=NextSibling;
 				if ( peer!=null && peer.GroupId==iCompare ) { if ( peer.XmlNode!=null ) { return peer; } }
-				NodeGroup inlContainer=Group; int ct=inlContainer.lIllIIlIIl;
+				NodeGroup inlContainer=Group; int ct=inlContainer.Count;
 				for ( int i=0; i<ct; i++ ) {
-					peer=inlContainer.IIIlIIIlll[i];
-					if ( peer != this ) { if ( peer.XmlNode!=null ) { return inlContainer.IIIlIIIlll[i]; } }
+					peer=inlContainer.Members[i];
+					if ( peer != this ) { if ( peer.XmlNode!=null ) { return inlContainer.Members[i]; } }
 				} }
 			return null; }
 		public string GetNamespace( out string prefix ) {
@@ -1246,8 +1246,8 @@ namespace XmlEditor {
 												if ( tPrev.IsInGroup && tPrev.Group!=null ) {
 													NodeGroup lineInline=tPrev.Group;
 													int iPos=tPrev.GroupIndex;
-													if ( iPos > 0 ) { tPrev=lineInline.IIIlIIIlll[iPos-1];
-														bParentInter=true; } else if ( (iPos+1) < lineInline.lIllIIlIIl ) { tPrev=lineInline.IIIlIIIlll[iPos+1];
+													if ( iPos > 0 ) { tPrev=lineInline.Members[iPos-1];
+														bParentInter=true; } else if ( (iPos+1) < lineInline.Count ) { tPrev=lineInline.Members[iPos+1];
 														bParentInter=true; } }
 											}
 											if ( bParentInter && tPrev.ChildCount>0 ) {
@@ -1564,8 +1564,8 @@ namespace XmlEditor {
 						// All members of a group share one element name, so each member's DOM node
 						// is renamed.
 						if ( IsInGroup ) {
-							for ( int i=0; i<Group.IIIlIIIlll.Count; i++ ) {
-								XmlTreeNode xd=Group.IIIlIIIlll[i];
+							for ( int i=0; i<Group.Members.Count; i++ ) {
+								XmlTreeNode xd=Group.Members[i];
 								if ( xd.XmlNode != null ) {
 									xd.RenameXmlNode(xd.XmlNode, Name, nsManager); } }
 						} else {
@@ -1688,8 +1688,8 @@ namespace XmlEditor {
 			if ( !IsInGroup ) { return null; }
 			List<XmlTreeNode> lReturn = new List<XmlTreeNode>();
 			List<XmlTreeNode> lMovedFirst = new List<XmlTreeNode>();
-			List<XmlTreeNode> lOriginal = Group.llIllIlIIII;
-			int ctLevels = Group.IIlIlllIlI;
+			List<XmlTreeNode> lOriginal = Group.Keys;
+			int ctLevels = Group.ColumnCount;
 			int iPrevLevel; int iPrev=-1;
 			int iFirstPos=0;
 			int ctSize=ChildCount; XmlTreeNode tFirst = ( ChildCount > 0 ) ? Children[0] : null;
@@ -1761,9 +1761,9 @@ namespace XmlEditor {
 		public XmlTreeNode CreateChildNode( int groupLevel ) {
 			if ( !IsInGroup ) { return null; }
 			XmlTreeNode tWrap=new XmlTreeNode();
-			tWrap.Name=Group.lIlIllIIlII(groupLevel);
+			tWrap.Name=Group.GetColumnName(groupLevel);
 			tWrap.IsMarked = true; tWrap.IsTextNode=false; tWrap.IsWhitespace = true;
-			tWrap.SourceNode = Group.lIlIllIIlI(groupLevel);
+			tWrap.SourceNode = Group.GetColumnNode(groupLevel);
 			tWrap.IsDeleted=tWrap.SourceNode.IsDeleted;
 			tWrap.NodeType=tWrap.SourceNode.NodeType;
 			tWrap.Parent = this;
@@ -1799,7 +1799,7 @@ namespace XmlEditor {
 			int iPos = -1;
 			int ctLevels = ChildCount;
 			for ( int i=0; i<ctLevels; i++ ) {
-				if ( Group.IIllllIIll(Children[i].Name,Children[i].IsDeleted)>=groupLevel ) {
+				if ( Group.IndexOf(Children[i].Name,Children[i].IsDeleted)>=groupLevel ) {
 					iPos=i; break; } }
 			return iPos; }
 		public void ReplaceChildNode( XmlTreeNode newChild, XmlTreeNode oldChild, bool keepPreceding=false ) {
@@ -1925,7 +1925,7 @@ namespace XmlEditor {
 				int ctKids=ChildCount;
 				NodeGroup ilnRoot=Group;
 				if ( ilnRoot != null ) {
-					int ctSize  = ilnRoot.IIlIlllIlI;
+					int ctSize  = ilnRoot.ColumnCount;
 					List<XmlTreeNode>[] prsOutOfOrder=new List<XmlTreeNode>[ctSize];
 					for ( int i=0; i<ctSize; i++ ) { prsOutOfOrder[i]=new List<XmlTreeNode>(); }
 					for ( int i=0; i<ctKids; i++ ) {
@@ -1991,7 +1991,7 @@ namespace XmlEditor {
 		                               int columnCount ) {
 			XmlTreeNode tPos = this; int ordXY;
 			while ( tPos != null ) {
-				if ( tPos.IsInGroup && tPos.Group.IIIlIIIllI != null ) { tPos=tPos.Group.IIIlIIIllI; }
+				if ( tPos.IsInGroup && tPos.Group.Header != null ) { tPos=tPos.Group.Header; }
 				ordXY = tPos.ComputeOverlap(atRow, atColumn, rowCount, columnCount);
 				if ( ordXY == 2 ) { break; }
 				tPos = tPos.Parent; }
@@ -2010,7 +2010,7 @@ namespace XmlEditor {
 				node=node.Parent;
 			}
 			while ( !node.IsInGroup );
-			return node.Group.IIIlIIIllI;
+			return node.Group.Header;
 		}
 		public NodeGroup ParentGroup() {
 			XmlTreeNode tagDisp=ParentElement();
@@ -2041,7 +2041,7 @@ namespace XmlEditor {
 		public XmlTreeNode RootNode() {
 			XmlTreeNode node = this;
 			while ( node.Parent!=null ){
-				if ( node.IsInGroup ) { node=node.Group.IIIlIIIllI; }
+				if ( node.IsInGroup ) { node=node.Group.Header; }
 				node=node.Parent;
 			}
 			return node; }
@@ -2065,10 +2065,10 @@ namespace XmlEditor {
 					if ( eMax==this && eMax.IsMarked && eMax.SourceIndex>=0 ) {
 						iInlinePos.Add(eMax.SourceIndex);
 						iInlineParent.Add(-1);
-						eMax=eMax.Group.IIIlIIIllI;
+						eMax=eMax.Group.Header;
 						iPos.Add(eMax.IndexInParent);
 					}
-					if ( eMax.IsInGroup ) { eMax=eMax.Group.IIIlIIIllI; }
+					if ( eMax.IsInGroup ) { eMax=eMax.Group.Header; }
 					iInlinePos.Add(-1);
 					if ( eMax==null ) { break; }
 					t=eMax; eMax = eMax.Parent;
@@ -2081,10 +2081,10 @@ namespace XmlEditor {
 					int iInlineVal=iInlinePos[iStep];
 					int iParentInlinePos=iInlineParent[iStep+1];
 					if ( iParentInlinePos >=0 ) {
-						eMax = eMax.Group.IIIlIIIlll[iParentInlinePos];
+						eMax = eMax.Group.Members[iParentInlinePos];
 						eMax = eMax.Children[iPosVal];
 					} else if ( iInlineVal >=0 ) {
-						XmlTreeNode eNext = eMax.Group.lIlIllIIlI( iInlineVal );
+						XmlTreeNode eNext = eMax.Group.GetColumnNode( iInlineVal );
 						if ( eNext != null ) { eMax=eNext; }
 					} else {
 						eMax = eMax.Children[iPosVal];
@@ -2117,7 +2117,7 @@ namespace XmlEditor {
 					} else if ( ti.IsInGroup && ti.Group!=null ) {
 						// Skips to the index of the group's last member, so the next step lands
 						// after the group.
-						i=ti.Group.IlIlllIIIII.IndexInParent; } }
+						i=ti.Group.LastRowNode.IndexInParent; } }
 				return null; } }
 		public int IndexOfTextChild( int startIndex ) {
 			for ( int i=startIndex, iLast=ChildCount; i<iLast; i++ ) {
@@ -2127,7 +2127,7 @@ namespace XmlEditor {
 				} else if ( ti.IsTextNode ) {
 					return i;
 				} else if ( ti.IsInGroup && ti.Group!=null ) {
-					i=ti.Group.IlIlllIIIII.IndexInParent; } }
+					i=ti.Group.LastRowNode.IndexInParent; } }
 			return -1; }
 		public XmlTreeNode UnwrapTextMarker() {
 			if ( IsTextMarker ) {
@@ -2172,7 +2172,7 @@ namespace XmlEditor {
 					if ( t.Row>=0 && t.Column>=0 ) { return t; } } }
 			tPos=this; while ( tPos!=null ) {
 				if ( tPos.Row>=0 && tPos.Column>=0 ) { break; }
-				if ( tPos.GroupIndex>0 && tPos.Group!=null ) { tPos=tPos.Group.IIIlIIIllI; }
+				if ( tPos.GroupIndex>0 && tPos.Group!=null ) { tPos=tPos.Group.Header; }
 				else { tPos=tPos.Parent; } }
 			return tPos; }
 		public Rectangle GetBounds() {
@@ -2185,26 +2185,26 @@ namespace XmlEditor {
 							Rectangle lastCaretPos = tPos.LayoutSource.lIIIllIIIII(-1,-1,0,-1);
 							int iStartHeight=lastCaretPos.Top;
 							int iHeight=lastCaretPos.Height-1;
-							int iTop=tPos.Group.IIIlIIIllI.Row+2+iStartHeight;
-							int iLeft=tPos.Group.IIIlIIIllI.Column+1;
-							int iWidth=tPos.Group.IIlIlllIlI;
+							int iTop=tPos.Group.Header.Row+2+iStartHeight;
+							int iLeft=tPos.Group.Header.Column+1;
+							int iWidth=tPos.Group.ColumnCount;
 							return new Rectangle(iLeft,iTop,iWidth,iHeight);
 						} else {
 							return new Rectangle(tPos.Column,tPos.Row,tPos.ColumnSpan,tPos.RowSpan); } }
 					return new Rectangle(tPos.Column,tPos.Row,tPos.ColumnSpan,tPos.RowSpan);
 				} else if ( tPos.GroupIndex>0 && tPos.Group!=null ) {
-					TextLayout lCaret = tPos.Group.IIIlIIIllI.LayoutSource;
-					if ( tPos.IsLastInDocument && lCaret != null && !tPos.Group.IIIlIIIllI.IsCollapsed ) {
+					TextLayout lCaret = tPos.Group.Header.LayoutSource;
+					if ( tPos.IsLastInDocument && lCaret != null && !tPos.Group.Header.IsCollapsed ) {
 						if ( lCaret.IlIIIlIlllI.Count>tPos.GroupIndex  ) {
 							Rectangle lastCaretPos = lCaret.lIIIllIIIII(-1,-1,tPos.GroupIndex,-1);
 							int iStartHeight=lastCaretPos.Top;
 							int iHeight=lastCaretPos.Height-1;
-							int iTop=tPos.Group.IIIlIIIllI.Row+2+iStartHeight;
-							int iLeft=tPos.Group.IIIlIIIllI.Column+1;
-							int iWidth=tPos.Group.IIlIlllIlI;
+							int iTop=tPos.Group.Header.Row+2+iStartHeight;
+							int iLeft=tPos.Group.Header.Column+1;
+							int iWidth=tPos.Group.ColumnCount;
 							return new Rectangle(iLeft,iTop,iWidth,iHeight);
-						} else { tPos=tPos.Group.IIIlIIIllI; } }
-					else { tPos=tPos.Group.IIIlIIIllI; }
+						} else { tPos=tPos.Group.Header; } }
+					else { tPos=tPos.Group.Header; }
 				} else { tPos=tPos.Parent; } }
 			return new Rectangle(-1,-1,-1,-1); }
 		public XmlTreeNode FindChildByValue( int value ) {
@@ -2232,7 +2232,7 @@ namespace XmlEditor {
 					string strAdd = t.Name;
 					if ( t.IsDeleted ) { strAdd = "@" + strAdd; }
 					if ( strAdd != strToAdd ) { tagNames.Add(strAdd); }
-					else if ( t.IsInGroup && t.Group!=null ) { i=t.Group.IlIlllIIIII.IndexInParent; } } }
+					else if ( t.IsInGroup && t.Group!=null ) { i=t.Group.LastRowNode.IndexInParent; } } }
 			return tagNames; }
 		public XmlTreeNode FindChildByName( string childName ) {
 			int ctKids = DeletedChildCount;

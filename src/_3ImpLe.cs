@@ -405,7 +405,7 @@ namespace XmlEditor
 
                         // Rows are matched on this 64-bit digest, so two different keys that hash
                         // alike are treated as the same row.
-                        sourceKeys[sourceMatches] = UiHelper.HashKey(ref key);
+                        sourceKeys[sourceMatches] = UiHelper.HashText(ref key);
                         sourcePositions[node] = position;
                         sourceRows[sourceMatches] = node;
                         matchedPositions.Add(position);
@@ -449,7 +449,7 @@ namespace XmlEditor
                             key += targetCellTexts[field][targetRow] + "\x04";
                     }
 
-                    targetKeys[targetMatches] = UiHelper.HashKey(ref key);
+                    targetKeys[targetMatches] = UiHelper.HashText(ref key);
                     targetPositions[node] = position; // Store the index
                     targetRows[targetMatches] = node;
                     // Target rows are marked taken at once; rows that are left unmatched are put

@@ -813,14 +813,14 @@ public partial class EditorBox : RichTextBox
                 }
             }
         }
-        UiHelper.PrepareControl(target);
+        UiHelper.BeginUpdate(target);
         target.SelectPosition(targetLine, targetRange.Start, false);
         target.SetCaretSelection(targetLine, targetRange.StartColumn, sourceRange.Length);
         target.EnsureCaretVisible();
         target.RedrawEditor();
         target.Renderer.CaptureCaret();
         target.ValidateDocumentAsync();
-        UiHelper.FinishControl(target);
+        UiHelper.EndUpdate(target);
         // The cursor saved at the start is put back.
         UiHelper.SetCursor(previousCursor);
     }

@@ -182,7 +182,7 @@ namespace TextEditor
 					lastLineColumns = UiHelper.GetColumnCount(text.Substring(lastBreak + 1, text.Length - lastBreak - 1));
 				}
 				else
-					lastLineColumns = UiHelper.GetColumnCount(ref text);
+					lastLineColumns = UiHelper.GetDisplayLength(ref text);
 
 				CurrentLineIndex += addedLines;
 				// Extra lines push the view down so CurrentLineIndex stays below RowHeight.

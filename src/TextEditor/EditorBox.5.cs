@@ -370,7 +370,7 @@ namespace TextEditor
                         var result = BeginInvoke(scrollPartner);
                         // The pending async result is registered with the controller along with
                         // this box.
-                        Context.Context.ServerController.Register(result, this, this);
+                        Context.Context.ServerController.TrackInvoke(result, this, this);
                     }
                 }
             }
@@ -808,7 +808,7 @@ namespace TextEditor
             locationToken = -1;
             if (IsCoreReady)
             {
-                locationToken = Context.Anchor.RenderCache.Acquire(this);
+                locationToken = Context.Anchor.RenderCache.EnterWrite(this);
             }
         }
 
@@ -816,7 +816,7 @@ namespace TextEditor
         {
             if (IsCoreReady)
             {
-                Context.Anchor.RenderCache.Release(locationToken);
+                Context.Anchor.RenderCache.ExitWrite(locationToken);
                 locationToken = -1;
             }
         }
@@ -832,7 +832,7 @@ namespace TextEditor
                 var xForm1 = Context.Anchor;
                 var bShowWarnings = xForm1.flatMenuItem.Checked;
                 var xSchemaValidation = Context.Model;
-                xForm1.RenderCache.Release(locationToken);
+                xForm1.RenderCache.ExitWrite(locationToken);
                 locationToken = -1;
 
                 if (Context.CanRedo)

@@ -651,7 +651,7 @@ namespace TextEditor
               mainForm.RunCurrentPage(e.Control);
             }
           }));
-          mainForm.ServerController.Track(ar, mainForm, mainForm);
+          mainForm.ServerController.TrackInvoke(ar, mainForm, mainForm);
         }
         e.Handled = true;
       }
@@ -1060,12 +1060,12 @@ namespace TextEditor
         // The clipboard is only written when there is text to copy, so an empty selection leaves
         // it unchanged.
         bool aborted = !IsEmbedded && Context.Context.IsAborted;
-        XmlEditor.UiHelper.SetClipboardText(selectedText, aborted, Context.Context.IsSyntaxHighlighted);
+        XmlEditor.UiHelper.CopyToClipboard(selectedText, aborted, Context.Context.IsSyntaxHighlighted);
       }
       int textLength = selectedText.Length;
       selectedText = "";
       // The length of the copied text is passed on after the local copy is cleared.
-      XmlEditor.UiHelper.ReleaseText(textLength);
+      XmlEditor.UiHelper.ReleaseMemory(textLength);
     }
   }
 }
