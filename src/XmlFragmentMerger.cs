@@ -15,14 +15,14 @@ namespace XmlEditor
 	{
 		public XmlFragmentMerger()
 		{
-			initIntegrator();
+			Initialize();
 		}
 
 		private void checkErrorNotWellFormed()
 		{
 			string errorstr="Document is not well-formed";
 			if (!lastError.Contains(errorstr))
-				writeToLog(errorstr, false, false);
+				AddMessage(errorstr, false, false);
 		}
 
 		public void integrate(PathJoinState xarg, string OutFile, Encoding OutEncoding)
@@ -39,7 +39,7 @@ namespace XmlEditor
 			string fragmentname, startComment, join_position2;
 			Encoding encoding2 = OutEncoding;
 			int max_fragment_length = 10000;
-			clearStats();
+			ResetState();
 			List<DtdEntityParser> tagslists = new List<DtdEntityParser>();
 			List<DtdEntityParser> begTagsList = new List<DtdEntityParser>();
 			List<DtdEntityParser> begTagsListFL = new List<DtdEntityParser>();
@@ -54,18 +54,18 @@ namespace XmlEditor
 
 			while ((fragmentname = xarg.NextPath()).Length > 0)
 			{
-				if (isUserCancel)
+				if (CancelRequested)
 				{
-					writeToLog("Info: Cancelled by user", false, true);
-					isCanceled = true; return;
+					AddMessage("Info: Cancelled by user", false, true);
+					Finished = true; return;
 				}
 				// Progress runs from 0 to 63 while scanning, 63 to 65 while matching seams, and 65
 				// to 100 while writing.
-				progressValue = (int)(63d * count / Fragcount);
+				Progress = (int)(63d * count / Fragcount);
 				encoding2 = UiHelper.DetectEncoding(fragmentname, out fragonlyRSqBr, out ofn);
 				if (encoding2 == null)
 				{
-					writeToLog("Fragment not exists or is not accessible: " + fragmentname, false, false);
+					AddMessage("Fragment not exists or is not accessible: " + fragmentname, false, false);
 
 					continue;
 				}
@@ -159,12 +159,12 @@ namespace XmlEditor
 			DtdEntityParser CurrFL;//current templist
 			for (; pos < Fragcount; pos++)
 			{
-				if (isUserCancel)
+				if (CancelRequested)
 				{
-					writeToLog("Info: Cancelled by user", false, true);
-					isCanceled = true; return;
+					AddMessage("Info: Cancelled by user", false, true);
+					Finished = true; return;
 				}
-				progressValue = 63 + (int)(2d * pos / Fragcount);
+				Progress = 63 + (int)(2d * pos / Fragcount);
 				CurrFL = begTagsListFL[pos - 1];
 				TagsLst = begTagsList[pos - 1];
 				ctags = tagslists[pos];
@@ -184,7 +184,7 @@ namespace XmlEditor
 				ctags.declaredCount = minc;
 				if (minc == 0)
 				{
-					writeToLog("Multiple root is created. Request from the fragment '" + CurrFL.DocumentPrefix + "'", false, false);
+					AddMessage("Multiple root is created. Request from the fragment '" + CurrFL.DocumentPrefix + "'", false, false);
 				}
 				for (int i = 0; i < minc; i++)
 				{
@@ -223,12 +223,12 @@ namespace XmlEditor
 					{
 						if (i == 0)
 						{
-							writeToLog("Info: Root elements differs in adjacent fragments ("
+							AddMessage("Info: Root elements differs in adjacent fragments ("
 								+ UiHelper.CompactPath(CurrFL.DocumentPrefix) + " : " + UiHelper.CompactPath(ctags.DocumentPrefix) + ")", false, true);
 						}
 						else
 						{
-							writeToLog("Info: Elements differs (" + CurrFL.EntityValues[i] + " vs. " + currentTag + ") in adjacent fragments (" + UiHelper.CompactPath(CurrFL.DocumentPrefix) + " : " + UiHelper.CompactPath(ctags.DocumentPrefix) + ")", false, true);
+							AddMessage("Info: Elements differs (" + CurrFL.EntityValues[i] + " vs. " + currentTag + ") in adjacent fragments (" + UiHelper.CompactPath(CurrFL.DocumentPrefix) + " : " + UiHelper.CompactPath(ctags.DocumentPrefix) + ")", false, true);
 						}
 						// If the root differs the first time, this part keeps its own root and the
 						// previous part keeps one closing tag. SecondChance lets a later part that
@@ -259,12 +259,12 @@ namespace XmlEditor
 					Encoding encoding = tagslists[0].TextEncoding;
 					for (count = 1; count <= Fragcount; count++)
 					{
-						if (isUserCancel)
+						if (CancelRequested)
 						{
-							writeToLog("Info: Cancelled by user", false, true);
-							isCanceled = true; return;
+							AddMessage("Info: Cancelled by user", false, true);
+							Finished = true; return;
 						}
-						progressValue = 65 + (int)(35d * count / Fragcount);
+						Progress = 65 + (int)(35d * count / Fragcount);
 						ctags = tagslists[count - 1];
 						string Fragname = ctags.DocumentPrefix;
 						TagsLst = begTagsList[count - 1];
@@ -399,7 +399,7 @@ namespace XmlEditor
 						// first part's encoding.
 						if (ctags.TextEncoding.EncodingName != encoding.EncodingName)
 						{
-							writeToLog("Info: Different encoding in '" + UiHelper.CompactPath(ctags.DocumentPrefix) + "'", false, true);
+							AddMessage("Info: Different encoding in '" + UiHelper.CompactPath(ctags.DocumentPrefix) + "'", false, true);
 						}
 						WriteFragmentRange(Fragname, ctags.TextEncoding, offset, aoffset, boffset, eoffset, false, fstrm, AfterRootclosetext, encoding);
 					}
@@ -408,11 +408,11 @@ namespace XmlEditor
 			catch (Exception ex)
 			{
 				// Any I/O failure ends the write, logs the message and sets IsOkBad.
-				writeToLog(ex.Message, true, false);
+				AddMessage(ex.Message, true, false);
 				IsOkBad = true;
 			}
-			isCanceled = true;
-			progressValue = 100;
+			Finished = true;
+			Progress = 100;
 		}
 
 		/// <summary>
@@ -435,7 +435,7 @@ namespace XmlEditor
 				{
 					foreach (string error in reader.Errors)
 					{
-						writeToLog(error + " Please check the fragment " + fragmentPath, true, false);
+						AddMessage(error + " Please check the fragment " + fragmentPath, true, false);
 					}
 				}
 				if (consumed < 0)

@@ -663,7 +663,7 @@ namespace XmlEditor
 
 					if(!isDeclaration && !current.IsCommentContent && !isAttributeText && !hasSource && !isTextContent)
 					{
-						PrepareStructureEdit(false, true);
+						TryRecordChange(false, true);
 						int index, count;
 						// The current node is an attribute, so the comment goes before the first
 						// following non-attribute child. If there is none, it goes at the last
@@ -1013,7 +1013,7 @@ namespace XmlEditor
 				// Otherwise nothing is edited and null is returned.
 				if(current != null && current.CanMergeWith(rootNode))
 				{
-					PrepareStructureEdit(false, true);
+					TryRecordChange(false, true);
 					result=WrapNode(current, asAttribute, after, "", "");
 					RebuildGrid(false, true);
 					selection.SelectRange(false, true, result.Row, 

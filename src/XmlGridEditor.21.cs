@@ -129,7 +129,7 @@ namespace XmlEditor
                     // text node, on an attribute (SourceIndex >= 0) or under a "<Text>" parent.
                     if ((iiCurrent.Parent != rootNode) && (!iiCurrent.IsReadOnly) && (!bEnvelope) && (!bAttribute) && (!bDocElem))
                     {
-                        StopEditing(false, true);
+                        TryRecordChange(false, true);
                         int iPosition;
                         // For a deleted current node, the new block goes before the next undeleted
                         // sibling, or after the last child if there is none. It is never placed
@@ -853,7 +853,7 @@ namespace XmlEditor
                 {
                     if ((lCurrent.IsGrouped == true) && (!lCurrent.IsFolded))
                     {
-                        FlushEditing(false, true);
+                        TryRecordChange(false, true);
                         NodeGroup llselection = lCurrent.Group;
                         // The bounds are inclusive. FlushEditing runs before this, so pending cell
                         // edits are committed before any group is detached.

@@ -61,7 +61,7 @@ namespace XmlEditor
 				XmlTreeNode piAlreadyNode = this.selection.GetNode(this.selection.StartRow, this.selection.StartColumn);
 				if (piAlreadyNode != null && piAlreadyNode.IsGroupCell && !piAlreadyNode.IsCollapsed)
 				{
-					this.BeginCellChange(false, true);
+					this.TryRecordChange(false, true);
 					bool llPasting;
 					XmlTreeNode lpNode;
 					// Selection rows are turned into group row indexes relative to the header. The
@@ -539,7 +539,7 @@ namespace XmlEditor
 					x = this.selection.StartColumn;
 				}
 			}
-			this.BeginRemove(removeContent, true);
+			this.TryRecordChange(removeContent, true);
 			for (int j = this.selection.StartRow; j <= this.selection.EndRow; j++)
 			{
 				for (i = this.selection.StartColumn; i <= this.selection.EndColumn; i++)

@@ -386,7 +386,7 @@ namespace XmlEditor
                 return 0;
 
             SaveEditPosition();
-            CommitPending(updateEvenIfNoChange, true);
+            TryRecordChange(updateEvenIfNoChange, true);
             UiHelper.SuspendDrawing(Grid);
 
             StringBuilder sb = new StringBuilder();

@@ -65,7 +65,7 @@ namespace XmlEditor {
 				return 0;
 
 			SaveEditPosition();
-			CommitPendingEdit(true, true);
+			TryRecordChange(true, true);
 
 			// Drawing stays suspended until the end of the method; an exception escaping the loop
 			// would leave the grid undrawn.

@@ -294,7 +294,7 @@ namespace XmlEditor
 
             // Deletion works only in the anchor column, walking the selected rows from AnchorY to
             // EndY.
-            BeginStructureEdit(false, true);
+            TryRecordChange(false, true);
             int start_index = selection.AnchorX;
             int j = -1;
             int row_idx;
@@ -490,7 +490,7 @@ namespace XmlEditor
             int j = selection.AnchorY;
             if (selection.IsCellSelected(start_index, j))
             {
-                BeginStructureEdit(false, true);
+                TryRecordChange(false, true);
                 ll_node = selection.GetNode(start_index, j);
                 if ((ll_node != null) && ll_node.IsEditable && (ll_node.SourceIndex >= 0))
                 {
@@ -704,7 +704,7 @@ namespace XmlEditor
                             offset = -Math.Min(-offset, ll_node.SubIndex);
                         }
                     }
-                    BeginStructureEdit(false, true);
+                    TryRecordChange(false, true);
 
                     List<XmlTreeNode>[] cell_cache;
                     XmlTreeNode node_cell_found;

@@ -276,7 +276,7 @@ namespace XmlEditor
                         // committed, and undo state is captured before the tree is changed, so
                         // that undo restores the committed edit.
                         this.SaveEditPosition();
-                        this.FinishEditing(true, true);
+                        this.TryRecordChange(true, true);
                         this.SaveUndoState(true);
                         this.RebuildNodes(nodes, recursive, ref flag);
                         if (flag)
@@ -306,7 +306,7 @@ namespace XmlEditor
                 bool flag = false;
                 this.SaveEditPosition();
                 Cursor currentCursor = UiHelper.SetCursor(Cursors.WaitCursor);
-                this.FinishEditing(true, true);
+                this.TryRecordChange(true, true);
                 this.PrepareNode(element);
                 this.RebuildChildren(element, suggested_element_names, true, ref flag);
                 if (flag)

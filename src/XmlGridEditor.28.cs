@@ -185,7 +185,7 @@ namespace XmlEditor
                         XmlTreeNode layer = result.Owner.Parent;
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
-                        BeginChange(false, true);
+                        TryRecordChange(false, true);
                         int childCount = layer.ChildCount;
                         // Children outside the group's index range keep their positions. Inside
                         // it, kept children are listed first, and the moved ones are appended when
@@ -326,7 +326,7 @@ namespace XmlEditor
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
 
-                        BeginChange(false, true);
+                        TryRecordChange(false, true);
                         int childCount = layer.ChildCount;
                         for (int npos = 0; npos < childCount; npos++)
                         {
@@ -551,7 +551,7 @@ namespace XmlEditor
                     XmlTreeNode parent = group.Owner.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
-                    BeginReorder(false, true);
+                    TryRecordChange(false, true);
                     int childCount = parent.ChildCount;
                     for (int npos = 0; npos < childCount; npos++)
                     {
@@ -670,7 +670,7 @@ namespace XmlEditor
                     XmlTreeNode parent = group.Owner.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
-                    BeginReorder(false, true);
+                    TryRecordChange(false, true);
                     int childCount = parent.ChildCount;
                     int num5;
                     for (int npos = 0; npos < childCount; npos++)
@@ -781,7 +781,7 @@ namespace XmlEditor
                     int target1key2 = hubinfo.Nodes[last].Index;
                     XmlTreeNode pos = hubinfo.Owner.Parent;
                     IsModified = true;
-                    BeginChange(false, true);
+                    TryRecordChange(false, true);
                     // Adding or subtracting 0.1 before truncating keeps a value that is slightly
                     // below a whole number from dropping one. Any real fraction is still cut off,
                     // so a step of 1.5 becomes 1.

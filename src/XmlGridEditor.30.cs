@@ -30,7 +30,7 @@ namespace XmlEditor
                     {
                         // Pending edits are committed before the copy is made, so the sub-table
                         // starts from the current values. Embedded editors skip this step.
-                        CommitPendingEdits(false, true);
+                        TryRecordChange(false, true);
                     }
 
                     NodeGroup group = selectedNode.Group;

@@ -183,7 +183,7 @@ namespace XmlEditor
 
         private void Finish()
         {
-            this.Completed = true;
+            this.Finished = true;
             this.engine.CloseWriter();
         }
 
