@@ -23,8 +23,35 @@ namespace XmlEditor {
 			Active=false;
 		}
 		
+		/// <summary>
+		/// A button without images, laid out by a designer.
+		/// </summary>
+		public ActionButton() {
+		}
+		
 		private Image enabledImage;
 		private Image disabledImage;
+		private bool isToggle;
+
+		/// <summary>
+		/// A toggle button keeps its state in Tag, "1" for on, and is drawn pressed while on.
+		/// </summary>
+		public bool IsToggle {
+			get {
+				return isToggle;
+			}
+			set {
+				isToggle=value;
+				Invalidate();
+			}
+		}
+
+		protected override void OnPaint(PaintEventArgs e) {
+			base.OnPaint(e);
+			if(isToggle && "1".Equals(Tag)) {
+				ControlPaint.DrawBorder3D(e.Graphics,ClientRectangle,Border3DStyle.SunkenOuter);
+			}
+		}
 
 		/// <summary>
 		/// Active mirrors Enabled, so a disabled button also stops raising Click; handlers still

@@ -140,8 +140,8 @@ namespace XmlEditor
                 if (!cacheit)
                 {
                     CrsrSetNormalScope = UiHelper.SetCursor(Cursors.WaitCursor);
-                    diffView.LeftEditor.Context.MainForm.SetBusy(true);
-                    diffView.LeftEditor.Context.MainForm.StatusBar.Refresh();
+                    diffView.LeftEditor.Context.Context.SetBusy(true);
+                    diffView.LeftEditor.Context.Context.StatusBar.Refresh();
                 }
 
                 // If Compare throws, the cursor and busy state set above are not restored, since
@@ -152,8 +152,8 @@ namespace XmlEditor
                 if (!cacheit)
                 {
                     UiHelper.SetCursor(CrsrSetNormalScope);
-                    diffView.LeftEditor.Context.MainForm.SetBusy(false);
-                    diffView.LeftEditor.Context.MainForm.StatusBar.Refresh();
+                    diffView.LeftEditor.Context.Context.SetBusy(false);
+                    diffView.LeftEditor.Context.Context.StatusBar.Refresh();
                 }
 
                 //add it to the matching dict ... empty the short list first, if it exceeds 1000

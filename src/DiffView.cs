@@ -194,10 +194,10 @@ namespace XmlEditor
                 {
                     // BeginInvoke sends the busy-state update to the UI thread, because alignment
                     // may run on a worker thread.
-                    leftEditor.Context.SplitPanel.BeginInvoke(new Action(() =>
+                    leftEditor.Context.Settings.BeginInvoke(new Action(() =>
                     {
-                        leftEditor.Context.SplitPanel.SetBusy(value);
-                        leftEditor.Context.SplitPanel.TabsPanel.Refresh();
+                        leftEditor.Context.Settings.SetBusy(value);
+                        leftEditor.Context.Settings.TabsPanel.Refresh();
                     }));
                 }
             }
@@ -310,7 +310,7 @@ namespace XmlEditor
             get {
                 // The panel's mirrored state decides which editor is on the visible side.
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.SplitPanel.IsMirrored(page))
+                if (leftEditor.Context.Settings.IsMirrored(page))
                 {
                     return rightEditor;
                 }
@@ -321,7 +321,7 @@ namespace XmlEditor
         {
             get {
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.SplitPanel.IsMirrored(page))
+                if (leftEditor.Context.Settings.IsMirrored(page))
                 {
                     return leftEditor;
                 }
@@ -1361,21 +1361,21 @@ namespace XmlEditor
             int visibleScale = VisibleEditor.CharWidth,
                 hiddenScale = HiddenEditor.CharWidth;
 
-            int[] visibleKinds = VisibleEditor.LineKinds,
-                  visibleStarts = VisibleEditor.LineStarts,
-                  visibleEnds = VisibleEditor.LineEnds;
-            int[] hiddenKinds = HiddenEditor.LineKinds,
-                  hiddenStarts = HiddenEditor.LineStarts,
-                  hiddenEnds = HiddenEditor.LineEnds;
+            int[] visibleKinds = VisibleEditor.lineMarkers,
+                  visibleStarts = VisibleEditor.lineRangeStarts,
+                  visibleEnds = VisibleEditor.lineRangeEnds;
+            int[] hiddenKinds = HiddenEditor.lineMarkers,
+                  hiddenStarts = HiddenEditor.lineRangeStarts,
+                  hiddenEnds = HiddenEditor.lineRangeEnds;
             if (visibleStarts != null && hiddenStarts != null)
             {
                 // One short wait lets an editor finish painting. If it is still painting, the
                 // panel is invalidated to retry on a later paint.
-                if (VisibleEditor.IsPainting || HiddenEditor.IsPainting)
+                if (VisibleEditor.isPainting || HiddenEditor.isPainting)
                 {
                     System.Threading.Thread.Sleep(5);
                 }
-                if (VisibleEditor.IsPainting || HiddenEditor.IsPainting)
+                if (VisibleEditor.isPainting || HiddenEditor.isPainting)
                 {
                     viewPanel.Invalidate();
                 }

@@ -432,7 +432,7 @@ namespace XmlEditor
 			// 
 			// expandButton
 			// 
-			this.expandButton.IIIlIlIlIllI = true;
+			this.expandButton.IsToggle = true;
 			this.expandButton.FlatAppearance.BorderSize = 0;
 			this.expandButton.FlatAppearance.MouseOverBackColor = System.Drawing.SystemColors.ControlLight;
 			this.expandButton.FlatStyle = System.Windows.Forms.FlatStyle.Flat;

@@ -303,7 +303,7 @@ namespace XmlEditor
 		{
 			if (searchDialog != null)
 			{
-				searchDialog.IllIIlIIIllI(replaceTextBox.Text, useWildcardsCheckBox.Checked,
+				searchDialog.UpdateVisibility(replaceTextBox.Text, useWildcardsCheckBox.Checked,
 					this, null);
 			}
 		}
@@ -534,29 +534,29 @@ namespace XmlEditor
 
 		internal void LoadOptions(ControlFrame options)
 		{
-			findTextBox.Text = options.IIlIlIIIII;
-			replaceTextBox.Text = options.llIIllIIlI;
-			selectedCellsCheckBox.Checked = options.IIIlIIllll;
-			scopeOption1CheckBox.Checked = options.lIIlIIlIIl;
-			scopeOption2CheckBox.Checked = options.llIIIllllI;
-			scopeOption3CheckBox.Checked = options.IIllIllllI;
-			skipReadOnlyCheckBox.Checked = options.IlIIIIIIII;
-			useWildcardsCheckBox.Checked = options.IIlIllIllI;
-			matchOption2CheckBox.Checked = options.lIIlIIlIlI;
-			matchOption1CheckBox.Checked = options.IllllllllI;
-			matchOption3CheckBox.Checked = options.llIIIIllII;
-			valueCheckBox.Checked = options.llIlllIIlI;
-			textResultCheckBox.Checked = options.IIIlIIlIlI;
-			numberResultCheckBox.Checked = options.lIIlIlllll;
-			firstValueTextBox.Text = options.IlIIIIllll;
-			secondValueTextBox.Text = options.llIlIIIIIl;
-			thirdValueTextBox.Text = options.lIlllllIII;
+			findTextBox.Text = options.FindText;
+			replaceTextBox.Text = options.ReplaceText;
+			selectedCellsCheckBox.Checked = options.InSelection;
+			scopeOption1CheckBox.Checked = options.MatchCase;
+			scopeOption2CheckBox.Checked = options.WholeWord;
+			scopeOption3CheckBox.Checked = options.MatchStart;
+			skipReadOnlyCheckBox.Checked = options.SkipReadOnly;
+			useWildcardsCheckBox.Checked = options.UseRegex;
+			matchOption2CheckBox.Checked = options.SearchAttributes;
+			matchOption1CheckBox.Checked = options.SearchNames;
+			matchOption3CheckBox.Checked = options.SearchComments;
+			valueCheckBox.Checked = options.SearchValues;
+			textResultCheckBox.Checked = options.SearchStrings;
+			numberResultCheckBox.Checked = options.SearchLiterals;
+			firstValueTextBox.Text = options.Condition1;
+			secondValueTextBox.Text = options.Condition2;
+			thirdValueTextBox.Text = options.Condition3;
 			// A value condition counts as enabled exactly when its saved text is non-empty. This
 			// matches BuildOptions, which stores "" for an unchecked condition.
-			firstValueCheckBox.Checked = options.IlIIIIllll.Length > 0;
-			secondValueCheckBox.Checked = options.llIlIIIIIl.Length > 0;
-			thirdValueCheckBox.Checked = options.lIlllllIII.Length > 0;
-			isExpanded = options.IlIlIllllI;
+			firstValueCheckBox.Checked = options.Condition1.Length > 0;
+			secondValueCheckBox.Checked = options.Condition2.Length > 0;
+			thirdValueCheckBox.Checked = options.Condition3.Length > 0;
+			isExpanded = options.HasNums;
 		}
 
 		internal ControlFrame BuildOptions(bool remember)
@@ -564,61 +564,61 @@ namespace XmlEditor
 			string findText = findTextBox.Text;
 			string replaceText = replaceTextBox.Text;
 			ControlFrame options = new ControlFrame();
-			options.IIIlIIllll = selectedCellsCheckBox.Checked;
-			options.lIIlIIlIIl = scopeOption1CheckBox.Checked;
-			options.llIIIllllI = scopeOption2CheckBox.Checked;
-			options.IIllIllllI = scopeOption3CheckBox.Checked;
-			options.IlIIIIIIII = skipReadOnlyCheckBox.Checked;
-			options.IIlIllIllI = useWildcardsCheckBox.Checked;
-			options.IIIIIIIlll = useWildcardsCheckBox.Checked;
-			options.lIIlIIlIlI = matchOption2CheckBox.Checked;
-			options.IllllllllI = matchOption1CheckBox.Checked;
-			options.llIIIIllII = matchOption3CheckBox.Checked;
-			options.llIlllIIlI = valueCheckBox.Checked;
-			options.IIIlIIlIlI = textResultCheckBox.Checked;
-			options.lIIlIlllll = numberResultCheckBox.Checked;
+			options.InSelection = selectedCellsCheckBox.Checked;
+			options.MatchCase = scopeOption1CheckBox.Checked;
+			options.WholeWord = scopeOption2CheckBox.Checked;
+			options.MatchStart = scopeOption3CheckBox.Checked;
+			options.SkipReadOnly = skipReadOnlyCheckBox.Checked;
+			options.UseRegex = useWildcardsCheckBox.Checked;
+			options.RegexReplace = useWildcardsCheckBox.Checked;
+			options.SearchAttributes = matchOption2CheckBox.Checked;
+			options.SearchNames = matchOption1CheckBox.Checked;
+			options.SearchComments = matchOption3CheckBox.Checked;
+			options.SearchValues = valueCheckBox.Checked;
+			options.SearchStrings = textResultCheckBox.Checked;
+			options.SearchLiterals = numberResultCheckBox.Checked;
 			// An unchecked value condition is stored as "", whatever its text box holds.
 			if (firstValueCheckBox.Checked)
 			{
-				options.IlIIIIllll = firstValueTextBox.Text;
+				options.Condition1 = firstValueTextBox.Text;
 			}
 			else
 			{
-				options.IlIIIIllll = "";
+				options.Condition1 = "";
 			}
 			if (secondValueCheckBox.Checked)
 			{
-				options.llIlIIIIIl = secondValueTextBox.Text;
+				options.Condition2 = secondValueTextBox.Text;
 			}
 			else
 			{
-				options.llIlIIIIIl = "";
+				options.Condition2 = "";
 			}
 			if (thirdValueCheckBox.Checked)
 			{
-				options.lIlllllIII = thirdValueTextBox.Text;
+				options.Condition3 = thirdValueTextBox.Text;
 			}
 			else
 			{
-				options.lIlllllIII = "";
+				options.Condition3 = "";
 			}
-			options.IIlIlIIIII = findText;
+			options.FindText = findText;
 			// With wildcards on, both the find and replace texts are passed through the same
 			// transform before they are stored. The raw texts still go to history.
-			if (options.IIlIllIllI)
+			if (options.UseRegex)
 			{
-				options.IIlIlIIIII = UiHelper.llIIlllIIlI(findText);
+				options.FindText = UiHelper.llIIlllIIlI(findText);
 			}
-			options.llIIllIIlI = replaceText;
-			if (options.IIIIIIIlll)
+			options.ReplaceText = replaceText;
+			if (options.RegexReplace)
 			{
-				options.llIIllIIlI = UiHelper.llIIlllIIlI(replaceText);
+				options.ReplaceText = UiHelper.llIIlllIIlI(replaceText);
 			}
-			options.IIIlIIIIII = false;
+			options.IsReplace = false;
 			if (useWildcardsCheckBox.Checked &&
 			    UiHelper.llIllIlllII(replaceTextBox.Text) && searchDialog != null)
 			{
-				options.IIIlllIIll = searchDialog.lIlIlIIIIIll();
+				options.ReplacePattern = searchDialog.BuildSettings();
 			}
 			if (replaceOverlay != null)
 			{
@@ -629,20 +629,20 @@ namespace XmlEditor
 				{
 					for (int index = 0; index < 4; index++)
 					{
-						options.lIIIlIIlll[index] = false;
+						options.fldNum[index] = false;
 					}
-					options.IlllIIIllll = false;
+					options.HasNums = false;
 				}
 			}
 
 			if (remember)
 			{
 				// History is recorded only when remember is true and the stored term is not empty.
-				if (options.IIlIlIIIII.Length > 0)
+				if (options.FindText.Length > 0)
 				{
 					settings.AddRecentSearch(findText);
 				}
-				if (options.llIIllIIlI.Length > 0)
+				if (options.ReplaceText.Length > 0)
 				{
 					settings.AddRecentReplace(replaceText);
 				}
@@ -654,7 +654,7 @@ namespace XmlEditor
 		{
 			if (UiHelper.llIllIlllII(replaceTextBox.Text))
 			{
-				if (searchDialog != null && searchDialog.llIllllIlIII())
+				if (searchDialog != null && searchDialog.CanReplace())
 				{
 					return true;
 				}
@@ -682,10 +682,10 @@ namespace XmlEditor
 				options);
 			Line match = new Line(null);
 			bool notFound = false;
-			if (editor != null && options.IIlIlIIIII.Length > 0)
+			if (editor != null && options.FindText.Length > 0)
 			{
-				options.IIIlIIIIII = replace;
-				options.lllIIIllIIl = operation.IIllIIlIIll;
+				options.IsReplace = replace;
+				options.OperationId = operation.Id;
 				ActiveWorkbook.Dispatcher.lllllIlIll(editor,
 					EditCommand.AddTrackedLine, options);
 				node = editor.SelectedNode;
@@ -694,17 +694,17 @@ namespace XmlEditor
 				{
 					// The first search in an editor seeds the anchor from the current selection,
 					// at column 0.
-					if (editor.AnchorMatch.IlIIIIIIlI == null)
+					if (editor.AnchorMatch.Node == null)
 					{
-						editor.AnchorMatch.IlIIIIIIlI = node;
-						editor.AnchorMatch.lIlllIIIlIl = startRow;
-						editor.AnchorMatch.lIIIlIlIII = 0;
+						editor.AnchorMatch.Node = node;
+						editor.AnchorMatch.Start = startRow;
+						editor.AnchorMatch.Length = 0;
 					}
-					if (node == editor.AnchorMatch.IlIIIIIIlI &&
-					    startRow == editor.AnchorMatch.lIlllIIIlIl)
+					if (node == editor.AnchorMatch.Node &&
+					    startRow == editor.AnchorMatch.Start)
 					{
 						startCol = editor.SelectedColumn;
-						if (startCol == editor.AnchorMatch.lIIIlIlIII)
+						if (startCol == editor.AnchorMatch.Length)
 						{
 							// The search restarts on the anchored row when the caret still sits on
 							// the anchored match. Otherwise it moves one row on, so Find Next does
@@ -717,7 +717,7 @@ namespace XmlEditor
 						startRow++;
 					}
 				}
-				else if (node != null && node.IlllIllIIl(node.
+				else if (node != null && node.IsEditable(node.
 						Row, node.Column))
 				{
 					startRow = 0;
@@ -734,11 +734,11 @@ namespace XmlEditor
 					out pos, true);
 				// When nothing is found, the current match is reset to column 0 on the last node
 				// tried, so the next search starts from there.
-				if (match.IlIIIIIIlI == null)
+				if (match.Node == null)
 				{
 					notFound = true;
-					editor.CurrentMatch.lIIIlIlIII = 0;
-					editor.CurrentMatch.IlIIIIIIlI = node;
+					editor.CurrentMatch.Length = 0;
+					editor.CurrentMatch.Node = node;
 					if (!silent)
 					{
 						UiHelper.IlllllIIIII(
@@ -747,13 +747,13 @@ namespace XmlEditor
 							editor.Grid.FindForm().Top +
 							editor.Grid.Height / 2,
 							"The text '" + findTextBox.Text +
-							"' wasn't found.", TableConstants.RootElementName, false);
+							"' wasn't found.", TableConstants.SecondDecodedText, false);
 					}
 				}
 				else
 				{
 					replaceOverlay.LoadAccumulatedValues(options);
-					if (options.IIIlllIIll != null &&
+					if (options.ReplacePattern != null &&
 					    searchDialog != null)
 					{
 						int replacedCount;
@@ -762,18 +762,18 @@ namespace XmlEditor
 						// rewritten onto itself. This fills the search dialog's wildcard captures
 						// without changing the cell text. The real replace text is put back right
 						// after.
-						string savedReplaceText = options.llIIllIIlI;
-						options.llIIllIIlI = options.IIlIlIIIII;
+						string savedReplaceText = options.ReplaceText;
+						options.ReplaceText = options.FindText;
 						EditOperation selfOperation =
 							new EditOperation(editor,
 							options);
-						editor.ReplaceInText(match.IIIlIIlIlll,
+						editor.ReplaceInText(match.Text,
 							match, selfOperation, options,
 							out replacedCount,
 							out resultText);
-						options.llIIllIIlI = savedReplaceText;
-						searchDialog.lIllIllllIIl(options.IIIlllIIll.IIlllIllllI,
-							options.IIIlllIIll.IIIlllIIlII);
+						options.ReplaceText = savedReplaceText;
+						searchDialog.ShowResult(options.ReplacePattern.SourceText,
+							options.ReplacePattern.Found);
 					}
 					// pos is (-1, -1) when the match has no screen position. The form is only
 					// moved while it is shown.
@@ -821,7 +821,7 @@ namespace XmlEditor
 						}
 					}
 				}
-				editor.SelectedNode = match.IlIIIIIIlI;
+				editor.SelectedNode = match.Node;
 				editor.AnchorMatch = match;
 				if (focusAfter)
 				{
@@ -856,7 +856,7 @@ namespace XmlEditor
 			List<XmlTreeNode> nodes = new List<XmlTreeNode>();
 			XmlGridEditor editor = CurrentEditor;
 			ControlFrame options = BuildOptions(true);
-			if (editor != null && options.IIlIlIIIII.Length > 0 &&
+			if (editor != null && options.FindText.Length > 0 &&
 			    searchResultsForm != null)
 			{
 				// Results are hidden and the table view refreshed before the search. The window is
@@ -886,7 +886,7 @@ namespace XmlEditor
 									0; index < count;
 						     index++)
 						{
-							nodes.Add(matches[index].IlIIIIIIlI);
+							nodes.Add(matches[index].Node);
 						}
 					}
 					else
@@ -923,9 +923,9 @@ namespace XmlEditor
 			TabControl.TabPageCollection pages = mainForm.MainPanel.llIIIllIIl.TabPages;
 			string excludedText = "";
 			summary = "";
-			if (options.IIIlllIIll != null)
+			if (options.ReplacePattern != null)
 			{
-				excludedText = options.IIIlllIIll.IIlIlIlIlI;
+				excludedText = options.ReplacePattern.FileName;
 			}
 			foreach (TabPage page in pages)
 			{
@@ -1072,7 +1072,7 @@ namespace XmlEditor
 			ControlFrame
 					options = BuildOptions(true);
 			int replacedCount = 0;
-			if (editor != null && options.IIlIlIIIII.Length > 0)
+			if (editor != null && options.FindText.Length > 0)
 			{
 				int failedCount;
 				int unchangedCount;
@@ -1123,12 +1123,12 @@ namespace XmlEditor
 			// Grid lines are switched to the selected-cells option only while the tree is walked
 			// on the next line, then restored, so the user's own grid-line setting outlives the
 			// call.
-			editor.ShowGridLines = options.IIIlIIllll;
+			editor.ShowGridLines = options.InSelection;
 			editor.IlllIIIlIlll(editor.RootNode, true, false);
 			editor.ShowGridLines = showGridLines;
 			// Forces the skip-read-only flag for the whole replace-all run, whatever the checkbox
 			// says, so the replace step below is only asked to write editable cells.
-			options.IlIIIIIIII = true;
+			options.SkipReadOnly = true;
 			int replacedCount = editor.lIlIIllIIlIl(options,
 				out failedCount,
 				out unchangedCount);

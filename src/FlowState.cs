@@ -170,7 +170,7 @@ namespace XmlEditor
 				editor.Analyzer.ClearLinks ();
 				if (editor.ChangeTracker.IsPending)
 				{
-					editor.RebuildRows (editor.RootNode, editor.RootNode.IsExpanded);
+					editor.RebuildRows (editor.RootNode, !editor.RootNode.IsCollapsed);
 					editor.ChangeTracker.IsPending = false;
 				}
 				editor.ChangeTracker.SecondaryCount = editor.Analyzer.SecondaryFlagCount;
@@ -372,9 +372,9 @@ namespace XmlEditor
 				{
 					links [index] = node;
 				}
-				else if (group.Head != null)
+				else if (group.Header != null)
 				{
-					links [index] = group.Head;
+					links [index] = group.Header;
 				}
 				else
 				{
@@ -389,7 +389,7 @@ namespace XmlEditor
 			XmlTreeNode successor = null;
 			if (itemNode != null)
 			{
-				successor = itemNode.Successor;
+				successor = itemNode.NextSibling;
 			}
 			else
 			{
@@ -397,7 +397,7 @@ namespace XmlEditor
 				if (itemGroup != null)
 				{
 					// For a group item this assumes Head is not null.
-					successor = itemGroup.Head.Successor;
+					successor = itemGroup.Header.NextSibling;
 				}
 			}
 			if (successor != null)
@@ -430,9 +430,9 @@ namespace XmlEditor
 				{
 					links.Add (node);
 				}
-				else if (group.Head != null)
+				else if (group.Header != null)
 				{
-					links.Add (group.Head);
+					links.Add (group.Header);
 				}
 				else
 				{
@@ -448,14 +448,14 @@ namespace XmlEditor
 			XmlTreeNode successor;
 			if (itemNode != null)
 			{
-				successor = itemNode.Successor;
+				successor = itemNode.NextSibling;
 			}
 			else
 			{
 				NodeGroup itemGroup = item as NodeGroup;
 				// Unlike StoreLink, a null item that is neither a node nor a group throws here, as
 				// does a group with no Head.
-				successor = itemGroup.Head.Successor;
+				successor = itemGroup.Header.NextSibling;
 			}
 			if (successor != null)
 			{
@@ -633,7 +633,7 @@ namespace XmlEditor
 			// For the head of a group, the child-derived bits (4, 8, 64) only say that some
 			// descendant has the direct bit. The children are searched only when the head's own
 			// direct bit is missing. Any other node just folds the derived bits into the result.
-			if (node.IsGrouped && node.GroupPosition == 0)
+			if (node.IsInGroup && node.GroupIndex == 0)
 			{
 				if (!defined && b || !read && b2 || !linked && b3)
 				{
@@ -682,18 +682,18 @@ namespace XmlEditor
 			bool textChanged = false;
 			if (link != null)
 			{
-				textChanged = node.IsTextNode && node.IsIgnorable!=link.IsIgnorable;
+				textChanged = node.IsTextNode && node.IsWhitespace!=link.IsWhitespace;
 				bothText = (link.IsTextNode && textChanged);
 			}
-			XmlTreeNode sibling = (link != null)?link.Successor:null;
+			XmlTreeNode sibling = (link != null)?link.NextSibling:null;
 			if (link != null)
 			{
 				// The sibling after the link is found, then ignorable nodes that have no link on
 				// the partner side are skipped. In this way whitespace does not decide where a
 				// marker goes.
-				sibling = link.FindFollowingSibling (sibling);
+				sibling = link.NextInGroupOr (sibling);
 			}
-			while (sibling != null && (sibling.IsIgnorable && otherState.IsUnlinked<XmlTreeNode>(sibling)))
+			while (sibling != null && (sibling.IsWhitespace && otherState.IsUnlinked<XmlTreeNode>(sibling)))
 			{
 				sibling = sibling.NextSibling;
 			}
@@ -703,7 +703,7 @@ namespace XmlEditor
 			{
 				// A read sibling does not mark the last child of a parent outside any group when
 				// that parent has no source index or has more than one child.
-				if (marked && link.NextSibling == null && linkParent != null && linkParent.GroupPosition < 0 && (linkParent.SourceIndex < 0 || linkParent.ChildCount > 1))
+				if (marked && link.NextSibling == null && linkParent != null && linkParent.GroupIndex < 0 && (linkParent.SourceIndex < 0 || linkParent.ChildCount > 1))
 				{
 					marked = false;
 				}
@@ -713,7 +713,7 @@ namespace XmlEditor
 			if (node.PreviousSibling == null && link != null && link.Parent != null)
 			{
 				XmlTreeNode first = link.Parent.Children [0];
-				while (first != null && (first.IsIgnorable && otherState.IsUnlinked<XmlTreeNode>(first)))
+				while (first != null && (first.IsWhitespace && otherState.IsUnlinked<XmlTreeNode>(first)))
 				{
 					first = first.NextSibling;
 				}
@@ -723,7 +723,7 @@ namespace XmlEditor
 					bool showTop = true;
 					// No top edge is drawn when this group's head already links to the first
 					// child, since the group marker covers it.
-					if (node.IsGrouped && first.IsGrouped && node.GroupPosition == 0 && GetLink<NodeGroup>(node.Group) == first)
+					if (node.IsInGroup && first.IsInGroup && node.GroupIndex == 0 && GetLink<NodeGroup>(node.Group) == first)
 					{
 						showTop = false;
 					}
@@ -743,27 +743,27 @@ namespace XmlEditor
 			}
 			// An ungrouped, unsourced node is marked when both ends are read but their names
 			// differ, as long as no top marker was already set.
-			if (!marked && !node.IsGrouped && node.SourceIndex < 0 && link != null && !firstRead && IsRead<XmlTreeNode>(node) && otherState.IsRead<XmlTreeNode>(link) && link.Name != node.Name && !bothText)
+			if (!marked && !node.IsInGroup && node.SourceIndex < 0 && link != null && !firstRead && IsRead<XmlTreeNode>(node) && otherState.IsRead<XmlTreeNode>(link) && link.Name != node.Name && !bothText)
 			{
 				marked = true;
 			}
-			if (node.IsGrouped && node.GroupPosition == 0)
+			if (node.IsInGroup && node.GroupIndex == 0)
 			{
 				XmlTreeNode groupLink = GetLink<NodeGroup>(node.Group);
 				if (groupLink != null)
 				{
-					if (groupLink.IsGrouped && groupLink.Group != null)
+					if (groupLink.IsInGroup && groupLink.Group != null)
 					{
 						markBottom = otherState.IsRead<XmlTreeNode>(groupLink.Group.Members [0]);
 					}
-					if (marked && !groupLink.IsGrouped && sibling != null)
+					if (marked && !groupLink.IsInGroup && sibling != null)
 					{
 						XmlTreeNode siblingLink = otherState.GetLink<XmlTreeNode>(sibling);
 						if (siblingLink != null)
 						{
 							// A mark onto an ungrouped link is dropped unless the sibling's link
 							// is the head (position 0) of the same group index as the node.
-							if (siblingLink.GroupIndex != node.GroupIndex || siblingLink.GroupPosition != 0)
+							if (siblingLink.GroupId != node.GroupId || siblingLink.GroupIndex != 0)
 							{
 								marked = false;
 							}
@@ -771,7 +771,7 @@ namespace XmlEditor
 					}
 				}
 			}
-			if (marked && sibling != null && sibling.GroupPosition == 1)
+			if (marked && sibling != null && sibling.GroupIndex == 1)
 			{
 				if (markBottom)
 				{
@@ -782,7 +782,7 @@ namespace XmlEditor
 					marked = false;
 				}
 			}
-			if (!node.IsGrouped && link != null)
+			if (!node.IsInGroup && link != null)
 			{
 				XmlTreeNode previous = link.PreviousSibling;
 				if (previous != null && otherState.IsRead<XmlTreeNode>(previous) && otherState.GetLink<XmlTreeNode>(previous) == node)
@@ -792,10 +792,10 @@ namespace XmlEditor
 			}
 			// An escaping node followed by ignorable text is marked when the next real sibling on
 			// the partner side links back to it.
-			if (sibling != null && node.SourceIndex >= 0 && IsEscaping<XmlTreeNode>(node) && node.NextSibling != null && node.NextSibling.IsIgnorable)
+			if (sibling != null && node.SourceIndex >= 0 && IsEscaping<XmlTreeNode>(node) && node.NextSibling != null && node.NextSibling.IsWhitespace)
 			{
 				XmlTreeNode next = sibling.NextSibling;
-				if (next != null && !next.IsIgnorable && otherState.GetLink<XmlTreeNode>(next) == node)
+				if (next != null && !next.IsWhitespace && otherState.GetLink<XmlTreeNode>(next) == node)
 				{
 					marked = true;
 				}
@@ -808,7 +808,7 @@ namespace XmlEditor
 			{
 				return;
 			}
-			if (node.IsGrouped && node.Group != null)
+			if (node.IsInGroup && node.Group != null)
 			{
 				if (!node.IsCollapsed)
 				{
@@ -819,7 +819,7 @@ namespace XmlEditor
 			{
 				after.BottomInner = true;
 			}
-			else if (link != null && sibling != null && link.Scope == sibling.Scope)
+			else if (link != null && sibling != null && link.Parent == sibling.Parent)
 			{
 				after.BottomEdge = true;
 			}
@@ -839,9 +839,9 @@ namespace XmlEditor
 				SetFlags (group, b);
 				if (b2 != 0 && b2 != 16 && b2 != 128)
 				{
-					if (group.Head != null)
+					if (group.Header != null)
 					{
-						PropagateFlags (group.Head.Parent, b2);
+						PropagateFlags (group.Header.Parent, b2);
 					}
 				}
 			}
@@ -857,9 +857,9 @@ namespace XmlEditor
 				SetFlags (group, b);
 				if (b2 != 0 && b2 != 16 && b2 != 128)
 				{
-					if (group.Head != null)
+					if (group.Header != null)
 					{
-						PropagateFlags (group.Head.Parent, b2);
+						PropagateFlags (group.Header.Parent, b2);
 					}
 				}
 			}
@@ -958,12 +958,12 @@ namespace XmlEditor
 			XmlTreeNode target = node;
 			// For grouped nodes the flag goes onto the group head. The node itself is also updated
 			// when it is not the head.
-			if (node.IsGrouped)
+			if (node.IsInGroup)
 			{
 				NodeGroup group = node.Group;
-				if (group != null && group.Head != null)
+				if (group != null && group.Header != null)
 				{
-					target = group.Head;
+					target = group.Header;
 					if (node != target)
 					{
 						byte b = GetFlags<XmlTreeNode>(node);
@@ -1070,7 +1070,7 @@ namespace XmlEditor
 				{
 					anyRead |= (childRead || childWritten);
 				}
-				int groupIndex = current.GroupIndex;
+				int groupIndex = current.GroupId;
 				if (groupIndex >= 0)
 				{
 					// The group tables grow on demand, so group indices may be sparse. A group
@@ -1088,7 +1088,7 @@ namespace XmlEditor
 					{
 						groupFlags [groupIndex] |= 8;
 					}
-					if (current.GroupPosition == 0)
+					if (current.GroupIndex == 0)
 					{
 						groupHeads [groupIndex] = current;
 					}
@@ -1121,7 +1121,7 @@ namespace XmlEditor
 					SetFlags (node, (byte)(b & 251));
 					if (isTop)
 					{
-						RemoveFlagsUpward (node.Parent, 4, 1, node.GroupIndex);
+						RemoveFlagsUpward (node.Parent, 4, 1, node.GroupId);
 					}
 				}
 			}
@@ -1145,7 +1145,7 @@ namespace XmlEditor
 					if (isTop)
 					{
 
-						RemoveFlagsUpward(node.Parent, 8, 1, node.GroupIndex);
+						RemoveFlagsUpward(node.Parent, 8, 1, node.GroupId);
 					}
 				}
 			}
@@ -1180,7 +1180,7 @@ namespace XmlEditor
 			XmlTreeNode head = null;
 			foreach (XmlTreeNode current in node.ChildrenOrEmpty)
 			{
-				inGroup = (current.GroupIndex == groupIndex && groupIndex >= 0);
+				inGroup = (current.GroupId == groupIndex && groupIndex >= 0);
 				if (!matched || inGroup)
 				{
 					byte b = GetFlags<XmlTreeNode>(current);
@@ -1191,7 +1191,7 @@ namespace XmlEditor
 						matched = true;
 						if (inGroup)
 						{
-							if (current.GroupPosition != 0)
+							if (current.GroupIndex != 0)
 							{
 								keepHead = true;
 								done = true;
@@ -1228,7 +1228,7 @@ namespace XmlEditor
 					{
 						if (head == null)
 						{
-							head = group.Head;
+							head = group.Header;
 						}
 						if (keepHead && head != null)
 						{
@@ -1250,7 +1250,7 @@ namespace XmlEditor
 			}
 			b3 = GetFlags<XmlTreeNode>(node);
 			SetFlags (node, (byte)(b3 & (255 ^ (altFlag | flag))));
-			RemoveFlagsUpward (node.Parent, flag, altFlag, node.GroupIndex);
+			RemoveFlagsUpward (node.Parent, flag, altFlag, node.GroupId);
 		}
 
 		/// <summary>
@@ -1263,21 +1263,21 @@ namespace XmlEditor
 			if ((flags & 2) == 2)
 			{
 				XmlTreeNode previous = node.PreviousSibling;
-				previous = node.FindPrecedingSibling (previous);
+				previous = node.PreviousInGroupOr (previous);
 				// Ignorable siblings with no link are skipped, the same rule as in ComputeSummary.
-				while (previous != null && (previous.IsIgnorable && IsUnlinked<XmlTreeNode>(previous)))
+				while (previous != null && (previous.IsWhitespace && IsUnlinked<XmlTreeNode>(previous)))
 				{
 					previous = previous.PreviousSibling;
 				}
 				XmlTreeNode candidate = previous;
-				if (node.IsGrouped && node.GroupPosition == 0 && !IsRead<NodeGroup>(node.Group))
+				if (node.IsInGroup && node.GroupIndex == 0 && !IsRead<NodeGroup>(node.Group))
 				{
 					previous = null;
 				}
 				if (previous == null)
 				{
 					bool groupPending = true;
-					if (node.IsGrouped && node.GroupPosition == 0)
+					if (node.IsInGroup && node.GroupIndex == 0)
 					{
 						if (!IsRead<NodeGroup>(node.Group))
 						{
@@ -1307,10 +1307,10 @@ namespace XmlEditor
 											{
 												// Of the members linked both ways, the partner node
 												// with the lowest Position is chosen.
-												if (bestPosition < 0 || bestPosition > memberLink.Position)
+												if (bestPosition < 0 || bestPosition > memberLink.IndexInParent)
 												{
 													best = memberLink;
-													bestPosition = memberLink.Position;
+													bestPosition = memberLink.IndexInParent;
 												}
 											}
 										}
@@ -1345,7 +1345,7 @@ namespace XmlEditor
 							groupPending = false;
 						}
 					}
-					if (!node.IsGrouped || !groupPending)
+					if (!node.IsInGroup || !groupPending)
 					{
 						XmlTreeNode ownLink = GetLink<XmlTreeNode>(node);
 						XmlTreeNode parent = node.Parent;
@@ -1404,7 +1404,7 @@ namespace XmlEditor
 					if (previousLink == null)
 					{
 						RedirectLink<XmlTreeNode>(node, previous);
-						if (node.IsGrouped && node.GroupPosition == 0 && IsRead<NodeGroup>(node.Group) && IsUnlinked<NodeGroup>(node.Group))
+						if (node.IsInGroup && node.GroupIndex == 0 && IsRead<NodeGroup>(node.Group) && IsUnlinked<NodeGroup>(node.Group))
 						{
 							RedirectLink<ColumnKey>(node.Group, previous);
 							return;
@@ -1416,9 +1416,9 @@ namespace XmlEditor
 						if (ownLink == null)
 						{
 							XmlTreeNode groupLink = node.Group != null?GetLink<NodeGroup>(node.Group):null;
-							if (node.IsGrouped && groupLink != null)
+							if (node.IsInGroup && groupLink != null)
 							{
-								if (node.GroupPosition == 0)
+								if (node.GroupIndex == 0)
 								{
 									SetLink<XmlTreeNode>(node, groupLink);
 									otherEditor.Analyzer.MergeFlags (groupLink, 32);
@@ -1432,12 +1432,12 @@ namespace XmlEditor
 							else
 							{
 								bool sameRun = false;
-								int groupIndex = previousLink.GroupIndex;
+								int groupIndex = previousLink.GroupId;
 								XmlTreeNode parent = node.Parent;
 								if (groupIndex >= 0 && parent != null)
 								{
 									int count = parent.ChildCount;
-									for (int i = node.Position + 1; i < count; i++)
+									for (int i = node.IndexInParent + 1; i < count; i++)
 									{
 										XmlTreeNode next = parent.Children [i];
 										XmlTreeNode nextLink = GetLink<XmlTreeNode>(next);
@@ -1447,7 +1447,7 @@ namespace XmlEditor
 											// sibling continues the same named run in the same
 											// partner group. Otherwise the link goes to that
 											// group's Anchor.
-											if (next.IsDeleted || next.IsTextNode || nextLink.GroupIndex != groupIndex || next.Name != previousLink.Name)
+											if (next.IsDeleted || next.IsTextNode || nextLink.GroupId != groupIndex || next.Name != previousLink.Name)
 											{
 												break;
 											}
@@ -1458,13 +1458,13 @@ namespace XmlEditor
 								}
 								if (!sameRun && groupIndex >= 0)
 								{
-									previousLink = previousLink.Group.Anchor;
+									previousLink = previousLink.Group.Header;
 								}
 								SetLink<XmlTreeNode>(node, previousLink);
 								otherEditor.Analyzer.MergeFlags (previousLink, 32);
 							}
 						}
-						if (node.IsGrouped && node.GroupPosition == 0 && IsRead<NodeGroup>(node.Group) && IsUnlinked<NodeGroup>(node.Group))
+						if (node.IsInGroup && node.GroupIndex == 0 && IsRead<NodeGroup>(node.Group) && IsUnlinked<NodeGroup>(node.Group))
 						{
 							SetLink<ColumnKey>(node.Group, previousLink);
 							otherEditor.Analyzer.MergeFlags (previousLink, 32);
@@ -1493,7 +1493,7 @@ namespace XmlEditor
 		{
 			foreach (XmlTreeNode current in node.ChildrenOrEmpty)
 			{
-				if (current.IsGrouped && current.GroupPosition == 0)
+				if (current.IsInGroup && current.GroupIndex == 0)
 				{
 					ReplaceFlags (current.Group, flags);
 				}
@@ -1513,11 +1513,11 @@ namespace XmlEditor
 			{
 				return node;
 			}
-			if (node.IsGrouped)
+			if (node.IsInGroup)
 			{
 				XmlTreeNode parent = node.Parent;
-				int groupIndex = node.GroupIndex;
-				int position = node.Position;
+				int groupIndex = node.GroupId;
+				int position = node.IndexInParent;
 				int count = parent.ChildCount;
 				if (IsRead<NodeGroup>(node.Group))
 				{
@@ -1527,7 +1527,7 @@ namespace XmlEditor
 						num = count - 1;
 						for (int i = position; i < count; i++)
 						{
-							if (parent.Children [i].GroupIndex != groupIndex)
+							if (parent.Children [i].GroupId != groupIndex)
 							{
 								// The run ends just before the first child of a different group.
 								// If no such child exists, the run goes to the end.
@@ -1541,7 +1541,7 @@ namespace XmlEditor
 						num = 0;
 						for (int i = position; i >= 0; i--)
 						{
-							if (parent.Children [i].GroupIndex != groupIndex)
+							if (parent.Children [i].GroupId != groupIndex)
 							{
 								num = i + 1;
 								break;
@@ -1558,7 +1558,7 @@ namespace XmlEditor
 						num = count - 1;
 						for (int i = position; i < count; i++)
 						{
-							if (parent.Children [i].GroupIndex != groupIndex || !IsRead<XmlTreeNode>(parent.Children [i]))
+							if (parent.Children [i].GroupId != groupIndex || !IsRead<XmlTreeNode>(parent.Children [i]))
 							{
 								num = i - 1;
 								break;
@@ -1570,7 +1570,7 @@ namespace XmlEditor
 						num = 0;
 						for (int i = position; i >= 0; i--)
 						{
-							if (parent.Children [i].GroupIndex != groupIndex || !IsRead<XmlTreeNode>(parent.Children [i]))
+							if (parent.Children [i].GroupId != groupIndex || !IsRead<XmlTreeNode>(parent.Children [i]))
 							{
 								num = i + 1;
 								break;
@@ -1602,21 +1602,21 @@ namespace XmlEditor
 					if (IsRead<XmlTreeNode>(first))
 					{
 						first = otherState.GetLink<XmlTreeNode>(candidate);
-						if (first != null && first.Parent == node.Parent && node.Position < first.Position)
+						if (first != null && first.Parent == node.Parent && node.IndexInParent < first.IndexInParent)
 						{
 							return true;
 						}
 					}
 				}
-				if (node.IsGrouped && candidate.IsGrouped && node.Group != null)
+				if (node.IsInGroup && candidate.IsInGroup && node.Group != null)
 				{
 					XmlTreeNode firstMember = node.Group.Members [0];
-					if (candidate.GroupPosition == 0 && IsRead<XmlTreeNode>(firstMember) && GetLink<XmlTreeNode>(firstMember) == candidate && FindLastSame(node, false) == firstMember)
+					if (candidate.GroupIndex == 0 && IsRead<XmlTreeNode>(firstMember) && GetLink<XmlTreeNode>(firstMember) == candidate && FindLastSame(node, false) == firstMember)
 					{
 						return true;
 					}
 				}
-				if (!candidate.IsIgnorable && otherState.IsRead<XmlTreeNode>(candidate) && candidate.GroupPosition <= 0)
+				if (!candidate.IsWhitespace && otherState.IsRead<XmlTreeNode>(candidate) && candidate.GroupIndex <= 0)
 				{
 					return true;
 				}
@@ -1659,7 +1659,7 @@ namespace XmlEditor
 				{
 					return node;
 				}
-				node = followSiblings ? (forward ? node.NextNode : node.PreviousNode) : null;
+				node = followSiblings ? (forward ? node.NextInDocumentOrder : node.PreviousNode) : null;
 			}
 			return null;
 		}
@@ -1754,7 +1754,7 @@ namespace XmlEditor
 							if (forward)
 							{
 								Phase = 1;
-								current = current.NextNode;
+								current = current.NextInDocumentOrder;
 								targetNode = restart;
 							}
 							else
@@ -1790,7 +1790,7 @@ namespace XmlEditor
 				NodeGroup group = start.Group;
 				if (group != null)
 				{
-					start = group.Head;
+					start = group.Header;
 				}
 			}
 			int previousPhase = Phase;
@@ -1809,29 +1809,29 @@ namespace XmlEditor
 					if (linkedSide)
 					{
 						targetNode = target.FindLastSame (targetNode, forward);
-						targetNode = targetNode.NextNode;
+						targetNode = targetNode.NextInDocumentOrder;
 					}
 					else
 					{
-						targetNode = targetNode.NextNode;
+						targetNode = targetNode.NextInDocumentOrder;
 					}
 				}
 				if (Phase == 2)
 				{
 					start = source.FindLastSame (start, forward);
-					start = start.NextNode;
+					start = start.NextInDocumentOrder;
 					targetNode = targetStart;
 					Phase = 1;
 				}
 				if (Phase == -1)
 				{
 					targetNode = target.FindLastSame (targetNode, forward);
-					targetNode = targetNode.NextNode;
+					targetNode = targetNode.NextInDocumentOrder;
 					Phase = 1;
 				}
 				if (Phase == -2)
 				{
-					start = start.NextNode;
+					start = start.NextInDocumentOrder;
 					targetNode = targetStart;
 					Phase = 1;
 				}

@@ -359,7 +359,7 @@ namespace XmlEditor
 				return;
 
 			NodeGroup pcf = parsedDOM.Group;
-			if ((parsedDOM.IsGrouped) && (pcf != null) && (parsedDOM.Level == 0))
+			if ((parsedDOM.IsInGroup) && (pcf != null) && (parsedDOM.GroupIndex == 0))
 			{
 				XmlNode refnode = parsedDOM.XmlNode;
 				if (refnode != null)
@@ -368,7 +368,7 @@ namespace XmlEditor
 					if (refatrcoll != null)
 					{
 						XmlAttribute newatr = topLevelDocument.CreateAttribute(MarkerAttributeName);
-						if (pcf.Owner.IsOpen)
+						if (!pcf.Header.IsCollapsed)
 							newatr.Value = OpenMarker + pcf.Text;
 						else
 							newatr.Value = ClosedMarker + pcf.Text;
@@ -384,7 +384,7 @@ namespace XmlEditor
 						{
 							// Nodes without attributes carry the marker as a prefix of their own
 							// text, which RemoveMarker and RestoreMarkers strip again.
-							if (pcf.Owner.IsOpen)
+							if (!pcf.Header.IsCollapsed)
 								refnode.Value = OpenMarker + refnode.Value;
 							else
 								refnode.Value = ClosedMarker + refnode.Value;
@@ -404,7 +404,7 @@ namespace XmlEditor
 				return;
 
 			NodeGroup pcf = parsedDOM.Group;
-			if ((parsedDOM.IsGrouped) && (pcf != null) && (parsedDOM.Level == 0))
+			if ((parsedDOM.IsInGroup) && (pcf != null) && (parsedDOM.GroupIndex == 0))
 			{
 				XmlNode refnode = parsedDOM.XmlNode;
 				RemoveMarker(refnode);
@@ -462,12 +462,12 @@ namespace XmlEditor
 						if (a.StartsWith(OpenMarker, StringComparison.Ordinal))
 						{
 							a = a.Remove(0, OpenMarker.Length);
-							parsedDOM.IsOpen = true;
+							parsedDOM.IsCollapsed = false;
 						}
 						else if (a.StartsWith(ClosedMarker, StringComparison.Ordinal))
 						{
 							a = a.Remove(0, ClosedMarker.Length);
-							parsedDOM.IsOpen = false;
+							parsedDOM.IsCollapsed = true;
 						}
 
 						// The rest of the marker value after the prefix is group text, parsed back
@@ -493,7 +493,7 @@ namespace XmlEditor
 
 						if (a.StartsWith(OpenMarker, StringComparison.Ordinal))
 						{
-							parsedDOM.IsOpen = true;
+							parsedDOM.IsCollapsed = false;
 							a = a.Remove(0, OpenMarker.Length);
 							node.Value = a;
 							if (ntype == XmlNodeType.Comment)
@@ -508,7 +508,7 @@ namespace XmlEditor
 						}
 						else if (a.StartsWith(ClosedMarker, StringComparison.Ordinal))
 						{
-							parsedDOM.IsOpen = false;
+							parsedDOM.IsCollapsed = true;
 							a = a.Remove(0, ClosedMarker.Length);
 							node.Value = a;
 							if (ntype == XmlNodeType.Comment)

@@ -24,7 +24,7 @@ namespace XmlEditor
                 Object expression1_Value = expression1.Evaluate(Context);
 
                 XmlTreeNode RowOrParagraph = expression1_Value as XmlTreeNode;
-                if ((RowOrParagraph != null) && RowOrParagraph.IsTable && (RowOrParagraph.Group != null))
+                if ((RowOrParagraph != null) && RowOrParagraph.IsInGroup && (RowOrParagraph.Group != null))
                 {
                     Object expression_I_Value = args[1].Evaluate(Context);
                     long I = -1;
@@ -51,7 +51,7 @@ namespace XmlEditor
                             ix = ix.Remove(0, 1);
                         }
 
-                        J = RowOrParagraph.Group.FindColumn(ix, lxiLowerStr);
+                        J = RowOrParagraph.Group.IndexOf(ix, lxiLowerStr);
                     }
                     else
                     {
@@ -60,7 +60,7 @@ namespace XmlEditor
 
                     // Bounds are checked before the int casts below, so a long outside the int
                     // range never reaches the row list.
-                    if ((I < 0) || (I >= RowOrParagraph.Group.RowCount))
+                    if ((I < 0) || (I >= RowOrParagraph.Group.Count))
                     {
                         return null;
                     }
@@ -69,7 +69,7 @@ namespace XmlEditor
                         return null;
                     }
 
-                    XmlTreeNode RowOrParagraphItem = RowOrParagraph.Group.Rows[(int)I];
+                    XmlTreeNode RowOrParagraphItem = RowOrParagraph.Group.Members[(int)I];
                     return RowOrParagraphItem.FindChildByValue((int)J);
                 }
             }
@@ -85,16 +85,16 @@ namespace XmlEditor
                 Object expression1_Value = expression1.Evaluate(Context);
 
                 XmlTreeNode RowOrParagraphItem = expression1_Value as XmlTreeNode;
-                if ((RowOrParagraphItem != null) && (RowOrParagraphItem.ValueNode != null))
+                if ((RowOrParagraphItem != null) && (RowOrParagraphItem.FirstChildUnwrapped != null))
                 {
                     // A text-marker value returns its first child instead of the marker itself.
-                    if (RowOrParagraphItem.ValueNode.IsTextMarker)
+                    if (RowOrParagraphItem.FirstChildUnwrapped.IsTextMarker)
                     {
-                        return RowOrParagraphItem.ValueNode.ChildrenOrEmpty[0];
+                        return RowOrParagraphItem.FirstChildUnwrapped.ChildrenOrEmpty[0];
                     }
                     else
                     {
-                        return RowOrParagraphItem.ValueNode;
+                        return RowOrParagraphItem.FirstChildUnwrapped;
                     }
                 }
             }
@@ -169,7 +169,7 @@ namespace XmlEditor
                 XmlTreeNode RowOrParagraph = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
                 // Returns the node's position only for table nodes with a group; a negative index
                 // yields null.
-                if ((RowOrParagraph != null) && RowOrParagraph.IsTable && (RowOrParagraph.Group != null) && (RowOrParagraph.Index >= 0))
+                if ((RowOrParagraph != null) && RowOrParagraph.IsInGroup && (RowOrParagraph.Group != null) && (RowOrParagraph.Index >= 0))
                 {
                     return (long)RowOrParagraph.Index;
                 }
@@ -188,7 +188,7 @@ namespace XmlEditor
                 XmlTreeNode RowOrParagraphItem = expression1_Value as XmlTreeNode;
                 if (RowOrParagraphItem != null)
                 {
-                    if (RowOrParagraphItem.IsTable)
+                    if (RowOrParagraphItem.IsInGroup)
                     {
                         return RowOrParagraphItem;
                     }
@@ -600,18 +600,18 @@ namespace XmlEditor
                 Object expression1_Value = expression1.Evaluate(Context);
 
                 XmlTreeNode RowOrParagraph = expression1_Value as XmlTreeNode;
-                if ((RowOrParagraph != null) && RowOrParagraph.IsTable && (RowOrParagraph.Group != null) && (xi != null))
+                if ((RowOrParagraph != null) && RowOrParagraph.IsInGroup && (RowOrParagraph.Group != null) && (xi != null))
                 {
-                    if (!RowOrParagraph.BelongsTo(xi.RootNode, false))
+                    if (!RowOrParagraph.IsDescendantOf(xi.RootNode, false))
                     {
                         return (long)0;
                     }
 
                     // The layout and grid are rebuilt first so the column positions read below
                     // match the current table.
-                    if (!RowOrParagraph.IsLastInDocument || RowOrParagraph.Group.Owner.NeedsLayout)
+                    if (!RowOrParagraph.IsLastInDocument || RowOrParagraph.Group.Header.IsCollapsed)
                     {
-                        RowOrParagraph.BuildLayout();
+                        RowOrParagraph.ExpandAncestors();
                         xi.RebuildGrid(false, true);
                     }
 
@@ -654,19 +654,19 @@ namespace XmlEditor
                             }
                         }
 
-                        TextLayout VersionParent = RecordCollection.Owner.LayoutSource;
+                        TextLayout VersionParent = RecordCollection.Header.LayoutSource;
                         // The layout is built on demand when missing, so the row span below is
                         // read from a layout that exists.
                         if (VersionParent == null)
                         {
-                            RowOrParagraph.BuildLayout();
+                            RowOrParagraph.ExpandAncestors();
                             xi.RebuildGrid(false, true);
 
-                            VersionParent = RecordCollection.Owner.LayoutSource;
+                            VersionParent = RecordCollection.Header.LayoutSource;
                         }
 
-                        XmlTreeNode Ver1 = RecordCollection.GetColumn((int)InitialVersion);
-                        XmlTreeNode Ver2 = RecordCollection.GetColumn((int)CurVersion);
+                        XmlTreeNode Ver1 = RecordCollection.GetColumnNode((int)InitialVersion);
+                        XmlTreeNode Ver2 = RecordCollection.GetColumnNode((int)CurVersion);
 
                         int mt1 = Ver1.Column;
                         int mt2 = Ver1.Column + Ver1.ColumnSpan;
@@ -705,7 +705,7 @@ namespace XmlEditor
                     i_lxiLowerStr = i_lxiLowerStr.Substring(1);
                 }
 
-                i_Value = group.FindColumn(i_lxiLowerStr, i_lxiIgnoreCaseWhere);
+                i_Value = group.IndexOf(i_lxiLowerStr, i_lxiIgnoreCaseWhere);
             }
             else if (value is long)
             {
@@ -783,7 +783,7 @@ namespace XmlEditor
                     {
                         gotoAllowed = false;
                         XmlTreeNode iiCurrentComplexField = xi.Info.CurrentNode;
-                        if ((iiCurrentComplexField != null) && iiCurrentComplexField.IsFirstChildOfGroup && (iiCurrentComplexField.Group != null) && (iiCurrentComplexField.Group.Owner != null) && (iiCurrentComplexField.Group.Owner.ParentElement() != null))
+                        if ((iiCurrentComplexField != null) && iiCurrentComplexField.IsFirstChildOfGroup && (iiCurrentComplexField.Group != null) && (iiCurrentComplexField.Group.Header != null) && (iiCurrentComplexField.Group.Header.ParentElement() != null))
                         {
                             gotoAllowed = true;
                         }
@@ -1066,9 +1066,9 @@ namespace XmlEditor
                 Object expression1_Value = expression1.Evaluate(Context);
 
                 XmlTreeNode RowOrParagraph = expression1_Value as XmlTreeNode;
-                if ((RowOrParagraph != null) && RowOrParagraph.IsTable && (RowOrParagraph.Group != null) && (xi != null))
+                if ((RowOrParagraph != null) && RowOrParagraph.IsInGroup && (RowOrParagraph.Group != null) && (xi != null))
                 {
-                    if (!RowOrParagraph.BelongsTo(xi.RootNode, false))
+                    if (!RowOrParagraph.IsDescendantOf(xi.RootNode, false))
                     {
                         return (long)0;
                     }
@@ -1079,14 +1079,14 @@ namespace XmlEditor
                     // current positions.
                     if (!RowOrParagraph.IsLastInDocument)
                     {
-                        RowOrParagraph.Parent.BuildLayout();
+                        RowOrParagraph.Parent.ExpandAncestors();
 
                         xi.RebuildGrid(false, true);
                     }
 
                     xi.RefreshTableView(false);
                     xi.CurrentCell2 = null;
-                    XmlTreeNode RecordCollectionGotoParent = RowOrParagraph.Group.Owner;
+                    XmlTreeNode RecordCollectionGotoParent = RowOrParagraph.Group.Header;
                     if (IgnoreFormFieldEntry)
                     {
                         xi.Info.SelectNode(RecordCollectionGotoParent, true);
@@ -1115,7 +1115,7 @@ namespace XmlEditor
             XmlGridEditor xi = ActivePage;
             if ((xi != null) && xi.CanUndo && xi.HasSelection)
             {
-                RectResult = xi.Editor.SelectionBounds;
+                RectResult = xi.Editor.ContentRectangle;
             }
 
             return RectResult;

@@ -452,7 +452,7 @@ namespace XmlEditor
             // null is returned.
             if (listResult != null && editor != null)
             {
-               if (!listResult.IsInTree(editor.RootNode, false) || !listResult.CanSearch())
+               if (!listResult.IsDescendantOf(editor.RootNode, false) || !listResult.IsEditable())
                {
                   return null;
                }
@@ -999,7 +999,7 @@ namespace XmlEditor
          }
          if (values[3] >= 0L)
          {
-            flags.SearchUp = values[3] > 0L;
+            flags.SearchBackward = values[3] > 0L;
          }
          if (values[4] >= 0L)
          {
@@ -1018,7 +1018,7 @@ namespace XmlEditor
             XmlGridEditor editor = ActivePage;
             if (editor != null)
             {
-               editor.CurrentMatch.Position = 0;
+               editor.CurrentMatch.Length = 0;
                editor.CurrentMatch.Node = editor.SelectedNode;
                if (editor.Buffer != null)
                {

@@ -784,7 +784,7 @@ namespace XmlEditor
                 XmlGridEditor editor = ActivePage;
                 if (editor != null)
                 {
-                    editor.CurrentMatch.Offset = 0;
+                    editor.CurrentMatch.Length = 0;
                     editor.CurrentMatch.Node = editor.SelectedNode;
                     if (editor.Buffer != null)
                     {
@@ -1160,7 +1160,7 @@ namespace XmlEditor
                     XmlGridEditor editor = ActivePage;
                     if (editor != null)
                     {
-                        editor.CurrentMatch.Offset = 0;
+                        editor.CurrentMatch.Length = 0;
                         editor.CurrentMatch.Node = editor.SelectedNode;
                         if (editor.Buffer != null)
                         {

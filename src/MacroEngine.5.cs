@@ -220,7 +220,7 @@ namespace XmlEditor
 		/// </summary>
 		private object LoadFile(List<ExpressionNode> arguments)
 		{
-			Context.FindSettings.IsQuiet = true;
+			Context.FindSettings.Silent = true;
 			bool flag = HasArguments(arguments, 2);
 			if (flag)
 			{
@@ -244,7 +244,7 @@ namespace XmlEditor
 						bool canUndo = editor.CanUndo;
 						if (canUndo)
 						{
-							Context.FindSettings.IsQuiet = false;
+							Context.FindSettings.Silent = false;
 							bool flag6 = editor.CanUndo;
 							if (flag6)
 							{
@@ -252,17 +252,17 @@ namespace XmlEditor
 								bool flag7 = mainForm.documentTabs != null;
 								if (flag7)
 								{
-									mainForm.documentTabs.ApplySettings(Context.FindSettings);
-									mainForm.SelectionController.ApplySettings(Context.FindSettings);
-									mainForm.ViewController.ApplySettings(Context.ViewSettings);
+									mainForm.documentTabs.LoadOptions(Context.FindSettings);
+									mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
+									mainForm.ViewController.LoadSettings(Context.ViewSettings);
 									// A hit on the first FindNext is followed by a second, quiet
 									// one, so the anchor moves on past the first match before the
 									// node is read.
-									bool flag8 = mainForm.documentTabs.FindNext(flag2, false, true);
+									bool flag8 = mainForm.documentTabs.FindNextMatch(flag2, false, true);
 									if (flag8)
 									{
-										Context.FindSettings.IsQuiet = true;
-										mainForm.documentTabs.FindNext(false, false, true);
+										Context.FindSettings.Silent = true;
+										mainForm.documentTabs.FindNextMatch(false, false, true);
 									}
 									found = editor.AnchorMatch.Node;
 								}
@@ -573,7 +573,7 @@ namespace XmlEditor
 								result = 0L;
 								return result;
 							}
-							int num = treeNode.Children.IndexOf(text, flag4);
+							int num = treeNode.Group.IndexOf(text, flag4);
 							bool flag9 = num >= 0;
 							if (flag9)
 							{
@@ -624,7 +624,7 @@ namespace XmlEditor
 							result = "";
 							return result;
 						}
-						result = editor.GetNodeText(treeNode, false);
+						result = editor.GetNodePath(treeNode, false);
 						return result;
 					}
 				}
@@ -686,7 +686,7 @@ namespace XmlEditor
 		/// </summary>
 		private object SetSelection(List<ExpressionNode> arguments)
 		{
-			Context.FindSettings.IsQuiet = true;
+			Context.FindSettings.Silent = true;
 			XmlGridEditor editor = ActivePage;
 			bool flag = editor != null && editor.CanUndo && HasArguments(arguments, 2);
 			if (flag)
@@ -720,12 +720,12 @@ namespace XmlEditor
 						Context.FindSettings.EndText = text3;
 						Context.FindSettings.ColumnCount = (int)num;
 						Context.FindSettings.UseColumn = flag2;
-						Context.FindSettings.IsQuiet = false;
+						Context.FindSettings.Silent = false;
 						mainForm.tabWatcher.ApplySettings(Context.FindSettings);
 						bool flag6 = mainForm.tabWatcher.Search(flag2, false, true);
 						if (flag6)
 						{
-							Context.FindSettings.IsQuiet = true;
+							Context.FindSettings.Silent = true;
 							mainForm.tabWatcher.Search(false, false, true);
 						}
 						return editor.AnchorMatch.Node;
@@ -800,7 +800,7 @@ namespace XmlEditor
 		/// </summary>
 		private object RunSearch(List<ExpressionNode> arguments)
 		{
-			Context.FindSettings.IsQuiet = true;
+			Context.FindSettings.Silent = true;
 			bool flag = HasArguments(arguments, 2);
 			if (flag)
 			{
@@ -820,7 +820,7 @@ namespace XmlEditor
 					bool flag5 = editor != null && editor.CanRedo;
 					if (flag5)
 					{
-						Context.FindSettings.IsQuiet = false;
+						Context.FindSettings.Silent = false;
 						bool flag6 = !editor.CanUndo;
 						if (flag6)
 						{
@@ -829,12 +829,12 @@ namespace XmlEditor
 							if (flag7)
 							{
 								mainForm.searchPanel.ApplySettings(Context.FindSettings);
-								mainForm.SelectionController.ApplySettings(Context.FindSettings);
-								mainForm.ViewController.ApplySettings(Context.ViewSettings);
+								mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
+								mainForm.ViewController.LoadSettings(Context.ViewSettings);
 								bool flag8 = mainForm.searchPanel.FindNext(flag2, false, true);
 								if (flag8)
 								{
-									Context.FindSettings.IsQuiet = true;
+									Context.FindSettings.Silent = true;
 									mainForm.searchPanel.FindNext(false, false, true);
 								}
 								bool flag9 = editor.AnchorMatch.Found;
@@ -1194,7 +1194,7 @@ namespace XmlEditor
 				{
 					object obj = node.Evaluate(Context);
 					XmlTreeNode treeNode = obj as XmlTreeNode;
-					bool flag3 = treeNode != null && treeNode.IsElement && treeNode.Children != null;
+					bool flag3 = treeNode != null && !treeNode.IsTextNode && treeNode.Children != null;
 					if (flag3)
 					{
 						result = treeNode.Children.Names;
@@ -1230,15 +1230,15 @@ namespace XmlEditor
 					bool isScroll = num != 0L;
 					treeNode = editor.GetSelectedNode(isScroll, isBefore);
 				}
-				bool flag3 = treeNode != null && treeNode.IsAttribute;
+				bool flag3 = treeNode != null && treeNode.IsDeleted;
 				if (flag3)
 				{
-					NodeGroup group = treeNode.Parent.Children;
+					NodeGroup group = treeNode.Parent.Group;
 					bool flag4 = group != null;
 					if (flag4)
 					{
 						int num2 = group.IndexOf(treeNode.Name, treeNode.IsDeleted);
-						treeNode = group.GetItem(0, num2);
+						treeNode = group.GetCell(0, num2);
 					}
 					else
 					{

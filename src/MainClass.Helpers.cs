@@ -42,7 +42,7 @@ namespace XmlEditor
                 // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                 if (!isExcluded)
                 {
-                    result = FindInNode(node, startIndex, options);
+                    result = FindMatch(node, startIndex, options);
                 }
                 // A top-level call checks for coming back to the start only once a whole-document
                 // pass has begun, marked by origin.Length == -1. Otherwise the first search from
@@ -61,14 +61,14 @@ namespace XmlEditor
 
             // Only the leader at group position 0 walks the members. This keeps each member from
             // being searched once per member.
-            if (node.IsGroupLeader && node.GroupPosition == 0 && node.Group != null && !isExcluded)
+            if (node.IsInGroup && node.GroupIndex == 0 && node.Group != null && !isExcluded)
             {
                 foreach (var member in node.Group.Members)
                 {
                     // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                     if (!excludedNodes.Contains(member))
                     {
-                        result = FindInNode(member, 0, options);
+                        result = FindMatch(member, 0, options);
                     }
                     else
                     {
@@ -98,7 +98,7 @@ namespace XmlEditor
                         if (index >= group.Count)
                         {
                             {
-                                var firstNode = group.Nodes[0];
+                                var firstNode = group.Members[0];
                                 node = firstNode;
                             }
 
@@ -106,13 +106,13 @@ namespace XmlEditor
                         }
 
                         {
-                            var nextNode = group.GetNode(index);
+                            var nextNode = group.GetColumnNode(index);
                             node = nextNode;
                         }
                         // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                         if (!excludedNodes.Contains(node))
                         {
-                            result = FindInNode(node, 0, options);
+                            result = FindMatch(node, 0, options);
                         }
                         else
                         {
@@ -139,7 +139,7 @@ namespace XmlEditor
                     // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                     if (!isChildExcluded)
                     {
-                        result = FindInNode(child, 0, options);
+                        result = FindMatch(child, 0, options);
                     }
                     else
                     {
@@ -160,7 +160,7 @@ namespace XmlEditor
                         // Runs after the child's own text was checked at 131. The nested call
                         // passes no start index here, so the child's own text may be searched
                         // again before its subtree.
-                        result = FindMatch(child, 0, options, origin, true);
+                        result = FindMatch(child, 0, options, origin, true, excludedNodes);
                     }
                     else
                     {
@@ -177,12 +177,12 @@ namespace XmlEditor
             {
                 // Only the outermost call walks the following nodes. Nested calls return to it, so
                 // each sibling chain is walked once.
-                for (var nextNode = node.NextNode; nextNode != null; nextNode = nextNode.NextNode)
+                for (var nextNode = node.NextInDocumentOrder; nextNode != null; nextNode = nextNode.NextInDocumentOrder)
                 {
                     // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                     if (!excludedNodes.Contains(nextNode))
                     {
-                        result = FindMatch(nextNode, 0, options, origin, true);
+                        result = FindMatch(nextNode, 0, options, origin, true, excludedNodes);
                     }
                     else
                     {
@@ -237,7 +237,7 @@ namespace XmlEditor
                 // Regex replacements expand group references against the stored Match, then pass
                 // through FormatText. Plain replacements are only unescaped, and only when
                 // UseEscapes is set.
-                expanded = command.ExpandReplacement(match.Match, options, matchedText);
+                expanded = command.ExpandReplacement(match.RegexMatch, options, matchedText);
                 string prefix = text.Substring(0, match.Start);
                 string suffix = text.Substring(match.Start + match.Length);
                 expanded = UiHelper.FormatText(expanded, false);
@@ -261,7 +261,7 @@ namespace XmlEditor
             if (node != null && node.IsFirstChildOfGroup && node.Group != null)
             {
                 name = node.Name;
-                groupFirst = node.Group.FirstNode;
+                groupFirst = node.Group.Header;
                 isDeleted = node.IsDeleted;
             }
         }
@@ -274,7 +274,7 @@ namespace XmlEditor
         {
             if (groupFirst != null)
             {
-                var resolved = groupFirst.Group.GetNode(groupFirst.Group.IndexOf(name, isDeleted));
+                var resolved = groupFirst.Group.GetColumnNode(groupFirst.Group.IndexOf(name, isDeleted));
                 if (resolved != null)
                 {
                     return resolved;
@@ -321,15 +321,15 @@ namespace XmlEditor
             if (Editor.Visible && (Editor.Tag as XmlTreeNode) == startNode)
             {
                 editorText = Editor.PlainText;
-                if (editorText.Length >= startIndex && MatchesFilter(startNode, options))
+                if (editorText.Length >= startIndex && IsMatchCandidate(startNode, options))
                 {
                     // Replaces only when the editor still selects exactly the last result and
-                    // FindInText finds the same span at that place again. Text edited by hand
+                    // MatchAt finds the same span at that place again. Text edited by hand
                     // since then is left alone.
-                    if (options.Replace && Editor.CharIndex2 == AnchorMatch.Start && Editor.GutterWidth == AnchorMatch.Length && startNode == AnchorMatch.Node)
+                    if (options.IsReplace && Editor.CharIndex2 == AnchorMatch.Start && Editor.GutterWidth == AnchorMatch.Length && startNode == AnchorMatch.Node)
                     {
                         string originalText = editorText;
-                        var anchorCheck = FindInText(ref originalText, AnchorMatch.Start, options);
+                        var anchorCheck = MatchAt(ref originalText, AnchorMatch.Start, options);
                         if (anchorCheck.Start == AnchorMatch.Start && anchorCheck.Length == AnchorMatch.Length)
                         {
                             var command = new EditOperation(this, options);
@@ -347,7 +347,7 @@ namespace XmlEditor
                     }
 
                     string searchText = editorText;
-                    match = FindInText(ref searchText, startIndex, options);
+                    match = MatchAt(ref searchText, startIndex, options);
                     if (match.Start >= 0)
                     {
                         // Once the whole-document pass has begun (Length == -1), a match at or
@@ -379,11 +379,11 @@ namespace XmlEditor
 
             // Any replacement has already happened above, so the later steps only search and
             // select.
-            options.Replace = false;
+            options.IsReplace = false;
 
             if (match.Node == null)
             {
-                match = FindMatch(startNode, startIndex, options, CurrentMatch, false);
+                match = FindNext(startNode, startIndex, options, CurrentMatch, false);
                 if (match.Node == CurrentMatch.Node && match.Start < 0)
                 {
                     // Wiederholung nicht finden, hier ist die Suche out
@@ -393,7 +393,7 @@ namespace XmlEditor
                 {
                     // suche überall
                     CurrentMatch.Length = -1;
-                    match = FindMatch(RootNode, 0, options, CurrentMatch, false);
+                    match = FindNext(RootNode, 0, options, CurrentMatch, false);
                     if (match.Node == CurrentMatch.Node && match.Start < 0)
                     {
                         // Wiederholung nicht finden -> Suche out
@@ -442,19 +442,19 @@ namespace XmlEditor
                         // every held node reference is swapped for its current instance.
                         if (originBeforeCommit != DragOrigin || editedNode.IsInGroup && editedNode.SourceIndex >= 0)
                         {
-                            foundNode = foundNode.GetCurrent();
+                            foundNode = foundNode.ResolveCurrentNode();
                             match.Node = foundNode;
                             if (CurrentMatch.Node != null)
                             {
-                                CurrentMatch.Node = CurrentMatch.Node.GetCurrent();
+                                CurrentMatch.Node = CurrentMatch.Node.ResolveCurrentNode();
                             }
                             if (AnchorMatch.Node != null)
                             {
-                                AnchorMatch.Node = AnchorMatch.Node.GetCurrent();
+                                AnchorMatch.Node = AnchorMatch.Node.ResolveCurrentNode();
                             }
                             if (startNode != null)
                             {
-                                startNode = startNode.GetCurrent();
+                                startNode = startNode.ResolveCurrentNode();
                             }
                         }
                     }
@@ -471,7 +471,7 @@ namespace XmlEditor
                     // Knoten auswählen
                     if (!withBlock6.IsLastInDocument)
                     {
-                        withBlock6.MakeVisible();
+                        withBlock6.ExpandAncestors();
                         RebuildGrid(false, true);
                         ShowCell(false);
                     }
@@ -479,13 +479,13 @@ namespace XmlEditor
                     // Als Endknoten sichtbar machen
                     if (!options.ReplaceAll && !options.MarkAll)
                     {
-                        selection.Clear(true);
-                        selection.Select(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
+                        selection.ClearSelection(true);
+                        selection.SelectRange(withBlock6.Row, withBlock6.Column, withBlock6.RowSpan, withBlock6.ColumnSpan);
                     }
 
                     // Statusanzeige Anfang
-                    selection.SetAnchor(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
-                    ScrollToCell(withBlock6.Row, withBlock6.Column, withBlock6.EndRow, withBlock6.EndColumn);
+                    selection.SetCursor(withBlock6.Row, withBlock6.Column, withBlock6.RowSpan, withBlock6.ColumnSpan);
+                    ScrollToCell(withBlock6.Row, withBlock6.Column, withBlock6.RowSpan, withBlock6.ColumnSpan);
                     // info f. Ausgabe wird gebraucht
                     RefreshCell();
 
@@ -578,7 +578,7 @@ namespace XmlEditor
                 AddMatchesAt(node, options, ref matches);
             }
             // dann den Ablauf
-            if (node.IsGroupLeader && node.GroupPosition == 0 && node.Group != null)
+            if (node.IsInGroup && node.GroupIndex == 0 && node.Group != null)
             {
                 foreach (var member in node.Group.Members)
                 {
@@ -599,7 +599,7 @@ namespace XmlEditor
                                 if (index >= group.Count)
                                 {
                                     {
-                                        var firstNode = group.Nodes[0];
+                                        var firstNode = group.Members[0];
                                         node = firstNode;
                                     }
 
@@ -607,7 +607,7 @@ namespace XmlEditor
                                 }
 
                                 {
-                                    var nextNode = group.GetNode(index);
+                                    var nextNode = group.GetColumnNode(index);
                                     node = nextNode;
                                 }
                                 AddMatchesAt(node, options, ref matches);
@@ -634,7 +634,7 @@ namespace XmlEditor
             int position = 0;
             do
             {
-                object found = FindAt(node, position, options);
+                object found = FindMatchCore(node, position, options);
                 position = -1;
                 if (found != null)
                 {
@@ -655,9 +655,9 @@ namespace XmlEditor
         /// </summary>
         public void MoveToParentIfHidden(ref XmlTreeNode node)
         {
-            if (node != null && node.Row < 0 && node.IsHiddenInGroup && node.Group != null)
+            if (node != null && node.Row < 0 && node.IsInGroup && node.Group != null)
             {
-                node = node.Group.FirstNode;
+                node = node.Group.Header;
             }
         }
 

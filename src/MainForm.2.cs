@@ -649,12 +649,12 @@ namespace XmlEditor
 					{
 						if (!designMode && viewMode == 2)
 						{
-							packageTabPanel.ShowTextView(null);
+							packageTabPanel.RebuildTree(null);
 							packageTabPanel.SelectTabByName("Text");
 						}
 						if (designMode && viewMode == 1)
 						{
-							packageTabPanel.ShowTableView(null);
+							packageTabPanel.Deactivate(null);
 							packageTabPanel.SelectTabByName("Table");
 						}
 					}

@@ -719,12 +719,12 @@ namespace XmlEditor
                 {
                     if (panel.IsGridView())
                     {
-                        if (editor.HasUndoSteps)
+                        if (editor.CanNavigate)
                         {
                             Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                             editor.SaveEditPosition();
                             UiHelper.BeginUpdate(editor.Grid);
-                            editor.UndoStep();
+                            editor.StepForward();
                             // The cell editor is closed after the undo step, so no open cell keeps
                             // a value from before the undo.
                             editor.CloseEditor(false);
@@ -776,12 +776,12 @@ namespace XmlEditor
                 {
                     if (panel.IsGridView())
                     {
-                        if (editor.HasRedoSteps)
+                        if (editor.CanEditPath)
                         {
                             Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                             editor.SaveEditPosition();
                             UiHelper.BeginUpdate(editor.Grid);
-                            editor.RedoStep();
+                            editor.StepBackward();
                             editor.CloseEditor(false);
                             UiHelper.EndUpdate(editor.Grid);
                             UiHelper.SetCursor(cursor);
@@ -1098,7 +1098,7 @@ namespace XmlEditor
             }
             if (textEditor != null)
             {
-                textEditor.FinishSelection();
+                textEditor.CopyText();
             }
         }
 

@@ -852,7 +852,7 @@ namespace XmlEditor
 			// AddressPanel
 			// 
 			this.AddressPanel.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-			this.AddressPanel.UseCustomPaint = true;
+			this.AddressPanel.IsToggle = true;
 			this.AddressPanel.FlatAppearance.BorderSize = 0;
 			this.AddressPanel.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
 			this.AddressPanel.Location = new System.Drawing.Point(165, 5);

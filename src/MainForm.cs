@@ -655,12 +655,12 @@ namespace XmlEditor
                 activeEditor.ResetCurrentCell();
 
                 GridModel grid = activeEditor.Info;
-                if (grid != null && grid.SelectedRow >= 0 && grid.SelectedColumn >= 0)
+                if (grid != null && grid.CurrentRow >= 0 && grid.CurrentColumn >= 0)
                 {
-                    XmlTreeNode node = grid.GetNode(grid.SelectedRow, grid.SelectedColumn);
+                    XmlTreeNode node = grid.GetNode(grid.CurrentRow, grid.CurrentColumn);
                     if (node.Row >= 0 && node.Column >= 0)
                     {
-                        activeEditor.ScrollToCell(node.Row, node.Column, node.RowCount, node.ColumnCount);
+                        activeEditor.ScrollToCell(node.Row, node.Column, node.RowSpan, node.ColumnSpan);
                     }//if
                 }//if
             }//if

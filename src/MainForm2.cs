@@ -277,8 +277,8 @@ namespace XmlEditor
 			editors[1].CollapseSubtree(editors[1].RootNode);
 			editors[0].NavigateToCell(0, 0, false);
 			editors[1].NavigateToCell(0, 0, false);
-			editors[0].RefreshCells();
-			editors[1].RefreshCells();
+			editors[0].RefreshCell();
+			editors[1].RefreshCell();
 
 			xmlPanel.Redisplay();
 

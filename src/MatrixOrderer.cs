@@ -123,7 +123,7 @@ namespace XmlEditor
         NodeGroup group = entry.Key; // incidence source node
         int groupIndex = entry.Value; // incidence source node ID
         if (active[groupIndex]) { // alive node
-          int partCount = group.PartCount; // number of part
+          int partCount = group.ColumnCount; // number of part
           if (partCount > 1) {
             order.Clear();
             int depth = depths[groupIndex]; // reviser part of revisee node
@@ -132,7 +132,7 @@ namespace XmlEditor
             // node's cursor is read, and its targets are reordered only when they are not already
             // 0, 1, 2, … in sequence.
             if (depth == partCount) { // if the node has been modified in its last arrival
-              XmlTreeNode subDomain = group.SubDomains[cursors[groupIndex]]; // sub-domain modified
+              XmlTreeNode subDomain = group.Members[cursors[groupIndex]]; // sub-domain modified
               int childCount = subDomain.ChildCount; // number of connections of source node, also in part q(v)
               bool sequential = true;
               int expected = 0;
@@ -161,9 +161,9 @@ namespace XmlEditor
               Array.Clear(domain, 0, domain.Length);
               queues[0].Clear(); // next queue for crossing-out
               queues[1].Clear(); // ready queue for revision
-              int subDomainCount = group.SubDomainCount; // number of sub-domains in the part of revisee node
+              int subDomainCount = group.Count; // number of sub-domains in the part of revisee node
               for (int part = 0; part < subDomainCount; part++) { // create selfrelated relations in current component
-                XmlTreeNode subDomain = group.SubDomains[part]; // sub-domain selected
+                XmlTreeNode subDomain = group.Members[part]; // sub-domain selected
                 int childCount = subDomain.ChildCount;
                 // Element 0 is only the starting predecessor. Its exclusion flag is not checked,
                 // and the first pair linked is (child 0, child 1).
@@ -172,7 +172,7 @@ namespace XmlEditor
                 bool previousDeleted = child.IsDeleted;
                 for (int id = 1; id < childCount; id++) {
                   child = subDomain.ChildrenOrEmpty[id];
-                  if (!child.IsExcluded) {
+                  if (!child.IsWhitespace) {
                     int currentIndex = child.SourceIndex;
                     bool currentDeleted = child.IsDeleted;
                     // No arc is made when the predecessor is deleted and the current child is not.
@@ -191,7 +191,7 @@ namespace XmlEditor
               } // part
               // Indices below the split index form the lower part and the rest the upper part.
               // Each part is revised separately.
-              ComputeOrder(group.GetSplitIndex(), partCount, constraints, domain, degrees, queues, ref order); // cut-solve without branching
+              ComputeOrder(group.GetAttributeCount(), partCount, constraints, domain, degrees, queues, ref order); // cut-solve without branching
               group.Reorder(order);
             } // sequential revision
           } // part contains partCount sub-domains

@@ -33,7 +33,7 @@ namespace XmlEditor {
             columnComboBox.Items.Clear();
             // Attribute columns arrive with a ">" marker and are listed with "@ " instead.
             // ApplySelection strips that prefix and sets IsAttribute.
-            foreach (string name in group.ColumnNames) {
+            foreach (string name in group.Names) {
                 string _value;
                 if (name == "<Text>") {
                     _value = name;

@@ -368,7 +368,7 @@ namespace XmlEditor
 			{
 				// Walk up to the first node with a valid level.
 				XmlTreeNode current = node;
-				while (current != null && current.Level < 0)
+				while (current != null && current.GroupIndex < 0)
 				{
 					current = current.Parent;
 				}
@@ -470,7 +470,7 @@ namespace XmlEditor
 				{
 					// On equal order, a distinct result that is newer still counts as lying before
 					// the given node.
-					if ((result != first) && (result.IsNewerThan(first, false)))
+					if ((result != first) && (result.IsDescendantOf(first, false)))
 					{
 						return true;
 					}
@@ -486,7 +486,7 @@ namespace XmlEditor
 							return true;
 						}
 						else
-						if (order == 0 && (extra != second) && extra.IsNewerThan(second, false))
+						if (order == 0 && (extra != second) && extra.IsDescendantOf(second, false))
 						{
 							return true;
 						}
@@ -591,13 +591,13 @@ namespace XmlEditor
 			// For a grouped node, the group is flagged with 16 and linked to the partner's group,
 			// or to the partner node itself when the partner has no group. An existing link is
 			// replaced only when it points to a non-group and a group is now available.
-			if (source.IsGroup)
+			if (source.IsInGroup)
 			{
 				leftEditor.Analyzer.MergeFlags(source.Group, 16);
 				XmlTreeNode linked = leftEditor.Analyzer.GetLink<NodeGroup>(source.Group);
 				if (linked == null)
 				{
-					if (target.IsGroup)
+					if (target.IsInGroup)
 					{
 						leftEditor.Analyzer.SetLink<NodeGroup>(source.Group, target.Group);
 					}
@@ -607,18 +607,18 @@ namespace XmlEditor
 					}
 				}
 				else
-				if (! linked.IsGroup && target.IsGroup)
+				if (! linked.IsInGroup && target.IsInGroup)
 				{
 					leftEditor.Analyzer.SetLink<NodeGroup>(source.Group, target.Group);
 				}
 			}
-			if (target.IsGroup)
+			if (target.IsInGroup)
 			{
 				rightEditor.Analyzer.MergeFlags(target.Group, 16);
 				XmlTreeNode linked = rightEditor.Analyzer.GetLink<NodeGroup>(target.Group);
 				if (linked == null)
 				{
-					if (source.IsGroup)
+					if (source.IsInGroup)
 					{
 						rightEditor.Analyzer.SetLink<NodeGroup>(target.Group, source.Group);
 					}
@@ -628,7 +628,7 @@ namespace XmlEditor
 					}
 				}
 				else
-				if (! linked.IsGroup && source.IsGroup)
+				if (! linked.IsInGroup && source.IsInGroup)
 				{
 					rightEditor.Analyzer.SetLink<NodeGroup>(target.Group, source.Group);
 				}
@@ -672,7 +672,7 @@ namespace XmlEditor
 				// a source index.
 				if (!firstMatches && leftSelected.SourceIndex >= 0)
 				{
-					if (first.Parent == leftSelected || first.Host == leftSelected)
+					if (first.Parent == leftSelected || first.GrandParent == leftSelected)
 					{
 						if (first.ColumnSpan == leftSelected.ColumnSpan && first.RowSpan == leftSelected.RowSpan)
 						{
@@ -682,7 +682,7 @@ namespace XmlEditor
 				}
 				if (!secondMatches && rightSelected.SourceIndex >= 0)
 				{
-					if (second.Parent == rightSelected || second.Host == rightSelected)
+					if (second.Parent == rightSelected || second.GrandParent == rightSelected)
 					{
 						if (second.ColumnSpan == rightSelected.ColumnSpan && second.RowSpan == rightSelected.RowSpan)
 						{
@@ -711,7 +711,7 @@ namespace XmlEditor
 				}
 				if (!firstMatches && rightSelected.SourceIndex >= 0)
 				{
-					if (first.Parent == rightSelected || first.Host == rightSelected)
+					if (first.Parent == rightSelected || first.GrandParent == rightSelected)
 					{
 						if (first.ColumnSpan == rightSelected.ColumnSpan && first.RowSpan == rightSelected.RowSpan)
 						{
@@ -721,7 +721,7 @@ namespace XmlEditor
 				}
 				if (!secondMatches && leftSelected.SourceIndex >= 0)
 				{
-					if (second.Parent == leftSelected || second.Host == leftSelected)
+					if (second.Parent == leftSelected || second.GrandParent == leftSelected)
 					{
 						if (second.ColumnSpan == leftSelected.ColumnSpan && second.RowSpan == leftSelected.RowSpan)
 						{
@@ -801,10 +801,10 @@ namespace XmlEditor
 			GridModel info = leftEditor.Info;
 			// The Rectangle is a four-int record: Width and Height hold the right column and
 			// bottom row, not sizes. BoundsMatch compares it field by field in the same order.
-			leftBounds = new System.Drawing.Rectangle(info.LeftColumn, info.TopRow, info.RightColumn, info.BottomRow);
+			leftBounds = new System.Drawing.Rectangle(info.StartColumn, info.StartRow, info.EndColumn, info.EndRow);
 
 			info = rightEditor.Info;
-			rightBounds = new System.Drawing.Rectangle(info.LeftColumn, info.TopRow, info.RightColumn, info.BottomRow);
+			rightBounds = new System.Drawing.Rectangle(info.StartColumn, info.StartRow, info.EndColumn, info.EndRow);
 		}
 		/// <summary>
 		/// Check if the stored bounds still match both editors.
@@ -814,12 +814,12 @@ namespace XmlEditor
 		{
 			GridModel info;
 			info = leftEditor.Info;
-			if (leftBounds.X != info.LeftColumn || leftBounds.Y != info.TopRow || leftBounds.Width != info.RightColumn || leftBounds.Height != info.BottomRow)
+			if (leftBounds.X != info.StartColumn || leftBounds.Y != info.StartRow || leftBounds.Width != info.EndColumn || leftBounds.Height != info.EndRow)
 			{
 				return false;
 			}
 			info = rightEditor.Info;
-			if (rightBounds.X != info.LeftColumn || rightBounds.Y != info.TopRow || rightBounds.Width != info.RightColumn || rightBounds.Height != info.BottomRow)
+			if (rightBounds.X != info.StartColumn || rightBounds.Y != info.StartRow || rightBounds.Width != info.EndColumn || rightBounds.Height != info.EndRow)
 			{
 				return false;
 			}
@@ -838,7 +838,7 @@ namespace XmlEditor
 			GridModel rightInfo = rightEditor.Info;
 
 			// Get the nodes first.
-			XmlTreeNode leftAnchor = leftInfo.AnchorNode, rightAnchor = rightInfo.AnchorNode;
+			XmlTreeNode leftAnchor = leftInfo.RangeStart, rightAnchor = rightInfo.RangeStart;
 			if (leftAnchor == null || rightAnchor == null)
 			{
 				return false;
@@ -867,7 +867,7 @@ namespace XmlEditor
 			if ((leftAnchor.Parent.SourceIndex >= 0) && (rightAnchor.Parent.SourceIndex >= 0))
 			{
 				// They should also relate to the same node.
-				if (false == leftAnchor.Host.IsSameAs(rightAnchor.Host))
+				if (false == leftAnchor.GrandParent.IsSameKind(rightAnchor.GrandParent))
 				{
 					return false;
 				}
@@ -878,11 +878,11 @@ namespace XmlEditor
 			}
 
 			// Make sure both nodes cover the visible range.
-			if ((leftAnchor.Row != leftInfo.TopRow) || (leftAnchor.Column != leftInfo.LeftColumn) || (leftAnchor.Row + leftAnchor.RowSpan != leftInfo.BottomRow) || (leftAnchor.Column + leftAnchor.ColumnSpan != leftInfo.RightColumn))
+			if ((leftAnchor.Row != leftInfo.StartRow) || (leftAnchor.Column != leftInfo.StartColumn) || (leftAnchor.Row + leftAnchor.RowSpan != leftInfo.EndRow) || (leftAnchor.Column + leftAnchor.ColumnSpan != leftInfo.EndColumn))
 			{
 				return false;
 			}
-			if ((rightAnchor.Row != rightInfo.TopRow) || (rightAnchor.Column != rightInfo.LeftColumn) || (rightAnchor.Row + rightAnchor.RowSpan != rightInfo.BottomRow) || (rightAnchor.Column + rightAnchor.ColumnSpan != rightInfo.RightColumn))
+			if ((rightAnchor.Row != rightInfo.StartRow) || (rightAnchor.Column != rightInfo.StartColumn) || (rightAnchor.Row + rightAnchor.RowSpan != rightInfo.EndRow) || (rightAnchor.Column + rightAnchor.ColumnSpan != rightInfo.EndColumn))
 			{
 				return false;
 			}
@@ -1118,7 +1118,7 @@ namespace XmlEditor
 				// negative, nodeTop stays negative and the node is skipped below.
 				if (nodeTop < 0)
 				{
-					Rectangle bounds = node.GetOfflineBounds();
+					Rectangle bounds = node.GetBounds();
 					if (bounds.Y >= 0)
 					{
 						nodeTop = bounds.Y;
@@ -1126,13 +1126,13 @@ namespace XmlEditor
 					}
 				}
 				else
-				if (node.Level == 0 && node.LayoutSource != null && node.LayoutSource.RowOffsets.Count > 0 && (! flow.IsRead<NodeGroup>(node.Group)))
+				if (node.GroupIndex == 0 && node.LayoutSource != null && node.LayoutSource.LineBreaks.Count > 0 && (! flow.IsRead<NodeGroup>(node.Group)))
 				{
 					// For a level-0 node with layout offsets whose group is not read, the top two
 					// rows are skipped and the height becomes the first row offset less one. For
 					// example, row 5 with a first offset of 4 gives top 7 and height 3.
 					nodeTop += 2;
-					nodeHeight = node.LayoutSource.RowOffsets[0] - 1;
+					nodeHeight = node.LayoutSource.LineBreaks[0] - 1;
 				}
 
 				if (nodeTop >= 0)
@@ -1142,7 +1142,7 @@ namespace XmlEditor
 					// step.
 					XmlTreeNode paired = pairedNodes[index];
 					bool flag = pairedFlags[index];
-					bool sameAsLast = (lastNode != null) ? lastNode.IsSameAs(node) : false;
+					bool sameAsLast = (lastNode != null) ? lastNode.IsSameKind(node) : false;
 					// A new segment starts whenever the partner, the flag or the node identity
 					// changes. Otherwise consecutive rows of the same pairing are merged into one
 					// bar.
@@ -1181,7 +1181,7 @@ namespace XmlEditor
 						{
 							if (paired != null)
 							{
-								Rectangle pairedBounds = paired.GetOfflineBounds();
+								Rectangle pairedBounds = paired.GetBounds();
 								if (pairedBounds.Y >= 0)
 								{
 									pairedTop = pairedBounds.Y;
@@ -1190,19 +1190,19 @@ namespace XmlEditor
 						}
 						else
 						{
-							XmlTreeNode element = node.IsGroup ? node : node.ParentElement();
-							if (paired.Level == 0)
+							XmlTreeNode element = node.IsInGroup ? node : node.ParentElement();
+							if (paired.GroupIndex == 0)
 							{
 								bool hasElement = (element != null);
 								if (hasElement)
 								{
 									XmlTreeNode link = flow.GetLink<NodeGroup>(element.Group);
-									if ((link == paired.Group.Leader || link == null) && (false == paired.IsCollapsed))
+									if ((link == paired.Group.Header || link == null) && (false == paired.IsCollapsed))
 									{
 										pairedTop += 2;
-										if (paired.LayoutSource != null && paired.LayoutSource.RowOffsets.Count > 0)
+										if (paired.LayoutSource != null && paired.LayoutSource.LineBreaks.Count > 0)
 										{
-											pairedHeight = paired.LayoutSource.RowOffsets[0] - 1;
+											pairedHeight = paired.LayoutSource.LineBreaks[0] - 1;
 										}
 									}
 								}

@@ -256,7 +256,7 @@ namespace XmlEditor
         /// </summary>
         public void HighlightReplacePattern(ControlFrame rpm)
         {
-            String pat = rpm.pattern;
+            String pat = rpm.ReplaceText;
 
             int i;
             int[] ind = new int[4];
@@ -293,7 +293,7 @@ namespace XmlEditor
             fldText[i] = fld4text;
             fldLabel[i] = fld4lbl;
 
-            if (!rpm.valid)
+            if (!rpm.RegexReplace)
             {
                 i = 0;
                 for (; i < 4; i++)
@@ -342,7 +342,7 @@ namespace XmlEditor
 
             // The original pattern is restored for display, so escapes show as typed while the
             // indexes from the masked copy still line up.
-            pat = rpm.pattern;
+            pat = rpm.ReplaceText;
             int dynHeight = 0;
             i = 0;
             for (; i < 4; i++)
@@ -473,9 +473,9 @@ namespace XmlEditor
             rpm.fldNum[3] = false;
             rpm.HasNums = false;
 
-            if (rpm.valid == true)
+            if (rpm.RegexReplace == true)
             {
-                String pat = rpm.pattern;
+                String pat = rpm.ReplaceText;
                 pat = pat.Replace("\\\\", "aa");
                 pat = pat.Replace("\\#", "aa");
                 // The count of unescaped signs is the length lost by removing them. For "a#b#\\#",

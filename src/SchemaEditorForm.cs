@@ -221,7 +221,7 @@ namespace XmlEditor
 					// was still null and only set the buttons. Document is still null here, so it
 					// returns early again.
 					SchemaComboBox_SelectedIndexChanged(null, null);
-                    gridEditor.CreateControls(gridPreviewPanel.Controls, 0, 0, gridPreviewPanel.Height, gridPreviewPanel.Width, true, false);
+                    gridEditor.InitializeControls(gridPreviewPanel.Controls, 0, 0, gridPreviewPanel.Height, gridPreviewPanel.Width, true, false);
 					// This takes the last VScrollBar added by CreateControls and moves it 2 pixels
 					// left to fit inside the panel.
 					VScrollBar scrollBar = gridPreviewPanel.Controls.OfType<VScrollBar>().Last();
@@ -260,7 +260,7 @@ namespace XmlEditor
                     textEditor.Size = new Size(textPreviewPanel.Width - SystemInformation.VerticalScrollBarWidth, textPreviewPanel.Height - SystemInformation.HorizontalScrollBarHeight);
 					textEditor.TabStop = false;
                     textEditor.Anchor = textPreviewPanel.Anchor;
-                    textEditor.Attach(gridEditor, textPreviewPanel, 0, null);
+                    textEditor.Initialize(gridEditor, textPreviewPanel, 0, null);
                     textPreviewPanel.Controls.Add(textEditor);
 
 					string previewText = "";
@@ -304,26 +304,26 @@ namespace XmlEditor
                     {
                         node.XmlNode.ParentNode.RemoveChild(node.XmlNode);
                         node.XmlNode = null;
-                        node.ValueNode = null;
+                        node.SourceNode = null;
                         node.InnerValue = null;
                         node.IsModified = true;
                     }
 
-                    if (node.WhitespaceNode != null)
+                    if (node.PrecedingXmlNode != null)
                     {
-                        node.WhitespaceNode.ParentNode.RemoveChild(node.WhitespaceNode);
-                        node.WhitespaceNode = null;
+                        node.PrecedingXmlNode.ParentNode.RemoveChild(node.PrecedingXmlNode);
+                        node.PrecedingXmlNode = null;
                     }
                 }
                 else
                 {
                     if (node.XmlNode == null)
                     {
-                        node.CreateXmlNode(false);
+                        node.CreateMissingXmlNodes(false);
                         node.XmlNode.InnerText = "";
                         // This restores the line break and two-tab indent before the element so
                         // the text preview lines up as in the original sample.
-                        node.WhitespaceNode.Value = "\r\n\t\t";
+                        node.PrecedingXmlNode.Value = "\r\n\t\t";
                     }
                 }
             }
@@ -344,7 +344,7 @@ namespace XmlEditor
                 XmlNode newNode = document.CreateNode(XmlNodeType.Element, "ShortEmptyNewTag", "");
                 node.XmlNode.ParentNode.ReplaceChild(newNode, node.XmlNode);
                 node.XmlNode = newNode;
-                node.IsShortEmptyTag = true;
+                node.IsWhitespace = true;
             }
 
             node = gridEditor.GetNodeAt(3, 1);
@@ -355,7 +355,7 @@ namespace XmlEditor
                 XmlNode newNode = document.CreateNode(XmlNodeType.Element, "ShortEmptyOldTag", "");
                 node.XmlNode.ParentNode.ReplaceChild(newNode, node.XmlNode);
                 node.XmlNode = newNode;
-                node.IsShortEmptyTag = false;
+                node.IsWhitespace = false;
             }
         }
 

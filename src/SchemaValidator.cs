@@ -1657,7 +1657,7 @@ namespace XmlEditor
                 if (i >= lineLookupStart && string.IsNullOrEmpty(path) && errorSources[i] == Document.DocumentText)
                 {
                     // empty path in the same file: get the xpath from line and position
-                    path = Document.GetXPathAt(sourceText, errorLines[i] + 1, errorPositions[i] + 1);
+                    path = Document.ComputePath(sourceText, errorLines[i] + 1, errorPositions[i] + 1);
                 }
                 node = Document.FindNode(path, true); // do not rise exception and do not show error
                 node = AdjustResultNode(node, i);
@@ -1695,7 +1695,7 @@ namespace XmlEditor
                 // When the message had several arguments, the owner element shows the error.
                 if (severalArguments)
                 {
-                    node = node.OwnerElement;
+                    node = node.Parent;
                 }
                 else
                 {
@@ -1709,12 +1709,12 @@ namespace XmlEditor
                             if (!child.IsDeleted)
                                 break;
 
-                            bool valid = child.IsValid;
+                            bool valid = child.IsVisited;
                             bool referenceValid = false;
-                            if (!child.IsTextNode && child.IsReference)
+                            if (!child.IsTextNode && child.IsMarked)
                             {
-                                XmlTreeNode referenced = child.ReferencedNode;
-                                if (referenced != null && referenced.IsValid)
+                                XmlTreeNode referenced = child.SourceNode;
+                                if (referenced != null && referenced.IsVisited)
                                 {
                                     referenceValid = true;
                                 }
@@ -1748,7 +1748,7 @@ namespace XmlEditor
                 // Reference content nodes are added themselves. Ancestors that are reference
                 // content are replaced by the reference owner, so the closure follows the visible
                 // tree. The walk stops at the first ancestor already present.
-                if (node.IsReferenceContent)
+                if (node.IsInGroup)
                 {
                     if (NodeClosure.Contains(node))
                         continue;
@@ -1756,10 +1756,10 @@ namespace XmlEditor
                 }
                 for (ancestor = node.Parent; ancestor != null; ancestor = ancestor.Parent)
                 {
-                    if (ancestor.IsReferenceContent && ancestor.Reference.Owner != null)
+                    if (ancestor.IsInGroup && ancestor.Group.Header != null)
                     {
                         // use the reference instead of the content
-                        ancestor = ancestor.Reference.Owner;
+                        ancestor = ancestor.Group.Header;
                     }
 
                     if (NodeClosure.Contains(ancestor))
@@ -1826,16 +1826,16 @@ namespace XmlEditor
             if (node.IsTextNode)
             {
                 // and in the original node
-                XmlTreeNode original = node.OriginalNode;
-                if (original != null && original.SourceIndex >= 0 && !original.IsGenerated)
+                XmlTreeNode original = node.Original;
+                if (original != null && original.SourceIndex >= 0 && !original.IsMarked)
                 {
                     CollectIndexes(original, ref indexes);
-                    original = original.OriginalNode;
+                    original = original.Original;
                 }
                 // and in the most original node
-                if (original != null && original.SchemaIndex >= 0)
+                if (original != null && original.SourceIndex >= 0)
                 {
-                    if (original.IsReferenceContent)
+                    if (original.IsInGroup)
                     {
                         CollectIndexes(original, ref indexes);
                     }
@@ -1919,7 +1919,7 @@ namespace XmlEditor
             int pathLock = tracker.EnterRead(errorPaths);
             string path = errorPaths[index];
             tracker.ExitRead(pathLock);
-            if (path.Length > 0 && Document.TryGetPosition(path, sourceText, out line, out position, out endLine, out endPosition))
+            if (path.Length > 0 && Document.TryGetLocation(path, sourceText, out line, out position, out endLine, out endPosition))
             {
                 // The positions from TryGetPosition are made 0-based, matching the stored line and
                 // position. The returned name has its index brackets and '@' removed; for example
@@ -2072,9 +2072,9 @@ namespace XmlEditor
                 }
                 else
                 {
-                    // The stored line and position are 0-based, and GetXPathAt takes 1-based
+                    // The stored line and position are 0-based, and ComputePath takes 1-based
                     // values.
-                    path = document.GetXPathAt(text, line + 1, position + 1);
+                    path = document.ComputePath(text, line + 1, position + 1);
                 }
 
                 node = document.FindNode(path, true); // do not rise exception and do not show error

@@ -377,7 +377,7 @@ namespace XmlEditor
                             textNode.Name + "\", \"" +
                             text + "\")");
                     }
-                    else if (textNode.IsValueNode && textNode.Value != null)
+                    else if (textNode.IsNodeValue && textNode.Name != null)
                     {
                         this.scriptLines.Add(
                             UiHelper.Decode(new byte[] { 46, 93, 67, 57, 12, 15, 1, 8, 63, 8, 3, 12, 0, 8, 69, 79 }, 109) +
@@ -561,7 +561,7 @@ namespace XmlEditor
                     // No previous data exist, store it all
                     changed = true;
                     this.lastFrame = new ControlFrame(frame);
-                    this.lastFrame.Inner = new ControlFrame(frame);
+                    this.lastFrame.ReplacePattern = new ControlFrame(frame);
                     this.WriteFlags(frame, "F", ref this.lastFrame);
                     this.WriteValues(frame, "F", ref this.lastFrame);
                     this.WriteOptions(frame, "F", ref this.lastFrame);
@@ -569,10 +569,10 @@ namespace XmlEditor
                     this.WriteSlot(frame, 2, ref this.lastFrame);
                     this.WriteSlot(frame, 3, ref this.lastFrame);
                     this.WriteSlot(frame, 4, ref this.lastFrame);
-                    this.WriteBounds(frame.Inner, ref this.lastFrame.Inner);
-                    this.WriteFlags(frame.Inner, "T", ref this.lastFrame.Inner);
-                    this.WriteValues(frame.Inner, "T", ref this.lastFrame.Inner);
-                    this.WriteOptions(frame.Inner, "T", ref this.lastFrame.Inner);
+                    this.WriteBounds(frame.ReplacePattern, ref this.lastFrame.ReplacePattern);
+                    this.WriteFlags(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
+                    this.WriteValues(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
+                    this.WriteOptions(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
                 }
                 else
                 {
@@ -607,38 +607,38 @@ namespace XmlEditor
                             }
                         }
                     }
-                    changes = this.lastFrame.Inner.GetChanges(frame.Inner);
+                    changes = this.lastFrame.ReplacePattern.GetChanges(frame.ReplacePattern);
                     if (changes != 0)
                     {
                         changed = true;
                         if ((changes & 1) != 0)
                         {
-                            this.WriteFlags(frame.Inner, "T", ref this.lastFrame.Inner);
+                            this.WriteFlags(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
                         }
                         if ((changes & 2) != 0)
                         {
-                            this.WriteValues(frame.Inner, "T", ref this.lastFrame.Inner);
+                            this.WriteValues(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
                         }
                         if ((changes & 4) != 0)
                         {
-                            this.WriteOptions(frame.Inner, "T", ref this.lastFrame.Inner);
+                            this.WriteOptions(frame.ReplacePattern, "T", ref this.lastFrame.ReplacePattern);
                         }
                     }
                     // Bounds are compared separately from the change mask and are always rewritten
                     // when they differ.
-                    if (!lastFrame.Inner.HasSameBounds(frame.Inner))
+                    if (!lastFrame.ReplacePattern.HasSameBounds(frame.ReplacePattern))
                     {
                         changed = true;
-                        this.WriteBounds(frame.Inner, ref this.lastFrame.Inner);
+                        this.WriteBounds(frame.ReplacePattern, ref this.lastFrame.ReplacePattern);
                     }
                 }
 
                 // The frame strings are escaped more deeply than AddTextLine text. Control
                 // characters become a doubled backslash plus a letter, and a doubled backslash
                 // becomes four. Example: a tab becomes the three characters \\t.
-                string frameText = frame.Text;
-                string frameCaption = frame.Caption;
-                string frameFormat = frame.Format;
+                string frameText = frame.FindText;
+                string frameCaption = frame.ReplaceText;
+                string frameFormat = frame.ValueText;
                 frameText = frameText.Replace("\\\\", "\x01");
                 frameCaption = frameCaption.Replace("\\\\", "\x01");
                 frameFormat = frameFormat.Replace("\\\\", "\x01");
@@ -676,15 +676,15 @@ namespace XmlEditor
                     this.pendingLines.Add(
                         UiHelper.Decode(new byte[] { 131, 235, 136, 170, 161, 172, 163, 188, 132, 169, 169, 237, 231 }, 197) +
                         frameText + "\", " +
-                        frame.Index + ", \"" +
-                        frame.Tag + "\", \"" +
+                        frame.Mode + ", \"" +
+                        frame.NameText + "\", \"" +
                         frameFormat + "\")");
                     break;
                 case EditCommand.AddTrackedLine:
                     this.editPending = true;
                     // The short form is used when the text moved, any section changed, or the
                     // frame is invalid. Otherwise the caption is added as well.
-                    if (this.lastFrame.Text != frame.Text || changed || !frame.IsValid)
+                    if (this.lastFrame.FindText != frame.FindText || changed || !frame.IsReplace)
                     {
                         this.pendingLines.Add(
                             UiHelper.Decode(new byte[] { 202, 162, 202, 229, 226, 232, 222, 233, 252, 224, 237, 239, 233, 164, 174 }, 140) +
@@ -697,7 +697,7 @@ namespace XmlEditor
                         frameCaption + "\")");
                     break;
                 case EditCommand.AddTrackedSelectLine:
-                    if (this.lastFrame.Text != frame.Text || changed || !frame.IsValid)
+                    if (this.lastFrame.FindText != frame.FindText || changed || !frame.IsReplace)
                     {
                         pendingLines.Add(
                             UiHelper.Decode(new byte[] { 145, 249, 145, 190, 185, 179, 133, 178, 167, 187, 182, 180, 178, 158, 185, 131, 178, 175, 163, 255, 245 }, 215) +
@@ -711,7 +711,7 @@ namespace XmlEditor
                     break;
                 case EditCommand.AddSkippedLine:
                     // An invalid frame gets the short form without index, tag or format.
-                    if (!frame.IsValid)
+                    if (!frame.IsReplace)
                     {
                         this.pendingLines.Add(
                             UiHelper.Decode(new byte[] { 78, 38, 78, 97, 102, 108, 69, 103, 108, 97, 110, 113, 32, 42 }, 8) +
@@ -721,8 +721,8 @@ namespace XmlEditor
                     this.pendingLines.Add(
                          UiHelper.Decode(new byte[] { 148, 252, 148, 187, 188, 182, 159, 189, 182, 187, 180, 171, 250, 240 }, 210) +
                          frameText + "\", " +
-                         frame.Index + ", \"" +
-                         frame.Tag + "\", \"" +
+                         frame.Mode + ", \"" +
+                         frame.NameText + "\", \"" +
                          frameFormat + "\")");
                     break;
                 }
@@ -957,25 +957,25 @@ namespace XmlEditor
             }
             // Slot 0's enabled state travels with the flags line and is copied to the snapshot
             // along with them.
-            bool firstSlot = source.SlotEnabled[0];
+            bool firstSlot = source.fldNum[0];
             string line = string.Format(prefix + UiHelper.Decode(new byte[] { 139, 246, 192, 209, 234, 213, 209, 204, 202, 203, 214, 141, 222, 149, 216, 137, 133, 222, 148, 216, 137, 133, 222, 151, 216, 137, 133, 222, 150, 216, 137, 133, 222, 145, 216, 137, 133, 222, 144, 216, 137, 133, 222, 147, 216, 140 }, 165),
-                source.Flag1 ? 1 : 0,
-                source.Flag2 ? 1 : 0,
-                source.Flag3 ? 1 : 0,
-                source.Flag4 ? 1 : 0,
-                source.Flag5 ? 1 : 0,
-                source.Flag6 ? 1 : 0,
+                source.InSelection ? 1 : 0,
+                source.MatchCase ? 1 : 0,
+                source.WholeWord ? 1 : 0,
+                source.MatchStart ? 1 : 0,
+                source.SkipReadOnly ? 1 : 0,
+                source.UseRegex ? 1 : 0,
                 firstSlot ? 1 : 0);
             // Copying to the target keeps the snapshot equal to what was written, so the next diff
             // sees no change here.
             this.pendingLines.Add(line);
-            target.Flag1 = source.Flag1;
-            target.Flag2 = source.Flag2;
-            target.Flag3 = source.Flag3;
-            target.Flag4 = source.Flag4;
-            target.Flag5 = source.Flag5;
-            target.Flag6 = source.Flag6;
-            target.SlotEnabled[0] = firstSlot;
+            target.InSelection = source.InSelection;
+            target.MatchCase = source.MatchCase;
+            target.WholeWord = source.WholeWord;
+            target.MatchStart = source.MatchStart;
+            target.SkipReadOnly = source.SkipReadOnly;
+            target.UseRegex = source.UseRegex;
+            target.fldNum[0] = firstSlot;
         }
         private void WriteValues(ControlFrame source, string prefix, ref ControlFrame target)
         {
@@ -984,11 +984,11 @@ namespace XmlEditor
                 return;
             }
             string line = string.Format(prefix + UiHelper.Decode(new byte[] { 71, 58, 12, 29, 57, 8, 27, 12, 7, 29, 26, 65, 75, 18, 89, 20, 75, 69, 73, 75, 18, 88, 20, 75, 69, 73, 75, 18, 91, 20, 75, 64 }, 105),
-                source.Value1, source.Value2, source.Value3);
+                source.Condition1, source.Condition2, source.Condition3);
             this.pendingLines.Add(line);
-            target.Value1 = source.Value1;
-            target.Value2 = source.Value2;
-            target.Value3 = source.Value3;
+            target.Condition1 = source.Condition1;
+            target.Condition2 = source.Condition2;
+            target.Condition3 = source.Condition3;
         }
         private void WriteOptions(ControlFrame source, string prefix, ref ControlFrame target)
         {
@@ -997,19 +997,19 @@ namespace XmlEditor
                 return;
             }
             string line = string.Format(prefix + UiHelper.Decode(new byte[] { 250, 135, 177, 160, 134, 177, 167, 160, 166, 189, 183, 160, 189, 187, 186, 167, 252, 175, 228, 169, 248, 244, 175, 229, 169, 248, 244, 175, 230, 169, 248, 244, 175, 231, 169, 248, 244, 175, 224, 169, 248, 244, 175, 225, 169, 253 }, 212),
-                source.Option1 ? 1 : 0,
-                source.Option2 ? 1 : 0,
-                source.Option3 ? 1 : 0,
-                source.Option4 ? 1 : 0,
-                source.Option5 ? 1 : 0,
-                source.Option6 ? 1 : 0);
+                source.SearchAttributes ? 1 : 0,
+                source.SearchNames ? 1 : 0,
+                source.SearchComments ? 1 : 0,
+                source.SearchValues ? 1 : 0,
+                source.SearchStrings ? 1 : 0,
+                source.SearchLiterals ? 1 : 0);
             this.pendingLines.Add(line);
-            target.Option1 = source.Option1;
-            target.Option2 = source.Option2;
-            target.Option3 = source.Option3;
-            target.Option4 = source.Option4;
-            target.Option5 = source.Option5;
-            target.Option6 = source.Option6;
+            target.SearchAttributes = source.SearchAttributes;
+            target.SearchNames = source.SearchNames;
+            target.SearchComments = source.SearchComments;
+            target.SearchValues = source.SearchValues;
+            target.SearchStrings = source.SearchStrings;
+            target.SearchLiterals = source.SearchLiterals;
         }
         private void WriteBounds(ControlFrame source, ref ControlFrame target)
         {
@@ -1018,12 +1018,12 @@ namespace XmlEditor
                 return;
             }
             string line = string.Format(UiHelper.Decode(new byte[] { 195, 185, 196, 242, 227, 219, 248, 248, 252, 226, 231, 195, 246, 245, 251, 242, 191, 181, 236, 167, 234, 181, 187, 183, 181, 236, 166, 234, 181, 187, 183, 181, 236, 165, 234, 181, 187, 183, 181, 236, 164, 234, 181, 190 }, 151),
-                source.Bound1, source.Bound2, source.Bound3, source.Text);
+                source.FileName, source.ElementName, source.AttributeName, source.FindText);
             this.pendingLines.Add(line);
-            target.Bound1 = source.Bound1;
-            target.Value1 = source.Bound2;
-            target.Value2 = source.Bound3;
-            target.Text = source.Text;
+            target.FileName = source.FileName;
+            target.ElementName = source.ElementName;
+            target.AttributeName = source.AttributeName;
+            target.FindText = source.FindText;
         }
         /// <summary>
         /// The slot number is 1-based; it reads index slot-1. A disabled slot writes nothing and
@@ -1032,17 +1032,17 @@ namespace XmlEditor
         private void WriteSlot(ControlFrame source, int slot, ref ControlFrame target)
         {
             int index = slot - 1;
-            if (!source.SlotEnabled[index])
+            if (!source.fldNum[index])
             {
                 return;
             }
             string line = string.Format(UiHelper.Decode(new byte[] { 112, 24, 101, 83, 66, 123, 89, 82, 95, 80, 95, 83, 68, 69, 30, 77, 6, 75, 26, 22, 77, 7, 75, 26, 22, 77, 4, 75, 26, 22, 77, 5, 75, 26, 22, 77, 2, 75, 31 }, 54),
-                slot, source.SlotData1[index], source.SlotData2[index], source.SlotData3[index], source.SlotData4[index]);
+                slot, source.numFix[index], source.numInc[index], source.numNum[index], source.numDig[index]);
             this.pendingLines.Add(line);
-            target.SlotData1[index] = source.SlotData1[index];
-            target.SlotData2[index] = source.SlotData2[index];
-            target.SlotData3[index] = source.SlotData3[index];
-            target.SlotData4[index] = source.SlotData4[index];
+            target.numFix[index] = source.numFix[index];
+            target.numInc[index] = source.numInc[index];
+            target.numNum[index] = source.numNum[index];
+            target.numDig[index] = source.numDig[index];
         }
 
         #endregion

@@ -256,16 +256,16 @@ namespace XmlEditor
             RefreshFileList();
 
 			txtFind.Text = settings.FindText;
-			chkSelectedCells.Checked = settings.SelectedCellsOnly;
-			chkOption1.Checked = settings.Option1;
-			chkOption2.Checked = settings.Option2;
-			chkOption3.Checked = settings.Option3;
+			chkSelectedCells.Checked = settings.InSelection;
+			chkOption1.Checked = settings.MatchCase;
+			chkOption2.Checked = settings.WholeWord;
+			chkOption3.Checked = settings.MatchStart;
 			chkSkipReadOnly.Checked = settings.SkipReadOnly;
-			chkWildcards.Checked = settings.UseWildcards;
-			chkCompareOption2.Checked = settings.CompareOption2;
-            chkCompareOption1.Checked = settings.CompareOption1;
-            chkCompareOption3.Checked = settings.CompareOption3;
-            chkCompareOption4.Checked = settings.CompareOption4;
+			chkWildcards.Checked = settings.UseRegex;
+			chkCompareOption2.Checked = settings.SearchAttributes;
+            chkCompareOption1.Checked = settings.SearchNames;
+            chkCompareOption3.Checked = settings.SearchComments;
+            chkCompareOption4.Checked = settings.SearchValues;
 
 			txtCondition1.Text = settings.Condition1;
 			txtCondition2.Text = settings.Condition2;
@@ -303,17 +303,17 @@ namespace XmlEditor
 		{
 			ControlFrame sParams = new ControlFrame();
 
-			sParams.SelectedCellsOnly = chkSelectedCells.Checked;
-			sParams.Option1 = chkOption1.Checked;
-			sParams.Option2 = chkOption2.Checked;
-			sParams.Option3 = chkOption3.Checked;
+			sParams.InSelection = chkSelectedCells.Checked;
+			sParams.MatchCase = chkOption1.Checked;
+			sParams.WholeWord = chkOption2.Checked;
+			sParams.MatchStart = chkOption3.Checked;
 			sParams.SkipReadOnly = chkSkipReadOnly.Checked;
-			sParams.UseWildcards = chkWildcards.Checked;
+			sParams.UseRegex = chkWildcards.Checked;
 			sParams.AlternateMode = false;
-			sParams.CompareOption2 = chkCompareOption2.Checked;
-            sParams.CompareOption1 = chkCompareOption1.Checked;
-            sParams.CompareOption3 = chkCompareOption3.Checked;
-            sParams.CompareOption4 = chkCompareOption4.Checked;
+			sParams.SearchAttributes = chkCompareOption2.Checked;
+            sParams.SearchNames = chkCompareOption1.Checked;
+            sParams.SearchComments = chkCompareOption3.Checked;
+            sParams.SearchValues = chkCompareOption4.Checked;
 
 			if (chkCondition1.Checked)
 				sParams.Condition1 = txtCondition1.Text;
@@ -334,12 +334,12 @@ namespace XmlEditor
 
 			// When wildcards are on, the find text is expanded here, so the settings carry the
 			// expanded form rather than what the user typed.
-			if (sParams.UseWildcards)
+			if (sParams.UseRegex)
 				sParams.FindText = UiHelper.WildcardToPattern(sParams.FindText);
 
-			sParams.ReplacementText = "";
+			sParams.ReplaceText = "";
 
-			sParams.IsReplacement = false;
+			sParams.IsReplace = false;
 
 			if (cmbFiles.SelectedIndex >= 0)
 			{

@@ -86,7 +86,7 @@ namespace XmlEditor
 		{
 			if (searchDialog != null)
 			{
-				searchDialog.UpdatePattern(replaceTextBox.Text, regexCheckBox.Checked, null, this);
+				searchDialog.UpdateVisibility(replaceTextBox.Text, regexCheckBox.Checked, null, this);
 			}
 		}
 
@@ -239,9 +239,9 @@ namespace XmlEditor
 			findTextBox.Text = frame.FindText;
 			replaceTextBox.Text = frame.ReplaceText;
 
-			onlySelectedCheckBox.Checked = frame.OnlySelected;
+			onlySelectedCheckBox.Checked = frame.InSelection;
 			matchCaseCheckBox.Checked = frame.MatchCase;
-			regexCheckBox.Checked = frame.RegexSearch;
+			regexCheckBox.Checked = frame.UseRegex;
 		}
 
 		/// <summary>
@@ -255,14 +255,14 @@ namespace XmlEditor
 
 			ControlFrame frame = new ControlFrame();
 
-			frame.OnlySelected = onlySelectedCheckBox.Checked; // Text only search on select range
+			frame.InSelection = onlySelectedCheckBox.Checked; // Text only search on select range
 			frame.MatchCase = matchCaseCheckBox.Checked; // Match case
 
 			frame.WholeWord = false;
-			frame.Backward = false;
-			frame.Extended = false;
+			frame.SearchBackward = false;
+			frame.UseEscapes = false;
 
-			frame.RegexSearch = regexCheckBox.Checked; // regexpSearch
+			frame.UseRegex = regexCheckBox.Checked; // regexpSearch
 			frame.RegexReplace = regexCheckBox.Checked; // regexpReplace
 
 			frame.ScopeText = "";
@@ -279,7 +279,7 @@ namespace XmlEditor
 
 			// In regex mode escape sequences are unescaped before searching, while the history
 			// keeps the raw typed text.
-			if (frame.RegexSearch)
+			if (frame.UseRegex)
 			{
 				frame.FindText = UiHelper.UnescapeText(frame.FindText);
 			}
@@ -293,7 +293,7 @@ namespace XmlEditor
 			frame.IsReplace = false;
 			if (regexCheckBox.Checked && UiHelper.HasReplacePattern(replaceTextBox.Text) && searchDialog != null)
 			{
-				frame.ReplacePattern = searchDialog.GetPattern();
+				frame.ReplacePattern = searchDialog.BuildSettings();
 			}
 
 			if (replaceNumberForm != null)
@@ -305,9 +305,9 @@ namespace XmlEditor
 				{
 					for (int i = 0; i < 4; i++)
 					{
-						frame.SpinFlags[i] = false;
+						frame.fldNum[i] = false;
 					}
-					frame.AccumulateEnabled = false;
+					frame.HasNums = false;
 				}
 			}
 
@@ -350,7 +350,7 @@ namespace XmlEditor
 				editor.AnchorMatch.IsActive = false;
 
 				r.IsReplace = replace;
-				if (!r.OnlySelected)
+				if (!r.InSelection)
 				{
 					// Without selection-only, the whole text is selected first so the search
 					// covers the full document.
@@ -361,10 +361,10 @@ namespace XmlEditor
 				LoadOptions startPosition = editor.Buffer.CurrentPosition;
 				// If the caret still sits on the previous match, the search starts at the next
 				// position; otherwise repeated Find would find the same match again.
-				if (startPosition == editor.AnchorMatch.Position)
+				if (startPosition == editor.AnchorMatch.Details)
 				{
 					long caretOffset = editor.Buffer.CaretOffset;
-					if (caretOffset == editor.AnchorMatch.Offset)
+					if (caretOffset == editor.AnchorMatch.Start)
 					{
 						startPosition = editor.Buffer.NextPosition;
 					}
@@ -375,7 +375,7 @@ namespace XmlEditor
 				Point matchPoint;
 
 				match = editor.FindNext(startPosition, r, out matchPoint);
-				if (!match.Position.IsValid)
+				if (!match.Details.IsValid)
 				{
 					notFound = true;
 					if (!silent)
@@ -406,8 +406,8 @@ namespace XmlEditor
 					if (r.ReplacePattern != null && searchDialog != null)
 					{
 						EditOperation operation = new EditOperation(editor, r);
-						operation.Apply(match.MatchNode, r, match.MatchRange);
-						searchDialog.ShowMatch(r.ReplacePattern.SourceText, r.ReplacePattern.TargetText);
+						operation.Apply(match.Node, r, match);
+						searchDialog.ShowResult(r.ReplacePattern.SourceText, r.ReplacePattern.Found);
 					}
 
 					// A match point of -1 on either axis means there is no screen location to
@@ -448,7 +448,7 @@ namespace XmlEditor
 				}
 
 				// The found match becomes the anchor, so the next search can step past it.
-				if (match.Position.IsValid)
+				if (match.Details.IsValid)
 				{
 					editor.AnchorMatch = match;
 					editor.AnchorMatch.IsActive = true;
@@ -491,7 +491,7 @@ namespace XmlEditor
 
 				editor.Buffer.SaveEditPosition();
 
-				if (!frame.OnlySelected)
+				if (!frame.InSelection)
 				{
 					// Selection mode is reset to 0 before setting 1, so a whole-text selection is
 					// built fresh instead of kept from before.
@@ -537,7 +537,7 @@ namespace XmlEditor
 		{
 			if (UiHelper.HasReplacePattern(replaceTextBox.Text))
 			{
-				if (searchDialog != null && searchDialog.IsPatternValid())
+				if (searchDialog != null && searchDialog.CanReplace())
 				{
 					return true;
 				}

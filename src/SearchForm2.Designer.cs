@@ -164,7 +164,7 @@ namespace XmlEditor
             // checkBoxX1
             // 
             this.checkBoxX1.BackColor = System.Drawing.SystemColors.ButtonHighlight;
-            this.checkBoxX1.FilterIsEnabled = true;
+            this.checkBoxX1.IsToggle = true;
             this.checkBoxX1.FlatAppearance.BorderSize = 0;
             this.checkBoxX1.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.checkBoxX1.Location = new System.Drawing.Point(10, 22);

@@ -161,8 +161,8 @@ namespace XmlEditor
 				ClearResults();
 				return;
 			}
-			textBox6.Text = _currentSearch.Search;
-			textBox5.Text = _currentSearch.Replace;
+			textBox6.Text = _currentSearch.FindText;
+			textBox5.Text = _currentSearch.ReplaceText;
 			dataGridView1.RowCount = 0;
 			UpdateRowHeight();
 			RefreshGrid();
@@ -408,9 +408,9 @@ namespace XmlEditor
 			bool rdots = false;
 			int p1 = -1;
 			int p2 = s.Length;
-			if (att.Offset > 0)
+			if (att.Start > 0)
 			{
-				int i1 = att.Offset - 1;
+				int i1 = att.Start - 1;
 				// Steps back over a low surrogate so the search for a line break does not start
 				// inside a surrogate pair.
 				if ((i1 > 0) && char.IsSurrogatePair(s, i1 - 1))
@@ -420,12 +420,12 @@ namespace XmlEditor
 				int cri = s.LastIndexOfAny(new char[] { '\r', '\n' }, i1);
 				if (cri >= 0)
 				{
-					if (att.Offset - cri <= MaxContextBefore)
+					if (att.Start - cri <= MaxContextBefore)
 					{
 						p1 = cri + 1;
 					}
 				}
-				else if (att.Offset <= MaxContextBefore)
+				else if (att.Start <= MaxContextBefore)
 				{
 					p1 = 0;
 				}
@@ -434,15 +434,15 @@ namespace XmlEditor
 					// When the nearest line break is too far back, the context starts after a
 					// whitespace found near the start of the 25-character window. Otherwise it is
 					// cut hard and an ellipsis is put in front.
-					int si = s.IndexOfAny(new char[] { ' ', '\t', '\u00A0' }, att.Offset - MaxContextBefore);
-					if ((si >= 0) && (si < att.Offset) && (si < 8))
+					int si = s.IndexOfAny(new char[] { ' ', '\t', '\u00A0' }, att.Start - MaxContextBefore);
+					if ((si >= 0) && (si < att.Start) && (si < 8))
 					{
 						p1 = si + 1;
 					}
 					else
 					{
 						ldots = true;
-						p1 = att.Offset - MaxContextBefore;
+						p1 = att.Start - MaxContextBefore;
 					}
 				}
 			}
@@ -450,24 +450,24 @@ namespace XmlEditor
 			{
 				p1 = 0;
 			}
-			if (att.Offset + att.Length < s.Length)
+			if (att.Start + att.Length < s.Length)
 			{
-				int cri = s.IndexOfAny(new char[] { '\r', '\n' }, att.Offset + att.Length);
+				int cri = s.IndexOfAny(new char[] { '\r', '\n' }, att.Start + att.Length);
 				if (cri >= 0)
 				{
 					p2 = cri;
 				}
-				if (p2 - att.Offset - att.Length > MaxContextAfter)
+				if (p2 - att.Start - att.Length > MaxContextAfter)
 				{
-					p2 = att.Offset + att.Length + MaxContextAfter;
+					p2 = att.Start + att.Length + MaxContextAfter;
 					rdots = true;
 				}
 			}
 			string leftDots = (ldots ? "…" : "");
 			string rightDots = (rdots ? "…" : "");
 			string context = leftDots + s.Substring(p1, p2 - p1) + rightDots;
-			string beforeText = leftDots + s.Substring(p1, att.Offset - p1);
-			string highlightText = s.Substring(att.Offset, att.Length);
+			string beforeText = leftDots + s.Substring(p1, att.Start - p1);
+			string highlightText = s.Substring(att.Start, att.Length);
 			int beforeTextLen = beforeText.Length;
 			beforeText = beforeText.Replace("\r", "\\r").Replace("\n", "\\n").Replace("\t", "  ");
 			int beforeMappedLen = beforeText.Length;
@@ -480,12 +480,12 @@ namespace XmlEditor
 			fValue.EndLine = att.Length + highlightMappedLen - highlightTextLen;
 			// The leading ellipsis is one character in the final text and shifts the match start
 			// to the right.
-			fValue.StartLine = att.Offset - p1 + beforeMappedLen - beforeTextLen + leftDots.Length;
+			fValue.StartLine = att.Start - p1 + beforeMappedLen - beforeTextLen + leftDots.Length;
 		}
 
 		private void BuildXPath(XmlGridEditor nodeInfo, XmlTreeNode hitCell, Annotation fValue)
 		{
-			string xpath = nodeInfo.GetXPath(hitCell);
+			string xpath = nodeInfo.GetPath(hitCell);
 			if (hitCell.IsFirstChildOfGroup)
 			{
 				xpath += " (column head)";
@@ -568,13 +568,13 @@ namespace XmlEditor
 					}
 					if (editor.SelectedNode != xCell)
 					{
-						if (!xCell.HasTextMatch())
+						if (!xCell.CanShowInline())
 						{
 							editor.RefreshTableView(false);
 						}
 						if (!xCell.IsLastInDocument)
 						{
-							xCell.ExpandParents();
+							xCell.ExpandAncestors();
 							editor.RebuildGrid(false, true);
 						}
 						GridModel grid = editor.Info;
@@ -583,11 +583,11 @@ namespace XmlEditor
 							grid.ClearSelection(true);
 							grid.SelectRange(xCell.Row, xCell.Column, xCell.RowSpan, xCell.ColumnSpan);
 						}
-						grid.SetCurrentRange(xCell.Row, xCell.Column, xCell.RowSpan, xCell.ColumnSpan);
+						grid.SetCursor(xCell.Row, xCell.Column, xCell.RowSpan, xCell.ColumnSpan);
 						editor.ScrollToCell(xCell.Row, xCell.Column, xCell.RowSpan, xCell.ColumnSpan);
 						editor.RefreshCell();
 					}
-					if (xCell.HasTextMatch())
+					if (xCell.CanShowInline())
 					{
 						BeginInvoke(new Action(() =>
 						{
@@ -596,7 +596,7 @@ namespace XmlEditor
 							// Silent is forced on for SelectMatch and then restored, so selecting
 							// from the list shows no search messages.
 							_currentSearch.Silent = true;
-							rec.Context.SelectMatch(ref xCell, item.Offset, _currentSearch, out location, false);
+							rec.Context.SelectMatch(ref xCell, item.Start, _currentSearch, out location, false);
 							rec.Context.AnchorMatch = item;
 							_currentSearch.Silent = silent;
 							Focus();
@@ -665,10 +665,10 @@ namespace XmlEditor
 			int replaced = 0;
 			int firstLine, lastLine;
 			string replaceText = textBox5.Text;
-			_currentSearch.Replace = replaceText;
-			if (_currentSearch.UnescapeReplace)
+			_currentSearch.ReplaceText = replaceText;
+			if (_currentSearch.RegexReplace)
 			{
-				_currentSearch.Replace = UiHelper.UnescapeText(replaceText);
+				_currentSearch.ReplaceText = UiHelper.UnescapeText(replaceText);
 			}
 			Cursor oldCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 			_isUpdating = true;
@@ -728,7 +728,7 @@ namespace XmlEditor
 					i++;
 				}
 				replaced = editor.ReplaceInLines(lines, _currentSearch, out firstLine, out lastLine);
-				_findReplaceForm.replaceOverlay.UpdateHistory(_currentSearch);
+				_findReplaceForm.replaceOverlay.LoadAccumulatedValues(_currentSearch);
 				if (replaced > 0)
 				{
 					if (fullRefresh)
@@ -753,8 +753,8 @@ namespace XmlEditor
 					}
 					editor.RebuildGrid(false, true);
 					editor.ShowCell(false);
-					editor.UpdateScrollBars();
-					editor.MarkModified();
+					editor.RefreshSelection();
+					editor.IsModified = true;
 				}
 				editor.CloseEditor(false);
 				editor.BatchMode = false;
@@ -789,7 +789,7 @@ namespace XmlEditor
 		/// </summary>
 		private bool NeedsFullRefresh(XmlTreeNode node)
 		{
-			return node.IsFirstChildOfGroup || node.IsStructural || (node.IsDeleted && node.Name.StartsWith("xmlns:", StringComparison.Ordinal));
+			return node.IsFirstChildOfGroup || node.IsInGroup || (node.IsDeleted && node.Name.StartsWith("xmlns:", StringComparison.Ordinal));
 		}
 
 		private void ApplyFilter()

@@ -445,7 +445,7 @@ namespace XmlEditor
 				// SelectionOnly is passed to the tree update through ShowGridLines for this one
 				// call. The user's setting is restored right after.
 				bool showGridLines = gridEditor.ShowGridLines;
-				gridEditor.ShowGridLines = options.SelectionOnly;
+				gridEditor.ShowGridLines = options.InSelection;
 				gridEditor.UpdateNodeTree(gridEditor.RootNode, true, false);
 				gridEditor.ShowGridLines = showGridLines;
 				// The Skip flags for the chosen kind are forced on here, whatever the checkbox
@@ -472,9 +472,9 @@ namespace XmlEditor
 				// the view can be restored.
 				GridModel model = gridEditor.Info;
 				XmlTreeNode firstVisible = model.FirstVisibleNode;
-				XmlTreeNode currentNode = model.GetNodeAt(model.CurrentRow, model.CurrentColumn);
-				XmlTreeNode selectionStart = model.SelectionStartNode;
-				XmlTreeNode selectionEnd = model.SelectionEndNode;
+				XmlTreeNode currentNode = model.GetNode(model.CurrentRow, model.CurrentColumn);
+				XmlTreeNode selectionStart = model.RangeStart;
+				XmlTreeNode selectionEnd = model.RangeEnd;
 				int skipped;
 				// Both counters start at zero, so the summary below reads zero if the editor call
 				// leaves them untouched.
@@ -490,19 +490,19 @@ namespace XmlEditor
 					XmlTreeNode newSelectionEnd = null;
 					if (firstVisible != null)
 					{
-						newFirstVisible = firstVisible.FindEquivalentIn(gridEditor.RootNode);
+						newFirstVisible = firstVisible.FindBrokenLink(gridEditor.RootNode);
 					}
 					if (currentNode != null)
 					{
-						newCurrentNode = currentNode.FindEquivalentIn(gridEditor.RootNode);
+						newCurrentNode = currentNode.FindBrokenLink(gridEditor.RootNode);
 					}
 					if (selectionStart != null)
 					{
-						newSelectionStart = selectionStart.FindEquivalentIn(gridEditor.RootNode);
+						newSelectionStart = selectionStart.FindBrokenLink(gridEditor.RootNode);
 					}
 					if (selectionEnd != null)
 					{
-						newSelectionEnd = selectionEnd.FindEquivalentIn(gridEditor.RootNode);
+						newSelectionEnd = selectionEnd.FindBrokenLink(gridEditor.RootNode);
 					}
 					// Restores the selection only when at least one tracked node was replaced and
 					// at least one equivalent still exists. Otherwise the grid keeps the state the
@@ -512,7 +512,7 @@ namespace XmlEditor
 						if (newFirstVisible != null || newCurrentNode != null || newSelectionEnd != null || newSelectionStart != null)
 						{
 							model = gridEditor.Info;
-							model.ResetSelection(true);
+							model.ClearSelection(true);
 							// Each node is moved to its nearest shown ancestor first, so the grid
 							// is never asked to select a hidden row. Selection start is applied
 							// last.
@@ -527,8 +527,8 @@ namespace XmlEditor
 						}
 					}
 					gridEditor.ShowCell(false);
-					gridEditor.RefreshLayout();
-					gridEditor.MarkModified();
+					gridEditor.RefreshSelection();
+					gridEditor.IsModified = true;
 				}
 				// Runs whether or not anything changed, so the editor is closed and the cursor
 				// restored after every non-empty run.
@@ -586,16 +586,16 @@ namespace XmlEditor
 			this.findText.Text = options.FindText;
 			this.nameText.Text = options.NameText;
 			this.valueText.Text = options.ValueText;
-			this.selectionOnlyCheck.Checked = options.SelectionOnly;
-			this.option1Check.Checked = options.Option1;
-			this.option2Check.Checked = options.Option2;
-			this.option3Check.Checked = options.Option3;
-			this.skipInvalidCheck.Checked = options.SkipInvalid;
-			this.wildcardsCheck.Checked = options.UseWildcards;
-			this.scope2Check.Checked = options.Scope2;
-			this.scope1Check.Checked = options.Scope1;
-			this.scope3Check.Checked = options.Scope3;
-			this.scope4Check.Checked = options.Scope4;
+			this.selectionOnlyCheck.Checked = options.InSelection;
+			this.option1Check.Checked = options.MatchCase;
+			this.option2Check.Checked = options.WholeWord;
+			this.option3Check.Checked = options.MatchStart;
+			this.skipInvalidCheck.Checked = options.SkipReadOnly;
+			this.wildcardsCheck.Checked = options.UseRegex;
+			this.scope2Check.Checked = options.SearchAttributes;
+			this.scope1Check.Checked = options.SearchNames;
+			this.scope3Check.Checked = options.SearchComments;
+			this.scope4Check.Checked = options.SearchValues;
 			this.condition1Text.Text = options.Condition1;
 			this.condition2Text.Text = options.Condition2;
 			this.condition3Text.Text = options.Condition3;
@@ -612,17 +612,17 @@ namespace XmlEditor
 			string hostStr = this.findText.Text;
 			string hostStr2 = this.valueText.Text;
 			ControlFrame options = new ControlFrame();
-			options.SelectionOnly = this.selectionOnlyCheck.Checked;
-			options.Option1 = this.option1Check.Checked;
-			options.Option2 = this.option2Check.Checked;
-			options.Option3 = this.option3Check.Checked;
-			options.SkipInvalid = this.skipInvalidCheck.Checked;
-			options.UseWildcards = this.wildcardsCheck.Checked;
-			options.UseWildcardsForNameValue = this.wildcardsCheck.Checked;
-			options.Scope2 = this.scope2Check.Checked;
-			options.Scope1 = this.scope1Check.Checked;
-			options.Scope3 = this.scope3Check.Checked;
-			options.Scope4 = this.scope4Check.Checked;
+			options.InSelection = this.selectionOnlyCheck.Checked;
+			options.MatchCase = this.option1Check.Checked;
+			options.WholeWord = this.option2Check.Checked;
+			options.MatchStart = this.option3Check.Checked;
+			options.SkipReadOnly = this.skipInvalidCheck.Checked;
+			options.UseRegex = this.wildcardsCheck.Checked;
+			options.RegexReplace = this.wildcardsCheck.Checked;
+			options.SearchAttributes = this.scope2Check.Checked;
+			options.SearchNames = this.scope1Check.Checked;
+			options.SearchComments = this.scope3Check.Checked;
+			options.SearchValues = this.scope4Check.Checked;
 			if (this.condition1Check.Checked)
 			{
 				options.Condition1 = this.condition1Text.Text;
@@ -648,7 +648,7 @@ namespace XmlEditor
 				options.Condition3 = "";
 			}
 			options.FindText = this.findText.Text;
-			if (options.UseWildcards)
+			if (options.UseRegex)
 			{
 				options.FindText = UiHelper.WildcardToPattern(options.FindText);
 			}
@@ -656,7 +656,7 @@ namespace XmlEditor
 			options.SearchBackward = false;
 			options.NameText = this.nameText.Text;
 			options.ValueText = this.valueText.Text;
-			if (options.UseWildcardsForNameValue)
+			if (options.RegexReplace)
 			{
 				options.NameText = UiHelper.WildcardToPattern(options.NameText);
 				options.ValueText = UiHelper.WildcardToPattern(options.ValueText);
@@ -720,11 +720,11 @@ namespace XmlEditor
 					// chosen operation. Otherwise index stays -1, which hands FindNext the
 					// selected node with a different start index.
 					bool canTarget = false;
-					if (UiHelper.IsModeOfKind(options.Mode, 1) && startNode.CanBeDeleted())
+					if (UiHelper.IsModeOfKind(options.Mode, 1) && startNode.CanMove())
 					{
 						canTarget = true;
 					}
-					if (UiHelper.IsModeOfKind(options.Mode, 4) && startNode.CanBePasted())
+					if (UiHelper.IsModeOfKind(options.Mode, 4) && startNode.IsEditable())
 					{
 						canTarget = true;
 					}
@@ -732,7 +732,7 @@ namespace XmlEditor
 					{
 						canTarget = true;
 					}
-					if (UiHelper.IsModeOfKind(options.Mode, 3) && startNode.CanTakeInsert())
+					if (UiHelper.IsModeOfKind(options.Mode, 3) && startNode.IsEditable())
 					{
 						canTarget = true;
 					}
@@ -755,7 +755,7 @@ namespace XmlEditor
 				if (match.Node == null)
 				{
 					notFound = true;
-					gridEditor.CurrentMatch.Position = 0;
+					gridEditor.CurrentMatch.Length = 0;
 					gridEditor.CurrentMatch.Node = startNode;
 					if (!silent)
 					{
@@ -813,7 +813,7 @@ namespace XmlEditor
 				}
 				gridEditor.SelectedNode = match.Node;
 				gridEditor.AnchorMatch = match;
-				gridEditor.IsGridFocused = options.SelectionOnly;
+				gridEditor.IsGridFocused = options.InSelection;
 				gridEditor.CurrentCell2 = match.Node;
 				gridEditor.RefreshCell();
 				if (focusDialog)

@@ -30,7 +30,7 @@ namespace XmlEditor
             GridModel info = Context.Info;
             rootNode = info.RootNode;
             currentNode = info.CurrentNode;
-            selectedNode = info.SelectedNode;
+            selectedNode = info.RangeStart;
             Lines = lines;
             Annotations = new List<Annotation>();
             for (int i = 0; i < Lines.Count; i++)
@@ -68,7 +68,7 @@ namespace XmlEditor
             {
                 GridModel info = Context.Info;
                 return (rootNode != info.RootNode) 
-                    || (currentNode != info.CurrentNode) || (selectedNode != info.SelectedNode);
+                    || (currentNode != info.CurrentNode) || (selectedNode != info.RangeStart);
             }
         }
 
@@ -131,10 +131,10 @@ namespace XmlEditor
                 XmlTreeNode lastNode = lastLine.Node;
                 if ((firstNode != null) && (lastNode != null))
                 {
-                    int firstCompare = firstNode.ComparePosition(node);
+                    int firstCompare = firstNode.CompareOrder(node);
                     if (firstCompare == 0)
                     {
-                        int lastCompare = lastNode.ComparePosition(node);
+                        int lastCompare = lastNode.CompareOrder(node);
                         if (lastCompare == 0)
                         {
                             wholeRange = true;
@@ -163,7 +163,7 @@ namespace XmlEditor
                             Line nextLine = Lines[next];
                             XmlTreeNode nextNode = nextLine.Node;
                             if (nextNode == null) break;
-                            int compare = nextNode.ComparePosition(node);
+                            int compare = nextNode.CompareOrder(node);
                             // A line with no node ends the run.
                             if (compare != 0) break; end++;
                         }
@@ -187,7 +187,7 @@ namespace XmlEditor
                         // Lines that are neither node nor inside it narrow the gap where new lines
                         // go when node has no lines yet; before ends up at the last such line
                         // seen.
-                        int compare = lineNode.ComparePosition(node);
+                        int compare = lineNode.CompareOrder(node);
                         if (compare > 0)
                         {
                             before = index; after = index;

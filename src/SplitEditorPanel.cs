@@ -2738,7 +2738,7 @@ namespace XmlEditor {
 						XmlGridEditor secondary=connector.SecondaryEnd;
 						XmlGridEditor target=(ActiveTabs==LeftTabs)?primary:secondary;
 						if(target!=null) {
-							XmlTreeNode selected=target.Info.SelectedNode;
+							XmlTreeNode selected=target.Info.RangeStart;
 							if(selected!=null) {
 								target.ApplyCell(selected,true,true,true,false);
 							}
@@ -2756,7 +2756,7 @@ namespace XmlEditor {
 						if(firstNode!=null) {
 							grid.ClearSelection(false);
 							grid.SelectRange(firstNode.Row,firstNode.Column,firstNode.RowSpan,firstNode.ColumnSpan);
-							grid.SetAnchor(firstNode.Row,firstNode.Column,firstNode.RowSpan,firstNode.ColumnSpan);
+							grid.SetCursor(firstNode.Row,firstNode.Column,firstNode.RowSpan,firstNode.ColumnSpan);
 						}
 
 						grid=second.Info;
@@ -2764,7 +2764,7 @@ namespace XmlEditor {
 						if(secondNode!=null) {
 							grid.ClearSelection(false);
 							grid.SelectRange(secondNode.Row,secondNode.Column,secondNode.RowSpan,secondNode.ColumnSpan);
-							grid.SetAnchor(secondNode.Row,secondNode.Column,secondNode.RowSpan,secondNode.ColumnSpan);
+							grid.SetCursor(secondNode.Row,secondNode.Column,secondNode.RowSpan,secondNode.ColumnSpan);
 						}
 
 						if(namesDiffer) {

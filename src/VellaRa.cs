@@ -77,15 +77,15 @@ namespace XmlEditor
 
             // The edit node and backup node come from the same edit column but different rows; a
             // null edit node yields no commands.
-            editNode = model.GetNode(model.CurrentRow, model.EditColumn);
+            editNode = model.GetNode(model.CurrentRow, model.CurrentColumn);
 
-            infoNode = model.InfoNode;
+            infoNode = model.CurrentNode;
 
-            originalNode = model.OriginalNode;
+            originalNode = model.RangeStart;
 
-            backupNode = model.GetNode(model.BackupRow, model.EditColumn);
+            backupNode = model.GetNode(model.AnchorRow, model.CurrentColumn);
 
-            withNode = model.WithNode;
+            withNode = model.RangeEnd;
 
             // Подготовить команды
             BuildCommands();
@@ -137,10 +137,10 @@ namespace XmlEditor
                 {
                     // The "- 2" offset is applied the same way to both rows, so the two positions
                     // stay comparable; the header row itself maps to -2.
-                    int currentPosition = layout.MapColumn(model.CurrentRow - group.Header.Row - 2);
-                    int backupPosition = layout.MapColumn(model.BackupRow - group.Header.Row - 2);
+                    int currentPosition = layout.IndexOfLine(model.CurrentRow - group.Header.Row - 2);
+                    int backupPosition = layout.IndexOfLine(model.AnchorRow - group.Header.Row - 2);
 
-                    commands.Add(UiHelper.Decode(new byte[] { 94, 44, 61, 32, 61, 69, 109, 124, 105, 117, 76, 104, 120, 111, 100, 53, 63 }, 29) + editor.GetNodeText(group.Header, false) + "\")");
+                    commands.Add(UiHelper.Decode(new byte[] { 94, 44, 61, 32, 61, 69, 109, 124, 105, 117, 76, 104, 120, 111, 100, 53, 63 }, 29) + editor.GetNodePath(group.Header, false) + "\")");
                     commands.Add(UiHelper.Decode(new byte[] { 125, 14, 30, 3, 30, 125, 15, 16, 106, 95, 92, 82, 91, 108, 81, 73, 125, 91, 82, 82, 22 }, 62) + currentPosition.ToString() + ")");
                     commands.Add(UiHelper.Decode(new byte[] { 45, 94, 64, 61, 11, 2, 11, 13, 26 }, 110));
 
@@ -169,19 +169,19 @@ namespace XmlEditor
                 // Starts equal to the node's own index, so with no source-column node the
                 // single-value command is emitted instead of the two-index one.
                 int targetIndex = sourceIndex;
-                XmlTreeNode sourceNode = model.GetNode(model.CurrentRow, model.SourceColumn);
+                XmlTreeNode sourceNode = model.GetNode(model.CurrentRow, model.AnchorColumn);
                 if (sourceNode != null)
                 {
                     targetIndex = sourceNode.SourceIndex;
                 }
 
-                commands.Add(UiHelper.Decode(new byte[] { 78, 61, 45, 48, 45, 85, 125, 108, 121, 101, 92, 120, 104, 127, 116, 37, 47 }, 13) + editor.GetNodeText(group.Header, false) + "\")");
+                commands.Add(UiHelper.Decode(new byte[] { 78, 61, 45, 48, 45, 85, 125, 108, 121, 101, 92, 120, 104, 127, 116, 37, 47 }, 13) + editor.GetNodePath(group.Header, false) + "\")");
 
                 // Equal indexes mean the value is unchanged, so the group value itself is written
                 // rather than a move from one index to another.
                 if (sourceIndex == targetIndex)
                 {
-                    commands.Add(UiHelper.Decode(new byte[] { 130, 241, 239, 149, 160, 163, 173, 164, 130, 174, 173, 178, 146, 164, 173, 164, 162, 181, 233, 227 }, 193) + group.Values[sourceIndex] + "\")");
+                    commands.Add(UiHelper.Decode(new byte[] { 130, 241, 239, 149, 160, 163, 173, 164, 130, 174, 173, 178, 146, 164, 173, 164, 162, 181, 233, 227 }, 193) + group.Names[sourceIndex] + "\")");
                 }
                 else
                 {
@@ -194,14 +194,14 @@ namespace XmlEditor
             // -------------------
             // Остальные случаи
 
-            string text = editor.GetText(editNode);
+            string text = editor.GetNodePath(editNode, false);
             // An empty text takes the other branch, which emits three fixed commands instead of a
             // text command.
             if (text.Length > 0)
             {
                 commands.Add(UiHelper.Decode(new byte[] { 197, 182, 166, 187, 166, 222, 246, 231, 242, 238, 215, 243, 227, 244, 255, 174, 164 }, 134) + text + "\")");
 
-                if (editNode.IsMultiLine)
+                if (editNode.IsMultilineText)
                 {
                     commands.Add(UiHelper.Decode(new byte[] { 91, 40, 54, 76, 121, 122, 116, 125, 75, 125, 116, 125, 123, 108 }, 24));
                 }
@@ -223,10 +223,10 @@ namespace XmlEditor
             {
                 // Skipped when the node is the edited one or related to it, so the same text is
                 // not emitted twice.
-                if (!ReferenceEquals(editNode, withNode) && !withNode.IsRelatedTo(editNode, false))
+                if (!ReferenceEquals(editNode, withNode) && !withNode.IsDescendantOf(editNode, false))
                 {
-                    commands.Add(UiHelper.Decode(new byte[] { 195, 176, 160, 189, 160, 216, 240, 225, 244, 232, 209, 245, 229, 242, 249, 168, 162 }, 128) + editor.GetText(withNode) + "\")");
-                    if (withNode.IsMultiLine)
+                    commands.Add(UiHelper.Decode(new byte[] { 195, 176, 160, 189, 160, 216, 240, 225, 244, 232, 209, 245, 229, 242, 249, 168, 162 }, 128) + editor.GetNodePath(withNode, false) + "\")");
+                    if (withNode.IsMultilineText)
                     {
                         commands.Add(UiHelper.Decode(new byte[] { 221, 174, 176, 202, 255, 252, 242, 251, 205, 251, 242, 251, 253, 234, 182, 175, 183 }, 158));
                     }
@@ -238,10 +238,10 @@ namespace XmlEditor
             }
             else if (backupNode != null)
             {
-                if (!ReferenceEquals(editNode, backupNode) && !backupNode.IsRelatedTo(editNode, false))
+                if (!ReferenceEquals(editNode, backupNode) && !backupNode.IsDescendantOf(editNode, false))
                 {
-                    commands.Add(UiHelper.Decode(new byte[] { 49, 66, 82, 79, 82, 42, 2, 19, 6, 26, 35, 7, 23, 0, 11, 90, 80 }, 114) + editor.GetText(backupNode) + "\")");
-                    if (backupNode.IsMultiLine)
+                    commands.Add(UiHelper.Decode(new byte[] { 49, 66, 82, 79, 82, 42, 2, 19, 6, 26, 35, 7, 23, 0, 11, 90, 80 }, 114) + editor.GetNodePath(backupNode, false) + "\")");
+                    if (backupNode.IsMultilineText)
                     {
                         commands.Add(UiHelper.Decode(new byte[] { 112, 3, 29, 103, 82, 81, 95, 86, 96, 86, 95, 86, 80, 71, 27, 2, 26 }, 51));
                     }
@@ -253,9 +253,9 @@ namespace XmlEditor
 
                 // originalNode is dereferenced without a null check, so a set backupNode requires
                 // a non-null originalNode here.
-                if (!ReferenceEquals(editNode, originalNode) && !ReferenceEquals(backupNode, originalNode) && !originalNode.IsRelatedTo(editNode, false))
+                if (!ReferenceEquals(editNode, originalNode) && !ReferenceEquals(backupNode, originalNode) && !originalNode.IsDescendantOf(editNode, false))
                 {
-                    commands.Add(UiHelper.Decode(new byte[] { 153, 234, 250, 231, 250, 130, 170, 187, 174, 178, 139, 175, 191, 168, 163, 242, 248 }, 218) + editor.GetText(originalNode) + "\")");
+                    commands.Add(UiHelper.Decode(new byte[] { 153, 234, 250, 231, 250, 130, 170, 187, 174, 178, 139, 175, 191, 168, 163, 242, 248 }, 218) + editor.GetNodePath(originalNode, false) + "\")");
                     commands.Add(UiHelper.Decode(new byte[] { 118, 5, 27, 102, 80, 89, 80, 86, 65, 29, 4, 28 }, 53));
                 }
             }

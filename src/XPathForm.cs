@@ -295,7 +295,7 @@ namespace XmlEditor {
                 return;
             }
             // If this node contains valid structure, built a list of "observed" attributes/elements
-            if ((this.currentNode.IsInTree(this.editor.RootNode, true) == true)) {
+            if ((this.currentNode.IsDescendantOf(this.editor.RootNode, true) == true)) {
                 HashSet<string> presentNames = new HashSet<string>(this.currentNode.GetChildNames(true));
                 int count = structureTree.Nodes.Count;
                 for (int i = 0; (i < count); i++) {
@@ -304,7 +304,7 @@ namespace XmlEditor {
                 }
                 // Rewriting the box also runs TextChanged, which reparses the path and updates the
                 // color.
-                xpathTextBox.Text = this.editor.GetXPath(this.currentNode, false);
+                xpathTextBox.Text = this.editor.GetNodePath(this.currentNode, false);
             }
             else {
                 structureTree.Nodes.Clear();
@@ -418,7 +418,7 @@ namespace XmlEditor {
                         && (this.IsShowingActiveFile 
                         && (this.particle != null))) 
                         && (this.currentNode != null)) 
-                        && (this.currentNode.IsInTree(this.editor.RootNode, false) 
+                        && (this.currentNode.IsDescendantOf(this.editor.RootNode, false) 
                         && ((treeNode.Tag != null) 
                         && (treeNode.Tag is KeyValuePair<int, string>))))) {
                 KeyValuePair<int, string> tag = ((KeyValuePair<int, string>)(treeNode.Tag));
@@ -438,8 +438,8 @@ namespace XmlEditor {
                 // of its group.
                 if (((node.IsPlaceholder 
                             == true) 
-                            && (node.PlaceholderGroup != null))) {
-                    node = node.PlaceholderGroup.LastNode;
+                            && (node.Group != null))) {
+                    node = node.Group.LastRowNode;
                 }
                 // Drawing is suspended while the grid highlights the node so the move paints only
                 // once.
@@ -471,7 +471,7 @@ namespace XmlEditor {
                         && (this.particle != null))) 
                         && (this.editor.CanUndo 
                         && (this.currentNode != null))) 
-                        && (this.currentNode.IsInTree(this.editor.RootNode, false) 
+                        && (this.currentNode.IsDescendantOf(this.editor.RootNode, false) 
                         && ((treeNode.Tag != null) 
                         && (treeNode.Tag is KeyValuePair<int, string>)))))) {
                 KeyValuePair<int, string> tag = ((KeyValuePair<int, string>)(treeNode.Tag));
@@ -513,8 +513,8 @@ namespace XmlEditor {
                         // For a placeholder that belongs to a group, the insertion goes after the
                         // group's last node, not after the placeholder.
                         if (((sibling.IsPlaceholder == true) 
-                                    && (sibling.PlaceholderGroup != null))) {
-                            insertIndex = (sibling.PlaceholderGroup.LastNode.Index + 1);
+                                    && (sibling.Group != null))) {
+                            insertIndex = (sibling.Group.LastRowNode.Index + 1);
                             break;
                         }
                         else {
@@ -547,7 +547,7 @@ namespace XmlEditor {
                         this.editor.SaveEditPosition();
                         existing.SetMarkedState(false);
                         if ((existing.IsTextNode == false)) {
-                            XmlTreeNode parent = existing.ParentNode;
+                            XmlTreeNode parent = existing.Parent;
                             if (((parent != null) 
                                         && (parent.IsMarked == true))) {
                                 parent.SetMarkedState(false);

@@ -452,7 +452,7 @@ namespace XmlEditor {
 					// from the previous hit.
 					XmlTreeNode treeNode = editor.FindTreeNode(elementNode, lastTreeNode);
 					if (treeNode != null) {
-						string path = editor.GetXPath(treeNode, false);
+						string path = editor.GetNodePath(treeNode, false);
 						string description = "";
 
 						// The root element has an empty path, so it is listed as "/" with its own

@@ -883,29 +883,29 @@ namespace XmlEditor
                         if (!node.IsTextNode)
                         {
                             XmlTreeNode target = null;
-                            if (node.DeclarationIndex >= 0 && node.HasDeclaration)
+                            if (node.GroupIndex >= 0 && node.IsInGroup)
                             {
                                 //go to declaration
                                 target = node;
                             }
                             // Checked after the declaration, so a reference's definition wins when
                             // both apply.
-                            if (node.IsReference && node.SourceIndex >= 0 && !node.IsResolved)
+                            if (node.IsMarked && node.SourceIndex >= 0 && !node.IsLastInDocument)
                             {
                                 //go to definition
-                                target = node.Definition;
+                                target = node.SourceNode;
                             }
                             if (target != null)
                             {
-                                editor.SelectNodeRange(target.GridNode, target.DeclarationIndex,
-                                    target.DeclarationIndex + 1);
+                                editor.SelectNodeRange(target.Group, target.GroupIndex,
+                                    target.GroupIndex + 1);
                                 editor.RebuildGrid(false, true);
                                 editor.ShowCell(false);
                             }
-                            else if (node.MatchesDefinition(node.TypeName) ||
-                                node.MatchesDefinition(node.RefName))
+                            else if (node.IsSameKind(node.SourceNode) ||
+                                node.IsSameKind(node.Original))
                             {
-                                node.IsBound = false;
+                                node.IsCreated = false;
                                 rebuild = true;
                             }
                         }
@@ -914,7 +914,7 @@ namespace XmlEditor
                         // columns are read below.
                         if (!node.IsLastInDocument)
                         {
-                            node.Reveal();
+                            node.ExpandAncestors();
                             rebuild = true;
                         }
                         if (rebuild)
@@ -930,7 +930,7 @@ namespace XmlEditor
                         grid.SelectRange(node.Row, node.Column,
                             node.RowSpan, node.ColumnSpan);
 
-                        grid.SetCursorRange(node.Row, node.Column, node.RowSpan, node.ColumnSpan);
+                        grid.SetCursor(node.Row, node.Column, node.RowSpan, node.ColumnSpan);
                         editor.ScrollToCell(node.Row, node.Column,
                             node.RowSpan, node.ColumnSpan, true, true);
                         editor.ShowCell(false, false);

@@ -45,7 +45,7 @@ namespace XmlEditor
 				if (ClashRow < 0 || ClashCol < 0)
 					return;
 
-				IsActive = selection.IsSelected(ClashRow, ClashCol) && !isUpdating;
+				IsActive = selection.IsCellSelected(ClashRow, ClashCol) && !isUpdating;
 				// When CurrentCell2 is set and the grid lacks focus, the selection colours are
 				// dropped so only the current-cell colours stand out.
 				if (CurrentCell2 != null && !IsGridFocused)
@@ -57,19 +57,19 @@ namespace XmlEditor
 				Color CZColor = Options3.BackColor;
 				Color CellColor = TextColor;
 
-				XmlTreeNode TheCell = selection.NodeAt(ClashRow, ClashCol);
+				XmlTreeNode TheCell = selection.GetNode(ClashRow, ClashCol);
 
 				if (TheCell != null)
 				{
 					// Boundary is tested on the node's own origin cell, not the painted cell, so
 					// every cell of a spanned node shares the origin's selection colour.
-					Boundary = selection.IsSelected(TheCell.Row, TheCell.Column);
+					Boundary = selection.IsCellSelected(TheCell.Row, TheCell.Column);
 					if (Boundary)
 						CZColor = Options3.SelectedBackColor;
 
-					if (TheCell.IsValueNode && !TheCell.IsPlaceholder)
+					if (TheCell.IsNodeValue && !TheCell.IsPlaceholder)
 					{
-						if (TheCell.IsAttribute)
+						if (TheCell.IsDeleted)
 							BGColor = IsActive ? Options3.SelectedAttributeBackColor : Options3.AttributeBackColor;
 
 						// A value node with a source index takes the group colour, which overrides
@@ -86,7 +86,7 @@ namespace XmlEditor
 					// A text or leaf node that spans rows is painted as one block from its origin.
 					// IsLeft and IsTop then make the offsets below reach back to that origin.
 					if (TheCell.RowSpan > 0)
-						if (TheCell.IsTextNode || TheCell.IsLeaf)
+						if (TheCell.IsTextNode || TheCell.HasOnlyTextChild)
 						{
 							IsLeft = true;
 							IsTop = true;
@@ -98,7 +98,7 @@ namespace XmlEditor
 					if (TheCell.Row == ClashRow && TheCell.Column == ClashCol)
 						IsPartOfSVG = true;
 
-					if (TheCell.IsGrouped && !TheCell.IsLeaf && TheCell.Column == ClashCol && !IsPartOfSVG)
+					if (TheCell.IsInGroup && !TheCell.HasOnlyTextChild && TheCell.Column == ClashCol && !IsPartOfSVG)
 						IsPartOfTVG = true;
 
 					Point BorderPoint = ComputeBorderPoint(TheCell, ClashRow, ClashCol);
@@ -122,7 +122,7 @@ namespace XmlEditor
 						LastCol = ClashCol;
 					}
 
-                    XmlTreeNode OwnerCell = selection.NodeAt(LastRow, LastCol);
+                    XmlTreeNode OwnerCell = selection.GetNode(LastRow, LastCol);
 
 					if (CanCompare)
 					{
@@ -131,13 +131,13 @@ namespace XmlEditor
                             XmlGridEditor Linked = CellWriter.GetLinkedEditor(this);
 							XmlTreeNode Two = null;
 
-                            if (TheCell.ChildCount == 0 && TheCell.IsTextNode && TheCell.IsAttribute && TheCell.IsValueNode && !TheCell.IsPlaceholder)
+                            if (TheCell.ChildCount == 0 && TheCell.IsTextNode && TheCell.IsDeleted && TheCell.IsNodeValue && !TheCell.IsPlaceholder)
                             {
 								// Validation of attribute values runs during painting and stores
 								// its result on the node through IsValidated, so each node is
 								// checked only once. This pass also flags nodes in the linked
 								// editor through Linked.Analyzer.
-								if (!TheCell.IsValidated)
+								if (!TheCell.IsVisited)
                                 {
 									XmlTreeNode Top = null;
                                     XmlTreeNode Left = TheCell.Parent;
@@ -151,15 +151,15 @@ namespace XmlEditor
                                         // flagged as read too, with no counterpart.
                                         if (Analyzer.IsRead<XmlTreeNode>(Top) || Analyzer.IsRead<XmlTreeNode>(Left))
                                             FlagNode<XmlTreeNode>(TheCell, 2, null);
-                                        else if (Top.IsGrouped && Top.GroupIndex >= 0 && !Analyzer.IsRead<XmlTreeNode>(Top))
+                                        else if (Top.IsInGroup && Top.GroupIndex >= 0 && !Analyzer.IsRead<XmlTreeNode>(Top))
                                         {
                                             bool TopX, TopLast, TopLeftTentacle;
 											Two = FindErrorCell(Top, false, true, out TopX, out TopLast, out TopLeftTentacle);
 											if (Two != null)
 											{
 												if (TopX)
-													TheCell.IsValidated = true;
-												else if (Two.IsGrouped && Two.Group != null)
+													TheCell.IsVisited = true;
+												else if (Two.IsInGroup && Two.Group != null)
 												{
                                                     // The member's column comes from the attribute's
                                                     // name in the matching group. A negative result
@@ -172,8 +172,8 @@ namespace XmlEditor
 
                                                         if (TopLeft != null)
 														{
-                                                            XmlTreeNode Fork = TopLeft.Counterpart;
-                                                            if (!TopLeft.IsAttribute)
+                                                            XmlTreeNode Fork = TopLeft.FirstChildUnwrapped;
+                                                            if (!TopLeft.IsDeleted)
                                                             {
 																FlagNode<XmlTreeNode>(TheCell, 2, Fork);
                                                                 // A non-attribute counterpart is flagged in both
@@ -183,15 +183,15 @@ namespace XmlEditor
 															}
                                                             else
                                                             {
-																TheCell.IsValidated = true;
-                                                                if (!Fork.IsValidated && Fork.ChildCount == 0)
-                                                                    Fork.IsValidated = true;
+																TheCell.IsVisited = true;
+                                                                if (!Fork.IsVisited && Fork.ChildCount == 0)
+                                                                    Fork.IsVisited = true;
                                                             }
 														}
 													}
 													else
 													{
-														TheCell.IsValidated = true;
+														TheCell.IsVisited = true;
 													}
 												}
 											}
@@ -206,7 +206,7 @@ namespace XmlEditor
 
                             if (IsPartOfTVG)
 							{
-								if (TheCell.IsGrouped && TheCell.Group != null)
+								if (TheCell.IsInGroup && TheCell.Group != null)
 								{
 									XmlTreeNode SlashToBase = null;
 
@@ -219,11 +219,11 @@ namespace XmlEditor
 										SlashToBase = TheCell.Group.Members[BackSlashCol - 1];
 									else
 									{
-										int SlashRow = ClashRow - TheCell.Group.Head.Row - 2;
+										int SlashRow = ClashRow - TheCell.Group.Header.Row - 2;
 
 										if (SlashRow >= 0)
 										{
-											int SlashTopCol = TheCell.LayoutSource.IndexAt(SlashRow);
+											int SlashTopCol = TheCell.LayoutSource.IndexOfLine(SlashRow);
 											SlashToBase = TheCell.Group.Members[SlashTopCol];
 										}
 									}
@@ -247,7 +247,7 @@ namespace XmlEditor
                                     }
                                 }
 							}
-							else if (OwnerCell.Name != null && TheCell.Row == ClashRow && TheCell.IsGrouped)
+							else if (OwnerCell.Name != null && TheCell.Row == ClashRow && TheCell.IsInGroup)
 							{
 								// A read parent marks the whole group as read before the group
 								// colour is chosen.
@@ -262,16 +262,16 @@ namespace XmlEditor
 							else if (Analyzer.IsRead<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColor : Options2.ReadColor;
+									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColor : Options2.ReadColor;
 								else
-									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColorInactive : Options2.ReadColorInactive;
+									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColorInactive : Options2.ReadColorInactive;
 							}
 							else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColor : Options2.DefinedColor;
+									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColor : Options2.DefinedColor;
 								else
-									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColorInactive : Options2.DefinedColorInactive;
+									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColorInactive : Options2.DefinedColorInactive;
 							}
 
 							// Frame borders are computed for every member except the first of its
@@ -297,7 +297,7 @@ namespace XmlEditor
 							XmlTreeNode BorderCell = TheCell;
 							// Index cells of a group take their borders from the member they show,
 							// not from the group node.
-							if (!BorderCell.IsTextNode && BorderCell.IsGrouped && BorderCell.GroupIndex >= 0 && BorderCell.Group != null && BackSlashCol > 0)
+							if (!BorderCell.IsTextNode && BorderCell.IsInGroup && BorderCell.GroupIndex >= 0 && BorderCell.Group != null && BackSlashCol > 0)
 								BorderCell = BorderCell.Group.Members[BackSlashCol - 1];
 
 							IsSlashEdge = ComputeSelectionBorders(ref IsBackSlashEdge, BorderCell, ClashRow, ClashCol, false, IsTop);
@@ -306,7 +306,7 @@ namespace XmlEditor
 
 					if (TheCell == CurrentCell2)
 					{
-						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.IsLeaf;
+						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.HasOnlyTextChild;
 						if (TheCell.IsTextNode || TheCell.Row == ClashRow || IsLeafOnly)
 						{
 							BGColor = Options3.CurrentBackColor;
@@ -343,7 +343,7 @@ namespace XmlEditor
 							if (TheCell.Group != null)
 							{
 								XmlTreeNode Member = TheCell.Group.Members[BackSlashCol - 1];
-								if (!Member.IsValid())
+								if (!Member.IsGroupOrdered())
 									IsInvalidMember = true;
 							}
 
@@ -362,7 +362,7 @@ namespace XmlEditor
 
 						if (IsLeft)
 						{
-							SpanWidth = TheCell.GetSpanWidth(Grid);
+							SpanWidth = TheCell.GetGridViewWidth(Grid);
 							for (int ColIndex = LastCol; ColIndex < ClashCol; ColIndex++)
 								OffsetX += Grid.Columns[ColIndex].Width;
 							FirstColWidth = Grid.Columns[LastCol].Width;
@@ -377,8 +377,8 @@ namespace XmlEditor
 
 						Rectangle SpanRect = new Rectangle(e.CellBounds.Left - OffsetX, e.CellBounds.Top - OffsetY, SpanWidth - 1, SpanHeight - 1);
 
-						bool ShowSpace = Options3.ShowSpacePreserve && TheCell.NeedsSpacePreserve;
-						if (!TheCell.IsTextNode && !TheCell.IsContentOnly || ShowSpace)
+						bool ShowSpace = Options3.ShowSpacePreserve && TheCell.IsMultilineText;
+						if (!TheCell.IsTextNode && !TheCell.HasOnlyTextChild || ShowSpace)
 						{
 							if (IsPartOfSVG || IsLeft || IsTop)
 							{
@@ -402,7 +402,7 @@ namespace XmlEditor
 										InClosure = true;
 								}
 
-								PaintCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.IsLeaf, Written, Required, InClosure, ShowSpace);
+								PaintCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.HasOnlyTextChild, Written, Required, InClosure, ShowSpace);
 
 								// The icon takes padding on both sides. The text area shrinks by
 								// that amount and moves right by it, so the negative offset change
@@ -421,7 +421,7 @@ namespace XmlEditor
 							if (GroupLeft)
 								IndexEdge = e.CellBounds.Left + e.CellBounds.Width - Options3.IndexColumnWidth - 1;
 
-							if (AllowCellOverflow && OwnerCell.IsTextNode && !OwnerCell.IsValueNode && FragmentParser.IsJsonLiteral(OwnerCell.Name))
+							if (AllowCellOverflow && OwnerCell.IsTextNode && !OwnerCell.IsNodeValue && FragmentParser.IsJsonLiteral(OwnerCell.Name))
 							{
 								ShowInsertMarker = true;
 								// This leaves 5 px at the left for the insert marker drawn after
@@ -531,7 +531,7 @@ namespace XmlEditor
 								}
 							}
 
-							if (Drag.IsActive && TheCell == Drag.TargetNode)
+							if (Drag.IsDragging && TheCell == Drag.TargetNode)
 							{
 								bool DragAtRow = IsLeft && (TheCell.Row == ClashRow || TheCell.Row + TheCell.RowSpan == ClashRow);
 								bool DragAtCol = IsTop && (TheCell.Column == ClashCol || TheCell.Column + TheCell.ColumnSpan == ClashCol);
@@ -544,11 +544,11 @@ namespace XmlEditor
 
 										// The top drag edge shows only at the node's own row and
 										// only when no insert index is set.
-										if (TheCell.Row == LastRow && Drag.InsertIndex < 0)
-											DragEdges.Top = Drag.TargetBorders.Top;
+										if (TheCell.Row == LastRow && Drag.TargetLine < 0)
+											DragEdges.Top = Drag.Markers.Above;
 
 										if (TheCell.Row + TheCell.RowSpan == ClashRow)
-											DragEdges.Bottom = Drag.TargetBorders.Bottom;
+											DragEdges.Bottom = Drag.Markers.Below;
 
 										Rectangle DragRect = new Rectangle(SpanRect.Left, SpanRect.Top, SpanRect.Width + 1, SpanRect.Height + 1);
 										DrawBorders(e.Graphics, DragRect, DragEdges);
@@ -568,12 +568,12 @@ namespace XmlEditor
 									// spare. The divisor is at least 1 so a tiny font cannot
 									// divide by zero.
 									int Lines = TextRect.Height / Math.Max(1, CellFont.Height - 1) + 2;
-									CellText = UiHelper.IndentText(OwnerCell.GetWrappedText(Lines, TextWidth), Indent);
+									CellText = UiHelper.IndentText(OwnerCell.GetTruncatedText(Lines, TextWidth), Indent);
 								}
 								else
 									CellText = UiHelper.IndentText(OwnerCell.FormattedText, Indent);
 
-								if (Options3.ShowSpacePreserve && OwnerCell.IsLeaf && OwnerCell.NeedsSpacePreserve)
+								if (Options3.ShowSpacePreserve && OwnerCell.HasOnlyTextChild && OwnerCell.IsMultilineText)
 								{
 									// With space-preserve marks on, a leaf shows only its first
 									// line.
@@ -582,7 +582,7 @@ namespace XmlEditor
 										CellText = CellText.Substring(0, LineEnd);
 								}
 
-								if (TheCell.IsGrouped)
+								if (TheCell.IsInGroup)
 									CellText = CellText + " [" + TheCell.Group.Count + "]";
 								else if (TheCell.IsDeleted)
 								{
@@ -616,7 +616,7 @@ namespace XmlEditor
 								if (TextRect.Left + TextRect.Width <= e.ClipBounds.Left + e.ClipBounds.Width)
 								{
 									if (IsPartOfSVG || TheCell.IsTextNode)
-										selection.InvalidateSpan(ClashRow, TheCell.Column, 0, TheCell.ColumnSpan);
+										selection.Invalidate(ClashRow, TheCell.Column, 0, TheCell.ColumnSpan);
 								}
 							}
 						}
@@ -644,26 +644,26 @@ namespace XmlEditor
 
 					DrawCellBorders(e.Graphics, e.CellBounds, IsSlashEdge, IsBackSlashEdge, (TheCell.Column + TheCell.ColumnSpan - ClashCol > 0));
 
-					if (Drag.IsActive && TheCell == Drag.TargetNode)
+					if (Drag.IsDragging && TheCell == Drag.TargetNode)
 					{
 						SummaryFlags Active = new SummaryFlags(false);
 						if (IsPartOfTVG && Drag.TargetRow == ClashRow)
 						{
-							Active.Top = Drag.TargetBorders.Top;
-							Active.Bottom = Drag.TargetBorders.Bottom;
+							Active.Top = Drag.Markers.Above;
+							Active.Bottom = Drag.Markers.Below;
 						}
 						if (Drag.TargetRow < 0)
 						{
-							if (Drag.TargetBorders.Top && ClashRow == Drag.TargetNode.Row)
+							if (Drag.Markers.Above && ClashRow == Drag.TargetNode.Row)
 								Active.Top = true;
 
-							if (Drag.TargetBorders.Bottom && ClashRow == Drag.TargetNode.Row + Drag.TargetNode.RowSpan)
+							if (Drag.Markers.Below && ClashRow == Drag.TargetNode.Row + Drag.TargetNode.RowSpan)
 								Active.Bottom = true;
 
-							if (Drag.TargetBorders.Left && ClashCol == Drag.TargetNode.Column)
+							if (Drag.Markers.Left && ClashCol == Drag.TargetNode.Column)
 								Active.Left = true;
 
-							if (Drag.TargetBorders.Right && ClashCol == Drag.TargetNode.Column + Drag.TargetNode.ColumnSpan)
+							if (Drag.Markers.Right && ClashCol == Drag.TargetNode.Column + Drag.TargetNode.ColumnSpan)
 								Active.Right = true;
 						}
 
@@ -734,19 +734,19 @@ namespace XmlEditor
 				// scroll in. The anchor-to-caret order sets which column is selected first.
 				if (IsRangeSelecting)
 				{
-					int StopAt = Math.Min(selection.AnchorColumn, selection.CaretColumn);
-					int StopAt2 = Math.Max(selection.AnchorColumn, selection.CaretColumn);
-					if (selection.AnchorRow > selection.CaretRow)
+					int StopAt = Math.Min(selection.AnchorColumn, selection.CurrentColumn);
+					int StopAt2 = Math.Max(selection.AnchorColumn, selection.CurrentColumn);
+					if (selection.AnchorRow > selection.CurrentRow)
                     {
 						int Temp = StopAt;
 						StopAt = StopAt2;
 						StopAt2 = Temp;
 					}
 
-					selection.SelectNode(selection.NodeAt(MatchRow - 1, StopAt), true);
+					selection.SelectNode(selection.GetNode(MatchRow - 1, StopAt), true);
 
 					if (StopAt != StopAt2)
-						selection.SelectNode(selection.NodeAt(MatchRow - 1, StopAt2), true);
+						selection.SelectNode(selection.GetNode(MatchRow - 1, StopAt2), true);
 
 					RefreshCell();
 				}

@@ -74,7 +74,7 @@ namespace XmlEditor
             // Grid rows are relative to RowOffset. The node model uses absolute rows.
             int row = e.RowIndex + this.RowOffset;
             int column = e.ColumnIndex;
-            XmlTreeNode node = this.selection.GetNodeAt(row, column);
+            XmlTreeNode node = this.selection.GetNode(row, column);
             if (node == null)
             {
                 return;
@@ -85,14 +85,14 @@ namespace XmlEditor
             {
                 return;
             }
-            if (!node.CanEditAt(row, column))
+            if (!node.IsEditable(row, column))
             {
                 // Cancelling stops the grid's own editor. A non-editable spot in a node's cells
                 // must not start editing.
                 e.Cancel = true;
                 return;
             }
-            if (this.Options3.CollapseOnEdit && node.NeedsSpacePreserve && node.IsExpanded)
+            if (this.Options3.CollapseOnEdit && node.IsMultilineText && !node.IsCollapsed)
             {
                 this.CollapseSubtree(node);
                 NavigateToCell(node.Row, node.Column, false);
@@ -110,10 +110,10 @@ namespace XmlEditor
             // used. Completions are then looked up for one representative item.
             if (targetNode.IsFirstChildOfGroup && targetNode.Group != null)
             {
-                XmlTreeNode firstItem = targetNode.Group.Items[0];
+                XmlTreeNode firstItem = targetNode.Group.Members[0];
                 targetNode = firstItem.FindChildByValue(targetNode.SourceIndex);
             }
-            StringLists nodePath = GetNodePath(targetNode);
+            StringLists nodePath = BuildNamePath(targetNode);
             XmlNode xmlNode;
             // A node with no XmlNode of its own takes its context from the nearest ancestor that
             // has one. With no such ancestor the context is null.
@@ -124,7 +124,7 @@ namespace XmlEditor
             else
             {
                 XmlTreeNode ancestor;
-                if ((ancestor = targetNode.GetNearestAncestor()) != null)
+                if ((ancestor = targetNode.FindParentWithXmlNode()) != null)
                 {
                     xmlNode = (ancestor.XmlNode);
                 }
@@ -193,7 +193,7 @@ namespace XmlEditor
             {
                 return;
             }
-            XmlTreeNode node = selection.GetNodeAt(e.RowIndex + RowOffset, e.ColumnIndex);
+            XmlTreeNode node = selection.GetNode(e.RowIndex + RowOffset, e.ColumnIndex);
             if (node == null)
             {
                 return;
@@ -204,7 +204,7 @@ namespace XmlEditor
             }
             // A spanning node starts editing only from its first two rows. Clicks further down its
             // span are ignored.
-            if (e.RowIndex + RowOffset > node.Row + 1 && node.IsSpanning)
+            if (e.RowIndex + RowOffset > node.Row + 1 && node.IsInGroup)
             {
                 return;
             }
@@ -250,7 +250,7 @@ namespace XmlEditor
             }
             if (this.Options3.SelectOnClick)
             {
-                XmlTreeNode node = selection.GetNodeAt(row, column);
+                XmlTreeNode node = selection.GetNode(row, column);
                 if (node != null)
                 {
                     ApplyCell(node, true, false, false, false);
@@ -343,18 +343,18 @@ namespace XmlEditor
                 return;
             }
             XmlTreeNode dropNode = source;
-            if (dropNode.Group != null && this.Drag.TargetIndex >= 0)
+            if (dropNode.Group != null && this.Drag.TargetLine >= 0)
             {
-                dropNode = dropNode.Group.Items[this.Drag.TargetIndex];
+                dropNode = dropNode.Group.Members[this.Drag.TargetLine];
             }
             // Dropping before a spanning node of a group uses the group's last item as both source
             // and target.
-            if (source.IsSpanning && source.Group != null && this.Drag.Placement.DropBefore)
+            if (source.IsInGroup && source.Group != null && this.Drag.Markers.DropBefore)
             {
-                source = source.Group.LastItem;
+                source = source.Group.LastRowNode;
                 dropNode = source;
             }
-            string line = GetNodeText(dropNode);
+            string line = GetNodePath(dropNode, false);
             bool isMove = !copy;
             bool isGroupMove = this.Drag.IsGroupMove && source.IsFirstChildOfGroup;
             bool hasColumn = this.Drag.GroupColumn >= 0;
@@ -365,17 +365,17 @@ namespace XmlEditor
             if (isMove)
             {
                 XmlTreeNode neighbour = null;
-                if (this.Drag.Placement.DropAfter)
+                if (this.Drag.Markers.DropAfter)
                 {
                     neighbour = source.NextSibling;
                 }
                 // DropBefore overrides the DropAfter choice. With neither set, the neighbour stays
                 // null.
-                neighbour = (this.Drag.Placement.DropBefore ? source.PreviousSibling : neighbour);
+                neighbour = (this.Drag.Markers.DropBefore ? source.PreviousSibling : neighbour);
 
                 // Dropping a node next to itself inside the selection changes nothing, so the drag
                 // just ends.
-                if (!isGroupMove && !isLineMove && selection.ContainsNode(neighbour, CanEditCurrent()))
+                if (!isGroupMove && !isLineMove && selection.IsInSelection(neighbour, CanEditCurrent()))
                 {
                     ResetDragState();
                     return;
@@ -385,14 +385,14 @@ namespace XmlEditor
                     // The shift is measured against the selected range. For example, with a
                     // selection of 3..5, index 1 gives -2 and index 7 gives 7-5-1 = 1. An index
                     // inside the range gives 0 and the drop is dropped as a no-op.
-                    int cellIndex = this.Drag.SourceNode.SourceIndex + (this.Drag.Placement.DropInto ? 1 : 0);
-                    if (cellIndex < this.Drag.SelectionStart)
+                    int cellIndex = this.Drag.SourceNode.SourceIndex + (this.Drag.Markers.DropInto ? 1 : 0);
+                    if (cellIndex < this.Drag.SourceStart)
                     {
-                        cellShift = cellIndex - this.Drag.SelectionStart;
+                        cellShift = cellIndex - this.Drag.SourceStart;
                     }
-                    if (cellIndex > this.Drag.SelectionEnd)
+                    if (cellIndex > this.Drag.SourceEnd)
                     {
-                        cellShift = cellIndex - this.Drag.SelectionEnd - 1;
+                        cellShift = cellIndex - this.Drag.SourceEnd - 1;
                     }
                     if (cellShift == 0)
                     {
@@ -404,7 +404,7 @@ namespace XmlEditor
                 {
                     // Uses the same range rule as the cell shift, applied to the selected column
                     // lines.
-                    int lineIndex = this.Drag.TargetIndex + (this.Drag.Placement.DropBefore ? 1 : 0);
+                    int lineIndex = this.Drag.TargetLine + (this.Drag.Markers.DropBefore ? 1 : 0);
                     if (lineIndex < this.Drag.ColumnStart)
                     {
                         lineShift = lineIndex - this.Drag.ColumnStart;
@@ -440,7 +440,7 @@ namespace XmlEditor
             {
                 // Flags for AddNestedLine: move or copy, before or after, and whether a column is
                 // involved. Into counts as before.
-                bool insertBefore = this.Drag.Placement.DropBefore || this.Drag.Placement.DropInto;
+                bool insertBefore = this.Drag.Markers.DropBefore || this.Drag.Markers.DropInto;
                 bool noColumn = !hasColumn;
                 Context.Dispatcher.Execute(this, EditCommand.AddNestedLine, new object[]
                 {
@@ -474,22 +474,22 @@ namespace XmlEditor
                     else
                     {
                         RefreshView(false, true, false);
-                        UpdateStatus();
+                        RefreshView(true);
                     }
                     SetBusy(true);
                     Grid.CurrentCell = null;
-                    if (this.Drag.TargetIndex >= 0)
+                    if (this.Drag.TargetLine >= 0)
                     {
                         NodeGroup group = source.Group;
-                        TextLayout layout = group.Owner.LayoutSource;
-                        int itemIndex = this.Drag.TargetIndex;
+                        TextLayout layout = group.Header.LayoutSource;
+                        int itemIndex = this.Drag.TargetLine;
                         // Marks a drop at the group's end. For example, with four items, that is
                         // after item 3 or before item 2.
-                        if (itemIndex == group.Count - 1 && this.Drag.Placement.DropAfter || itemIndex == group.Count - 2 && this.Drag.Placement.DropBefore)
+                        if (itemIndex == group.Count - 1 && this.Drag.Markers.DropAfter || itemIndex == group.Count - 2 && this.Drag.Markers.DropBefore)
                         {
                             isLastPosition = true;
                         }
-                        if (this.Drag.Placement.DropBefore)
+                        if (this.Drag.Markers.DropBefore)
                         {
                             // Before-drops select the following item, limited to the last index.
                             if (itemIndex + 1 < group.Count)
@@ -502,10 +502,10 @@ namespace XmlEditor
                         int height = rectangle.Height;
                         // Layout coordinates are relative to the group owner. Its items start two
                         // rows below the owner's row.
-                        int row = group.Owner.Row + 2 + top;
-                        int x = rectangle.Left + group.Owner.Column;
+                        int row = group.Header.Row + 2 + top;
+                        int x = rectangle.Left + group.Header.Column;
                         selection.SelectRange(false, true, row, x, height - 1, layout.ColumnCount);
-                        selection.SetAnchorRange(row, x, height - 1, layout.ColumnCount - 1);
+                        selection.SetCursor(row, x, height - 1, layout.ColumnCount - 1);
                         selection.ActiveGroup = group;
                         this.RefreshCell();
                         groupHandled = true;
@@ -522,10 +522,10 @@ namespace XmlEditor
                         // is created if it has none.
                         if (!labelNode.IsTextNode)
                         {
-                            labelNode = source.TextChild;
+                            labelNode = source.FirstTextChild;
                             if (labelNode == null)
                             {
-                                labelNode = source.AddTextChild();
+                                labelNode = source.AppendTextChild();
                             }
                         }
                         if (labelNode.IsTextNode)
@@ -543,7 +543,7 @@ namespace XmlEditor
                             this.IsModified = true;
                         }
                         // Renaming a spanning node needs the root rebuilt, not just the grid.
-                        if (source.IsSpanning)
+                        if (source.IsInGroup)
                         {
                             this.ReplaceRootNode(this.rootNode, false);
                         }
@@ -576,7 +576,7 @@ namespace XmlEditor
                                 int start = 0;
                                 int end = count;
                                 int step = 1;
-                                if (this.Drag.Placement.DropBefore)
+                                if (this.Drag.Markers.DropBefore)
                                 {
                                     start = count - 1;
                                     end = -1;
@@ -585,7 +585,7 @@ namespace XmlEditor
                                 for (int i = start; i != end; i += step)
                                 {
                                     KeyValuePair<string, string> wrapper = this.Drag.Wrappers[i];
-                                    lastWrapper = this.WrapNode(wrapTarget, true, this.Drag.Placement.DropBefore, wrapper.Key, wrapper.Value);
+                                    lastWrapper = this.WrapNode(wrapTarget, true, this.Drag.Markers.DropBefore, wrapper.Key, wrapper.Value);
                                     if (firstWrapper == null)
                                     {
                                         firstWrapper = lastWrapper;
@@ -593,7 +593,7 @@ namespace XmlEditor
                                 }
                                 // The swap restores first and last to the same order as a forward
                                 // wrap.
-                                if (this.Drag.Placement.DropBefore)
+                                if (this.Drag.Markers.DropBefore)
                                 {
                                     XmlTreeNode swap = firstWrapper;
                                     firstWrapper = lastWrapper;
@@ -623,12 +623,12 @@ namespace XmlEditor
                                 bool wasTextNode = source.IsTextNode;
                                 Context.Dispatcher.Execute(this, EditCommand.MoveNode, new object[]
                                 {
-                                    this.Drag.Placement.DropBefore ? 1 : 0,
+                                    this.Drag.Markers.DropBefore ? 1 : 0,
                                     0
                                 });
                                 // Inserts an empty placeholder at the drop side, which the
                                 // formatted text then fills.
-                                XmlTreeNode insertedNode = this.WrapNode(source, false, this.Drag.Placement.DropBefore, "", "");
+                                XmlTreeNode insertedNode = this.WrapNode(source, false, this.Drag.Markers.DropBefore, "", "");
                                 this.RebuildGrid(false, false);
                                 Grid.CurrentCell = null;
                                 this.ApplyCell(insertedNode, true, true, false, false);
@@ -641,17 +641,17 @@ namespace XmlEditor
                                 if (wasTextNode)
                                 {
                                     XmlTreeNode parent = source.Parent;
-                                    int oldIndex = source.ChildIndex;
-                                    int newIndex = parent.FindChildPosition(insertedNode.ChildIndex);
+                                    int oldIndex = source.IndexInParent;
+                                    int newIndex = parent.IndexOfTextChild(insertedNode.IndexInParent);
                                     if (newIndex >= 0 && newIndex != oldIndex)
                                     {
                                         XmlTreeNode oldNode = parent.ChildrenOrEmpty[oldIndex];
                                         XmlTreeNode nextNode = oldNode.NextSibling;
                                         XmlTreeNode previousNode = oldNode.PreviousSibling;
-                                        UiHelper.RemoveXmlNode(oldNode.XmlNode, oldNode.TrailingNode, previousNode);
+                                        UiHelper.RemoveXmlNode(oldNode.XmlNode, oldNode.PrecedingXmlNode, previousNode);
                                         if (previousNode != null && nextNode != null)
                                         {
-                                            previousNode.TrailingNode = nextNode.XmlNode;
+                                            previousNode.PrecedingXmlNode = nextNode.XmlNode;
                                         }
                                         parent.RemoveChildAt(oldIndex);
                                         this.ApplyNodeChanges(parent);
@@ -665,7 +665,7 @@ namespace XmlEditor
                             }
                         }
                     }
-                    this.UpdateStatus();
+                    this.RefreshView(true);
                     // Marks the undo history as changed for this drop.
                     this.Host.Undo.HasChanges = true;
                     SetBusy(false);

@@ -11,7 +11,7 @@ namespace XmlEditor
     {
         private void OnGridDragOver(object sender, DragEventArgs e)
         {
-            if (Drag.IsActive)
+            if (Drag.IsDragging)
             {
                 Point clientPoint = Grid.PointToClient(new Point(e.X, e.Y));
                 DataGridView.HitTestInfo hit = Grid.HitTest(clientPoint.X, clientPoint.Y);
@@ -60,7 +60,7 @@ namespace XmlEditor
 
                 DragDropEffects effect = DragDropEffects.None;
 
-                XmlTreeNode target = selection.NodeAt(row, column);
+                XmlTreeNode target = selection.GetNode(row, column);
 
                 // Every path below sets at most one marker, so earlier markers are cleared first.
                 // Otherwise a stale Above or Left from a previous DragOver would still be drawn.
@@ -85,7 +85,7 @@ namespace XmlEditor
 
                     // 丢弃覆盖属性节点，除非我们正在执行合并操作
                     if ( target.IsTextNode &&
-                         selection.IsReadOnly(target.OwnerNode) &&  Control.ModifierKeys != Keys.Control)
+                         selection.IsReadOnly(target.Parent) &&  Control.ModifierKeys != Keys.Control)
                     {
                         canDrop = false;
                     }
@@ -97,7 +97,7 @@ namespace XmlEditor
                     }
                     else if (target.IsTextNode && target.GrandParent.Parent == rootNode)
                     {
-                        if (!target.IsWithin(DragOrigin, false))
+                        if (!target.IsDescendantOf(DragOrigin, false))
                         {
                             canDrop = false;
                         }
@@ -136,7 +136,7 @@ namespace XmlEditor
                             }
                             else 
                             { 
-                                int attributeCount = target.Group.AttributeCount();  
+                                int attributeCount = target.Group.GetAttributeCount();  
                                 // A move is refused if it would carry an attribute into the
                                 // content part or content into the attribute part. It is also
                                 // refused if the dragged range itself covers both parts. For
@@ -154,7 +154,7 @@ namespace XmlEditor
                     // 丢弃 COMMENT移动到XML说明“tiny and ugly”属性值部分
                     if (target.IsTextNode && !Drag.IsMerging)
                     {
-                        if (target.GrandParent.NodeType == XmlNodeType.Comment || target.OwnerNode.IsTextMarker == true)
+                        if (target.GrandParent.NodeType == XmlNodeType.Comment || target.Parent.IsTextMarker == true)
                         {
                             canDrop = false;
                         }
@@ -171,7 +171,7 @@ namespace XmlEditor
                         if (Drag.HasDeletedSource || Drag.HasFoldedSource ||
                             (!Drag.IsMerging && !Drag.IsCombining))
                         {
-                            if (!target.IsTextNode && (target.Counterpart == null || !target.Counterpart.IsDeleted))
+                            if (!target.IsTextNode && (target.FirstChildUnwrapped == null || !target.FirstChildUnwrapped.IsDeleted))
                             {
                                 dropBelowOnly = true;
                             }
@@ -190,7 +190,7 @@ namespace XmlEditor
 
                     if (canDrop)
                     {
-                        Drag.Target = target;
+                        Drag.TargetNode = target;
                         // -1 means "no particular line". Only the folded-group branch below
                         // replaces these values.
                         Drag.TargetRow = -1;
@@ -258,7 +258,7 @@ namespace XmlEditor
                         {
                             bool handled = false; // 光标是否在可折叠内容元素的行上
                             // 判定可折叠内容元素行上的丢弃位置
-                            if (target.IsGroupMember & !target.IsExpanded && (target.Column == column)  )
+                            if (target.IsInGroup & target.IsCollapsed && (target.Column == column)  )
                             {
                                 NodeGroup group = target.Group;
                                 XmlTreeNode header = group.Header;
@@ -279,7 +279,7 @@ namespace XmlEditor
                                             // The row is turned into a 0-based index into the
                                             // layout. For example, with the header on row 10 and
                                             // the mouse on row 14, index 2 is passed to LineAt.
-                                            int line = layout.LineAt(row - header.Row - 2);
+                                            int line = layout.IndexOfLine(row - header.Row - 2);
                                             Drag.TargetLine = line;  // 记录光标所在的行号
 
                                             Rectangle lineBounds = layout.GetBounds(row - header.Row - 2, -1, -1, -1);
@@ -373,7 +373,7 @@ namespace XmlEditor
                     // marker leaves no target behind for the drop handler.
                     if (!canDrop)
                     {
-                        Drag.Target = null;
+                        Drag.TargetNode = null;
                         effect = DragDropEffects.None;
                     }
                     // 刷新光标所行
@@ -415,7 +415,7 @@ namespace XmlEditor
                 {
                     return false;
                 }
-                else if (node.IsTextNode &&  selection.IsReadOnly(node.OwnerNode) && Control.ModifierKeys != Keys.Control) // 覆盖属性不允许拖动
+                else if (node.IsTextNode &&  selection.IsReadOnly(node.Parent) && Control.ModifierKeys != Keys.Control) // 覆盖属性不允许拖动
                 {
                     return false;
                 }
@@ -427,7 +427,7 @@ namespace XmlEditor
                 }
                 else if (node.IsTextNode && node.GrandParent.Parent == rootNode)
                 {
-                    if (!node.IsWithin(DragOrigin, false))
+                    if (!node.IsDescendantOf(DragOrigin, false))
                     {
                         return false;
                     }
@@ -461,7 +461,7 @@ namespace XmlEditor
                         else
                         {
 
-                            int attributeCount = node.Group.AttributeCount();   // 只有属性
+                            int attributeCount = node.Group.GetAttributeCount();   // 只有属性
 
                             if ((sourceStart < attributeCount && targetIndex >= attributeCount) || (sourceStart >= attributeCount && targetIndex < attributeCount) || (sourceStart < attributeCount && sourceEnd >= attributeCount))
                             {
@@ -474,7 +474,7 @@ namespace XmlEditor
                 // 丢弃 COMMENT移动到XML说明“tiny and ugly”属性值部分
                 if (node.IsTextNode  && !Drag.IsMerging)
                 {
-                    if (node.GrandParent.NodeType == XmlNodeType.Comment || node.OwnerNode.IsTextMarker == true)
+                    if (node.GrandParent.NodeType == XmlNodeType.Comment || node.Parent.IsTextMarker == true)
                     {
                         return false;
                     }
@@ -486,7 +486,7 @@ namespace XmlEditor
                     if (Drag.HasDeletedSource || Drag.HasFoldedSource ||
                         (!Drag.IsMerging && !Drag.IsCombining))
                     {
-                        if (!node.IsTextNode && (node.Counterpart == null || !node.Counterpart.IsDeleted))
+                        if (!node.IsTextNode && (node.FirstChildUnwrapped == null || !node.FirstChildUnwrapped.IsDeleted))
                         {
                             dropBelowOnly = true;
                         }
@@ -503,7 +503,7 @@ namespace XmlEditor
                     return false;
                 }
 
-                Drag.Target = node;
+                Drag.TargetNode = node;
                 Drag.TargetRow = -1;
                 Drag.TargetLine = -1;
 
@@ -517,7 +517,7 @@ namespace XmlEditor
                     Drag.Markers.Right = Drag.Markers.Below;
                     Drag.Markers.Below = false;
                 }
-                else if (node.IsGroupMember && node.Group != null)
+                else if (node.IsInGroup && node.Group != null)
                 {
                     // For a group member, TargetLine and TargetRow both hold the index within the
                     // group. They are not a document row as in DragOver.
@@ -571,10 +571,10 @@ namespace XmlEditor
             // 处理鼠标悬停在注释开始的‘-’或‘+’框上的矩形
             if (anchorRow >= 0 && column == anchorRow)
             {
-                XmlTreeNode node = selection.NodeAt(row, column);
-                if (node != null && node.IsGroupMember)
+                XmlTreeNode node = selection.GetNode(row, column);
+                if (node != null && node.IsInGroup)
                 {
-                    if (selection.HighlightedGroup == null || selection.HighlightedGroup == node.Group)
+                    if (selection.ActiveGroup == null || selection.ActiveGroup == node.Group)
                     {
                         // This index has the same meaning as in the drop logic: 0 is the first
                         // content row, two rows below the header.
@@ -590,13 +590,13 @@ namespace XmlEditor
                         // and 21.
                         last = node.Group.Header.Row + 2 + top + height - 1;
 
-                        first = Math.Min(first, selection.HighlightTop);
-                        last = Math.Max(last, selection.HighlightBottom);
+                        first = Math.Min(first, selection.StartRow);
+                        last = Math.Max(last, selection.EndRow);
 
-                        selection.HighlightedGroup = node.Group;
+                        selection.ActiveGroup = node.Group;
 
                         // 在图像中的每一行都显示一个标记，即当前注释的矩形
-                        ApplyCellBounds(first, column, last - first, layout.ColumnSpan, false, false, false, false);
+                        ApplyCellBounds(first, column, last - first, layout.ColumnCount, false, false, false, false);
 
                         hoverChanged = true;
 
@@ -615,17 +615,17 @@ namespace XmlEditor
             // 处理悬停在结束标记上的矩形
             if (expanderRow >= 0 && row == expanderRow)
             {
-                XmlTreeNode node = selection.NodeAt(row, column);
+                XmlTreeNode node = selection.GetNode(row, column);
                 if (node != null && node.IsFirstChildOfGroup)
                 {
-                    if (selection.HighlightedGroup == null || selection.HighlightedGroup == node.Group)
+                    if (selection.ActiveGroup == null || selection.ActiveGroup == node.Group)
                     {
                         TextLayout layout = node.Group.Header.LayoutSource;
                         first = node.Column;
                         last = node.Column + node.ColumnSpan;
-                        first = Math.Min(first, selection.HighlightLeft);
-                        last = Math.Max(last, selection.HighlightRight);
-                        selection.HighlightedGroup = node.Group;
+                        first = Math.Min(first, selection.StartColumn);
+                        last = Math.Max(last, selection.EndColumn);
+                        selection.ActiveGroup = node.Group;
                         // The vertical extent comes from the header layout's RowSpan minus one.
                         ApplyCellBounds(node.Row, first, layout.RowSpan - 1, last - first, false, false, false, false);
 
@@ -646,8 +646,8 @@ namespace XmlEditor
             // 处理鼠标悬停在放置显示单元格的矩形上
             if (IsRangeSelecting)
             {
-                XmlTreeNode node = selection.NodeAt(row, column);
-                selection.SelectRange(node, true);   //  node所及的矩形都将被成为选择状态
+                XmlTreeNode node = selection.GetNode(row, column);
+                selection.ExtendTo(node, true);   //  node所及的矩形都将被成为选择状态
 
                 RefreshCell();
                 UpdateButtonStates();
@@ -685,7 +685,7 @@ namespace XmlEditor
                     bool isFirstCell = false;
                     DataGridViewCell cell = Grid.Rows[displayRow].Cells[column];
 
-                    XmlTreeNode node = selection.NodeAt(row, column);
+                    XmlTreeNode node = selection.GetNode(row, column);
 
                     if (node != null)
                     {
@@ -695,7 +695,7 @@ namespace XmlEditor
                         }
 
                         // isFirstCell=true 表示我们选定的鼠标悬停的行是内容元素的Start标记的第一行
-                        if ((!node.IsTextNode) && (!node.IsFolded) || (Options3.PreserveSpaceMode && node.NeedsSpacePreserve))
+                        if ((!node.IsTextNode) && (!node.HasOnlyTextChild) || (Options3.PreserveSpaceMode && node.IsMultilineText))
                         {
                             if (isFirstCell)
                             {
@@ -718,7 +718,7 @@ namespace XmlEditor
 
 
 
-                        if (node.IsGroupMember && (!node.IsExpanded) && node.Column == column && (!isFirstCell))   // 悬停行的节点是可折叠的
+                        if (node.IsInGroup && (node.IsCollapsed) && node.Column == column && (!isFirstCell))   // 悬停行的节点是可折叠的
                         {
                             if (cell.ContentBounds.Left + cell.Size.Width - Options3.ExpanderWidth <= e.Location.X)
                             {
@@ -749,7 +749,7 @@ namespace XmlEditor
                         }
 
                         // 角色加强功能：光标接近所需的拖动行开始或结束的角落，就更改光标形状
-                        if (Options3.EnhancedHover && !isCheckBoxHit && !Drag.IsActive)     // 启用改进选项
+                        if (Options3.EnhancedHover && !isCheckBoxHit && !Drag.IsDragging)     // 启用改进选项
                         {
                             int nodeRow = node.Row;
                             int nodeColumn = node.Column;
@@ -757,7 +757,7 @@ namespace XmlEditor
                             int nodeColumnSpan = node.ColumnSpan;
                             bool isRootChild = (node.Parent == rootNode) || (node.IsTextNode && node.GrandParent.Parent == rootNode);
 
-                            if (isCellExpanding && node.IsGroupMember && node.Group != null && selection.IsReadOnly(row, column + 1))
+                            if (isCellExpanding && node.IsInGroup && node.Group != null && selection.IsReadOnly(row, column + 1))
                             {
                                 if (CanEditCurrent())
                                 {
@@ -787,7 +787,7 @@ namespace XmlEditor
                                 {
                                     bool merged = false;
 
-                                    if (node.IsMergeable)// 改进功能：合并属性。
+                                    if (node.IsDeleted)// 改进功能：合并属性。
                                     {
                                         // When Evaluate makes the drag a merge, the move cursor is
                                         // not shown.
@@ -826,13 +826,13 @@ namespace XmlEditor
             {
                 if (!selection.IsReadOnly(node))
                 {
-                    if (!node.IsFolded)
+                    if (!node.HasOnlyTextChild)
                     {
                         foreach (XmlTreeNode child in node.ChildrenOrEmpty)
                         {
                             HighlightSubtree(child);
                         }
-                        node.IsExpanded = true;
+                        node.IsCollapsed = false;
                     }
                     else
                     {
@@ -845,9 +845,9 @@ namespace XmlEditor
                                 {
                                     if (!node.IsTextMarker)
                                     {
-                                        if (!node.IsFolded)
+                                        if (!node.HasOnlyTextChild)
                                         {
-                                            node.IsExpanded = true;
+                                            node.IsCollapsed = false;
                                         }
                                     }
                                 }
@@ -855,9 +855,9 @@ namespace XmlEditor
                         }
                         if (Options3.PreserveSpaceMode)   // 模式加强功能
                         {
-                            if (node.NeedsSpacePreserve)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
+                            if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                             {
-                                node.IsExpanded = true;
+                                node.IsCollapsed = false;
                                 return;
                             }
                             else if (!node.IsTextNode && node.ChildCount > 0)
@@ -874,9 +874,9 @@ namespace XmlEditor
                 // 必要时显示相关行
                 if (Options3.PreserveSpaceMode)   // 模式加强功能
                 {
-                    if (node.NeedsSpacePreserve)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
+                    if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
-                        node.IsExpanded = true;
+                        node.IsCollapsed = false;
                         return;
                     }
                 }
@@ -891,9 +891,9 @@ namespace XmlEditor
         {
             if (!node.IsTextNode)
             {
-                if (!node.IsFolded)
+                if (!node.HasOnlyTextChild)
                 {
-                    node.IsExpanded = true;
+                    node.IsCollapsed = false;
 
                     foreach (XmlTreeNode child in node.ChildrenOrEmpty) // 递归实现了一直会拆开直到一个节点没有子代为止 
                     {
@@ -911,9 +911,9 @@ namespace XmlEditor
                             {
                                 if (!node.IsTextMarker)
                                 {
-                                    if (!node.IsFolded)
+                                    if (!node.HasOnlyTextChild)
                                     {
-                                        node.IsExpanded = true;
+                                        node.IsCollapsed = false;
                                     }
                                 }
                             }
@@ -921,9 +921,9 @@ namespace XmlEditor
                     }
                     if (Options3.PreserveSpaceMode)   // 模式加强功能
                     {
-                        if (node.NeedsSpacePreserve)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
+                        if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                         {
-                            node.IsExpanded = true;
+                            node.IsCollapsed = false;
                             return;
                         }
                         else if (!node.IsTextNode && node.ChildCount > 0)
@@ -938,9 +938,9 @@ namespace XmlEditor
             {
                 if (Options3.PreserveSpaceMode)   // 模式加强功能
                 {
-                    if (node.NeedsSpacePreserve)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
+                    if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
-                        node.IsExpanded = true;
+                        node.IsCollapsed = false;
                         return;
                     }
                 }
@@ -955,9 +955,9 @@ namespace XmlEditor
         {
             if (!node.IsTextNode)
             {
-                if (!node.IsFolded)
+                if (!node.HasOnlyTextChild)
                 {
-                    node.IsExpanded = false;
+                    node.IsCollapsed = true;
 
                     foreach (XmlTreeNode child in node.ChildrenOrEmpty) // 递归一直处理到没有子代的节点为止 
                     {
@@ -971,14 +971,14 @@ namespace XmlEditor
                     {
                         if (!node.IsDeleted)
                         {
-                            node.IsExpanded = false;
+                            node.IsCollapsed = true;
                         }
                     }
                     if (Options3.PreserveSpaceMode)   // 模式加强功能
                     {
-                        if (node.NeedsSpacePreserve)
+                        if (node.IsMultilineText)
                         {
-                            node.IsExpanded = false;
+                            node.IsCollapsed = true;
                             return;
                         }
                         else if (!node.IsTextNode && node.ChildCount > 0)
@@ -993,9 +993,9 @@ namespace XmlEditor
             {
                 if (Options3.PreserveSpaceMode)   // 模式加强功能
                 {
-                    if (node.NeedsSpacePreserve)
+                    if (node.IsMultilineText)
                     {
-                        node.IsExpanded = false;
+                        node.IsCollapsed = true;
                         return;
                     }
                 }
@@ -1012,7 +1012,7 @@ namespace XmlEditor
         private void SyncExpandedState(XmlTreeNode node)
         {
             // 在折叠状态
-            if (node.IsGroupMember && node.Group != null)
+            if (node.IsInGroup && node.Group != null)
             {
                 // 取出相关行
                 if (node.GroupIndex == 0 && node.IsTextMarker)
@@ -1032,16 +1032,16 @@ namespace XmlEditor
                     }
                     if (related != null)
                     {
-                        node.Group.Header.IsExpanded = related.IsExpanded;
-                        if (!Options3.PreserveSpaceMode || !related.NeedsSpacePreserve)
+                        node.Group.Header.IsCollapsed = related.IsCollapsed;
+                        if (!Options3.PreserveSpaceMode || !related.IsMultilineText)
                         {
-                            related.IsExpanded = false;
+                            related.IsCollapsed = true;
                         }
                     }
                 }// 止于 取出相关行
 
                 // 显示可折叠行 
-                node.IsExpanded = node.Group.Header.IsExpanded;
+                node.IsCollapsed = node.Group.Header.IsCollapsed;
             }
 
             foreach (XmlTreeNode child in node.ChildrenOrEmpty)

@@ -13,36 +13,36 @@ namespace XmlEditor
     {
       if (node != null)
       {
-        if (node.IsTextNode || node.IsSpecial) // special row?
+        if (node.IsTextNode || node.IsSpecialNode) // special row?
         {
-          if (!Options3.EditTextNodes || !node.NeedsSpacePreserve)
+          if (!Options3.EditTextNodes || !node.IsMultilineText)
           {
             return 0;
           }
         }
 
         // A group takes its order from its first row, so all rows of a group report the same sign.
-        if (node.IsInGroup && node.Group != null && node.Group.Rows.Count > 0)
+        if (node.IsInGroup && node.Group != null && node.Group.Members.Count > 0)
         {
-          if (node.Group.Rows[0].IsChecked)
+          if (node.Group.Members[0].IsSourceChanged)
             return +1;
           else
             return -1;
         }
         else
         {
-          return node.IsChecked ? +1 : -1;
+          return node.IsSourceChanged ? +1 : -1;
         }
       }
       else
       {
         // With no node given, the focused cell decides. Text and special rows count only when text
         // editing is on and the node needs space preservation. Anything else yields 0.
-        if (selection.FocusRow >= 0 && selection.FocusColumn >= 0)
+        if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
         {
-          var focusedNode = selection.GetNode(selection.FocusRow, selection.FocusColumn);
+          var focusedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
           if (focusedNode != null)
-          if (!focusedNode.IsTextNode && !focusedNode.IsSpecial || Options3.EditTextNodes && focusedNode.NeedsSpacePreserve)
+          if (!focusedNode.IsTextNode && !focusedNode.IsSpecialNode || Options3.EditTextNodes && focusedNode.IsMultilineText)
             return GetNodeOrder(focusedNode);
         }
 
@@ -60,19 +60,19 @@ namespace XmlEditor
       {
         if (node.IsInGroup)
         {
-          if (node.Group.Rows.Count > 0)
+          if (node.Group.Members.Count > 0)
           {
-            isChecked = !node.Group.Rows[0].IsChecked;
+            isChecked = !node.Group.Members[0].IsSourceChanged;
           }
-          foreach (var row in node.Group.Rows)
+          foreach (var row in node.Group.Members)
           {
-            row.IsChecked = !row.IsChecked;
+            row.IsSourceChanged = !row.IsSourceChanged;
           }
         }
         else
         {
-          isChecked = !node.IsChecked;
-          node.IsChecked = !node.IsChecked;
+          isChecked = !node.IsSourceChanged;
+          node.IsSourceChanged = !node.IsSourceChanged;
         }
       }
       else
@@ -80,14 +80,14 @@ namespace XmlEditor
         isChecked = newValue;
         if (node.IsInGroup)
         {
-          foreach (var row in node.Group.Rows)
+          foreach (var row in node.Group.Members)
           {
-            row.IsChecked = newValue;
+            row.IsSourceChanged = newValue;
           }
         }
         else
         {
-          node.IsChecked = newValue;
+          node.IsSourceChanged = newValue;
         }
       }
 
@@ -175,12 +175,12 @@ namespace XmlEditor
       if (node != null && node.Column + node.ColumnSpan == column)
       {
         // A cached width already at the cap skips text measuring altogether.
-        if (node.CachedWidth >= maxWidth)
+        if (node.MaxLineWidth >= maxWidth)
           return maxWidth;
 
         var font = node.ResolveFont(Options3);
         var text = node.FormattedText;
-        if (Options3.EditTextNodes && node.IsChecked && node.NeedsSpacePreserve)
+        if (Options3.EditTextNodes && node.IsSourceChanged && node.IsMultilineText)
         {
           var lineEnd = text.IndexOfAny(new char[] { '\r', '\n' });
           if (lineEnd >= 0)
@@ -209,8 +209,8 @@ namespace XmlEditor
 
         size.Width += 2;
 
-        if (!node.IsTextNode && !node.IsSpecial || 
-          Options3.EditTextNodes && node.NeedsSpacePreserve)
+        if (!node.IsTextNode && !node.IsSpecialNode || 
+          Options3.EditTextNodes && node.IsMultilineText)
         {
           // Room for the expander is added only on the node's own first row, not on the rows it
           // spans below.
@@ -221,7 +221,7 @@ namespace XmlEditor
         if (AllowCellOverflow)
         {
           if (node.IsTextNode &&
-            !node.IsQuoted &&
+            !node.IsNodeValue &&
             FragmentParser.IsJsonLiteral(node.Name))
           {
             size.Width += 5;
@@ -352,10 +352,10 @@ namespace XmlEditor
       if (row < 0 || row >= selection.RowCount)
         return;
 
-      if (args.Button == MouseButtons.Left && Drag.IsPending &&
+      if (args.Button == MouseButtons.Left && Drag.IsCornerHover &&
         Options3.AllowDragDrop)
       {
-        Drag.IsPending = false;
+        Drag.IsCornerHover = false;
         Drag.IsDragging = true;
         Grid.AllowDrop = true;
         Drag.Begin(this);
@@ -440,22 +440,22 @@ namespace XmlEditor
             // The header and one more row sit above the group's first line, which is why 2 is
             // subtracted. The same offset is added back when building startRow.
             var lineIndex = row -
-              headerNode.Group.HeaderNode.Row - 2;
+              headerNode.Group.Header.Row - 2;
 
             var layout = headerNode.LayoutSource;
-            var lineBounds = layout.GetLineBounds(lineIndex, -1, -1, -1);
+            var lineBounds = layout.GetBounds(lineIndex, -1, -1, -1);
 
             var top = lineBounds.Top;
             var height = lineBounds.Height;
 
-            var startRow = headerNode.Group.HeaderNode.Row + 2 + top;
+            var startRow = headerNode.Group.Header.Row + 2 + top;
 
             selection.SelectRange(Control.ModifierKeys == Keys.Shift &&
               selection.ActiveGroup == headerNode.Group, true, startRow, 
-              col, height - 1, layout.ColumnSpan);
+              col, height - 1, layout.ColumnCount);
 
-            selection.SetAnchorRange(startRow, col, height - 1,
-              layout.ColumnSpan - 1);
+            selection.SetCursor(startRow, col, height - 1,
+              layout.ColumnCount - 1);
 
             selection.ActiveGroup = headerNode.Group;
 
@@ -464,8 +464,8 @@ namespace XmlEditor
 
             hoverChanged = true;
 
-            var itemIndex = layout.GetItemIndex(lineIndex);
-            var item = headerNode.Group.Rows[itemIndex];
+            var itemIndex = layout.IndexOfLine(lineIndex);
+            var item = headerNode.Group.Members[itemIndex];
 
             RevealNode(item, true);
 
@@ -490,8 +490,8 @@ namespace XmlEditor
             var layout = groupNode.LayoutSource;
             selection.ActiveGroup = groupNode.Group;
 
-            ApplyCellBounds(groupNode.Group.HeaderNode.Row + 2,
-              col, layout.RowSpan - 2, layout.ColumnSpan,
+            ApplyCellBounds(groupNode.Group.Header.Row + 2,
+              col, layout.RowSpan - 2, layout.ColumnCount,
               true, false, false, false);
 
             hoverChanged = true;
@@ -505,7 +505,7 @@ namespace XmlEditor
           var firstNode = selection.GetNode(row, col);
           if (firstNode.IsFirstChildOfGroup)
           {
-            var layout = firstNode.Group.HeaderNode.LayoutSource;
+            var layout = firstNode.Group.Header.LayoutSource;
 
             if (Control.ModifierKeys == Keys.Shift &&
               selection.ActiveGroup == firstNode.Group)
@@ -526,13 +526,13 @@ namespace XmlEditor
                 endColumn = Math.Max(endColumn, nodeEnd);
               }
 
-              selection.SelectBlock(firstNode.Row, startColumn,
+              selection.SelectRange(firstNode.Row, startColumn,
                 layout.RowSpan - 1, endColumn - startColumn);
             }
             else
             {
               selection.ClearSelection(true);
-              selection.SelectBlock(firstNode.Row, firstNode.Column,
+              selection.SelectRange(firstNode.Row, firstNode.Column,
                 layout.RowSpan - 1, firstNode.ColumnSpan);
             }
 
@@ -561,7 +561,7 @@ namespace XmlEditor
             {
               if (Control.ModifierKeys == Keys.Shift)
               {
-                selection.ExtendSelectionTo(clickedNode, true);
+                selection.ExtendTo(clickedNode, true);
                 RefreshCell();
               }
               else
@@ -736,15 +736,15 @@ namespace XmlEditor
         int childIndex;
         if (afterIndex >= 0)
         {
-          reference = group.Rows[afterIndex];
-          childIndex = reference.ChildIndex;
+          reference = group.Members[afterIndex];
+          childIndex = reference.IndexInParent;
         }
         else
         {
-          reference = group.Rows[0];
+          reference = group.Members[0];
           // With afterIndex -1, the new rows go before the first group row. The base index is one
           // less than that row's ChildIndex, so childIndex + 1 lands on it.
-          childIndex = reference.ChildIndex - 1;
+          childIndex = reference.IndexInParent - 1;
         }
 
         var lines = text.Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
@@ -755,7 +755,7 @@ namespace XmlEditor
         }
 
         var siblings = parent.Children;
-        var rows = group.Rows;
+        var rows = group.Members;
         var columnCount = group.ColumnCount;
         // There is one template per group column, taken from the reference row, and it decides
         // whether each pasted value becomes a text node or an element. The list is built once and
@@ -778,17 +778,17 @@ namespace XmlEditor
 
           newRow = new XmlTreeNode();
           newRow.Group = group;
-          newRow.SubIndex = reference.SourceIndex;
-          newRow.Level = reference.Level;
+          newRow.OwnSourceIndex = reference.SourceIndex;
+          newRow.GroupId = reference.GroupId;
           newRow.Parent = parent;
-          newRow.GroupKey = reference.GroupKey;
+          newRow.GroupId = reference.GroupId;
           newRow.Name = reference.Name;
-          newRow.Kind = reference.Kind;
-          newRow.ChildIndex = childIndex + 1;
+          newRow.NodeType = reference.NodeType;
+          newRow.IndexInParent = childIndex + 1;
           newRow.GroupIndex = afterIndex + 1;
           siblings.Insert(childIndex + 1, newRow);
 
-          var accepted = newRow.Parent.RegisterChild(newRow, AllowCellOverflow);
+          var accepted = newRow.Parent.InsertChildXmlNode(newRow, AllowCellOverflow);
           newRow.IsModified = true;
           // A row the parent refuses is already in siblings and marked modified, but it is not
           // added to group.Rows or counted. childIndex and afterIndex also stay unchanged, so the
@@ -827,13 +827,13 @@ namespace XmlEditor
             else
             {
               var cell = new XmlTreeNode(template, newRow, valueIndex, template.Name);
-              cell.GroupKey = -1;
+              cell.GroupId = -1;
               cell.GroupIndex = -1;
               if (!cell.IsDeleted)
               {
                 if (cell.Name != "<Text>" && !Options3.MarkNewNodes)
                 {
-                  cell.Parent.RegisterChild(cell, AllowCellOverflow);
+                  cell.Parent.InsertChildXmlNode(cell, AllowCellOverflow);
                 }
 
                 if (template.ChildCount > 0)
@@ -846,11 +846,11 @@ namespace XmlEditor
                   if (firstChild.IsTextMarker)
                   {
                     if (firstChild.ChildCount > 0)
-                      textNode.Value = firstChild.Children[0].Value;
+                      textNode.Name = firstChild.Children[0].Name;
                   }
                   else
                   {
-                    textNode.Value = template.Children[0].Value;
+                    textNode.Name = template.Children[0].Name;
                   }
                   textNode.SetMarkedState(Options3.MarkNewNodes);
                 }
@@ -874,21 +874,21 @@ namespace XmlEditor
         {
           var owner = newRow.Parent;
           var childTotal = owner.ChildCount;
-          childIndex = group.Rows[startIndex + 1].ChildIndex;
+          childIndex = group.Members[startIndex + 1].IndexInParent;
           // Shifts ChildIndex of the siblings that follow the pasted rows by the number inserted.
           // For example, pasting 3 rows at childIndex 5 moves the old child 5 to index 8. The loop
           // starts past the new rows so their own indexes are not shifted twice.
           for (var index = childIndex + inserted; index < childTotal; index++)
           {
-            owner.Children[index].ChildIndex += inserted;
+            owner.Children[index].IndexInParent += inserted;
           }
 
-          var rowTotal = group.Rows.Count;
+          var rowTotal = group.Members.Count;
           // Renumbers GroupIndex of the group rows after the inserted block. The new rows already
           // carry their final indexes, set from afterIndex + 1 as it advanced.
           for (var index = startIndex + inserted + 1; index < rowTotal; index++)
           {
-            group.Rows[index].GroupIndex += inserted;
+            group.Members[index].GroupIndex += inserted;
           }
         }
       }

@@ -36,22 +36,22 @@ namespace XmlEditor {
 			} else {
 				columnCount = lines[0].Split(new char[] { '\t' }, StringSplitOptions.None).Length;
 			}
-			int rowSpan = selection.LastRow - selection.FirstRow + 1;
+			int rowSpan = selection.EndRow - selection.StartRow + 1;
 			XmlTreeNode owner;
 			int firstRow, lastRow;
-			if (compact && selection.AnchorNode != null) {
-				owner = selection.AnchorNode.TableOwner;
+			if (compact && selection.RangeStart != null) {
+				owner = selection.RangeStart.ParentElement();
 				if (owner != null) {
 					// The offset of 2 skips the owner's own row and the header row before the
 					// layout maps grid rows to source rows.
-					firstRow = owner.LayoutSource.MapRow(selection.FirstRow - owner.Row - 2);
-					lastRow = owner.LayoutSource.MapRow(selection.LastRow - owner.Row - 2);
+					firstRow = owner.LayoutSource.IndexOfLine(selection.StartRow - owner.Row - 2);
+					lastRow = owner.LayoutSource.IndexOfLine(selection.EndRow - owner.Row - 2);
 					rowSpan = lastRow - firstRow + 1;
 				}
 			}
 			int fieldCount;
 			int lineIndex = 0;
-			for (int row = selection.FirstRow; row <= selection.LastRow; row++) {
+			for (int row = selection.StartRow; row <= selection.EndRow; row++) {
 				int fieldIndex;
 				// Lines wrap back to the start only when there is a single line or the row span is
 				// an exact multiple; for example three lines over six rows repeat twice, but over
@@ -76,23 +76,23 @@ namespace XmlEditor {
 					fieldIndex = -1;
 				}
 				rowWritten = false;
-				for (int column = selection.FirstColumn; column <= selection.LastColumn; column++) {
+				for (int column = selection.StartColumn; column <= selection.EndColumn; column++) {
 					bool written = false;
 
-					node = selection.NodeAt(row, column);
+					node = selection.GetNode(row, column);
 					if (node != null) {
-						if (column == selection.FirstColumn) {
+						if (column == selection.StartColumn) {
 							// A merged cell that starts left of the selection is skipped so the
 							// same node is not written twice.
-							if (!selection.IsCellOrigin(node.Row, column))
+							if (!selection.IsCellSelected(node.Row, column))
 								continue;
 						}
-						if (row == selection.FirstRow) {
-							if (node.IsHeader) {
+						if (row == selection.StartRow) {
+							if (node.IsMarked) {
 								if (node.SourceIndex >= 0) {
 									// A column header in the first row ends the row, because
 									// column renames are handled separately from data cells.
-									column = selection.LastColumn;
+									column = selection.EndColumn;
 									continue;
 								}
 							}
@@ -108,22 +108,22 @@ namespace XmlEditor {
 						value = UiHelper.DecodeCellText(value, Options.UseSeparatorCopy);
 					} else {
 						// Once the line runs out of fields, the rest of the row is left unchanged.
-						column = selection.LastColumn;
+						column = selection.EndColumn;
 						continue;
 					}
 
-					if (selection.IsCellOrigin(row, column)) {
-						node = selection.NodeAt(row, column);
+					if (selection.IsCellSelected(row, column)) {
+						node = selection.GetNode(row, column);
 						if (node != null && node.Row == row && node.Column == column) {
 							written = true;
 
 							if (node.IsTextNode) {
-								if (!node.IsHeader || (node.IsHeader && node.IsEditableHeader)) {
+								if (!node.IsMarked || (node.IsMarked && node.IsEditable())) {
 									if (node.Name != value) {
 										string oldName = node.Name;
 										node.Name = value;
 										node.IsModified = true;
-										node.UpdateXml(Options3, Changes, namespaceManager);
+										node.WriteToXmlNode(Options3, Changes, namespaceManager);
 										XmlTreeNode parent = node.Parent;
 										// A deleted node here stands for an attribute. Renaming a
 										// child of a namespace declaration is recorded so the
@@ -141,20 +141,20 @@ namespace XmlEditor {
 
 							if (!node.IsTextNode) {
 								if (value.Length > 0) {
-									if (node.IsGroupHeader) {
+									if (node.IsFirstChildOfGroup) {
 										if (node.Name != value) {
-											for (int itemCount = node.Group.Items.Count, itemIndex = 0; itemIndex < itemCount; itemIndex++) {
-												XmlTreeNode item = node.Group.Items[itemIndex];
+											for (int itemCount = node.Group.Members.Count, itemIndex = 0; itemIndex < itemCount; itemIndex++) {
+												XmlTreeNode item = node.Group.Members[itemIndex];
 												item.Name = value;
 												item.IsModified = true;
-												item.UpdateXml(Options3, Changes, namespaceManager);
+												item.WriteToXmlNode(Options3, Changes, namespaceManager);
 											}
 											node.Name = value;
 											node.IsModified = true;
-											node.UpdateXml(Options3, Changes, namespaceManager);
+											node.WriteToXmlNode(Options3, Changes, namespaceManager);
 										}
 									}
-									if (node.IsHeader) {
+									if (node.IsMarked) {
 										if (node.SourceIndex >= 0) {
 											// A text-marker header always keeps its name, so the
 											// paste leaves it unchanged.
@@ -164,26 +164,26 @@ namespace XmlEditor {
 												// renamed first, then the group's column, so rows
 												// and header stay aligned.
 												if (CanRenameColumn(node, value)) {
-													for (int itemCount = node.Group.Items.Count, itemIndex = 0; itemIndex < itemCount; itemIndex++) {
-														XmlTreeNode item = node.Group.Items[itemIndex];
+													for (int itemCount = node.Group.Members.Count, itemIndex = 0; itemIndex < itemCount; itemIndex++) {
+														XmlTreeNode item = node.Group.Members[itemIndex];
 														for (int childIndex = 0; childIndex < item.ChildCount; childIndex++) {
 															if (item.Children[childIndex].SourceIndex == node.SourceIndex) {
 																item.Children[childIndex].Name = value;
 																item.Children[childIndex].IsModified = true;
-																item.Children[childIndex].UpdateXml(Options3, Changes, namespaceManager);
+																item.Children[childIndex].WriteToXmlNode(Options3, Changes, namespaceManager);
 															}
 														}
 													}
 													node.Group.RenameColumn(node.SourceIndex, value, node.IsDeleted);
 													node.Name = value;
 													node.IsModified = true;
-													node.UpdateXml(Options3, Changes, namespaceManager);
+													node.WriteToXmlNode(Options3, Changes, namespaceManager);
 												}
 											}
 										}
 									}
 									// An element whose first child is locked keeps its name.
-									if (!node.IsGroupHeader && node.IsElement && node.ChildCount > 0 && node.Children[0].IsLocked)
+									if (!node.IsFirstChildOfGroup && !node.IsTextNode && node.ChildCount > 0 && node.Children[0].IsMarked)
 										value = node.Name;
 									if (node.IsDeleted) {
 										// A namespace declaration that already exists on the
@@ -201,11 +201,11 @@ namespace XmlEditor {
 											}
 										}
 									}
-									if (!node.IsGroupHeader) {
+									if (!node.IsFirstChildOfGroup) {
 										if (node.Name != value) {
 											node.Name = value;
 											node.IsModified = true;
-											node.UpdateXml(Options3, Changes, namespaceManager);
+											node.WriteToXmlNode(Options3, Changes, namespaceManager);
 										}
 									}
 								}
@@ -248,11 +248,11 @@ namespace XmlEditor {
 				if (index >= -1 && index < group.Count) {
 					startIndex = index;
 					if (index >= 0) {
-						template = group.Items[index];
-						position = template.ParentIndex;
+						template = group.Members[index];
+						position = template.IndexInParent;
 					} else {
-						template = group.Items[0];
-						position = template.ParentIndex - 1;
+						template = group.Members[0];
+						position = template.IndexInParent - 1;
 					}
 					inserted = 0;
 
@@ -261,27 +261,27 @@ namespace XmlEditor {
 						inserted++;
 						row = new XmlTreeNode();
 						row.Group = group;
-						row.SubIndex = template.SourceIndex;
+						row.OwnSourceIndex = template.SourceIndex;
 
-						row.Level = template.Level;
+						row.GroupId = template.GroupId;
 						row.Parent = template.Parent;
 
-						row.Tag = template.Tag;
+						row.NodeType = template.NodeType;
 						row.Name = template.Name;
 
-						row.ParentIndex = position + 1;
+						row.IndexInParent = position + 1;
 						row.GroupIndex = index + 1;
 
 						// The row is inserted into the tree before its XML is attached; if the
 						// attach fails, the count is decreased again.
 						row.Parent.InsertChild(position + 1, row);
 
-						bool attached = row.Parent.AttachXml(row, AllowCellOverflow);
+						bool attached = row.Parent.InsertChildXmlNode(row, AllowCellOverflow);
 						row.IsModified = true;
 						if (!attached) {
 							inserted--;
 						} else {
-							row.Group.Items.Insert(index + 1, row);
+							row.Group.Members.Insert(index + 1, row);
 
 							xml = sourceRow.XmlNode;
 
@@ -307,7 +307,7 @@ namespace XmlEditor {
 							int childIndex = 0;
 							while (childIndex < childCount) {
 								XmlTreeNode child = sourceRow.Children[childIndex];
-								row.CopyChild(child);
+								row.AddChild(child);
 								child.Parent = row;
 								// A child that shares its row's XmlNode, such as a text cell, must
 								// point at the new row's node rather than the emptied source.
@@ -331,16 +331,16 @@ namespace XmlEditor {
 					if (inserted > 0) {
 						XmlTreeNode parent = row.Parent;
 						itemCount = parent.ChildCount;
-						position = group.Items[startIndex + 1].ParentIndex;
+						position = group.Members[startIndex + 1].IndexInParent;
 						itemIndex = position + inserted;
 						while (itemIndex < itemCount) {
-							parent.Children[itemIndex].ParentIndex += inserted;
+							parent.Children[itemIndex].IndexInParent += inserted;
 							itemIndex++;
 						}
-						itemCount = group.Items.Count;
+						itemCount = group.Members.Count;
 						itemIndex = startIndex + inserted + 1;
 						while (itemIndex < itemCount) {
-							group.Items[itemIndex].GroupIndex += inserted;
+							group.Members[itemIndex].GroupIndex += inserted;
 							itemIndex++;
 						}
 					}

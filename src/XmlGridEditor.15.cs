@@ -28,61 +28,61 @@ namespace XmlEditor
             // The fallback is chosen before anything is removed, because once every row is gone
             // LastRowNode and Rows[0] can no longer be reached. It is used only when the group
             // ends up empty and no same-group neighbour is found.
-            if(group.RowCount > 0)
+            if(group.Count > 0)
             {
-                if(group.HeaderNode.SourceIndex >= 0)
+                if(group.Header.SourceIndex >= 0)
                 {
-                    fallback = group.HeaderNode;
+                    fallback = group.Header;
                 }
                 else
                 {
-                    fallback = group.LastRowNode.NextNode;
+                    fallback = group.LastRowNode.NextInDocumentOrder;
                     if (fallback == null)
                     {
-                        fallback = group.Rows[0].PreviousNode;
+                        fallback = group.Members[0].PreviousNode;
                     }
                 }
             }
-            rowCount = group.RowCount;
+            rowCount = group.Count;
             if(startRow >= 0 && startRow < rowCount)
             {
-                groupId = group.Rows[startRow].GroupId;
+                groupId = group.Members[startRow].GroupId;
                 if(startRow + count > rowCount)
                 {
                     count = rowCount - startRow;
                 }
                 if (startRow > 0)
                 {
-                    previousIndex = group.Rows[startRow - 1].ChildIndex;
+                    previousIndex = group.Members[startRow - 1].IndexInParent;
                 }
                 else
                 {
                     // With no earlier row, the search for the next selection starts at the first
                     // removed row's own child index, which the remaining children shift into.
-                    previousIndex = group.Rows[0].ChildIndex - 1;
+                    previousIndex = group.Members[0].IndexInParent - 1;
                 }
                 endRow = count + startRow;
-                next = group.Rows[startRow];
+                next = group.Members[startRow];
                 parent = next.Parent;
                 document = UiHelper.GetOwnerDocument(parent.XmlNode);
                 if(parent.XmlNode == document)
                 {
                     // A null sentinel is appended so that reading Rows[index + 1] for the last
                     // removed row stays in range; it is taken off again after the loop.
-                    group.Rows.Add(null);
+                    group.Members.Add(null);
                     for(index = startRow;index < endRow;index++)
                     {
                         current = next;
-                        next = group.Rows[index + 1];
+                        next = group.Members[index + 1];
                         // At the document level the XML node and its surrounding whitespace are
                         // removed in place, with no copy of the parent.
-                        UiHelper.RemoveXmlNode(current.XmlNode, current.PrecedingXml, current.FollowingXml);
-                        current.Parent.RemoveChildAt(current.ChildIndex);
+                        UiHelper.RemoveXmlNode(current.XmlNode, current.PrecedingXmlNode, current.NextSibling);
+                        current.Parent.RemoveChildAt(current.IndexInParent);
                     }
                     // Drops the null sentinel before the real rows are removed, so the RemoveRange
                     // indexes still match the original rows.
-                    group.Rows.RemoveAt(group.Rows.Count - 1);
-                    group.Rows.RemoveRange(startRow, count);
+                    group.Members.RemoveAt(group.Members.Count - 1);
+                    group.Members.RemoveRange(startRow, count);
                 }
                 else
                 {
@@ -90,14 +90,14 @@ namespace XmlEditor
                     // takes the kept children, and it then replaces the original in the XML tree,
                     // so the removed nodes are never detached one by one.
                     newParentXml = parent.XmlNode.CloneNode(false);
-                    parent.ClearCache();
+                    parent.ClearVisited();
                     // The same null sentinel as in the document-level branch, so the lookahead at
                     // index + 1 is valid on the last pass.
-                    group.Rows.Add(null);
+                    group.Members.Add(null);
                     for(index = startRow;index < endRow;index++)
                     {
                         current = next;
-                        next = group.Rows[index + 1];
+                        next = group.Members[index + 1];
                         XmlNode xmlNode = current.XmlNode;
                         if(xmlNode != null)
                         {
@@ -105,20 +105,20 @@ namespace XmlEditor
                             // Only whitespace that comes before a removed row is dropped with it,
                             // so the row's indentation goes rather than the indentation of the row
                             // that follows.
-                            if (UiHelper.IsWhitespace(current.PrecedingXml))
+                            if (UiHelper.IsWhitespace(current.PrecedingXmlNode))
                             {
-                                removedXml.Add(current.PrecedingXml);
+                                removedXml.Add(current.PrecedingXmlNode);
                             }
                         }
                         // Rows are first marked and detached. The kept children are worked out
                         // afterwards in one pass over the parent's list, which avoids shifting
                         // indexes while iterating.
-                        current.IsRemoved = true;
-                        current.Detach();
+                        current.IsVisited = true;
+                        current.UnwrapTextMarker();
                     }
-                    group.Rows.RemoveAt(group.Rows.Count - 1);
+                    group.Members.RemoveAt(group.Members.Count - 1);
                     int childCount=parent.ChildCount;
-                    int attributeCount = parent.AttributeCount;
+                    int attributeCount = parent.DeletedChildCount;
                     if(attributeCount > 0)
                     {
                         // Attribute children sit at the front of the child list and are always
@@ -130,10 +130,10 @@ namespace XmlEditor
                     for (int childIndex = attributeCount;childIndex < childCount;childIndex++)
                     {
                         XmlTreeNode child = parent.Children[childIndex];
-                        if (!child.IsRemoved)
+                        if (!child.IsVisited)
                         {
                             keptChildren.Add(child);
-                            child.ChildIndex = nextIndex++;
+                            child.IndexInParent = nextIndex++;
                             if (child.XmlNode != null)
                             {
                                 nodeMap.Add(child.XmlNode, child);
@@ -169,7 +169,7 @@ namespace XmlEditor
                     }
                     // Removes the rows from the group only after the XML has been rebuilt, because
                     // the loop above still relies on the detached nodes.
-                    group.Rows.RemoveRange(startRow, count);
+                    group.Members.RemoveRange(startRow, count);
                     workNode = parent.XmlNode.ParentNode;
                     // The parent must already have a ParentNode here, since the document case was
                     // handled in the other branch.
@@ -199,7 +199,7 @@ namespace XmlEditor
                         }
                     }
                 }
-                if(result == null && group.RowCount > 0)
+                if(result == null && group.Count > 0)
                 {
                     result = group.LastRowNode;
                     if(result.GroupId != groupId)
@@ -207,13 +207,13 @@ namespace XmlEditor
                         result = null;
                     }
                 }
-                limit = group.Rows.Count;
+                limit = group.Members.Count;
                 // Rows after the removed range move up by count, so their group row index is
                 // lowered by the same amount. For example, row 7 becomes row 4 when 3 rows are
                 // removed.
                 for (index = startRow;index < limit;index++)
                 {
-                    group.Rows[index].GroupRowIndex -= count;
+                    group.Members[index].GroupIndex -= count;
                 }
                 if(limit == 0 && result == null)
                 {
@@ -239,7 +239,7 @@ namespace XmlEditor
             int last = lastColumn;
             if (group != null && row >= 0 && first >= 0)
             {
-                rowNode = group.Rows[row];
+                rowNode = group.Members[row];
                 ValidateNodes(rowNode);
                 XmlNode rowXml = rowNode.XmlNode;
                 if (rowXml != null)
@@ -299,7 +299,7 @@ namespace XmlEditor
                             }
                         }
                     }
-                    XmlNode previousXml=rowNode.PrecedingXml;
+                    XmlNode previousXml=rowNode.PrecedingXmlNode;
                     if(previousXml != null && UiHelper.IsWhitespace(previousXml))
                     {
                         markup += previousXml.OuterXml;
@@ -337,33 +337,33 @@ namespace XmlEditor
             }
             row = node.Row;
             column = node.Column;
-            current = selection.CurrentNode;group=selection.CurrentGroup;XmlTreeNode groupHeader = null;
+            current = selection.CurrentNode;group=selection.ActiveGroup;XmlTreeNode groupHeader = null;
             if(group != null)
             {
-                groupHeader = group.HeaderNode;
+                groupHeader = group.Header;
             }
             if(current != null && groupHeader != current)
             {
                 // A whole node is written when the current selection is not a group, or when it
                 // spans more than the visible rows or columns.
-                if(current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn || !current.IsGroup)
+                if(current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn || !current.IsInGroup)
                 {
-                    if (!node.IsExpanded || !node.IsApplied || node.IsModified)
+                    if (!node.IsLastInDocument || !node.IsVisited || node.IsModified)
                     {
                         ApplyNodeChanges(node);
                     }
-                    if(node.IsGroup)
+                    if(node.IsInGroup)
                     {
                         NodeGroup cellGroup = node.Group;
-                        int rowCount = cellGroup.RowCount;
+                        int rowCount = cellGroup.Count;
                         int columnCount = cellGroup.ColumnCount;
                         for (int rowIndex = 0;rowIndex < rowCount;rowIndex++)
                         {
                             markup = RenderRowMarkup(cellGroup, rowIndex, 0, columnCount - 1, out trailingText);
                             output.Append(markup);
                         }
-                        row = cellGroup.HeaderNode.Row + cellGroup.HeaderNode.RowSpan;
-                        column = cellGroup.HeaderNode.Column + cellGroup.HeaderNode.ColumnSpan;
+                        row = cellGroup.Header.Row + cellGroup.Header.RowSpan;
+                        column = cellGroup.Header.Column + cellGroup.Header.ColumnSpan;
                     }
                     else
                     {
@@ -371,7 +371,7 @@ namespace XmlEditor
                         xmlNode = node.XmlNode;
                         if (xmlNode != null)
                         {
-                            XmlNode previousXml = node.PrecedingXml;
+                            XmlNode previousXml = node.PrecedingXmlNode;
                             if (previousXml != null && UiHelper.IsWhitespace(previousXml))
                             {
                                 output.Append(previousXml.OuterXml);
@@ -414,9 +414,9 @@ namespace XmlEditor
                                             if (child.GroupId != lastGroupId || lastGroupId < 0)
                                             {
                                                 copyXml.RemoveChild(child.XmlNode);
-                                                if (UiHelper.IsWhitespace(child.PrecedingXml))
+                                                if (UiHelper.IsWhitespace(child.PrecedingXmlNode))
                                                 {
-                                                    copyXml.RemoveChild(child.PrecedingXml);
+                                                    copyXml.RemoveChild(child.PrecedingXmlNode);
                                                 }
                                             }
                                         }
@@ -446,7 +446,7 @@ namespace XmlEditor
                             column += node.ColumnSpan;
                             // An element with span 0 whose children are drawn inline ends after
                             // its first child. The +1 steps past the shared boundary column.
-                            if (node.ColumnSpan == 0 && !node.IsTextNode && node.ChildCount > 0 && node.HasInlineChildren)
+                            if (node.ColumnSpan == 0 && !node.IsTextNode && node.ChildCount > 0 && node.HasSingleTextLikeChild)
                             {
                                 column += node.Children[0].ColumnSpan + 1;
                             }
@@ -456,7 +456,7 @@ namespace XmlEditor
                     if (current.SourceIndex < 0 || current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn)
                     {
                         span.ColumnName = ">Column<";
-                        cell = current.GetColumnHeader();
+                        cell = current.SourceNode;
                         if (cell != null && cell.SourceIndex >= 0)
                         {
                             if (cell.Name == "<Text>")
@@ -476,22 +476,22 @@ namespace XmlEditor
                     return span;
                 }
             }
-            if (node == selection.CurrentNode && node.IsGroup)
+            if (node == selection.CurrentNode && node.IsInGroup)
             {
                 group = node.Group;
-                int rowCount = group.RowCount;
+                int rowCount = group.Count;
                 int columnCount = group.ColumnCount;
                 for (int rowIndex = 0;rowIndex < rowCount;rowIndex++)
                 {
                     markup = RenderRowMarkup(group, rowIndex, 0, columnCount - 1, out trailingText);
                     output.Append(markup);
                 }
-                row = group.HeaderNode.Row + group.HeaderNode.RowSpan;
-                column = group.HeaderNode.Column + group.HeaderNode.ColumnSpan;
+                row = group.Header.Row + group.Header.RowSpan;
+                column = group.Header.Column + group.Header.ColumnSpan;
                 if (current.SourceIndex < 0)
                 {
                     span.ColumnName = ">Column<";
-                    cell = node.GetColumnHeader();
+                    cell = node.SourceNode;
                     if (cell != null && cell.SourceIndex >= 0)
                     {
                         if (cell.Name == "<Text>")
@@ -518,20 +518,20 @@ namespace XmlEditor
             }
             if (group != null)
             {
-                TextLayout layout = group.HeaderNode.LayoutSource;
+                TextLayout layout = group.Header.LayoutSource;
                 // The row offset inside the group layout excludes the group header, hence the 2
                 // subtracted below the header row. For example, with the header at row 10, row 14
                 // gives layout offset 2.
-                int offset = row - group.HeaderNode.Row - 2;
-                int layoutRow = layout.GetRowAt(offset);
+                int offset = row - group.Header.Row - 2;
+                int layoutRow = layout.IndexOfLine(offset);
                 int firstColumn = current.SourceIndex;
                 int lastColumn = group.ColumnCount - 1;
                 // When the layout runs past the visible right edge, the rendered columns end at
                 // the cell shown in the last visible column, or at that cell's parent column if it
                 // is a text cell.
-                if(layout.AnchorNode.Column + layout.ColumnSpan > selection.VisibleEndColumn)
+                if(layout.HeaderNode.Column + layout.ColumnCount > selection.VisibleEndColumn)
                 {
-                    cell = selection.GetCell(row, selection.VisibleEndColumn);
+                    cell = selection.GetNode(row, selection.VisibleEndColumn);
                     if(cell.IsTextNode)
                     {
                         lastColumn = cell.Parent.SourceIndex;
@@ -544,9 +544,9 @@ namespace XmlEditor
                 markup = RenderRowMarkup(group, layoutRow, firstColumn, lastColumn, out trailingText);
                 if(markup.Length > 0)
                 {
-                    if (layout.RowHeights[layoutRow] > 0)
+                    if (layout.LineHeights[layoutRow] > 0)
                     {
-                        row += layout.RowHeights[layoutRow] - 1;
+                        row += layout.LineHeights[layoutRow] - 1;
                     }
                     for (int columnIndex = firstColumn;columnIndex <= lastColumn;columnIndex++)
                     {
@@ -617,7 +617,7 @@ namespace XmlEditor
                     column = 0;
                     break;
                 }
-                cell = selection.GetCell(row,column);
+                cell = selection.GetNode(row,column);
                 if(cell == null)
                 {
                     columnSpan = 0;rowSpan = 0;
@@ -631,7 +631,7 @@ namespace XmlEditor
                             // With respectGroups, only group cells or cells without inline
                             // children stop the walk. For the first child of a group, the group's
                             // first or last column also stops it, depending on the direction.
-                            found = cell.IsGroup | !cell.HasInlineChildren;
+                            found = cell.IsInGroup | !cell.HasSingleTextLikeChild;
                         }
                         if(firstInGroup & !found)
                         {
@@ -675,19 +675,19 @@ namespace XmlEditor
             row = node.Row;
             column = node.Column;
             current = selection.CurrentNode;
-            group = selection.CurrentGroup;
+            group = selection.ActiveGroup;
             XmlTreeNode groupHeader = null;
             if (group != null)
             {
-                groupHeader = group.HeaderNode;
+                groupHeader = group.Header;
             }
             if(current != null && groupHeader != current)
             {
-                if(current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn || !current.IsGroup)
+                if(current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn || !current.IsInGroup)
                 {
-                    if (node.IsGroup)
+                    if (node.IsInGroup)
                     {
-                        XmlTreeNode header = node.Group.HeaderNode;
+                        XmlTreeNode header = node.Group.Header;
                         row = header.Row + header.RowSpan;
                         column = header.Column + header.ColumnSpan;
                     }
@@ -707,7 +707,7 @@ namespace XmlEditor
                         }
                         row += node.RowSpan;
                         column += node.ColumnSpan;
-                        if (node.ColumnSpan == 0 && !node.IsTextNode && node.ChildCount > 0 && node.HasInlineChildren)
+                        if (node.ColumnSpan == 0 && !node.IsTextNode && node.ChildCount > 0 && node.HasSingleTextLikeChild)
                         {
                             column += node.Children[0].ColumnSpan + 1;
                         }
@@ -717,10 +717,10 @@ namespace XmlEditor
                     return position;
                 }
             }
-            if(node == selection.CurrentNode && node.IsGroup)
+            if(node == selection.CurrentNode && node.IsInGroup)
             {
                 group = node.Group;
-                XmlTreeNode anchor = group.HeaderNode;
+                XmlTreeNode anchor = group.Header;
                 row = anchor.Row + anchor.RowSpan;
                 column = anchor.Column + anchor.ColumnSpan;
                 position.Row = row;
@@ -734,14 +734,14 @@ namespace XmlEditor
             }
             if(group != null)
             {
-                TextLayout layout = group.HeaderNode.LayoutSource;
-                int offset = row - group.HeaderNode.Row - 2;
-                int layoutRow = layout.GetRowAt(offset);
+                TextLayout layout = group.Header.LayoutSource;
+                int offset = row - group.Header.Row - 2;
+                int layoutRow = layout.IndexOfLine(offset);
                 int firstColumn = current.SourceIndex;
                 int lastColumn = group.ColumnCount - 1;
-                if(layout.AnchorNode.Column + layout.ColumnSpan > selection.VisibleEndColumn)
+                if(layout.HeaderNode.Column + layout.ColumnCount > selection.VisibleEndColumn)
                 {
-                    cell = selection.GetCell(row, selection.VisibleEndColumn);
+                    cell = selection.GetNode(row, selection.VisibleEndColumn);
                     if(cell.IsTextNode)
                     {
                         lastColumn = cell.Parent.SourceIndex;
@@ -755,9 +755,9 @@ namespace XmlEditor
                 // indexes RowHeights.
                 if(layoutRow < layout.RowCount)
                 {
-                    if (layout.RowHeights[layoutRow] > 0)
+                    if (layout.LineHeights[layoutRow] > 0)
                     {
-                        row += layout.RowHeights[layoutRow] - 1;
+                        row += layout.LineHeights[layoutRow] - 1;
                     }
                     for (int columnIndex = firstColumn;columnIndex <= lastColumn;columnIndex++)
                     {
@@ -805,7 +805,7 @@ namespace XmlEditor
                     secondNodes.Add(node);
                     firstNodes.Add(linked);
                 }
-                if(linked.IsExpanded != node.IsExpanded)
+                if(linked.IsCollapsed != node.IsCollapsed)
                 {
                     expansionChanged = true;
                 }
@@ -813,9 +813,9 @@ namespace XmlEditor
             bool descend;
             // For a group header, the descent decision is taken from the group's own header node
             // rather than from the node itself.
-            if (node.IsGroup && node.IsGroupHeader)
+            if (node.IsInGroup && node.IsFirstChildOfGroup)
             {
-                descend = state.IsRequired<XmlTreeNode>(node.Group.HeaderNode);
+                descend = state.IsRequired<XmlTreeNode>(node.Group.Header);
             }
             else
             {
@@ -823,7 +823,7 @@ namespace XmlEditor
             }
             if (visibleOnly)
             {
-                if (node.IsHidden)
+                if (node.IsCollapsed)
                 {
                     descend = false;
                 }
@@ -866,7 +866,7 @@ namespace XmlEditor
                                 secondNodes.Add(child);
                                 firstNodes.Add(linked);
                             }
-                            if (linked.IsExpanded != child.IsExpanded)
+                            if (linked.IsCollapsed != child.IsCollapsed)
                             {
                                 expansionChanged = true;
                             }

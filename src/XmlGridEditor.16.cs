@@ -34,10 +34,10 @@ namespace XmlEditor
             }
             // An empty text node whose error cell holds text is treated like a read node, so that
             // the empty side is still paired with its non-empty counterpart.
-            if (node.IsTextNode && node.IsEmpty)
+            if (node.IsTextNode && node.IsWhitespace)
             {
                 current = FindErrorCell(node);
-                if (current != null && current.IsTextNode && !current.IsEmpty)
+                if (current != null && current.IsTextNode && !current.IsWhitespace)
                 {
                     emptyTextPair = true;
                 }
@@ -61,7 +61,7 @@ namespace XmlEditor
                     // A text node whose read chain stops at itself or its container is paired
                     // directly with the text in its error cell, bypassing the link lookup;
                     // substitution is always false for such a pair.
-                    if (source == node.Container || source == node)
+                    if (source == node.Parent || source == node)
                     {
                         current = FindErrorCell(node);
                         if (current != null && current.IsTextNode)
@@ -70,7 +70,7 @@ namespace XmlEditor
                             sources.Add(node);
                             targets.Add(current);
                             substitutions.Add(false);
-                            if (current.IsEmpty)
+                            if (current.IsWhitespace)
                             {
                                 hasEmptyTarget = true;
                             }
@@ -97,13 +97,13 @@ namespace XmlEditor
                     }
                 }
                 // Two empty nodes of the same kind carry nothing to map, so the pair is dropped.
-                if (target != null && node.IsEmpty && target.IsEmpty && node.IsSameKind(target))
+                if (target != null && node.IsWhitespace && target.IsWhitespace && node.IsSameKind(target))
                 {
                     return;
                 }
                 // An empty source is not paired with a non-text target; rows where the source is
                 // null are still added with their target.
-                if (source != null && source.IsEmpty && target != null && !target.IsTextNode)
+                if (source != null && source.IsWhitespace && target != null && !target.IsTextNode)
                 {
                     return;
                 }
@@ -111,7 +111,7 @@ namespace XmlEditor
                 sources.Add(source);
                 targets.Add(target);
                 substitutions.Add(flow.CanSubstitute(source, flow.Owner, target));
-                if (target != null && target.IsEmpty)
+                if (target != null && target.IsWhitespace)
                 {
                     hasEmptyTarget = true;
                 }
@@ -120,9 +120,9 @@ namespace XmlEditor
             bool isWritten;
             // For a linked group member the written state of the group head decides, so all
             // members of the group are descended into or skipped together.
-            if (node.IsInGroup && node.IsGroupLinked)
+            if (node.IsInGroup && node.IsLaterInGroup)
             {
-                isWritten = flow.IsWritten(node.Group.Head);
+                isWritten = flow.IsWritten(node.Group.Header);
             }
             else
             {
@@ -130,7 +130,7 @@ namespace XmlEditor
             }
             if (visibleOnly)
             {
-                if (node.IsHidden)
+                if (node.IsCollapsed)
                 {
                     isWritten = false;
                 }
@@ -162,7 +162,7 @@ namespace XmlEditor
                     // loop; hidden children are visited only when they, or their group, are read.
                     if (visibleOnly)
                     {
-                        if (child.IsHidden)
+                        if (child.IsCollapsed)
                         {
                             bool childRead;
                             if (child.IsInGroup)
@@ -191,9 +191,9 @@ namespace XmlEditor
                             // GroupIndex in the group head's layout; a missing layout or too few
                             // lines also ends the loop.
                             TextLayout layout = null;
-                            if (child.Group.Head != null)
+                            if (child.Group.Header != null)
                             {
-                                layout = child.Group.Head.LayoutSource;
+                                layout = child.Group.Header.LayoutSource;
                             }
                             if (layout == null || layout.Lines.Count <= child.GroupIndex)
                             {
@@ -245,7 +245,7 @@ namespace XmlEditor
             copy = source.AppendNodeCopy(copiedNode);
             if (source != stopNode)
             {
-                XmlTreeNode container = source.Container;
+                XmlTreeNode container = source.Parent;
                 // When a row shares its XmlNode with its container (for example an attribute row),
                 // the copied XML must not be appended to the container copy a second time.
                 bool sameXmlNode = container != null && source.XmlNode == container.XmlNode;
@@ -317,7 +317,7 @@ namespace XmlEditor
                         // of the walk attaches it.
                         containerCopy.Parent = null;
                         containerCopy.XmlNode = containerCopyXml;
-                        containerCopy.PrecedingWhitespace = null;
+                        containerCopy.PrecedingXmlNode = null;
                         // A deleted row's nodes are pointed at the container XML; their whitespace
                         // flag is set one step later, once the container copy has a parent whose
                         // whitespace is known.
@@ -328,9 +328,9 @@ namespace XmlEditor
                             pendingCopy = copy;
                         }
                         containerCopy.InsertChildAt(-1, copy, false);
-                        if (UiHelper.IsWhitespace(source.PrecedingWhitespace) && !sameXmlNode && containerCopyXml != null)
+                        if (UiHelper.IsWhitespace(source.PrecedingXmlNode) && !sameXmlNode && containerCopyXml != null)
                         {
-                            XmlNode leadingWhitespace = targetDocument.ImportNode(source.PrecedingWhitespace, false);
+                            XmlNode leadingWhitespace = targetDocument.ImportNode(source.PrecedingXmlNode, false);
                             if (normalize)
                             {
                                 UiHelper.NormalizeNode(leadingWhitespace);
@@ -340,7 +340,7 @@ namespace XmlEditor
                     }
                     // The whitespace before the copy is whatever the container copy currently ends
                     // with, so it is captured before the copied node is appended.
-                    copy.PrecedingWhitespace = ((containerCopyXml != null) ? containerCopyXml.LastChild : null);
+                    copy.PrecedingXmlNode = ((containerCopyXml != null) ? containerCopyXml.LastChild : null);
                     if (copiedNode != null && !sameXmlNode && containerCopyXml != null)
                     {
                         containerCopyXml.AppendChild(copiedNode);
@@ -364,7 +364,7 @@ namespace XmlEditor
                         XmlNode parentWhitespace = null;
                         if (previousParent != null)
                         {
-                            parentWhitespace = previousParent.PrecedingWhitespace;
+                            parentWhitespace = previousParent.PrecedingXmlNode;
                         }
                         previousCopy.SetNodeRecursiveFlag(parentWhitespace);
                     }
@@ -378,7 +378,7 @@ namespace XmlEditor
                     {
                         break;
                     }
-                    container = source.Container;
+                    container = source.Parent;
                     sameXmlNode = container != null && source.XmlNode == container.XmlNode;
                     previousCopy = pendingCopy;
                     pendingCopy = null;
@@ -391,7 +391,7 @@ namespace XmlEditor
                 // same name, the copy takes the hidden state of the reference group's head.
                 if (stopNode.IsInGroup && referenceNode.IsInGroup && referenceNode.Name == stopNode.Name)
                 {
-                    copy.IsHidden = referenceNode.Group.Head.IsHidden;
+                    copy.IsCollapsed = referenceNode.Group.Header.IsCollapsed;
                 }
                 result = true;
             }
@@ -409,15 +409,15 @@ namespace XmlEditor
                 }
                 if (!isDocumentType && copiedNode != null)
                 {
-                    if (UiHelper.IsWhitespace(source.PrecedingWhitespace))
+                    if (UiHelper.IsWhitespace(source.PrecedingXmlNode))
                     {
-                        XmlNode leadingWhitespace = targetDocument.ImportNode(source.PrecedingWhitespace, false);
+                        XmlNode leadingWhitespace = targetDocument.ImportNode(source.PrecedingXmlNode, false);
                         if (normalize)
                         {
                             UiHelper.NormalizeNode(leadingWhitespace);
                         }
                         fragment.AppendChild(leadingWhitespace);
-                        copy.PrecedingWhitespace = leadingWhitespace;
+                        copy.PrecedingXmlNode = leadingWhitespace;
                     }
                     fragment.AppendChild(copiedNode);
                     if (sourceNode != null && UiHelper.IsWhitespace(sourceNode.NextSibling))
@@ -483,7 +483,7 @@ namespace XmlEditor
         private void ResetRow(XmlTreeNode row)
         {
             row.XmlNode = null;
-            row.PrecedingWhitespace = null;
+            row.PrecedingXmlNode = null;
             int textIndex = -1;
             foreach (XmlTreeNode child in row.ChildrenOrEmpty)
             {
@@ -496,7 +496,7 @@ namespace XmlEditor
             if (textIndex < 0)
             {
                 row.Children = new List<XmlTreeNode>();
-                row.AddPlaceholderChild();
+                row.AppendTextChild();
             }
             else
             {
@@ -506,11 +506,11 @@ namespace XmlEditor
                 textChild.Children = null;
                 textChild.Name = "";
                 textChild.XmlNode = null;
-                textChild.PrecedingWhitespace = null;
+                textChild.PrecedingXmlNode = null;
                 textChild.SetMarkedState(true);
             }
-            row.NeedsLayout = true;
-            row.IsEmpty = true;
+            row.IsMarked = true;
+            row.IsWhitespace = true;
             row.IsModified = false;
         }
 
@@ -530,7 +530,7 @@ namespace XmlEditor
                 {
                     foreach (XmlTreeNode item in removedItems)
                     {
-                        UiHelper.RemoveXmlNode(item.XmlNode, item.PrecedingWhitespace, item.NextItem);
+                        UiHelper.RemoveXmlNode(item.XmlNode, item.PrecedingXmlNode, item.NextSibling);
                         item.Parent.RemoveChildAt(item.Index);
                     }
                 }
@@ -551,14 +551,14 @@ namespace XmlEditor
                     {
                         replacement = parent.XmlNode.CloneNode(false);
                     }
-                    parent.DetachChildren();
+                    parent.ClearChildValues();
                     removedPerSource = null;
                     if (parent.IsInGroup && parent.Group != null)
                     {
                         // Counts removals per source index inside the parent's group, so the
                         // group's last remaining member is reset rather than removed.
-                        removedPerSource = new int[parent.Group.SourceCount];
-                        Array.Clear(removedPerSource, 0, parent.Group.SourceCount);
+                        removedPerSource = new int[parent.Group.ColumnCount];
+                        Array.Clear(removedPerSource, 0, parent.Group.ColumnCount);
                     }
                     foreach (XmlTreeNode item in removedItems)
                     {
@@ -578,9 +578,9 @@ namespace XmlEditor
                             else
                             {
                                 removedXmlNodes.Add(itemNode);
-                                if (UiHelper.IsWhitespace(item.PrecedingWhitespace))
+                                if (UiHelper.IsWhitespace(item.PrecedingXmlNode))
                                 {
-                                    removedXmlNodes.Add(item.PrecedingWhitespace);
+                                    removedXmlNodes.Add(item.PrecedingXmlNode);
                                 }
                             }
                         }
@@ -592,7 +592,7 @@ namespace XmlEditor
                             {
                                 // A grouped item is reset only when it is the last member left for
                                 // its source, so the group keeps one row.
-                                if (item.Group.MemberCount - removedPerSource[sourceIndex] == 1)
+                                if (item.Group.Count - removedPerSource[sourceIndex] == 1)
                                 {
                                     reset = true;
                                 }
@@ -608,7 +608,7 @@ namespace XmlEditor
                         }
                         else
                         {
-                            item.IsRemoved = true;
+                            item.IsVisited = true;
                             if (sourceIndex >= 0 && item.GroupIndex >= 0)
                             {
                                 removedPerSource[sourceIndex]++;
@@ -617,10 +617,10 @@ namespace XmlEditor
                             // becomes index 0 and the group's head.
                             if (item.GroupIndex == 0)
                             {
-                                XmlTreeNode next = item.NextItem;
-                                while (next != null && next.IsRemoved)
+                                XmlTreeNode next = item.NextSibling;
+                                while (next != null && next.IsVisited)
                                 {
-                                    next = next.NextItem;
+                                    next = next.NextSibling;
                                 }
                                 if (next != null && next.Group == item.Group)
                                 {
@@ -633,7 +633,7 @@ namespace XmlEditor
                                 NodeGroup group = item.Group;
                                 if (!groupCounts.ContainsKey(group))
                                 {
-                                    groupCounts.Add(group, group.MemberCount);
+                                    groupCounts.Add(group, group.Count);
                                 }
                                 // groupCounts starts at the group's member count and loses one for
                                 // each removed member; a group left with one member or none is
@@ -647,7 +647,7 @@ namespace XmlEditor
                     for (int index = 0; index < childCount; index++)
                     {
                         XmlTreeNode child = parent.Children[index];
-                        if (!child.IsRemoved)
+                        if (!child.IsVisited)
                         {
                             remaining.Add(child);
                             child.Index = newIndex++;
@@ -669,7 +669,7 @@ namespace XmlEditor
                                 {
                                     child.Group = null;
                                     child.GroupIndex = -1;
-                                    child.GroupColumn = -1;
+                                    child.GroupId = -1;
                                 }
                             }
                         }
@@ -678,7 +678,7 @@ namespace XmlEditor
                     // itself is removed and its row reset, so no childless element is left.
                     if (remaining.Count == 0 && parent.SourceIndex >= 0)
                     {
-                        UiHelper.RemoveXmlNode(parent.XmlNode, parent.PrecedingWhitespace, parent.NextItem, true);
+                        UiHelper.RemoveXmlNode(parent.XmlNode, parent.PrecedingXmlNode, parent.NextSibling, true);
                         ResetRow(parent);
                         return;
                     }
@@ -713,11 +713,11 @@ namespace XmlEditor
                         parent.Children = remaining;
                         current = parent.XmlNode.ParentNode;
                         current.ReplaceChild(replacement, parent.XmlNode);
-                        XmlTreeNode following = parent.NextItem;
+                        XmlTreeNode following = parent.NextSibling;
                         // The following row may use the old element as its preceding whitespace
                         // reference; it is pointed at the replacement so it does not refer to a
                         // detached node.
-                        if (following != null && following.PrecedingWhitespace == parent.XmlNode)
+                        if (following != null && following.PrecedingXmlNode == parent.XmlNode)
                         {
                             following.SetNodeRecursiveFlag(replacement);
                         }
@@ -731,7 +731,7 @@ namespace XmlEditor
                     // the grid.
                     if (parent.ChildCount == 0 && !parent.IsTextNode)
                     {
-                        parent.AddPlaceholderChild();
+                        parent.AppendTextChild();
                     }
                     removedXmlNodes.Clear();
                     itemsByXmlNode.Clear();
@@ -748,17 +748,17 @@ namespace XmlEditor
         private int CompareWithLast(List<XmlTreeNode> rows, XmlTreeNode row)
         {
             XmlTreeNode last = rows.Count > 0 ? rows[rows.Count - 1] : null;
-            if (last != null && row != null && last.IsEmpty != row.IsEmpty)
+            if (last != null && row != null && last.IsWhitespace != row.IsWhitespace)
             {
                 if (last.IsTextNode && row.IsTextNode)
                 {
-                    if (!last.IsEmpty)
+                    if (!last.IsWhitespace)
                         return 1;
                     return -1;
                 }
                 if (!last.IsTextNode && !row.IsTextNode && last.IsSameKind(row))
                 {
-                    if (!last.IsEmpty)
+                    if (!last.IsWhitespace)
                         return 1;
                     return -1;
                 }

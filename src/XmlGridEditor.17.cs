@@ -12,12 +12,12 @@ namespace XmlEditor {
 			if (editRowsCount == 0) {
 				return;
 			}
-			XmlTreeNode node = editRows[0].ContainerNode;
+			XmlTreeNode node = editRows[0].Parent;
 			if (node.XmlNode == null) {
-				node.CreateXmlNode(AllowCellOverflow);
+				node.CreateMissingXmlNodes(AllowCellOverflow);
 			}
 			XmlNode root = node.XmlNode;
-			_ = node.LinkedXmlNode;
+			_ = node.PrecedingXmlNode;
 			List<XmlTreeNode> children = node.ChildrenOrEmpty;
 			int cellCount = node.ChildCount;
 			int editRowPass = 0;
@@ -40,7 +40,7 @@ namespace XmlEditor {
 					// Spacer rows get a key one below their row's position, so they sort ahead of
 					// a non-spacer edit at the same position. For example, a spacer at position 3
 					// gets key 2, and a plain row at position 3 gets key 3.
-					rowKeys[editRowPass] = editRow.Position - (fake ? 1 : 0);
+					rowKeys[editRowPass] = editRow.IndexInParent - (fake ? 1 : 0);
 					lhsRow = editRow;
 					lhsSpacer = fake;
 					editRowPass++;
@@ -187,7 +187,7 @@ namespace XmlEditor {
 						// A grouped node joins the group of the row before it, or failing that the
 						// row after it at targetIndex + 1. Once it joins, its placeholder children
 						// are removed.
-						if (mergedNode.IsGrouped) {
+						if (mergedNode.IsInGroup) {
 							XmlTreeNode previous = null;
 							XmlTreeNode following = null;
 							if (merged.Count > 0) {
@@ -198,18 +198,18 @@ namespace XmlEditor {
 							}
 							bool matchedPrevious = false;
 							bool matched = false;
-							if (previous != null && previous.MatchesGroup(mergedNode) && previous.IsGrouped) {
+							if (previous != null && previous.IsSameKind(mergedNode) && previous.IsInGroup) {
 								mergedNode.Group = previous.Group;
 								matched = true;
 								matchedPrevious = true;
 							}
-							if (following != null && !matchedPrevious && following.MatchesGroup(mergedNode) && following.IsGrouped) {
+							if (following != null && !matchedPrevious && following.IsSameKind(mergedNode) && following.IsInGroup) {
 								mergedNode.Group = following.Group;
 								matched = true;
 							}
 							if (matched) {
-								if (mergedNode.GroupLevel == 0) {
-									mergedNode.GroupLevel = 1;
+								if (mergedNode.GroupIndex == 0) {
+									mergedNode.GroupIndex = 1;
 								}
 								// The loop runs backwards so that RemoveChildAt does not shift
 								// indexes still to be checked.
@@ -276,7 +276,7 @@ namespace XmlEditor {
 			// them again.
 			int count = merged.Count;
 			for (int m = 0; m < count; m++) {
-				merged[m].Position = m;
+				merged[m].IndexInParent = m;
 				merged[m].Parent = node;
 				merged[m].Row = -1;
 				merged[m].Column = -1;
@@ -299,9 +299,9 @@ namespace XmlEditor {
 			List<XmlTreeNode> scratchTargets = new List<XmlTreeNode>();
 			List<XmlTreeNode> scratchLinks = new List<XmlTreeNode>();
 			List<bool> scratchFlags = new List<bool>();
-			if (dgrid.FirstRow >= 0 && dgrid.FirstColumn >= 0) {
-				int firstRow = dgrid.FirstRow;
-				int lastRow = dgrid.LastRow;
+			if (dgrid.StartRow >= 0 && dgrid.StartColumn >= 0) {
+				int firstRow = dgrid.StartRow;
+				int lastRow = dgrid.EndRow;
 				if (visibleOnly) {
 					// Only a window of 10 rows beyond the displayed area on each side is scanned.
 					firstRow = Math.Max(firstRow, editor.RowOffset - 10);
@@ -310,7 +310,7 @@ namespace XmlEditor {
 				for (int row = firstRow; row <= lastRow; row++) {
 					XmlTreeNode lastNode = null;
 					int rowSkip = 0;
-					for (int column = dgrid.FirstColumn; column <= dgrid.LastColumn; column++) {
+					for (int column = dgrid.StartColumn; column <= dgrid.EndColumn; column++) {
 						if (!dgrid.IsCellSelected(row, column)) {
 							continue;
 						}
@@ -322,24 +322,24 @@ namespace XmlEditor {
 						bool isColumnStart = cell.Column == column;
 						int columnSpan = cell.ColumnSpan;
 						int rowSpan = cell.RowSpan;
-						if (cell.IsGrouped && isColumnStart) {
-							XmlTreeNode lead = cell.Group.LeadNode;
+						if (cell.IsInGroup && isColumnStart) {
+							XmlTreeNode lead = cell.Group.Header;
 							if (lead != null) {
 								TextLayout layout = lead.LayoutSource;
 								if (!lead.IsCollapsed && layout != null) {
 									// Layout line indexes are taken relative to two rows below the
 									// group's lead row.
-									Rectangle rect = layout.GetRowBounds(row - lead.Row - 2, -1, -1, -1);
+									Rectangle rect = layout.GetBounds(row - lead.Row - 2, -1, -1, -1);
 									int top = rect.Top;
 									int layoutRow = lead.Row + 2 + top;
 									// Only the first grid row of a layout line stands for that
 									// line's node. Its span comes from the layout instead of the
 									// cell.
 									if (row == layoutRow) {
-										int index = layout.GetLineIndex(row - lead.Row - 2);
-										cell = cell.Group.Nodes[index];
-										columnSpan = layout.ColumnSpan;
-										rowSpan = layout.LineRowCounts[index] - 1;
+										int index = layout.IndexOfLine(row - lead.Row - 2);
+										cell = cell.Group.Members[index];
+										columnSpan = layout.ColumnCount;
+										rowSpan = layout.LineHeights[index] - 1;
 										isRowStart = true;
 									}
 								}
@@ -361,11 +361,11 @@ namespace XmlEditor {
 							}
 							lastNode = cell;
 							// A header row on the first selected row ends the scan of that row.
-							if (row == dgrid.FirstRow && cell.IsHeaderRow && cell.SourceIndex >= 0) {
-								column = dgrid.LastColumn;
+							if (row == dgrid.StartRow && cell.IsMarked && cell.SourceIndex >= 0) {
+								column = dgrid.EndColumn;
 							}
 							else if (!cell.IsFirstChildOfGroup) {
-								if (cell.IsGrouped && cell.GroupLevel == 0 && cell.Row == row) {
+								if (cell.IsInGroup && cell.GroupIndex == 0 && cell.Row == row) {
 									// A collapsed group is taken as one row entry, and only when
 									// it has a link and its parent is not marked read.
 									if (visibleOnly && cell.IsCollapsed) {
@@ -382,7 +382,7 @@ namespace XmlEditor {
 									}
 									else
 									{
-										XmlTreeNode[] groupNodes = cell.Group.Nodes;
+										XmlTreeNode[] groupNodes = cell.Group.Members.ToArray();
 										foreach (XmlTreeNode groupNode in groupNodes) {
 											if (collectNodes) {
 												CollectVisibleNodes(report, groupNode, includeAll, visibleOnly, ref nodes, ref nodeParents, ref changed);
@@ -447,13 +447,13 @@ namespace XmlEditor {
 			}
 			bool firstFlag, secondFlag, thirdFlag;
 			FlowState report = editor.Analyzer;
-			if (dgrid.FirstRow >= 0 && dgrid.FirstColumn >= 0) {
-				int firstRow = dgrid.FirstRow;
-				int lastRow = dgrid.LastRow;
+			if (dgrid.StartRow >= 0 && dgrid.StartColumn >= 0) {
+				int firstRow = dgrid.StartRow;
+				int lastRow = dgrid.EndRow;
 				for (int end = lastRow, row = firstRow; row <= end; row++) {
 					XmlTreeNode lastNode = null;
 					int rowSkip = 0;
-					for (int i = dgrid.FirstColumn; i <= dgrid.LastColumn; i++) {
+					for (int i = dgrid.StartColumn; i <= dgrid.EndColumn; i++) {
 						if (!dgrid.IsCellSelected(row, i)) {
 							continue;
 						}
@@ -465,19 +465,19 @@ namespace XmlEditor {
 						bool isColumnStart = cell.Column == i;
 						int columnSpan = cell.ColumnSpan;
 						int rowSpan = cell.RowSpan;
-						if (cell.IsGrouped && isColumnStart) {
-							XmlTreeNode lead = cell.Group.LeadNode;
+						if (cell.IsInGroup && isColumnStart) {
+							XmlTreeNode lead = cell.Group.Header;
 							if (lead != null) {
 								TextLayout layout = lead.LayoutSource;
 								if (!lead.IsCollapsed && layout != null) {
-									Rectangle rect = layout.GetRowBounds(row - lead.Row - 2, -1, -1, -1);
+									Rectangle rect = layout.GetBounds(row - lead.Row - 2, -1, -1, -1);
 									int top = rect.Top;
 									int layoutRow = lead.Row + 2 + top;
 									if (row == layoutRow) {
-										int index = layout.GetLineIndex(row - lead.Row - 2);
-										cell = cell.Group.Nodes[index];
-										columnSpan = layout.ColumnSpan;
-										rowSpan = layout.LineRowCounts[index] - 1;
+										int index = layout.IndexOfLine(row - lead.Row - 2);
+										cell = cell.Group.Members[index];
+										columnSpan = layout.ColumnCount;
+										rowSpan = layout.LineHeights[index] - 1;
 										isRowStart = true;
 									}
 								}
@@ -494,12 +494,12 @@ namespace XmlEditor {
 								continue;
 							}
 							lastNode = cell;
-							if (row == dgrid.FirstRow && cell.IsHeaderRow && cell.SourceIndex >= 0) {
-								i = dgrid.LastColumn;
+							if (row == dgrid.StartRow && cell.IsMarked && cell.SourceIndex >= 0) {
+								i = dgrid.EndColumn;
 							}
 							else if (!cell.IsFirstChildOfGroup) {
-								if (cell.IsGrouped && cell.GroupLevel == 0 && cell.Row == row) {
-									XmlTreeNode[] groupNodes = cell.Group.Nodes;
+								if (cell.IsInGroup && cell.GroupIndex == 0 && cell.Row == row) {
+									XmlTreeNode[] groupNodes = cell.Group.Members.ToArray();
 									foreach (XmlTreeNode groupNode in groupNodes) {
 										report.CollectFlags(groupNode, out firstFlag, out secondFlag, out thirdFlag);
 										hasFirstFlag = (hasFirstFlag || firstFlag);
@@ -553,7 +553,7 @@ namespace XmlEditor {
 						}
 					}
 					else {
-						XmlTreeNode containerNode = node.ContainerNode;
+						XmlTreeNode containerNode = node.Parent;
 						if (containerNode.SourceIndex >= 0 && containerNode.ChildCount == 1) {
 							node = containerNode;
 						}

@@ -27,9 +27,9 @@ namespace XmlEditor
 				args.Handled = true;
 				
 				// context menu
-				if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+				if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 				{
-					node = selection.GetNode(selection.CursorRow, selection.CursorColumn);
+					node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					if (node != null && node.Row >= 0 && node.Column >= 0)
 					{
 						Context.tabNotifierExtra.PrepareContextMenu(this, node);
@@ -94,12 +94,12 @@ namespace XmlEditor
 			if (moveModifier & !args.Shift & args.KeyCode == Keys.Left)
 			{
 				bool canMove = false;
-				if (selection.SelectionTop >= 0 && selection.SelectionLeft >= 0)
+				if (selection.StartRow >= 0 && selection.StartColumn >= 0)
 				{
-					node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
 					// Cells move only when the selection starts on an inline node with a source
 					// index.
-					if (node != null && node.IsInline && node.SourceIndex >= 0)
+					if (node != null && node.IsMarked && node.SourceIndex >= 0)
 					{
 						canMove = true;
 					}
@@ -117,10 +117,10 @@ namespace XmlEditor
 			if (moveModifier & !args.Shift & args.KeyCode == Keys.Right)
 			{
 				bool canMove = false;
-				if (selection.SelectionTop >= 0 && selection.SelectionLeft >= 0)
+				if (selection.StartRow >= 0 && selection.StartColumn >= 0)
 				{
-					node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
-					if (node != null && node.IsInline && node.SourceIndex >= 0)
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
+					if (node != null && node.IsMarked && node.SourceIndex >= 0)
 					{
 						canMove = true;
 					}
@@ -138,11 +138,11 @@ namespace XmlEditor
 			if (moveModifier & !args.Shift & args.KeyCode == Keys.Up)
 			{
 				bool canMove = false;
-				if (selection.SelectionTop >= 0 && selection.SelectionLeft >= 0)
+				if (selection.StartRow >= 0 && selection.StartColumn >= 0)
 				{
-					node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
 					// Lines move only from an expanded table header.
-					if (node != null && node.IsTableHeader && !node.IsCollapsed)
+					if (node != null && node.IsInGroup && !node.IsCollapsed)
 					{
 						canMove = true;
 					}
@@ -160,10 +160,10 @@ namespace XmlEditor
 			if (moveModifier & !args.Shift & args.KeyCode == Keys.Down)
 			{
 				bool canMove = false;
-				if (selection.SelectionTop >= 0 && selection.SelectionLeft >= 0)
+				if (selection.StartRow >= 0 && selection.StartColumn >= 0)
 				{
-					node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
-					if (node != null && node.IsTableHeader && !node.IsCollapsed)
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
+					if (node != null && node.IsInGroup && !node.IsCollapsed)
 					{
 						canMove = true;
 					}
@@ -241,11 +241,11 @@ namespace XmlEditor
 				bool extend = false;
 				if (selection.ActiveGroup != null)
 				{
-					layout = selection.ActiveGroup.HeaderNode.LayoutSource;
+					layout = selection.ActiveGroup.Header.LayoutSource;
 				}
-				else if (selection.FocusedNode != null)
+				else if (selection.CurrentNode != null)
 				{
-					XmlTreeNode parent = selection.FocusedNode.ParentElement();
+					XmlTreeNode parent = selection.CurrentNode.ParentElement();
 					if (parent != null)
 					{
 						layout = parent.LayoutSource;
@@ -295,7 +295,7 @@ namespace XmlEditor
 					}
 					else
 					{
-						selection.Select(extend, true, node.Row, node.Column, node.RowSpan, node.ColumnSpan);
+						selection.SelectRange(extend, true, node.Row, node.Column, node.RowSpan, node.ColumnSpan);
 					}
 					selection.SetCursor(node.Row, node.Column, node.RowSpan, node.ColumnSpan);
 					
@@ -331,9 +331,9 @@ namespace XmlEditor
 			// page down, page up
 			if (args.KeyCode == Keys.PageUp || args.KeyCode == Keys.PageDown)
 			{
-				if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+				if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 				{
-					node = selection.GetNode(selection.CursorRow, selection.CursorColumn);
+					node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					if (node != null)
 					{
 						XmlTreeNode target = null;
@@ -351,10 +351,10 @@ namespace XmlEditor
 						int columnSpan = -1;
 						int row = -1;
 						int column = -1;
-						if (node.IsTableHeader && !node.IsCollapsed && node.Column == selection.CursorColumn && node.Row < selection.CursorRow)
+						if (node.IsInGroup && !node.IsCollapsed && node.Column == selection.CurrentColumn && node.Row < selection.CurrentRow)
 						{
 							header = node;
-							node = selection.GetNode(selection.CursorRow, selection.CursorColumn + 1);
+							node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
 						}
 
 						if (args.KeyCode == Keys.PageDown)
@@ -513,12 +513,12 @@ namespace XmlEditor
 								// With the header selected, the selection starts at the header
 								// column and is header.ColumnSpan - 2 wide. The cursor sits there
 								// with column span 0.
-								selection.Select(false, true, row, column - 1, rowSpan, header.ColumnSpan - 2);
+								selection.SelectRange(false, true, row, column - 1, rowSpan, header.ColumnSpan - 2);
 								selection.ActiveGroup = header.Group;
 							}
 							else
 							{
-								selection.Select(false, true, row, column, rowSpan, columnSpan);
+								selection.SelectRange(false, true, row, column, rowSpan, columnSpan);
 							}
 
 							if (moveCursor)
@@ -546,9 +546,9 @@ namespace XmlEditor
 			// cursor keys
 			if (args.KeyCode == Keys.Down || args.KeyCode == Keys.Up || args.KeyCode == Keys.Left || args.KeyCode == Keys.Right)
 			{
-				if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+				if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 				{
-					node = selection.GetNode(selection.CursorRow, selection.CursorColumn);
+					node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					if (node != null)
 					{
 						int rowSpan = -1;
@@ -568,10 +568,10 @@ namespace XmlEditor
 						XmlTreeNode header = node.ParentElement();
 
 						// table header selected on its own
-						if (node.IsTableHeader && !node.IsCollapsed && node.Column == selection.CursorColumn && node.Row < selection.CursorRow)
+						if (node.IsInGroup && !node.IsCollapsed && node.Column == selection.CurrentColumn && node.Row < selection.CurrentRow)
 						{
 							header = node;
-							current = selection.GetNode(selection.CursorRow, selection.CursorColumn + 1);
+							current = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
 							headerSelected = true;
 						}
 
@@ -595,21 +595,21 @@ namespace XmlEditor
 										// right of the group header. With the header at row 10,
 										// column 3, table cell 0,0 is grid row 12, column 4. Only
 										// the moving axis gets a target; the other values stay -1.
-										fromColumn = current.Column - header.Group.HeaderNode.Column - 1;
-										toRow = header.Group.RowCount - 1;
+										fromColumn = current.Column - header.Group.Header.Column - 1;
+										toRow = header.Group.Count - 1;
 										columnShift = 1;
 										break;
 									case Keys.Up:
-										fromColumn = current.Column - header.Group.HeaderNode.Column - 1;
+										fromColumn = current.Column - header.Group.Header.Column - 1;
 										toRow = 0;
 										columnShift = 1;
 										break;
 									case Keys.Left:
-										fromRow = current.Row - header.Group.HeaderNode.Row - 2;
+										fromRow = current.Row - header.Group.Header.Row - 2;
 										toColumn = 0;
 										break;
 									case Keys.Right:
-										fromRow = current.Row - header.Group.HeaderNode.Row - 2;
+										fromRow = current.Row - header.Group.Header.Row - 2;
 										toColumn = header.Group.ColumnCount - 1;
 										break;
 								}
@@ -619,8 +619,8 @@ namespace XmlEditor
 								Rectangle bounds = layout.GetBounds(fromRow, fromColumn, toRow, toColumn);
 								rowSpan = bounds.Height - 1;
 								columnSpan = bounds.Width - 1;
-								row = header.Group.HeaderNode.Row + 2 + bounds.Top;
-								column = header.Group.HeaderNode.Column + 1 + bounds.Left;
+								row = header.Group.Header.Row + 2 + bounds.Top;
+								column = header.Group.Header.Column + 1 + bounds.Left;
 							}
 							else
 							{
@@ -643,29 +643,29 @@ namespace XmlEditor
 								{
 									case Keys.Down:
 										rowStep = 1;
-										endRow = header.Group.RowCount - 1;
+										endRow = header.Group.Count - 1;
 										bounds = layout.GetBounds(-1, -1, endRow, -1);
 										// The table edge row is turned back into a grid row with
 										// the same offset of header row plus two.
-										endRow = header.Group.HeaderNode.Row + 2 + bounds.Top;
+										endRow = header.Group.Header.Row + 2 + bounds.Top;
 										break;
 									case Keys.Up:
 										rowStep = -1;
 										endRow = 0;
 										bounds = layout.GetBounds(-1, -1, endRow, -1);
-										endRow = header.Group.HeaderNode.Row + 2 + bounds.Top;
+										endRow = header.Group.Header.Row + 2 + bounds.Top;
 										break;
 									case Keys.Left:
 										columnStep = -1;
 										endColumn = 0;
 										bounds = layout.GetBounds(-1, -1, -1, endColumn);
-										endColumn = header.Group.HeaderNode.Column + 1 + bounds.Left;
+										endColumn = header.Group.Header.Column + 1 + bounds.Left;
 										break;
 									case Keys.Right:
 										columnStep = 1;
 										endColumn = header.Group.ColumnCount - 1;
 										bounds = layout.GetBounds(-1, -1, -1, endColumn);
-										endColumn = header.Group.HeaderNode.Column + 1 + bounds.Left;
+										endColumn = header.Group.Header.Column + 1 + bounds.Left;
 										break;
 								}
 								
@@ -816,16 +816,16 @@ namespace XmlEditor
 											row = node.Row;
 											column = node.Column - 1;
 											rowSpan = node.RowSpan;
-											columnSpan = owner.Group.HeaderNode.ColumnSpan;
+											columnSpan = owner.Group.Header.ColumnSpan;
 											next = null;
 											group = owner.Group;
 											// grow to the height of the table row
 											if (owner != null && parentNode != null)
 											{
 												TextLayout parentLayout = owner.LayoutSource;
-												if (parentLayout != null && parentNode.TableRow >= 0)
+												if (parentLayout != null && parentNode.GroupIndex >= 0)
 												{
-													Rectangle rowBounds = parentLayout.GetBounds(-1, -1, parentNode.TableRow, -1);
+													Rectangle rowBounds = parentLayout.GetBounds(-1, -1, parentNode.GroupIndex, -1);
 													if (rowSpan < rowBounds.Height - 1) rowSpan = rowBounds.Height - 1;
 												}
 											}
@@ -838,10 +838,10 @@ namespace XmlEditor
 									if (next != null)
 									{
 										// first row of a group: select with its header
-										if (next.Group != null && next.Parent == null && next.Group.HeaderNode != null && next.Row == next.Group.HeaderNode.Row + 1)
+										if (next.Group != null && next.Parent == null && next.Group.Header != null && next.Row == next.Group.Header.Row + 1)
 										{
 											jumpToHeader = true;
-											header = next.Group.HeaderNode;
+											header = next.Group.Header;
 										}
 										movedLeft = true;
 									}
@@ -862,15 +862,15 @@ namespace XmlEditor
 										// no cell to the right: step into the content
 										if (next == node && !next.IsCollapsed && !args.Control && !args.Shift)
 										{
-											if (node.IsTableHeader)
+											if (node.IsInGroup)
 											{
-												if (node.Group.RowCount > 0)
+												if (node.Group.Count > 0)
 												{
 													next = selection.GetNode(node.Row + 2, node.Column + 1);
 													jumped = true;
 												}
 											}
-											else if (!node.IsTextNode && !node.IsEndTag)
+											else if (!node.IsTextNode && !node.IsMarked)
 											{
 												next = selection.GetNode(node.Row + 1, node.Column + 1);
 												jumped = true;
@@ -882,10 +882,10 @@ namespace XmlEditor
 											}
 										}
 										// first row of a group: select with its header
-										if (!jumped && next != null && next.Group != null && next.Parent == null && next.Group.HeaderNode != null && next.Row == next.Group.HeaderNode.Row + 1)
+										if (!jumped && next != null && next.Group != null && next.Parent == null && next.Group.Header != null && next.Row == next.Group.Header.Row + 1)
 										{
 											jumpToHeader = true;
-											header = next.Group.HeaderNode;
+											header = next.Group.Header;
 										}
 									}
 									break;
@@ -906,7 +906,7 @@ namespace XmlEditor
 										TextLayout parentLayout = parentElement.LayoutSource;
 										if (parentLayout != null)
 										{
-											int tableRow = next.Parent.TableRow;
+											int tableRow = next.Parent.GroupIndex;
 											if (tableRow >= 0)
 											{
 												Rectangle rowBounds = parentLayout.GetBounds(-1, -1, tableRow, -1);
@@ -937,10 +937,10 @@ namespace XmlEditor
 									XmlTreeNode target = selection.GetNode(row, column);
 									if (target != null && target.IsFirstChildOfGroup && jumpToHeader)
 									{
-										int top = Math.Min(selection.SelectionTop, target.Row);
-										int bottom = Math.Max(selection.SelectionBottom, row + target.RowSpan);
-										int left = Math.Min(selection.AnchorLeft, target.Column);
-										int right = Math.Max(selection.AnchorRight, target.Column + target.ColumnSpan);
+										int top = Math.Min(selection.StartRow, target.Row);
+										int bottom = Math.Max(selection.EndRow, row + target.RowSpan);
+										int left = Math.Min(selection.StartColumn, target.Column);
+										int right = Math.Max(selection.EndColumn, target.Column + target.ColumnSpan);
 										group = target.Group;
 										ApplyCellBounds(top, left, bottom - top, right - left, false, false, false, false);
 										moveCursor = true;
@@ -953,11 +953,11 @@ namespace XmlEditor
 								{
 									// The selection starts at the header column, column -
 									// columnShift, and spans the header's width.
-									selection.Select(false, true, row, column - columnShift, rowSpan, header.ColumnSpan);
+									selection.SelectRange(false, true, row, column - columnShift, rowSpan, header.ColumnSpan);
 								}
 								else
 								{
-									selection.Select(false, true, row, column, rowSpan, columnSpan);
+									selection.SelectRange(false, true, row, column, rowSpan, columnSpan);
 								}
 								selection.ActiveGroup = header.Group;
 							}
@@ -965,11 +965,11 @@ namespace XmlEditor
 							{
 								// A row reached through its header is selected as tall as the
 								// header less one row.
-								selection.Select(false, true, row, column, header.RowSpan - 1, columnSpan);
+								selection.SelectRange(false, true, row, column, header.RowSpan - 1, columnSpan);
 							}
 							else
 							{
-								selection.Select(false, true, row, column, rowSpan, columnSpan);
+								selection.SelectRange(false, true, row, column, rowSpan, columnSpan);
 							}
 							
 							if (moveCursor)
@@ -1002,21 +1002,21 @@ namespace XmlEditor
 			if (args.KeyCode == Keys.Tab && !args.Control && !args.Shift && !args.Alt)
 			{
 				XmlTreeNode next = null;
-				if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+				if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 				{
-					node = selection.GetNode(selection.CursorRow, selection.CursorColumn);
+					node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					if (node != null)
 					{
 						if (!node.IsCollapsed)
 						{
-							if (node.IsTableHeader)
+							if (node.IsInGroup)
 							{
-								if (node.Group.RowCount > 0)
+								if (node.Group.Count > 0)
 								{
 									next = selection.GetNode(node.Row + 2, node.Column + 1);
 								}
 							}
-							else if (!node.IsTextNode && !node.IsEndTag)
+							else if (!node.IsTextNode && !node.IsMarked)
 							{
 								next = selection.GetNode(node.Row + 1, node.Column + 1);
 							}
@@ -1024,7 +1024,7 @@ namespace XmlEditor
 						
 						if (next != null)
 						{
-							selection.Select(false, true, next.Row, next.Column, next.RowSpan, next.ColumnSpan);
+							selection.SelectRange(false, true, next.Row, next.Column, next.RowSpan, next.ColumnSpan);
 							selection.SetCursor(next.Row, next.Column, next.RowSpan, next.ColumnSpan);
 							ScrollToCell(next.Row, next.Column, next.RowSpan, next.ColumnSpan);
 							RefreshCell();
@@ -1046,9 +1046,9 @@ namespace XmlEditor
 				if (order != 0)
 				{
 					XmlTreeNode current = null;
-					if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+					if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 					{
-						current = selection.GetNode(selection.CursorRow, selection.CursorColumn);
+						current = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					}
 					Context.Recorder.RecordAction(this, EditCommand.Outline, new object[] { -order, null, current });
 				}
@@ -1064,11 +1064,11 @@ namespace XmlEditor
 				TextLayout layout = null;
 				if (selection.ActiveGroup != null)
 				{
-					layout = selection.ActiveGroup.HeaderNode.LayoutSource;
+					layout = selection.ActiveGroup.Header.LayoutSource;
 				}
-				else if (selection.FocusedNode != null)
+				else if (selection.CurrentNode != null)
 				{
-					XmlTreeNode parent = selection.FocusedNode.ParentElement();
+					XmlTreeNode parent = selection.CurrentNode.ParentElement();
 					if (parent != null)
 					{
 						layout = parent.LayoutSource;
@@ -1081,7 +1081,7 @@ namespace XmlEditor
 					// Ctrl+A selects the table body, two rows below and one column right of the
 					// header. Layout spans of 7 rows and 4 columns give a row span of 5 and a
 					// column span of 3.
-					selection.AddRange(layout.HeaderNode.Row + 2, layout.HeaderNode.Column + 1, layout.RowSpan - 1 -1, layout.ColumnSpan - 1);
+					selection.SelectRange(layout.HeaderNode.Row + 2, layout.HeaderNode.Column + 1, layout.RowSpan - 1 -1, layout.ColumnCount - 1);
 
 					RefreshCell();
 										
@@ -1246,9 +1246,9 @@ namespace XmlEditor
 			// ctrl+E
 			if (args.Control && !args.Shift && !args.Alt && args.KeyCode == Keys.E)
 			{
-				if (selection.CursorRow >= 0 && selection.CursorColumn >= 0)
+				if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
 				{
-					node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
+					node = selection.GetNode(selection.StartRow, selection.StartColumn);
 					if (node != null && (node.Parent != rootNode) && !CanCompare)
 					{
 						if (CanRemoveNode(node))
@@ -1451,17 +1451,17 @@ namespace XmlEditor
 			// typing starts editing the selected cell
 			if (!args.Control & !args.Alt)
 			{
-				node = selection.GetNode(selection.SelectionTop, selection.SelectionLeft);
+				node = selection.GetNode(selection.StartRow, selection.StartColumn);
 				if (node != null)
 				{
-					if (selection.SelectionTop >= 0 && selection.SelectionLeft >= 0)
+					if (selection.StartRow >= 0 && selection.StartColumn >= 0)
 					{
-						if (selection.SelectionTop == node.Row)
+						if (selection.StartRow == node.Row)
 						{
 							// whole cell selected
-							if (selection.SelectionBottom == node.Row + node.RowSpan || node.IsFirstChildOfGroup)
+							if (selection.EndRow == node.Row + node.RowSpan || node.IsFirstChildOfGroup)
 							{
-								if (selection.SelectionLeft == node.Column && selection.SelectionRight == node.Column + node.ColumnSpan)
+								if (selection.StartColumn == node.Column && selection.EndColumn == node.Column + node.ColumnSpan)
 								{
 									// Shift XOR CapsLock picks the case, so Shift with CapsLock on
 									// gives lower case.

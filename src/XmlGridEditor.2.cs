@@ -184,7 +184,7 @@ namespace XmlEditor {
                 // dirty and everModified only ever gain true here. Clearing IsModified leaves them
                 // set.
                 modified = value; dirty |= value; everModified |= value;
-                if (value && !HasFocus && ChangeTracker != null) { ChangeTracker.IsModified = true; if (RootNode != null) RootNode.IsChanged = true; }
+                if (value && !HasFocus && ChangeTracker != null) { ChangeTracker.IsModified = true; if (RootNode != null) RootNode.IsModified = true; }
                 // Assigning the property to itself reruns its setter, which redraws the " *"
                 // marker in the tab titles. This happens only when the modified flag actually
                 // flips.
@@ -209,7 +209,7 @@ this.HeaderLabel = new System.Windows.Forms.Label();
 this.NamespaceLabel = new System.Windows.Forms.Label();
 this.ModeLabel = new System.Windows.Forms.Label();
 this.Editor = new TextEditor.EditorBox();
-this.Editor.Attach(this, this.Grid, 0, null);
+this.Editor.Initialize(this, this.Grid, 0, null);
     this.Editor.PlainText = "";
 this.ValueBox = new System.Windows.Forms.Label();
 this.SpanLabel = new System.Windows.Forms.Label();
@@ -408,7 +408,7 @@ this.NamespaceBox.Name = "lllllIIIIllI";
 this.NamespaceBox.Size = new System.Drawing.Size(10, 10);
 this.NamespaceBox.TabIndex = 8;
 this.NamespaceBox.Tag = "";
-this.NamespaceBox.SelectedIndexChanged += new System.EventHandler(this.OnNamespaceChanged);
+this.NamespaceBox.SelectedIndexChanged += new System.EventHandler(this.SourceSelectionChanged);
 // 
 // ModeBox
 // 
@@ -420,7 +420,7 @@ this.ModeBox.Name = "lllllIIIIllI";
 this.ModeBox.Size = new System.Drawing.Size(10, 10);
 this.ModeBox.TabIndex = 8;
 this.ModeBox.Tag = "";
-this.ModeBox.SelectedIndexChanged += new System.EventHandler(this.OnModeChanged);
+this.ModeBox.SelectedIndexChanged += new System.EventHandler(this.TargetSelectionChanged);
 // 
 // Editor
 // 
@@ -480,7 +480,7 @@ this.TabHost.SelectedIndex = 0;
 this.TabHost.Size = new System.Drawing.Size(10, 10);
 this.TabHost.Alignment = System.Windows.Forms.TabAlignment.Bottom;
 this.TabHost.TabIndex = 12;
-this.TabHost.SelectedIndexChanged += new System.EventHandler(this.OnTabChanged);
+this.TabHost.SelectedIndexChanged += new System.EventHandler(this.OnActivated);
 this.TabHost.Selecting += new System.Windows.Forms.TabControlCancelEventHandler(this.OnTabSelecting);
 ((System.ComponentModel.ISupportInitialize)(this.Grid)).EndInit();
 this.TabHost.ResumeLayout(false);

@@ -18,10 +18,10 @@ namespace XmlEditor
 			int changed=0;
 			bool failed;
 			XmlTreeNode node;
-			int firstRow=selection.FirstRow;
-			int firstColumn=selection.FirstColumn;
-			int lastRow=selection.LastRow;
-			int lastColumn=selection.LastColumn;
+			int firstRow=selection.StartRow;
+			int firstColumn=selection.StartColumn;
+			int lastRow=selection.EndRow;
+			int lastColumn=selection.EndColumn;
 			List<XmlTreeNode> namespaceNodes=new List<XmlTreeNode>();
 			List<string> oldValues=new List<string>();
 			Context.Dispatcher.Execute(this, EditCommand.AddIdLine, 
@@ -43,7 +43,7 @@ namespace XmlEditor
 						// its own Row and Column to match converts it once, at its top-left cell.
 						// Empty values are skipped.
 						if(node != null && node.Row == row && node.Column == column && 
-							node.IsTextNode && !node.IsReadOnly && node.Name.Length > 0)
+							node.IsTextNode && node.IsEditable() && node.Name.Length > 0)
 						{
 							string oldValue=node.Name;
 							bool apply=false;
@@ -69,7 +69,7 @@ namespace XmlEditor
 								IsModified=true;
 								changed++;
 								node.IsModified=true;
-								node.UpdateXml(Options3, Changes, namespaceManager);
+								node.WriteToXmlNode(Options3, Changes, namespaceManager);
 								XmlTreeNode parent=node.Parent;
 								// An attribute value under an "xmlns:" attribute changes a
 								// namespace binding, so the parent is queued together with its
@@ -128,10 +128,10 @@ namespace XmlEditor
 		{
 			XmlTreeNode node;
 			int count=0;
-			int firstRow=selection.FirstRow;
-			int firstColumn=selection.FirstColumn;
-			int lastRow=selection.LastRow;
-			int lastColumn=selection.LastColumn;
+			int firstRow=selection.StartRow;
+			int firstColumn=selection.StartColumn;
+			int lastRow=selection.EndRow;
+			int lastColumn=selection.EndColumn;
 			// Command ids: 4 is upper case with braces, 5 is lower case with braces, 6 is upper
 			// case without braces, 7 is lower case without braces. Hyphenation does not affect the
 			// id.
@@ -172,8 +172,8 @@ namespace XmlEditor
 						node=selection.GetNode(row, column);
 						if(node != null && node.Row == row && 
 							node.Column == column && node.Name.Length == 0 && 
-							!node.IsEmptyElement && node.IsTextNode && 
-							!node.IsReadOnly)
+							!node.IsWhitespace && node.IsTextNode && 
+							node.IsEditable())
 						{
 							// Braces are added before case and hyphen handling. For example, with
 							// braces, upper case and no hyphens, the 36-character GUID becomes 34
@@ -193,7 +193,7 @@ namespace XmlEditor
 							IsModified=true;
 							count++;
 							node.IsModified=true;
-							node.UpdateXml(Options3, Changes, namespaceManager);
+							node.WriteToXmlNode(Options3, Changes, namespaceManager);
 						}
 					}
 				}
@@ -232,10 +232,10 @@ namespace XmlEditor
 		{
 			int count=0;
 			XmlTreeNode node;
-			int firstRow=selection.FirstRow;
-			int firstColumn=selection.FirstColumn;
-			int lastRow=selection.LastRow;
-			int lastColumn=selection.LastColumn;
+			int firstRow=selection.StartRow;
+			int firstColumn=selection.StartColumn;
+			int lastRow=selection.EndRow;
+			int lastColumn=selection.EndColumn;
 			Context.Dispatcher.Execute(this, EditCommand.AddIdLine, 
 				new object[] { remove ? 8 : 9 });
 			if(lastRow >= firstRow && lastColumn >= firstColumn && lastRow >= 0 && lastColumn >= 0)
@@ -251,7 +251,7 @@ namespace XmlEditor
 						node=selection.GetNode(row, column);
 						if(node != null && node.Row == row && 
 							node.Column == column && node.IsTextNode && 
-							!node.IsReadOnly && node.Name.Length > 0)
+							node.IsEditable() && node.Name.Length > 0)
 						{
 							string value=node.Name;
 							// Stripping removes exactly one leading quote, and only when the
@@ -267,7 +267,7 @@ namespace XmlEditor
 										node.Name=value;
 										count++;
 										node.IsModified=true;
-										node.UpdateXml(Options3, Changes, namespaceManager);
+										node.WriteToXmlNode(Options3, Changes, namespaceManager);
 									}
 								}
 							}
@@ -280,7 +280,7 @@ namespace XmlEditor
 									node.Name="'"+value;
 									count++;
 									node.IsModified=true;
-									node.UpdateXml(Options3, Changes, namespaceManager);
+									node.WriteToXmlNode(Options3, Changes, namespaceManager);
 								}
 							}
 						}
@@ -305,10 +305,10 @@ namespace XmlEditor
 			HashSet<string> seen=new HashSet<string>();
 			Dictionary<string, string> results=new Dictionary<string, string>();
 			int count=0;
-			int firstRow=selection.FirstRow;
-			int firstColumn=selection.FirstColumn;
-			int lastRow=selection.LastRow;
-			int lastColumn=selection.LastColumn;
+			int firstRow=selection.StartRow;
+			int firstColumn=selection.StartColumn;
+			int lastRow=selection.EndRow;
+			int lastColumn=selection.EndColumn;
 			Context.Dispatcher.Execute(this, EditCommand.AddIdLine,
 				new object[] { 12 });
 			PreservingXmlDocument document=new PreservingXmlDocument();
@@ -329,7 +329,7 @@ namespace XmlEditor
 						node=selection.GetNode(row, column);
 						if(node != null && node.Row == row && 
 							node.Column == column && node.IsTextNode && 
-							!node.IsReadOnly && node.Name.Length > 0)
+							node.IsEditable() && node.Name.Length > 0)
 						{
 							string value=node.Name;
 							if(seen.Contains(value))
@@ -341,7 +341,7 @@ namespace XmlEditor
 									IsModified=true;
 									count++;
 									node.MarkAncestorsModified();
-									node.UpdateXml(Options3, Changes, namespaceManager);
+									node.WriteToXmlNode(Options3, Changes, namespaceManager);
 								}
 							}
 							else
@@ -501,7 +501,7 @@ namespace XmlEditor
 													IsModified=true;
 													count++;
 													node.MarkAncestorsModified();
-													node.UpdateXml(Options3, Changes, namespaceManager);
+													node.WriteToXmlNode(Options3, Changes, namespaceManager);
 												}
 											}
 											catch
@@ -543,19 +543,19 @@ namespace XmlEditor
 			XmlTreeNode result=null;
 			Context.Dispatcher.Execute(this, EditCommand.MoveNode, 
 				new object[] { before ? 0 : 1, 0 });
-			if(selection.ActiveRow >= 0 && selection.FirstColumn >= 0)
+			if(selection.CurrentRow >= 0 && selection.StartColumn >= 0)
 			{
-				node=selection.GetNode(selection.ActiveRow, 
-					selection.FirstColumn);
-				if(node != null && node.IsInTable)
+				node=selection.GetNode(selection.CurrentRow, 
+					selection.StartColumn);
+				if(node != null && node.IsInGroup)
 				{
 					PrepareEdit(false, true);
 					// The offset counts rows below the table's header. The two rows subtracted sit
 					// above the first data row, and a negative offset means the cursor is on the
 					// header, so the new row goes to the top (rowIndex -1).
-					int offset=selection.ActiveRow-
-						node.Table.HeaderNode.Row-2;
-					int rowIndex=node.LayoutSource.GetRowIndex(offset);
+					int offset=selection.CurrentRow-
+						node.Group.Header.Row-2;
+					int rowIndex=node.LayoutSource.IndexOfLine(offset);
 					int shift=0;
 					if(offset < 0)
 					{
@@ -574,7 +574,7 @@ namespace XmlEditor
 					// inserted.
 					bool separatorPaste=Options.UseSeparatorPaste;
 					Options.UseSeparatorPaste=false;
-					int inserted=InsertParsedRows(node.Table, rowIndex, "\t");
+					int inserted=InsertParsedRows(node.Group, rowIndex, "\t");
 					if(inserted > 0)
 					{
 						IsModified=true;
@@ -582,24 +582,24 @@ namespace XmlEditor
 						{
 							if(shift == 0)
 							{
-								offset=selection.LastRow-node.Row;
+								offset=selection.EndRow-node.Row;
 							}
 							else
 							{
 								// When inserting before, the new row takes the current row's
 								// place, so the cursor offset is computed from the first selected
 								// row, one less.
-								offset=selection.FirstRow-node.Row-1;
+								offset=selection.StartRow-node.Row-1;
 							}
-							result=node.Table.Rows[rowIndex+1];
+							result=node.Group.Members[rowIndex+1];
 						}
 						else
 						{
 							offset=1;
-							result=node.Table.Rows[0];
+							result=node.Group.Members[0];
 						}
 						RebuildGrid(false, true);
-						ShowCell(node.Table, node.Row+offset+1, node.Column, 
+						ShowCell(node.Group, node.Row+offset+1, node.Column, 
 							0, node.ColumnSpan, false);
 
 						if(shift == 0)
@@ -611,8 +611,8 @@ namespace XmlEditor
 						}
 						if(rowIndex < 0)
 						{
-							node.Table.Rows[inserted].Row=-1;
-							node.Table.Rows[inserted].Column=-1;
+							node.Group.Members[inserted].Row=-1;
+							node.Group.Members[inserted].Column=-1;
 						}
 						CommitChanges();
 					}
@@ -642,10 +642,10 @@ namespace XmlEditor
 			XmlTreeNode comment=null;
 			Context.Dispatcher.Execute(this, EditCommand.MoveNode, 
 				new object[] { after ? 1 : 0, 2 });
-			if(selection.ActiveRow >= 0 && selection.FirstColumn >= 0)
+			if(selection.CurrentRow >= 0 && selection.StartColumn >= 0)
 			{
-				current=selection.GetNode(selection.ActiveRow, 
-					selection.FirstColumn);
+				current=selection.GetNode(selection.CurrentRow, 
+					selection.StartColumn);
 				if(current != null)
 				{
 					bool isAttributeText=(current.IsDeleted & current.IsTextNode);
@@ -661,7 +661,7 @@ namespace XmlEditor
 					bool isDeclaration=(current.NodeType == XmlNodeType.XmlDeclaration && 
 						!after);
 
-					if(!isDeclaration && !current.IsCommentContent && !isAttributeText && !hasSource && !isTextContent)
+					if(!isDeclaration && !current.IsNodeValue && !isAttributeText && !hasSource && !isTextContent)
 					{
 						TryRecordChange(false, true);
 						int index, count;
@@ -697,17 +697,17 @@ namespace XmlEditor
 								// In a table, "after" means after the whole row group. The code
 								// walks NextInGroup to the group's last member and inserts past
 								// it.
-								if(current.IsInTable)
+								if(current.IsInGroup)
 								{
 									XmlTreeNode last=current;
 									while(last.GroupId == current.GroupId && 
-										last.NextInGroup != null)
+										last.NextSibling != null)
 									{
-										last=last.NextInGroup;
+										last=last.NextSibling;
 									}
 									index=last.Index;
 									if(last.GroupId == current.GroupId && 
-										last.NextInGroup == null)
+										last.NextSibling == null)
 									{
 										index++;
 									}
@@ -724,17 +724,17 @@ namespace XmlEditor
 						comment.SetMarkedState(false);
 						comment.NodeType=XmlNodeType.Comment;
 						parent=new XmlTreeNode(null, comment, 0, "");
-						parent.IsCommentContent = true;
+						parent.IsNodeValue = true;
 						parent.IsTextNode = true;
 						parent.NodeType=XmlNodeType.Comment;
 						parent.SetMarkedState(false);
-						comment.ApplyOverflow(AllowCellOverflow);
+						comment.CreateMissingXmlNodes(AllowCellOverflow);
 						IsModified=true;
 						RebuildGrid(false, true);
 						selection.SelectRange(false, true, comment.Row, 
 							comment.Column, comment.RowSpan, comment.ColumnSpan);
 
-						selection.SetActiveRange(comment.Row, comment.Column, 
+						selection.SetCursor(comment.Row, comment.Column, 
 							comment.RowSpan, comment.ColumnSpan);
 
 						EndEdit();
@@ -831,7 +831,7 @@ namespace XmlEditor
 					if(existing != null && existing.ChildCount > 0)
 					{
 						existing.Children[0].Name=value;
-						existing.Children[0].UpdateXml(Options3, Changes, namespaceManager);
+						existing.Children[0].WriteToXmlNode(Options3, Changes, namespaceManager);
 						updated=true;
 						IsModified=true;
 						return null;
@@ -851,13 +851,13 @@ namespace XmlEditor
 				attribute.IsDeleted=true;
 				attribute.IsModified=true;
 				attribute.XmlNode=parent.XmlNode;
-				attribute.NamespaceUri=parent.NamespaceUri;
+				attribute.PrecedingXmlNode=parent.PrecedingXmlNode;
 				parent.ReplaceAttributeValue(Options3, Changes, namespaceManager, index, attribute.Name, value);
 				result=attribute;
-				if (parent.IsEmptyElement)
+				if (parent.IsWhitespace)
 				{
 					parent.SetMarkedState(false);
-					parent.ApplyOverflow(AllowCellOverflow);
+					parent.CreateMissingXmlNodes(AllowCellOverflow);
 				}
 				if(value.Length > 0)
 				{
@@ -897,9 +897,9 @@ namespace XmlEditor
 					}
 					// New elements are never placed among the attributes. Their index is raised to
 					// at least AttributeCount.
-					if(index < parent.AttributeCount)
+					if(index < parent.DeletedChildCount)
 					{
-						index=parent.AttributeCount;
+						index=parent.DeletedChildCount;
 					}
 				}
 				else
@@ -907,17 +907,17 @@ namespace XmlEditor
 					index=node.Index;
 					if(after)
 					{
-						if(node.IsInTable)
+						if(node.IsInGroup)
 						{
 							last=node;
 							while(last.GroupId == node.GroupId && 
-								last.NextInGroup != null)
+								last.NextSibling != null)
 							{
-								last=last.NextInGroup;
+								last=last.NextSibling;
 							}
 							index=last.Index;
 							if(last.GroupId == node.GroupId && 
-								last.NextInGroup == null)
+								last.NextSibling == null)
 							{
 								index++;
 							}
@@ -940,7 +940,7 @@ namespace XmlEditor
 				// When empty nodes may be deleted and the parent still shows an empty placeholder
 				// first child, that node is removed once the real element has been added.
 				if(CanDeleteEmptyNodes && node.Parent != null && 
-					node.Parent.HasPlaceholder && 
+					node.Parent.IsWhitespace && 
 					node.Parent.ChildCount > 0 && 
 					String.IsNullOrEmpty(
 						node.Parent.Children[0].Name))
@@ -949,21 +949,21 @@ namespace XmlEditor
 				}
 				result=new XmlTreeNode(null, node.Parent, index, newName);
 				result.SetMarkedState(false);
-				result.ApplyOverflow(AllowCellOverflow);
+				result.CreateMissingXmlNodes(AllowCellOverflow);
 				if(node.Parent.SourceIndex >= 0)
 				{
-					if(node.Parent.IsEmptyElement)
+					if(node.Parent.IsWhitespace)
 					{
-						if(node.Parent.IsReadOnly)
+						if(!node.Parent.IsEditable())
 						{
 							node.Parent.SetMarkedState(false);
 						}
 					}
 				}
-				if(node.Parent.IsEmptyElement)
+				if(node.Parent.IsWhitespace)
 				{
 					node.Parent.SetMarkedState(false);
-					node.Parent.ApplyOverflow(AllowCellOverflow);
+					node.Parent.CreateMissingXmlNodes(AllowCellOverflow);
 				}
 				if(value.Length > 0)
 				{
@@ -978,7 +978,7 @@ namespace XmlEditor
 				child.SetMarkedState(false);
 				if(placeholder != null)
 				{
-					placeholder.Parent.RemoveChild(placeholder.Index);
+					placeholder.Parent.RemoveChildAt(placeholder.Index);
 				}
 				IsModified=true;
 			}
@@ -1004,10 +1004,10 @@ namespace XmlEditor
 				new object[] { after ? 1 : 0, 
 				asAttribute ? 1 : 0 });
 
-			if(selection.ActiveRow >= 0 && selection.FirstColumn >= 0)
+			if(selection.CurrentRow >= 0 && selection.StartColumn >= 0)
 			{
-				current=selection.GetNode(selection.ActiveRow, 
-					selection.FirstColumn);
+				current=selection.GetNode(selection.CurrentRow, 
+					selection.StartColumn);
 
 				// Only nodes that CanMergeWith the root may receive a sibling or attribute.
 				// Otherwise nothing is edited and null is returned.
@@ -1019,7 +1019,7 @@ namespace XmlEditor
 					selection.SelectRange(false, true, result.Row, 
 						result.Column, result.RowSpan, result.ColumnSpan);
 
-					selection.SetActiveRange(result.Row, result.Column, 
+					selection.SetCursor(result.Row, result.Column, 
 						result.RowSpan, result.ColumnSpan);
 
 					EndEdit();

@@ -127,7 +127,7 @@ namespace XmlEditor
                     bool bAttribute = (iiCurrent.SourceIndex >= 0);
                     // Nothing is inserted at the top level, into read-only nodes, on a deleted
                     // text node, on an attribute (SourceIndex >= 0) or under a "<Text>" parent.
-                    if ((iiCurrent.Parent != rootNode) && (!iiCurrent.IsReadOnly) && (!bEnvelope) && (!bAttribute) && (!bDocElem))
+                    if ((iiCurrent.Parent != rootNode) && (iiCurrent.IsEditable()) && (!bEnvelope) && (!bAttribute) && (!bDocElem))
                     {
                         TryRecordChange(false, true);
                         int iPosition;
@@ -139,35 +139,35 @@ namespace XmlEditor
                             XmlTreeNode iiParent = iiCurrent.Parent;
                             int iChildCount = iiParent.ChildCount;
                             if (iChildCount > 0)
-                                iPosition = iiParent.Children[iChildCount - 1].Position;
+                                iPosition = iiParent.Children[iChildCount - 1].IndexInParent;
                             else
                                 iPosition = 0;
-                            for (int iChild = iiCurrent.Position + 1; iChild < iChildCount; ++iChild)
+                            for (int iChild = iiCurrent.IndexInParent + 1; iChild < iChildCount; ++iChild)
                             {
                                 if (iiParent.Children[iChild].IsDeleted == false)
                                 {
-                                    iPosition = iiParent.Children[iChild].Position;
+                                    iPosition = iiParent.Children[iChild].IndexInParent;
                                     break;
                                 }
                             }
-                            if (iPosition < iiParent.FirstChildPosition)
-                                iPosition = iiParent.FirstChildPosition;
+                            if (iPosition < iiParent.DeletedChildCount)
+                                iPosition = iiParent.DeletedChildCount;
                         }
                         else
                         {
-                            iPosition = iiCurrent.Position;
+                            iPosition = iiCurrent.IndexInParent;
                             // A clipboard insert goes after the current node. For a grouped node
                             // it goes past the whole run of same-depth siblings, and one past the
                             // last sibling when the run reaches the end.
                             if (bUseClipboard == true)
                             {
-                                if (iiCurrent.IsGrouped == true)
+                                if (iiCurrent.IsInGroup == true)
                                 {
                                     XmlTreeNode tmpNode = iiCurrent;
-                                    while ((tmpNode.Depth == iiCurrent.Depth) && (tmpNode.NextSibling != null))
+                                    while ((tmpNode.GroupId == iiCurrent.GroupId) && (tmpNode.NextSibling != null))
                                         tmpNode = tmpNode.NextSibling;
-                                    iPosition = tmpNode.Position; // Insert before next element.
-                                    if ((tmpNode.Depth == iiCurrent.Depth) && (tmpNode.NextSibling == null))
+                                    iPosition = tmpNode.IndexInParent; // Insert before next element.
+                                    if ((tmpNode.GroupId == iiCurrent.GroupId) && (tmpNode.NextSibling == null))
                                         ++iPosition; // Insert after last node
                                 }
                                 else
@@ -179,16 +179,16 @@ namespace XmlEditor
 
                         XmlTreeNode iiBlockStart = new XmlTreeNode(null, iiCurrent.Parent, iPosition, strIdentLevel);
                         iiBlockStart.SetMarkedState(false);
-                        iiBlockStart.SetOverflow(AllowCellOverflow);
+                        iiBlockStart.CreateMissingXmlNodes(AllowCellOverflow);
 
                         // Invalid element:
-                        if (iiCurrent.Parent.SourceIndex >= 0 && (iiCurrent.Parent.IsMixed & iiCurrent.Parent.IsInvalid))
+                        if (iiCurrent.Parent.SourceIndex >= 0 && (iiCurrent.Parent.IsMarked & iiCurrent.Parent.IsWhitespace))
                             iiCurrent.Parent.SetMarkedState(false);
 
-                        if (iiCurrent.Parent.IsMixed) // Mixed?
+                        if (iiCurrent.Parent.IsMarked) // Mixed?
                         {
                             iiCurrent.Parent.SetMarkedState(false);
-                            iiCurrent.Parent.SetOverflow(AllowCellOverflow);
+                            iiCurrent.Parent.CreateMissingXmlNodes(AllowCellOverflow);
                         }
 
                         XmlTreeNode iiMask = new XmlTreeNode((XmlTreeNode)null, iiBlockStart, 0, "")
@@ -299,8 +299,8 @@ namespace XmlEditor
 
                                             UiHelper.BeginUpdate(Grid);
                                             RebuildGrid(false, false);
-                                            selection.SetSelection(false, true, iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.StartOffset, iiBlockStart.EndOffset);
-                                            selection.SetCursorCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.StartOffset, iiBlockStart.EndOffset);
+                                            selection.SelectRange(false, true, iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
+                                            selection.SetCursor(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
 
                                             try
                                             {
@@ -350,17 +350,17 @@ namespace XmlEditor
                                                 XmlTreeNode iiNewLastChild;
                                                 if (TryMatchNodes(iiNewXML, false, out iiNewLastChild))
                                                 {
-                                                    if ((iiNewLastChild != null) && (iiNewLastChild.IsGrouped == true))
+                                                    if ((iiNewLastChild != null) && (iiNewLastChild.IsInGroup == true))
                                                     {
                                                         // From a grouped last match, this walks back over
                                                         // same-depth previous siblings so the returned node
                                                         // is the start of that run.
-                                                        int iOldParent = iiNewLastChild.Depth;
+                                                        int iOldParent = iiNewLastChild.GroupId;
                                                         XmlTreeNode iiCommonParent;
                                                         do
                                                         {
                                                             iiCommonParent = iiNewLastChild.PreviousSibling;
-                                                            if ((iiCommonParent == null) || (iiCommonParent.Depth != iOldParent))
+                                                            if ((iiCommonParent == null) || (iiCommonParent.GroupId != iOldParent))
                                                                 break;
                                                             iiNewLastChild = iiCommonParent;
                                                         }
@@ -378,14 +378,14 @@ namespace XmlEditor
                                             // block start. This runs even after a parse failure.
                                             ReplaceRootNode(rootNode, false);
                                             RebuildGrid(false, false);
-                                            selection.SetSelection(false, true, iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.StartOffset, iiBlockStart.EndOffset);
-                                            selection.SetCursorCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.StartOffset, iiBlockStart.EndOffset);
+                                            selection.SelectRange(false, true, iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
+                                            selection.SetCursor(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
 
                                             RebuildGrid(false, false);
                                             UiHelper.EndUpdate((Control)Grid);
                                             RefreshView();
                                             RefreshCell();
-                                            ScrollToCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.StartOffset, iiBlockStart.EndOffset);
+                                            ScrollToCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
                                         }
                                     }
                                 }
@@ -409,13 +409,13 @@ namespace XmlEditor
         {
             if ((node != null) && (node.Parent != rootNode))
             {
-                if ((node.IsGrouped) && (!selection.IsCellSelected(node.Row, node.Column)))
+                if ((node.IsInGroup) && (!selection.IsCellSelected(node.Row, node.Column)))
                     return true;
 
                 if (node == Builder.EditedNode)
                 {
                     bool bCanRemove = true;
-                    if (node.IsGrouped == true)
+                    if (node.IsInGroup == true)
                     {
                         if (node.Group != null && node.Group.Count > 1)
                             bCanRemove = false;
@@ -432,7 +432,7 @@ namespace XmlEditor
         /// </summary>
         internal bool IsPlainElement(XmlTreeNode node)
         {
-            return ((node != null) && (node.Parent != rootNode) && (!IsLocked2) && (!node.IsDeleted) && (!node.IsTextNode) && (!node.IsGrouped) && (!node.IsInvalid) && ((node.NodeType == XmlNodeType.None) || (node.NodeType == XmlNodeType.Element)));
+            return ((node != null) && (node.Parent != rootNode) && (!IsLocked2) && (!node.IsDeleted) && (!node.IsTextNode) && (!node.IsInGroup) && (!node.IsWhitespace) && ((node.NodeType == XmlNodeType.None) || (node.NodeType == XmlNodeType.Element)));
         }
 
         internal bool IsUnattachedNode(XmlTreeNode node)
@@ -442,15 +442,15 @@ namespace XmlEditor
 
             // When tables are not continuous, the neighbours come from the group order rather than
             // the tree order.
-            if ((!Options.TableContinuous) && (node.IndexInGroup >= 0) && (node.Group != null))
+            if ((!Options.TableContinuous) && (node.GroupIndex >= 0) && (node.Group != null))
             {
-                if (node.IndexInGroup + 1 < node.Group.Count)
-                    iiNextSibling = node.Group.Items[node.IndexInGroup + 1];
-                if (node.IndexInGroup > 0)
-                    iiPreviousSibling = node.Group.Items[node.IndexInGroup - 1];
+                if (node.GroupIndex + 1 < node.Group.Count)
+                    iiNextSibling = node.Group.Members[node.GroupIndex + 1];
+                if (node.GroupIndex > 0)
+                    iiPreviousSibling = node.Group.Members[node.GroupIndex - 1];
             }
 
-            if ((!node.IsLinkedTo(iiNextSibling)) && (!node.IsLinkedTo(iiPreviousSibling)))
+            if ((!node.IsSameKind(iiNextSibling)) && (!node.IsSameKind(iiPreviousSibling)))
                 return true;
 
             return false;
@@ -467,23 +467,23 @@ namespace XmlEditor
 
         internal bool CanUnwrapSelection()
         {
-            if ((selection.SelectionStartRow >= 0) && (selection.CurrentColumn >= 0))
+            if ((selection.StartRow >= 0) && (selection.CurrentColumn >= 0))
             {
-                XmlTreeNode lCurrent = selection.GetNode(selection.SelectionStartRow, selection.CurrentColumn);
+                XmlTreeNode lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
                 if (lCurrent != null)
                 {
                     if (lCurrent == Builder.EditedNode)
                         return false;
 
-                    if ((lCurrent.IsGrouped == true) && (!lCurrent.IsFolded))
+                    if ((lCurrent.IsInGroup == true) && (!lCurrent.IsCollapsed))
                     {
                         NodeGroup llselection = lCurrent.Group;
                         // The selection rows are grid rows, while IndexOfLine takes a line offset
                         // inside the group body; subtracting the header row and 2 maps the first
                         // body row to line 0. For example, a header on row 10 and a selection
                         // starting on row 12 gives line 0.
-                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.SelectionStartRow - llselection.Header.Row - 2);
-                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.SelectionEndRow - llselection.Header.Row - 2);
+                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.StartRow - llselection.Header.Row - 2);
+                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.EndRow - llselection.Header.Row - 2);
                         // Unwrapping is offered only when the selection covers the whole group,
                         // from its first item (line 0) to its last item (Count - 1). A partial
                         // range returns false.
@@ -509,10 +509,10 @@ namespace XmlEditor
         /// </summary>
         internal void BeginEditingNode()
         {
-            if ((selection.SelectionStartRow >= 0) && (selection.CurrentColumn >= 0))
+            if ((selection.StartRow >= 0) && (selection.CurrentColumn >= 0))
             {
-                XmlTreeNode lCurrent = selection.GetNode(selection.SelectionStartRow, selection.CurrentColumn);
-                if ((lCurrent != null) && (!lCurrent.IsGrouped) && (!lCurrent.IsTextNode) && (!lCurrent.IsDeleted) && (!lCurrent.IsInvalid))
+                XmlTreeNode lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
+                if ((lCurrent != null) && (!lCurrent.IsInGroup) && (!lCurrent.IsTextNode) && (!lCurrent.IsDeleted) && (!lCurrent.IsWhitespace))
                 {
                     if ((lCurrent.NodeType == XmlNodeType.None) || (lCurrent.NodeType == XmlNodeType.Element))
                     {
@@ -522,20 +522,20 @@ namespace XmlEditor
                         Context.Dispatcher.Dispatch(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
 
                         Builder.EditedNode = lCurrent;
-                        lCurrent.IsFolded = false;
+                        lCurrent.IsCollapsed = false;
                         lCurrent.ResetChildPositions();
                         ReplaceRootNode(rootNode, false);
 
                         UiHelper.BeginUpdate(Grid);
                         RebuildGrid(false, false);
-                        selection.ResetSelection(true);
+                        selection.ClearSelection(true);
 
                         int iRStart = lCurrent.Row;
                         int iRLast = lCurrent.Column;
-                        int iIndex = lCurrent.StartOffset;
-                        int iEndIndex = lCurrent.EndOffset;
-                        selection.SetCursorCell(iRStart, iRLast, iIndex, iEndIndex);
-                        selection.SetAnchorCell(iRStart, iRLast, iIndex, iEndIndex);
+                        int iIndex = lCurrent.RowSpan;
+                        int iEndIndex = lCurrent.ColumnSpan;
+                        selection.SetCursor(iRStart, iRLast, iIndex, iEndIndex);
+                        selection.SetRange(iRStart, iRLast, iIndex, iEndIndex);
                         ScrollToCell(iRStart, iRLast, iIndex, iEndIndex);
 
                         ShowCell(false);
@@ -555,9 +555,9 @@ namespace XmlEditor
 
         internal void EndEditingNode()
         {
-            if ((selection.SelectionStartRow >= 0) && (selection.CurrentColumn >= 0))
+            if ((selection.StartRow >= 0) && (selection.CurrentColumn >= 0))
             {
-                XmlTreeNode lCurrent = selection.GetNode(selection.SelectionStartRow, selection.CurrentColumn);
+                XmlTreeNode lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
                 if (lCurrent != null)
                 {
                     // Ending an edit on the edited node only clears it and rebuilds. No commands
@@ -570,14 +570,14 @@ namespace XmlEditor
                         return;
                     }
 
-                    if ((lCurrent.IsGrouped == true) && (!lCurrent.IsFolded) && (lCurrent.Group != null))
+                    if ((lCurrent.IsInGroup == true) && (!lCurrent.IsCollapsed) && (lCurrent.Group != null))
                     {
                         NodeGroup llselection = lCurrent.Group;
-                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.SelectionStartRow - llselection.Header.Row - 2);
+                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.StartRow - llselection.Header.Row - 2);
                         // The + 1 makes iLast exclusive, which is what SelectNodeRange expects:
                         // iLast equal to the group count means the range reaches past the last
                         // item.
-                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.SelectionEndRow - llselection.Header.Row - 2) + 1;
+                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.EndRow - llselection.Header.Row - 2) + 1;
 
                         Context.Dispatcher.Dispatch(this, EditCommand.AddPendingLines, null);
                         Context.Dispatcher.Dispatch(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
@@ -586,17 +586,17 @@ namespace XmlEditor
 
                         UiHelper.BeginUpdate(Grid);
                         RebuildGrid(false, false);
-                        selection.ResetSelection(true);
+                        selection.ClearSelection(true);
 
                         // RangeStart is set by SelectNodeRange above, so the cursor lands on the
                         // first node of the selected range.
                         XmlTreeNode lRow = Builder.RangeStart;
                         int iRStart = lRow.Row;
                         int iRLast = lRow.Column;
-                        int iIndex = lRow.StartOffset;
-                        int iEndIndex = lRow.EndOffset;
-                        selection.SetCursorCell(iRStart, iRLast, iIndex, iEndIndex);
-                        selection.SetAnchorCell(iRStart, iRLast, iIndex, iEndIndex);
+                        int iIndex = lRow.RowSpan;
+                        int iEndIndex = lRow.ColumnSpan;
+                        selection.SetCursor(iRStart, iRLast, iIndex, iEndIndex);
+                        selection.SetRange(iRStart, iRLast, iIndex, iEndIndex);
                         ScrollToCell(iRStart, iRLast, iIndex, iEndIndex);
 
                         ShowCell(false);
@@ -620,20 +620,20 @@ namespace XmlEditor
 
             XmlTreeNode first;
             XmlTreeNode end;
-            first = selection.Items[iFirst];
+            first = selection.Members[iFirst];
             end = first;
             // When iLast runs past the group, the range end is extended to a directly following
             // sibling of the same name, so a stray same-named element next to the group joins the
             // range. iLines grows to match, which affects the separator checks below.
             if (iLast < iLines)
             {
-                end = selection.Items[iLast];
+                end = selection.Members[iLast];
             }
             else
             {
                 // Items[iLines - 1] requires a non-empty group. A Count of 0 would index -1 here.
-                XmlTreeNode iiMerger = selection.Items[iLines - 1].NextSibling;
-                if ((iiMerger != null) && (!iiMerger.IsTextNode) && (iiMerger.Name == selection.Items[0].Name))
+                XmlTreeNode iiMerger = selection.Members[iLines - 1].NextSibling;
+                if ((iiMerger != null) && (!iiMerger.IsTextNode) && (iiMerger.Name == selection.Members[0].Name))
                 {
                     end = iiMerger;
                     iLines++;
@@ -647,18 +647,18 @@ namespace XmlEditor
             // Starting at item 1 leaves item 0 as the only item before the range, so its separator
             // is turned off.
             if (iFirst == 1)
-                selection.Items[0].SetSeparator(false);
+                selection.Members[0].SetMarkedState(false);
             // A range of exactly one item: that item's separator is cleared and the item is
             // unfolded below.
             if ((iFirst + 1) == iLast)
-                first.SetSeparator(false);
+                first.SetMarkedState(false);
             // If the range ends on the last counted line, including any merged siblings, the
             // closing separator is dropped.
             if (iLast == (iLines - 1))
-                end.SetSeparator(false);
+                end.SetMarkedState(false);
             if ((iFirst + 1) == iLast)
             {
-                first.IsFolded = false;
+                first.IsCollapsed = false;
             }
 
             // Rebinding the root makes the grid pick up the new range and separator state on the
@@ -742,11 +742,11 @@ namespace XmlEditor
                     // A valid grouped match skips the loop index to the position of its group's
                     // last item, so the group's members are not scanned one by one. That last item
                     // becomes the end of the merger range.
-                    if (lMerger.IsGrouped && lMerger.Group != null)
+                    if (lMerger.IsInGroup && lMerger.Group != null)
                     {
-                        if (lTagRow && (!lMerger.IsInvalid))
+                        if (lTagRow && (!lMerger.IsWhitespace))
                         {
-                            i = lMerger.Group.Items[lMerger.Group.Count - 1].Position;
+                            i = lMerger.Group.Members[lMerger.Group.Count - 1].IndexInParent;
                             lStartMerger = lSelMerger.ChildrenOrEmpty[i];
                         }
                     }
@@ -806,23 +806,23 @@ namespace XmlEditor
 
         internal bool HasUnresolvedSelection()
         {
-            if (selection.SelectionStartRow >= 0 && selection.CurrentColumn >= 0)
+            if (selection.StartRow >= 0 && selection.CurrentColumn >= 0)
             {
-                XmlTreeNode lCurrent = selection.GetNode(selection.SelectionStartRow, selection.CurrentColumn);
+                XmlTreeNode lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
                 if (lCurrent != null)
                 {
-                    if ((lCurrent.IsGrouped == true) && (!lCurrent.IsFolded))
+                    if ((lCurrent.IsInGroup == true) && (!lCurrent.IsCollapsed))
                     {
                         NodeGroup llselection = lCurrent.Group;
                         // This uses the same row-to-line mapping as CanUnwrapSelection. Here both
                         // ends are inclusive, so the loop below reads Items[iStart] through
                         // Items[iLast].
-                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.SelectionStartRow - llselection.Header.Row - 2);
-                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.SelectionEndRow - llselection.Header.Row - 2);
+                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.StartRow - llselection.Header.Row - 2);
+                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.EndRow - llselection.Header.Row - 2);
                         for (int i = iStart; i <= iLast; ++i)
                         {
-                            XmlTreeNode row = lCurrent.Group.Items[i];
-                            if (!row.IsUngrouped())
+                            XmlTreeNode row = lCurrent.Group.Members[i];
+                            if (!row.IsGroupOrdered())
                             {
                                 return true;
                             }
@@ -846,32 +846,32 @@ namespace XmlEditor
         {
             XmlTreeNode lCurrent;
             bool bUngrouped = false;
-            if ((selection.SelectionStartRow >= 0) && (selection.CurrentColumn >= 0))
+            if ((selection.StartRow >= 0) && (selection.CurrentColumn >= 0))
             {
-                lCurrent = selection.GetNode(selection.SelectionStartRow, selection.CurrentColumn);
+                lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
                 if (lCurrent != null)
                 {
-                    if ((lCurrent.IsGrouped == true) && (!lCurrent.IsFolded))
+                    if ((lCurrent.IsInGroup == true) && (!lCurrent.IsCollapsed))
                     {
                         TryRecordChange(false, true);
                         NodeGroup llselection = lCurrent.Group;
                         // The bounds are inclusive. FlushEditing runs before this, so pending cell
                         // edits are committed before any group is detached.
-                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.SelectionStartRow - llselection.Header.Row - 2);
-                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.SelectionEndRow - llselection.Header.Row - 2);
+                        int iStart = lCurrent.LayoutSource.IndexOfLine(selection.StartRow - llselection.Header.Row - 2);
+                        int iLast = lCurrent.LayoutSource.IndexOfLine(selection.EndRow - llselection.Header.Row - 2);
                         List<XmlTreeNode>[] lMergersDeleteList;
                         for (int i = iStart; i <= iLast; ++i)
                         {
-                            XmlTreeNode row = llselection.Items[i];
-                            if (!row.IsUngrouped())
+                            XmlTreeNode row = llselection.Members[i];
+                            if (!row.IsGroupOrdered())
                             {
                                 // Detach, discard, restore must stay in this order. DetachGroups
                                 // hands back the per-level lists that DiscardNodes clears, and
                                 // RestoreGroups then reattaches the emptied lists starting from
                                 // level 0.
-                                lMergersDeleteList = row.DetachGroups();
+                                lMergersDeleteList = row.GetChildrenBySourceIndex();
                                 UiHelper.DiscardNodes(lMergersDeleteList, null);
-                                row.RestoreGroups(lMergersDeleteList, 0);
+                                row.MoveChildren(lMergersDeleteList, 0);
                                 bUngrouped = true;
                             }
                         }

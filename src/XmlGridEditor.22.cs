@@ -27,23 +27,23 @@ namespace XmlEditor
 				// the sub-group fields cleared below.
 				if (liNodeLoop.IsTextMarker)
 				{
-					liNodeLoop.Reset();
+					liNodeLoop.UnwrapTextMarker();
 				}
 			}
 			node.Group = null;
-			node.GroupPosition = -1;
+			node.GroupId = -1;
 			node.GroupIndex = -1;
 			liSession.GroupIndex = -1;
 			foreach (XmlTreeNode liLoop in liSession.ChildrenOrEmpty)
 			{
-				liLoop.SubGroup = null;
-				liLoop.SubIndex = -1;
+				liLoop.SourceNode = null;
+				liLoop.OwnSourceIndex = -1;
 			}
 			// The other node is unlinked as well only when it shares both parent and group with
 			// node, so a neighbour from another group keeps its links.
-			if (node.Parent == other.Parent && node.IsInSameGroup(other))
+			if (node.Parent == other.Parent && node.IsSameKind(other))
 			{
-				other.GroupPosition = -1;
+				other.GroupId = -1;
 				other.GroupIndex = -1;
 				other.Group = null;
 			}
@@ -59,7 +59,7 @@ namespace XmlEditor
 			if (this.selection.StartRow >= 0 && this.selection.StartColumn >= 0)
 			{
 				XmlTreeNode piAlreadyNode = this.selection.GetNode(this.selection.StartRow, this.selection.StartColumn);
-				if (piAlreadyNode != null && piAlreadyNode.IsGroupCell && !piAlreadyNode.IsCollapsed)
+				if (piAlreadyNode != null && piAlreadyNode.IsInGroup && !piAlreadyNode.IsCollapsed)
 				{
 					this.TryRecordChange(false, true);
 					bool llPasting;
@@ -67,14 +67,14 @@ namespace XmlEditor
 					// Selection rows are turned into group row indexes relative to the header. The
 					// 2 skips the header row and the one after it. Example: header at row 10,
 					// selection rows 13 to 14, so offsets 1 and 2 go to LineAtOffset.
-					int charLeft = piAlreadyNode.LayoutSource.LineAtOffset(this.selection.StartRow - piAlreadyNode.Group.Header.Row - 2);
-					int charRight = piAlreadyNode.LayoutSource.LineAtOffset(this.selection.EndRow - piAlreadyNode.Group.Header.Row - 2);
+					int charLeft = piAlreadyNode.LayoutSource.IndexOfLine(this.selection.StartRow - piAlreadyNode.Group.Header.Row - 2);
+					int charRight = piAlreadyNode.LayoutSource.IndexOfLine(this.selection.EndRow - piAlreadyNode.Group.Header.Row - 2);
 					// Number of group rows to merge, inclusive of both ends. Example: charLeft 3,
 					// charRight 5 gives 3.
 					int pad = charRight - charLeft + 1;
 					// Row count is read before MergeRowSpan, because the check below compares the
 					// old count with the merged span.
-					int piSessionNodeCount = piAlreadyNode.Group.RowCount;
+					int piSessionNodeCount = piAlreadyNode.Group.Count;
 					llPasting = false;
 					lpNode = MergeRowSpan(piAlreadyNode.Group, charLeft, pad);
 					this.IsModified = true;
@@ -121,7 +121,7 @@ namespace XmlEditor
 								}
 								else
 								{
-									this.ShowCell(piAlreadyNode.OwningGroup(), piAlreadyNode.Row, piAlreadyNode.Column, piAlreadyNode.RowSpan, piAlreadyNode.ColumnSpan, false);
+									this.ShowCell(piAlreadyNode.ParentGroup(), piAlreadyNode.Row, piAlreadyNode.Column, piAlreadyNode.RowSpan, piAlreadyNode.ColumnSpan, false);
 									this.ScrollToCell(piAlreadyNode.Row, -1, piAlreadyNode.RowSpan, piAlreadyNode.ColumnSpan);
 									llPasting = true;
 								}
@@ -143,7 +143,7 @@ namespace XmlEditor
 						}
 						else
 						{
-							this.ShowCell(lpNode.OwningGroup(), lpNode.Row, lpNode.Column, lpNode.RowSpan, lpNode.ColumnSpan, false);
+							this.ShowCell(lpNode.ParentGroup(), lpNode.Row, lpNode.Column, lpNode.RowSpan, lpNode.ColumnSpan, false);
 							this.ScrollToCell(lpNode.Row, lpNode.Column, lpNode.RowSpan, lpNode.ColumnSpan);
 							llPasting = true;
 						}
@@ -189,7 +189,7 @@ namespace XmlEditor
 						// request is turned into a plain clear.
 						if (lpParent != null && lpParent.SourceIndex < 0)
 						{
-							if (lpParent.HasMixedContent || !allowInnerText)
+							if (lpParent.HasTextContent || !allowInnerText)
 							{
 								removeContent = false;
 							}
@@ -246,12 +246,12 @@ namespace XmlEditor
 								XmlAttribute lpAttr = lpXmlNode.Attributes[node.Parent.Name];
 								lpXmlNode.Attributes.Remove(lpAttr);
 								node.XmlNode = null;
-								node.EndXmlNode = null;
+								node.PrecedingXmlNode = null;
 								if (lpNode != null)
 								{
 									lpNode.SetMarkedState(true);
 									lpNode.XmlNode = null;
-									lpNode.EndXmlNode = null;
+									lpNode.PrecedingXmlNode = null;
 								}
 							}
 							else
@@ -260,15 +260,15 @@ namespace XmlEditor
 								// When the previous sibling's end marker points at the node being
 								// removed, it is moved to the next sibling's node, or to null, so
 								// it never points at a detached node.
-								if (liPrev != null && liPrev.EndXmlNode == node.XmlNode)
+								if (liPrev != null && liPrev.PrecedingXmlNode == node.XmlNode)
 								{
 									if (node.NextSibling != null)
 									{
-										liPrev.EndXmlNode = node.NextSibling.XmlNode;
+										liPrev.PrecedingXmlNode = node.NextSibling.XmlNode;
 									}
 									else
 									{
-										liPrev.EndXmlNode = null;
+										liPrev.PrecedingXmlNode = null;
 									}
 								}
 								// Ancestors that share the same XmlNode are cleared up the chain.
@@ -279,7 +279,7 @@ namespace XmlEditor
 									if (lpChild.XmlNode == lpXmlNode)
 									{
 										lpChild.XmlNode = null;
-										lpChild.EndXmlNode = null;
+										lpChild.PrecedingXmlNode = null;
 										lpChild = lpChild.Parent;
 									}
 									else
@@ -287,32 +287,32 @@ namespace XmlEditor
 										lpChild = null;
 									}
 								}
-								UiHelper.RemoveXmlNode(lpXmlNode, node.EndXmlNode, (XmlTreeNode)null);
+								UiHelper.RemoveXmlNode(lpXmlNode, node.PrecedingXmlNode, (XmlTreeNode)null);
 								node.XmlNode = null;
-								node.EndXmlNode = null;
+								node.PrecedingXmlNode = null;
 								if (lpNode != null && lpNode.Name != "<Text>")
 								{
 									lpXmlNode = lpNode.XmlNode;
 									// An element left with no children and no attributes is
 									// removed too. The same end-marker repair is then done for its
 									// own previous sibling.
-									if (lpXmlNode != null && lpXmlNode.HasChildNodes == false && lpNode.AttributeCount == 0)
+									if (lpXmlNode != null && lpXmlNode.HasChildNodes == false && lpNode.DeletedChildCount == 0)
 									{
 										liPrev = lpNode.PreviousSibling;
-										if (liPrev != null && liPrev.EndXmlNode == lpNode.XmlNode)
+										if (liPrev != null && liPrev.PrecedingXmlNode == lpNode.XmlNode)
 										{
 											if (lpNode.NextSibling != null)
 											{
-												liPrev.EndXmlNode = lpNode.NextSibling.XmlNode;
+												liPrev.PrecedingXmlNode = lpNode.NextSibling.XmlNode;
 											}
 											else
 											{
-												liPrev.EndXmlNode = null;
+												liPrev.PrecedingXmlNode = null;
 											}
 										}
-										UiHelper.RemoveXmlNode(lpXmlNode, lpNode.EndXmlNode, (XmlTreeNode)null);
+										UiHelper.RemoveXmlNode(lpXmlNode, lpNode.PrecedingXmlNode, (XmlTreeNode)null);
 										lpNode.XmlNode = null;
-										lpNode.EndXmlNode = null;
+										lpNode.PrecedingXmlNode = null;
 										XmlTreeNode liNext = lpNode.NextSibling;
 										// When a text sibling follows, the whitespace left next to
 										// the removed element is dropped as well. That is the
@@ -323,11 +323,11 @@ namespace XmlEditor
 											liPrev = lpNode.PreviousSibling;
 											if (liPrev != null)
 											{
-												lpXmlNode = liPrev.EndXmlNode;
+												lpXmlNode = liPrev.PrecedingXmlNode;
 												if (UiHelper.IsWhitespaceNode(lpXmlNode))
 												{
 													UiHelper.RemoveXmlNode(lpXmlNode, (XmlNode)null, (XmlTreeNode)null);
-													liPrev.EndXmlNode = lpNode.XmlNode;
+													liPrev.PrecedingXmlNode = lpNode.XmlNode;
 												}
 											}
 											else
@@ -346,7 +346,7 @@ namespace XmlEditor
 					}
 				}
 			}
-			else if (!node.IsReadOnly || node.NodeType == XmlNodeType.Comment)
+			else if (node.IsEditable() || node.NodeType == XmlNodeType.Comment)
 			{
 				if (!node.IsTextNode)
 				{
@@ -368,7 +368,7 @@ namespace XmlEditor
 						}
 						node.Parent.RemoveChildAt(node.Index);
 					}
-					else if (node.IsGroupCell)
+					else if (node.IsInGroup)
 					{
 						int liRowStart = 0;
 						int liRowEnd = node.GroupIndex;
@@ -376,7 +376,7 @@ namespace XmlEditor
 						// the span computed below is 0.
 						if (node == node.Group.Header)
 						{
-							liRowStart = node.Group.RowCount;
+							liRowStart = node.Group.Count;
 							liRowEnd = (liRowStart - 1);
 						}
 						else
@@ -385,7 +385,7 @@ namespace XmlEditor
 							// if there is at least one.
 							for (int i = liRowEnd; i >= 0; --i)
 							{
-								if (!node.Group.Members[i].IsEmptyRow)
+								if (!node.Group.Members[i].IsWhitespace)
 								{
 									break;
 								}
@@ -396,16 +396,16 @@ namespace XmlEditor
 						{
 							int pad = liRowEnd - liRowStart + 1;
 							this.MergeRowSpan(node.Group, pad, liRowStart);
-							if (node.Group.RowCount == 0)
+							if (node.Group.Count == 0)
 							{
-								node.GroupPosition = -1;
+								node.GroupId = -1;
 							}
 						}
 					}
 					else if (node.XmlNode != null)
 					{
 						XmlTreeNode lpParent = node.PreviousSibling;
-						UiHelper.RemoveXmlNode(node.XmlNode, node.EndXmlNode, lpParent, true);
+						UiHelper.RemoveXmlNode(node.XmlNode, node.PrecedingXmlNode, lpParent, true);
 						node.Parent.RemoveChildAt(node.Index);
 					}
 					else
@@ -416,7 +416,7 @@ namespace XmlEditor
 					// shown.
 					if (node.Parent.ChildCount == 0)
 					{
-						node.Parent.Collapse();
+						node.Parent.IsCollapsed = true;
 					}
 				}
 			}
@@ -469,16 +469,16 @@ namespace XmlEditor
 			}
 			else
 			{
-				if (this.selection.ActiveNode != null)
+				if (this.selection.CurrentNode != null)
 				{
-					XmlTreeNode lpParent = this.selection.ActiveNode.ParentElement();
+					XmlTreeNode lpParent = this.selection.CurrentNode.ParentElement();
 					if (lpParent != null)
 					{
 						liNode = lpParent.Group;
 					}
 				}
 			}
-			lpFocus = this.selection.FirstNode;
+			lpFocus = this.selection.RangeStart;
 			if (lpFocus != null)
 			{
 				// Outside a group, the order of preference is: the sibling before the last
@@ -516,19 +516,19 @@ namespace XmlEditor
 						lpNext = this.selection.GetNode(this.selection.StartRow - 1, this.selection.StartColumn);
 						if (lpNext == null)
 						{
-							lpNext = lpFocus.PreviousVisible;
+							lpNext = lpFocus.PreviousElement;
 						}
 					}
 					if (lpNext == null)
 					{
-						lpNext = lpFocus.NextVisible;
+						lpNext = lpFocus.NextSiblingNode;
 					}
 				}
 				else
 				{
 					// Inside a group, only a row and column are stored, because nodes are rebuilt.
 					// Text and self-closing nodes keep the start row; others move up one row.
-					if (lpFocus.IsTextNode || (lpFocus.SourceIndex >= 0 && lpFocus.HasEndTag == false))
+					if (lpFocus.IsTextNode || (lpFocus.SourceIndex >= 0 && lpFocus.HasOnlyTextChild == false))
 					{
 						z = this.selection.StartRow;
 					}
@@ -570,7 +570,7 @@ namespace XmlEditor
 								{
 									if (lnChanged < 0)
 									{
-										lpFocus.UpdateXml(this.Options3, this.Changes, this.namespaceManager);
+										lpFocus.WriteToXmlNode(this.Options3, this.Changes, this.namespaceManager);
 									}
 								}
 							}
@@ -596,15 +596,15 @@ namespace XmlEditor
 			}
 			if (lbChanged == false)
 			{
-				XmlTreeNode liStart = this.selection.FirstNode;
-				XmlTreeNode liLast = this.selection.LastColumnNode;
-				XmlTreeNode liEnd = this.selection.LastRowNode;
+				XmlTreeNode liStart = this.selection.RangeStart;
+				XmlTreeNode liLast = this.selection.RangeEnd;
+				XmlTreeNode liEnd = this.selection.RangeEnd;
 				this.RebuildGrid(false, true);
 				if (liStart != null && liEnd != null && liLast != null)
 				{
 					// When the selection includes the marker column, the range is widened one
 					// column to the left.
-					int lpBias = this.selection.IncludesMarker ? 1 : 0;
+					int lpBias = this.selection.IncludesParent ? 1 : 0;
 					this.ShowCell(liNode, liStart.Row, liStart.Column - lpBias, (liEnd.Row + liEnd.RowSpan) - liStart.Row, (liLast.Column + liLast.ColumnSpan) - liStart.Column + lpBias, false);
 				}
 				else
@@ -625,7 +625,7 @@ namespace XmlEditor
 				}
 				if (lpNext != null)
 				{
-					this.ShowCell(lpNext.OwningGroup(), lpNext.Row, lpNext.Column, lpNext.RowSpan, lpNext.ColumnSpan, false);
+					this.ShowCell(lpNext.ParentGroup(), lpNext.Row, lpNext.Column, lpNext.RowSpan, lpNext.ColumnSpan, false);
 					this.ScrollToCell(lpNext.Row, lpNext.Column, lpNext.RowSpan, lpNext.ColumnSpan);
 					this.RefreshCell();
 				}
@@ -643,7 +643,7 @@ namespace XmlEditor
 				XmlTreeNode piAlreadyNode = this.selection.GetNode(this.selection.StartRow, this.selection.StartColumn);
 				if (piAlreadyNode != null)
 				{
-					if (piAlreadyNode.IsGroupCell && !piAlreadyNode.IsCollapsed && !this.selection.IsCellSelected(piAlreadyNode.Row, piAlreadyNode.Column))
+					if (piAlreadyNode.IsInGroup && !piAlreadyNode.IsCollapsed && !this.selection.IsCellSelected(piAlreadyNode.Row, piAlreadyNode.Column))
 					{
 						// A delete inside an open group runs only when the options allow it;
 						// otherwise nothing happens.
@@ -698,7 +698,7 @@ namespace XmlEditor
 				if (piAlreadyNode != null)
 				{
 					this.SaveEditPosition();
-					if (piAlreadyNode.IsGroupCell && !this.selection.IsCellSelected(piAlreadyNode.Row, piAlreadyNode.Column))
+					if (piAlreadyNode.IsInGroup && !this.selection.IsCellSelected(piAlreadyNode.Row, piAlreadyNode.Column))
 					{
 						if (this.Options3.AllowMoveInTables || (this.Options3.AllowInTablesWithParent && piAlreadyNode.ParentElement() != null))
 						{
@@ -768,7 +768,7 @@ namespace XmlEditor
 						int count = liLines.ColumnCount;
 						for (int i = 0; i < count; i++)
 						{
-							XmlTreeNode liNode = liLines.GetCell(i);
+							XmlTreeNode liNode = liLines.GetColumnNode(i);
 							if (copyAll | this.selection.IsCellSelected(liNode.Row, liNode.Column))
 							{
 								if (liNode.IsDeleted)

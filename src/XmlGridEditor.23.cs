@@ -42,12 +42,12 @@ namespace XmlEditor
             if (hasSelection)
             {
                 // make a copy of the currently selected area
-                for (int row = selection.Top; row <= selection.Bottom; row++)
+                for (int row = selection.StartRow; row <= selection.EndRow; row++)
                 {
                     bNonEmptyRow = false;
-                    for (int col = selection.Left; col <= selection.Right; col++)
+                    for (int col = selection.StartColumn; col <= selection.EndColumn; col++)
                     {
-                        if (selection.Contains(row, col))
+                        if (selection.IsCellSelected(row, col))
                         {
                             isTopLeft = false;
                             _c = selection.GetNode(row, col);
@@ -57,10 +57,10 @@ namespace XmlEditor
                                 // column heading, not data. Moving col to Right ends this row's
                                 // inner loop after the increment, so no heading text or delimiter
                                 // is copied.
-                                if (row == selection.Top && _c.IsHeader &&
+                                if (row == selection.StartRow && _c.IsMarked &&
                                     _c.SourceIndex >= 0 && _c.GroupIndex < 0)
                                 {
-                                    col = selection.Right; // skip the rest of this row
+                                    col = selection.EndColumn; // skip the rest of this row
                                 }
                                 else
                                 {
@@ -75,7 +75,7 @@ namespace XmlEditor
                                     // edge, or its owner starts inside the selection. With a real
                                     // selection it must also be the node's top left cell, so a
                                     // cell that spans several columns gets only one delimiter.
-                                    if ((col != selection.Left || selection.Contains(_c.Row, col)) &&
+                                    if ((col != selection.StartColumn || selection.IsCellSelected(_c.Row, col)) &&
                                         (!hadSelection || (hasSelection && isTopLeft)))
                                     {
                                         if (Options.UseSeparatorCopy)
@@ -130,7 +130,7 @@ namespace XmlEditor
                 // Entries are recorded by name and key attribute instead of being rendered only in
                 // a move-style drag with no target index. An active copy that is not also a move
                 // counts too.
-                if (dragSession != null && dragSession.IsActive && dragSession.TargetIndex < 0)
+                if (dragSession != null && dragSession.IsDragging && dragSession.TargetLine < 0)
                 {
                     if ((dragSession.IsCopy && !dragSession.IsMove) ||
                         !dragSession.IsCopy)
@@ -146,11 +146,11 @@ namespace XmlEditor
                 XmlTreeNode xpathAttr;
                 string attrName;
 
-                for (int row = selection.Top; row <= selection.Bottom; row++)
+                for (int row = selection.StartRow; row <= selection.EndRow; row++)
                 {
-                    for (int col = selection.Left; col <= selection.Right; col++)
+                    for (int col = selection.StartColumn; col <= selection.EndColumn; col++)
                     {
-                        if (selection.Contains(row, col))
+                        if (selection.IsCellSelected(row, col))
                         {
                             // add only top left cell of multicell
                             _c = selection.GetNode(row, col);
@@ -158,11 +158,11 @@ namespace XmlEditor
                             // node is not output once per covered position.
                             if (_c != null && _c.Row == row && _c.Column == col)
                             {
-                                if (row == selection.Top &&
-                                    _c.IsHeader &&
+                                if (row == selection.StartRow &&
+                                    _c.IsMarked &&
                                     _c.SourceIndex >= 0)
                                 {
-                                    col = selection.Right;
+                                    col = selection.EndColumn;
                                 }
                                 else if (!_c.IsFirstChildOfGroup)
                                 {
@@ -171,7 +171,7 @@ namespace XmlEditor
                                         xpathMarkup = _c;
                                         if (_c.IsTextNode)
                                             xpathMarkup = _c.Parent;
-                                        xpathAttr = xpathMarkup.KeyAttribute;
+                                        xpathAttr = xpathMarkup.FirstChildUnwrapped;
                                         attrName = (xpathAttr != null) ? xpathAttr.Name : "";
                                         dragSession.XPathEntries.Add(new
                                         KeyValuePair<string, string>(xpathMarkup.Name,
@@ -419,7 +419,7 @@ namespace XmlEditor
 
                 if (_c.XmlNode != null)
                 {
-                    _xn = _c.LeadingNode;
+                    _xn = _c.PrecedingXmlNode;
                     // Leading whitespace is kept inside the comment so that uncommenting can bring
                     // back the original layout.
                     if (_xn != null && UiHelper.IsWhitespaceNode(_xn))
@@ -491,27 +491,27 @@ namespace XmlEditor
                 newCell = new XmlTreeNode
                     (null, thisNew, 0, newXmlList[_i]);
 
-                newCell.HasCell = true;
+                newCell.IsCreated = true;
                 newCell.IsTextNode = true;
                 newCell.NodeType = XmlNodeType.Comment;
                 newCell.SetMarkedState(false);
                 newText = xml.CreateComment(newXmlList[_i]);
                 newCell.XmlNode = newText;
-                newCell.IsReplaced = true;
+                newCell.IsModified = true;
                 thisNew.XmlNode = newText;
-                thisNew.IsReplaced = true;
+                thisNew.IsModified = true;
 
                 // Nodes of a group with at most three members are marked unused before their first
                 // cell is replaced.
                 if (_c.IsInGroup && _c.Group.Count <= 3)
                 {
                     for (int j = 0; j < _c.Group.Count; j++)
-                        _c.Group.Nodes[j].SetUsed(false);
+                        _c.Group.Members[j].SetMarkedState(false);
                 }
 
                 if (_c.IsTextNode && _c.Parent.IsTextMarker && !IsLocked2)
                 {
-                    _c.Parent.RemoveChildren();
+                    _c.Parent.ClearChildValues();
                     parentCell = _c.Parent;
                     if (parentCell.SourceIndex >= 0)
                     {
@@ -523,7 +523,7 @@ namespace XmlEditor
                 // comment in the same position.
                 _c.XmlNode.ParentNode.ReplaceChild(
                     thisNew.XmlNode, _c.XmlNode);
-                parentCell.ReplaceChild(thisNew, _c, false);
+                parentCell.ReplaceChildNode(thisNew, _c, false);
 
                 // Generated comment siblings are removed from the end backwards, so removing one
                 // does not shift indices still to be checked. The new comment itself is kept.
@@ -535,7 +535,7 @@ namespace XmlEditor
                         thisSiblingCell = parentCell.ChildrenOrEmpty[j];
                         if (thisSiblingCell != thisNew
                             && !thisSiblingCell.IsTextNode
-                            && thisSiblingCell.IsGenerated
+                            && thisSiblingCell.IsMarked
                             && thisSiblingCell.NodeType == XmlNodeType.Comment)
                         {
                             parentCell.RemoveChildAt(j);
@@ -561,7 +561,7 @@ namespace XmlEditor
             SelectChanged(newNodes);
 
             UiHelper.ResumeDrawing(Grid);
-            UpdateStatus();
+            RefreshView(true);
             CloseEditor(false);
 
             int numberOfChanged = newNodes.Count;
@@ -678,8 +678,8 @@ namespace XmlEditor
                 {
                     XmlTreeNode _cLast = nodes[nodes.Count - 1];
                     SelectChanged(_cLast, true);
-                    int _minA = selection.Left;
-                    int _maxA = selection.Right;
+                    int _minA = selection.StartColumn;
+                    int _maxA = selection.EndColumn;
                     for (int i = 1; i < nodes.Count - 1; i++)
                     {
                         XmlTreeNode _c = nodes[i];
@@ -688,8 +688,8 @@ namespace XmlEditor
                             if (_c.Column > _maxA || _c.Column < _minA)
                             {
                                 SelectChanged(_c, true);
-                                _minA = selection.Left;
-                                _maxA = selection.Right;
+                                _minA = selection.StartColumn;
+                                _maxA = selection.EndColumn;
                             }
                         }
                     }
@@ -706,7 +706,7 @@ namespace XmlEditor
         {
             if (node.IsInGroup && node.Group != null)
             {
-                XmlTreeNode _c1 = node.Group.Head;
+                XmlTreeNode _c1 = node.Group.Header;
                 TextLayout _ctrl = _c1.LayoutSource;
                 if (_ctrl != null)
                 {
@@ -718,14 +718,14 @@ namespace XmlEditor
                     int _col = _c1.Column;
                     if (!extend)
                     {
-                        selection.SetSelection(false, true, _row, _col, _height - 1, _ctrl.ColumnCount);
-                        selection.SetRange(_row, _col, _height - 1, _ctrl.ColumnCount - 1);
+                        selection.SelectRange(false, true, _row, _col, _height - 1, _ctrl.ColumnCount);
+                        selection.SetCursor(_row, _col, _height - 1, _ctrl.ColumnCount - 1);
                         selection.ActiveGroup = node.Group;
                         ScrollToCell(_row, _col, _height - 1, _ctrl.ColumnCount - 1, false, true);
                         return;
                     }
 
-                    selection.Extend(node, false, _row, _col, _height - 1, _ctrl.ColumnCount);
+                    selection.ExtendTo(node, false, _row, _col, _height - 1, _ctrl.ColumnCount);
                 }
             }
             else
@@ -745,7 +745,7 @@ namespace XmlEditor
                     return;
                 }
 
-                selection.Extend(node, false);
+                selection.ExtendTo(node, false);
             }
         }
 
@@ -762,24 +762,24 @@ namespace XmlEditor
             HashSet<XmlTreeNode> _getRowAs = new HashSet<XmlTreeNode>();
             nodeCounts = new List<int>();
 
-            if (selection.Top >= 0 && selection.Left >= 0)
+            if (selection.StartRow >= 0 && selection.StartColumn >= 0)
             {
                 if (CanEditCurrent())
                 {
-                    _c = selection.GetNode(selection.Top, selection.Left);
+                    _c = selection.GetNode(selection.StartRow, selection.StartColumn);
                     // When the selection starts inside a group, only the group rows that are
                     // selected are returned, and the rest of the grid is not scanned.
-                    if (_c.IsInGroup && !_c.IsPartial && _c.Group != null)
+                    if (_c.IsInGroup && !_c.IsMarked && _c.Group != null)
                     {
                         NodeGroup _ima = _c.Group;
-                        int _iStart = _c.LayoutSource.IndexOfRow(selection.Top - _ima.Head.Row - 2);
-                        int _iEnd = _c.LayoutSource.IndexOfRow(selection.Bottom - _ima.Head.Row - 2);
+                        int _iStart = _c.LayoutSource.IndexOfLine(selection.StartRow - _ima.Header.Row - 2);
+                        int _iEnd = _c.LayoutSource.IndexOfLine(selection.EndRow - _ima.Header.Row - 2);
                         int _begIdx = _retval.Count;
-                        _retval.AddRange(_ima.Nodes.GetRange(_iStart, _iEnd - _iStart + 1));
+                        _retval.AddRange(_ima.Members.GetRange(_iStart, _iEnd - _iStart + 1));
                         int _endIdx = _retval.Count;
                         // Continuous tables and source-backed groups form one run. Otherwise a new
                         // run starts wherever two neighbouring nodes are not siblings in sequence.
-                        if (Options.TableContinuous || _ima.Head.SourceIndex >= 0)
+                        if (Options.TableContinuous || _ima.Header.SourceIndex >= 0)
                         {
                             nodeCounts.AddRange(Enumerable.Repeat(_lastRowNodeCount, _iEnd - _iStart + 1));
                         }
@@ -797,21 +797,21 @@ namespace XmlEditor
                 }
 
                 XmlTreeNode _prevCell;
-                for (int row = selection.Top; row <= selection.Bottom; row++)
+                for (int row = selection.StartRow; row <= selection.EndRow; row++)
                 {
                     _prevCell = null;
                     int _rowSpan = 0;
                     int _rowtop_inc = 0;
-                    for (int col = selection.Left; col <= selection.Right; col++)
+                    for (int col = selection.StartColumn; col <= selection.EndColumn; col++)
                     {
-                        if (selection.Contains(row, col))
+                        if (selection.IsCellSelected(row, col))
                         {
                             _rowtop_inc = 0;
                             _c = selection.GetNode(row, col);
                             // Skipping a cell with the same container as the previous one stops a
                             // multi-column entry from being added more than once.
                             if (_c != null && _c.Row == row && _c.Column == col
-                                && _c.Container != _prevCell)
+                                && _c.Parent != _prevCell)
                             {
                                 _rowSpan = Math.Max(_rowSpan, _c.RowSpan);
                                 _rowtop_inc = _c.ColumnSpan;
@@ -825,10 +825,10 @@ namespace XmlEditor
 
                                     int _begIdx = _retval.Count;
                                     NodeGroup _ima = _c.Group;
-                                    int _groupCount = _ima.Nodes.Count;
-                                    _retval.AddRange(_ima.Nodes);
+                                    int _groupCount = _ima.Members.Count;
+                                    _retval.AddRange(_ima.Members);
                                     int _endIdx = _retval.Count;
-                                    if (Options.TableContinuous || _ima.Head.SourceIndex >= 0)
+                                    if (Options.TableContinuous || _ima.Header.SourceIndex >= 0)
                                     {
                                         nodeCounts.AddRange(Enumerable.Repeat(_lastRowNodeCount, _groupCount));
                                     }
@@ -842,16 +842,16 @@ namespace XmlEditor
                                         }
                                     }
 
-                                    _prevCell = _ima.Nodes[_ima.Count - 1];
+                                    _prevCell = _ima.Members[_ima.Count - 1];
                                     col += _rowtop_inc;
                                     continue;
                                 }
-                                if (row == selection.Top && _c.IsHeader && _c.SourceIndex >= 0)
+                                if (row == selection.StartRow && _c.IsMarked && _c.SourceIndex >= 0)
                                 {
                                     col += _rowtop_inc;
                                     continue;   // skip header cells in the first row
                                 }
-                                if (_c.IsFirstChildOfGroup || _c.IsDeleted || _c.IsGenerated)
+                                if (_c.IsFirstChildOfGroup || _c.IsDeleted || _c.IsMarked)
                                 {
                                     col += _rowtop_inc;
                                     continue;   // skip non-valid cells
@@ -864,12 +864,12 @@ namespace XmlEditor
                                 if (updateXml)  // update xml: check if we already have that parent
                                 {
                                     bool fail = true;
-                                    XmlTreeNode _cp = _c.Container;
+                                    XmlTreeNode _cp = _c.Parent;
                                     if (_cp != null && _cp.SourceIndex >= 0)
                                     {
                                         foreach (XmlTreeNode _cc in _cp.ChildrenOrEmpty)
                                         {
-                                            if (!selection.Contains(_cc))
+                                            if (!selection.IsInSelection(_cc))
                                             {
                                                 fail = false;
                                                 break;
@@ -931,7 +931,7 @@ namespace XmlEditor
                 if (_cPrevParent != null && _cPrevParent == node.FindParentElementOrRoot()
                     && node.Parent == _cPrev.Parent)
                 {
-                    if (node.Container != _cPrevParent)
+                    if (node.Parent != _cPrevParent)
                         return true;
                 }
                 else if (_cPrev.NextSibling != node)

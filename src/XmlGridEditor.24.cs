@@ -57,7 +57,7 @@ namespace XmlEditor {
 				}
 				// Any comment that has a source index or belongs to a group forces a full rebuild
 				// from the root after the changes.
-				rebuildFromRoot |= node.SourceIndex >= 0 || node.IsGrouped && node.Group != null;
+				rebuildFromRoot |= node.SourceIndex >= 0 || node.IsInGroup && node.Group != null;
 			}
 
 			// If there's nothing to do, don't do anything
@@ -77,7 +77,7 @@ namespace XmlEditor {
 
 				if (node.NodeType == XmlNodeType.Comment) {
 
-					contentNode = node.ContentNode;
+					contentNode = node.FirstChildUnwrapped;
 
 					if (contentNode != null) {
 
@@ -165,10 +165,10 @@ namespace XmlEditor {
 									bool skipMatching = false;
 									bool removed = false;
 
-									if (node.IsGrouped && node.Group != null) {
+									if (node.IsInGroup && node.Group != null) {
 
 										// a comment heading a single column group keeps its place before its next sibling
-										if (node.Group.FirstNode != null && node.Group.FirstNode.NodeType == XmlNodeType.Comment && node.Group.ColumnCount == 1 && node.SourceIndex < 0) {
+										if (node.Group.Header != null && node.Group.Header.NodeType == XmlNodeType.Comment && node.Group.ColumnCount == 1 && node.SourceIndex < 0) {
 
 											fixedSibling = node.NextSibling;
 											if (fixedSibling == null)
@@ -179,7 +179,7 @@ namespace XmlEditor {
 
 										XmlTreeNode mergedNode = MergeRowSpan(node.Group, node.GroupIndex, 1);
 
-										if (node.Group.RowCount == 1 && !IsLocked2) {
+										if (node.Group.Count == 1 && !IsLocked2) {
 											DetachNode(node, mergedNode);
 										}
 
@@ -201,7 +201,7 @@ namespace XmlEditor {
 										XmlTreeNode wrapper = importedTree.ChildrenOrEmpty[0];
 
 										if (targetParent.XmlNode == null) {
-											targetParent.CreateXmlNode(AllowCellOverflow);
+											targetParent.CreateMissingXmlNodes(AllowCellOverflow);
 										}
 
 										foreach (XmlTreeNode newChild in wrapper.ChildrenOrEmpty) {
@@ -212,7 +212,7 @@ namespace XmlEditor {
 												// the first existing child that matches it, so it
 												// lands next to nodes of the same kind.
 												foreach (XmlTreeNode candidate in targetParent.ChildrenOrEmpty) {
-													if (candidate.Matches(newChild)) {
+													if (candidate.IsSameKind(newChild)) {
 														sibling = candidate;
 														break;
 													}
@@ -221,13 +221,13 @@ namespace XmlEditor {
 
 											if (sibling != null) {
 
-												XmlTreeNode previous = sibling.GetPreviousNode(true);
+												XmlTreeNode previous = sibling.FindSiblingWithXmlNode(true);
 
 												// A placeholder cell is replaced outright; a real
 												// sibling keeps its place and the new node is
 												// inserted in front of it.
 												if (sibling.IsPlaceholder) {
-													targetParent.ReplaceChild(newChild, sibling, true);
+													targetParent.ReplaceChildNode(newChild, sibling, true);
 												} else {
 													targetParent.InsertChildAt(sibling.Index, newChild, false);
 												}
@@ -237,9 +237,9 @@ namespace XmlEditor {
 												// any leading whitespace goes first so the
 												// indentation stays with the node.
 												if (previous != null) {
-													if (newChild.LeadingWhitespace != null) {
-														targetParent.XmlNode.InsertAfter(newChild.LeadingWhitespace, previous.XmlNode);
-														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+													if (newChild.PrecedingXmlNode != null) {
+														targetParent.XmlNode.InsertAfter(newChild.PrecedingXmlNode, previous.XmlNode);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.PrecedingXmlNode);
 													} else {
 														if (newChild.XmlNode != null) {
 															targetParent.XmlNode.InsertAfter(newChild.XmlNode, previous.XmlNode);
@@ -247,9 +247,9 @@ namespace XmlEditor {
 														}
 													}
 												} else {
-													if (newChild.LeadingWhitespace != null) {
-														targetParent.XmlNode.PrependChild(newChild.LeadingWhitespace);
-														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+													if (newChild.PrecedingXmlNode != null) {
+														targetParent.XmlNode.PrependChild(newChild.PrecedingXmlNode);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.PrecedingXmlNode);
 													} else {
 														targetParent.XmlNode.PrependChild(newChild.XmlNode);
 													}
@@ -265,22 +265,22 @@ namespace XmlEditor {
 												XmlTreeNode referenceNode = null;
 
 												if (targetParent.ChildCount > 0) {
-													referenceNode = targetParent.ChildrenOrEmpty[targetParent.ChildCount - 1].GetPreviousNode(true);
+													referenceNode = targetParent.ChildrenOrEmpty[targetParent.ChildCount - 1].FindSiblingWithXmlNode(true);
 												}
 
 												targetParent.InsertChildAt(-1, newChild, false);
 
-												if (newChild.LeadingWhitespace != null) {
+												if (newChild.PrecedingXmlNode != null) {
 
 													// When the parent ends with whitespace (the
 													// indentation before its closing tag), the new node
 													// is put before it so the closing tag keeps its
 													// indentation.
 													if (UiHelper.IsWhitespaceNode(targetParent.XmlNode.LastChild)) {
-														targetParent.XmlNode.InsertBefore(newChild.LeadingWhitespace, targetParent.XmlNode.LastChild);
-														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.LeadingWhitespace);
+														targetParent.XmlNode.InsertBefore(newChild.PrecedingXmlNode, targetParent.XmlNode.LastChild);
+														targetParent.XmlNode.InsertAfter(newChild.XmlNode, newChild.PrecedingXmlNode);
 													} else {
-														targetParent.XmlNode.AppendChild(newChild.LeadingWhitespace);
+														targetParent.XmlNode.AppendChild(newChild.PrecedingXmlNode);
 														targetParent.XmlNode.AppendChild(newChild.XmlNode);
 													}
 												} else {
@@ -315,7 +315,7 @@ namespace XmlEditor {
 							XmlTreeNode
 							parent = node.Parent;
 							if (parent != null && !parent.IsDeleted) {
-								XmlTreeNode textChild = parent.TextChild;
+								XmlTreeNode textChild = parent.FirstTextChild;
 								if (textChild == null) {
 									textChild = new XmlTreeNode();
 									textChild.Name = "";
@@ -323,19 +323,19 @@ namespace XmlEditor {
 									textChild.Parent = parent;
 									textChild.NodeType = parent.NodeType;
 									if (textChild.NodeType != XmlNodeType.None)
-										textChild.IsTyped = true;
+										textChild.IsNodeValue = true;
 									// The new text child gets the index after the last existing
 									// child.
 									textChild.Index = parent.ChildCount;
-									parent.SetTextChild(textChild);
+									parent.AddChild(textChild);
 								}
 								// Comment text only replaces an empty, ungrouped text child;
 								// existing text is never overwritten, and in that case the comment
 								// is kept.
-								if (textChild.Name.Length == 0 && !textChild.IsGrouped) {
-									if (node.IsGrouped && node.Group != null) {
+								if (textChild.Name.Length == 0 && !textChild.IsInGroup) {
+									if (node.IsInGroup && node.Group != null) {
 										XmlTreeNode mergedNode = MergeRowSpan(node.Group, node.GroupIndex, 1);
-										if (node.Group.RowCount == 1 && !IsLocked2) {
+										if (node.Group.Count == 1 && !IsLocked2) {
 											DetachNode(node, mergedNode);
 										}
 									} else {
@@ -345,7 +345,7 @@ namespace XmlEditor {
 									textChild.Name = commentText;
 									textChild.SetMarkedState(false);
 									textChild.MarkAncestorsModified();
-									textChild.UpdateXmlNode(Options3, Changes, namespaceManager);
+									textChild.WriteToXmlNode(Options3, Changes, namespaceManager);
 									changedCount++;
 								}
 							}
@@ -366,10 +366,10 @@ namespace XmlEditor {
 
 			ShowCell(false);
 
-			SelectNodes(changedNodes);
+			SelectChanged(changedNodes);
 
 			UiHelper.ResumeDrawing(Grid);
-			UpdateStatus();
+			RefreshView(true);
 			CloseEditor(false);
 
 			return changedCount;
@@ -413,17 +413,17 @@ namespace XmlEditor {
 				if (CanEditCurrent()) {
 
 					node = selection.GetNode(selection.StartRow, selection.StartColumn);
-					if (node.IsGrouped && !node.IsExpanded && node.Group != null) {
+					if (node.IsInGroup && node.IsCollapsed && node.Group != null) {
 
 						NodeGroup group = node.Group;
 
 						// The row offset of 2 is taken from the group's first row before mapping
 						// the selected rows into group indexes.
-						int firstIndex = node.LayoutSource.MapRow(selection.StartRow - group.FirstNode.Row - 2);
-						int lastIndex = node.LayoutSource.MapRow(selection.EndRow - group.FirstNode.Row - 2);
+						int firstIndex = node.LayoutSource.IndexOfLine(selection.StartRow - group.Header.Row - 2);
+						int lastIndex = node.LayoutSource.IndexOfLine(selection.EndRow - group.Header.Row - 2);
 
 						for (int groupIndex = firstIndex; groupIndex <= lastIndex; groupIndex++) {
-							CollectComments(node.Group.Nodes[groupIndex], nodes, seen);
+							CollectComments(node.Group.Members[groupIndex], nodes, seen);
 						}
 
 						return nodes;
@@ -448,17 +448,17 @@ namespace XmlEditor {
 							// Only the cell where a node starts is handled, and a node linked to
 							// the node just handled in the same row is skipped, so spanning cells
 							// are counted once.
-							if (node != null && node.Row == row && node.Column == column && node.LinkedNode != previousNode) {
+							if (node != null && node.Row == row && node.Column == column && node.SourceNode != previousNode) {
 
 								rowSkip = Math.Max(rowSkip, node.RowSpan);
 								columnSkip = node.ColumnSpan;
 
 								// the head of a group stands for all the nodes of the group
-								if (node.IsGrouped && node.GroupIndex == 0 && node.Row == row) {
+								if (node.IsInGroup && node.GroupIndex == 0 && node.Row == row) {
 
 									NodeGroup group = node.Group;
 
-									foreach (XmlTreeNode member in group.Nodes) {
+									foreach (XmlTreeNode member in group.Members) {
 										CollectComments(member, nodes, seen);
 									}
 
@@ -468,7 +468,7 @@ namespace XmlEditor {
 
 								// On the first selected row, a multi-row node from the source is
 								// skipped because the selection starts inside it.
-								if (row == selection.StartRow && node.IsMultiRow && node.SourceIndex >= 0) {
+								if (row == selection.StartRow && node.IsInGroup && node.SourceIndex >= 0) {
 
 									column += columnSkip;
 									continue;
@@ -481,7 +481,7 @@ namespace XmlEditor {
 								}
 
 								// prefer the linked comment
-								XmlTreeNode linkedNode = node.LinkedNode;
+								XmlTreeNode linkedNode = node.SourceNode;
 								if (linkedNode != null && linkedNode.SourceIndex >= 0 && linkedNode.NodeType == XmlNodeType.Comment) {
 									node = linkedNode;
 								}

@@ -73,9 +73,9 @@ namespace XmlEditor
 
             int num_cols = text_cols.Count();
 
-            if ((selection.AnchorX >= 0) && (selection.AnchorY >= 0))
+            if ((selection.StartRow >= 0) && (selection.StartColumn >= 0))
             {
-                var ll_node = selection.GetNode(selection.AnchorX, selection.AnchorY);
+                var ll_node = selection.GetNode(selection.StartRow, selection.StartColumn);
                 if (ll_node != null)
                 {
                     var ll_row = ll_node.Group;
@@ -84,7 +84,7 @@ namespace XmlEditor
                         // Opens the edit before any rename, so the renames below belong to one
                         // cell edit.
                         BeginCellEdit(false, true);
-                        var ll_cell_count = ll_row.CellCount;
+                        var ll_cell_count = ll_row.ColumnCount;
                         List<string> new_attr_values = new List<string>();
                         List<string> new_elem_values = new List<string>();
                         List<string> temp_names = new List<string>();
@@ -100,7 +100,7 @@ namespace XmlEditor
                         // and "" in the other, or "" in both for a blanked cell.
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
                         {
-                            XmlTreeNode ll_cell = ll_row.CellAt(cell_idx);
+                            XmlTreeNode ll_cell = ll_row.GetColumnNode(cell_idx);
                             cell_value = ll_cell.Name;
                             // num_updated_cols caps the blanked cells at the column count.
                             // Example: three columns and five selected cells blank only the first
@@ -133,7 +133,7 @@ namespace XmlEditor
                             // their final name.
                             if ((new_elem_values[cell_idx].Length == 0) && (new_attr_values[cell_idx].Length == 0))
                             {
-                                var ll_cell2 = ll_row.CellAt(cell_idx);
+                                var ll_cell2 = ll_row.GetColumnNode(cell_idx);
                                 cell_value = ll_cell2.Name;
                                 if ((ignoreSelection || selection.IsCellSelected(ll_cell2.Row, ll_cell2.Column)) && (num_updated_cols < num_cols))
                                 {
@@ -183,7 +183,7 @@ namespace XmlEditor
                         var fill_cache = new List<string>(new_attr_values);
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
                         {
-                            XmlTreeNode ll_cell3 = ll_row.CellAt(cell_idx);
+                            XmlTreeNode ll_cell3 = ll_row.GetColumnNode(cell_idx);
                             cell_value = ll_cell3.Name;
                             // Cells whose final name is empty, which are the non-IsDeleted ones,
                             // get "" here and are not renamed in the next loop.
@@ -207,7 +207,7 @@ namespace XmlEditor
                         // cells swap names, neither rename hits a name the other cell still holds.
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
                         {
-                            XmlTreeNode ll_cell3 = ll_row.CellAt(cell_idx);
+                            XmlTreeNode ll_cell3 = ll_row.GetColumnNode(cell_idx);
 
                             cell_value = ll_cell3.Name;
                             if ((temp_names[cell_idx].Length > 0) && (cell_value != temp_names[cell_idx]))
@@ -220,7 +220,7 @@ namespace XmlEditor
                         // change marks the document modified and triggers the redraw below.
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
                         {
-                            XmlTreeNode ll_cell4 = ll_row.CellAt(cell_idx);
+                            XmlTreeNode ll_cell4 = ll_row.GetColumnNode(cell_idx);
                             if (ll_cell4.IsDeleted)
                             {
                                 cell_value = new_attr_values[cell_idx];
@@ -276,9 +276,9 @@ namespace XmlEditor
             }
 
             XmlTreeNode ll_node = null;
-            if ((selection.AnchorX >= 0) && (selection.AnchorY >= 0))
+            if ((selection.StartRow >= 0) && (selection.StartColumn >= 0))
             {
-                ll_node = selection.GetNode(selection.AnchorX, selection.AnchorY);
+                ll_node = selection.GetNode(selection.StartRow, selection.StartColumn);
             }
 
             if (ll_node == null)
@@ -295,10 +295,10 @@ namespace XmlEditor
             // Deletion works only in the anchor column, walking the selected rows from AnchorY to
             // EndY.
             TryRecordChange(false, true);
-            int start_index = selection.AnchorX;
+            int start_index = selection.StartRow;
             int j = -1;
             int row_idx;
-            for (row_idx = selection.AnchorY; row_idx <= selection.EndY; row_idx++)
+            for (row_idx = selection.StartColumn; row_idx <= selection.EndColumn; row_idx++)
             {
                 if (selection.IsCellSelected(start_index, row_idx))
                 {
@@ -309,9 +309,9 @@ namespace XmlEditor
                         // prior value, so the caller's setting is kept.
                         var ll_tableData = Options3.IsBatchUpdate;
                         Options3.IsBatchUpdate = true;
-                        if (start_index == selection.AnchorX)
+                        if (start_index == selection.StartRow)
                         {
-                            if (ll_node.IsEditable && (ll_node.SourceIndex >= 0))
+                            if (ll_node.IsMarked && (ll_node.SourceIndex >= 0))
                             {
                                 if (j < 0)
                                 {
@@ -321,7 +321,7 @@ namespace XmlEditor
                                 }
 
                                 int endpoint = start_index + 1;
-                                int num_cols = (ll_row.HeaderNode.Row + ll_row.HeaderNode.ColumnSpan);
+                                int num_cols = (ll_row.Header.Row + ll_row.Header.ColumnSpan);
                                 int col_index2;
                                 // Nodes in the columns to the right, from the anchor column up to
                                 // HeaderNode.Row + ColumnSpan, are applied first. A text node is
@@ -364,7 +364,7 @@ namespace XmlEditor
 
             // The header node is captured before the root is replaced. FindCurrent then locates it
             // in the rebuilt tree.
-            XmlTreeNode first_node = ll_node.Group.HeaderNode;
+            XmlTreeNode first_node = ll_node.Group.Header;
 
             UiHelper.SuspendDrawing(Grid);
             ReplaceRootNode(rootNode, false);
@@ -372,21 +372,21 @@ namespace XmlEditor
             ShowCell(false);
             if (j >= 0)
             {
-                first_node = first_node.FindCurrent();
+                first_node = first_node.ResolveCurrentNode();
                 if (first_node != null)
                 {
                     ll_row = first_node.Group;
                     // After deletion the old index may lie past the end, so it is clamped to the
                     // last cell. Example: deleting the last of 4 cells gives j 3 and CellCount 3,
                     // so j becomes 2. An empty row leaves j at -1 and selects nothing.
-                    if (j >= ll_row.CellCount)
+                    if (j >= ll_row.ColumnCount)
                     {
-                        j = ll_row.CellCount - 1;
+                        j = ll_row.ColumnCount - 1;
                     }
 
                     if (j >= 0)
                     {
-                        XmlTreeNode ll_node2 = ll_row.CellAt(j);
+                        XmlTreeNode ll_node2 = ll_row.GetColumnNode(j);
                         ApplyCellBounds(first_node.Row + 1, ll_node2.Column, first_node.ColumnSpan - 1, ll_node2.RowSpan, true, true, true, false);
                     }
                 }
@@ -409,7 +409,7 @@ namespace XmlEditor
             ll_cell.Name = name;
             ll_cell.Group = ll_row;
             ll_cell.Parent = null;
-            ll_cell.IsEditable = true;
+            ll_cell.IsMarked = true;
             ll_cell.IsDeleted = isAttribute;
 
             // Only that one name makes the new cell a comment node.
@@ -418,8 +418,8 @@ namespace XmlEditor
                 ll_cell.NodeType = XmlNodeType.Comment;
             }
 
-            int ll_index = ll_row.AddCell(ll_cell, name, isAttribute);
-            ll_cell.SubIndex = ll_index;
+            int ll_index = ll_row.AddKey(ll_cell, name, isAttribute);
+            ll_cell.OwnSourceIndex = ll_index;
 
             int num_cells = ll_row.GetAttributeCount();
             // Target position is origin's index, or the one after it when inserting after. It is
@@ -469,9 +469,9 @@ namespace XmlEditor
             XmlTreeNode ret = null;
 
             XmlTreeNode ll_node = null;
-            if ((selection.AnchorX >= 0) && (selection.AnchorY >= 0))
+            if ((selection.StartRow >= 0) && (selection.StartColumn >= 0))
             {
-                ll_node = selection.GetNode(selection.AnchorX, selection.AnchorY);
+                ll_node = selection.GetNode(selection.StartRow, selection.StartColumn);
             }
 
             if (ll_node == null)
@@ -486,13 +486,13 @@ namespace XmlEditor
                 return ret;
             }
 
-            int start_index = selection.AnchorX;
-            int j = selection.AnchorY;
+            int start_index = selection.StartRow;
+            int j = selection.StartColumn;
             if (selection.IsCellSelected(start_index, j))
             {
                 TryRecordChange(false, true);
                 ll_node = selection.GetNode(start_index, j);
-                if ((ll_node != null) && ll_node.IsEditable && (ll_node.SourceIndex >= 0))
+                if ((ll_node != null) && ll_node.IsMarked && (ll_node.SourceIndex >= 0))
                 {
                     // The new name is unique among the row's existing names. insertAfter is
                     // inverted because InsertNode takes insertBefore.
@@ -509,8 +509,8 @@ namespace XmlEditor
             // cell's layout offset.
             if ((ret != null) && (ret.Group != null))
             {
-                XmlTreeNode ll_row2 = ret.Group.HeaderNode;
-                Rectangle pt = ll_row2.LayoutSource.GetCellBounds(-1, -1, -1, ret.SourceIndex);
+                XmlTreeNode ll_row2 = ret.Group.Header;
+                Rectangle pt = ll_row2.LayoutSource.GetBounds(-1, -1, -1, ret.SourceIndex);
                 int col_index2 = ll_row2.Row + 1;
                 int row_index2 = ll_row2.Column + 1 + pt.Left;
                 ApplyCellBounds(col_index2, row_index2, ret.ColumnSpan, ret.RowSpan, true, true, true, false);
@@ -537,8 +537,8 @@ namespace XmlEditor
         internal bool CanMoveCells(int offset, out string message)
         {
             message = "";
-            int start_index = selection.AnchorX;
-            int j = selection.AnchorY;
+            int start_index = selection.StartRow;
+            int j = selection.StartColumn;
             if (!selection.IsCellSelected(start_index, j))
             {
                 return false;
@@ -557,17 +557,17 @@ namespace XmlEditor
                 return false;
             }
 
-            XmlTreeNode ll_last_node = selection.GetNode(start_index, selection.EndY);
+            XmlTreeNode ll_last_node = selection.GetNode(start_index, selection.EndColumn);
             if (ll_last_node == null)
             {
                 return false;
             }
 
             // Cells that are not editable or have no source index pass without further checks.
-            if (ll_node.IsEditable && (ll_node.SourceIndex >= 0))
+            if (ll_node.IsMarked && (ll_node.SourceIndex >= 0))
             {
                 int col_count = ll_row.GetAttributeCount();
-                int attrib_count = ll_row.CellCount;
+                int attrib_count = ll_row.ColumnCount;
                 string i = "Attributes can't interlace elements and vice versa";
                 // A range that starts on an IsDeleted cell and ends on another kind spans both
                 // blocks and cannot move as one.
@@ -581,12 +581,12 @@ namespace XmlEditor
                 {
                     // Moving down stops at the row end. Moving an IsDeleted range down stops at
                     // the end of its block, col_count, with a message.
-                    if ((ll_last_node.SubIndex + 1) >= attrib_count)
+                    if ((ll_last_node.SourceIndex + 1) >= attrib_count)
                     {
                         return false;
                     }
 
-                    if (ll_last_node.IsDeleted && (ll_last_node.SubIndex + 1) >= col_count)
+                    if (ll_last_node.IsDeleted && (ll_last_node.SourceIndex + 1) >= col_count)
                     {
                         message = i;
                         return false;
@@ -597,12 +597,12 @@ namespace XmlEditor
                 {
                     // Moving up stops at index 0. A range starting at col_count, the first cell
                     // after the IsDeleted block, would cross into that block.
-                    if (ll_node.SubIndex == 0)
+                    if (ll_node.SourceIndex == 0)
                     {
                         return false;
                     }
 
-                    if (ll_node.SubIndex == col_count)
+                    if (ll_node.SourceIndex == col_count)
                     {
                         message = i;
                         return false;
@@ -642,9 +642,9 @@ namespace XmlEditor
             }
 
             XmlTreeNode ll_node = null;
-            if ((selection.AnchorX >= 0) && (selection.AnchorY >= 0))
+            if ((selection.StartRow >= 0) && (selection.StartColumn >= 0))
             {
-                ll_node = selection.GetNode(selection.AnchorX, selection.AnchorY);
+                ll_node = selection.GetNode(selection.StartRow, selection.StartColumn);
             }
 
             if (ll_node == null)
@@ -659,16 +659,16 @@ namespace XmlEditor
                 return;
             }
 
-            int start_index = selection.AnchorX;
-            int j = selection.AnchorY;
+            int start_index = selection.StartRow;
+            int j = selection.StartColumn;
             if (selection.IsCellSelected(start_index, j))
             {
                 ll_node = selection.GetNode(start_index, j);
-                if ((ll_node != null) && ll_node.IsEditable && (ll_node.SourceIndex >= 0))
+                if ((ll_node != null) && ll_node.IsMarked && (ll_node.SourceIndex >= 0))
                 {
-                    XmlTreeNode ll_last_node = selection.GetNode(start_index, selection.EndY);
+                    XmlTreeNode ll_last_node = selection.GetNode(start_index, selection.EndColumn);
                     int col_count = ll_row.GetAttributeCount();
-                    int attrib_count = ll_row.CellCount;
+                    int attrib_count = ll_row.ColumnCount;
                     bool t = ll_node.IsDeleted;
 
                     if (ll_last_node != null)
@@ -679,12 +679,12 @@ namespace XmlEditor
                         {
                             if (!ll_last_node.IsDeleted)
                             {
-                                int h = attrib_count - (ll_last_node.SubIndex + 1);
+                                int h = attrib_count - (ll_last_node.SourceIndex + 1);
                                 offset = Math.Min(offset, h);
                             }
                             else
                             {
-                                int h = col_count - (ll_last_node.SubIndex + 1);
+                                int h = col_count - (ll_last_node.SourceIndex + 1);
                                 offset = Math.Min(offset, h);
                             }
                         }
@@ -697,11 +697,11 @@ namespace XmlEditor
                     {
                         if (!ll_node.IsDeleted)
                         {
-                            offset = -Math.Min(-offset, ll_node.SubIndex - col_count);
+                            offset = -Math.Min(-offset, ll_node.SourceIndex - col_count);
                         }
                         else
                         {
-                            offset = -Math.Min(-offset, ll_node.SubIndex);
+                            offset = -Math.Min(-offset, ll_node.SourceIndex);
                         }
                     }
                     TryRecordChange(false, true);
@@ -727,7 +727,7 @@ namespace XmlEditor
                         cell_cache[ll_fi] = new List<XmlTreeNode>();
                     }
 
-                    int row_count = ll_row.Rows.Count;
+                    int row_count = ll_row.Members.Count;
                     int rl;
                     for (rl = 0; rl < row_count; rl++)
                     {
@@ -738,12 +738,12 @@ namespace XmlEditor
                         }
 
                         int swap_column_index;
-                        XmlTreeNode row_node = ll_row.Rows[rl];
+                        XmlTreeNode row_node = ll_row.Members[rl];
 
                         // swap_column_index starts at the target cell's Order. When moving down it
                         // advances over later siblings that share that source index.
                         XmlTreeNode node_next_cell = row_node.FindChildByValue(end_idx);
-                        swap_column_index = node_next_cell.Order;
+                        swap_column_index = node_next_cell.IndexInParent;
                         if (offset > 0)
                         {
                             while (node_next_cell.NextSibling != null)
@@ -754,7 +754,7 @@ namespace XmlEditor
                                     break;
                                 }
 
-                                swap_column_index = node_next_cell.Order;
+                                swap_column_index = node_next_cell.IndexInParent;
                             }
                         }
 
@@ -771,16 +771,16 @@ namespace XmlEditor
                                 cell_cache[node_cell_index - row_index].Add(node_next);
                                 if (offset < 0)
                                 {
-                                    if (node_next.Order < swap_column_index)
+                                    if (node_next.IndexInParent < swap_column_index)
                                     {
-                                        swap_column_index = node_next.Order;
+                                        swap_column_index = node_next.IndexInParent;
                                     }
                                 }
                                 else
                                 {
-                                    if (node_next.Order > swap_column_index)
+                                    if (node_next.IndexInParent > swap_column_index)
                                     {
-                                        swap_column_index = node_next.Order;
+                                        swap_column_index = node_next.IndexInParent;
                                     }
                                 }
                             }
@@ -793,7 +793,7 @@ namespace XmlEditor
                         // A neighbour without an XML node is materialized before being regrouped.
                         if ((node_cell_found != null) && (node_cell_found.XmlNode == null))
                         {
-                            node_cell_found = node_cell_found.Materialize(true);
+                            node_cell_found.CreateMissingXmlNodes(true);
                         }
 
                         if ((node_cell_found != null) || (offset <= 0))
@@ -801,7 +801,7 @@ namespace XmlEditor
                             UiHelper.InsertIntoGroups(cell_cache, node_cell_found);
                         }
 
-                        row_node.ReorderChildren(cell_cache, swap_column_index);
+                        row_node.MoveChildren(cell_cache, swap_column_index);
 
                     }
 
@@ -815,19 +815,19 @@ namespace XmlEditor
                     ShowCell(false);
                     // The old node is looked up again in the rebuilt tree and the moved range is
                     // reselected at its shifted indices.
-                    ll_node = ll_node.FindCurrent();
+                    ll_node = ll_node.ResolveCurrentNode();
 
                     if (ll_node != null)
                     {
                         ll_row = ll_node.Group;
-                        if (ll_row != null && ll_row.HeaderNode != null)
+                        if (ll_row != null && ll_row.Header != null)
                         {
-                            XmlTreeNode inode_next = ll_row.CellAt(row_index + offset);
-                            XmlTreeNode inode_end = ll_row.CellAt(row_index_end + offset);
-                            int col1 = ll_row.HeaderNode.Row + 1;
+                            XmlTreeNode inode_next = ll_row.GetColumnNode(row_index + offset);
+                            XmlTreeNode inode_end = ll_row.GetColumnNode(row_index_end + offset);
+                            int col1 = ll_row.Header.Row + 1;
                             int row1 = inode_next.Column;
                             int row2 = inode_end.Column + inode_end.RowSpan - inode_next.Column;
-                            ApplyCellBounds(col1, row1, ll_row.HeaderNode.ColumnSpan - 1, row2, true, true, true, false);
+                            ApplyCellBounds(col1, row1, ll_row.Header.ColumnSpan - 1, row2, true, true, true, false);
                         }
                     }
 

@@ -95,9 +95,9 @@ namespace XmlEditor
                             nodes_for_prev_elements.Add(newNode);
                             // When a child's leading whitespace is the node itself, that node is
                             // passed instead of a separate whitespace node.
-                            if (child.XmlNode != child.LeadingWhitespace)
+                            if (child.XmlNode != child.PrecedingXmlNode)
                             {
-                                nodes_for_next_elements.Add(child.LeadingWhitespace);
+                                nodes_for_next_elements.Add(child.PrecedingXmlNode);
                             }
                             else
                             {
@@ -108,9 +108,9 @@ namespace XmlEditor
                         {
                             // Non-whitespace leading nodes are not duplicated, so only real
                             // indentation travels with a moved child.
-                            if (UiHelper.IsWhitespace(child.LeadingWhitespace))
+                            if (UiHelper.IsWhitespace(child.PrecedingXmlNode))
                             {
-                                whitespace = newNode.AppendChild(child.LeadingWhitespace.Clone());
+                                whitespace = newNode.AppendChild(child.PrecedingXmlNode.Clone());
                             }
                             else
                             {
@@ -123,7 +123,7 @@ namespace XmlEditor
                             // Siblings between this child's node and the next tree child's node,
                             // such as comments or processing instructions, are copied along with
                             // the child so they keep following it after reordering.
-                            next = child.NextNode;
+                            next = child.NextInDocumentOrder;
                             if (next == null)
                             {
                                 // For the last child, everything up to the held-back trailing
@@ -138,16 +138,16 @@ namespace XmlEditor
                                 sibling = childNode.NextSibling;
                                 // Tree children without an XML node are skipped to find the next
                                 // child that marks where the copied run of siblings ends.
-                                while ((next.XmlNode == null) && (next.NextNode != null))
+                                while ((next.XmlNode == null) && (next.NextInDocumentOrder != null))
                                 {
-                                    next = next.NextNode;
+                                    next = next.NextInDocumentOrder;
                                 }
                                 if (next.XmlNode != null)
                                 {
                                     // The copy stops at the next child's leading whitespace as
                                     // well as at its node, because that whitespace is emitted with
                                     // the next child.
-                                    while ((sibling != null) && ((sibling != next.XmlNode) && (sibling != next.LeadingWhitespace)))
+                                    while ((sibling != null) && ((sibling != next.XmlNode) && (sibling != next.PrecedingXmlNode)))
                                     {
                                         newNode.AppendChild(UiHelper.CopyNode(sibling));
                                         sibling = sibling.NextSibling;
@@ -177,7 +177,7 @@ namespace XmlEditor
                     shuffled = element.Children[index];
                     // Top-level group rows lose their cached grid position, which forces a new
                     // layout after the reorder.
-                    if (shuffled.IsGroup && (shuffled.GroupLevel == 0))
+                    if (shuffled.IsInGroup && (shuffled.GroupIndex == 0))
                     {
                         shuffled.Row = -1;
                         shuffled.Column = -1;
@@ -206,10 +206,10 @@ namespace XmlEditor
         {
             XmlTreeNode element;
             GridModel model = this.selection;
-            if (((model != null) && (model.AnchorRow >= 0)) && (model.SelectionLeft >= 0))
+            if (((model != null) && (model.AnchorRow >= 0)) && (model.StartColumn >= 0))
             {
-                element = model.GetNodeAt(model.AnchorRow, model.SelectionLeft);
-                if (((element != null) && element.IsGroup) && !model.IsCellSelected(element.Row, element.Column))
+                element = model.GetNode(model.AnchorRow, model.StartColumn);
+                if (((element != null) && element.IsInGroup) && !model.IsCellSelected(element.Row, element.Column))
                 {
                     return true;
                 }
@@ -228,13 +228,13 @@ namespace XmlEditor
             bool flag2 = false;
             bool flag3 = false;
             GridModel model = this.selection;
-            if (((model.SelectionTop >= 0) && (model.SelectionLeft >= 0)) && ((element = model.GetNodeAt(model.SelectionTop, model.SelectionLeft)) != null))
+            if (((model.StartRow >= 0) && (model.StartColumn >= 0)) && ((element = model.GetNode(model.StartRow, model.StartColumn)) != null))
             {
-                if (element.IsRepeated && (element.SourceIndex >= 0))
+                if (element.IsMarked && (element.SourceIndex >= 0))
                 {
                     flag2 = true;
                 }
-                if (element.IsGroup && !element.IsCollapsed)
+                if (element.IsInGroup && !element.IsCollapsed)
                 {
                     flag3 = true;
                 }
@@ -260,7 +260,7 @@ namespace XmlEditor
         {
             if (this.Options3.IsEditable)
             {
-                if (this.CanDeleteEmptyNodes && (this.selection.SelectionTop >= 0) && (this.selection.SelectionBottom >= 0))
+                if (this.CanDeleteEmptyNodes && (this.selection.StartRow >= 0) && (this.selection.EndRow >= 0))
                 {
                     // The previous cursor is restored on every path that sets the wait cursor,
                     // including when the node list is empty.
@@ -286,7 +286,7 @@ namespace XmlEditor
                             this.RebuildGrid(false, true);
                             this.ShowCell(false);
                             this.IsModified = true;
-                            this.OnContentChanged();
+                            this.RefreshView(true);
                         }
                         this.CloseEditor(false);
                     }
@@ -315,7 +315,7 @@ namespace XmlEditor
                     this.ReplaceRootNode(this.rootNode, false);
                     this.RebuildGrid(false, true);
                     this.IsModified = true;
-                    this.OnContentChanged();
+                    this.RefreshView(true);
                 }
                 this.CloseEditor(false);
                 UiHelper.SetCursor(currentCursor);
@@ -347,7 +347,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        ancestor = element.FindAncestorWithNode();
+                        ancestor = element.FindParentWithXmlNode();
                         if (ancestor != null)
                         {
                             node = ancestor.XmlNode;
@@ -573,7 +573,7 @@ namespace XmlEditor
                             {
                                 child.SetMarkedState(false);
                             }
-                            child = child.LinkedNode;
+                            child = child.SourceNode;
                             if ((child != null) && child.IsMarked)
                             {
                                 child.SetMarkedState(false);
@@ -598,7 +598,7 @@ namespace XmlEditor
         {
             if (node.XmlNode == null)
             {
-                node.EnsureXmlNode(this.AllowCellOverflow);
+                node.CreateMissingXmlNodes(this.AllowCellOverflow);
             }
             if (node.XmlNode != null)
             {
@@ -606,7 +606,7 @@ namespace XmlEditor
                 {
                     // A deleted node that is its own leading whitespace has a flag set for the new
                     // parent before it is re-parented.
-                    if (node.LeadingWhitespace == node.XmlNode)
+                    if (node.PrecedingXmlNode == node.XmlNode)
                     {
                         node.SetNodeRecursiveFlag(parent);
                     }
@@ -621,7 +621,7 @@ namespace XmlEditor
                 {
                     whitespaceNode = parent.AppendChild(whitespace.Clone());
                 }
-                node.LeadingWhitespace = whitespaceNode;
+                node.PrecedingXmlNode = whitespaceNode;
                 parent.AppendChild(node.XmlNode);
             }
             return node;
@@ -657,12 +657,12 @@ namespace XmlEditor
             for (int i = childCount - 1; i >= 0; i--)
             {
                 XmlTreeNode child = element.ChildrenOrEmpty[i];
-                if ((!child.IsTextNode && !child.IsDeleted) && ((child.LeadingWhitespace != null) && (child.XmlNode != null)))
+                if ((!child.IsTextNode && !child.IsDeleted) && ((child.PrecedingXmlNode != null) && (child.XmlNode != null)))
                 {
-                    if (UiHelper.IsWhitespace(child.LeadingWhitespace))
+                    if (UiHelper.IsWhitespace(child.PrecedingXmlNode))
                     {
                         flag = true;
-                        whitespace = child.LeadingWhitespace;
+                        whitespace = child.PrecedingXmlNode;
                         break;
                     }
                     if (flag)
@@ -697,7 +697,7 @@ namespace XmlEditor
                         }
                         if (flag3)
                         {
-                            element.GroupInfo = null;
+                            element.Group = null;
                             element.RemoveChildAt(child.Index);
                             childCount--;
                             changed = true;
@@ -717,16 +717,16 @@ namespace XmlEditor
                 if (element.XmlNode == null)
                 {
                     changed = true;
-                    element.EnsureXmlNode(this.AllowCellOverflow);
+                    element.CreateMissingXmlNodes(this.AllowCellOverflow);
                 }
                 XmlNode original = element.XmlNode;
                 XmlNode copy = UiHelper.CopyNode(original);
                 element.XmlNode = copy;
                 XmlTreeNode dummy = new XmlTreeNode(null, element, -1, "dummy");
-                dummy.EnsureXmlNode(this.AllowCellOverflow);
-                if (UiHelper.IsWhitespace(dummy.LeadingWhitespace))
+                dummy.CreateMissingXmlNodes(this.AllowCellOverflow);
+                if (UiHelper.IsWhitespace(dummy.PrecedingXmlNode))
                 {
-                    whitespace = dummy.LeadingWhitespace;
+                    whitespace = dummy.PrecedingXmlNode;
                 }
                 if (UiHelper.IsWhitespace(dummy.XmlNode.NextSibling))
                 {
@@ -734,7 +734,7 @@ namespace XmlEditor
                 }
                 else
                 {
-                    closingWhitespace = element.LeadingWhitespace;
+                    closingWhitespace = element.PrecedingXmlNode;
                 }
                 // Closing whitespace is used only when there is also leading indentation, so that
                 // both sides of the child list stay formatted the same way.
@@ -812,7 +812,7 @@ namespace XmlEditor
                         // instead of an XML node in the fragment.
                         if (isAttribute)
                         {
-                            textChild.ApplyDefaults(this.Options3, this.Changes, this.namespaceManager);
+                            textChild.WriteToXmlNode(this.Options3, this.Changes, this.namespaceManager);
                         }
                     }
                     else
@@ -854,7 +854,7 @@ namespace XmlEditor
                         }
                         XmlNode newXmlNode = newChild.CreateXmlNode(ownerDocument);
                         fragment.AppendChild(newXmlNode);
-                        newChild.LeadingWhitespace = whitespaceNode;
+                        newChild.PrecedingXmlNode = whitespaceNode;
                         newChild.XmlNode = newXmlNode;
                         foreach (XmlTreeNode grandChild in newChild.ChildrenOrEmpty)
                         {
@@ -916,10 +916,10 @@ namespace XmlEditor
             }
             // Inserting children invalidates the cached grouping, so the group link on the first
             // member is dropped along with the element's own.
-            if (element.IsGroup && (element.GroupInfo != null))
+            if (element.IsInGroup && (element.Group != null))
             {
-                element.GroupInfo.Members[0].GroupInfo = null;
-                element.GroupInfo = null;
+                element.Group.Members[0].Group = null;
+                element.Group = null;
             }
             changed = true;
             return fragment;
@@ -935,17 +935,17 @@ namespace XmlEditor
             List<XmlTreeNode> list = new List<XmlTreeNode>();
             bool flag = this.CanEditCurrent();
             int num = 1;
-            int row = this.selection.SelectionTop;
-            while (row <= this.selection.SelectionBottom)
+            int row = this.selection.StartRow;
+            while (row <= this.selection.EndRow)
             {
                 num = 1;
-                for (int column = this.selection.SelectionLeft; column <= this.selection.SelectionRight; column++)
+                for (int column = this.selection.StartColumn; column <= this.selection.EndColumn; column++)
                 {
                     if (!this.selection.IsCellSelected(row, column))
                     {
                         continue;
                     }
-                    XmlTreeNode node = this.selection.GetNodeAt(row, column);
+                    XmlTreeNode node = this.selection.GetNode(row, column);
                     if (node == null)
                     {
                         continue;
@@ -954,16 +954,16 @@ namespace XmlEditor
                     {
                         // A repeated node in the top row stands for the whole row, so the rest of
                         // the row is skipped.
-                        if ((row == this.selection.SelectionTop) && (node.IsRepeated && (node.SourceIndex >= 0)))
+                        if ((row == this.selection.StartRow) && (node.IsMarked && (node.SourceIndex >= 0)))
                         {
-                            column = this.selection.SelectionRight;
+                            column = this.selection.EndColumn;
                         }
                         else if (!node.IsFirstChildOfGroup)
                         {
-                            if (node.IsGroup && (node.GroupInfo != null))
+                            if (node.IsInGroup && (node.Group != null))
                             {
-                                list.AddRange(node.GroupInfo.Members);
-                                XmlTreeNode header = node.GroupInfo.Header;
+                                list.AddRange(node.Group.Members);
+                                XmlTreeNode header = node.Group.Header;
                                 TextLayout layout = header.LayoutSource;
                                 if (layout != null)
                                 {
@@ -998,11 +998,11 @@ namespace XmlEditor
                             }
                         }
                     }
-                    else if ((node.Column == column) && (node.IsGroup && (node.GroupInfo != null)))
+                    else if ((node.Column == column) && (node.IsInGroup && (node.Group != null)))
                     {
                         if (flag)
                         {
-                            XmlTreeNode header = node.GroupInfo.Header;
+                            XmlTreeNode header = node.Group.Header;
                             if (header != null)
                             {
                                 TextLayout layout = header.LayoutSource;
@@ -1013,10 +1013,10 @@ namespace XmlEditor
                                     int num5 = header.Row + 2 + top;
                                     if (row == num5)
                                     {
-                                        int num6 = layout.GetIndexAtLine(row - header.Row - 2);
-                                        list.Add(node.GroupInfo.Members[num6]);
+                                        int num6 = layout.IndexOfLine(row - header.Row - 2);
+                                        list.Add(node.Group.Members[num6]);
                                     }
-                                    column += layout.ColumnSpan;
+                                    column += layout.ColumnCount;
                                     num = Math.Max(num, rectangle.Height);
                                 }
                             }

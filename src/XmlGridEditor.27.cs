@@ -40,7 +40,7 @@ namespace XmlEditor
                 originalNodes.Add(node.XmlNode);
                 // The choice context carries over only while consecutive nodes share a group and
                 // are adjacent; otherwise it is rebuilt from scratch.
-                if (!node.SharesGroupWith(previous) || node.PreviousNode != previous)
+                if (!node.IsSameKind(previous) || node.PreviousNode != previous)
                 {
                     particle = null;
                 }
@@ -82,7 +82,7 @@ namespace XmlEditor
                 if (parent != null)
                 {
                     int childCount = parent.ChildCount;
-                    int firstChild = parent.FirstElementIndex;
+                    int firstChild = parent.DeletedChildCount;
                     int next;
                     for (next = position + 1; next < count; next++)
                     {
@@ -105,7 +105,7 @@ namespace XmlEditor
                     // Copying of the parent's leading children stops at the first node's leading
                     // whitespace when it has some, otherwise at the node itself, so that
                     // whitespace is not copied twice.
-                    XmlNode stopAt = nodes[first].LeadingWhitespace;
+                    XmlNode stopAt = nodes[first].PrecedingXmlNode;
                     if (!UiHelper.IsWhitespace(stopAt))
                     {
                         stopAt = nodes[first].XmlNode;
@@ -143,9 +143,9 @@ namespace XmlEditor
                         XmlNode replacement = rebuilt[item];
                         if (replacement != null)
                         {
-                            if (UiHelper.IsWhitespace(current.LeadingWhitespace))
+                            if (UiHelper.IsWhitespace(current.PrecedingXmlNode))
                             {
-                                lastAdded = current.LeadingWhitespace.Clone();
+                                lastAdded = current.PrecedingXmlNode.Clone();
                                 newParent.AppendChild(lastAdded);
                             }
                             newParent.AppendChild(replacement);
@@ -158,9 +158,9 @@ namespace XmlEditor
                         {
                             if (current.XmlNode != null)
                             {
-                                if (UiHelper.IsWhitespace(current.LeadingWhitespace))
+                                if (UiHelper.IsWhitespace(current.PrecedingXmlNode))
                                 {
-                                    lastAdded = current.LeadingWhitespace.Clone();
+                                    lastAdded = current.PrecedingXmlNode.Clone();
                                     newParent.AppendChild(lastAdded);
                                 }
                                 XmlNode copy = UiHelper.CopyNode(current.XmlNode);
@@ -169,9 +169,9 @@ namespace XmlEditor
                                 lastAdded = copy;
                                 lastSource = originalNodes[item];
                             }
-                            else if (UiHelper.IsWhitespace(current.LeadingWhitespace))
+                            else if (UiHelper.IsWhitespace(current.PrecedingXmlNode))
                             {
-                                lastAdded = current.LeadingWhitespace.Clone();
+                                lastAdded = current.PrecedingXmlNode.Clone();
                                 newParent.AppendChild(lastAdded);
                             }
                         }
@@ -251,26 +251,26 @@ namespace XmlEditor
             {
                 XmlTreeNode current = selection.GetNode(selection.StartRow,
                                                        selection.StartColumn);
-                if (current != null && current.IsLine && !current.IsLocked && !applying)
+                if (current != null && current.IsInGroup && !current.IsCollapsed && !applying)
                 {
                     handled = true;
                     NodeGroup group = current.Group;
-                    int kind = group.Header.KindId;
+                    int kind = group.Header.GroupId;
                     List<XmlTreeNode> reordered = new List<XmlTreeNode>();
                     // Set for the whole move; a call made while it is set is not handled.
                     applying = true;
                     // The minus 2 skips the header rows above the first line of the group.
-                    int firstLine = current.LayoutSource.LineFromRow(selection.StartRow - group.Header.Row - 2);
-                    int lastLine = current.LayoutSource.LineFromRow(selection.EndRow - group.Header.Row - 2);
+                    int firstLine = current.LayoutSource.IndexOfLine(selection.StartRow - group.Header.Row - 2);
+                    int lastLine = current.LayoutSource.IndexOfLine(selection.EndRow - group.Header.Row - 2);
                     // Clamp so the block stops at the first or last line of the group instead of
                     // running past it; offset can become zero, in which case nothing is rewritten.
                     if (firstLine + offset < 0)
                     {
                         offset = -firstLine;
                     }
-                    if (lastLine + offset >= group.NodeCount)
+                    if (lastLine + offset >= group.Count)
                     {
-                        offset = group.NodeCount - 1 - lastLine;
+                        offset = group.Count - 1 - lastLine;
                     }
                     int rangeStart = firstLine + offset;
                     int rangeEnd = lastLine + offset;
@@ -287,10 +287,10 @@ namespace XmlEditor
                         rangeStart = firstLine;
                     }
                     int lineCount = lastLine - firstLine + 1;
-                    int firstIndex = group.Nodes[firstLine].IndexInParent;
-                    int lastIndex = group.Nodes[lastLine].IndexInParent;
-                    int rangeStartIndex = group.Nodes[rangeStart].IndexInParent;
-                    int rangeEndIndex = group.Nodes[rangeEnd].IndexInParent;
+                    int firstIndex = group.Members[firstLine].IndexInParent;
+                    int lastIndex = group.Members[lastLine].IndexInParent;
+                    int rangeStartIndex = group.Members[rangeStart].IndexInParent;
+                    int rangeEndIndex = group.Members[rangeEnd].IndexInParent;
                     if (offset != 0)
                     {
                         XmlTreeNode parent = group.Header.Parent;
@@ -317,7 +317,7 @@ namespace XmlEditor
                                 // Only children of the group's kind become the group's new node
                                 // list; other children keep their place in the permutation but are
                                 // not rows of this group.
-                                if (node.KindId == kind)
+                                if (node.GroupId == kind)
                                 {
                                     reordered.Add(node);
                                 }
@@ -326,7 +326,7 @@ namespace XmlEditor
                         int column = current.Column;
                         if (ApplyPermutation(parent, order))
                         {
-                            group.Nodes = reordered;
+                            group.Members = reordered;
                             IsModified = true;
                             ReplaceRootNode(parent, false);
                             RebuildGrid(false, false);
@@ -335,16 +335,16 @@ namespace XmlEditor
                             // after the rebuild.
                             rangeStart = firstLine + offset;
                             TextLayout layout = group.Header.LayoutSource;
-                            int top = layout.GetLineStart(rangeStart);
-                            int bottom = layout.GetLineStart(rangeStart + lineCount - 1) +
+                            int top = layout.GetTop(rangeStart);
+                            int bottom = layout.GetTop(rangeStart + lineCount - 1) +
                                 layout.LineHeights[rangeStart + lineCount - 1];
                             ShowCell(group, group.Header.Row + top + 2, column, bottom - top - 1, current.ColumnSpan, false);
                             ScrollToCell(selection.StartRow, selection.StartColumn,
                                 selection.EndRow - selection.StartRow,
                                 selection.EndColumn - selection.StartColumn);
                             RefreshCell();
-                            UpdateScrollBars();
-                            OnContentChanged();
+                            RefreshSelection();
+                            RefreshView(true);
                         }
                     }
                     applying = false;
@@ -379,7 +379,7 @@ namespace XmlEditor
                 {
                     bool compact = selection.IsCompactView();
                     NodeGroup group = current.Group;
-                    int kind = group.Header.KindId;
+                    int kind = group.Header.GroupId;
                     XmlTreeNode node, valueNode;
                     List<XmlTreeNode> sortedNodes = new List<XmlTreeNode>();
                     string key;
@@ -389,10 +389,10 @@ namespace XmlEditor
                     bool numeric = sortMode == 2 || sortMode == -2;
                     int firstLine = 0;
                     // The whole group is sorted, not just the selected rows.
-                    int lastLine = group.NodeCount - 1;
+                    int lastLine = group.Count - 1;
                     int sourceIndex = current.SourceIndex;
-                    int firstIndex = group.Nodes[firstLine].IndexInParent;
-                    int lastIndex = group.Nodes[lastLine].IndexInParent;
+                    int firstIndex = group.Members[firstLine].IndexInParent;
+                    int lastIndex = group.Members[lastLine].IndexInParent;
                     XmlTreeNode parent = group.Header.Parent;
                     List<int> order = new List<int>();
                     List<SortableMatch> matches = new List<SortableMatch>();
@@ -402,7 +402,7 @@ namespace XmlEditor
                         for (int child = firstIndex; child <= lastIndex; child++)
                         {
                             node = parent.Children[child];
-                            if (node.KindId == kind)
+                            if (node.GroupId == kind)
                             {
                                 key = "";
                                 valueNode = node.FindChildByValue(sourceIndex);
@@ -419,7 +419,7 @@ namespace XmlEditor
                         for (int child = firstIndex; child <= lastIndex; child++)
                         {
                             node = parent.Children[child];
-                            if (node.KindId == kind)
+                            if (node.GroupId == kind)
                             {
                                 key = "";
                                 string attributeName = "";
@@ -603,7 +603,7 @@ namespace XmlEditor
                     for (int matchIndex = 0, childCount = parent.ChildCount, child = 0; child < childCount; child++)
                     {
                         node = parent.Children[child];
-                        if (node.KindId == kind)
+                        if (node.GroupId == kind)
                         {
                             order.Add(matches[matchIndex].Index);
                             sortedNodes.Add(matches[matchIndex].Node);
@@ -617,14 +617,14 @@ namespace XmlEditor
                     int column = current.Column;
                     if (ApplyPermutation(parent, order))
                     {
-                        group.Nodes = sortedNodes;
+                        group.Members = sortedNodes;
                         IsModified = true;
                         ReplaceRootNode(parent, false);
                         UiHelper.SuspendDrawing(Grid);
                         RebuildGrid(false, false);
                         TextLayout layout = group.Header.LayoutSource;
-                        int top = layout.GetLineStart(0);
-                        int bottom = layout.GetLineStart(lastLine) +
+                        int top = layout.GetTop(0);
+                        int bottom = layout.GetTop(lastLine) +
                             layout.LineHeights[lastLine];
                         ShowCell(group, group.Header.Row + top + 2, column, bottom - top - 1, current.ColumnSpan, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn,
@@ -632,8 +632,8 @@ namespace XmlEditor
                             selection.EndColumn - selection.StartColumn);
                         RefreshCell();
                         UiHelper.ResumeDrawing(this.Grid);
-                        UpdateScrollBars();
-                        OnContentChanged();
+                        RefreshSelection();
+                        RefreshView(true);
                     }
                 }
             }
@@ -667,7 +667,7 @@ namespace XmlEditor
                     {
                         wholeLines = true;
                     }
-                    int lineCount = group.NodeCount;
+                    int lineCount = group.Count;
                     if (lineCount > 0)
                     {
                         HashSet<int> excluded = new HashSet<int>();
@@ -676,7 +676,7 @@ namespace XmlEditor
                         for (int line = 0; line < lineCount; line++)
                         {
                             lines[line] = line;
-                            XmlTreeNode node = group.Nodes[line];
+                            XmlTreeNode node = group.Members[line];
                             if (!wholeLines)
                             {
                                 int childCount = node.ChildCount;

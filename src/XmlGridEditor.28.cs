@@ -168,7 +168,7 @@ namespace XmlEditor
                             continue;
                         }
                         int row = duplicateKeys[j].Value;
-                        index = result.Nodes[row].Index;
+                        index = result.Members[row].Index;
                         removedKeys.Add(index);
                         removedList.Add(index);
                     }
@@ -179,10 +179,10 @@ namespace XmlEditor
                         int first = 0;
                         // The moved block must be placed after the group's last node, so the range
                         // is taken from the first and last nodes' indexes in the parent.
-                        int last = result.NodeCount - 1;
-                        int target3key1 = result.Nodes[first].Index;
-                        int target3key2 = result.Nodes[last].Index;
-                        XmlTreeNode layer = result.Owner.Parent;
+                        int last = result.Count - 1;
+                        int target3key1 = result.Members[first].Index;
+                        int target3key2 = result.Members[last].Index;
+                        XmlTreeNode layer = result.Header.Parent;
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
                         TryRecordChange(false, true);
@@ -221,28 +221,28 @@ namespace XmlEditor
                                 order.Add(nkey);
                             }
                         }
-                        index = result.Owner.Column;
-                        int span = result.Owner.ColumnSpan;
+                        index = result.Header.Column;
+                        int span = result.Header.ColumnSpan;
                         // The group's node list, the modified flag and the root are only updated
                         // when the permutation is accepted.
                         if (ApplyPermutation(layer, order))
                         {
-                            result.Nodes = nodes;
+                            result.Members = nodes;
                             IsModified = true;
                             ReplaceRootNode(layer, false);
                         }
                         
                         UiHelper.SuspendDrawing(Grid);
                         RebuildGrid(false, false);
-                        TextLayout layout = result.Owner.LayoutSource;
+                        TextLayout layout = result.Header.LayoutSource;
                         // The selection is set to cover the moved rows, which are now the group's
                         // last total3 rows. For 10 nodes with 3 moved, this covers nodes 7 through
                         // 9.
                         int target30 = layout.GetTop(last + 1 - total3);
-                        int target31 = layout.GetTop(last) + layout.Heights[last];
+                        int target31 = layout.GetTop(last) + layout.LineHeights[last];
                         // The +2 matches the offset used elsewhere: a group's first row sits two
                         // grid rows below its owner row.
-                        ShowCell(result, result.Owner.Row + target30 + 2,
+                        ShowCell(result, result.Header.Row + target30 + 2,
                             index, target31 - target30 - 1, span, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
@@ -276,7 +276,7 @@ namespace XmlEditor
             {
                 
                 int index = 0;
-                int end = result.ItemCount - 1;
+                int end = result.ColumnCount - 1;
                 XmlTreeNode hinfo = selection.GetNode(selection.StartRow, selection.StartColumn);
                 XmlTreeNode einfo = selection.GetNode(selection.StartRow, selection.EndColumn);
                 if (hinfo != null)
@@ -290,7 +290,7 @@ namespace XmlEditor
                     {
                         result = hinfo.Group;
                         index = unwrap ? 0 : hinfo.SourceIndex;
-                        end = unwrap ? result.ItemCount - 1 : einfo == null ? index : einfo.SourceIndex;                        
+                        end = unwrap ? result.ColumnCount - 1 : einfo == null ? index : einfo.SourceIndex;                        
                     }
                 }                            
                 HashSet<int> removedKeys = new HashSet<int>();
@@ -309,7 +309,7 @@ namespace XmlEditor
                             continue;
                         }
                         int row = duplicateKeys[j].Value;
-                        key = result.Nodes[row].Index;
+                        key = result.Members[row].Index;
                         removedKeys.Add(key);
                         removedList.Add(key);
                     }                   
@@ -318,11 +318,11 @@ namespace XmlEditor
                         SaveEditPosition();
                         int total3 = removedList.Count;
                         int first = 0;
-                        int last = result.NodeCount - 1;
-                        int target3key1 = result.Nodes[first].Index;
-                        int target3key2 = result.Nodes[last].Index;
+                        int last = result.Count - 1;
+                        int target3key1 = result.Members[first].Index;
+                        int target3key2 = result.Members[last].Index;
 
-                        XmlTreeNode layer = result.Owner.Parent;
+                        XmlTreeNode layer = result.Header.Parent;
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
 
@@ -354,11 +354,11 @@ namespace XmlEditor
                                 order.Add(nkey1);                                
                             }                            
                         }                        
-                        XmlTreeNode hubinfo = result.Owner;
+                        XmlTreeNode hubinfo = result.Header;
                         // Unlike RemoveDuplicatesCore, the result of ApplyPermutation is not
                         // checked here, and the steps that follow always run.
                         ApplyPermutation(layer, order);
-                        result.Nodes = nodes;
+                        result.Members = nodes;
                         ReplaceRootNode(layer, false);
                         // The moved rows, from last - total3 + 1 for total3 rows, are merged into
                         // one row span.
@@ -368,23 +368,23 @@ namespace XmlEditor
                         UiHelper.SuspendDrawing(Grid);
                         RebuildGrid(false, false);
                         
-                        if (hubinfo.HasGroup && hubinfo.Group != null && hubinfo.LayoutSource != null)
+                        if (hubinfo.IsInGroup && hubinfo.Group != null && hubinfo.LayoutSource != null)
                         {
                             result = hubinfo.Group;
                             // The saved column positions are clamped, because the group rebuilt
                             // after the move may have fewer items than before.
-                            if (index >= result.ItemCount)
+                            if (index >= result.ColumnCount)
                             {
-                                index = result.ItemCount - 1;
+                                index = result.ColumnCount - 1;
                             }
-                            if (end >= result.ItemCount)
+                            if (end >= result.ColumnCount)
                             {
-                                end = result.ItemCount - 1;
+                                end = result.ColumnCount - 1;
                             }
                             
                             TextLayout dlevel = hubinfo.LayoutSource;                            
                             int start = 0;                            
-                            int target30 = dlevel.GetTop(result.NodeCount - 1) + dlevel.Heights[result.NodeCount - 1];
+                            int target30 = dlevel.GetTop(result.Count - 1) + dlevel.LineHeights[result.Count - 1];
                             // For index 0, GetRight(-1) is requested, and the span begins right
                             // after that value.
                             int target31 = dlevel.GetRight(index - 1) + 1;
@@ -422,13 +422,13 @@ namespace XmlEditor
             if (CanCompare && CanEditCell && selection.StartRow >= 0 && selection.StartColumn >= 0)
             {
                 XmlTreeNode topLeft = selection.GetNode(selection.StartRow, selection.StartColumn);
-                if (topLeft != null && topLeft.HasGroup && !topLeft.IsCollapsed && !applying)
+                if (topLeft != null && topLeft.IsInGroup && !topLeft.IsCollapsed && !applying)
                 {
                     NodeGroup group = topLeft.Group;
                     XmlTreeNode bottomLeft = Analyzer.GetLink<NodeGroup>(group);
                     NodeGroup linkedGroup = null;
 
-                    if (bottomLeft != null && bottomLeft.HasGroup)
+                    if (bottomLeft != null && bottomLeft.IsInGroup)
                     {
                         linkedGroup = bottomLeft.Group;
                     }
@@ -436,21 +436,21 @@ namespace XmlEditor
                     {
                         return result;
                     }
-                    int layer = group.Owner.Level;
+                    int layer = group.Header.GroupId;
                     // The group's rows begin two grid rows below the owner row, so the selection
                     // rows are shifted by 2 before they are turned into node indexes.
-                    int firstRow = topLeft.LayoutSource.IndexAtRow(selection.StartRow - group.Owner.Row - 2);
-                    int lastRow = topLeft.LayoutSource.IndexAtRow(selection.EndRow - group.Owner.Row - 2);
+                    int firstRow = topLeft.LayoutSource.IndexOfLine(selection.StartRow - group.Header.Row - 2);
+                    int lastRow = topLeft.LayoutSource.IndexOfLine(selection.EndRow - group.Header.Row - 2);
                     int total = lastRow - firstRow + 1;
                     // A single selected row has nothing to reorder.
                     if (total <= 1)
                     {
                         return result;
                     }
-                    int key1 = group.Nodes[firstRow].Index;
-                    int key2 = group.Nodes[lastRow].Index;
-                    int linkedFirst = linkedGroup.Nodes[0].Index;
-                    int linkedLast = linkedGroup.Nodes[linkedGroup.NodeCount - 1].Index;
+                    int key1 = group.Members[firstRow].Index;
+                    int key2 = group.Members[lastRow].Index;
+                    int linkedFirst = linkedGroup.Members[0].Index;
+                    int linkedLast = linkedGroup.Members[linkedGroup.Count - 1].Index;
                     int linkedTotal = linkedLast - linkedFirst + 1;
                     result = true;
                     applying = true;
@@ -466,7 +466,7 @@ namespace XmlEditor
                     int pos = 0;
                     for (int j = firstRow; j <= lastRow; ++j)
                     {
-                        XmlTreeNode node = group.Nodes[j];
+                        XmlTreeNode node = group.Members[j];
                         XmlTreeNode linked = null;
                         if (!Analyzer.IsRead<XmlTreeNode>(node))
                         {
@@ -548,7 +548,7 @@ namespace XmlEditor
                     // Sorting targets with order as the paired array turns order into the list of
                     // parent indexes to place at each position within key1..key2.
                     Array.Sort(targets, order);
-                    XmlTreeNode parent = group.Owner.Parent;
+                    XmlTreeNode parent = group.Header.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
                     TryRecordChange(false, true);
@@ -569,7 +569,7 @@ namespace XmlEditor
                         XmlTreeNode child = parent.Children[source];
                         // Only children at the group's level go into the group's new node list.
                         // All children go into the permutation.
-                        if (child.Level == layer)
+                        if (child.GroupId == layer)
                         {
                             newNodes.Add(child);
                         }
@@ -578,14 +578,14 @@ namespace XmlEditor
                     int column = topLeft.Column;
                     if (ApplyPermutation(parent, newOrder))
                     {
-                        group.Nodes = newNodes;
+                        group.Members = newNodes;
                         IsModified = true;
                         ReplaceRootNode(parent, false);
                         RebuildGrid(false, false);
-                        TextLayout layout = group.Owner.LayoutSource;
+                        TextLayout layout = group.Header.LayoutSource;
                         int top = layout.GetTop(firstRow);
-                        int bottom = layout.GetTop(firstRow + total - 1) + layout.Heights[firstRow + total - 1];                       
-                        ShowCell(group, group.Owner.Row + top + 2, column, bottom - top - 1,
+                        int bottom = layout.GetTop(firstRow + total - 1) + layout.LineHeights[firstRow + total - 1];                       
+                        ShowCell(group, group.Header.Row + top + 2, column, bottom - top - 1,
                             topLeft.ColumnSpan, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
@@ -615,13 +615,13 @@ namespace XmlEditor
             if (CanCompare && CanEditCell && selection.StartRow >= 0 && selection.StartColumn >= 0)
             {
                 XmlTreeNode topLeft = selection.GetNode(selection.StartRow, selection.StartColumn);
-                if (topLeft != null && topLeft.HasGroup && !topLeft.IsCollapsed && !applying)
+                if (topLeft != null && topLeft.IsInGroup && !topLeft.IsCollapsed && !applying)
                 {
                     NodeGroup group = topLeft.Group;
                     XmlTreeNode bottomLeft = Analyzer.GetLink<NodeGroup>(group);
                     NodeGroup linkedGroup = null;
 
-                    if (bottomLeft != null && bottomLeft.HasGroup)
+                    if (bottomLeft != null && bottomLeft.IsInGroup)
                     {
                         linkedGroup = bottomLeft.Group;
                     }
@@ -629,16 +629,16 @@ namespace XmlEditor
                     {
                         return result;
                     }
-                    int layer = group.Owner.Level;
-                    int firstRow = topLeft.LayoutSource.IndexAtRow(selection.StartRow - group.Owner.Row - 2);
-                    int lastRow = topLeft.LayoutSource.IndexAtRow(selection.EndRow - group.Owner.Row - 2);
+                    int layer = group.Header.GroupId;
+                    int firstRow = topLeft.LayoutSource.IndexOfLine(selection.StartRow - group.Header.Row - 2);
+                    int lastRow = topLeft.LayoutSource.IndexOfLine(selection.EndRow - group.Header.Row - 2);
                     int total = lastRow - firstRow + 1;
                     if (total <= 1)
                     {
                         return result;
                     }
-                    int key1 = group.Nodes[firstRow].Index;
-                    int key2 = group.Nodes[lastRow].Index;
+                    int key1 = group.Members[firstRow].Index;
+                    int key2 = group.Members[lastRow].Index;
                     result = true;
                     applying = true;
                     int[] nums1 = new int[total];
@@ -653,7 +653,7 @@ namespace XmlEditor
                     int num4 = 0;
                     while (j <= lastRow)
                     {
-                        XmlTreeNode node = group.Nodes[j];
+                        XmlTreeNode node = group.Members[j];
                         nums2[num4] = node.Index;
                         if (Analyzer.IsRead<XmlTreeNode>(node))
                         {
@@ -667,7 +667,7 @@ namespace XmlEditor
                         num4++;
                     }
                     Array.Sort(nums1, nums2);
-                    XmlTreeNode parent = group.Owner.Parent;
+                    XmlTreeNode parent = group.Header.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
                     TryRecordChange(false, true);
@@ -684,7 +684,7 @@ namespace XmlEditor
                             num5 = nums2[npos - key1];
                         }
                         XmlTreeNode child = parent.Children[num5];
-                        if (child.Level == layer)
+                        if (child.GroupId == layer)
                         {
                             newNodes.Add(child);
                         }
@@ -693,14 +693,14 @@ namespace XmlEditor
                     int column = topLeft.Column;
                     if (ApplyPermutation(parent, newOrder))
                     {
-                        group.Nodes = newNodes;
+                        group.Members = newNodes;
                         IsModified = true;
                         ReplaceRootNode(parent, false);
                         RebuildGrid(false, false);
-                        TextLayout layout = group.Owner.LayoutSource;
+                        TextLayout layout = group.Header.LayoutSource;
                         int top = layout.GetTop(firstRow);
-                        int bottom = layout.GetTop(firstRow + total - 1) + layout.Heights[firstRow + total - 1];
-                        ShowCell(group, group.Owner.Row + top + 2, column, bottom - top - 1,
+                        int bottom = layout.GetTop(firstRow + total - 1) + layout.LineHeights[firstRow + total - 1];
+                        ShowCell(group, group.Header.Row + top + 2, column, bottom - top - 1,
                             topLeft.ColumnSpan, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
@@ -773,13 +773,13 @@ namespace XmlEditor
                 if (topLeft != null && topLeft.IsFirstChildOfGroup && System.Math.Abs(selection.StartColumn - selection.EndColumn) == topLeft.ColumnSpan && selection.IsSingleRange())
                 {
                     NodeGroup hubinfo = topLeft.Group;
-                    int layer = hubinfo.Owner.Level;
+                    int layer = hubinfo.Header.GroupId;
                     int first = 0;
-                    int last = hubinfo.NodeCount - 1;
+                    int last = hubinfo.Count - 1;
                     int dims = topLeft.SourceIndex;
-                    int target1key1 = hubinfo.Nodes[first].Index;
-                    int target1key2 = hubinfo.Nodes[last].Index;
-                    XmlTreeNode pos = hubinfo.Owner.Parent;
+                    int target1key1 = hubinfo.Members[first].Index;
+                    int target1key2 = hubinfo.Members[last].Index;
+                    XmlTreeNode pos = hubinfo.Header.Parent;
                     IsModified = true;
                     TryRecordChange(false, true);
                     // Adding or subtracting 0.1 before truncating keeps a value that is slightly
@@ -794,7 +794,7 @@ namespace XmlEditor
                     for (int j = target1key1; j <= target1key2; j++)
                     {
                         child = pos.Children[j];
-                        if (child.Level == layer)
+                        if (child.GroupId == layer)
                         {
                             dlevel = child.FindChildByValue(dims);
                             if (dlevel != null && dlevel.ChildCount > 0)

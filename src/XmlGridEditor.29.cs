@@ -22,18 +22,18 @@ namespace XmlEditor
 		{
 			XmlGridEditor partner = CellWriter.GetPartner(this);
 			GridModel otherTableRows = partner.selection;
-			XmlTreeNode thisRow = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
-			XmlTreeNode otherRow = otherTableRows.GetNodeAt(otherTableRows.CurrentRow, otherTableRows.CurrentColumn);
+			XmlTreeNode thisRow = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+			XmlTreeNode otherRow = otherTableRows.GetNode(otherTableRows.CurrentRow, otherTableRows.CurrentColumn);
 			// When a table cell is selected, its row node in the child table is used instead, if
 			// there is one.
-			if (thisRow != null && thisRow.IsTable && thisRow.ChildTable != null) {
-				XmlTreeNode r = thisRow.ChildTable.GetRowNode(selection.CurrentRow);
+			if (thisRow != null && thisRow.IsInGroup && thisRow.LayoutSource != null) {
+				XmlTreeNode r = thisRow.LayoutSource.GetRowNode(selection.CurrentRow);
 				if (r != null) {
 					thisRow = r;
 				}
 			}
-			if (otherRow != null && otherRow.IsTable && otherRow.ChildTable != null) {
-				XmlTreeNode s = otherRow.ChildTable.GetRowNode(otherTableRows.CurrentRow);
+			if (otherRow != null && otherRow.IsInGroup && otherRow.LayoutSource != null) {
+				XmlTreeNode s = otherRow.LayoutSource.GetRowNode(otherTableRows.CurrentRow);
 				if (s != null) {
 					otherRow = s;
 				}
@@ -98,11 +98,11 @@ namespace XmlEditor
 				bool isPartnerActive = activeTabs != null ? activeTabs.ActiveEditor == partner : false;
 				FlowState partnerFlow = Analyzer.Owner;
 				if (!isPartnerActive) {
-					if (!Analyzer.IsRead<XmlTreeNode>(thisResult) || !partnerFlow.IsRead<XmlTreeNode>(otherResult) || Analyzer.Phase == 2 || thisResult.Parent != null && thisResult.IsAttribute && !Analyzer.IsRead<XmlTreeNode>(thisResult.Parent)) {
+					if (!Analyzer.IsRead<XmlTreeNode>(thisResult) || !partnerFlow.IsRead<XmlTreeNode>(otherResult) || Analyzer.Phase == 2 || thisResult.Parent != null && thisResult.IsDeleted && !Analyzer.IsRead<XmlTreeNode>(thisResult.Parent)) {
 						CellWriter.StoreBounds();
 					}
 				}
-				else if (!partnerFlow.IsRead<XmlTreeNode>(otherResult) || !Analyzer.IsRead<XmlTreeNode>(thisResult) || Analyzer.Phase == 2 || otherResult.Parent != null && otherResult.IsAttribute && !partnerFlow.IsRead<XmlTreeNode>(otherResult.Parent)) {
+				else if (!partnerFlow.IsRead<XmlTreeNode>(otherResult) || !Analyzer.IsRead<XmlTreeNode>(thisResult) || Analyzer.Phase == 2 || otherResult.Parent != null && otherResult.IsDeleted && !partnerFlow.IsRead<XmlTreeNode>(otherResult.Parent)) {
 					CellWriter.StoreBounds();
 				}
 			}
@@ -172,7 +172,7 @@ namespace XmlEditor
 					// Without AlwaysUseTextEditors, both text nodes need the same parent and must
 					// not have been read by their analyzers yet.
 					if (Options2.AlwaysUseTextEditors ||
-						thisRow.Parent.IsSameAs(otherRow.Parent) &&
+						thisRow.Parent.IsSameKind(otherRow.Parent) &&
 						!Analyzer.IsRead<XmlTreeNode>(thisRow) &&
 						!thisDocumentTable.Analyzer.IsRead<XmlTreeNode>(otherRow)) {
 						return true;
@@ -382,7 +382,7 @@ namespace XmlEditor
 							string name = rows[N].Name;
 							rows[N].Name = allTexts[N];
 							rows[N].MarkAncestorsModified();
-							rows[N].UpdateText(
+							rows[N].WriteToXmlNode(
 								documentTables[N].Options3,
 								documentTables[N].Changes,
 								documentTables[N].namespaceManager);
@@ -418,12 +418,12 @@ namespace XmlEditor
 				if (changed[0] || changed[1]) {
 					if (changed[0]) {
 						left.SaveEditPosition();
-						left.UpdateStatus();
+						left.RefreshView(true);
 						left.CloseEditor(false);
 					}
 					if (changed[1]) {
 						right.SaveEditPosition();
-						right.UpdateStatus();
+						right.RefreshView(true);
 						right.CloseEditor(false);
 					}
 				}
@@ -549,9 +549,9 @@ namespace XmlEditor
 			if (selection.CurrentRow >= 0 &&
 				selection.CurrentColumn >= 0) {
 
-				XmlTreeNode currentRow = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+				XmlTreeNode currentRow = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 				if (currentRow != null &&
-					currentRow.IsTable) {
+					currentRow.IsInGroup) {
 
 					int occurrenceCount = 0;
 					bool isXml = false;
@@ -562,7 +562,7 @@ namespace XmlEditor
 					}
 
 					MergeTargetDialog form = new MergeTargetDialog(
-						currentRow.ChildTable,
+						currentRow.Group,
 						isXml,
 						compareParameters != null ? compareParameters : refreshHandler);
 
@@ -605,9 +605,9 @@ namespace XmlEditor
 
 						// The count is the rise in ReplaceCount across FormatDocument, e.g. 12
 						// before and 15 after gives 3.
-						int count_1 = currentRow.ChildTable.ReplaceCount;
+						int count_1 = currentRow.Group.ReplaceCount;
 						FormatDocument(ref text, false, refreshHandler, true, false, useSelectedText);
-						occurrenceCount = currentRow.ChildTable.ReplaceCount - count_1;
+						occurrenceCount = currentRow.Group.ReplaceCount - count_1;
 
 						CloseEditor(false);
 						UiHelper.SetCursor(oldCursor);

@@ -261,13 +261,13 @@ namespace XmlEditor
         /// Updates the column limit from the grid's top row once all rows are loaded
         /// </summary>
         public void SyncSelectionWithRow() {
-            if (selection != null && selection.LoadedRowCount == selection.Rows.Count) {
+            if (selection != null && selection.LoadedRowCount == selection.RowCount) {
                 ColumnLimit = this.GetTopRowIndex(this.Grid, this.selection);
             }
         }
 
 
-        private void RefreshSelection() {
+        internal void RefreshSelection() {
             // Do a UI update on all the data
             SyncSelectionWithRow();
 
@@ -455,7 +455,7 @@ namespace XmlEditor
             if (mainForm != null) {
                 SearchForm2 searchForm = mainForm.recentFileList;
                 if (searchForm != null)
-                    searchForm.SelectNode(this, node);
+                    searchForm.UpdateResult(this, node);
             }
         }
 
@@ -580,7 +580,7 @@ namespace XmlEditor
                         position = new LoadOptions(0, 0);
 
                     // Flag last browsed file
-                    this.AddRecentFile(filePath);
+                    this.Options.AddRecentFile(filePath);
 
 
                     // Update other UI elements
@@ -713,7 +713,7 @@ namespace XmlEditor
                 if (mustResetIntelliSense && FragmentParser != null && !FragmentParser.HasError) {
                     // Flag last browsed file
                     if (fileExists) {
-                        this.AddRecentFile(filePath);
+                        this.Options.AddRecentFile(filePath);
                         IsModified = false;
                         isLoadAfterWrite = true;
                     }
@@ -731,7 +731,7 @@ namespace XmlEditor
                     AllowCellOverflow = false;
 
                     if (fileExists) {
-                        this.AddRecentFile(filePath);
+                        this.Options.AddRecentFile(filePath);
                         IsModified = false;
                         xmlDoc.LoadXml(sFileData);
                         isLoadAfterWrite = true;
@@ -933,11 +933,11 @@ namespace XmlEditor
             // Collapse after load
             if (Options.CollapseAfterLoad) {
                 this.ExpandSubtree(rootNode);
-                rootNode.Visible = false;      // Don't show root node
+                rootNode.IsCollapsed = true;      // Don't show root node
 
                 foreach (XmlTreeNode _XmlData in rootNode.ChildrenOrEmpty) {
                     if (_XmlData.XmlNode == xmlDoc.DocumentElement) {
-                        _XmlData.Visible = false;
+                        _XmlData.IsCollapsed = true;
                     }
                 }
             }
@@ -989,8 +989,8 @@ namespace XmlEditor
 
                 // Restore a default configuration on reload
                 if (xCell != null) {
-                    selection.SetSelectionStart(0, 0, xCell.RowSpan, xCell.ColumnSpan);
-                    selection.SetSelectionEnd(0, 0, xCell.RowSpan, xCell.ColumnSpan);
+                    selection.SetRange(0, 0, xCell.RowSpan, xCell.ColumnSpan);
+                    selection.SetCursor(0, 0, xCell.RowSpan, xCell.ColumnSpan);
                 }
 
                 if (isLoadAfterWrite) {
@@ -1065,6 +1065,20 @@ namespace XmlEditor
         /// <summary>
         /// Sends raw XML data from an XmlDocument to the editbox
         /// </summary>
+        /// <summary>
+        /// The encoding named in an XML declaration, or null when the name is empty or not known.
+        /// </summary>
+        private Encoding GetEncodingByName(string name) {
+            if (string.IsNullOrEmpty(name))
+                return null;
+            try {
+                return Encoding.GetEncoding(name);
+            }
+            catch (ArgumentException) {
+                return null;
+            }
+        }
+
         public void Save(XmlDocument document, ref string text) {
             // Wrap it up and off we go..
             Exception error;

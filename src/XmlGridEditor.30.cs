@@ -23,7 +23,7 @@ namespace XmlEditor
             Context.HideFindPanels();
             if (selection.StartRow >= 0 && selection.EndRow >= 0)
             {
-                XmlTreeNode selectedNode = selection.NodeAt(selection.StartRow, selection.StartColumn);
+                XmlTreeNode selectedNode = selection.GetNode(selection.StartRow, selection.StartColumn);
                 if (selectedNode != null && selectedNode.IsFirstChildOfGroup && Math.Abs(selection.StartColumn - selection.EndColumn) == selectedNode.ColumnSpan && !selectedNode.IsDeleted && selectedNode.Name != "<Text>")
                 {
                     if (!IsEmbedded)
@@ -66,11 +66,11 @@ namespace XmlEditor
                     // gives a lastRow of 14.
                     if (row > lastRow)
                     {
-                        lastRow = group.Range.Row + group.Range.RowCount;
+                        lastRow = group.Header.Row + group.Header.RowSpan;
                     }
                     // The header node is remembered so that OnFormClosed can find it again and
                     // reselect the group after the merge.
-                    subEditor.ownerNode = selection.NodeAt(row - 1, column);
+                    subEditor.ownerNode = selection.GetNode(row - 1, column);
                     XmlDocument tableDocument = new XmlDocument();
                     XmlTreeNode tableRoot = new XmlTreeNode(0, tableDocument, null, Changes);
                     XmlNode rootElement = tableDocument.CreateElement("root");
@@ -79,12 +79,12 @@ namespace XmlEditor
                     XmlTreeNode firstNode = null;
                     // The table root takes the name of the first group member, so every row of the
                     // sub-table is shown under that element name.
-                    tableRoot.Name = group.Nodes[0].Name;
+                    tableRoot.Name = group.Members[0].Name;
                     XmlNode importedNode;
                     XmlTreeNode copiedNode;
                     for (row = row; row <= lastRow; row++)
                     {
-                        cellNode = selection.NodeAt(row, column);
+                        cellNode = selection.GetNode(row, column);
                         // The check that cellNode.Row equals row skips cells that span down from
                         // an earlier row. Without it, a multi-row element would be copied once for
                         // each row it covers.
@@ -132,12 +132,12 @@ namespace XmlEditor
                                     // mark, so the merge step treats every row as a candidate for
                                     // writing back.
                                     copiedNode = sourceNode.AppendNodeCopy(importedNode);
-                                    copiedNode.IsHighlighted = false;
+                                    copiedNode.IsVisited = false;
                                     copiedNode.SetMarkedState(false);
                                     copiedNode.IsModified = true;
                                     tableRoot.InsertChildAt(-1, copiedNode, false);
                                 }
-                                cellNode = cellNode.NextInRow;
+                                cellNode = cellNode.NextSibling;
                             } while (cellNode != null);
                         }
                     }
@@ -155,7 +155,7 @@ namespace XmlEditor
                     subEditor.selection.SetRange(0, 0, 0, 0);
                     // A 2-pixel margin is kept on every side, so the height and width are each
                     // reduced by 4.
-                    subEditor.AttachTo(subForm.Controls, 2, 2, subForm.ClientSize.Height - 4, subForm.ClientSize.Width - 4, true, false);
+                    subEditor.InitializeControls(subForm.Controls, 2, 2, subForm.ClientSize.Height - 4, subForm.ClientSize.Width - 4, true, false);
                     subForm.Tag = subEditor;
                     subForm.ActiveControl = subEditor.Grid;
                     HideRootPopups(this);
@@ -330,7 +330,7 @@ namespace XmlEditor
                                 // The XML node and the tree node are replaced together, so the two
                                 // trees stay aligned.
                                 parentXml.ReplaceChild(importedNode, sourceXml);
-                                sourceNode.Parent.ReplaceChild(newNode, sourceNode, false);
+                                sourceNode.Parent.ReplaceChildNode(newNode, sourceNode, false);
                                 replaced = true;
                             }
                         }
@@ -367,11 +367,11 @@ namespace XmlEditor
             {
                 // A marker is dropped only when it is empty and holds at most one generated child
                 // with no attributes.
-                removable = node.IsEmpty;
+                removable = node.IsWhitespace;
                 if (node.ChildCount > 0)
                 {
                     child = node.Children[0];
-                    if (!child.IsGenerated || child.HasAttributes || !child.IsOnlyChild)
+                    if (!child.IsMarked || child.IsInGroup || !child.HasOnlyTextChild)
                     {
                         removable = false;
                     }
@@ -410,8 +410,8 @@ namespace XmlEditor
                 if (!node.IsTextNode &
                         !node.IsDeleted &
                         node.SourceNode == null &
-                        node.IsLeaf &
-                        node.IsEmpty)
+                        node.HasOnlyTextChild &
+                        node.IsWhitespace)
                 {
                     // delete element
                     isBlank = false;
@@ -577,7 +577,7 @@ namespace XmlEditor
                         if (node.Group != null)
                         {
                             int columnSpan = node.ColumnSpan;
-                            int rowCount = node.Group.Range.RowCount - 1;
+                            int rowCount = node.Group.Header.RowSpan - 1;
 
                             parentEditor.ShowCell(
                                 node.Group,
@@ -642,7 +642,7 @@ namespace XmlEditor
                         {
                             changed |= MergeNodes2(child);
                         }
-                        else if (!child.IsEmpty)
+                        else if (!child.IsWhitespace)
                         {
                             if (child.IsTextMarker)
                             {
@@ -697,9 +697,9 @@ namespace XmlEditor
                                         // dropped rather than reinserted.
                                         if (controlText.Length == 0)
                                         {
-                                            if (textNode.IsOnlyChild)
+                                            if (textNode.HasOnlyTextChild)
                                             {
-                                                if (textNode.Parent.IsOnlyChild)
+                                                if (textNode.Parent.HasOnlyTextChild)
                                                 {
                                                     keepEmpty = true;
                                                 }
@@ -708,7 +708,7 @@ namespace XmlEditor
                                     }
 
                                     XmlTreeNode controlNode = null;
-                                    insertIndex = sourceNode.TextIndex;
+                                    insertIndex = sourceNode.FirstSiblingMatchIndex;
                                     foreach (XmlTreeNode candidate in sourceNode.ChildrenOrEmpty)
                                     {
                                         // The last matching candidate wins when several control
@@ -729,7 +729,7 @@ namespace XmlEditor
                                         {
                                             // move control element back up
                                             sourceNode.InsertChildAt(insertIndex, child, false);
-                                            child.SetOverflow(AllowCellOverflow);
+                                            child.CreateMissingXmlNodes(AllowCellOverflow);
                                         }
                                     }
                                 }
@@ -744,7 +744,7 @@ namespace XmlEditor
                                     newNode.SourceNode = null;
 
                                     sourceNode.InsertChildAt(insertIndex, newNode, false);
-                                    newNode.SetOverflow(AllowCellOverflow);
+                                    newNode.CreateMissingXmlNodes(AllowCellOverflow);
                                     newNode.SetMarkedState(Options3.MarkChanges);
 
                                 }
@@ -756,7 +756,7 @@ namespace XmlEditor
                         {
                             foreach (XmlTreeNode mainNode in sourceNode.ChildrenOrEmpty)
                             {
-                                if (mainNode.IsTextNode & !mainNode.IsDeleted & !mainNode.IsRemovable)
+                                if (mainNode.IsTextNode & !mainNode.IsDeleted & !mainNode.IsWhitespace)
                                 {
                                     // merge contents
                                     mainNode.Name = child.Name;
@@ -774,14 +774,14 @@ namespace XmlEditor
                                 newNode = new XmlTreeNode(child, true);
                                 newNode.SourceNode = null;
                                 newNode.XmlNode = null;
-                                newNode.Link = null;
+                                newNode.Original = null;
                                 insertIndex = UiHelper.GetInsertIndex(node, child.Index);
                                 sourceNode.InsertChildAt(insertIndex, newNode, false);
                                 foreach (XmlTreeNode copiedChild in newNode.ChildrenOrEmpty)
                                 {
                                     copiedChild.Parent = newNode;
                                 }
-                                newNode.SetOverflow(AllowCellOverflow);
+                                newNode.CreateMissingXmlNodes(AllowCellOverflow);
                                 sourceNode.SetMarkedState(Options3.MarkChanges);
                                 changed = true;
                             }
@@ -796,7 +796,7 @@ namespace XmlEditor
                 for (position = count - 1; position >= 0; position--)
                 {
                     child = sourceNode.Children[position];
-                    if (child.IsRemovable)
+                    if (child.IsWhitespace)
                     {
                         result = ApplyNodeChange(child, true, true);
                         if (child.IsTextNode)
@@ -806,7 +806,7 @@ namespace XmlEditor
                                 // A removable text node is deleted only when another text node in
                                 // the source is not removable, so at least one text node remains.
                                 if (sourceNode.Children[index].IsTextNode &
-                                        !sourceNode.Children[index].IsRemovable)
+                                        !sourceNode.Children[index].IsWhitespace)
                                 {
                                     sourceNode.RemoveChildAt(position);
                                     break;
@@ -822,7 +822,7 @@ namespace XmlEditor
                     }
                 }
             }
-            else if (!node.IsEmpty)
+            else if (!node.IsWhitespace)
             {
                 foreach (XmlTreeNode childNode in node.ChildrenOrEmpty)
                 {
@@ -881,7 +881,7 @@ namespace XmlEditor
                 if (TabHost.TabPages[index].Name == tabName)
                 {
                     // Tab events are suppressed so that a programmatic selection does not trigger
-                    // SwitchToText or SwitchToTable.
+                    // RebuildTree or Deactivate.
                     suppressTabEvents = true;
                     TabHost.SelectedTab = TabHost.TabPages[index];
                     suppressTabEvents = false;
@@ -898,12 +898,12 @@ namespace XmlEditor
                 {
                     if (e.TabPage.Name == "Text")
                     {
-                        SwitchToText(e);
+                        RebuildTree(e);
                     }
 
                     if (e.TabPage.Name == "Table")
                     {
-                        SwitchToTable(e);
+                        Deactivate(e);
                     }
                 }
             }

@@ -24,18 +24,18 @@ namespace XmlEditor
 				if (AllowCellOverflow) {
 					int row = selection.CurrentRow;
 					int column = selection.CurrentColumn;
-					XmlTreeNode node = selection.GetNodeAt(row, column);
+					XmlTreeNode node = selection.GetNode(row, column);
 					if (node != null) {
-						if (node.HasLayout && CanEditCurrent() && node.LayoutSource != null) {
+						if (node.IsInGroup && CanEditCurrent() && node.LayoutSource != null) {
 							TextLayout layout = node.LayoutSource;
 							NodeGroup group = node.Group;
-							int index = layout.GetLineIndex(row - (group.Header.Row + 2));
+							int index = layout.IndexOfLine(row - (group.Header.Row + 2));
 							if (index >= 0 && index < group.Count) {
-								node = group.Items[index];
+								node = group.Members[index];
 							}
 						}
 						if (node.XmlNode == null) {
-							node = node.FindBoundNode();
+							node = node.FindParentWithXmlNode();
 						}
 						if (node != null) {
 							currentNode = node.XmlNode;
@@ -98,11 +98,11 @@ namespace XmlEditor
 					FragmentParser.ComputeErrorPosition(currentNode);
 				}
 				if (error == null) {
-					XmlTreeNode selectedNode = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+					XmlTreeNode selectedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					bool nextColumn = false;
 					if (selectedNode != null) {
-						if (!selection.IsNodeStart(selectedNode.Row, selection.CurrentColumn)) {
-							selectedNode = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn + 1);
+						if (!selection.IsCellSelected(selectedNode.Row, selection.CurrentColumn)) {
+							selectedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
 							nextColumn = true;
 						}
 					}
@@ -252,7 +252,7 @@ namespace XmlEditor
 			SpanLabel.Text = "";
 			hostControl.HideSearchPanel();
 			if (hostControl.documentTabs != null) {
-				hostControl.documentTabs.RemoveEditor(this);
+				hostControl.documentTabs.ReleaseTable(this);
 			}
 			if (Buffer.Tag == null) {
 				System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
@@ -382,25 +382,25 @@ namespace XmlEditor
 		private void UpdateSearchPanel(bool visible)
 		{
 			if (hostControl != null) {
-				if (hostControl.documentTabs != null && hostControl.documentTabs.GetItems().Length > 0) {
+				if (hostControl.documentTabs != null && hostControl.documentTabs.GetFindText().Length > 0) {
 					if (!(hostControl.documentTabs.Owner == hostControl)) {
-						hostControl.documentTabs.Attach(hostControl);
+						hostControl.documentTabs.BindWorkbook(hostControl);
 						hostControl.documentTabs.Owner = hostControl;
 					}
-					hostControl.documentTabs.UpdateResults(visible, false, false);
+					hostControl.documentTabs.FindNextMatch(visible, false, false);
 				}
 			} else if (ownerDocument != null) {
 				XmlGridEditor topEditor = ownerDocument;
 				while (topEditor.ownerDocument != null) topEditor = topEditor.ownerDocument;
 
-				if (topEditor.hostControl.documentTabs != null && topEditor.hostControl.documentTabs.GetItems().Length > 0) {
+				if (topEditor.hostControl.documentTabs != null && topEditor.hostControl.documentTabs.GetFindText().Length > 0) {
 					// The results panel is reattached whenever it belongs to a different form than
 					// the one holding this grid.
 					if (!(topEditor.hostControl.documentTabs.Owner == Grid.Parent)) {
-						topEditor.hostControl.documentTabs.Attach((Form)Grid.Parent, this);
+						topEditor.hostControl.documentTabs.BindOwnerForm((Form)Grid.Parent, this);
 						topEditor.hostControl.documentTabs.Owner = (Form)Grid.Parent;
 					}
-					topEditor.hostControl.documentTabs.UpdateResults(visible, false, false);
+					topEditor.hostControl.documentTabs.FindNextMatch(visible, false, false);
 				}
 			}
 		}
@@ -423,12 +423,12 @@ namespace XmlEditor
 				return result;
 			}
 			if (options.UseRegex) {
-				System.Text.RegularExpressions.Match match = UiHelper.MatchRegex(options.Pattern, ref text, start, options);
+				System.Text.RegularExpressions.Match match = UiHelper.MatchRegex(options.FindText, ref text, start, options);
 				if (match.Success) {
 					result.RegexMatch = match;
 					// The index is kept relative to start until the filters below, then made
 					// absolute.
-					result.Index = match.Index - start;
+					result.Start = match.Index - start;
 					result.Length = match.Length;
 					// A zero-length regex match is given length 1 so a caller stepping by Length
 					// still moves forward.
@@ -438,37 +438,37 @@ namespace XmlEditor
 				}
 			} else {
 				if (options.MatchCase) {
-					result.Index = (text.IndexOf(options.Pattern, start, System.StringComparison.Ordinal) - start);
+					result.Start = (text.IndexOf(options.FindText, start, System.StringComparison.Ordinal) - start);
 				} else {
-					result.Index = (text.IndexOf(options.Pattern, start, System.StringComparison.OrdinalIgnoreCase) - start);
+					result.Start = (text.IndexOf(options.FindText, start, System.StringComparison.OrdinalIgnoreCase) - start);
 				}
-				if (result.Index >= 0) {
-					result.Length = options.Pattern.Length;
+				if (result.Start >= 0) {
+					result.Length = options.FindText.Length;
 				}
 			}
-			if (options.WholeValue) {
+			if (options.WholeWord) {
 				// A whole-value match must begin at offset 0 and span the full text; searching
 				// from start 3 can never pass.
-				if (result.Index > 0 || start > 0 || result.Length < text.Length) {
-					result.Index = -1;
+				if (result.Start > 0 || start > 0 || result.Length < text.Length) {
+					result.Start = -1;
 				}
 			}
 			if (options.MatchStart) {
 				// A match-start search passes only when the match is at offset 0 and the search
 				// began at 0.
-				if (result.Index > 0 || start > 0) {
-					result.Index = -1;
+				if (result.Start > 0 || start > 0) {
+					result.Start = -1;
 				}
 			}
-			if (result.Index >= 0) {
-				result.Index = (result.Index + start);
+			if (result.Start >= 0) {
+				result.Start = (result.Start + start);
 			}
 			// A failed match always reports length 0.
-			if (result.Index < 0) {
+			if (result.Start < 0) {
 				result.Length = 0;
 			}
 			// for in search function to not replace already replaced things
-			result.OriginalIndex = result.Index;
+			result.OriginalIndex = result.Start;
 			result.OriginalLength = result.Length;
 			return result;
 		}
@@ -481,7 +481,7 @@ namespace XmlEditor
 			// full node name under the same case and regex settings.
 			ControlFrame subOptions = new ControlFrame(options);
 			subOptions.SubSearch = true;
-			subOptions.WholeValue = true;
+			subOptions.WholeWord = true;
 			subOptions.InSelection = false;
 			subOptions.ReplaceAll = false;
 			XmlTreeNode current = node;
@@ -527,7 +527,7 @@ namespace XmlEditor
 				}
 			}
 
-			if (options.ParentPattern.Length > 0) {
+			if (options.Condition1.Length > 0) {
 				if (!(node.IsTextNode && node.IsDeleted)) {
 					return false;
 				}
@@ -539,14 +539,14 @@ namespace XmlEditor
 					current = current.Parent;
 					parentName = current.Name;
 				}
-				subOptions.Pattern = options.ParentPattern;
+				subOptions.FindText = options.Condition1;
 				result = MatchAt(ref parentName, 0, subOptions);
-				if (result.Index < 0) {
+				if (result.Start < 0) {
 					return false;
 				}
 			}
 
-			if (options.AncestorPattern.Length > 0) {
+			if (options.Condition2.Length > 0) {
 				current = current.Parent;
 				if (current == null) {
 					return false;
@@ -559,17 +559,17 @@ namespace XmlEditor
 					current = current.Parent;
 					ancestorName = current.Name;
 				}
-				subOptions.Pattern = options.AncestorPattern;
+				subOptions.FindText = options.Condition2;
 				result = MatchAt(ref ancestorName, 0, subOptions);
-				if (result.Index < 0) {
+				if (result.Start < 0) {
 					return false;
 				}
 			}
 
-			if (options.OuterAncestorPattern.Length > 0) {
+			if (options.Condition3.Length > 0) {
 				// Without an ancestor pattern, one extra level is skipped, so the outer pattern is
 				// always tested at least two levels above the node.
-				if (options.AncestorPattern.Length == 0) {
+				if (options.Condition2.Length == 0) {
 					current = current.Parent;
 					if (current == null) {
 						return false;
@@ -587,9 +587,9 @@ namespace XmlEditor
 					current = current.Parent;
 					outerName = current.Name;
 				}
-				subOptions.Pattern = options.OuterAncestorPattern;
+				subOptions.FindText = options.Condition3;
 				result = MatchAt(ref outerName, 0, subOptions);
-				if (result.Index < 0) {
+				if (result.Start < 0) {
 					return false;
 				}
 			}
@@ -630,12 +630,12 @@ namespace XmlEditor
 				return null;
 			}
 			Line result = MatchAt(ref text, start, options);
-			if (result.Index >= 0) {
-				if (!options.OnlyVisible || node.IsVisibleAt(node.Row, node.Column)) {
-					if (!options.OnlyMergeable || node.CanMergeWith(rootNode)) {
-						if (!options.OnlyErrors || node.HasError()) {
-							if (!options.OnlyChanged || node.IsChanged()) {
-								if (!options.OnlyMarked || node.IsMarked()) {
+			if (result.Start >= 0) {
+				if (!options.SkipReadOnly || node.IsEditable(node.Row, node.Column)) {
+					if (!options.SkipUnmergeable || node.CanMergeWith(rootNode)) {
+						if (!options.OnlyErrors || !node.IsGroupOrdered()) {
+							if (!options.OnlyChanged || node.IsModified) {
+								if (!options.OnlyMarked || node.IsMarked) {
 									if (!options.InSelection || inSelection) {
 										result.Node = node;
 									}
@@ -653,7 +653,7 @@ namespace XmlEditor
 				if (foundNode.Parent == null && foundNode.IsFirstChildOfGroup) {
 					return result;
 				} else if ((foundNode.Row >= 0 && foundNode.Column >= 0) || !foundNode.IsLastInDocument) {
-					if (foundNode.SourceIndex < 0 || !foundNode.IsHidden) {
+					if (foundNode.SourceIndex < 0 || !foundNode.IsCollapsed) {
 						return result;
 					}
 				}
@@ -666,7 +666,7 @@ namespace XmlEditor
 			return FindMatch(startNode, start, options, previous, forward, new System.Collections.Generic.List<XmlTreeNode>());
 		}
 
-		private bool IsNodeVisible(Line match)
+		private bool IsMatch(Line match)
 		{
 			var node = match.Node;
 			if (node != null) {

@@ -73,6 +73,27 @@ namespace XmlEditor
 			}
 		}
 
+		/// <summary>
+		/// Lists the display profiles in both profile boxes and selects index in each. The Tag
+		/// guards keep the selection handlers from loading the profile again.
+		/// </summary>
+		private void FillSettingsBoxes(List<EditorSettings> profiles, int index)
+		{
+			NamespaceBox.Tag = "1";
+			ModeBox.Tag = "1";
+			NamespaceBox.Items.Clear();
+			ModeBox.Items.Clear();
+			foreach (EditorSettings profile in profiles)
+			{
+				NamespaceBox.Items.Add(profile.Name);
+				ModeBox.Items.Add(profile.Name);
+			}
+			NamespaceBox.SelectedIndex = index;
+			ModeBox.SelectedIndex = index;
+			NamespaceBox.Tag = "";
+			ModeBox.Tag = "";
+		}
+
 		public void SelectByText()
 		{
 			// Names compare case-insensitively. With no match the first profile is used, so the
@@ -529,25 +550,25 @@ namespace XmlEditor
 
         private void GetPathStrings(out string startPath, out string currentPath, out string endPath)
         {
-            XmlTreeNode start = selection.SelectionStart;
-            startPath = GetPath(selection.SelectionStart);
+            XmlTreeNode start = selection.RangeStart;
+            startPath = GetPath(selection.RangeStart);
             // The start path uses the selection anchor cell when it lies before the start node's
             // cell. Current and end reuse the previous path when their nodes are the same.
             if (start != null && selection.StartRow >= 0 && selection.StartColumn >= 0 && (selection.StartColumn < start.Column || selection.StartRow < start.Row))
             {
                 startPath = GetPath(selection.StartRow, selection.StartColumn);
             }
-            if (selection.SelectionStart != selection.SelectionCurrent)
+            if (selection.RangeStart != selection.CurrentNode)
             {
-                currentPath = GetPath(selection.SelectionCurrent);
+                currentPath = GetPath(selection.CurrentNode);
             }
             else
             {
                 currentPath = startPath;
             }
-            if (selection.SelectionCurrent != selection.SelectionEnd)
+            if (selection.CurrentNode != selection.RangeEnd)
             {
-                endPath = GetPath(selection.SelectionEnd);
+                endPath = GetPath(selection.RangeEnd);
             }
             else
             {
@@ -579,10 +600,10 @@ namespace XmlEditor
 				if (isInternal)
 				{
 					XmlTreeNode recorded = entry.TreeNode;
-					target = selection.NodeAt(recorded.Row, recorded.Column);
+					target = selection.GetNode(recorded.Row, recorded.Column);
 					if (target.XmlNode != null)
 					{
-						text = GetNodeText(target, false);
+						text = GetNodePath(target, false);
 					}
 					else
 					{
@@ -591,8 +612,8 @@ namespace XmlEditor
 				}
 				else
 				{
-					xmlNode = ((text.Length <= 0) ? rootNode.XmlNode : ParseNode(text, true));
-					target = rootNode.FindNode(xmlNode);
+					xmlNode = ((text.Length <= 0) ? rootNode.XmlNode : GetNodeByPath(text, true));
+					target = rootNode.FindByXmlNode(xmlNode);
 				}
 				RestoreNodeValues(xmlNode, Options3, true);
 				Host.Record(false, target, xmlNode, text, IsModified, isInternal, false, startPath, endPath, currentPath, suppress);
@@ -619,7 +640,7 @@ namespace XmlEditor
 		public XmlTreeNode GetTargetNode(bool skipParent)
 		{
 			bool skip = false;
-			XmlTreeNode node = selection.FocusedNode;
+			XmlTreeNode node = selection.CurrentNode;
 			if (node == null)
 			{
 				return null;
@@ -627,7 +648,7 @@ namespace XmlEditor
 			// A group's first child with no parent stands for the group's owner.
 			if (node.IsFirstChildOfGroup && node.Parent == null)
 			{
-				node = node.Group.Owner;
+				node = node.Group.Header;
 			}
 			// Skipping applies to a live text node when skipParent is set, or when the parent
 			// starts a sibling run. The selection-start node then climbs two levels instead of
@@ -637,7 +658,7 @@ namespace XmlEditor
 			{
 				skip = true;
 			}
-			if (node == selection.SelectionStart)
+			if (node == selection.RangeStart)
             {
                 node = node.Parent;
                 if (skip && node != null)
@@ -645,14 +666,14 @@ namespace XmlEditor
                     node = node.Parent;
                 }
             }
-			while (node != null && (node.IsTextNode || node.IsDeleted || (node.IsTextMarker && !node.IsValueCell) || node.XmlNode == null || node.Kind != 0))
+			while (node != null && (node.IsTextNode || node.IsDeleted || (node.IsTextMarker && !node.IsPlaceholder) || node.XmlNode == null || node.NodeType != 0))
 			{
 				node = node.Parent;
 			}
 			if (node != null)
 			{
 				// A value cell is replaced by the row that owns it.
-				if (node.IsValueCell)
+				if (node.IsPlaceholder)
 				{
 					node = node.Parent;
 				}
@@ -759,7 +780,7 @@ namespace XmlEditor
 				{
 					Thread.Sleep(10);
 				}
-				string text = GetNodeText(node, false);
+				string text = GetNodePath(node, false);
 				// The cell being edited becomes the selection first, so the recorded paths
 				// describe it.
 				if (HasSelection)
@@ -767,8 +788,8 @@ namespace XmlEditor
 					XmlTreeNode edited = Editor.Tag as XmlTreeNode;
 					if (edited != null)
 					{
-						selection.SetSelection(edited.Row, edited.Column, edited.EndRow, edited.EndColumn);
-						selection.EnsureVisible(edited.Row, edited.Column, edited.EndRow, edited.EndColumn);
+						selection.SelectRange(edited.Row, edited.Column, edited.RowSpan, edited.ColumnSpan);
+						selection.EnsureVisible(edited.Row, edited.Column, edited.RowSpan, edited.ColumnSpan);
 					}
 				}
 				GetPathStrings(out var startPath, out var currentPath, out var endPath);
@@ -819,14 +840,14 @@ namespace XmlEditor
 				}
 				// For a marked new parent, the node's mark is cleared and applied, and the step is
 				// recorded on its own rather than combined.
-				if (parent.IsMarked & parent.IsNew)
+				if (parent.IsMarked & parent.IsCreated)
 				{
 					marked = true;
 					node.SetMarkedState(false);
 					ApplyNodeChanges(node);
 					combine = false;
 				}
-				else if (!parent.IsNew)
+				else if (!parent.IsCreated)
 				{
 					// The first live text child decides. Only a new, unnamed one sends navigation
 					// up to the element.
@@ -834,7 +855,7 @@ namespace XmlEditor
 					{
 						if (child.IsTextNode & !child.IsDeleted)
 						{
-							if (!child.IsNew || child.Name.Length != 0)
+							if (!child.IsCreated || child.Name.Length != 0)
 							{
 								break;
 							}
@@ -844,7 +865,7 @@ namespace XmlEditor
 					}
 				}
 			}
-			if (node.IsMarked && node.IsNew && !marked)
+			if (node.IsMarked && node.IsCreated && !marked)
 			{
 				navigateUp = true;
 			}

@@ -92,7 +92,7 @@ namespace XmlEditor
                             hasLeft = true;
                         }
                     }
-                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (!node.IsComment) && (!node.IsExcluded))
+                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
                     {
                         key = GetNodeKey(node);
                         if (!leftPending.ContainsKey(key))
@@ -128,7 +128,7 @@ namespace XmlEditor
                         for (childCount = node.ChildCount, childPos = 0; childPos < childCount; childPos++)
                         {
                             child = node.ChildrenOrEmpty[childPos];
-                            if ((!child.IsGrouped) && (!child.IsTextNode) && (!child.IsComment) && (child.IsNamed))
+                            if ((!child.IsInGroup) && (!child.IsTextNode) && (child.NodeType != System.Xml.XmlNodeType.Comment) && (child.IsWhitespace == false))
                             {
                                 // Deleted children are prefixed with ">" so that a deleted child
                                 // and a live child with the same name never count as a shared
@@ -169,7 +169,7 @@ namespace XmlEditor
                             }
                         }
                     }
-                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (!node.IsComment) && (!node.IsExcluded))
+                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
                     {
                         pendingKey = GetNodeKey(node);
                         if (!rightPending.ContainsKey(pendingKey))
@@ -208,7 +208,7 @@ namespace XmlEditor
                         for (rightChildCount = node.ChildCount, rightChildPos = 0; rightChildPos < rightChildCount; rightChildPos++)
                         {
                             rightChild = node.ChildrenOrEmpty[rightChildPos];
-                            if ((!rightChild.IsGrouped) && (!rightChild.IsTextNode) && (!rightChild.IsComment) && (rightChild.IsNamed))
+                            if ((!rightChild.IsInGroup) && (!rightChild.IsTextNode) && (rightChild.NodeType != System.Xml.XmlNodeType.Comment) && (rightChild.IsWhitespace == false))
                             {
                                 rightNames.Add((rightChild.IsDeleted ? ">" : "") + rightChild.Name);
                             }
@@ -252,9 +252,9 @@ namespace XmlEditor
                         leftNode = leftNodes[leftIndex]; leftKey = GetNodeKey(leftNode);
                         // A left node takes part only if it is grouped or still holds a temporary
                         // index. A node already paired to -1 by an earlier link is skipped.
-                        if ((leftNode.IsGrouped) || (leftNode.GroupIndex != -1))
+                        if ((leftNode.IsInGroup) || (leftNode.GroupIndex != -1))
                         {
-                            leftNameList = (leftNode.IsGrouped ? leftNode.Group.ChildNames : leftChildNames[-2 - leftNode.GroupIndex].ToList());
+                            leftNameList = (leftNode.IsInGroup ? leftNode.Group.Names : leftChildNames[-2 - leftNode.GroupIndex].ToList());
                             candidateCount = 0; leftMatchLists.Clear(); rightMatchLists.Clear(); candidates.Clear();
                             // The next occurrence is looked up before the current one is
                             // processed. Because of this, nextFound is negative only after the
@@ -267,7 +267,7 @@ namespace XmlEditor
                                 if (candidate < rightTotal)
                                 {
                                     rightNode = rightNodes[candidate]; rightNodeGroup = rightNode.GroupIndex;
-                                    rightNameList = (rightNode.IsGrouped ? rightNode.Group.ChildNames : rightChildNames[-2 - rightNodeGroup].ToList());
+                                    rightNameList = (rightNode.IsInGroup ? rightNode.Group.Names : rightChildNames[-2 - rightNodeGroup].ToList());
                                     namePos = 0; leftMatches = new List<int>(); rightMatches = new List<int>();
                                     // Each shared name records its position on both sides. The
                                     // number of shared names is the score used to sort the
@@ -307,7 +307,7 @@ namespace XmlEditor
                                 // name is flagged 2. If a pending right node has the same key, the
                                 // group is linked to that node's column, and that node is marked
                                 // paired.
-                                if ((leftNode.IsGrouped) && (!Analyzer.IsShadowed<NodeGroup>(leftNode.Group)))
+                                if ((leftNode.IsInGroup) && (!Analyzer.IsShadowed<NodeGroup>(leftNode.Group)))
                                 {
                                     Analyzer.ReplaceFlags(leftNode.Group, (byte)2);
                                     if (rightPending.ContainsKey(leftKey))
@@ -325,9 +325,9 @@ namespace XmlEditor
                             }
                             else
                             {
-                                leftSize = (leftNode.IsGrouped ? leftNode.Group.KeyCount : leftNameList.Count);
+                                leftSize = (leftNode.IsInGroup ? leftNode.Group.ColumnCount : leftNameList.Count);
                                 leftCorpus = new Corpus(this, leftParent, leftNode, leftSize);
-                                leftBuilt = (leftNode.IsGrouped ? leftCorpus.Collect(leftIndices, leftLimit) : leftCorpus.Collect(leftIndices, leftChildNames[-2 - leftNode.GroupIndex], leftLimit));
+                                leftBuilt = (leftNode.IsInGroup ? leftCorpus.Collect(leftIndices, leftLimit) : leftCorpus.Collect(leftIndices, leftChildNames[-2 - leftNode.GroupIndex], leftLimit));
                                 if (leftBuilt != 0)
                                 {
                                     rightCorpora = new Corpus[candidateCount];
@@ -347,7 +347,7 @@ namespace XmlEditor
                                         }
                                         candidate = candidates[order];
                                         candidateNode = rightNodes[candidate];
-                                        if ((candidateNode.IsGrouped) || (candidateNode.GroupIndex != -1))
+                                        if ((candidateNode.IsInGroup) || (candidateNode.GroupIndex != -1))
                                         {
                                             leftMatchList = leftMatchLists[order]; rightMatchList = rightMatchLists[order];
                                             // Only the top-scoring rank does this tie step. Among
@@ -373,7 +373,7 @@ namespace XmlEditor
                                                         }
                                                     }
                                                 }
-                                                if (bestCandidate >= 0 && leftNode.IsGrouped)
+                                                if (bestCandidate >= 0 && leftNode.IsInGroup)
                                                 {
                                                     candidateGroup = rightNodes[bestCandidate].Group;
                                                     linked = Analyzer.GetLink<NodeGroup>(leftNode.Group);
@@ -382,7 +382,7 @@ namespace XmlEditor
                                                     // link or is linked to an ungrouped node. The
                                                     // reverse link is set only when the candidate group
                                                     // has no link yet.
-                                                    if (linked == null || !linked.IsGrouped)
+                                                    if (linked == null || !linked.IsInGroup)
                                                     {
                                                         Analyzer.SetLink<NodeGroup>(leftNode.Group, candidateGroup);
                                                     }
@@ -392,9 +392,9 @@ namespace XmlEditor
                                                     }
                                                 }
                                             }
-                                            rightSize = (candidateNode.IsGrouped ? candidateNode.Group.KeyCount : rightChildNames[-2 - candidateNode.GroupIndex].Count);
+                                            rightSize = (candidateNode.IsInGroup ? candidateNode.Group.ColumnCount : rightChildNames[-2 - candidateNode.GroupIndex].Count);
                                             rightCorpus = new Corpus(otherEditor, rightParent, candidateNode, rightSize);
-                                            rightBuilt = (candidateNode.IsGrouped ? rightCorpus.Collect(rightIndices, rightLimit) : rightCorpus.Collect(rightIndices, rightChildNames[-2 - candidateNode.GroupIndex], rightLimit));
+                                            rightBuilt = (candidateNode.IsInGroup ? rightCorpus.Collect(rightIndices, rightLimit) : rightCorpus.Collect(rightIndices, rightChildNames[-2 - candidateNode.GroupIndex], rightLimit));
                                             if (rightBuilt != 0)
                                             {
                                                 rightCorpora[rank] = rightCorpus; 
@@ -466,7 +466,7 @@ namespace XmlEditor
                         if (leftValue >= 0)
                         {
                             node = leftParent.Children[leftValue];
-                            if (node.IsGrouped)
+                            if (node.IsInGroup)
                             {
                                 Analyzer.ResolveAll(node, 2);
                                 leftIndices[leftScan] = -1; 
@@ -486,7 +486,7 @@ namespace XmlEditor
                         if (rightValue >= 0)
                         {
                             node = rightParent.Children[rightValue];
-                            if (node.IsGrouped)
+                            if (node.IsInGroup)
                             {
                                 otherEditor.Analyzer.ResolveAll(node, 2);
                                 rightIndices[rightScan] = -1;
@@ -504,7 +504,7 @@ namespace XmlEditor
                     // group is left without a state.
                     foreach (XmlTreeNode resolvedNode in rightNodes)
                     {
-                        if ((resolvedNode.IsGrouped) && (otherEditor.Analyzer.HasNoFlags<NodeGroup>(resolvedNode.Group)) && (otherEditor.Analyzer.IsUnlinked<NodeGroup>(resolvedNode.Group)))
+                        if ((resolvedNode.IsInGroup) && (otherEditor.Analyzer.HasNoFlags<NodeGroup>(resolvedNode.Group)) && (otherEditor.Analyzer.IsUnlinked<NodeGroup>(resolvedNode.Group)))
                         {
                             otherEditor.Analyzer.ReplaceFlags(resolvedNode.Group, (byte)2);
                         }

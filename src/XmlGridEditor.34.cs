@@ -34,7 +34,7 @@ namespace XmlEditor
 					{
 						if (!child.IsTextNode)
 						{
-							if (child.IsReference)
+							if (child.IsMarked)
 							{
 								leftRefIndices[leftRefCount++] = leftIndex;
 							}
@@ -64,7 +64,7 @@ namespace XmlEditor
 					{
 						if (!child.IsTextNode)
 						{
-							if (child.IsReference)
+							if (child.IsMarked)
 							{
 								rightRefIndices[rightRefCount++] = rightIndex;
 							}
@@ -158,7 +158,7 @@ namespace XmlEditor
 						bool remove = true;
 						// A reference counts as removed only when its link resolves to a node it
 						// matches. A reference with no link is kept.
-						if (node.IsReference)
+						if (node.IsMarked)
 						{
 							XmlTreeNode linked = otherEditor.Analyzer.GetLink <XmlTreeNode>(node);
 							if (linked == null)
@@ -167,7 +167,7 @@ namespace XmlEditor
 							}
 							else
 							{
-								remove = linked.Matches(node);
+								remove = linked.IsSameKind(node);
 							}
 						}
 						if (remove)
@@ -184,7 +184,7 @@ namespace XmlEditor
 					{
 						XmlTreeNode node = leftParent.Children[leftIndices[n]];
 						bool remove = true;
-						if (node.IsReference)
+						if (node.IsMarked)
 						{
 							XmlTreeNode linked = Analyzer.GetLink <XmlTreeNode>(node);
 							if (linked == null)
@@ -193,7 +193,7 @@ namespace XmlEditor
 							}
 							else
 							{
-								remove = linked.Matches(node);
+								remove = linked.IsSameKind(node);
 							}
 						}
 						if (remove)
@@ -227,7 +227,7 @@ namespace XmlEditor
 					int childIndex = leftIndices[n];
 					child = leftParent.Children[childIndex];
 					string key = GetNodeKey(child);
-					if (child.IsReference && child.SourceIndex < 0)
+					if (child.IsMarked && child.SourceIndex < 0)
 					{
 						key = "\u0003\u0003" + key;
 					}
@@ -240,7 +240,7 @@ namespace XmlEditor
 						}
 						else
 						{
-							if (!child.HasAttributes)
+							if (!child.IsInGroup)
 							{
 								key = "\u0002\u0003" + key;
 							}
@@ -261,7 +261,7 @@ namespace XmlEditor
 					int childIndex = rightIndices[n];
 					child = rightParent.Children[childIndex];
 					string key = GetNodeKey(child);
-					if (child.IsReference && child.SourceIndex < 0)
+					if (child.IsMarked && child.SourceIndex < 0)
 					{
 						key = "\u0003\u0003" + key;
 					}
@@ -274,7 +274,7 @@ namespace XmlEditor
 						}
 						else
 						{
-							if (!child.HasAttributes)
+							if (!child.IsInGroup)
 							{
 								key = "\u0002\u0003" + key;
 							}
@@ -357,7 +357,7 @@ namespace XmlEditor
 				for (int n = start; n < end; n++)
 				{
 					XmlTreeNode node = sourceParent.Children[indices[n]];
-					if (!node.IsReference || !node.HasTarget || node.IsDetached)
+					if (!node.IsMarked || node.SourceNode == null || node.IsInDetachedRoot)
 					{
 						editor.RecordRemoval(sourceParent, targetParent, indices[n]);
 						editor.Analyzer.ResolveAll(node, 2);
@@ -390,12 +390,12 @@ namespace XmlEditor
 				for (int index = 0; index < leftCount; index++)
 				{
 					left = leftParent.Children[index];
-					if (!left.IsReference)
+					if (!left.IsMarked)
 					{
 						leftIndices[n] = index;
 						// Top-level children are keyed by name, deletion state and first child
 						// name instead of by full hash.
-						if (left.Level == 0)
+						if (left.GroupIndex == 0)
 						{
 							childKey = "";
 							key = GetNodeKey(left);
@@ -404,12 +404,12 @@ namespace XmlEditor
 								// This reads Children[0], so any top-level non-text child is
 								// expected to have at least one child.
 								childKey = left.Children[0].Name;
-								if (left.Children[0].IsReference)
+								if (left.Children[0].IsMarked)
 								{
 									childKey = "\u0003\u0003" + childKey;
 								}
 							}
-							if (left.IsReference)
+							if (left.IsMarked)
 							{
 								key = "\u0003\u0003" + key;
 							}
@@ -434,22 +434,22 @@ namespace XmlEditor
 				for (int index = 0; index < rightCount; index++)
 				{
 					right = rightParent.Children[index];
-					if (!right.IsReference)
+					if (!right.IsMarked)
 					{
 						rightIndices[n] = index;
-						if (right.Level == 0)
+						if (right.GroupIndex == 0)
 						{
 							childKey = "";
 							key = GetNodeKey(right);
 							if (!right.IsTextNode)
 							{
 								childKey = right.Children[0].Name;
-								if (right.Children[0].IsReference)
+								if (right.Children[0].IsMarked)
 								{
 									childKey = "\u0003\u0003" + childKey;
 								}
 							}
-							if (right.IsReference)
+							if (right.IsMarked)
 							{
 								key = "\u0003\u0003" + key;
 							}
@@ -528,12 +528,12 @@ namespace XmlEditor
 			}
 		private void MarkAttributes (FlowState siblingState, XmlTreeNode parent, FlowState targetState, XmlTreeNode target, byte flags)
 			{
-				if (!parent.HasAttributes || parent.Attributes == null)
+				if (!parent.IsInGroup || parent.Group == null)
 				{
 					return;
 				}
 				bool marked = false;
-				foreach (XmlTreeNode attribute in parent.Attributes.Items)
+				foreach (XmlTreeNode attribute in parent.Group.Members)
 				{
 					siblingState.ReplaceFlags(attribute, flags);
 					siblingState.ResolveLocal(attribute, flags);
@@ -557,12 +557,12 @@ namespace XmlEditor
 				CellWriter.ReplaceLinks(this, leftNode, rightNode);
 				// Text nodes whose first children are both non-references are not counted as a
 				// reference mismatch, even when the nodes themselves differ in reference state.
-				bool referenceMismatch = !(leftNode.IsReference == rightNode.IsReference);
+				bool referenceMismatch = !(leftNode.IsMarked == rightNode.IsMarked);
 				if (referenceMismatch && leftNode.IsTextNode && rightNode.IsTextNode)
 				{
-					XmlTreeNode leftFirst = leftNode.FirstChild;
-					XmlTreeNode rightFirst = rightNode.FirstChild;
-					if (!leftFirst.IsReference && !rightFirst.IsReference)
+					XmlTreeNode leftFirst = leftNode.FirstChildUnwrapped;
+					XmlTreeNode rightFirst = rightNode.FirstChildUnwrapped;
+					if (!leftFirst.IsMarked && !rightFirst.IsMarked)
 					{
 						referenceMismatch = false;
 					}
@@ -581,7 +581,7 @@ namespace XmlEditor
 					Analyzer.MergeFlags(leftNode, 1);
 					otherEditor.Analyzer.MergeFlags(rightNode, 1);
 				}
-				if (leftNode.IsContainer && rightNode.IsContainer)
+				if (leftNode.IsTextMarker && rightNode.IsTextMarker)
 				{
 					// Containers with equal child counts diff only their first children. With
 					// different counts, both sides get flag 2.
@@ -602,7 +602,7 @@ namespace XmlEditor
 					otherEditor.Analyzer.ResolveLocal(rightNode, 2);
 					return;
 				}
-				if (leftNode.Kind != rightNode.Kind && !ignoreKind)
+				if (leftNode.NodeType != rightNode.NodeType && !ignoreKind)
 				{
 					if (Analyzer.IsDefined <XmlTreeNode>(leftNode))
 					{
@@ -615,7 +615,7 @@ namespace XmlEditor
 					// The non-container side is primary, and the other side's first child is
 					// aligned against one of the primary's children or its attributes. This
 					// assumes the secondary has at least one child.
-					XmlTreeNode primary = !leftNode.IsContainer ? leftNode : rightNode;
+					XmlTreeNode primary = !leftNode.IsTextMarker ? leftNode : rightNode;
 					XmlTreeNode secondary = (rightNode == primary) ? leftNode : rightNode;
 					XmlGridEditor secondaryEditor = (rightNode == primary) ? this : otherEditor;
 					XmlGridEditor primaryEditor = (rightNode == primary) ? otherEditor : this;
@@ -639,7 +639,7 @@ namespace XmlEditor
 					else
 					{
 						matchedChild = null;
-						if (primary.HasAttributes)
+						if (primary.IsInGroup)
 						{
 							anchor = primary;
 							useAttributes = true;
@@ -650,11 +650,11 @@ namespace XmlEditor
 						}
 					}
 					XmlTreeNode firstChild = secondary.Children[0];
-					if (secondary.Level == 0)
+					if (secondary.GroupIndex == 0)
 					{
 						secondaryEditor.AlignNode <XmlTreeNode>(secondary, 0, primary);
 					}
-					if (firstChild.Level == 0)
+					if (firstChild.GroupIndex == 0)
 					{
 						secondaryEditor.AlignNode <XmlTreeNode>(firstChild, 0, anchor);
 					}
@@ -662,28 +662,28 @@ namespace XmlEditor
 					if (!useAttributes)
 					{
 						CellWriter.ReplaceLinks(secondaryEditor, firstChild, anchor);
-						if (primary.HasAttributes)
+						if (primary.IsInGroup)
 						{
-							primaryState.SetLink <ColumnKey>((ColumnKey) primary.Attributes, (ColumnKey) secondary);
+							primaryState.SetLink <ColumnKey>((ColumnKey) primary.Group, (ColumnKey) secondary);
 						}
 					}
 					else
 					{
-						primaryState.SetLink <ColumnKey>((ColumnKey) primary.Attributes, (ColumnKey) secondary);
-						secondaryState.SetLink <ColumnKey>((ColumnKey) firstChild, (ColumnKey) primary.Attributes);
+						primaryState.SetLink <ColumnKey>((ColumnKey) primary.Group, (ColumnKey) secondary);
+						secondaryState.SetLink <ColumnKey>((ColumnKey) firstChild, (ColumnKey) primary.Group);
 						secondaryState.MergeFlags(secondary, 2);
-						primaryState.MergeFlags(primary.Attributes, 2);
+						primaryState.MergeFlags(primary.Group, 2);
 					}
 					if (matchedChild == null)
 					{
-						if (!secondary.IsReference)
+						if (!secondary.IsMarked)
 						{
 							secondaryState.ReplaceFlags(firstChild, 2);
 						}
 					}
 					else
 					{
-						if (secondary.IsReference != primary.IsReference)
+						if (secondary.IsMarked != primary.IsMarked)
 						{
 							secondaryState.ReplaceFlags(firstChild, 2);
 							primaryState.ReplaceFlags(matchedChild, 2);

@@ -395,13 +395,13 @@ namespace XmlEditor
 
 		internal XmlTreeNode FindTreeNode(XmlNode xmlNode, XmlTreeNode start)
 		{
-			for (XmlTreeNode current = start; current != null; current = current.lIIlIIllll) {
+			for (XmlTreeNode current = start; current != null; current = current.NextSibling) {
 				if (current.XmlNode == xmlNode) {
 					return current;
 				}
 			}
 			// start is dereferenced here, so it must not be null.
-			for (XmlTreeNode current = start.lIlllllIlII; current != null; current = current.lIlllllIlII) {
+			for (XmlTreeNode current = start.PreviousSibling; current != null; current = current.PreviousSibling) {
 				if (current.XmlNode == xmlNode) {
 					return current;
 				}
@@ -414,14 +414,14 @@ namespace XmlEditor
 
 		internal Dictionary<XmlNode, XmlTreeNode> BuildNodeLookup()
 		{
-			IlllIlllIIIl = new Dictionary<XmlNode, XmlTreeNode>();
+			nodeMap = new Dictionary<XmlNode, XmlTreeNode>();
 			XmlTreeNode root = RootNode;
 			XmlNode xmlNode = root.XmlNode;
 			if (xmlNode != null) {
-				IlllIlllIIIl.Add(xmlNode, root);
+				nodeMap.Add(xmlNode, root);
 			}
 			AddToLookup(root);
-			return IlllIlllIIIl;
+			return nodeMap;
 		}
 
 		private void AddToLookup(XmlTreeNode node)
@@ -430,8 +430,8 @@ namespace XmlEditor
 				XmlNode xmlNode = child.XmlNode;
 				// The first tree node met for an XmlNode wins. The root is added before its
 				// descendants.
-				if (xmlNode != null && !IlllIlllIIIl.ContainsKey(xmlNode)) {
-					IlllIlllIIIl.Add(xmlNode, child);
+				if (xmlNode != null && !nodeMap.ContainsKey(xmlNode)) {
+					nodeMap.Add(xmlNode, child);
 				}
 				AddToLookup(child);
 			}
@@ -457,8 +457,8 @@ namespace XmlEditor
 			string text = "";
 			string text2 = "";
 			if (node != null) {
-				if (node.llIlIIIlIlI && node.IsFirstChildOfGroup && node.IIIIIlIIll != null) {
-					node = node.IIIIIlIIll.IIIlIIIlll[0].FindChildByValue(node.SourceIndex);
+				if (node.IsMarked && node.IsFirstChildOfGroup && node.Group != null) {
+					node = node.Group.Members[0].FindChildByValue(node.SourceIndex);
 				}
 				// The path is built leaf to root by prepending steps. The node with no Parent
 				// contributes no step.
@@ -468,11 +468,11 @@ namespace XmlEditor
 						skipFirst = false;
 					} else if (!node.IsTextNode && node.Name != "<Text>") {
 						text2 = "";
-						if (node.llIIllIlIl != XmlNodeType.None) {
-							if (node.llIIllIlIl == XmlNodeType.Comment) {
+						if (node.NodeType != XmlNodeType.None) {
+							if (node.NodeType == XmlNodeType.Comment) {
 								text2 = "comment()";
 							}
-							if (node.llIIllIlIl == XmlNodeType.ProcessingInstruction) {
+							if (node.NodeType == XmlNodeType.ProcessingInstruction) {
 								text2 = "processing-instruction()";
 							}
 						} else if (node.IsDeleted) {
@@ -495,11 +495,11 @@ namespace XmlEditor
 								int num = -1;
 								if (!node.IsTextNode && !node.IsDeleted) {
 									XmlTreeNode parent = node.Parent;
-									int num2 = node.lIllIlIIIIl;
+									int num2 = node.IndexInParent;
 									num = 0;
-									if (node.llllIlIIll && node.lIlIlIlIII >= 0) {
-										num = node.lIlIlIlIII;
-										num2 = node.IIIIIlIIll.IIIlIIIllI.lIllIlIIIIl;
+									if (node.IsInGroup && node.GroupIndex >= 0) {
+										num = node.GroupIndex;
+										num2 = node.Group.Header.IndexInParent;
 									}
 									if (parent != null) {
 										bool flag = false;
@@ -509,24 +509,24 @@ namespace XmlEditor
 												flag = true;
 												num++;
 											}
-											if (!flag && sibling.llllIlIIll && sibling.lIlIlIlIII >= 0) {
-												sibling = sibling.IIIIIlIIll.IlIlllIIIII;
+											if (!flag && sibling.IsInGroup && sibling.GroupIndex >= 0) {
+												sibling = sibling.Group.LastRowNode;
 												// i is reassigned here, so the loop can jump ahead
 												// over part of the children.
-												i = sibling.lIllIlIIIIl;
+												i = sibling.IndexInParent;
 											}
 										}
 									}
 								}
-								if (num > 0 || (num >= 0 && node.lIlIlIlIII >= 0)) {
+								if (num > 0 || (num >= 0 && node.GroupIndex >= 0)) {
 									// Zero-based counts become one-based XPath indexes: two
 									// earlier same-named siblings give num 2 and "[3]".
 									text = "/" + text2 + "[" + (num + 1) + "]" + text;
 								} else {
 									text = "/" + text2 + text;
 								}
-							} else if (node.lIlIlIlIII >= 0) {
-								text = "/" + text2 + "[" + (node.lIlIlIlIII + 1) + "]" + text;
+							} else if (node.GroupIndex >= 0) {
+								text = "/" + text2 + "[" + (node.GroupIndex + 1) + "]" + text;
 							} else {
 								text = "/" + text2 + text;
 							}
@@ -553,7 +553,7 @@ namespace XmlEditor
 					node = node.Parent;
 				}
 				// Group first-children and non-element node types give no name path.
-				if (node.IsFirstChildOfGroup || (node.llIIllIlIl != XmlNodeType.None && node.llIIllIlIl != XmlNodeType.Element)) {
+				if (node.IsFirstChildOfGroup || (node.NodeType != XmlNodeType.None && node.NodeType != XmlNodeType.Element)) {
 					return null;
 				}
 				if (node.IsDeleted) {
@@ -579,11 +579,11 @@ namespace XmlEditor
 						stringLists.Notes.Add(node.Parent.XmlNode.NamespaceURI);
 					}
 					// Walks the sibling chain and stops at the first IsDeleted sibling.
-					for (XmlTreeNode sibling = node.lIlllllIlII; sibling != null; sibling = sibling.lIlllllIlII) {
+					for (XmlTreeNode sibling = node.PreviousSibling; sibling != null; sibling = sibling.PreviousSibling) {
 						if (sibling.IsDeleted) {
 							break;
 						}
-						if (!sibling.IsTextNode && (sibling.llIIllIlIl == XmlNodeType.None || sibling.llIIllIlIl == XmlNodeType.Element)) {
+						if (!sibling.IsTextNode && (sibling.NodeType == XmlNodeType.None || sibling.NodeType == XmlNodeType.Element)) {
 							XmlNode siblingNode = sibling.XmlNode;
 							if (siblingNode != null) {
 								stringLists.Names.Add(siblingNode.LocalName);

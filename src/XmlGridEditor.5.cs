@@ -139,14 +139,14 @@ namespace XmlEditor
                 count = 0;
 
                 // This handles the column heading case
-                if ((node.IsInTable) && (node.TableRowIndex >= 0))
+                if ((node.IsInGroup) && (node.GroupIndex >= 0))
                 {
                     // Table rows start from their row index, so the count continues past rows that
                     // are shown in the table rather than as separate siblings.
-                    count = node.TableRowIndex;
-                    if ((node.Table != null) && (node.Table.HeaderNode != null))
+                    count = node.GroupIndex;
+                    if ((node.Group != null) && (node.Group.Header != null))
                     {
-                        columnLimit = node.Table.HeaderNode.IndexInParent;
+                        columnLimit = node.Group.Header.IndexInParent;
                     }
                 }
 
@@ -186,27 +186,27 @@ namespace XmlEditor
             }
             else
             {
-                currNode = selection.GetNodeAt(row, column);
+                currNode = selection.GetNode(row, column);
             }
 
             if (currNode == null) { return ""; }
 
-            if ((currNode.IsInTable) && (currNode.Column == column))
+            if ((currNode.IsInGroup) && (currNode.Column == column))
             {
                 // This is for the case where the requested location is the same as the column header
                 if (row > currNode.Row)
                 { 
                     // This is for the case where the requested location is within the row text
-                    lineIndex = row - currNode.Table.HeaderNode.Row - 2;
+                    lineIndex = row - currNode.Group.Header.Row - 2;
                     layout = currNode.LayoutSource;
-                    lineIndex = layout.GetLineIndex(lineIndex);
+                    lineIndex = layout.IndexOfLine(lineIndex);
 
                     if (Options.TableContinuous)
                     {
                         j = CountSiblingsBefore(currNode);
                         // An index is written only when earlier same-named siblings exist or the
                         // node is a table row. A lone element gets no "[1]".
-                        if ((j > 0) || ((j >= 0) && (currNode.TableRowIndex >= 0)))
+                        if ((j > 0) || ((j >= 0) && (currNode.GroupIndex >= 0)))
                         {
                             // XPath indexes start at 1. For example, j = 2 and lineIndex = 1 give
                             // "[4]".
@@ -217,9 +217,9 @@ namespace XmlEditor
                             path = "/" + currNode.Name + path;
                         }
                     }
-                    else if (currNode.TableRowIndex >= 0)
+                    else if (currNode.GroupIndex >= 0)
                     {
-                        path = "/" + currNode.Name + "[" + (currNode.TableRowIndex + lineIndex + 1).ToString() + "]" + path;
+                        path = "/" + currNode.Name + "[" + (currNode.GroupIndex + lineIndex + 1).ToString() + "]" + path;
                     }
                     else
                     {
@@ -233,7 +233,7 @@ namespace XmlEditor
                     if (Options.TableContinuous)
                     {
                         j = CountSiblingsBefore(currNode);
-                        if ((j > 0) || ((j >= 0) && (currNode.TableRowIndex >= 0)))
+                        if ((j > 0) || ((j >= 0) && (currNode.GroupIndex >= 0)))
                         {
                             path = "/" + currNode.Name + "[" + (j + 1).ToString() + "]" + path;
                         }
@@ -259,7 +259,7 @@ namespace XmlEditor
                 currNode = currNode.Parent;
             }
 
-            if ((currNode.IsFirstChildOfGroup) && (currNode.SubIndex >= 0))
+            if ((currNode.IsFirstChildOfGroup) && (currNode.SourceIndex >= 0))
             {
                 if (currNode.IsDeleted)
                 {
@@ -272,7 +272,7 @@ namespace XmlEditor
                     path = "/<ColHead>/" + currNode.Name + path;
                 }
 
-                currNode = currNode.Table.HeaderNode;
+                currNode = currNode.Group.Header;
             }
 
             while (currNode != null)
@@ -296,7 +296,7 @@ namespace XmlEditor
                         if (Options.TableContinuous)
                         {
                             j = CountSiblingsBefore(currNode);
-                            if ((j > 0) || ((j >= 0) && (currNode.TableRowIndex >= 0)))
+                            if ((j > 0) || ((j >= 0) && (currNode.GroupIndex >= 0)))
                             {
                                 path = "/" + s + "[" + (j + 1).ToString() + "]" + path;
                             }
@@ -305,11 +305,11 @@ namespace XmlEditor
                                 path = "/" + s + path;
                             }
                         }
-                        else if (currNode.TableRowIndex >= 0)
+                        else if (currNode.GroupIndex >= 0)
                         {
                             // Without continuous tables, the row index alone gives the position,
                             // again 1-based.
-                            path = "/" + s + "[" + (currNode.TableRowIndex + 1).ToString() + "]" + path;
+                            path = "/" + s + "[" + (currNode.GroupIndex + 1).ToString() + "]" + path;
                         }
                         else
                         {
@@ -389,11 +389,11 @@ namespace XmlEditor
 
                 // After a "<ColHead>" step, names are looked up as table columns rather than as
                 // children.
-                if (inColumnHeader && current.IsInTable)
+                if (inColumnHeader && current.IsInGroup)
                 {
                     // This handles the Column Headers
-                    headerMatch = current.Table.GetCell(
-                        current.Table.FindColumn(step, isAttribute));
+                    headerMatch = current.Group.GetColumnNode(
+                        current.Group.IndexOf(step, isAttribute));
 
                     if (headerMatch == null)
                     {
@@ -419,7 +419,7 @@ namespace XmlEditor
                             }
                             else if ((child.NodeType == XmlNodeType.CDATA) && (child.ChildCount > 0))
                             {
-                                current = child.FirstChild;
+                                current = child.FirstChildUnwrapped;
                                 valueFound = true;
                                 break;
                             }
@@ -680,24 +680,24 @@ namespace XmlEditor
                 else
                 {
                     // Issue the request to the parent and see what comes back
-                    target = rootNode.FindNodeFor(firstMatch);
+                    target = rootNode.FindByXmlNode(firstMatch);
                     if (target != null)
                     {
                         // Some nodes like CDATA are many-to-one, and can have
                         // overlapping character ranges, so we want to weed those out.
                         // Things like attributes and attribute values all are fine
                         // though, and can be relocated directly.
-                        if ((target.Row < 0) || (target.Column < 0) || (target.IsInTable && target.TableRowIndex >= 0))
+                        if ((target.Row < 0) || (target.Column < 0) || (target.IsInGroup && target.GroupIndex >= 0))
                         {
-                            if (target.IsInTable && target.TableRowIndex >= 0)
+                            if (target.IsInGroup && target.GroupIndex >= 0)
                             {
-                                XmlTreeNode header = target.Table.HeaderNode;
+                                XmlTreeNode header = target.Group.Header;
                                 TextLayout layout = header.LayoutSource;
                                 // The header layout is rebuilt when missing or when the target is
                                 // hidden or collapsed, so that the line bounds below are current.
                                 if ((layout == null) || (!target.IsLastInDocument) || (target.IsCollapsed))
                                 {
-                                    target.EnsureVisible();
+                                    target.ExpandAncestors();
                                     RebuildGrid(false, true);
                                     layout = header.LayoutSource;
                                 }
@@ -708,13 +708,13 @@ namespace XmlEditor
                                     return 0;
                                 }
 
-                                Rectangle bounds = layout.GetLineBounds(-1, -1, target.TableRowIndex, -1);
+                                Rectangle bounds = layout.GetBounds(-1, -1, target.GroupIndex, -1);
                                 int top = bounds.Top;
                                 int height = bounds.Height;
 
                                 // The row is the header row plus the line's top plus 2 header
                                 // lines. The height is reduced by 1 to match BuildPath's offset.
-                                ShowCell(target.Table, header.Row + top + 2,
+                                ShowCell(target.Group, header.Row + top + 2,
                                     header.Column, height - 1, header.ColumnSpan, false);
 
                                 ScrollToCell(header.Row + top + 2,
@@ -726,13 +726,13 @@ namespace XmlEditor
 
                             if (!target.IsTextNode)
                             {
-                                if (target.IsMultiSource)
+                                if (target.IsInGroup)
                                 {
                                     if (target.ChildCount == 1)
                                     {
                                         // A multi-source node with a single child is represented
                                         // by that child.
-                                        if ((target.SourceIndex >= 0) || (target.TableRowIndex >= 0))
+                                        if ((target.SourceIndex >= 0) || (target.GroupIndex >= 0))
                                         {
                                             target = target.Children[0];
                                         }
@@ -765,7 +765,7 @@ namespace XmlEditor
                     UiHelper.BeginUpdate(Grid);
                     if (!target.IsLastInDocument)
                     {
-                        target.EnsureVisible();
+                        target.ExpandAncestors();
                         RebuildGrid(false, false);
                         ShowCell(false);
                     }
@@ -807,20 +807,20 @@ namespace XmlEditor
                 }
             }
             else if ((node.Row < 0) || (node.Column < 0) ||
-                (node.SourceIndex >= 0) || (node.IsInTable && node.TableRowIndex >= 0))
+                (node.SourceIndex >= 0) || (node.IsInGroup && node.GroupIndex >= 0))
             {// Handle CDATA and column headers
-                if (node.IsInTable && node.TableRowIndex >= 0)
+                if (node.IsInGroup && node.GroupIndex >= 0)
                 {
-                    XmlTreeNode header = node.Table.HeaderNode;
+                    XmlTreeNode header = node.Group.Header;
                     TextLayout layout = header.LayoutSource;
                     if (layout == null || (!node.IsLastInDocument) || (node.IsCollapsed))
                     {
-                        node.EnsureVisible();
+                        node.ExpandAncestors();
                         RebuildGrid(false, true);
                         layout = header.LayoutSource;
                     }
 
-                    Rectangle bounds = layout.GetLineBounds(-1, -1, node.TableRowIndex, -1);
+                    Rectangle bounds = layout.GetBounds(-1, -1, node.GroupIndex, -1);
                     int top = bounds.Top;
                     int height = bounds.Height;
                     int row = header.Row + top + 2;
@@ -831,17 +831,17 @@ namespace XmlEditor
                         // In browse mode the text rows under the header are selected and
                         // highlighted, and the table becomes active. Otherwise the cell is shown
                         // and scrolled to.
-                        selection.SetSelection(selection.ActiveTable == node.Table,
-                            true, row, column, height - 1, layout.ColumnSpan);
+                        selection.SelectRange(selection.ActiveGroup == node.Group,
+                            true, row, column, height - 1, layout.ColumnCount);
 
-                        selection.SetHighlight(row, column, height - 1, layout.ColumnSpan - 1);
+                        selection.SetCursor(row, column, height - 1, layout.ColumnCount - 1);
 
-                        selection.ActiveTable = node.Table;
+                        selection.ActiveGroup = node.Group;
                     }
                     else
                     {
                         // hilight the text
-                        ShowCell(node.Table, header.Row + top + 2, header.Column,
+                        ShowCell(node.Group, header.Row + top + 2, header.Column,
                             height - 1, header.ColumnSpan, false);
 
                         // focus on the text
@@ -854,7 +854,7 @@ namespace XmlEditor
                 }
                 else if (node.IsTextNode == false)
                 { // Select the CDATA node that owns the value
-                    if (node.IsMultiSource == false)
+                    if (node.IsInGroup == false)
                     { // See if we can find the value node that owns this text node
                         foreach (XmlTreeNode child in node.ChildrenOrEmpty)
                         {
@@ -867,7 +867,7 @@ namespace XmlEditor
                     }
                     else if (node.ChildCount == 1)
                     { // If all roads lead to the same ndoe, just go to that node.
-                        if ((node.SourceIndex >= 0) || (node.TableRowIndex >= 0))
+                        if ((node.SourceIndex >= 0) || (node.GroupIndex >= 0))
                         {
                             node = node.Children[0];
                         }
@@ -879,7 +879,7 @@ namespace XmlEditor
             {
                 if (!node.IsLastInDocument)
                 {
-                    node.EnsureVisible();
+                    node.ExpandAncestors();
                     RebuildGrid(false, false);
                     ShowCell(false);
                 }
@@ -911,15 +911,15 @@ namespace XmlEditor
             UpdateStatus(count > 0, Math.Abs(count));
             bool nextColumn = false;
 
-            XmlTreeNode cellNode = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+            XmlTreeNode cellNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 
             if (cellNode != null)
             {
                 // When the current column has no cell at the node's row, the path is taken from
                 // the next column.
-                if (!selection.IsCellAt(cellNode.Row, selection.CurrentColumn))
+                if (!selection.IsCellSelected(cellNode.Row, selection.CurrentColumn))
                 {
-                    cellNode = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn + 1);
+                    cellNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
                     nextColumn = true;
                 }
 

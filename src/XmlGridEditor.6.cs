@@ -26,18 +26,18 @@ namespace XmlEditor
             CollectXmlnsAttributes(rootNode, namespaceManager);
             // Both renderers are detached from the current model before they get the new one, so
             // the old model is not painted while it is being replaced.
-            primaryRenderer.Detach(selection);
-            secondaryRenderer.Detach(selection);
-            pendingModel = new GridModel(primaryRenderer, secondaryRenderer);
-            primaryRenderer.Source = pendingModel;
-            secondaryRenderer.Source = pendingModel;
+            rowCache.PurgeReferences(selection);
+            textCache.PurgeReferences(selection);
+            pendingModel = new GridModel(rowCache, textCache);
+            rowCache.PendingValue = pendingModel;
+            textCache.PendingValue = pendingModel;
             // The old layout and model are kept in locals so they can be released after the swap,
             // not before.
             TextLayout oldLayout = textLayout;
             GridModel oldModel = selection;
-            layoutRenderer.Detach(oldLayout);
-            textLayout = new TextLayout(rootNode, layoutRenderer);
-            layoutRenderer.Source = textLayout;
+            nodeCache.PurgeReferences(oldLayout);
+            textLayout = new TextLayout(rootNode, nodeCache);
+            nodeCache.PendingValue = textLayout;
             textLayout.Prepare();
             // The new layout fills pendingModel from the top-left origin (0, 0).
             textLayout.Build(0, 0, pendingModel);
@@ -92,7 +92,7 @@ namespace XmlEditor
         {
             UiHelper.SuspendDrawing(Grid);
             XmlTreeNode target;
-            XmlTreeNode focus = selection.FocusNode;
+            XmlTreeNode focus = selection.CurrentNode;
             XmlTreeNode rangeStart = selection.RangeStart;
             XmlTreeNode rangeEnd = selection.RangeEnd;
             // Focus, range and the parent flag are read before the rebuild, since RebuildGrid
@@ -100,12 +100,12 @@ namespace XmlEditor
             bool includesParent = selection.IncludesParent;
             if (selectAtCell)
             {
-                target = selection.GetNodeAt(row, column);
+                target = selection.GetNode(row, column);
                 if (target != null) {
                     bool canSelect = true;
-                    if (focus != null) { canSelect &= focus.Encloses(target, false); }
-                    if (rangeStart != null) { canSelect &= rangeStart.Encloses(target, false); }
-                    if (rangeEnd != null) { canSelect &= rangeEnd.Encloses(target, false); }
+                    if (focus != null) { canSelect &= target.IsDescendantOf(focus, false); }
+                    if (rangeStart != null) { canSelect &= target.IsDescendantOf(rangeStart, false); }
+                    if (rangeEnd != null) { canSelect &= target.IsDescendantOf(rangeEnd, false); }
                     // While the current cell can be edited, the selection does not move.
                     if (CanEditCurrent()) { canSelect = false; }
                     if (canSelect) {
@@ -113,31 +113,31 @@ namespace XmlEditor
                         focus = target;
                         rangeStart = target;
                         rangeEnd = target;
-                        selection.FocusNode = target;
+                        selection.CurrentNode = target;
                         selection.RangeStart = target;
                         selection.RangeEnd = target;
                     }
                 }
                 // A grouped node with a source index is swapped for its group header, since the
                 // header is what stays in the grid.
-                if (focus != null && focus.IsGrouped && focus.SourceIndex >= 0)
+                if (focus != null && focus.IsInGroup && focus.SourceIndex >= 0)
                 {
                     focus = focus.Group.Header;
-                    selection.FocusNode = focus;
+                    selection.CurrentNode = focus;
                 }
                 if (rangeStart != null)
                 {
-                    if (rangeStart.IsGrouped && rangeStart.SourceIndex >= 0)
+                    if (rangeStart.IsInGroup && rangeStart.SourceIndex >= 0)
                     {
                         rangeStart = rangeStart.Group.Header;
                         selection.RangeStart = rangeStart;
                     }
-                    else if (!rangeStart.IsExpanded)
+                    else if (!rangeStart.IsLastInDocument)
                     {
                         XmlTreeNode ancestor = rangeStart;
                         do {
                             ancestor = ancestor.Parent;
-                            if (ancestor != null && ancestor.IsExpanded) { break; }
+                            if (ancestor != null && ancestor.IsLastInDocument) { break; }
                         } while (ancestor != null);
                         if (ancestor != null) {
                             selection.RangeStart = ancestor;
@@ -147,17 +147,17 @@ namespace XmlEditor
                 }
                 if (rangeEnd != null)
                 {
-                    if (rangeEnd.IsGrouped && rangeEnd.SourceIndex >= 0)
+                    if (rangeEnd.IsInGroup && rangeEnd.SourceIndex >= 0)
                     {
                         rangeEnd = rangeEnd.Group.Header;
                         selection.RangeEnd = rangeEnd;
                     }
-                    else if (!rangeEnd.IsExpanded)
+                    else if (!rangeEnd.IsLastInDocument)
                     {
                         XmlTreeNode endAncestor = rangeEnd;
                         do {
                             endAncestor = endAncestor.Parent;
-                            if (endAncestor != null && endAncestor.IsExpanded) { break; }
+                            if (endAncestor != null && endAncestor.IsLastInDocument) { break; }
                         } while (endAncestor != null);
                         if (endAncestor != null) {
                             selection.RangeEnd = endAncestor;
@@ -169,7 +169,7 @@ namespace XmlEditor
             RebuildGrid(false, false);
             // Row < 0 means the node got no row in the rebuilt grid; in that case the value the
             // new model kept is used instead.
-            if (focus != null && focus.Row < 0) { focus = selection.FocusNode; includesParent = selection.IncludesParent; }
+            if (focus != null && focus.Row < 0) { focus = selection.CurrentNode; includesParent = selection.IncludesParent; }
             if (rangeStart != null && rangeStart.Row < 0) { rangeStart = selection.RangeStart; }
             if (rangeEnd != null && rangeEnd.Row < 0) { rangeEnd = selection.RangeEnd; }
             // When the rebuilt model has no current row, the cell at (row, column) can be
@@ -178,7 +178,7 @@ namespace XmlEditor
             {
                 if (Options3.SelectOnRebuild)
                 {
-                    target = selection.GetNodeAt(row, column);
+                    target = selection.GetNode(row, column);
                     if (target != null) { ApplyCell(target, true, false, false, false); }
                 }
                 Grid.CurrentCell = null;
@@ -189,9 +189,9 @@ namespace XmlEditor
                     // When the parent is part of the selection, the shown area reaches one column
                     // to the left and becomes one column wider.
                     int offset = includesParent ? 1 : 0;
-                    ShowCell(selection.RootGroup, focus.Row, focus.Column - offset, focus.RowSpan, focus.ColumnSpan + offset, false);
-                    if (rangeStart != null) { selection.AddToSelection(rangeStart, true); }
-                    if (rangeEnd != null) { selection.AddToSelection(rangeEnd, true); }
+                    ShowCell(selection.ActiveGroup, focus.Row, focus.Column - offset, focus.RowSpan, focus.ColumnSpan + offset, false);
+                    if (rangeStart != null) { selection.SelectNode(rangeStart, true); }
+                    if (rangeEnd != null) { selection.SelectNode(rangeEnd, true); }
                 }
             }
             ScrollToColumn(column, selectAtCell);
@@ -227,7 +227,7 @@ namespace XmlEditor
             // A negative X in bounds means there is no place to open the editor.
             if (Grid != null && bounds.X >= 0)
             {
-                XmlTreeNode node = selection.GetNodeAt(selection.CurrentRow, selection.CurrentColumn);
+                XmlTreeNode node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
                 if (node != null)
                 {
                     Grid.Refresh();
@@ -237,7 +237,7 @@ namespace XmlEditor
                     AutoSizeColumn(node.Row, node.Column);
                     Grid.BeginEdit(false);
                     Editor.Bounds = bounds;
-                    Editor.Open();
+                    Editor.Show();
                 }
             }
         }
@@ -311,13 +311,13 @@ namespace XmlEditor
         {
             // Only an open, uncancelled edit that has changes reaches the node: it is hidden when
             // the node is gone or the editor is unavailable.
-            if (editorOpen && !editCancelled && editChanged)
+            if (editorOpen && !editCancelled && nodeDirty)
             {
-                if (editedNode == null || IsEditorUnavailable) { HideEditor(); }
-                else { NotifyNodeSelected(editedNode); }
+                if (activeNode == null || IsEditorUnavailable) { HideEditor(); }
+                else { NotifyNodeSelected(activeNode); }
             }
-            editedNode = null;
-            editChanged = false;
+            activeNode = null;
+            nodeDirty = false;
             if (Buffer != null && Buffer.Pending != null && IsDirty)
             { Buffer.Pending.Flush(); }
             Host.SetMode(Options.Idle);
@@ -336,7 +336,7 @@ namespace XmlEditor
                 {
                     // A running validation is stopped before a new thread is started, so there are
                     // never two workers at once.
-                    if (validationThread != null && IsWorkerRunning)
+                    if (workerThread != null && IsWorkerRunning)
                     {
                         Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         StopWorker();
@@ -361,7 +361,7 @@ namespace XmlEditor
                     // editors can share its list.
                     hostControl.ValidationOrigin = this;
                     XmlGridEditor xCurrForm = this;
-                    validationThread = new Thread(delegate ()
+                    workerThread = new Thread(delegate ()
                     {
                         bool clearList = true;
                         // A linked editor keeps the origin's list instead of clearing it.
@@ -392,7 +392,7 @@ namespace XmlEditor
                             ApplyValidationResult(false, false, !keepOrigin, mergeResults ? xmlFormActive : null, mergeResults ? xProtectOrigForm : null);
                         }
                     });
-                    validationThread.Start();
+                    workerThread.Start();
                 }
             }
             // In compare mode, changes are recorded on both sides and compared again, with drawing
@@ -423,7 +423,7 @@ namespace XmlEditor
             if (CanEditCell && CanCompare)
             {
                 bool usedParent = false;
-                XmlTreeNode node = selection.FocusNode;
+                XmlTreeNode node = selection.CurrentNode;
                 // When the parent is part of the selection, the reveal starts from the parent. A
                 // parent with a source index is skipped to its own parent.
                 if (selection.IncludesParent && node != null)
@@ -459,7 +459,7 @@ namespace XmlEditor
         {
             if (CanDeleteEmptyNodes)
             {
-                XmlTreeNode focus = selection.FocusNode;
+                XmlTreeNode focus = selection.CurrentNode;
                 List<int> errorRows = Model.GetErrorRows(focus);
                 hostControl.ItemsTertiary.MarkRows(errorRows);
             }
@@ -477,9 +477,9 @@ namespace XmlEditor
                 // overwrite each other.
                 if (compareView.GetActiveEditor() == this)
                 {
-                    bool canCopyLeft = CellWriter.CanCopyLeft(this, selection.FocusNode,
+                    bool canCopyLeft = CellWriter.CanCopyLeft(this, selection.CurrentNode,
                         CellWriter.GetCounterpart(this).selection.FocusNode);
-                    bool canCopyRight = CellWriter.CanCopyRight(this, selection.FocusNode,
+                    bool canCopyRight = CellWriter.CanCopyRight(this, selection.CurrentNode,
                         CellWriter.GetCounterpart(this).selection.FocusNode);
                     compareView.EnableCopy(true, canCopyLeft);
                     compareView.EnableCopy(false, canCopyRight);
@@ -541,7 +541,7 @@ namespace XmlEditor
             selection.SetExtend(extend);
             selection.SetRange(row, column, rowSpan, columnSpan);
             if (setAnchor)
-            { selection.SetAnchor(row, column, rowSpan, columnSpan); }
+            { selection.SetCursor(row, column, rowSpan, columnSpan); }
             if (scroll) { ScrollToCell(row, column, rowSpan, columnSpan, false, force); }
             RefreshCell();
         }
@@ -564,6 +564,122 @@ namespace XmlEditor
             ApplyCell(node, extend, setAnchor, scroll, force, true, false);
         }
 
+        /// <summary>
+        /// Repaints the grid, after the selection or the display settings changed.
+        /// </summary>
+        public void RefreshCell()
+        {
+            Grid.Invalidate();
+        }
+
+        /// <summary>
+        /// Brings the current selection into view. With force its first row is moved to the top
+        /// even when it is visible already.
+        /// </summary>
+        public void ShowCell(bool force)
+        {
+            ShowCell(force, false);
+        }
+
+        /// <summary>
+        /// Brings the current selection into view; with keepLeft the first column of a selection
+        /// wider than the grid stays in view.
+        /// </summary>
+        public void ShowCell(bool force, bool keepLeft)
+        {
+            if (selection.StartRow >= 0 && selection.StartColumn >= 0)
+            {
+                ScrollToCell(selection.StartRow, selection.StartColumn,
+                    selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn, keepLeft, force);
+            }
+            RefreshCell();
+        }
+
+        /// <summary>
+        /// Selects rowSpan rows and columnSpan columns from (row, column) inside group, which
+        /// becomes the active group; the caller scrolls.
+        /// </summary>
+        public void ShowCell(NodeGroup group, int row, int column, int rowSpan, int columnSpan, bool extend)
+        {
+            selection.ActiveGroup = group;
+            ApplyCellBounds(row, column, rowSpan, columnSpan, extend, true, false, false);
+        }
+
+        /// <summary>
+        /// Scrolls the grid so that the rows row..row + rowSpan and the columns column..column +
+        /// columnSpan are in view. The rows scroll through RowOffset, the columns through the
+        /// grid's first displayed column; a column below 0 leaves the columns as they are. With
+        /// force the first row goes to the top and the first column to the left even when they
+        /// are visible; with keepLeft a range wider than the grid shows its first column.
+        /// </summary>
+        public void ScrollToCell(int row, int column, int rowSpan, int columnSpan, bool keepLeft = false, bool force = false)
+        {
+            if (row >= 0)
+            {
+                int visibleRows = Math.Max(1, GetVisibleHeight(Grid) / Grid.RowTemplate.Height);
+                int lastRow = row + Math.Max(rowSpan, 0);
+                int offset = RowOffset;
+                if (force || row < offset)
+                {
+                    offset = row;
+                }
+                else if (lastRow >= offset + visibleRows)
+                {
+                    offset = Math.Min(row, lastRow - visibleRows + 1);
+                }
+                if (offset != RowOffset)
+                {
+                    RowOffset = offset;
+                }
+            }
+            if (column >= 0)
+            {
+                int lastColumn = Math.Min(Grid.ColumnCount - 1, column + Math.Max(columnSpan, 0));
+                int firstShown = Grid.FirstDisplayedScrollingColumnIndex;
+                int shownColumns = Math.Max(1, Grid.DisplayedColumnCount(false));
+                if (!force && firstShown >= 0 && column >= firstShown && lastColumn >= firstShown + shownColumns && !keepLeft)
+                {
+                    ScrollToColumn(Math.Min(column, lastColumn - shownColumns + 1), true);
+                }
+                else
+                {
+                    ScrollToColumn(column, force);
+                }
+            }
+            RefreshCell();
+        }
+
+        /// <summary>
+        /// Makes column the first displayed column when it lies outside the displayed columns,
+        /// or always with force.
+        /// </summary>
+        public void ScrollToColumn(int column, bool force)
+        {
+            if (column < 0 || column >= Grid.ColumnCount)
+            {
+                return;
+            }
+            int firstShown = Grid.FirstDisplayedScrollingColumnIndex;
+            int shownColumns = Grid.DisplayedColumnCount(false);
+            if (force || firstShown < 0 || column < firstShown || column >= firstShown + shownColumns)
+            {
+                Grid.FirstDisplayedScrollingColumnIndex = column;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the open cell editor on its cell and repaints the grid when a column is resized.
+        /// </summary>
+        private void OnColumnWidthChanged(object sender, DataGridViewColumnEventArgs e)
+        {
+            if (HasSelection)
+            {
+                XmlTreeNode node = Editor.Tag as XmlTreeNode;
+                ShowCellEditor(node.Row, node.Column, Grid, false);
+            }
+            RefreshCell();
+        }
+
         XmlTreeNode FindErrorCell(XmlTreeNode node)
         {
             bool isUnmatched;
@@ -584,7 +700,7 @@ namespace XmlEditor
             usedParent = false;
             groupUnmatched = false;
             if (node == null || !CanCompare) { return null; }
-            if (node.HasGroup)
+            if (node.IsInGroup)
             {
                 if (useGroup)
                 {
@@ -597,7 +713,7 @@ namespace XmlEditor
                         if (previous != null)
                         {
                             bool previousInGroup = false;
-                            if (previous.HasGroup)
+                            if (previous.IsInGroup)
                             {
                                 previous = previous.Group.Header;
                                 previousInGroup = true;
@@ -628,29 +744,29 @@ namespace XmlEditor
                             return FindErrorCell(parent, useGroup, expand, out isUnmatched, out usedParent, out groupUnmatched);
                         }
                     }
-                    if (grandParent != null && grandParent.HasGroup && grandParent.GroupIndex >= 0 &&
+                    if (grandParent != null && grandParent.IsInGroup && grandParent.GroupIndex >= 0 &&
                         !Analyzer.IsUnmatched<XmlTreeNode>(grandParent))
                     {
                         XmlTreeNode found = FindErrorCell(grandParent, false, expand, out isUnmatched, out usedParent,
                             out groupUnmatched);
-                        if (found != null && !isUnmatched && found.HasGroup && found.Group != null)
+                        if (found != null && !isUnmatched && found.IsInGroup && found.Group != null)
                         {
                             // When the matched grandparent is grouped, the match is found through
                             // the parent's index in the matched group, after expanding the group
                             // first if expand is set.
-                            int childIndex = found.Group.FindIndex(parent.Name, parent.IsDeleted);
+                            int childIndex = found.Group.IndexOf(parent.Name, parent.IsDeleted);
                             if (childIndex >= 0)
                             {
                                 if (expand)
                                 {
                                     bool headerFolded;
 
-                                    if (found.Group.Header != null) { headerFolded = found.Group.Header.IsFolded; }
+                                    if (found.Group.Header != null) { headerFolded = found.Group.Header.HasOnlyTextChild; }
                                     else { headerFolded = false; }
-                                    if (!found.IsExpanded || headerFolded)
+                                    if (!found.IsLastInDocument || headerFolded)
                                     {
                                         UiHelper.SuspendDrawing(Grid);
-                                        found.Expand();
+                                        found.ExpandAncestors();
                                         // Expanding changes the rows, so the grid is rebuilt
                                         // before moving to the header's column.
                                         RebuildGrid(false, false);
@@ -660,7 +776,7 @@ namespace XmlEditor
                                 }
                                 XmlTreeNode child = found.FindChildByValue(childIndex);
                                 if (child != null) {
-                                    found = child.LinkedNode;
+                                    found = child.SourceNode;
                                     return found;
                                 }
                             }
@@ -687,7 +803,7 @@ namespace XmlEditor
                     bool useGroupMatch = true;
                     XmlTreeNode owner = current.Parent;
                     XmlTreeNode sibling = null;
-                    if (current.HasGroup && current.GroupIndex >= 0 && owner != null)
+                    if (current.IsInGroup && current.GroupIndex >= 0 && owner != null)
                     {
                         if (!Analyzer.IsUnmatched<NodeGroup>(current.Group))
                         {
@@ -708,7 +824,7 @@ namespace XmlEditor
                         }
                         else { groupUnmatched = true; }
                     }
-                    if (current.HasGroup)
+                    if (current.IsInGroup)
                     {
                         if (useGroupMatch)
                         {
@@ -720,14 +836,14 @@ namespace XmlEditor
                             }
                         }
                     }
-                    if (!current.HasGroup && owner != null)
+                    if (!current.IsInGroup && owner != null)
                     {
                         for (int index = current.IndexInParent - 1; index >= 0; index--)
                         {
                             XmlTreeNode candidate = owner.Children[index];
                             if (!Analyzer.IsUnmatched<XmlTreeNode>(candidate))
                             {
-                                if (candidate.HasGroup && candidate.Group != null)
+                                if (candidate.IsInGroup && candidate.Group != null)
                                 { candidate = candidate.Group.Header; }
                                 // A placeholder sibling stops the search without being used.
                                 if (candidate.IsPlaceholder) { break; }

@@ -34,25 +34,25 @@ namespace XmlEditor
             queues[0] = new LinkedList<int>();
             queues[1] = new LinkedList<int>();
             int capacity = 0;
-            if (startNode.Declaration != null)
+            if (startNode.Group != null)
             {
-                capacity += startNode.Declaration.ElementCount;
+                capacity += startNode.Group.Count;
             }
-            else if (endNode.Declaration != null)
+            else if (endNode.Group != null)
             {
-                capacity += endNode.Declaration.ElementCount;
+                capacity += endNode.Group.Count;
             }
             else
             {
                 capacity = startNode.ChildCount + endNode.ChildCount;
             }
-            if ((previousNode != null) && (previousNode.Declaration != null))
+            if ((previousNode != null) && (previousNode.Group != null))
             {
-                capacity += previousNode.Declaration.ElementCount;
+                capacity += previousNode.Group.Count;
             }
-            if ((nextNode != null) && (nextNode.Declaration != null))
+            if ((nextNode != null) && (nextNode.Group != null))
             {
-                capacity += nextNode.Declaration.ElementCount;
+                capacity += nextNode.Group.Count;
             }
             // The matrices must hold an index for every distinct name. The size is the larger of
             // the orderer's capacity and the element counts summed from the declarations, or the
@@ -77,7 +77,7 @@ namespace XmlEditor
                 for (int i = 0; i < childCount; i++)
                 {
                     XmlTreeNode child = node.Children[i];
-                    if (!child.IsGroup && !child.IsTextNode)
+                    if (!child.IsInGroup && !child.IsTextNode)
                     {
                         string key = (child.IsDeleted ? ">" : "") + child.Name;
                         if (child.IsDeleted)
@@ -137,7 +137,7 @@ namespace XmlEditor
                 for (int m = 0; m < childCount; m++)
                 {
                     XmlTreeNode child = node.Children[m];
-                    if (!child.IsGroup && !child.IsTextNode)
+                    if (!child.IsInGroup && !child.IsTextNode)
                     {
                         string key = (child.IsDeleted ? ">" : "") + child.Name;
                         index = dictionary[key];
@@ -219,6 +219,65 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Display rectangle of the cell of model row row and column column. The grid's rows
+        /// start at RowOffset; a row outside the grid's window gives an empty rectangle, which
+        /// callers read as "not displayed".
+        /// </summary>
+        private Rectangle GetCellRectangle(DataGridView grid, int column, int row, bool cutOverflow)
+        {
+            int gridRow = row - RowOffset;
+            if (gridRow < 0 || gridRow >= grid.RowCount || column < 0 || column >= grid.ColumnCount)
+            {
+                return Rectangle.Empty;
+            }
+            return grid.GetCellDisplayRectangle(column, gridRow, cutOverflow);
+        }
+
+        /// <summary>
+        /// Display rectangle of model row row, empty when the row lies outside the grid's window.
+        /// </summary>
+        private Rectangle GetRowRectangle(DataGridView grid, int row, bool cutOverflow)
+        {
+            int gridRow = row - RowOffset;
+            if (gridRow < 0 || gridRow >= grid.RowCount)
+            {
+                return Rectangle.Empty;
+            }
+            return grid.GetRowDisplayRectangle(gridRow, cutOverflow);
+        }
+
+        /// <summary>
+        /// The largest useful RowOffset: the first model row of the last screenful of rows. It is
+        /// 0 when all rows fit, so no scroll bar is needed.
+        /// </summary>
+        private int GetTopRowIndex(DataGridView grid, GridModel model)
+        {
+            int height = GetVisibleHeight(grid);
+            int top = model.RowCount;
+            int used = 0;
+            while (top > 0 && used + model.RowHeights[top - 1] <= height)
+            {
+                top--;
+                used += model.RowHeights[top];
+            }
+            return top;
+        }
+
+        /// <summary>
+        /// Works out the heights of the model rows from first up to, not including, last, before
+        /// the grid shows them.
+        /// </summary>
+        private void LayoutRows(DataGridView grid, int first, int last)
+        {
+            int baseHeight = grid.RowTemplate.Height;
+            int lineHeight = grid.Font.Height;
+            for (int row = Math.Max(first, 0); row < last && row < selection.RowCount; row++)
+            {
+                selection.RowHeights[row] = baseHeight + (selection.GetRowLines(row, grid, Options3) - 1) * lineHeight;
+            }
+        }
+
+        /// <summary>
         /// Places and sizes the in-place editor over a cell. When initialize is true it also fills
         /// the editor text and font, and refreshes the rows the edit affects.
         /// </summary>
@@ -227,8 +286,8 @@ namespace XmlEditor
             XmlTreeNode node = this.selection.GetNode(row, column);
             if (node != null)
             {
-                int widthNode = node.GetEditorWidth(grid);
-                int heightNode = node.GetTextHeight(this.selection) + 2;
+                int widthNode = node.GetGridViewWidth(grid);
+                int heightNode = node.GetSpanHeight(this.selection) + 2;
                 int width = this.GetVisibleWidth(grid);
                 int height = this.GetVisibleHeight(grid);
                 Rectangle rectangle = this.GetCellRectangle(grid, column, row, true);
@@ -244,8 +303,8 @@ namespace XmlEditor
                 }
                 if (!node.IsTextNode)
                 {
-                    heightNode = node.GetContentHeight(this.selection);
-                    if (node.UsesAlternateFont)
+                    heightNode = node.GetRowHeight(this.selection);
+                    if (node.IsInGroup)
                     {
                         heightNode = Math.Max(heightNode, this.Options3.AlternateFont.Height);
                     }
@@ -369,7 +428,7 @@ namespace XmlEditor
                     else
                     {
                         cursor = null;
-                        if ((this.Options3.ShowWaitCursor && this.Options.UseUndo) && node.IsGroup)
+                        if ((this.Options3.ShowWaitCursor && this.Options.UseUndo) && node.IsInGroup)
                         {
                             cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         }

@@ -24,7 +24,7 @@ namespace XmlEditor
 
         /// <summary>  Closes the editing cell and saves the value/names/etc. </summary>
         /// <param name="record">Default : true</param>
-        private void CommitCellEdit(bool record = true)
+        private void CommitEdit(bool record = true)
         {
             // All outcomes are gathered in these flags. The editor is hidden and the grid rebuilt
             // only after every check has run.
@@ -39,7 +39,7 @@ namespace XmlEditor
 
             if (CanDeleteEmptyNodes)
             {
-                IllIlIlIlIII.SetToolTip(Editor, null);
+                toolTip.SetToolTip(Editor, null);
 
                 if (HasPendingChanges)
                 {
@@ -203,7 +203,7 @@ namespace XmlEditor
                                             // If the rename fails, valueNode is set back to an
                                             // empty value further down.
                                             valueNode.Name = "-";
-                                            valueNode.UpdateNode(Options3, Changes, IllllIllIll);
+                                            valueNode.WriteToXmlNode(Options3, Changes, namespaceManager);
                                         }
                                     }
                                     catch (Exception ex)
@@ -214,7 +214,7 @@ namespace XmlEditor
                                 }
                             }
                         }
-                        if (node.IsColumn && node.SourceIndex >= 0 && node.Name != newName)
+                        if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Name != newName)
                         {
                             //  Test for equal name
                             int existingIndex = node.Group.IndexOf(node.Name, node.IsDeleted);
@@ -256,7 +256,7 @@ namespace XmlEditor
                                     {
                                         // The header node is kept, and after the grid rebuild the
                                         // merged column is looked up again by mergeName.
-                                        mergeTarget = node.Group.HeaderNode;
+                                        mergeTarget = node.Group.Header;
                                         mergeName = newName;
                                         mergeIsDeleted = node.IsDeleted;
                                     }
@@ -277,7 +277,7 @@ namespace XmlEditor
                             Cursor previousCursor = null;
                             // The wait cursor is used only for groups of 1000 or more. Otherwise
                             // previousCursor stays null and nothing is restored.
-                            if (node.IsGrouped && node.Group != null && node.Group.Count >= 1000)
+                            if (node.IsInGroup && node.Group != null && node.Group.Count >= 1000)
                             {
                                 previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
                             }
@@ -292,7 +292,7 @@ namespace XmlEditor
                             if (!renamed & xmlnsValueMissing)
                             {
                                 valueNode.Name = "";
-                                valueNode.UpdateNode(Options3, Changes, IllllIllIll);
+                                valueNode.WriteToXmlNode(Options3, Changes, namespaceManager);
                             }
 
                             if (previousCursor != null)
@@ -319,12 +319,12 @@ namespace XmlEditor
                 UiHelper.SuspendDrawing(Grid);
                 if (renamed)
                 {
-                    ReplaceRootNode(lIIIllllIIl, false);
+                    ReplaceRootNode(rootNode, false);
                     RebuildGrid(false, false);
                     ShowCell(false);
                 }
 
-                if (!lllllIIllIlI)
+                if (!isCommittingEdit)
                 {
                     //  if a merge of columns was performed, the merged cell is selected
                     bool merged = false;
@@ -335,19 +335,19 @@ namespace XmlEditor
                         if (mergedIndex >= 0)
                         {
                             // node now points at the merged column, so that cell gets selected.
-                            node = mergeTarget.Group.GetNode(mergedIndex);
+                            node = mergeTarget.Group.GetColumnNode(mergedIndex);
                             merged = true;
                         }
                     }
                     ApplyCellBounds(node.Row, node.Column, node.RowSpan, node.ColumnSpan, true, true, merged, false);
                 }
-                else if (IIlIllIIlIIl.CurrentNode == null)
+                else if (selection.CurrentNode == null)
                 {
                     ApplyCellBounds(node.Row, node.Column, node.RowSpan, node.ColumnSpan, true, true, false, false);
                 }
                 UiHelper.ResumeDrawing(Grid);  //  ResumeLayout
 
-                UpdateStatus();
+                RefreshView(true);
                 if (changed)
                 {
                     // The editor is closed only when the name differed on entry or a rename ran.
@@ -359,7 +359,7 @@ namespace XmlEditor
 
         /// <summary>
         /// Marks every attribute named attributeName whose value equals attributeValue, across all
-        /// nodes in llllIIIIIlII.
+        /// nodes in declaredNodes.
         /// </summary>
         private void MarkAttributeValues(string attributeName, string attributeValue)
         {
@@ -367,7 +367,7 @@ namespace XmlEditor
             XmlAttributeCollection attributes;
             XmlAttribute attribute;
             XmlNode xmlNode;
-            foreach (XmlTreeNode treeNode in llllIIIIIlII)
+            foreach (XmlTreeNode treeNode in declaredNodes)
             {
                 if (treeNode.Name == attributeName)
                 {
@@ -399,7 +399,7 @@ namespace XmlEditor
             XmlAttributeCollection attributes;
             XmlAttribute attribute;
             XmlNode xmlNode;
-            foreach (XmlTreeNode treeNode in llllIIIIIlII)
+            foreach (XmlTreeNode treeNode in declaredNodes)
             {
                 attributes = null;
                 xmlNode = treeNode.XmlNode;
@@ -480,7 +480,7 @@ namespace XmlEditor
             tempDocument.XmlResolver = null;
             tempDocument.LoadXml(outerXml);
             XmlNode loadedNode = tempDocument.FirstChild;
-            XmlDocument ownerDocument = (XmlDocument)(lIIIllllIIl.XmlNode);
+            XmlDocument ownerDocument = (XmlDocument)(rootNode.XmlNode);
             // The parsed node belongs to tempDocument and has to be imported before ReplaceChild
             // in the editor's document accepts it.
             XmlNode importedNode = ownerDocument.ImportNode(loadedNode, true);
@@ -490,7 +490,7 @@ namespace XmlEditor
             // newNode was built from importedNode, so the XML and the tree are swapped to the same
             // node.
             sourceXml.ParentNode.ReplaceChild(importedNode, sourceXml);
-            sourceNode.Parent.ReplaceChild(newNode, sourceNode, false);
+            sourceNode.Parent.ReplaceChildNode(newNode, sourceNode, false);
         }
 
         private void RemoveAttributeValue(ref string attributeName, ref string attributeValue)
@@ -515,7 +515,7 @@ namespace XmlEditor
             tempDocument.LoadXml(outerXml);
             XmlNode loadedNode = tempDocument.FirstChild;
 
-            XmlDocument ownerDocument = (XmlDocument)(lIIIllllIIl.XmlNode);
+            XmlDocument ownerDocument = (XmlDocument)(rootNode.XmlNode);
 
             XmlNode importedNode = ownerDocument.ImportNode(loadedNode, true);
 
@@ -525,7 +525,7 @@ namespace XmlEditor
 
             //  Replace node
             sourceXml.ParentNode.ReplaceChild(importedNode, sourceXml);
-            sourceNode.Parent.ReplaceChild(newNode, sourceNode, false);
+            sourceNode.Parent.ReplaceChildNode(newNode, sourceNode, false);
             // This single removal registers the new node and flushes at once.
             ChangeTracker.Register(newNode);
             ChangeTracker.Flush();
@@ -586,8 +586,8 @@ namespace XmlEditor
         private System.Drawing.Pen GetGroupBorderPen(XmlTreeNode cellNode, XmlTreeNode nextNode, int row, DataGridViewCellPaintingEventArgs e, bool isOwnerCell)
         {
             NodeGroup group = null;
-            int startRow = IIlIllIIlIIl.SelectionStartRow;
-            int endRow = IIlIllIIlIIl.SelectionEndRow;
+            int startRow = selection.StartRow;
+            int endRow = selection.EndRow;
 
             // Idle lines need no focus and no CanDeleteEmptyNodes, focused lines need focus, and
             // dirty lines need CanDeleteEmptyNodes. With selection borders any one enabled option
@@ -641,14 +641,14 @@ namespace XmlEditor
                 isTopRow = row == startRow + 2;
             }
 
-            XmlTreeNode currentNode = IIlIllIIlIIl.CurrentNode;
+            XmlTreeNode currentNode = selection.CurrentNode;
             if (currentNode != null)
             {
                 XmlTreeNode parentElement = currentNode.ParentElement();
                 if (parentElement != null)
                 {
                     group = parentElement.Group;
-                    XmlTreeNode headerNode = group.HeaderNode;
+                    XmlTreeNode headerNode = group.Header;
                     if (headerNode != null)
                     {
                         TextLayout layout = headerNode.LayoutSource;
@@ -657,7 +657,7 @@ namespace XmlEditor
                             // Layout rows start two rows below the header row: header row 5 and
                             // startRow 9 give layout row 2.
                             int layoutRow = startRow - headerNode.Row - 2;
-                            int line = layout.LineAt(layoutRow);
+                            int line = layout.IndexOfLine(layoutRow);
                             // A line index at or past LineCount means the row lies outside the
                             // layout.
                             if (line < layout.LineCount)
@@ -668,7 +668,7 @@ namespace XmlEditor
                                 {
                                     inLayout = true;
                                     layoutRow = endRow - headerNode.Row - 2;
-                                    line = layout.LineAt(layoutRow);
+                                    line = layout.IndexOfLine(layoutRow);
                                     if (line < layout.LineCount)
                                     {
                                         lineBounds = layout.GetBounds(-1, -1, line, -1);
@@ -700,22 +700,22 @@ namespace XmlEditor
                     // element before its GroupNode is taken.
                     if (cellNode.IsTextNode || cellNode.SourceIndex < 0)
                     {
-                        elementNode = elementNode.FindElement();
+                        elementNode = elementNode.FindParentElementOrRoot();
                     }
                     if (elementNode != null)
                     {
-                        ownerNode = elementNode.GroupNode;
+                        ownerNode = elementNode.Group.Header;
                     }
                 }
 
-                if (ownerNode != null && ownerNode.IsGrouped)
+                if (ownerNode != null && ownerNode.IsInGroup)
                 {
                     if (inLayout)
                     {
                         NodeGroup ownerGroup = ownerNode.Group;
                         if (ownerGroup != null)
                         {
-                            XmlTreeNode ownerHeader = ownerGroup.HeaderNode;
+                            XmlTreeNode ownerHeader = ownerGroup.Header;
                             if (ownerHeader != null)
                             {
                                 TextLayout ownerLayout = ownerHeader.LayoutSource;
@@ -723,7 +723,7 @@ namespace XmlEditor
                                 {
                                     // Same two-row offset, measured from the owner group's header.
                                     int ownerRow = row - ownerHeader.Row - 2;
-                                    int ownerLine = ownerLayout.LineAt(ownerRow);
+                                    int ownerLine = ownerLayout.IndexOfLine(ownerRow);
                                     if (ownerLine < ownerLayout.LineCount)
                                     {
                                         inGroupLayout = true;
@@ -749,13 +749,13 @@ namespace XmlEditor
             int row = (e.RowIndex + RowOffset);
             int column = e.ColumnIndex;
 
-            var cellNode = IIlIllIIlIIl.GetNodeAt(row, column);
+            var cellNode = selection.GetNode(row, column);
 
             // Each cell paints only its bottom and right edges; the neighbouring cells supply top
             // and left.
             bool drawHorizontal = false;
             //  draw horizontal line
-            var belowNode = IIlIllIIlIIl.GetNodeAt(row + 1, column);
+            var belowNode = selection.GetNode(row + 1, column);
             if (cellNode != null && cellNode.Row + cellNode.RowSpan == row)
             {
                 drawHorizontal = true;
@@ -777,7 +777,7 @@ namespace XmlEditor
             {
                 drawVertical = true;
             }
-            var rightNode = IIlIllIIlIIl.GetNodeAt(row, column + 1);
+            var rightNode = selection.GetNode(row, column + 1);
             if (rightNode != null && rightNode.Column == column + 1)
             {
                 drawVertical = true;
@@ -790,7 +790,7 @@ namespace XmlEditor
             var horizontalPen = new System.Drawing.Pen(Options3.GridLineColor, 1);
             var verticalPen = new System.Drawing.Pen(Options3.GridLineColor, 1);
 
-            if (IIlIllIIlIIl.IsSelected(row, column))
+            if (selection.IsCellSelected(row, column))
             {
                 horizontalPen = new System.Drawing.Pen(Options3.SelectedGridLineColor, 1);
                 verticalPen = new System.Drawing.Pen(Options3.SelectedGridLineColor, 1);

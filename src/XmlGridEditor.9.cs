@@ -106,7 +106,7 @@ namespace XmlEditor
                 XmlTreeNode previous = current.PreviousNode;
                 if ((previous.SourceIndex >= 0))
                 {
-                    if (((!previous.IsHeaderRow && (previous.Group != null)) && validator.ActiveNodes.Contains(previous)))
+                    if (((!previous.IsMarked && (previous.Group != null)) && validator.ActiveNodes.Contains(previous)))
                     {
                         if ((!object.ReferenceEquals(selection.GetNode(previous.Row, previous.Column), previous) && (node.Row == row)))
                         {
@@ -295,7 +295,7 @@ namespace XmlEditor
                                 // header, so the grid row is shifted by header.Row + 2 to get the
                                 // layout line. With the header at row 10, grid row 15 maps to line
                                 // 3.
-                                int line = layout.FindLine(row - header.Row - 2);
+                                int line = layout.IndexOfLine(row - header.Row - 2);
                                 if ((line >= 0))
                                 {
                                     Rectangle lineBounds = layout.GetBounds(row - header.Row - 2, -1, -1, -1);
@@ -303,7 +303,7 @@ namespace XmlEditor
                                     {
                                         // Replaces the node with the group item that owns this
                                         // layout line, so the walk below starts from that item.
-                                        current = current.Group.Items[line];
+                                        current = current.Group.Members[line];
                                         firstRow = lineBounds.Top + header.Row + 2;
                                         lastRow = firstRow + lineBounds.Height - 1;
                                         insideGroup = true;
@@ -440,7 +440,7 @@ namespace XmlEditor
                             XmlTreeNode linkedNode;
                             linkedNode = Analyzer.GetLink<NodeGroup>(current.Group);
                             XmlTreeNode nextNode;
-                            XmlTreeNode ownerNode = current.Group.OwnerNode;
+                            XmlTreeNode ownerNode = current.Group.Header;
                             bool isRead = false;
                             if ((linkedNode != null))
                             {
@@ -448,11 +448,11 @@ namespace XmlEditor
                                     {
                                         if (linkedNode.IsInGroup && linkedNode.Group != null)
                                         {
-                                            nextNode = linkedNode.Group.OwnerNode.NextNode;
+                                            nextNode = linkedNode.Group.Header.NextInDocumentOrder;
                                         }
                                         else
                                         {
-                                            nextNode = linkedNode.NextNode;
+                                            nextNode = linkedNode.NextInDocumentOrder;
                                         }
                                     }
                                     if ((nextNode != null))
@@ -490,7 +490,7 @@ namespace XmlEditor
                                     bool keepBottom = true;
                                     // A node with no children loses its bottom border when the
                                     // next node is linked to some other node.
-                                    if ((current.FirstChild == null))
+                                    if ((current.FirstChildUnwrapped == null))
                                     {
                                         XmlTreeNode nodeLink = editor.Analyzer.GetLink<XmlTreeNode>(nextNode);
                                         if ((!object.ReferenceEquals(nodeLink, current)))
@@ -567,15 +567,15 @@ namespace XmlEditor
                 // Normalizes first so TopRow/LeftColumn are the smaller bounds before any of the
                 // lookups below.
                 selection.Normalize();
-                if (selection.TopRow >= 0 && selection.LeftColumn >= 0)
+                if (selection.StartRow >= 0 && selection.StartColumn >= 0)
                 {
                     bool shifted = false;
-                    XmlTreeNode node = selection.GetNode(selection.TopRow, selection.LeftColumn);
+                    XmlTreeNode node = selection.GetNode(selection.StartRow, selection.StartColumn);
                     if (!(node is null))
                     {
-                        if (!selection.HasCell(node.Row, selection.LeftColumn))
+                        if (!selection.IsCellSelected(node.Row, selection.StartColumn))
                         {
-                            node = selection.GetNode(selection.TopRow, selection.LeftColumn + 1);
+                            node = selection.GetNode(selection.StartRow, selection.StartColumn + 1);
                             shifted = true;
                         }
                     }
@@ -599,24 +599,24 @@ namespace XmlEditor
                             // Recounts only when the selection object or its normalized bounds
                             // changed since the last paint. This keeps the label from being
                             // rebuilt on every repaint.
-                            if (!object.ReferenceEquals(selection, previousSelection) || selection.TopRow != lastBounds.Top || selection.BottomRow != lastBounds.Bottom || selection.LeftColumn != lastBounds.Left || selection.RightColumn != lastBounds.Right)
+                            if (!object.ReferenceEquals(selection, previousSelection) || selection.StartRow != lastBounds.Top || selection.EndRow != lastBounds.Bottom || selection.StartColumn != lastBounds.Left || selection.EndColumn != lastBounds.Right)
                             {
                                 int rowCount = 0;
                                 int columnCount = 0;
                                 previousSelection = selection;
-                                lastBounds = Rectangle.FromLTRB(selection.LeftColumn, selection.TopRow, selection.RightColumn, selection.BottomRow);
-                                if ((selection.TopRow >= 0) && (selection.LeftColumn >= 0))
+                                lastBounds = Rectangle.FromLTRB(selection.StartColumn, selection.StartRow, selection.EndColumn, selection.EndRow);
+                                if ((selection.StartRow >= 0) && (selection.StartColumn >= 0))
                                 {
                                     int col;
-                                    col = selection.LeftColumn;
+                                    col = selection.StartColumn;
                                     XmlTreeNode first;
-                                    first = selection.GetNode(selection.TopRow, col);
+                                    first = selection.GetNode(selection.StartRow, col);
                                     // Uses the same test as the insert-direction lookup. When the
                                     // top-left node starts on a row the selection does not cover
                                     // in this column, counting moves to the next column.
                                     if ((first != null))
                                     {
-                                        if (!selection.HasCell(first.Row, col))
+                                        if (!selection.IsCellSelected(first.Row, col))
                                         {
                                             col += 1;
                                         }
@@ -625,9 +625,9 @@ namespace XmlEditor
                                     // RowSpan skips the rows a multi-row node covers, so each node
                                     // is counted once. The loop's own r++ then moves one row
                                     // further.
-                                    for (var r = selection.TopRow; r <= selection.BottomRow; r++)
+                                    for (var r = selection.StartRow; r <= selection.EndRow; r++)
                                     {
-                                        if (selection.HasCell(r, col))
+                                        if (selection.IsCellSelected(r, col))
                                         {
                                             XmlTreeNode cellNode = selection.GetNode(r, col);
                                             if ((cellNode != null))
@@ -637,7 +637,7 @@ namespace XmlEditor
                                                     // On the top row, a header row that has a source
                                                     // index is not counted. Rows below the top are
                                                     // always counted.
-                                                    if ((r != selection.TopRow || (!cellNode.IsHeaderRow || cellNode.SourceIndex < 0)))
+                                                    if ((r != selection.StartRow || (!cellNode.IsMarked || cellNode.SourceIndex < 0)))
                                                     {
                                                         if ((!cellNode.IsFirstChildOfGroup))
                                                         {
@@ -649,13 +649,13 @@ namespace XmlEditor
                                             }
                                         }
                                     }
-                                    col = selection.LeftColumn;
-                                    for (; (col <= selection.RightColumn); col++)
+                                    col = selection.StartColumn;
+                                    for (; (col <= selection.EndColumn); col++)
                                     {
                                         // Counts distinct nodes whose anchor cell lies on the top
                                         // row, so a node spanning several columns is counted once.
-                                        int topRow = selection.TopRow;
-                                        if (selection.HasCell(topRow, col))
+                                        int topRow = selection.StartRow;
+                                        if (selection.IsCellSelected(topRow, col))
                                         {
                                             XmlTreeNode cellNode = selection.GetNode(topRow, col);
                                             if ((cellNode != null))

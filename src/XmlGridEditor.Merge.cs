@@ -33,16 +33,16 @@ namespace XmlEditor
             if (target.IsDeleted & target.IsTextNode) {
                 target.Name = source.Label();
                 target.IsModified = true;
-                target.BuildXmlNode(Options3, Changes, namespaceManager);
+                target.WriteToXmlNode(Options3, Changes, namespaceManager);
             }
             skipMerge = false;
             if (!target.IsDeleted) {
                 if (target.IsPlaceholder) {
                     target.Name = source.Label();
                     target.IsModified = true;
-                    target.BuildXmlNode(Options3, Changes, namespaceManager);
+                    target.WriteToXmlNode(Options3, Changes, namespaceManager);
                 }
-                if (!target.IsVirtual & !target.IsPlaceholder) {
+                if (!target.IsMarked & !target.IsPlaceholder) {
                     XmlTreeNode parent;
                     bool usesParent;
                     // A target with a source index is itself the container of the pasted children;
@@ -50,7 +50,7 @@ namespace XmlEditor
                     if (target.SourceIndex >= 0) {
                         usesParent = false;
                         parent = target;
-                        parent.Template = null;
+                        parent.Original = null;
                     }
                     else {
                         usesParent = true;
@@ -81,7 +81,7 @@ namespace XmlEditor
                             pastedTree.Children[0].IsTextNode) {
                             target.Name = pastedTree.Children[0].Name;
                             target.IsModified = true;
-                            target.BuildXmlNode(Options3, Changes, namespaceManager);
+                            target.WriteToXmlNode(Options3, Changes, namespaceManager);
                         }
                         skipMerge = true;
                     }
@@ -108,7 +108,7 @@ namespace XmlEditor
                     }
                     // The other members of a grouped parent are removed from both the XML and the
                     // tree, leaving only this parent to receive the paste.
-                    if (parent.IsGrouped & !skipMerge) {
+                    if (parent.IsInGroup & !skipMerge) {
                         var group =
                             parent.Group;
                         int memberCount =
@@ -120,7 +120,7 @@ namespace XmlEditor
                             if (member != parent) {
                                 UiHelper.RemoveXmlNode(
                                     member.XmlNode,
-                                    member.IndentNode,
+                                    member.PrecedingXmlNode,
                                     member.NextSibling);
                                 member.Parent.RemoveChildAt(
                                     member.IndexInParent);
@@ -129,12 +129,12 @@ namespace XmlEditor
                     }
                     if (!skipMerge) {
                         if (parent.XmlNode == null) {
-                            target.BuildXmlNode(Options3, Changes, namespaceManager);
+                            target.WriteToXmlNode(Options3, Changes, namespaceManager);
                         }
                         if (parent.XmlNode == null) {
                             // A new parent with nothing to paste gets its text cleared instead of
                             // an XML node, so parentXml stays null and the merge below is skipped.
-                            if (parent.IsNewNode && pasted == null) {
+                            if (parent.IsCreated && pasted == null) {
                                 if (parent.IsTextNode) {
                                     parent.Name = "";
                                 } else if (parent.ChildCount == 1 &&
@@ -142,7 +142,7 @@ namespace XmlEditor
                                     parent.Children[0].Name = "";
                                 }
                             } else {
-                                parent.CreateXmlNode(AllowCellOverflow);
+                                parent.CreateMissingXmlNodes(AllowCellOverflow);
                             }
                         }
                         XmlNode parentXml = parent.XmlNode;
@@ -158,8 +158,8 @@ namespace XmlEditor
                                 XmlTreeNode cellNode = child;
                                 int row = child.Row;
                                 int column = child.Column;
-                                if (child.IsGrouped) {
-                                    cellNode = child.Group.HeaderNode;
+                                if (child.IsInGroup) {
+                                    cellNode = child.Group.Header;
                                     row = cellNode.Row;
                                     column = cellNode.Column;
                                 }
@@ -167,7 +167,7 @@ namespace XmlEditor
                                     if (child.SourceIndex >= 0) {
                                         if (parent.Group != null) {
                                             cellNode =
-                                                parent.Group.GetMember(
+                                                parent.Group.GetColumnNode(
                                                     child.SourceIndex);
                                             row = cellNode.Row;
                                             column = cellNode.Column;
@@ -206,7 +206,7 @@ namespace XmlEditor
                                         XmlTreeNode removed = child;
                                         var removedXml =
                                             removed.XmlNode;
-                                        if (removedXml == null && child.IsVirtual &&
+                                        if (removedXml == null && child.IsMarked &&
                                             child.ChildCount > 0) {
                                             removed =
                                                 child.Children[0];
@@ -215,7 +215,7 @@ namespace XmlEditor
                                         }
                                         if (removedXml != null) {
                                             if (removedXml.ParentNode == parentXml) {
-                                                var indent = removed.IndentNode;
+                                                var indent = removed.PrecedingXmlNode;
                                                 // The whitespace before the first removed child
                                                 // becomes the insert point; later removed children
                                                 // lose their own indentation so that no blank runs
@@ -248,7 +248,7 @@ namespace XmlEditor
                                             removedAny = true;
                                         }
                                         parent.RemoveChildAt(childIndex);
-                                        if (parent.IsGrouped && parent.ChildCount == 0) {
+                                        if (parent.IsInGroup && parent.ChildCount == 0) {
                                             parent.Group = null;
                                         }
                                         // The tree list has shrunk, so the index and count step
@@ -264,7 +264,7 @@ namespace XmlEditor
                                     // kept child found there.
                                     if (!removedAny || anchor == null) {
                                         if (child.XmlNode == null) {
-                                            child.BuildXmlNode(Options3, Changes, namespaceManager);
+                                            child.WriteToXmlNode(Options3, Changes, namespaceManager);
                                         }
                                         anchor = child.XmlNode;
                                         if (!removedAny) {
@@ -279,12 +279,12 @@ namespace XmlEditor
                                     // whitespace later.
                                     if (removedAny && trailing == null) {
                                         if (child.XmlNode == null) {
-                                            child.BuildXmlNode(Options3, Changes, namespaceManager);
+                                            child.WriteToXmlNode(Options3, Changes, namespaceManager);
                                         }
                                         trailing = child.XmlNode;
-                                        if (child.IndentNode != null &&
-                                            UiHelper.IsWhitespace(child.IndentNode)) {
-                                            trailing = child.IndentNode;
+                                        if (child.PrecedingXmlNode != null &&
+                                            UiHelper.IsWhitespace(child.PrecedingXmlNode)) {
+                                            trailing = child.PrecedingXmlNode;
                                         }
                                     }
                                 }
@@ -390,12 +390,12 @@ namespace XmlEditor
                                     // and marked modified, so they build their own XML later.
                                     if (node.IsDeleted && node.XmlNode == pasted) {
                                         node.XmlNode = null;
-                                        node.IndentNode = null;
+                                        node.PrecedingXmlNode = null;
                                         node.IsModified = true;
                                         foreach (XmlTreeNode grandChild in node.ChildrenOrEmpty) {
                                             if (grandChild.XmlNode == pasted) {
                                                 grandChild.XmlNode = null;
-                                                grandChild.IndentNode = null;
+                                                grandChild.PrecedingXmlNode = null;
                                                 grandChild.IsModified = true;
                                             }
                                         }
@@ -405,7 +405,7 @@ namespace XmlEditor
                                     // attribute overwrites that attribute's value instead of
                                     // adding a duplicate.
                                     if (node.IsDeleted && !node.IsTextNode) {
-                                        int attributeIndex = parent.FindAttributeIndex(node.Name);
+                                        int attributeIndex = parent.IndexOfAttribute(node.Name);
                                         if (attributeIndex >= 0) {
                                             XmlTreeNode existing = parent.Children[attributeIndex];
                                             if (existing.ChildCount == 1 && node.ChildCount == 1) {
@@ -421,7 +421,7 @@ namespace XmlEditor
                                                 // Deleted nodes are inserted after the existing
                                                 // attributes, keeping attributes ahead of other
                                                 // children.
-                                                parent.InsertChildAt(parent.AttributeCount, node, false);
+                                                parent.InsertChildAt(parent.DeletedChildCount, node, false);
                                             } else {
                                                 parent.InsertChildAt(-1, node, false);
                                             }
@@ -434,7 +434,7 @@ namespace XmlEditor
                                                 firstInserted = parent.Children[insertIndex];
                                             }
                                             if (node.IsDeleted) {
-                                                parent.InsertChildAt(parent.AttributeCount, node, false);
+                                                parent.InsertChildAt(parent.DeletedChildCount, node, false);
                                             } else {
                                                 reindex = true;
                                                 parent.InsertChildAt(insertIndex, node, true);
@@ -456,10 +456,10 @@ namespace XmlEditor
                                                 XmlNode emptyXml = node.Parent.XmlNode;
                                                 if (emptyXml != null) {
                                                     UiHelper.RemoveXmlNode(emptyXml,
-                                                        node.Parent.IndentNode,
+                                                        node.Parent.PrecedingXmlNode,
                                                         node.Parent.NextSibling);
                                                     node.Parent.XmlNode = null;
-                                                    node.Parent.IndentNode = null;
+                                                    node.Parent.PrecedingXmlNode = null;
                                                 }
                                             }
                                         }
@@ -477,7 +477,7 @@ namespace XmlEditor
                                 // whitespace after the previous sibling's XML, or else uses that
                                 // XML node itself.
                                 if (firstInserted != null) {
-                                    firstInserted.IndentNode = null;
+                                    firstInserted.PrecedingXmlNode = null;
                                     XmlTreeNode previous = firstInserted.PreviousSibling;
                                     if (previous != null) {
                                         XmlNode previousXml = previous.XmlNode;
@@ -486,9 +486,9 @@ namespace XmlEditor
                                                 previousXml = previousXml.ChildNodes[0];
                                             }
                                             if (UiHelper.IsWhitespace(previousXml.NextSibling)) {
-                                                firstInserted.IndentNode = previousXml.NextSibling;
+                                                firstInserted.PrecedingXmlNode = previousXml.NextSibling;
                                             } else {
-                                                firstInserted.IndentNode = previousXml;
+                                                firstInserted.PrecedingXmlNode = previousXml;
                                             }
                                         }
                                     }
@@ -509,7 +509,7 @@ namespace XmlEditor
                                         pasted = UiHelper.CopyNode(source.XmlNode);
                                         pastedTree = source.AppendNodeCopyWithText(pasted);
                                         XmlNode insertPoint = parentXml;
-                                        XmlNode sourceIndent = source.IndentNode;
+                                        XmlNode sourceIndent = source.PrecedingXmlNode;
                                         if (sourceIndent != null && UiHelper.IsWhitespace(sourceIndent)) {
                                             insertPoint = sourceIndent.Clone();
                                             parentXml.ParentNode.InsertAfter(insertPoint, parentXml);
@@ -522,9 +522,9 @@ namespace XmlEditor
                                         parentXml = siblingXml;
                                         anchor = null;
                                         XmlTreeNode siblingNode = new XmlTreeNode(parent, false);
-                                        siblingNode.Template = parent.Template;
+                                        siblingNode.Original = parent.Original;
                                         siblingNode.XmlNode = parentXml;
-                                        siblingNode.IndentNode = insertPoint;
+                                        siblingNode.PrecedingXmlNode = insertPoint;
                                         parent.Parent.InsertChildAt(parent.IndexInParent + 1, siblingNode, false);
                                         parent = siblingNode;
                                         result.LastNode = siblingNode;
@@ -542,14 +542,14 @@ namespace XmlEditor
                     if (parent.Row >= 0 && !singleTarget) {
                         selection.UpdateArea(parent.Row,
                                              parent.Column,
-                                             parent.EndRow,
-                                             parent.EndColumn, parent);
+                                             parent.RowSpan,
+                                             parent.ColumnSpan, parent);
                     } else if (target.Row >= 0 &&
                                target.Column >= 0) {
                         selection.UpdateArea(target.Row,
                                              target.Column,
-                                             target.EndRow,
-                                             target.EndColumn, target);
+                                             target.RowSpan,
+                                             target.ColumnSpan, target);
                     }
                 }
             }
@@ -573,9 +573,9 @@ namespace XmlEditor
             if (pasteRoot.ChildCount == 0) {
                 return false;
             }
-            cell = selection.NodeAt(
+            cell = selection.GetNode(
                 selection.AnchorRow,
-                selection.FirstColumn);
+                selection.StartColumn);
             if (cell == null) {
                 return false;
             }
@@ -595,17 +595,17 @@ namespace XmlEditor
             List<string> columnKeys = new List<string>();
             List<int> columnPositions = new List<int>();
             List<int[]> childColumns = new List<int[]>();
-            if (selection.SourceTable != null) {
+            if (selection.ActiveGroup != null) {
                 var header =
-                    selection.SourceTable.HeaderNode;
+                    selection.ActiveGroup.Header;
                 if (header != null) {
                     var layout =
                         header.LayoutSource;
                     if (layout != null) {
                         int previousGroup = -1;
-                        for (int column = selection.FirstColumn;
+                        for (int column = selection.StartColumn;
                             column <=
-                            selection.LastColumn; column++) {
+                            selection.EndColumn; column++) {
                             // Adjacent grid columns in the same layout group share one column
                             // name, so only the first column of each group is recorded as a key
                             // and position.
@@ -613,8 +613,8 @@ namespace XmlEditor
                                 layout.GetColumnGroup(column - header.Column -
                                                       1);
                             if (group != previousGroup) {
-                                columnKeys.Add(selection.SourceTable
-                                                   .ColumnNames[group]);
+                                columnKeys.Add(selection.ActiveGroup
+                                                   .Names[group]);
                                 columnPositions.Add(column);
                             }
 
@@ -704,20 +704,20 @@ namespace XmlEditor
             }
             // Rows are counted in grid lines by default, but inside a table header's layout they
             // are counted in row groups, so the repeat rule below works per logical row.
-            int selectedRows = selection.LastRow -
-                               selection.FirstRow + 1;
-            if (selection.SourceTable != null) {
+            int selectedRows = selection.EndRow -
+                               selection.StartRow + 1;
+            if (selection.ActiveGroup != null) {
                 var header =
-                    selection.SourceTable.HeaderNode;
+                    selection.ActiveGroup.Header;
                 if (header != null && !header.IsCollapsed) {
                     var firstGroup =
                         header.LayoutSource
-                            .GetRowGroup(selection.FirstRow -
+                            .IndexOfLine(selection.StartRow -
                                          header.Row -
                                          2);
                     var lastGroup =
                         header.LayoutSource
-                            .GetRowGroup(selection.LastRow -
+                            .IndexOfLine(selection.EndRow -
                                          header.Row -
                                          2);
                     selectedRows = lastGroup - firstGroup + 1;
@@ -725,8 +725,8 @@ namespace XmlEditor
             }
             int gridRow, gridColumn, targetColumn;
             GroupResult merge;
-            for (gridRow = selection.FirstRow;
-                gridRow <= selection.LastRow; gridRow++) {
+            for (gridRow = selection.StartRow;
+                gridRow <= selection.EndRow; gridRow++) {
                 if (sourceRowIndex >= rowCount) {
                     if (rowCount == 1) {
                         sourceRowIndex = 0;
@@ -751,23 +751,23 @@ namespace XmlEditor
                 }
                 rowMatched = false;
                 focusColumn = -1;
-                for (gridColumn = selection.FirstColumn;
-                    gridColumn <= selection.LastColumn; gridColumn++) {
+                for (gridColumn = selection.StartColumn;
+                    gridColumn <= selection.EndColumn; gridColumn++) {
                     matched = false;
-                    cell = selection.NodeAt(gridRow, gridColumn);
+                    cell = selection.GetNode(gridRow, gridColumn);
                     if (cell != null) {
                         // A first-column cell whose own row lies outside the selection belongs to
                         // a span that started above, so it is skipped.
-                        if (gridColumn == selection.FirstColumn &&
+                        if (gridColumn == selection.StartColumn &&
                             !selection.IsInSelection(cell.Row, gridColumn)) {
                             continue;
                         }
 
                         // A table header cell with a source index ends the first row; the rest of
                         // its columns are not pasted into.
-                        if (gridRow == selection.FirstRow &&
-                            cell.IsTableHeader && cell.SourceIndex >= 0) {
-                            gridColumn = selection.LastColumn;
+                        if (gridRow == selection.StartRow &&
+                            cell.IsInGroup && cell.SourceIndex >= 0) {
+                            gridColumn = selection.EndColumn;
                             continue;
                         }
                     }
@@ -782,7 +782,7 @@ namespace XmlEditor
                     } else {
                         // When this source row has no more children, the remaining columns are
                         // skipped by jumping the loop to its end.
-                        gridColumn = selection.LastColumn;
+                        gridColumn = selection.EndColumn;
                         continue;
                     }
                     targetColumn = gridColumn;
@@ -790,7 +790,7 @@ namespace XmlEditor
                         targetColumn = childColumns[sourceRowIndex][childIndex];
                     }
                     if (selection.IsInSelection(gridRow, targetColumn)) {
-                        cell = selection.NodeAt(gridRow, targetColumn);
+                        cell = selection.GetNode(gridRow, targetColumn);
                         if (cell != null) {
                             if (cell.Row == gridRow &&
                                 cell.Column == targetColumn) {

@@ -48,7 +48,7 @@ namespace XmlEditor {
                     while (node.FirstChild != null && node.FirstChild.NodeType == XmlNodeType.Whitespace) {
                         node.RemoveChild(node.FirstChild);
                         if (rootNode.ChildCount > 0) {
-                            rootNode.ChildrenOrEmpty[0].WhitespaceNode = null;
+                            rootNode.ChildrenOrEmpty[0].PrecedingXmlNode = null;
                         }
                     }
                     while (node.LastChild != null && node.LastChild.NodeType == XmlNodeType.Whitespace) {
@@ -130,8 +130,8 @@ namespace XmlEditor {
         /// </summary>
         private void RelinkNodes(XmlTreeNode node) {
             foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
-                if (!child.IsNonElement) {
-                    XmlNode whitespaceNode = child.WhitespaceNode;
+                if (!child.IsNodeValue) {
+                    XmlNode whitespaceNode = child.PrecedingXmlNode;
                     if (whitespaceNode != null) {
                         bool isWhitespace = UiHelper.IsWhitespace(whitespaceNode);
                         // A stored link that is no longer whitespace moves to the next sibling if
@@ -139,7 +139,7 @@ namespace XmlEditor {
                         if (!isWhitespace) {
                             XmlNode next = whitespaceNode.NextSibling;
                             if (UiHelper.IsWhitespace(next)) {
-                                child.WhitespaceNode = next;
+                                child.PrecedingXmlNode = next;
                             }
                         }
                     } else {
@@ -157,7 +157,7 @@ namespace XmlEditor {
                                 if (parentXml != null) {
                                     XmlNode firstChild = parentXml.FirstChild;
                                     if (UiHelper.IsWhitespace(firstChild)) {
-                                        child.WhitespaceNode = firstChild;
+                                        child.PrecedingXmlNode = firstChild;
                                     }
                                 }
                             }
@@ -169,19 +169,19 @@ namespace XmlEditor {
             // This second loop runs after the recursive pass, so group members are synced with
             // values that are already relinked.
             foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
-                if (child.IsGrouped == false) {
+                if (child.IsInGroup == false) {
                     continue;
                 }
                 NodeGroup group = child.Group;
                 int groupIndex = child.GroupIndex;
-                group.Members[groupIndex].InnerAttributes = child.InnerAttributes;
+                group.Members[groupIndex].TrailingWhitespace = child.TrailingWhitespace;
                 group.Members[groupIndex].InnerValue = child.InnerValue;
                 // Key values are refreshed once per group, from its first member. For each key,
                 // the first member holding a child that matches that key supplies the value.
                 if (groupIndex == 0) {
                     XmlTreeNode match = null;
-                    for (int keyCount = group.KeyCount, key = 0; key < keyCount; key++) {
-                        XmlTreeNode keyNode = group.GetKey(key);
+                    for (int keyCount = group.ColumnCount, key = 0; key < keyCount; key++) {
+                        XmlTreeNode keyNode = group.GetColumnNode(key);
                         foreach (XmlTreeNode member in group.Members) {
                             match = member.FindChildByValue(key);
                             if (match != null) {
@@ -190,7 +190,7 @@ namespace XmlEditor {
                         }
                         if (keyNode != null && match != null) {
                             keyNode.InnerValue = match.InnerValue;
-                            keyNode.InnerAttributes = match.InnerAttributes;
+                            keyNode.TrailingWhitespace = match.TrailingWhitespace;
                         }
                     }
                 }
@@ -240,7 +240,7 @@ namespace XmlEditor {
                         XmlTreeNode element = new XmlTreeNode(parent.ChildCount, childXml, previous,
                                                               protector);
                         element.Parent = parent;
-                        element.SourceFlag = sourceFlag;
+                        element.IsSecondary = sourceFlag;
                         if (!isWhitespace) {
                             parent.AddChild(element);
                             XmlAttributeCollection attributes = childXml.Attributes;
@@ -320,10 +320,10 @@ namespace XmlEditor {
                 XmlTreeNode leaf = new XmlTreeNode(parent.ChildCount, node, previousXml,
                                                    protector);
                 leaf.Parent = parent;
-                leaf.SourceFlag = sourceFlag;
+                leaf.IsSecondary = sourceFlag;
                 // A DOCTYPE has no InnerText worth showing, so its text is taken from the node.
                 if (node.NodeType == XmlNodeType.DocumentType) {
-                    leaf.Name = protector.RestoreEntities(leaf.GetDocTypeText());
+                    leaf.Name = protector.RestoreEntities(leaf.GetInternalSubset());
                 } else {
                     leaf.Name = protector.RestoreEntities(node.InnerText);
                 }
@@ -331,7 +331,7 @@ namespace XmlEditor {
                 // The non-element type is also stamped on the parent, so the parent can be
                 // recognised by what its leaf holds.
                 if (node.NodeType != XmlNodeType.Element) {
-                    leaf.IsNonElement = true;
+                    leaf.IsNodeValue = true;
                     leaf.NodeType = node.NodeType;
                     if (leaf.Parent != null) {
                         leaf.Parent.NodeType = leaf.NodeType;
@@ -341,9 +341,9 @@ namespace XmlEditor {
                     // XML link. If it has any attribute other than "0j00--v", no leaf is added,
                     // because the attributes already appear as child nodes.
                     if (leaf.Name.Length == 0) {
-                        leaf.IsEmptyElement = true;
+                        leaf.IsWhitespace = true;
                         leaf.XmlNode = null;
-                        leaf.WhitespaceNode = null;
+                        leaf.PrecedingXmlNode = null;
                         if (node.Attributes != null) {
                             int attributeCount = node.Attributes.Count;
                             if (attributeCount == 1 && node.Attributes[0].Name == "0j00--v") {
@@ -395,17 +395,17 @@ namespace XmlEditor {
                 bool isDeleted = current.IsDeleted;
                 bool matched = false;
                 // Nodes already paired in an earlier merge, and text nodes, keep their state.
-                if (current.PairIndex >= 0 || current.IsTextNode) {
+                if (current.GroupId >= 0 || current.IsTextNode) {
                     continue;
                 }
                 if (current == selected && IsUnattachedNode(current)) {
-                    current.PairIndex = pairIndex;
+                    current.GroupId = pairIndex;
                     WrapTextNodes(current);
                     pairIndex++;
                     continue;
                 }
                 if (isLocked) {
-                    bool unbound = current.SourceIndex >= 0 && current.IsBound == false;
+                    bool unbound = current.SourceIndex >= 0 && current.IsCreated == false;
                     // In locked mode, a non-root element that is not deleted and is either
                     // unsourced or unbound is an orphan. An orphan forms a single-member group
                     // even when no partner is found.
@@ -415,7 +415,7 @@ namespace XmlEditor {
                 if (orphan) {
                     if (i + 1 >= count) {
                         //The last element.
-                        current.PairIndex = pairIndex;
+                        current.GroupId = pairIndex;
                         WrapTextNodes(current);
                         matched = true;
                     }
@@ -430,11 +430,11 @@ namespace XmlEditor {
                             other.Group != null) {
                             before = other.Group.Members[other.GroupIndex - 1];
                         }
-                        if (before.PairIndex < 0) {
+                        if (before.GroupId < 0) {
                             before.Group = null;
                             foreach (XmlTreeNode item in before.ChildrenOrEmpty) {
-                                item.Definition = null;
-                                item.SubIndex = -1;
+                                item.SourceNode = null;
+                                item.OwnSourceIndex = -1;
                                 item.GroupIndex = -1;
                             }
                         }
@@ -444,9 +444,9 @@ namespace XmlEditor {
                             break;
                         }
                         {
-                            XmlTreeNode after = previousComment.NextNode;
+                            XmlTreeNode after = previousComment.NextInDocumentOrder;
                             if (tableContinuous == false && other.GroupIndex >= 0 && other.Group != null
-                                && other.GroupIndex + 1 < other.Group.MemberCount) {
+                                && other.GroupIndex + 1 < other.Group.Count) {
                                 after =
                                     other.Group.Members[other.GroupIndex + 1];
                             }
@@ -455,16 +455,16 @@ namespace XmlEditor {
                             }
                             other.Group = null;
                             foreach (XmlTreeNode item in other.ChildrenOrEmpty) {
-                                item.Definition = null;
-                                item.SubIndex = -1;
+                                item.SourceNode = null;
+                                item.OwnSourceIndex = -1;
                                 item.GroupIndex = -1;
                             }
                             break;
                         }
                     }
                     if (other.IsTextNode == false && name == other.Name && isDeleted == other.IsDeleted) {
-                        current.PairIndex = pairIndex;
-                        other.PairIndex = pairIndex;
+                        current.GroupId = pairIndex;
+                        other.GroupId = pairIndex;
                         matched = true;
                         // The step j - i visits exactly i and then j. For example, with i = 2 and
                         // j = 5, k takes the values 2 and 5. Text children of both partners are
@@ -479,21 +479,21 @@ namespace XmlEditor {
                                 XmlTreeNode wrapper = new XmlTreeNode();
                                 wrapper.Name = "<Text>";
                                 wrapper.Parent = sibling;
-                                wrapper.IsVirtual = true;
-                                wrapper.IsWrapper = true;
-                                wrapper.Position = m;
+                                wrapper.IsMarked = true;
+                                wrapper.IsPlaceholder = true;
+                                wrapper.IndexInParent = m;
                                 wrapper.XmlNode = child.XmlNode;
                                 wrapper.AddChild(child);
                                 child.Parent = wrapper;
                                 sibling.Children[m] = wrapper;
-                                child.Position = 0;
+                                child.IndexInParent = 0;
                             }
                         }
                     } else {
                         if (matched == false) {
                             //The opening and closing tags do not match
                             if (orphan) {
-                                current.PairIndex = pairIndex;
+                                current.GroupId = pairIndex;
                                 WrapTextNodes(current);
                                 matched = true;
                                 break;
@@ -501,7 +501,7 @@ namespace XmlEditor {
                         }
                         // In continuous mode, an ungrouped parent stops at the first mismatch, so
                         // only adjacent equal siblings form a table.
-                        if (tableContinuous && node.IsGrouped == false) {
+                        if (tableContinuous && node.IsInGroup == false) {
                             break;
                         }
                     }
@@ -511,7 +511,7 @@ namespace XmlEditor {
                 } else {
                     if (orphan) {
                         //self orphan
-                        current.PairIndex = pairIndex;
+                        current.GroupId = pairIndex;
                         WrapTextNodes(current);
                         pairIndex++;
                     } else {
@@ -519,14 +519,14 @@ namespace XmlEditor {
                             XmlTreeNode parentNode =
                                 current.Parent;
                             if (parentNode != null) {
-                                if (parentNode.IsGrouped == false && current.IsTextMarker) {
-                                    current = current.Detach();
+                                if (parentNode.IsInGroup == false && current.IsTextMarker) {
+                                    current = current.UnwrapTextMarker();
                                 }
                             }
                             // A stale node is reset only when trimming is active and the node
                             // allows it.
-                            if (current.IsStale && current.CanReset) {
-                                current.IsStale = false;
+                            if (current.IsSourceChanged && current.CanMove()) {
+                                current.IsSourceChanged = false;
                             }
                         }
                     }
@@ -552,12 +552,12 @@ namespace XmlEditor {
                     reverseRun = FindSiblingRun(node.Children[0], true, out reverseFirst, out reverseLast, out reverseBefore, out reverseAfter);
                 }
                 if (siblingRun) {
-                    runStart = runFirst.Position;
-                    runEnd = runLast.Position;
+                    runStart = runFirst.IndexInParent;
+                    runEnd = runLast.IndexInParent;
                     sortedNames = SortElementNames(runFirst, runLast, previousComment, nextComment);
                 } else if (reverseRun) {
-                    runStart = reverseFirst.Position;
-                    runEnd = reverseLast.Position;
+                    runStart = reverseFirst.IndexInParent;
+                    runEnd = reverseLast.IndexInParent;
                     sortedNames = SortElementNames(reverseFirst, reverseLast, reverseBefore, reverseAfter);
                 }
                 if (reverseRun) {
@@ -566,14 +566,14 @@ namespace XmlEditor {
             }
             for (int i = 0; i < count; i++) {
                 current = node.Children[i];
-                int pair = current.PairIndex;
+                int pair = current.GroupId;
                 if (pair >= 0) {
                     int previousIndex = -1;
                     bool isNew;
                     int tableIndex;
                     //reverse lookup: from current to beginning: check for previous pairs
                     for (int j = i - 1; j >= 0; j--) {
-                        if (node.Children[j].PairIndex == pair) {
+                        if (node.Children[j].GroupId == pair) {
                             previousIndex = j;
                             break;
                         }
@@ -586,7 +586,7 @@ namespace XmlEditor {
                         group = new NodeGroup();
                         NodeGroup existing = current.Group;
                         if (existing != null) {
-                            if (existing.Owner == null || existing.Owner == current) {
+                            if (existing.Header == null || existing.Header == current) {
                                 group.CopyFrom(existing);
                                 isNew = false;
                             }
@@ -606,12 +606,12 @@ namespace XmlEditor {
                         isNew = indexTable.active[tableIndex];
                     }
                     entry = current;
-                    entry.GroupIndex = group.MemberCount;
+                    entry.GroupIndex = group.Count;
                     entry.Group = group;
                     group.Members.Add(entry);
                     nodeGroup = current.Group;
                     if (newGroup) {
-                        int nameCount = nodeGroup.NameCount;
+                        int nameCount = nodeGroup.Names.Count;
                         if (nameCount > 0) {
                             for (int n = 0; n < nameCount; n++) {
                                 keyNode = new XmlTreeNode();
@@ -627,14 +627,14 @@ namespace XmlEditor {
                                 keyNode.Name = keyName;
                                 keyNode.Group = group;
                                 keyNode.Parent = null;
-                                keyNode.IsVirtual = true;
+                                keyNode.IsMarked = true;
                                 keyNode.IsDeleted = isAttribute;
                                 if (keyName == TableConstants.FirstDecodedText) {
                                     keyNode.NodeType = XmlNodeType.Comment;
                                 }
                                 int keyIndex = group.AddKey(keyNode, keyName, isAttribute);
                                 group.SetHasValue(keyIndex, false);
-                                keyNode.SubIndex = keyIndex;
+                                keyNode.OwnSourceIndex = keyIndex;
                             }
                         }
                         newGroup = false;
@@ -645,29 +645,29 @@ namespace XmlEditor {
                     }
                     for (int k = 0; k < childCount; k++) {
                         XmlTreeNode item = entry.Children[k];
-                        if (item.IsEmptyElement) {
+                        if (item.IsWhitespace) {
                             if (siblingRun) {
-                                int emptyKey = group.FindKey(item.Name, item.IsDeleted);
-                                item.Definition = group.GetKey(emptyKey);
+                                int emptyKey = group.IndexOf(item.Name, item.IsDeleted);
+                                item.SourceNode = group.GetColumnNode(emptyKey);
                             }
                         } else {
                             if (item.IsTextNode) {
                                 continue;
                             }
-                            int key = group.FindKey(item.Name, item.IsDeleted);
+                            int key = group.IndexOf(item.Name, item.IsDeleted);
                             if (key < 0) {
                                 keyNode = new XmlTreeNode();
                                 keyNode.Name = item.Name;
                                 keyNode.Group = group;
                                 keyNode.Parent = null;
-                                keyNode.IsVirtual = true;
+                                keyNode.IsMarked = true;
                                 keyNode.NodeType = item.NodeType;
                                 keyNode.IsDeleted = item.IsDeleted;
                                 key = group.AddKey(keyNode, item.Name,
                                                    item.IsDeleted);
-                                keyNode.SubIndex = key;
+                                keyNode.OwnSourceIndex = key;
                             } else {
-                                keyNode = group.GetKey(key);
+                                keyNode = group.GetColumnNode(key);
                                 if (keyNode.NodeType != item.NodeType) {
                                     if (keyNode.NodeType == XmlNodeType.None) {
                                         keyNode.NodeType = item.NodeType;
@@ -682,27 +682,27 @@ namespace XmlEditor {
                             // backing XML node. Later members do not overwrite it.
                             if (!group.HasValue(key)) {
                                 if (item.XmlNode != null) {
-                                    keyNode.InnerAttributes = item.InnerAttributes;
+                                    keyNode.TrailingWhitespace = item.TrailingWhitespace;
                                     keyNode.InnerValue = item.InnerValue;
                                     group.SetHasValue(key, true);
                                 }
                             }
-                            if (item.IsGrouped == false) {
+                            if (item.IsInGroup == false) {
                                 bool hasChildObject = false;
                                 // A child that holds comments or values of its own keeps its own
                                 // grouping.
                                 if (Builder.DetectComments || Builder.DetectValues) {
-                                    hasChildObject = item.HasChildObject(true, true);
+                                    hasChildObject = item.MatchesNeighbor(true, true);
                                 }
                                 if (!hasChildObject) {
                                     item.Group = group;
                                 }
                             }
-                            item.Definition = keyNode;
+                            item.SourceNode = keyNode;
                         }
                     }
                     if (isNew) {
-                        int keyCount = nodeGroup.KeyCount;
+                        int keyCount = nodeGroup.ColumnCount;
                         int depth = indexTable.depths[tableIndex];
                         // The depth grows only when the new prefix sum is larger. The cursor then
                         // records the member index where that growth happened.
@@ -722,7 +722,7 @@ namespace XmlEditor {
             // covers the last group's member count. It is saved and applied only if it changed.
             if (group != null) {
                 bool widened = false;
-                while (group.MemberCount > Options3.IndexLimit) {
+                while (group.Count > Options3.IndexLimit) {
                     Options3.IndexLimit = Options3.IndexLimit * 10 + 9;
                     widened = true;
                 }
@@ -748,15 +748,15 @@ namespace XmlEditor {
                         new XmlTreeNode();
                     wrapper.Name = "<Text>";
                     wrapper.Parent = parent;
-                    wrapper.IsVirtual = true;
-                    wrapper.IsWrapper = true;
-                    wrapper.Position = index;
+                    wrapper.IsMarked = true;
+                    wrapper.IsPlaceholder = true;
+                    wrapper.IndexInParent = index;
                     wrapper.XmlNode = text.XmlNode;
 
                     wrapper.AddChild(text);
                     text.Parent = wrapper;
                     parent.Children[index] = wrapper;
-                    text.Position = 0;
+                    text.IndexInParent = 0;
                 }
             }
         }
@@ -770,16 +770,29 @@ namespace XmlEditor {
                 return;
             }
             foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
-                if (child.IsGrouped && child.Group != null && child.GroupIndex == 0) {
+                if (child.IsInGroup && child.Group != null && child.GroupIndex == 0) {
                     child.Group.Commit();
                 }
                 CommitLeadingNodes(child);
             }
         }
 
+        /// <summary>
+        /// Lays out the tree below node again: the groups of its earlier layout are reset, equal
+        /// siblings are paired into groups (tables) and each group is committed once. A tree that
+        /// was just built from new markup (isNewTree) has no earlier groups to reset.
+        /// </summary>
+        internal void ReplaceRootNode(XmlTreeNode node, bool isNewTree) {
+            if (!isNewTree) {
+                ResetLeadingNodes(node);
+            }
+            MergeNodes(node);
+            CommitLeadingNodes(node);
+        }
+
         private void ResetLeadingNodes(XmlTreeNode node) {
             foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
-                if (child.IsGrouped && child.Group != null && child.GroupIndex == 0) {
+                if (child.IsInGroup && child.Group != null && child.GroupIndex == 0) {
                     child.Group.Reset();
                 }
                 ResetLeadingNodes(child);

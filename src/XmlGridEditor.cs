@@ -54,6 +54,16 @@ namespace XmlEditor
         private int columnLimit;
         private DateTime lastModified;
         private XmlTreeNode currentNode;
+        /// <summary>
+        /// Write lock id that SaveEditPosition took on this editor; -1 when none is held.
+        /// </summary>
+        private int savedPosition = -1;
+        private bool editorOpen;
+        private bool editCancelled;
+        /// <summary>
+        /// Cell style the grid is filled with; null keeps the grid's own default style.
+        /// </summary>
+        private DataGridViewCellStyle cellStyles;
         private MatrixOrderer indexTable;
         internal SchemaValidator Model;
         private List<string> pendingNames;
@@ -82,13 +92,13 @@ namespace XmlEditor
         private GridModel selection;
         private GridModel previousSelection = null;
         private Rectangle lastBounds = new Rectangle(0, 0, 0, 0);
-        private TextLayout layout = null;
+        private TextLayout textLayout = null;
         private XmlTreeNode rootNode = null;
         private XmlTreeNode activeNode = null;
         private bool nodeDirty = false;
         private XmlNamespaceManager namespaceManager = null;
         private List<XmlTreeNode> declaredNodes = new List<XmlTreeNode>();
-        private GridModel pendingSelection;
+        private GridModel pendingModel;
         private List<int> selectedRows = new List<int>();
         private string pendingText = "";
         private string pendingText2 = "";
@@ -179,7 +189,7 @@ namespace XmlEditor
             Options = settings;
             columnDefinitions = columns;
             InitializeComponent();
-            ApplyColumnDefinitions(columnDefinitions, 0);
+            FillSettingsBoxes(columnDefinitions, 0);
             Host = new UndoManager();
             // The property is non-public, so it can only be reached through reflection. Its name
             // is decoded at runtime, and the lookup covers non-public instance members of Control.
@@ -491,11 +501,11 @@ namespace XmlEditor
 
             selection = null;
             previousSelection = null;
-            layout = null;
+            textLayout = null;
             rootNode = null;
             dragNode = null;
             LastPaintedCell = null;
-            pendingSelection = null;
+            pendingModel = null;
             refreshHandler = null;
 
             if (selectedRows != null)

@@ -1669,16 +1669,16 @@ namespace XmlEditor {
 			int iFirst = Row;
 			int iLast = Row + RowSpan;
 			if ( iFirst < 0 ) { iFirst = 0; }
-			if ( iLast >= grid.lIllIIlIIl ) { iLast = grid.lIllIIlIIl - 1; }
+			if ( iLast >= grid.RowCount ) { iLast = grid.RowCount - 1; }
 			for ( int i = iFirst; i <= iLast; i++ ) {
-				iWidth += grid.lIIllIIlIll[i]; }
+				iWidth += grid.RowHeights[i]; }
 			return iWidth; }
 		public int GetRowHeight( GridModel grid ) {
 			int iWidth = 0;
 			int iFirst = Row;
 			if ( iFirst < 0 ) { iFirst = 0; }
-			if ( iFirst >= grid.lIllIIlIIl ) { iFirst = grid.lIllIIlIIl - 1; }
-			iWidth = grid.lIIllIIlIll[iFirst];
+			if ( iFirst >= grid.RowCount ) { iFirst = grid.RowCount - 1; }
+			iWidth = grid.RowHeights[iFirst];
 			return iWidth; }
 		/// <summary>
 		/// Rebuilds the child list in group level order, adding empty wrapper-and-text pairs for
@@ -2181,8 +2181,8 @@ namespace XmlEditor {
 			XmlTreeNode tPos=this; while ( tPos!=null ) {
 				if ( tPos.Row>=0 && tPos.Column>=0 ) {
 					if ( tPos.GroupIndex==0 && tPos.LayoutSource!=null && !tPos.IsCollapsed ) {
-						if ( tPos.LayoutSource.IlIIIlIlllI.Count>tPos.GroupIndex ) {
-							Rectangle lastCaretPos = tPos.LayoutSource.lIIIllIIIII(-1,-1,0,-1);
+						if ( tPos.LayoutSource.Lines.Count>tPos.GroupIndex ) {
+							Rectangle lastCaretPos = tPos.LayoutSource.GetBounds(-1,-1,0,-1);
 							int iStartHeight=lastCaretPos.Top;
 							int iHeight=lastCaretPos.Height-1;
 							int iTop=tPos.Group.Header.Row+2+iStartHeight;
@@ -2195,8 +2195,8 @@ namespace XmlEditor {
 				} else if ( tPos.GroupIndex>0 && tPos.Group!=null ) {
 					TextLayout lCaret = tPos.Group.Header.LayoutSource;
 					if ( tPos.IsLastInDocument && lCaret != null && !tPos.Group.Header.IsCollapsed ) {
-						if ( lCaret.IlIIIlIlllI.Count>tPos.GroupIndex  ) {
-							Rectangle lastCaretPos = lCaret.lIIIllIIIII(-1,-1,tPos.GroupIndex,-1);
+						if ( lCaret.Lines.Count>tPos.GroupIndex  ) {
+							Rectangle lastCaretPos = lCaret.GetBounds(-1,-1,tPos.GroupIndex,-1);
 							int iStartHeight=lastCaretPos.Top;
 							int iHeight=lastCaretPos.Height-1;
 							int iTop=tPos.Group.Header.Row+2+iStartHeight;

@@ -388,7 +388,7 @@ namespace XmlEditor
                     XmlTreeNode child = sourceRoot.Children[node];
 
                     // Only rows
-                    if (child.Depth == sourceDepth)
+                    if (child.GroupId == sourceDepth)
                     {
                         // Assumes RowIndices is sorted and holds every row node; a node that is
                         // missing would give a negative row.
@@ -436,7 +436,7 @@ namespace XmlEditor
                 XmlTreeNode child = targetRoot.Children[node];
 
                 // Only rows
-                if (child.Depth == targetDepth)
+                if (child.GroupId == targetDepth)
                 {
                     targetRow = Array.BinarySearch(targetRowIndices, 0, targetRowCount, node);
                     String key = "";

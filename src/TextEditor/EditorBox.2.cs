@@ -48,7 +48,7 @@ namespace TextEditor
 			
 			bool nextOpenDrawn = true;
 			
-			Color newLineColor = !IsEmbedded ? Context.Palette.MarkerLineColor : this.ForeColor;
+			Color newLineColor = !IsEmbedded ? Context.Options3.MarkerLineColor : this.ForeColor;
 				
 			isPainting = true;
 			
@@ -66,11 +66,11 @@ namespace TextEditor
 			
 			Color defaultForeColor = this.ForeColor;
 			
-			Color[][] colorSets = new Color[2][] { new Color[] { Context.Palette.SelectionBack, Context.Palette.SecondaryBack }, new Color[] { Context.Palette.SelectionFore, Context.Palette.SecondaryFore } };
+			Color[][] colorSets = new Color[2][] { new Color[] { Context.Options3.SelectionBack, Context.Options3.SecondaryBack }, new Color[] { Context.Options3.SelectionFore, Context.Options3.SecondaryFore } };
 			
 			if (IsEmbedded) {
-				colorSets[0][0] = Context.Palette.InactiveSelectionBack;
-				colorSets[1][0] = Context.Palette.InactiveSelectionFore;
+				colorSets[0][0] = Context.Options3.InactiveSelectionBack;
+				colorSets[1][0] = Context.Options3.InactiveSelectionFore;
 			}
 			
 			int[][] lineInfo = new int[2][] { new int[4], new int[4] };
@@ -377,7 +377,7 @@ namespace TextEditor
 					}
 					else {
 						if (!usedMain) {
-							TextRenderer.DrawText(e.Graphics, text, this.Font, new Point(LineOffsets[i] + leftMargin, i * CharWidth), defaultForeColor, lineColor, textFlags);
+							TextRenderer.DrawText(e.Graphics, text, this.Font, new Point(LineOffsets[i] + leftMargin, i * CharWidth), defaultForeColor, lineColor, textFormatFlags);
 						}
 						
 						// Mark highlighting
@@ -561,7 +561,7 @@ namespace TextEditor
 										// shown as a space.
 										substring = substring.Replace('\n', ' ');
 									
-										TextRenderer.DrawText(e.Graphics, substring, this.Font, new Rectangle(LineOffsets[i] + leftMargin + hh, i * CharWidth, drawWidth + 3, CharWidth), colorSets[1][round], textFlags);
+										TextRenderer.DrawText(e.Graphics, substring, this.Font, new Rectangle(LineOffsets[i] + leftMargin + hh, i * CharWidth, drawWidth + 3, CharWidth), colorSets[1][round], textFormatFlags);
 									}
 									else {
 										DrawSegment(e.Graphics, 0, 0, LineOffsets[i] + leftMargin + hh, i * CharWidth, ref substring, colorSets[1][round], colorSets[0][round]);
@@ -591,7 +591,7 @@ namespace TextEditor
 				bool drawRect = Focused;
 				
 				if (!drawRect) {
-					if (Context.Focus.IsActive && Context.Tabs.SelectedPage == HostPanel.Parent.Parent.Parent) {
+					if (Context.Focus.IsActive && Context.Tabs.SelectedPage == hostControl.Parent.Parent.Parent) {
 						drawRect = true;
 					}
 				}
@@ -606,9 +606,9 @@ namespace TextEditor
 			matchedLines = null;
 			oppositeLines = null;
 			
-			CompletePaint();
+			FlushAutoComplete();
 			
-			NotifyStateChanged();
+			UpdateCaretState();
 		}
 		
 		/// <summary>
@@ -630,35 +630,35 @@ namespace TextEditor
 			
 			graphics.FillRectangle(new SolidBrush(backColor), x + clipLeft, y, width, CharWidth);
 			
-			TextRenderer.DrawText(graphics, text, this.Font, new Point(x, y), foreColor, textFlags);
+			TextRenderer.DrawText(graphics, text, this.Font, new Point(x, y), foreColor, textFormatFlags);
 		}
 
 		protected override void OnTextChanged(EventArgs e)
 		{
 			base.OnTextChanged(e);
 		
-			NotifyStateChanged();
+			UpdateCaretState();
 		}
 		
 		protected override void OnPreviewKeyDown(PreviewKeyDownEventArgs e)
 		{
 			base.OnPreviewKeyDown(e);
 		
-			NotifyStateChanged();
+			UpdateCaretState();
 		}
 		
 		protected override void OnKeyDown(KeyEventArgs e)
 		{
 			base.OnKeyDown(e);
 		
-			NotifyStateChanged();
+			UpdateCaretState();
 		}
 		
 		protected override void OnKeyUp(KeyEventArgs e)
 		{
 			base.OnKeyUp(e);
 		
-			NotifyStateChanged();
+			UpdateCaretState();
 		}
 		
 		public string PlainText {
@@ -673,7 +673,7 @@ namespace TextEditor
 			set {
 				LoadWithEncoding(Encoding.Unicode, ref value);
 			
-				Renderer.Reset(-1);
+				Renderer.ResetTo(-1);
 			}
 		}
 		
@@ -962,22 +962,22 @@ namespace TextEditor
 
 		public bool HighlightEnabled {
 			set {
-				highlightEnabled = value;
+				FloatingScrollBar = value;
 
-				HorizontalBar.Hidden = value;
-				VerticalBar.Hidden = value;
+				horizontalBar.showBorder = value;
+				VerticalBar.showBorder = value;
 			}
 		}
 
 		public AppSettings ColorScheme {
 			get {
-				return Context.Settings;
+				return Context.Options;
 			}
 		}
 
 		public DiagramStyle DiffColors {
 			get {
-				return Context.DiffColors;
+				return Context.Options2;
 			}
 		}
 
@@ -991,7 +991,7 @@ namespace TextEditor
 			get {
 				// The value is read from Context lazily, only while no value has been set.
 				if (fallbackText == null && Context != null) {
-					fallbackText = Context.FallbackText;
+					fallbackText = Context.DocumentText;
 				}
 				return fallbackText;
 			}
@@ -1007,7 +1007,7 @@ namespace TextEditor
 				
 				// A tab width of zero or less falls back to the default.
 				if (tabWidth <= 0) {
-					return defaultTabWidth;
+					return tabSize;
 				}
 				
 				return tabWidth;

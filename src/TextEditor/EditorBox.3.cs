@@ -45,7 +45,7 @@ public partial class EditorBox : RichTextBox
         {
             int column = LineHeight + MeasuredWidth + columnShift;
             SelectPosition(AnchorIndex + CurrentLineIndex, column, false);
-            EnsureCaretVisible();
+            EnsureVisible();
             RedrawEditor();
         }
         else
@@ -88,7 +88,7 @@ public partial class EditorBox : RichTextBox
                 column = 0;
             }
             SelectPosition(caretLine, column, false);
-            EnsureCaretVisible();
+            EnsureVisible();
             RedrawEditor();
         }
         else
@@ -120,7 +120,7 @@ public partial class EditorBox : RichTextBox
         {
             return;
         }
-        BorderedHScrollBar horizontalBar = HorizontalBar;
+        BorderedHScrollBar horizontalBar = this.horizontalBar;
         BorderedVScrollBar verticalBar = VerticalBar;
         MainForm mainForm = Context.Context;
         // Layout is skipped while minimized, when sizes are not meaningful and the ratios would be
@@ -816,9 +816,9 @@ public partial class EditorBox : RichTextBox
         UiHelper.BeginUpdate(target);
         target.SelectPosition(targetLine, targetRange.Start, false);
         target.SetCaretSelection(targetLine, targetRange.StartColumn, sourceRange.Length);
-        target.EnsureCaretVisible();
+        target.EnsureVisible();
         target.RedrawEditor();
-        target.Renderer.CaptureCaret();
+        target.Renderer.EndUpdate();
         target.ValidateDocumentAsync();
         UiHelper.EndUpdate(target);
         // The cursor saved at the start is put back.

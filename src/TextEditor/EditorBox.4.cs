@@ -132,7 +132,7 @@ namespace TextEditor
 				var line = AnchorIndex + CurrentLineIndex;
 				var column = CaretLine + CaretCharWidth;
 				// The backspace is recorded with the caret position from before the move.
-				Renderer.RecordBackspace(line, column);
+				Renderer.SetSavedRange(line, column);
 				// At column zero the deletion joins this line to the one above by removing the
 				// previous line's last character. On the first line, line becomes -1 and nothing
 				// is deleted.
@@ -161,7 +161,7 @@ namespace TextEditor
 				return;
 
 			if (!IsEmbedded)
-				Context.Main.Recorder.Record(Context, EditCommand.InsertText, null);
+				Context.Context.Recorder.Record(Context, EditCommand.InsertText, null);
 
 			if (text.Length > 0) {
 				UpdateScrollPosition();
@@ -244,7 +244,7 @@ namespace TextEditor
 			// changes nothing still restores both.
 			var previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 			UiHelper.BeginUpdate(this);
-			var changed = Renderer.Undo(Buffer);
+			var changed = Renderer.TryUndo(Buffer);
 
 			UiHelper.EndUpdate(this);
 			UiHelper.SetCursor(previousCursor);
@@ -263,7 +263,7 @@ namespace TextEditor
 
 			var previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 			UiHelper.BeginUpdate(this);
-			var changed = Renderer.Redo(Buffer);
+			var changed = Renderer.TryRedo(Buffer);
 			UiHelper.EndUpdate(this);
 			UiHelper.SetCursor(previousCursor);
 
@@ -281,8 +281,8 @@ namespace TextEditor
 			// paused so it does not log the inner steps as edits of their own.
 			if (FirstRangeChanged) {
 				if (!IsEmbedded) {
-					Context.Main.Recorder.Record(Context, EditCommand.Cut, 0);
-					Context.Main.Recorder.IsPaused = true;
+					Context.Context.Recorder.Record(Context, EditCommand.Cut, 0);
+					Context.Context.Recorder.IsPaused = true;
 				}
 
 				CaptureLocation();
@@ -298,7 +298,7 @@ namespace TextEditor
 				ValidateDocumentAsync();
 
 				if (!IsEmbedded)
-					Context.Main.Recorder.IsPaused = false;
+					Context.Context.Recorder.IsPaused = false;
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace TextEditor
 		{
 			CaptureLocation();
 			ClearSelectionAt(1);
-			var text = UiHelper.GetDateTimeText(!IsEmbedded && Context.Main.UseLongDateFormat, false);
+			var text = UiHelper.GetDateTimeText(!IsEmbedded && Context.Context.UseLongDateFormat, false);
 			ReplaceSelectionWith(ref text, false);
 			ValidateDocumentAsync();
 		}
@@ -344,7 +344,7 @@ namespace TextEditor
 
 		public bool OpenFile(string path)
 		{
-			ResetDocument();
+			ResetState();
 
 			FallbackText = path;
 
@@ -656,13 +656,13 @@ namespace TextEditor
 
 		public void SyncViewWith(EditorBox other)
 		{
-			var wasActive = SuspendState.IsActive;
-			// Holding SuspendState active stops SetScrollOffset from re-syncing the partner while
+			var wasActive = DiffColors.SyncLocked;
+			// Holding SyncLocked stops SetScrollOffset from re-syncing the partner while
 			// both views update.
-			SuspendState.IsActive = true;
+			DiffColors.SyncLocked = true;
 			UpdateScrollPosition();
 			other.UpdateScrollPosition();
-			SuspendState.IsActive = wasActive;
+			DiffColors.SyncLocked = wasActive;
 		}
 
 		public void EnsureVisible()
@@ -794,8 +794,8 @@ namespace TextEditor
 
 		public void HideAutoComplete()
 		{
-			if (HorizontalBar != null)
-				HorizontalBar.Hide();
+			if (horizontalBar != null)
+				horizontalBar.Hide();
 			if (VerticalBar != null)
 				VerticalBar.Hide();
 		}
@@ -826,7 +826,7 @@ namespace TextEditor
 				}
 			}
 
-			PositionCaret(CaretX, CaretY);
+			PlaceSystemCaret(CaretX, CaretY);
 
 			Refresh();
 
@@ -834,7 +834,7 @@ namespace TextEditor
 
 			// The linked view follows through BeginInvoke with the same delta. isSyncing on the
 			// partner stops it from echoing the scroll back.
-			if (!SuspendState.IsActive && !isSyncing && IsCollapsed2) {
+			if (!DiffColors.SyncLocked && !isSyncing && IsCollapsed2) {
 				Action syncPartner = () => {
 					if (IsDisposed)
 						return;
@@ -844,7 +844,7 @@ namespace TextEditor
 					partner.isSyncing = false;
 				};
 				var asyncResult = BeginInvoke(syncPartner);
-				Context.Main.AsyncCalls.Register(asyncResult, this, this);
+				Context.Context.ServerController.TrackInvoke(asyncResult, this, this);
 			}
 		}
 
@@ -858,7 +858,7 @@ namespace TextEditor
 				return;
 			}
 
-			var bar = HorizontalBar;
+			var bar = horizontalBar;
 			if (bar == null) {
 				return;
 			}
@@ -918,15 +918,15 @@ namespace TextEditor
 
 			int height;
 			if (Parent != null)
-				height = Parent.Height - BottomPadding;
+				height = Parent.Height - bottomMargin;
 			else
-				height = Height - BottomPadding;
+				height = Height - bottomMargin;
 
 			if (visible)
 				height -= bar.Height;
 			// A floating bar sits outside the control, so it takes no height from it.
 			if (FloatingScrollBar)
-				height = Height - BottomPadding;
+				height = Height - bottomMargin;
 
 			if (Height != height)
 				Height = height;

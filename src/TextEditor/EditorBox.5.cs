@@ -28,7 +28,7 @@ namespace TextEditor
         private void DrawOverviewBar()
         {
             BorderedVScrollBar container        = this .VerticalBar  ;
-            var                lineNumberCanvas = this .overviewBox;
+            var                lineNumberCanvas = this .scrollBarCover;
             if ( (Context          != null) &&
                  (lineNumberCanvas != null)    )
             {
@@ -186,11 +186,11 @@ namespace TextEditor
         /// </summary>
         public void RefreshScrollLayout()
         {
-            if (! layoutReady )
+            if (! isInitialized )
             {
                 return;
             }
-            if (embeddedInGrid)
+            if (FloatingScrollBar)
 
             {
                 if (!Context.Options3.SyncScrolling)
@@ -204,7 +204,7 @@ namespace TextEditor
                 return;
             }
 
-            var lineNumberCanvas = overviewBox;
+            var lineNumberCanvas = scrollBarCover;
             if (lineNumberCanvas != null)
             {
                 lineNumberCanvas.Width = ((IsCollapsed2) && (scrollBarV.RequestedVisible)) ? 10 : 0;
@@ -238,7 +238,7 @@ namespace TextEditor
             {
                 scrollBarV.Value = AnchorIndex;
             }
-            if (embeddedInGrid)
+            if (FloatingScrollBar)
             {
                 // In a grid the bar is moved onto the splitter's parent so that it can sit to the
                 // right of this box, outside its bounds; it returns before the width adjustment
@@ -258,7 +258,7 @@ namespace TextEditor
                     return;
                 }
             }
-            var referenceWidth = (Parent != null && !embeddedInGrid) ? Parent.Width : Width;
+            var referenceWidth = (Parent != null && !FloatingScrollBar) ? Parent.Width : Width;
 
             if (c)
             {
@@ -286,7 +286,7 @@ namespace TextEditor
 
             // This does not sync while suspended or while this box is itself being scrolled by its
             // partner, which would otherwise make the two views bounce back and forth.
-            if (!SuspendState.IsSuspended && !isSyncing)
+            if (!DiffColors.CursorAtLastEdit && !isSyncing)
             {
                 if (sv)
                 {
@@ -326,7 +326,7 @@ namespace TextEditor
         /// </summary>
         public void SyncScrollAsync(bool force)
         {
-            if ((!SuspendState.IsSuspended) &&
+            if ((!DiffColors.CursorAtLastEdit) &&
                 (!isSyncing)                &&
                 (IsCollapsed2)              &&
                 (AnchorIndex >= 0)              )
@@ -388,7 +388,7 @@ namespace TextEditor
             {
                 return;
             }
-            var lineNumberCanvas = overviewBox;
+            var lineNumberCanvas = scrollBarCover;
             if (lineNumberCanvas != null)
             {
                 lineNumberCanvas.Width = ((IsCollapsed2) && (container.RequestedVisible)) ? 10 : 0;
@@ -432,7 +432,7 @@ namespace TextEditor
                 // Caret can be out of the screen
                 // when pressing ctrl+End or ctrl+Home.
                 CaretY = int.MinValue;
-                SetCaretPosition(CaretX, CaretY);
+                PlaceSystemCaret(CaretX, CaretY);
                 return;
             }
             var lineBuffer = new TextBuffer(ref LineTexts[CurrentLineIndex], null, FileEncoding);
@@ -458,7 +458,7 @@ namespace TextEditor
             }
             CaretX = (int)LineOffsets[row] + PxOffset;
             CaretY = (int)(row * CharWidth);
-            UpdateCaret();
+            RestoreCaret();
             // When there is no active selection and no pending edit, the selection anchor follows
             // the caret and any selection is cleared.
             if (!FirstRangeChanged && !IsDirty)
@@ -581,7 +581,7 @@ namespace TextEditor
                             Buffer.MaxWidth = lB0;
                             if (Buffer.FindPosition((long)index, ref n, out block, out ch))
                             {
-                                offset = Buffer.Blocks[block].Offsets[ch];
+                                offset = Buffer.Segments[block].Offsets[ch];
                             }
                             else
                             {
@@ -724,7 +724,7 @@ namespace TextEditor
                 Buffer.MarkSaved( preamble.Length );
                 if (Renderer != null)
                 {
-                    Renderer.Reset(-1);
+                    Renderer.ResetTo(-1);
                 }
                 Exception error = null;
                 if (!renamed)
@@ -764,9 +764,9 @@ namespace TextEditor
             var g           = CreateGraphics();
             var W1Size      = TextRenderer.MeasureText(g, new string('W', 1), Font);
             var W2Size      = TextRenderer.MeasureText(g, new string('W', 2), Font);
-            var tabSizeNoPr = TextRenderer.MeasureText(g, "\t", Font, new Size(0, 0), textFormat);
-            var tabSizeWiPr = TextRenderer.MeasureText(g, "\t\t", Font, new Size(0, 0), textFormat);
-            var sSpaceSize  = TextRenderer.MeasureText(g, " ", Font, new Size(0, 0), textFormat);
+            var tabSizeNoPr = TextRenderer.MeasureText(g, "\t", Font, new Size(0, 0), textFormatFlags);
+            var tabSizeWiPr = TextRenderer.MeasureText(g, "\t\t", Font, new Size(0, 0), textFormatFlags);
+            var sSpaceSize  = TextRenderer.MeasureText(g, " ", Font, new Size(0, 0), textFormatFlags);
             var dx          = W2Size.Width - W1Size.Width;
             var dy          = W2Size.Height;
             startLine      = (int)(dx + 0.1);
@@ -999,8 +999,8 @@ namespace TextEditor
             panel.SetRefreshButtonState(true);
             panel.SetDocTypeState(true);
 
-            panel.SetPreviewButtonState(SuspendState.IsSuspended);
-            panel.SetJustifyState(SuspendState.IsJustified);
+            panel.SetPreviewButtonState(DiffColors.CursorAtLastEdit);
+            panel.SetJustifyState(DiffColors.LinkPanes);
             var leftEditor = panel.LeftTabs.ActiveEditor;
             var rightEditor = panel.RightTabs.ActiveEditor;
             if (leftEditor != null)

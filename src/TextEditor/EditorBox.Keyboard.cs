@@ -129,7 +129,7 @@ namespace TextEditor
         target.SetCaretSelection(targetStart - lineAdjust, 0, 0);
         target.UpdateScrollPosition();
         target.RedrawEditor();
-        target.Renderer.CaptureCaret();
+        target.Renderer.EndUpdate();
         target.ValidateDocumentAsync();
         XmlEditor.UiHelper.EndUpdate(target);
         // Restores the cursor saved before the wait cursor was shown.
@@ -171,11 +171,11 @@ namespace TextEditor
             XmlEditor.TabContainer rightTabs = panel.RightTabs;
             // The host panel's third ancestor is compared against each tab container to tell which
             // side this editor lives on.
-            if (HostPanel.Parent.Parent.Parent == leftTabs)
+            if (hostControl.Parent.Parent.Parent == leftTabs)
             {
               otherEditor = leftTabs.GetEditorForPage(rightTabs.SelectedTab);
             }
-            if (HostPanel.Parent.Parent.Parent == rightTabs)
+            if (hostControl.Parent.Parent.Parent == rightTabs)
             {
               otherEditor = rightTabs.GetEditorForPage(leftTabs.SelectedTab);
             }
@@ -585,7 +585,7 @@ namespace TextEditor
       }
       if (e.KeyCode == System.Windows.Forms.Keys.C && e.Control)
       {
-        FinishSelection();
+        CopyText();
         e.Handled = true;
       }
       if (e.KeyCode == System.Windows.Forms.Keys.X && e.Control)

@@ -24,57 +24,57 @@ namespace TextEditor {
         private int zoomStep = 1;
         internal BorderedVScrollBar VerticalBar;
         PictureBox scrollBarCover;
-        private int caretOffsetX = 3;
+        private int leftMargin = 3;
         public DocumentLoader Converter;
         public UndoStack Renderer;
         public XmlEditor.DiffView Engine;
-        TextDocument document;
+        TextDocument Buffer;
         BorderedHScrollBar horizontalBar;
         internal bool isDisposed = false;
-        bool isLoading;
+        bool isUpdating;
         bool isClosing;
         internal bool showGutter = true;
         internal bool showRuler = true;
-        public int[] lineOffsets;
-        public int[] lineHeights2;
-        public int[] lineWidths2;
-        private int hoverLine = -1;
-        int charWidth;
-        int charHeight;
+        public int[] LineOffsets;
+        public int[] lineHeights;
+        public int[] lineWidths;
+        private int locationToken = -1;
+        int startLine;
+        int columnOffset;
         int visibleRows;
         int bottomMargin;
-        double scrollRatio;
-        double lastScrollRatio = -1;
-        string lastSearchText = "";
-        public bool isSyntaxColoringEnabled;
-        string[] visibleTexts;
-        byte[] pendingBytes = new byte[0];
-        int[] selStartLines = new int[2];
-        int[] selEndLines = new int[2];
-        int[] selStartCols = new int[2];
-        int[] selEndCols = new int[2];
-        bool[] rangeChanged = { false, false };
-        bool[] rangeActive = { true, false };
+        double HorizontalRatio;
+        double VerticalRatio = -1;
+        string LastKeyText = "";
+        public bool FloatingScrollBar;
+        string[] LineTexts;
+        byte[] preamble = new byte[0];
+        int[] AnchorLines = new int[2];
+        int[] CaretLines = new int[2];
+        int[] AnchorColumns = new int[2];
+        int[] CaretColumns = new int[2];
+        bool[] rangeDirty = { false, false };
+        bool[] rangeFlagged = { true, false };
         int inputDelay = 200;
-        int[] rowStarts;
-        int[] rowLengths;
-        int[] rowWidths;
-        int[] rowTops;
-        int rowCount;
-        List<long> markerOffsets;
-        List<int> markerLines;
-        List<int> markerColumns;
-        List<int> markerLengths;
-        List<int> markerKinds;
+        internal int[] lineRangeStarts;
+        internal int[] lineRangeEnds;
+        internal int[] lineMarkers;
+        int[] lineSpacing;
+        int currentLine;
+        List<long> cacheKeys;
+        List<int> cacheResults;
+        List<int> cacheStarts;
+        List<int> cacheEnds;
+        List<int> cacheExtras;
         private bool isFirstLoad = true;
         public System.Text.Encoding FileEncoding;
-        int scrollOffset;
-        string pendingInput;
+        int zoomLevel;
+        string fallbackText;
         bool isComposing;
-        int selectionStart1 = 0;
-        int selectionEnd1 = 0;
-        int selectionStart2 = 0;
-        int selectionEnd2 = 0;
+        int marginLeft = 0;
+        int marginTop = 0;
+        int marginRight = 0;
+        int marginBottom = 0;
         int dragAnchor = 0;
         bool isDragging = false;
         private string fontName;
@@ -85,10 +85,25 @@ namespace TextEditor {
         int mouseDownX;
         int mouseDownY;
         private bool isMouseDown = false;
-        private bool isSelecting = false;
-        Thread validationThread = null;
+        private bool IsMouseSelecting = false;
+        Thread renderThread = null;
         bool isValidating = false;
         Timer deferTimer;
+        int charCount;
+        int baseLineHeight;
+        int tabSize;
+        bool wrapEnabled;
+        bool altNavigation;
+        int caretColumnOffset;
+        bool keepSelection = true;
+        int preambleLength;
+        bool isSyncing;
+        bool isInitialized;
+        internal bool isPainting;
+        int cacheVersion;
+        int maxCacheSize = 100;
+        public bool EnableShortcuts;
+        public bool EnableCompletion;
 
         /// <summary>
         /// A unique Name keeps the names derived for the scroll bars and cover distinct when
@@ -128,7 +143,7 @@ namespace TextEditor {
             hostControl = host;
             statusLabel = label;
             bottomMargin = marginBottom;
-            scrollOffset = 0;
+            zoomLevel = 0;
 
             // NoPrefix draws '&' literally instead of as a mnemonic underline. ExpandTabs expands
             // tab characters. NoPadding removes the extra side padding, so measured widths match
@@ -228,6 +243,7 @@ namespace TextEditor {
             }
 
             ResetState();
+            isInitialized = true;
         }
 
         /// <summary>
@@ -245,13 +261,13 @@ namespace TextEditor {
                 Converter.Dispose();
                 Converter = null;
             }
-            rowStarts = null;
-            rowLengths = null;
-            rowWidths = null;
-            if (document != null) {
-                document.Segments.Clear();
+            lineRangeStarts = null;
+            lineRangeEnds = null;
+            lineMarkers = null;
+            if (Buffer != null) {
+                Buffer.Segments.Clear();
             }
-            document = null;
+            Buffer = null;
 
             if (Renderer != null) {
                 Renderer.ResetTo(-1);
@@ -260,18 +276,18 @@ namespace TextEditor {
             }
             ClearSelection();
             ClearSelectionAt(1);
-            rowCount = 0;
+            currentLine = 0;
 
-            markerOffsets = new List<long>();
-            markerLines = new List<int>();
-            markerColumns = new List<int>();
-            markerLengths = new List<int>();
-            markerKinds = new List<int>();
+            cacheKeys = new List<long>();
+            cacheResults = new List<int>();
+            cacheStarts = new List<int>();
+            cacheEnds = new List<int>();
+            cacheExtras = new List<int>();
 
-            selectionStart1 = 0;
-            selectionEnd1 = 0;
-            selectionStart2 = 0;
-            selectionEnd2 = 0;
+            marginLeft = 0;
+            marginTop = 0;
+            marginRight = 0;
+            marginBottom = 0;
         }
 
         public void RefreshMarkers() {
@@ -281,7 +297,7 @@ namespace TextEditor {
         }
 
         /// <summary>
-        /// Each bar is removed from the host only if it is still there. markerLengths is the one
+        /// Each bar is removed from the host only if it is still there. cacheEnds is the one
         /// list set to null, so it is the guard for clearing all five lists, which ResetState
         /// always creates together.
         /// </summary>
@@ -298,9 +314,9 @@ namespace TextEditor {
                 }
             }
             Engine = null;
-            lineOffsets = null;
-            lineHeights2 = null;
-            lineWidths2 = null;
+            LineOffsets = null;
+            lineHeights = null;
+            lineWidths = null;
             if (Converter != null) {
                 Converter.Dispose();
                 Converter = null;
@@ -312,18 +328,18 @@ namespace TextEditor {
             if (Renderer != null) {
                 Renderer = null;
             }
-            if (markerLengths != null) {
-                markerColumns.Clear();
-                markerLengths.Clear();
-                markerOffsets.Clear();
-                markerKinds.Clear();
-                markerLines.Clear();
-                markerLengths = null;
+            if (cacheEnds != null) {
+                cacheStarts.Clear();
+                cacheEnds.Clear();
+                cacheKeys.Clear();
+                cacheExtras.Clear();
+                cacheResults.Clear();
+                cacheEnds = null;
             }
             Context = null;
             hostControl = null;
             statusLabel = null;
-            document = null;
+            Buffer = null;
         }
 
         /// <summary>
@@ -396,7 +412,7 @@ namespace TextEditor {
             XmlEditor.EditOperation MatchingBracepa = new XmlEditor.EditOperation(Context, frame);
 
             if (!frame.InSelection) {
-                texts = document.Search(options.Line, options.Column, -1, -1, frame, MatchingBracepa, true, null, false);
+                texts = Buffer.Search(options.Line, options.Column, -1, -1, frame, MatchingBracepa, true, null, false);
             } else {
                 int r;
                 int s;
@@ -419,7 +435,7 @@ namespace TextEditor {
                     options.Line = r;
                     options.Column = x;
                 }
-                texts = document.Search(options.Line, options.Column, s, y, frame, MatchingBracepa, true, null, false);
+                texts = Buffer.Search(options.Line, options.Column, s, y, frame, MatchingBracepa, true, null, false);
             }
             result.RegexMatch = texts.RegexMatch;
             result.Details = texts.Details;
@@ -439,7 +455,7 @@ namespace TextEditor {
 
             UpdateScrollPosition();
             if (!frame.InSelection) {
-                texts = document.Search(0, 0, -1, -1, frame, MatchingBracepa, false, null, false);
+                texts = Buffer.Search(0, 0, -1, -1, frame, MatchingBracepa, false, null, false);
             } else {
                 int r;
                 int s;
@@ -450,24 +466,24 @@ namespace TextEditor {
                 } else {
                     GetSelectionBounds(out r, out s, out x, out y);
                 }
-                texts = document.Search(r, x, s, y, frame, MatchingBracepa, false, null, false);
+                texts = Buffer.Search(r, x, s, y, frame, MatchingBracepa, false, null, false);
             }
             RedrawEditor();
             UpdateScrollPosition();
             UpdateLineLayout();
             UpdateStatusText();
             if (texts.StartIndex > 0) {
-                document.ActiveLine.ClearAll();
+                Buffer.ActiveLine.ClearAll();
             }
             return texts.StartIndex;
         }
 
         /// <summary>
-        /// The system caret is moved only while focused, shifted right by caretOffsetX pixels.
+        /// The system caret is moved only while focused, shifted right by leftMargin pixels.
         /// </summary>
         private void PlaceSystemCaret(int x, int y) {
             if (Focused) {
-                XmlEditor.UiHelper.SetCaretPosition(x + caretOffsetX, y);
+                XmlEditor.UiHelper.SetCaretPosition(x + leftMargin, y);
             }
         }
 

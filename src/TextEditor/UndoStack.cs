@@ -16,7 +16,7 @@ namespace TextEditor
 		private List<EditEntry> entries;
 		/// <summary>
 		/// Starts at 1 and only ever grows. Every Record stamps it on the new step, and only
-		/// CaptureCaret advances it, so everything recorded between two CaptureCaret calls forms
+		/// EndUpdate advances it, so everything recorded between two EndUpdate calls forms
 		/// one group.
 		/// </summary>
 		private int group;
@@ -45,7 +45,7 @@ namespace TextEditor
 		/// applied step with the editor's present state, so redo lands where the command left the
 		/// caret. It then starts a new group even when nothing was recorded.
 		/// </summary>
-		public void CaptureCaret() {
+		public void EndUpdate() {
 			if (current >= 0) {
 				EditEntry entry = entries[current];
 				entry.AfterLine = editor.AnchorIndex + editor.CurrentLineIndex;
@@ -127,7 +127,7 @@ namespace TextEditor
 		}
 
 		/// <summary>
-		/// Before and After start equal. After is later refreshed by CaptureCaret. Line is the top
+		/// Before and After start equal. After is later refreshed by EndUpdate. Line is the top
 		/// anchor plus the caret's row in view, and column is CaretLine plus CaretCharWidth, both
 		/// as the editor reports them.
 		/// </summary>
@@ -381,7 +381,7 @@ namespace TextEditor
 								while (true) {
 									if (index >= cursor.Count) {
 										index = 0;
-										if (cursor.LineIndex + 1 >= document.LineCount) {
+										if (cursor.LineIndex + 1 >= document.SegmentCount) {
 											break;
 										} else {
 											cursor = document.Segments[cursor.LineIndex + 1];
@@ -399,14 +399,14 @@ namespace TextEditor
 										cursor.Modified = true;
 										// An emptied line segment is removed, so the same
 										// lineNumber now names the next line. The walk stops when
-										// that passes LineCount.
+										// that passes SegmentCount.
 										if (cursor.Count == 0) {
 											int lineNumber = cursor.LineIndex;
 											document.CurrentSegment = cursor;
 											cursor.Modified = true;
 											document.RemoveCurrentSegment();
 											index = 0;
-											if (lineNumber >= document.LineCount) {
+											if (lineNumber >= document.SegmentCount) {
 												break;
 											} else {
 												cursor = document.Segments[lineNumber];

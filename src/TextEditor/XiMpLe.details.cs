@@ -297,7 +297,7 @@ namespace TextEditor
 
         public void LoadWithEncoding(Encoding encoding, ref string text)
         {
-            this.ResetDocument();
+            this.ResetState();
             // The preamble length is passed on to the loader, so that a byte order mark is kept
             // out of the text.
             this.preamble = encoding.GetPreamble();
@@ -1237,18 +1237,18 @@ namespace TextEditor
         {
             // Calling Stop and then Start restarts the interval, so that repeated keystrokes keep
             // putting off the refresh.
-            if (this.refreshTimer.Enabled)
+            if (this.deferTimer.Enabled)
             {
-                this.refreshTimer.Stop();
-                this.refreshTimer.Start();
+                this.deferTimer.Stop();
+                this.deferTimer.Start();
             }
             else
             {
-                this.refreshTimer.Start();
+                this.deferTimer.Start();
             }
-            if (!this.refreshTimer.Enabled)
+            if (!this.deferTimer.Enabled)
             {
-                this.refreshTimer.Start();
+                this.deferTimer.Start();
             }
         }
     }
