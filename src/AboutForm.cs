@@ -247,8 +247,8 @@ namespace XmlEditor
 			// skips failed checks because those return the input unchanged.
 			if (mainForm != null && latestVersion != AppVersion)
 			{
-				mainForm.DocumentSettingsValue.LastUpdateCheckDay = DateTime.Now.DayOfYear;
-				mainForm.DocumentSettingsValue.LatestVersion = latestVersion;
+				mainForm.DocumentSettingsValue.LastReportDay = DateTime.Now.DayOfYear;
+				mainForm.DocumentSettingsValue.LastVersionReported = latestVersion;
 			}
 		}
 

@@ -76,14 +76,14 @@ namespace XmlEditor
 
             //do not attempt to do a compare for a wrong index
             if (leftLine < 0 || rightLine < 0
-                || leftLine >= diffView.LeftSnapshot.LineCount
-                || rightLine >= diffView.RightSnapshot.LineCount)
+                || leftLine >= diffView.LeftSnapshot.Length
+                || rightLine >= diffView.RightSnapshot.Length)
             {
                 return null;
             }
 
-            ulong id = diffView.LeftSnapshot.LineIds[leftLine];
-            ulong id2 = diffView.RightSnapshot.LineIds[rightLine];
+            ulong id = diffView.LeftSnapshot.LeftKeys[leftLine];
+            ulong id2 = diffView.RightSnapshot.LeftKeys[rightLine];
 
             //create a unique hashkey from the 2 ids, so we can reuse an existing diff later on, rather than re-creating them all the time (thus gaining efficiency)
             KeyValuePair<ulong, ulong> hash = new KeyValuePair<ulong, ulong>(id, id2);
@@ -129,8 +129,8 @@ namespace XmlEditor
 
                 // Lengths are taken from the live line buffers while the ids come from the
                 // snapshots; the indexes were checked only against the snapshot line counts.
-                long delta = diffView.LeftEditor.LineBuffer.GetLineLength(leftLine);
-                long delta2 = diffView.RightEditor.LineBuffer.GetLineLength(rightLine);
+                long delta = diffView.LeftEditor.LineBuffer.GetLineLength(leftLine, true);
+                long delta2 = diffView.RightEditor.LineBuffer.GetLineLength(rightLine, true);
                 // Example: lengths 999 and 50 give a short entry; 1000 and 5 give a long entry
                 // with the wait cursor.
                 bool cacheit = delta < 1000 && delta2 < 1000;
@@ -140,20 +140,20 @@ namespace XmlEditor
                 if (!cacheit)
                 {
                     CrsrSetNormalScope = UiHelper.SetCursor(Cursors.WaitCursor);
-                    diffView.LeftEditor.Context.Context.SetBusy(true);
-                    diffView.LeftEditor.Context.Context.StatusBar.Refresh();
+                    diffView.LeftEditor.Context.Settings.SetCompareIcon(true);
+                    diffView.LeftEditor.Context.Settings.TabsPanel.Refresh();
                 }
 
-                // If Compare throws, the cursor and busy state set above are not restored, since
+                // If SetCursorLines throws, the cursor and busy state set above are not restored, since
                 // there is no finally block.
-                xMResult.Compare(leftLine, rightLine);
+                xMResult.SetCursorLines(leftLine, rightLine);
 
                 //restore mouse
                 if (!cacheit)
                 {
                     UiHelper.SetCursor(CrsrSetNormalScope);
-                    diffView.LeftEditor.Context.Context.SetBusy(false);
-                    diffView.LeftEditor.Context.Context.StatusBar.Refresh();
+                    diffView.LeftEditor.Context.Settings.SetCompareIcon(false);
+                    diffView.LeftEditor.Context.Settings.TabsPanel.Refresh();
                 }
 
                 //add it to the matching dict ... empty the short list first, if it exceeds 1000

@@ -229,6 +229,15 @@ namespace XmlEditor
         /// last time the settings file has been written (to find out, if the file has been modified by a different instance)
         /// </summary>
         DateTime lastSettingsWriteTime;
+        /// <summary>
+        /// name of the node that holds the favourite files; SaveSettings writes it and
+        /// LoadSettingsFromXml reads it
+        /// </summary>
+        static readonly string FavouritesNodeName = UiHelper.Decode(new byte[] { 66, 101, 114, 107, 113, 118, 109, 112, 97, 66, 109, 104, 97, 119 }, 4);
+        /// <summary>
+        /// name of each favourite file node below FavouritesNodeName
+        /// </summary>
+        static readonly string FavouriteNodeName = UiHelper.Decode(new byte[] { 125, 90, 77, 84, 78, 73, 82, 79, 94, 125, 82, 87, 94 }, 59);
 
         public AppSettings()
         {
@@ -812,11 +821,11 @@ namespace XmlEditor
                 // and favourites already in the file are left as they are.
                 for (favouriteIndex = 0; favouriteIndex < FavouriteFileList.Count; favouriteIndex++)
                 {
-                    nodeName = UiHelper.Decode(new byte[] { 66, 101, 114, 107, 113, 118, 109, 112, 97, 66, 109, 104, 97, 119 }, 4);
+                    nodeName = FavouritesNodeName;
                     node = GetOrCreateNode(settingsNode, nodeName);
                     // rewrite all
                     node.RemoveAll();
-                    favouriteName = UiHelper.Decode(new byte[] { 125, 90, 77, 84, 78, 73, 82, 79, 94, 125, 82, 87, 94 }, 59);
+                    favouriteName = FavouriteNodeName;
                     foreach (string groupInfo in FavouriteFileList)
                     {
                         // create a new XML node
@@ -962,12 +971,12 @@ namespace XmlEditor
                 // The favourites are replaced, not merged, by the ones in the file.
                 FavouriteFileList.Clear();
                 // read favourite files
-                favouritesNode = GetOrCreateNode(settingsNode, "FavouriteFiles");
+                favouritesNode = GetOrCreateNode(settingsNode, FavouritesNodeName);
                 if (favouritesNode != null)
                 {
                     foreach (XmlNode xnList in favouritesNode.ChildNodes)
                     {
-                        if (xnList.NodeType == XmlNodeType.Element && xnList.Name == "FavouriteFile" && !string.IsNullOrEmpty(xnList.InnerText))
+                        if (xnList.NodeType == XmlNodeType.Element && xnList.Name == FavouriteNodeName && !string.IsNullOrEmpty(xnList.InnerText))
                             FavouriteFileList.Add(xnList.InnerText);
                     }
                 }

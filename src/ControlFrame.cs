@@ -18,7 +18,6 @@ namespace XmlEditor
         public bool RegexReplace;
         public bool UseEscapes;
         public bool SearchBackward;
-        public bool WrapAround;
 
         // Where it is looked for.
         public bool InSelection;
@@ -36,7 +35,8 @@ namespace XmlEditor
         public string Condition2 = "";
         public string Condition3 = "";
 
-        // Filters of the search and apply dialog, one for each kind of operation.
+        // Filters: nodes that cannot take the search and apply dialog's kind of operation are
+        // skipped, and a search can keep to nodes with errors, changed nodes or marked nodes.
         public bool SkipUndeletable;
         public bool SkipUnmergeable;
         public bool SkipUnsuitable;
@@ -45,13 +45,13 @@ namespace XmlEditor
         public bool OnlyChanged;
         public bool OnlyMarked;
 
-        // What the search does with a match.
+        // What the search does with a match. Modified is cleared whenever a script changes the
+        // options.
         public bool IsReplace;
         public bool ReplaceAll;
         public bool MarkAll;
         public bool Silent;
         public bool Modified;
-        public bool AlternateMode;
         public bool IsSearchButton;
         public bool RestQuotes;
         public bool RestRegexp;
@@ -60,9 +60,6 @@ namespace XmlEditor
         public int OperationId;
         public string NameText = "";
         public string ValueText = "";
-        public string ScopeText = "";
-        public string PrefixText = "";
-        public string SuffixText = "";
         public string IndentText = "";
         public string UnindentText = "";
 
@@ -85,20 +82,6 @@ namespace XmlEditor
         public short[] numDig = new short[4];
         public bool HasNums;
 
-        // Style of marked matches.
-        public bool IsBold;
-        public bool IsBoldApplied;
-        public bool IsHeader;
-        public bool IsItalic;
-        public bool IsUnderline;
-        public bool IsStrikeout;
-        public bool IsBlock;
-        public bool IsHidden;
-        public bool IsStyleValid;
-        public string FontName = "";
-        public string ForeColor = "";
-        public string BackColor = "";
-
         public ControlFrame()
         {
         }
@@ -114,7 +97,6 @@ namespace XmlEditor
             RegexReplace = source.RegexReplace;
             UseEscapes = source.UseEscapes;
             SearchBackward = source.SearchBackward;
-            WrapAround = source.WrapAround;
             InSelection = source.InSelection;
             SkipReadOnly = source.SkipReadOnly;
             SearchNames = source.SearchNames;
@@ -139,7 +121,6 @@ namespace XmlEditor
             MarkAll = source.MarkAll;
             Silent = source.Silent;
             Modified = source.Modified;
-            AlternateMode = source.AlternateMode;
             IsSearchButton = source.IsSearchButton;
             RestQuotes = source.RestQuotes;
             RestRegexp = source.RestRegexp;
@@ -148,15 +129,9 @@ namespace XmlEditor
             OperationId = source.OperationId;
             NameText = source.NameText;
             ValueText = source.ValueText;
-            ScopeText = source.ScopeText;
-            PrefixText = source.PrefixText;
-            SuffixText = source.SuffixText;
             IndentText = source.IndentText;
             UnindentText = source.UnindentText;
-            if (source.ReplacePattern != null)
-            {
-                ReplacePattern = new ControlFrame(source.ReplacePattern);
-            }
+            ReplacePattern = source.ReplacePattern;
             FileName = source.FileName;
             ElementName = source.ElementName;
             AttributeName = source.AttributeName;
@@ -168,18 +143,6 @@ namespace XmlEditor
             numNum = (long[])source.numNum.Clone();
             numDig = (short[])source.numDig.Clone();
             HasNums = source.HasNums;
-            IsBold = source.IsBold;
-            IsBoldApplied = source.IsBoldApplied;
-            IsHeader = source.IsHeader;
-            IsItalic = source.IsItalic;
-            IsUnderline = source.IsUnderline;
-            IsStrikeout = source.IsStrikeout;
-            IsBlock = source.IsBlock;
-            IsHidden = source.IsHidden;
-            IsStyleValid = source.IsStyleValid;
-            FontName = source.FontName;
-            ForeColor = source.ForeColor;
-            BackColor = source.BackColor;
         }
 
         /// <summary>

@@ -4,8 +4,12 @@ namespace XmlEditor
     /// Value kinds of the script language. The value kinds are single bits, so that an argument code
     /// (bit 0 required, the other bits the accepted kinds, see MacroEngine.ExecuteOpcode and
     /// ExpressionParser.ParseArguments) can be tested with an AND; a list kind is its element kind
-    /// shifted left by 5, and the Array kinds accept an element or a list. The script files name
-    /// the kinds each their own way: those names stand below as aliases.
+    /// shifted left by 5, and the Array kinds accept an element or a list. The kinds an
+    /// ExecuteOpcode case reports as its output are the owner kinds a property accepts (the parser
+    /// tests them against the owner with an AND): Inherited takes the lists, Variadic both search
+    /// frames F and T, Array the script's own frame F, Range and the global argument the shared
+    /// frame T, Sequence the selection SX. The script files name the kinds each their own way:
+    /// those names stand below as aliases.
     /// </summary>
     public enum Defaults
     {
@@ -26,15 +30,14 @@ namespace XmlEditor
         TKey = 1 << 13,
         SxKey = 1 << 14,
         Operator = 1 << 15,
-        Omitted = 1 << 16,
         Statement = 1 << 17,
-        Array = 1 << 18,
-        Inherited = 1 << 19,
-        Variadic = 1 << 20,
-        Range = 1 << 21,
+        Array = FKey,
+        Inherited = IntegerList | StringList | NodeList,
+        Variadic = FKey | TKey,
+        Range = TKey,
         ItemList = 1 << 22,
         Collection = 1 << 23,
-        Sequence = 1 << 24,
+        Sequence = SxKey,
 
         Undefined = None,
         Unknown = None,
@@ -56,6 +59,7 @@ namespace XmlEditor
         Flag = StringList,
         Mixed = NodeList,
         Selection = SxKey,
-        GlobalArg = Omitted
+        Omitted = TKey,
+        GlobalArg = TKey
     }
 }

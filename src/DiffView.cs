@@ -146,11 +146,11 @@ namespace XmlEditor
                 DiagramStyle style = new DiagramStyle();
                 if (leftEditor != null)
                 {
-                    style = leftEditor.Context.Options;
+                    style = leftEditor.Context.Options2;
                 }
                 else if (rightEditor != null)
                 {
-                    style = rightEditor.Context.Options;
+                    style = rightEditor.Context.Options2;
                 }
 
                 return style;
@@ -178,7 +178,7 @@ namespace XmlEditor
                 return " ";
             }
         }
-        public void Attach()
+        public void Initialize()
         { 
             if (leftEditor != null && rightEditor != null)
             { 
@@ -196,7 +196,7 @@ namespace XmlEditor
                     // may run on a worker thread.
                     leftEditor.Context.Settings.BeginInvoke(new Action(() =>
                     {
-                        leftEditor.Context.Settings.SetBusy(value);
+                        leftEditor.Context.Settings.SetCompareIcon(value);
                         leftEditor.Context.Settings.TabsPanel.Refresh();
                     }));
                 }
@@ -310,7 +310,7 @@ namespace XmlEditor
             get {
                 // The panel's mirrored state decides which editor is on the visible side.
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.Settings.IsMirrored(page))
+                if (leftEditor.Context.Settings.IsRightPage(page))
                 {
                     return rightEditor;
                 }
@@ -321,7 +321,7 @@ namespace XmlEditor
         {
             get {
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.Settings.IsMirrored(page))
+                if (leftEditor.Context.Settings.IsRightPage(page))
                 {
                     return leftEditor;
                 }
@@ -744,14 +744,14 @@ namespace XmlEditor
                             {
                                 if (fill)
                                 {
-                                    int lineStart = (int)source.LineBuffer.GetLineStart(sourceLine, false);
+                                    int lineStart = (int)source.LineBuffer.GetLineLength(sourceLine, false);
                                     int lineEnd = lineStart + sourceTable.Depth;
 
                                     sourceHunk.Start = sourceEnd; sourceHunk.CharStart = lineStart;
                                     sourceHunk.End = sourceEnd + sourceTable.Depth; sourceHunk.CharEnd = lineEnd;
                                     sourceHunk.Length = sourceTable.Depth;
 
-                                    lineStart = (int)target.LineBuffer.GetLineStart(targetLine, false);
+                                    lineStart = (int)target.LineBuffer.GetLineLength(targetLine, false);
                                     lineEnd = lineStart + targetTable.Depth;
 
                                     targetHunk.Start = targetEnd; targetHunk.CharStart = lineStart;
@@ -946,11 +946,11 @@ namespace XmlEditor
         {
             if (left)
             {
-                if (leftEditor != null) { leftEditor.LineBuffer.SetSelection(-1, -1, -1, -1, 0, (int)leftEditor.LineBuffer.ByteLength); }
+                if (leftEditor != null) { leftEditor.LineBuffer.MarkLinesChanged(-1, -1, -1, -1, 0, (int)leftEditor.LineBuffer.LineCount); }
             }
             else
             {
-                if (rightEditor != null) { rightEditor.LineBuffer.SetSelection(-1, -1, -1, -1, 0, (int)rightEditor.LineBuffer.ByteLength); }
+                if (rightEditor != null) { rightEditor.LineBuffer.MarkLinesChanged(-1, -1, -1, -1, 0, (int)rightEditor.LineBuffer.LineCount); }
             }
         }
         public DiffView GetOrCreateView(TextEditor.EditorBox editor, int line, int otherLine)
@@ -1940,7 +1940,7 @@ namespace XmlEditor
             string text;
             int indent;
 
-            text = editor.LineBuffer.GetLineText(line, 0, maxLength, false);
+            text = editor.LineBuffer.GetText(line, 0, maxLength, false);
             // Tabs are expanded to the editor's tab width so the indent is counted in columns.
             text = text.Replace("\t", tabText);
             indent = text.Length;

@@ -131,6 +131,25 @@ namespace XmlEditor
             }
         }
 
+        /// <summary>
+        /// Set while a validation fills the list; the list shows the wait cursor and selections
+        /// made meanwhile are not acted on.
+        /// </summary>
+        public bool IsBusy
+        {
+            get
+            {
+                return isBusy;
+            }
+            set
+            {
+                isBusy = value;
+                UseWaitCursor = value;
+            }
+        }
+
+        private bool isBusy;
+
         public bool AutoExtent
         {
             get

@@ -1,8 +1,10 @@
 namespace XmlEditor
 {
     /// <summary>
-    /// Commands the ScriptRecorder records. EditFinished is EndEdit and InsertTable is AddRangeLine
-    /// under the names their callers use.
+    /// Commands the ScriptRecorder records. EditFinished is EndEdit, InsertTable is AddRangeLine,
+    /// Outline is AddCallLine (a negated order with optional nodes) and KeyStroke is AddSwitchLine
+    /// (a name and three numbers), under the names their callers use. The other commands after
+    /// AddIndexedLine reach no branch of RecordAction, so nothing is recorded for them.
     /// </summary>
     public enum EditCommand
     {
@@ -52,11 +54,11 @@ namespace XmlEditor
         DeleteCells,
         DeleteSelection,
         Format,
-        Outline,
-        KeyStroke,
         InsertText,
         OpenToolWindow,
         EditFinished = EndEdit,
-        InsertTable = AddRangeLine
+        InsertTable = AddRangeLine,
+        Outline = AddCallLine,
+        KeyStroke = AddSwitchLine
     }
 }

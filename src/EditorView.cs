@@ -24,8 +24,8 @@ namespace XmlEditor
         {
             BackgroundColor = options.BackgroundColor;
             GridColor = options.GridLineColor;
-            DefaultCellStyle.BackColor = options.BackColor;
-            DefaultCellStyle.ForeColor = options.ForeColor;
+            DefaultCellStyle.BackColor = options.BackgroundColor;
+            DefaultCellStyle.ForeColor = options.TextColor;
         }
     }
 }

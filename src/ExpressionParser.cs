@@ -306,7 +306,7 @@ namespace XmlEditor
                             handled = true;
                             var function = new ExpressionNode();
                             formula.ReplaceWithNode(operatorIndex, function, builder);
-                            var argumentKinds = engine.SetupFunction(function, functionIndex);
+                            var argumentKinds = engine.ExecuteOpcode(function, functionIndex);
                             if (!ParseArguments(function, formula, operatorIndex, rangeEnd, argumentKinds, builder))
                                 return null;
                             if (!searchOperator)
@@ -506,12 +506,12 @@ namespace XmlEditor
                                                 return null;
                                             handled = true;
                                             chain = new ExpressionNode();
-                                            var supportedKinds = source.ValueType;
-                                            var argumentKinds = engine.SetupFunction(chain, propertyIndex, ref supportedKinds);
-                                            // SetupFunction narrows supportedKinds to the value
+                                            var supportedKinds = source.ResultKind;
+                                            var argumentKinds = engine.ExecuteOpcode(chain, propertyIndex, ref supportedKinds);
+                                            // ExecuteOpcode narrows supportedKinds to the value
                                             // kinds the property accepts; a source of any other
                                             // kind is rejected.
-                                            if ((source.ValueType & supportedKinds) == 0)
+                                            if ((source.ResultKind & supportedKinds) == 0)
                                             {
                                                 builder.AddError(@"Not supported property", operatorIndex);
                                                 return null;
@@ -629,7 +629,7 @@ namespace XmlEditor
                             builder.AddError(indexExpressionError, index + 1);
                             return null;
                         }
-                        if (indexNode.ValueType != Defaults.Integer)
+                        if (indexNode.ResultKind != Defaults.Integer)
                         {
                             builder.AddError(indexTypeError, index + 1);
                             return null;
@@ -646,7 +646,7 @@ namespace XmlEditor
                 }
             }
             ExpressionNode keyNode = new ExpressionNode((object)resultKind);
-            keyNode.KeyIndex = keyIndex;
+            keyNode.Index = keyIndex;
             // The address comes from the list kind and key number even when an element is
             // selected; the index is kept as a child.
             keyNode.Address = (int)engine.Context.GetAddress(kind, keyIndex);
@@ -733,7 +733,7 @@ namespace XmlEditor
                 }
                 // The argument is rejected when its value kind shares no bit with the accepted
                 // kinds.
-                if (((int)argumentNode.ValueType & argumentKinds[argument]) == 0)
+                if (((int)argumentNode.ResultKind & argumentKinds[argument]) == 0)
                 {
                     builder.AddError(UiHelper.Decode(new byte[] { 170, 143, 146, 147, 154, 221, 137, 132, 141, 152, 221, 146, 155, 221, 156, 143, 154, 136, 144, 152, 147, 137 }, 253),
                         argumentStart);
@@ -839,7 +839,7 @@ namespace XmlEditor
             if (mode == ResultMode.Boolean)
                 resultKind = Defaults.Boolean;
             if (resultKind != 0)
-                operatorNode.ValueType = resultKind;
+                operatorNode.ResultKind = resultKind;
             // A type check that failed still reaches here with the error set; the node is dropped.
             if (!builder.Success)
                 return null;
@@ -864,7 +864,7 @@ namespace XmlEditor
                 builder.AddError(booleanExpectedError, rightIndex);
                 return Defaults.None;
             }
-            if (left.ValueType == Defaults.Boolean || right.ValueType == Defaults.Boolean)
+            if (left.ResultKind == Defaults.Boolean || right.ResultKind == Defaults.Boolean)
                 return Defaults.Boolean;
             return Defaults.Integer;
         }
@@ -884,9 +884,9 @@ namespace XmlEditor
                 builder.AddError(numberExpectedError, rightIndex);
                 return Defaults.None;
             }
-            if (left.ValueType == Defaults.Double || right.ValueType == Defaults.Double)
+            if (left.ResultKind == Defaults.Double || right.ResultKind == Defaults.Double)
                 return Defaults.Double;
-            if (left.ValueType == Defaults.Integer || right.ValueType == Defaults.Integer)
+            if (left.ResultKind == Defaults.Integer || right.ResultKind == Defaults.Integer)
                 return Defaults.Integer;
             return Defaults.Boolean;
         }
@@ -944,7 +944,7 @@ namespace XmlEditor
                 builder.AddError(notAssignableError, leftIndex);
                 return Defaults.None;
             }
-            if (left.ValueType == Defaults.SxKey)
+            if (left.ResultKind == Defaults.SxKey)
             {
                 builder.AddError(readOnlyTargetError, leftIndex);
                 return Defaults.None;
@@ -954,7 +954,7 @@ namespace XmlEditor
                 builder.AddError(assignTypeError, leftIndex);
                 return Defaults.None;
             }
-            return left.ValueType;
+            return left.ResultKind;
         }
 
         /// <summary>
@@ -1200,7 +1200,7 @@ namespace XmlEditor
             // The array is rebuilt only when parentheses were inserted.
             if (tokenList.Count != tokens.Length)
                 tokens = tokenList.ToArray();
-            FormulaTokens formula = new FormulaTokens(tokens, engine.PlaceholderText);
+            FormulaTokens formula = new FormulaTokens(tokens, engine.mainForm.precedenceTable);
             displayText = displayText.Replace('\x1', ' ');
             builder = new NodeBuilder(name, displayText, lineNumber, tokens);
             // An unterminated string at the end of the line is reported at the last token and

@@ -297,7 +297,7 @@ namespace XmlEditor
         }
         private void AddOpenedButton_Click(object sender, EventArgs e)
         {
-            List<string> files = mainForm.MainPanel.GetOpenFileNames();
+            List<string> files = mainForm.MainPanel.GetFilePaths();
             AddFiles(files.ToArray());
         }
         /// <summary>
@@ -451,7 +451,7 @@ namespace XmlEditor
             if (this.Visible)
             {
                 bool wasEmpty = (scriptComboBox.Items.Count == 0);
-                List<string> scripts = mainForm.MainPanel.GetScriptFileNames();
+                List<string> scripts = mainForm.MainPanel.GetFileNames();
                 scriptComboBox.BeginUpdate();
                 foreach (string script in scripts)
                 {
@@ -462,7 +462,7 @@ namespace XmlEditor
                 }
                 scriptComboBox.SelectedText = "";
                 scriptComboBox.EndUpdate();
-                XmlGridEditor activeTab = mainForm.MainPanel.GetActiveTab();
+                XmlGridEditor activeTab = mainForm.MainPanel.GetActiveEditor();
                 if (wasEmpty && (activeTab != null))
                 {
                     scriptComboBox.Text = activeTab.DocumentText;

@@ -686,7 +686,7 @@ namespace XmlEditor
 			{
 				options.IsReplace = replace;
 				options.OperationId = operation.Id;
-				ActiveWorkbook.Dispatcher.lllllIlIll(editor,
+				ActiveWorkbook.Dispatcher.RecordAction(editor,
 					EditCommand.AddTrackedLine, options);
 				node = editor.SelectedNode;
 				startRow = editor.SelectedRow;
@@ -785,8 +785,8 @@ namespace XmlEditor
 						int formTop = Top;
 						int formWidth = Width;
 						int formHeight = Height;
-						int screenWidth = global::AppContext.IlIIlllIlIl.Width;
-						int screenHeight = global::AppContext.IlIIlllIlIl.Height;
+						int screenWidth = global::AppContext.WorkingArea.Width;
+						int screenHeight = global::AppContext.WorkingArea.Height;
 						// The form is moved only if the match falls inside the form grown by 100
 						// px sideways and 30 px up and down. It tries below, then above, then
 						// right, then left, and takes the first spot that fits on screen. For
@@ -874,7 +874,7 @@ namespace XmlEditor
 				}
 				else
 				{
-					ActiveWorkbook.Dispatcher.lllllIlIll(editor,
+					ActiveWorkbook.Dispatcher.RecordAction(editor,
 						EditCommand.AddNamedLine, options);
 					List<Line> matches =
 							                editor.CollectMatches(
@@ -920,7 +920,7 @@ namespace XmlEditor
 			List<XmlGridEditor> editors = new List<XmlGridEditor>();
 			// Collects the target editors first, then processes them in one loop, so progress can
 			// be computed against a known total.
-			TabControl.TabPageCollection pages = mainForm.MainPanel.llIIIllIIl.TabPages;
+			TabControl.TabPageCollection pages = mainForm.MainPanel.LeftTabs.TabPages;
 			string excludedText = "";
 			summary = "";
 			if (options.ReplacePattern != null)
@@ -939,10 +939,10 @@ namespace XmlEditor
 				}
 			}
 			// The second tab set is scanned only when that panel flag is set.
-			if (mainForm.MainPanel.IIlIlIIIIl)
+			if (mainForm.MainPanel.IsRightOpen)
 			{
 				TabControl.TabPageCollection secondPages =
-						        mainForm.MainPanel.llIIIlllll.TabPages;
+						        mainForm.MainPanel.RightTabs.TabPages;
 				foreach (TabPage secondPage in secondPages)
 				{
 					XmlGridEditor tabEditor = mainForm.GetTabForPage(secondPage);
@@ -999,7 +999,7 @@ namespace XmlEditor
 					}
 					else
 					{
-						ActiveWorkbook.Dispatcher.lllllIlIll(current,
+						ActiveWorkbook.Dispatcher.RecordAction(current,
 							EditCommand.AddNamedLine, options);
 						List<Line> matches =
 								                current.CollectMatches(
@@ -1117,14 +1117,14 @@ namespace XmlEditor
 		                          out int unchangedCount)
 		{
 			editor.SaveEditPosition();
-			ActiveWorkbook.Dispatcher.lllllIlIll(editor, EditCommand.AddTrackedDataLine,
+			ActiveWorkbook.Dispatcher.RecordAction(editor, EditCommand.AddTrackedDataLine,
 				options);
 			bool showGridLines = editor.ShowGridLines;
 			// Grid lines are switched to the selected-cells option only while the tree is walked
 			// on the next line, then restored, so the user's own grid-line setting outlives the
 			// call.
 			editor.ShowGridLines = options.InSelection;
-			editor.IlllIIIlIlll(editor.RootNode, true, false);
+			editor.ShowNodeImmediate(editor.RootNode, true, false);
 			editor.ShowGridLines = showGridLines;
 			// Forces the skip-read-only flag for the whole replace-all run, whatever the checkbox
 			// says, so the replace step below is only asked to write editable cells.
@@ -1299,7 +1299,7 @@ namespace XmlEditor
 					{
 						isExpanded = true;
 						expandButton.Font =
-								appContext.lllllIIIllI(expandButton.Font,
+								appContext.CreateFont(expandButton.Font,
 							FontStyle.Bold);
 						ShowReplaceOverlay(true);
 					}
@@ -1307,7 +1307,7 @@ namespace XmlEditor
 					{
 						isExpanded = false;
 						expandButton.Font =
-								appContext.lllllIIIllI(expandButton.Font,
+								appContext.CreateFont(expandButton.Font,
 							FontStyle.Regular);
 						replaceOverlay.Hide(false);
 					}

@@ -25,7 +25,7 @@ namespace XmlEditor
 		{
 			connector = relationConnector;
 			editor = gridEditor;
-			otherEditor = connector.GetPartner (editor);
+			otherEditor = connector.GetOtherEnd (editor);
 			primaryFlags = new System.Collections.Generic.List<byte> ();
 			primaryLinks = new System.Collections.Generic.List<XmlTreeNode> ();
 			// Slot 0 is reserved: SetFlags ignores index 0 and IsUnlinked treats it as unlinked,
@@ -662,8 +662,8 @@ namespace XmlEditor
 
 			// Top is set when either the edge or inner top marker is on in either view; bottom
 			// likewise.
-			hasTop = s.TopEdge | t.TopEdge | s.TopInner | t.TopInner;
-			hasBottom = s.BottomEdge | t.BottomEdge | s.BottomInner | t.BottomInner;
+			hasTop = s.Top | t.Top | s.Left | t.Left;
+			hasBottom = s.Bottom | t.Bottom | s.Right | t.Right;
 		}
 
 		/// <summary>
@@ -733,11 +733,11 @@ namespace XmlEditor
 					}
 					if (showTop)
 					{
-						before.TopEdge = true;
+						before.Top = true;
 					}
 					if (node.SourceIndex >= 0)
 					{
-						after.TopInner = true;
+						after.Left = true;
 					}
 				}
 			}
@@ -802,7 +802,7 @@ namespace XmlEditor
 			}
 			if (markBottom)
 			{
-				after.TopEdge = true;
+				after.Top = true;
 			}
 			if (!marked)
 			{
@@ -812,16 +812,16 @@ namespace XmlEditor
 			{
 				if (!node.IsCollapsed)
 				{
-					before.BottomEdge = true;
+					before.Bottom = true;
 				}
 			}
 			else if (node.SourceIndex >= 0)
 			{
-				after.BottomInner = true;
+				after.Right = true;
 			}
 			else if (link != null && sibling != null && link.Parent == sibling.Parent)
 			{
-				after.BottomEdge = true;
+				after.Bottom = true;
 			}
 		}
 

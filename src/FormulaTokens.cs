@@ -189,18 +189,18 @@ namespace XmlEditor
             slots[index] = node;
             tokens[index] = "";
             priorities[index] = -1;
-            // When two non-operator nodes end up next to each other, a placeholder is inserted
-            // between them on each side where this happens.
+            // When two non-operator nodes end up next to each other, an error (the placeholder
+            // text) is added on each side where this happens.
             if (node.Kind != Defaults.Operator)
             {
                 if (index > 0 &&
                     slots[index - 1] != null &&
                     slots[index - 1].Kind != Defaults.Operator)
-                    result.InsertPlaceholder(placeholderText, index - 1);
+                    result.AddError(placeholderText, index - 1);
                 if (index + 1 < slots.Length &&
                     slots[index + 1] != null &&
                     slots[index + 1].Kind != Defaults.Operator)
-                    result.InsertPlaceholder(placeholderText, index);
+                    result.AddError(placeholderText, index);
             }
         }
         public void ClearRange(int first, int last)

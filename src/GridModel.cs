@@ -134,6 +134,16 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// True when a node starts in the cell, rather than reaching into it from above or from
+        /// the left.
+        /// </summary>
+        public bool IsCellOrigin(int row, int column)
+        {
+            XmlTreeNode node = GetNode(row, column);
+            return node != null && node.Row == row && node.Column == column;
+        }
+
+        /// <summary>
         /// True for a cell covered by a node whose own cell lies above or left of it.
         /// </summary>
         public bool IsHiddenBySpan(int row, int column)
@@ -626,6 +636,19 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Bounds of the highlighted lines or columns of the active group, that is of the
+        /// selection while a group is active. With no active group nothing is highlighted: top and
+        /// left are int.MaxValue and bottom and right -1, so that Math.Min or Math.Max with them
+        /// keeps the other value.
+        /// </summary>
+        public int HighlightTop { get { return IsHighlighted ? startRow : int.MaxValue; } }
+        public int HighlightBottom { get { return IsHighlighted ? endRow : -1; } }
+        public int HighlightLeft { get { return IsHighlighted ? startColumn : int.MaxValue; } }
+        public int HighlightRight { get { return IsHighlighted ? endColumn : -1; } }
+
+        private bool IsHighlighted { get { return activeGroup != null && startRow >= 0; } }
+
+        /// <summary>
         /// True when the selection starts in a column covered by a parent that begins above it,
         /// such as the member strip of a table, so the parent is part of what is selected.
         /// </summary>
@@ -783,7 +806,7 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Sets whether SetRange extends the selection from the anchor.
+        /// Sets whether SetRange stretches its area over every node the area reaches into.
         /// </summary>
         public void SetExtend(bool extend)
         {
@@ -791,20 +814,36 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Selects the area: in extend mode the selection then reaches from the anchor to the
-        /// area, otherwise the area alone is selected and becomes the anchor.
+        /// Selects the area alone and makes it the anchor. In extend mode the area first grows
+        /// until it covers each node it reaches into as a whole.
         /// </summary>
         public void SetRange(int row, int column, int rowSpan, int columnSpan)
         {
-            if (extendMode && anchorRow >= 0 && anchorColumn >= 0)
+            int top = Math.Min(row, row + rowSpan);
+            int bottom = Math.Max(row, row + rowSpan);
+            int left = Math.Min(column, column + columnSpan);
+            int right = Math.Max(column, column + columnSpan);
+            bool grown = extendMode;
+            while (grown)
             {
-                SelectBetweenAnchorAnd(row, column, rowSpan, columnSpan, true);
-                rangeEnd = GetNode(row, column);
+                grown = false;
+                for (int r = Math.Max(top, 0); r <= bottom && r < rowCount; r++)
+                {
+                    for (int c = Math.Max(left, 0); c <= right && c < columnCount; c++)
+                    {
+                        XmlTreeNode node = cells[r, c];
+                        if (node == null)
+                        {
+                            continue;
+                        }
+                        if (node.Row < top) { top = node.Row; grown = true; }
+                        if (node.Column < left) { left = node.Column; grown = true; }
+                        if (node.Row + node.RowSpan > bottom) { bottom = node.Row + node.RowSpan; grown = true; }
+                        if (node.Column + node.ColumnSpan > right) { right = node.Column + node.ColumnSpan; grown = true; }
+                    }
+                }
             }
-            else
-            {
-                SelectRange(false, true, row, column, rowSpan, columnSpan);
-            }
+            SelectRange(false, true, top, left, bottom - top, right - left);
         }
 
         /// <summary>

@@ -5,8 +5,19 @@ namespace XmlEditor
     /// </summary>
     public class HistoryItem
     {
+        public string Path;
+
         public HistoryItem(string path)
         {
+            Path = path;
+        }
+
+        /// <summary>
+        /// The combo box shows the path.
+        /// </summary>
+        public override string ToString()
+        {
+            return Path;
         }
     }
 }

@@ -743,16 +743,16 @@ namespace XmlEditor
                     }
                 }
 
-                // The first argument is a 1-based border number, so only 1 to 4 are accepted;
+                // The first argument is a 1-based number slot, so only 1 to 4 are accepted;
                 // missing or null arguments stay 0.
                 long BorderIndex = parameters[0] - 1;
                 if ((BorderIndex >= 0) && (BorderIndex <= 3))
                 {
-                    Context.Format.BorderStyles[BorderIndex] = parameters[1];
-                    Context.Format.BorderColors[BorderIndex] = parameters[2];
-                    Context.Format.BorderWidths[BorderIndex] = parameters[3];
-                    // The spacing is narrowed to short, so values outside the short range wrap.
-                    Context.Format.BorderSpacings[BorderIndex] = (short)parameters[4];
+                    Context.FindSettings.numFix[BorderIndex] = parameters[1];
+                    Context.FindSettings.numInc[BorderIndex] = parameters[2];
+                    Context.FindSettings.numNum[BorderIndex] = parameters[3];
+                    // The digits are narrowed to short, so values outside the short range wrap.
+                    Context.FindSettings.numDig[BorderIndex] = (short)parameters[4];
 
                     return (long)1;
                 }
@@ -863,7 +863,7 @@ namespace XmlEditor
         }
         private object GetMainFormState(List<ExpressionNode> args)
         {
-            return mainForm.MainPanel.GetState();
+            return (long)mainForm.MainPanel.OpenPaneFlags;
         }
         /// <summary>
         /// Combines two values as integer truths; doubles are truncated first, so 0.5 counts as

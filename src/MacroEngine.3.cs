@@ -11,9 +11,9 @@ namespace XmlEditor
          {
             // Argument 1 is a space count (default 2), argument 2 a tab count (default 0) and
             // argument 3 selects the line ending. A space count below zero is treated as zero.
-            long num = (long)GetArg(args, 1, Defaults.LongArg, 2L);
-            long num2 = (long)GetArg(args, 2, Defaults.LongArg, 0L);
-            long num3 = (long)GetArg(args, 3, Defaults.LongArg, 0L);
+            long num = (long)GetArgument(args, 1, Defaults.LongArg, 2L);
+            long num2 = (long)GetArgument(args, 2, Defaults.LongArg, 0L);
+            long num3 = (long)GetArgument(args, 3, Defaults.LongArg, 0L);
             if (num < 0L)
             {
                num = 0L;
@@ -109,13 +109,13 @@ namespace XmlEditor
          System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
          // Without a folder argument the empty list is returned. A relative folder is resolved
          // against the script's working folder.
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
             System.IO.SearchOption searchOption = System.IO.SearchOption.TopDirectoryOnly;
 
-            string folder = GetArg(args, 1, Defaults.StringArg, "") as string;
-            string pattern = GetArg(args, 2, Defaults.StringArg, @"*") as string;
-            bool topDirOnly = (bool)GetArg(args, 3, Defaults.BoolArg, true);
+            string folder = GetArgument(args, 1, Defaults.StringArg, "") as string;
+            string pattern = GetArgument(args, 2, Defaults.StringArg, @"*") as string;
+            bool topDirOnly = (bool)GetArgument(args, 3, Defaults.BoolArg, true);
 
             // An empty pattern is replaced by "*" so every file matches. Argument 3 false searches
             // all subfolders as well.
@@ -138,7 +138,7 @@ namespace XmlEditor
             }
             catch (System.Exception exc)
             {
-               UiHelper.ShowMessage(MessageKind.Error, "Exception in GetFiles", exc.Message, System.Windows.Forms.MessageBoxButtons.OK);
+               UiHelper.ShowMessage(MessageType.Error, "Exception in GetFiles", exc.Message, System.Windows.Forms.MessageBoxButtons.OK);
             }
          }
          return list;
@@ -150,13 +150,13 @@ namespace XmlEditor
          // List is empty if no matches are found
          System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
 
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
             System.IO.SearchOption searchOption = System.IO.SearchOption.TopDirectoryOnly;
 
-            string folder = GetArg(args, 1, Defaults.StringArg, "") as string;
-            string pattern = GetArg(args, 2, Defaults.StringArg, @"*") as string;
-            bool topDirOnly = (bool)GetArg(args, 3, Defaults.BoolArg, true);
+            string folder = GetArgument(args, 1, Defaults.StringArg, "") as string;
+            string pattern = GetArgument(args, 2, Defaults.StringArg, @"*") as string;
+            bool topDirOnly = (bool)GetArgument(args, 3, Defaults.BoolArg, true);
 
             // Same defaults as GetFiles: an empty pattern means "*", a relative folder is taken
             // from the working folder, and argument 3 false searches the whole tree.
@@ -178,7 +178,7 @@ namespace XmlEditor
             }
             catch (System.Exception exc)
             {
-               UiHelper.ShowMessage(MessageKind.Error, "Exception in GetDirectories", exc.Message, System.Windows.Forms.MessageBoxButtons.OK);
+               UiHelper.ShowMessage(MessageType.Error, "Exception in GetDirectories", exc.Message, System.Windows.Forms.MessageBoxButtons.OK);
             }
          }
 
@@ -192,7 +192,7 @@ namespace XmlEditor
          // closed, and 2 when the user declines.
          if (!IsHeadless)
          {
-            string text = GetArg(args, 1, Defaults.StringArg, "") as string;
+            string text = GetArgument(args, 1, Defaults.StringArg, "") as string;
             // Keeps the name as typed, copied before it is turned into an absolute path. If the
             // full path finds no tab, this raw name is tried as a tab label.
             string textinput = text + "";
@@ -222,18 +222,18 @@ namespace XmlEditor
                }
                if (tabPage != null)
                {
-                  System.Windows.Forms.TabPage tabPage2 = mainForm.MainPanel.FindTab(editorOptions.Path);
+                  System.Windows.Forms.TabPage tabPage2 = mainForm.MainPanel.FindTab(Frame.Path);
                   if (tabPage2 != null)
                   {
-                     XmlGridEditor targetEditor = mainForm.MainPanel.GetTabForPage(tabPage);
-                     XmlGridEditor optionsEditor = mainForm.MainPanel.GetTabForPage(tabPage2);
+                     XmlGridEditor targetEditor = mainForm.MainPanel.GetEditorForPage(tabPage);
+                     XmlGridEditor optionsEditor = mainForm.MainPanel.GetEditorForPage(tabPage2);
 
                      // Before closing the tab that holds the modified options document, the user
                      // is asked to confirm. No keeps the tab open and returns 2. The message
                      // button defaults to No.
                      if (optionsEditor != null && optionsEditor.IsModified && string.Compare(optionsEditor.DocumentText, targetEditor.DocumentText, true) == 0)
                      {
-                        System.Windows.Forms.DialogResult dialogResult = UiHelper.ShowMessage(MessageKind.Warning, UiHelper.Decode(new byte[] { 148, 181, 166, 181, 188, 191, 160, 181, 162, 247, 163, 240, 179, 184, 181, 179, 187 }, 208), UiHelper.Decode(new byte[] { 201, 226, 173, 244, 226, 248, 173, 255, 232, 236, 225, 225, 244, 173, 250, 236, 227, 249, 173, 249, 226, 173, 238, 225, 226, 254, 232, 173, 249, 229, 232, 173, 248, 227, 254, 236, 251, 232, 233, 173, 254, 238, 255, 228, 253, 249, 173, 235, 228, 225, 232, 173, 170 }, 141) + System.IO.Path.GetFileName(optionsEditor.DocumentText) + UiHelper.Decode(new byte[] { 29, 26, 91, 84, 94, 26, 86, 85, 73, 95, 26, 91, 86, 86, 26, 89, 82, 91, 84, 93, 95, 73, 5 }, 58), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxDefaultButton.Button2);
+                        System.Windows.Forms.DialogResult dialogResult = UiHelper.ShowMessage(MessageType.Warning, UiHelper.Decode(new byte[] { 148, 181, 166, 181, 188, 191, 160, 181, 162, 247, 163, 240, 179, 184, 181, 179, 187 }, 208), UiHelper.Decode(new byte[] { 201, 226, 173, 244, 226, 248, 173, 255, 232, 236, 225, 225, 244, 173, 250, 236, 227, 249, 173, 249, 226, 173, 238, 225, 226, 254, 232, 173, 249, 229, 232, 173, 248, 227, 254, 236, 251, 232, 233, 173, 254, 238, 255, 228, 253, 249, 173, 235, 228, 225, 232, 173, 170 }, 141) + System.IO.Path.GetFileName(optionsEditor.DocumentText) + UiHelper.Decode(new byte[] { 29, 26, 91, 84, 94, 26, 86, 85, 73, 95, 26, 91, 86, 86, 26, 89, 82, 91, 84, 93, 95, 73, 5 }, 58), System.Windows.Forms.MessageBoxButtons.YesNo, System.Windows.Forms.MessageBoxDefaultButton.Button2);
                         if (dialogResult == System.Windows.Forms.DialogResult.No)
                         {
                            return 2L;
@@ -259,11 +259,11 @@ namespace XmlEditor
          object result = 0L;
 
          // Must have 2 arguments
-         if (HasArgs(args, 2))
+         if (HasArguments(args, 2))
          {
-            string primaryText = GetArgText(args[0]);
-            string textToFind = GetArg(args, 2, Defaults.StringArg, "") as string;
-            bool ignoreCase = (bool)GetArg(args, 3, Defaults.BoolArg, false);
+            string primaryText = EvaluateString(args[0]);
+            string textToFind = GetArgument(args, 2, Defaults.StringArg, "") as string;
+            bool ignoreCase = (bool)GetArgument(args, 3, Defaults.BoolArg, false);
 
             // An empty search text always counts as found, even when the primary text is empty.
             if (string.IsNullOrEmpty(textToFind))
@@ -291,7 +291,7 @@ namespace XmlEditor
 
       private object IsDocumentModified(System.Collections.Generic.List<ExpressionNode> args)
       {
-         return Context.Flags.Modified ? 1L : 0L;
+         return Context.FindSettings.Modified ? 1L : 0L;
       }
 
       private object FindLastIndex(System.Collections.Generic.List<ExpressionNode> args)
@@ -304,7 +304,7 @@ namespace XmlEditor
          XmlGridEditor editor = ActivePage;
          if (editor != null)
          {
-            bool matchCase = (bool)GetArg(args, 1, Defaults.BoolArg, false);
+            bool matchCase = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
             bool result = true;
             if (editor.CanUndo)
@@ -313,7 +313,7 @@ namespace XmlEditor
             }
             else
             {
-               editor.Buffer.FormatWithWaitCursor();
+               editor.Buffer.InsertDateTime();
             }
             return result ? 1L : 0L;
          }
@@ -330,7 +330,7 @@ namespace XmlEditor
          // Argument 1 is a list
          // Argument 2 is the item
 
-         if (HasArgs(args, 2))
+         if (HasArguments(args, 2))
          {
             ExpressionNode fromList = args[0];
             ExpressionNode fromItem = args[1];
@@ -354,7 +354,7 @@ namespace XmlEditor
                   int index1 = (int)((long)fromStart);
                   int count = (int)((long)fromCt);
 
-                  object obj = fromList.ResolveList(Context);
+                  object obj = fromList.GetStorage(Context);
 
                   // Only lists of longs, nodes or strings are supported. Any other value leaves
                   // the count at 0, so the range below is empty and the result is -1.
@@ -441,7 +441,7 @@ namespace XmlEditor
       {
          XmlGridEditor editor = ActivePage;
 
-         if (HasArgs(args, 2))
+         if (HasArguments(args, 2))
          {
             ExpressionNode fromVariable = args[0];
             ExpressionNode fromText = args[1];
@@ -487,7 +487,7 @@ namespace XmlEditor
             bool bold = false;
             bool italic = false;
 
-            long buttonSetting = (long)GetArg(args, 1, Defaults.LongArg, 0L);
+            long buttonSetting = (long)GetArgument(args, 1, Defaults.LongArg, 0L);
             // 1 selects the first mode, 2 the second, and any other value leaves both off.
             if (buttonSetting == 1L)
             {
@@ -504,7 +504,7 @@ namespace XmlEditor
             }
             else
             {
-               editor.Buffer.SyncView();
+               editor.Buffer.CopyText();
             }
             return 1L;
          }
@@ -536,7 +536,7 @@ namespace XmlEditor
          {
             // Argument 1 equal to 1, the default, takes the first operation. Any other value takes
             // the second.
-            long listArg = (long)GetArg(args, 1, Defaults.LongArg, (long)1L);
+            long listArg = (long)GetArgument(args, 1, Defaults.LongArg, (long)1L);
             if (listArg == 1L)
             {
                result = editor.ReplaceWithComments();
@@ -555,8 +555,8 @@ namespace XmlEditor
          XmlGridEditor editor = ActivePage;
          if (editor != null)
          {
-            long mode = (long)GetArg(args, 1, Defaults.LongArg, 0L);
-            XmlTreeNode node = GetArg(args, 2, Defaults.NodeArg, null) as XmlTreeNode;
+            long mode = (long)GetArgument(args, 1, Defaults.LongArg, 0L);
+            XmlTreeNode node = GetArgument(args, 2, Defaults.NodeArg, null) as XmlTreeNode;
             // The sign of the mode chooses on or off and the magnitude chooses the operation. For
             // example, 2 enables node indent and -2 disables it. 0 and values beyond 4 do nothing
             // but still return 1.
@@ -593,7 +593,7 @@ namespace XmlEditor
 
       private object GetClipboardText(System.Collections.Generic.List<ExpressionNode> args)
       {
-         string cl = UiHelper.GetClipboardText(true, Context.TextFormat);
+         string cl = UiHelper.GetClipboardText(true, mainForm.IsSyntaxHighlighted);
          return cl;
       }
 
@@ -605,7 +605,7 @@ namespace XmlEditor
       {
          long result = 0L;
 
-         if (HasArgs(args, 2))
+         if (HasArguments(args, 2))
          {
             ExpressionNode fromList = args[0];
             ExpressionNode fromValue = args[1];
@@ -614,7 +614,7 @@ namespace XmlEditor
             {
                object obj2 = fromValue.Evaluate(Context);
 
-               object obj3 = fromList.ResolveList(Context);
+               object obj3 = fromList.GetStorage(Context);
                if (obj3 is System.Collections.Generic.List<long>)
                {
                   if (!fromValue.IsList)
@@ -684,9 +684,9 @@ namespace XmlEditor
          // load a list with contents of a file
          System.Collections.Generic.List<string> result = new System.Collections.Generic.List<string>();
 
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
-            string hfilePath = GetArg(args, 1, Defaults.StringArg, "") as string;
+            string hfilePath = GetArgument(args, 1, Defaults.StringArg, "") as string;
 
             if (!UiHelper.IsAbsolutePath(hfilePath))
             {
@@ -726,7 +726,7 @@ namespace XmlEditor
          XmlGridEditor editor = ActivePage;
          if (editor != null)
          {
-            bool onlyCurrentTab = (bool)GetArg(args, 1, Defaults.BoolArg, false);
+            bool onlyCurrentTab = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
             if (editor.CanUndo)
             {
@@ -734,7 +734,7 @@ namespace XmlEditor
             }
             else
             {
-               editor.Buffer.TryEdit();
+               editor.Buffer.ClearSelection2();
             }
             return 1L;
          }
@@ -744,7 +744,7 @@ namespace XmlEditor
 
       private object GetFirstItem(System.Collections.Generic.List<ExpressionNode> args)
       {
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
             ExpressionNode t2 = args[0];
             object obj = t2.Evaluate(Context);
@@ -772,14 +772,14 @@ namespace XmlEditor
       private object OpenFile(System.Collections.Generic.List<ExpressionNode> args)
       {
          // flow command to activate a tab by label or name
-         if (!IsHeadless && HasArgs(args, 1))
+         if (!IsHeadless && HasArguments(args, 1))
          {
-            string text = GetArg(args, 1, Defaults.StringArg, "") as string;
+            string text = GetArgument(args, 1, Defaults.StringArg, "") as string;
             string textinput = "";
             // Argument 2 is passed as a position (default -1). Argument 3 controls tab visibility:
             // 1 shows the tab, -1 hides it, and 0 leaves it as it is.
-            long lposn = (long)GetArg(args, 2, Defaults.LongArg, -1L);
-            long lactivate = (long)GetArg(args, 3, Defaults.LongArg, 0L);
+            long lposn = (long)GetArgument(args, 2, Defaults.LongArg, -1L);
+            long lactivate = (long)GetArgument(args, 3, Defaults.LongArg, 0L);
 
             // A relative name is stripped of leading slashes and kept in its raw form. An already
             // open tab with that label is preferred over opening the combined path.
@@ -801,17 +801,17 @@ namespace XmlEditor
             }
             if (editor != null)
             {
-               if (mainForm.MainPanel.AllowToggle)
+               if (mainForm.MainPanel.IsRightOpen)
                {
                   if (lactivate == -1L || lactivate == 1L)
                   {
                      System.Windows.Forms.TabPage tabPage = mainForm.MainPanel.FindTab(editor.DocumentText);
                      if (tabPage != null)
                      {
-                        bool isOpen = mainForm.MainPanel.IsTabVisible(tabPage);
+                        bool isOpen = mainForm.MainPanel.IsRightPage(tabPage);
                         if ((isOpen && lactivate == -1L) || (!isOpen && lactivate == 1L))
                         {
-                           mainForm.MainPanel.ToggleTab(tabPage);
+                           mainForm.MainPanel.MoveTab(tabPage);
                         }
                      }
                   }
@@ -827,7 +827,7 @@ namespace XmlEditor
 
       private object ShowMessage2(System.Collections.Generic.List<ExpressionNode> args)
       {
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
             ExpressionNode t2 = args[0];
             if (t2 != null)
@@ -853,7 +853,7 @@ namespace XmlEditor
                   }
                }
 
-               UiHelper.CopyToClipboard(str, true, Context.TextFormat);
+               UiHelper.CopyToClipboard(str, true, mainForm.IsSyntaxHighlighted);
                return 1L;
             }
          }
@@ -864,7 +864,7 @@ namespace XmlEditor
       private object GetChildren(System.Collections.Generic.List<ExpressionNode> args)
       {
          System.Collections.Generic.List<XmlTreeNode> list = new System.Collections.Generic.List<XmlTreeNode>();
-         if (HasArgs(args, 1))
+         if (HasArguments(args, 1))
          {
             ExpressionNode args1 = args[0];
             if (args1 != null)
@@ -895,14 +895,14 @@ namespace XmlEditor
          object result = 0L;
          if (!IsHeadless)
          {
-            if (HasArgs(args, 1))
+            if (HasArguments(args, 1))
             {
-               string lfile = GetArg(args, 1, Defaults.StringArg, "") as string;
-               long lclose = (long)GetArg(args, 2, Defaults.LongArg, 0L);
+               string lfile = GetArgument(args, 1, Defaults.StringArg, "") as string;
+               long lclose = (long)GetArgument(args, 2, Defaults.LongArg, 0L);
 
                // Visible tabs are searched first. A name found in neither collection returns 0.
-               System.Windows.Forms.TabPage openTabPage = mainForm.MainPanel.VisibleTabs.FindTab(lfile, "");
-               System.Windows.Forms.TabPage execTabPage = mainForm.MainPanel.HiddenTabs.FindTab(lfile, "");
+               System.Windows.Forms.TabPage openTabPage = mainForm.MainPanel.RightTabs.FindTab(lfile, "");
+               System.Windows.Forms.TabPage execTabPage = mainForm.MainPanel.LeftTabs.FindTab(lfile, "");
                if (openTabPage == null && execTabPage == null)
                {
                   return 0L;
@@ -918,14 +918,14 @@ namespace XmlEditor
                if (lclose == 1L || lclose == -1L)
                {
                   // Making a tab visible is refused when toggling is not allowed.
-                  if (lclose == 1 && !mainForm.MainPanel.AllowToggle)
+                  if (lclose == 1 && !mainForm.MainPanel.IsRightOpen)
                   {
                      return -1L;
                   }
-                  mainForm.MainPanel.ToggleTab(isOpen ? openTabPage : execTabPage);
+                  mainForm.MainPanel.MoveTab(isOpen ? openTabPage : execTabPage);
                   // The state is read again after the toggle, so the returned value reflects the
                   // outcome and not the request.
-                  openTabPage = mainForm.MainPanel.VisibleTabs.FindTab(lfile, "");
+                  openTabPage = mainForm.MainPanel.RightTabs.FindTab(lfile, "");
                   XmlGridEditor editor = mainForm.GetTabForPage(mainForm.MainPanel.FindTab(lfile));
                   if (editor != null)
                   {
@@ -955,19 +955,19 @@ namespace XmlEditor
          object obj;
          long[] values = new long[6];
          bool isGlobal = false;
-         ControlFrame flags = Context.Flags;
+         ControlFrame flags = Context.FindSettings;
          // args[0] must exist. If it is the global marker, the shared flags are changed instead of
          // the script's own flags.
          ExpressionNode first = args[0];
          if (first.Kind == Defaults.GlobalArg)
          {
             isGlobal = true;
-            flags = Context.GlobalFlags;
+            flags = Context.GlobalFrame;
          }
 
-         // Every option starts at -1, meaning unchanged. Arguments 2 to 7 map in order to match
-         // case, whole word, regex, search up, wrap and in selection. 0 turns an option off and
-         // any positive value turns it on.
+         // Every option starts at -1, meaning unchanged. Arguments 2 to 7 map in order to the
+         // places searched: attributes, names, comments, values, strings and literals. 0 turns an
+         // option off and any positive value turns it on.
          for (int i = 0; i < 6; i++)
          {
             values[i] = -1L;
@@ -987,27 +987,27 @@ namespace XmlEditor
 
          if (values[0] >= 0L)
          {
-            flags.MatchCase = values[0] > 0L;
+            flags.SearchAttributes = values[0] > 0L;
          }
          if (values[1] >= 0L)
          {
-            flags.WholeWord = values[1] > 0L;
+            flags.SearchNames = values[1] > 0L;
          }
          if (values[2] >= 0L)
          {
-            flags.UseRegex = values[2] > 0L;
+            flags.SearchComments = values[2] > 0L;
          }
          if (values[3] >= 0L)
          {
-            flags.SearchBackward = values[3] > 0L;
+            flags.SearchValues = values[3] > 0L;
          }
          if (values[4] >= 0L)
          {
-            flags.WrapAround = values[4] > 0L;
+            flags.SearchStrings = values[4] > 0L;
          }
          if (values[5] >= 0L)
          {
-            flags.InSelection = values[5] > 0L;
+            flags.SearchLiterals = values[5] > 0L;
          }
 
          // Local changes also restart the search from the selected node and from the start of the
@@ -1024,7 +1024,7 @@ namespace XmlEditor
                {
                   editor.BufferMatch.Line = 0;
                   editor.BufferMatch.Position = 0;
-                  editor.BufferMatch.Content = editor.Buffer.Content;
+                  editor.BufferMatch.Content = editor.Buffer.ByteLength;
                }
             }
          }
@@ -1035,8 +1035,8 @@ namespace XmlEditor
       private object BrowseFolder(System.Collections.Generic.List<ExpressionNode> args)
       {
          string hpathcr = "";
-         string htitle = GetArg(args, 1, Defaults.StringArg, "Select a folder") as string;
-         string hpath0 = GetArg(args, 2, Defaults.StringArg, "") as string;
+         string htitle = GetArgument(args, 1, Defaults.StringArg, "Select a folder") as string;
+         string hpath0 = GetArgument(args, 2, Defaults.StringArg, "") as string;
 
          // An empty or relative start folder is resolved against the working folder. Returns an
          // empty string when the dialog is cancelled.
@@ -1077,7 +1077,7 @@ namespace XmlEditor
          XmlGridEditor editor = ActivePage;
          if (editor != null)
          {
-            bool onlyCurrentTab = (bool)GetArg(args, 1, Defaults.BoolArg, false);
+            bool onlyCurrentTab = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
             if (editor.CanUndo)
             {
@@ -1085,7 +1085,7 @@ namespace XmlEditor
             }
             else
             {
-               editor.Buffer.ApplyFormatting();
+               editor.Buffer.IndentSelection();
             }
 
             return 1L;
@@ -1098,11 +1098,11 @@ namespace XmlEditor
          XmlGridEditor editor = ActivePage;
          if (editor != null)
          {
-            XmlTreeNode node = (XmlTreeNode)GetArg(args, 1, Defaults.NodeArg, null);
+            XmlTreeNode node = (XmlTreeNode)GetArgument(args, 1, Defaults.NodeArg, null);
 
-            bool hReverse = (bool)GetArg(args, 2, Defaults.BoolArg, false);
-            bool hIncreaseRange = (bool)GetArg(args, 3, Defaults.BoolArg, true);
-            bool hclosePopups = (bool)GetArg(args, 4, Defaults.BoolArg, false);
+            bool hReverse = (bool)GetArgument(args, 2, Defaults.BoolArg, false);
+            bool hIncreaseRange = (bool)GetArgument(args, 3, Defaults.BoolArg, true);
+            bool hclosePopups = (bool)GetArgument(args, 4, Defaults.BoolArg, false);
 
             // A drop is requested only after the target is accepted. Argument 3 defaults to true
             // and the rest to false.

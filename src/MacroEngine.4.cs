@@ -235,7 +235,7 @@ namespace XmlEditor
                     }
                     else
                     {
-                        fileName = CombinePath(Path.GetDirectoryName(mainForm.DocumentSettingsValue.FilePath), fileName);
+                        fileName = CombinePath(Path.GetDirectoryName(mainForm.DocumentSettingsValue.SettingsFilePath), fileName);
                     }
                 }
                 if (File.Exists(fileName))
@@ -309,7 +309,7 @@ namespace XmlEditor
         private object GetPosition(List<ExpressionNode> arguments)
         {
             long result = -1L;
-            if (mainForm.MainPanel.CanDeleteEmptyNodes)
+            if (mainForm.MainPanel.IsLeftOpen)
             {
                 XmlGridEditor activePage = ActivePage;
                 if (activePage != null)
@@ -501,10 +501,10 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Sets the prefix, value and suffix formats on the global frame from arguments 1 to 3. A
-        /// null or omitted argument leaves that format unchanged. The marker from argument 4 is
-        /// always assigned and falls back to "%" when absent. Returns 1, or 0 when there are too
-        /// few arguments.
+        /// Sets the lookup document, element name and attribute name on the global frame from
+        /// arguments 1 to 3. A null or omitted argument leaves that name unchanged. The find text
+        /// from argument 4 is always assigned and falls back to "%", the matched text, when
+        /// absent. Returns 1, or 0 when there are too few arguments.
         /// </summary>
         private object SetFormat2(List<ExpressionNode> arguments)
         {
@@ -535,22 +535,22 @@ namespace XmlEditor
 
                 if (values[0] != null)
                 {
-                    Context.GlobalFrame.PrefixFormat = values[0];
+                    Context.GlobalFrame.FileName = values[0];
                 }
                 if (values[1] != null)
                 {
-                    Context.GlobalFrame.ValueFormat = values[1];
+                    Context.GlobalFrame.ElementName = values[1];
                 }
                 if (values[2] != null)
                 {
-                    Context.GlobalFrame.SuffixFormat = values[2];
+                    Context.GlobalFrame.AttributeName = values[2];
                 }
                 if (values[3] == null)
                 {
                     values[3] = "%";
                 }
 
-                Context.GlobalFrame.FormatMarker = values[3];
+                Context.GlobalFrame.FindText = values[3];
 
                 return 1L;
             }
@@ -617,28 +617,28 @@ namespace XmlEditor
                 if (mode == 2)
                 {
                     mainForm.HandleViewChange(mainForm.MainPanel,
-                                              MainForm.ControlKind.Focused);
+                                              MainForm.ControlKind.Compact);
                 }
                 if (mode == 3)
                 {
                     mainForm.HandleViewChange(mainForm.MainPanel,
-                                              MainForm.ControlKind.DeleteEmpty);
+                                              MainForm.ControlKind.Split);
                 }
                 if (mode == 4)
                 {
                     mainForm.HandleViewChange(mainForm.MainPanel,
-                                              MainForm.ControlKind.Filtered);
+                                              MainForm.ControlKind.Wide);
                 }
 
-                if (mainForm.MainPanel.HasFocus)
+                if (mainForm.MainPanel.IsRightOpen)
                 {
                     return 2L;
                 }
-                if (mainForm.MainPanel.CanDeleteEmptyNodes)
+                if (mainForm.MainPanel.IsLeftOpen)
                 {
                     return 3L;
                 }
-                if (mainForm.MainPanel.IsFiltered)
+                if (mainForm.MainPanel.IsCollapsed)
                 {
                     return 4L;
                 }
@@ -662,17 +662,17 @@ namespace XmlEditor
 
                 if (!UiHelper.IsAbsolutePath(scriptPath))
                 {
-                    scriptPath = CombinePath(Context.ScriptDirectory, scriptPath);
+                    scriptPath = CombinePath(Context.BaseDirectory, scriptPath);
                 }
 
                 NodeBuilder parseResult;
 
                 ScriptFile scriptFile =
-                    mainForm.Compiler.LoadScript(scriptPath,
+                    mainForm.Compiler.LoadFile(scriptPath,
                                                  Frame,
                                                  out parseResult);
 
-                if (parseResult.Succeeded == true)
+                if (parseResult.Success == true)
                 {
                     scriptFile.Execute();
                     // The loaded script's scope is released right after it runs; it is not kept
@@ -681,8 +681,8 @@ namespace XmlEditor
                 }
                 else
                 {
-                    Context.LastParseResult = parseResult;
-                    Context.HasParseError = true;
+                    Context.Result = parseResult;
+                    Context.Exited = true;
 
                     return 0L;
                 }
@@ -692,10 +692,10 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Argument 0 only chooses the target: when it is omitted, the global frame is styled
-        /// instead of the current one. Arguments 1 to 7 are bold, header, italic, underline,
-        /// strikeout, block and hidden. A negative or absent value leaves that property alone, 0
-        /// clears it and a positive value sets it.
+        /// Argument 0 only chooses the target: when it is omitted, the global frame is set
+        /// instead of the current one. Arguments 1 to 7 are regex, in selection, match case, whole
+        /// word, match start, skip read-only and the first number slot. A negative or absent value
+        /// leaves that option alone, 0 clears it and a positive value sets it.
         /// </summary>
         private object ApplyStyle(List<ExpressionNode> arguments)
         {
@@ -705,7 +705,7 @@ namespace XmlEditor
 
             bool isGlobal = false;
 
-            ControlFrame frame = Context.CurrentFrame;
+            ControlFrame frame = Context.FindSettings;
 
             ExpressionNode firstArgument = arguments[0];
 
@@ -733,7 +733,7 @@ namespace XmlEditor
                 }
             }
 
-            // On the global frame the bold flag is always forced off, whatever was passed.
+            // On the global frame regex is always forced off, whatever was passed.
             if (isGlobal)
             {
                 flags[0] = 0;
@@ -741,46 +741,45 @@ namespace XmlEditor
 
             if (flags[0] >= 0)
             {
-                frame.IsBold = (flags[0] > 0);
-                frame.IsBoldApplied = (flags[0] > 0);
+                frame.UseRegex = (flags[0] > 0);
+                frame.RegexReplace = (flags[0] > 0);
             }
             if (flags[1] >= 0)
             {
-                frame.IsHeader = (flags[1] > 0);
-                // A header implies block and overrides an explicit block argument, because
-                // flags[5] is written here before block is applied.
-                if (frame.IsHeader == true)
+                frame.InSelection = (flags[1] > 0);
+                // In selection implies skip read-only and overrides an explicit skip argument,
+                // because flags[5] is written here before skip read-only is applied.
+                if (frame.InSelection == true)
                 {
                     flags[5] = 1L;
                 }
             }
             if (flags[2] >= 0)
             {
-                frame.IsItalic = (flags[2] > 0);
+                frame.MatchCase = (flags[2] > 0);
             }
             if (flags[3] >= 0)
             {
-                frame.IsUnderline = (flags[3] > 0);
+                frame.WholeWord = (flags[3] > 0);
             }
             if (flags[4] >= 0)
             {
-                frame.IsStrikeout = (flags[4] > 0);
+                frame.MatchStart = (flags[4] > 0);
             }
             if (flags[5] >= 0)
             {
-                frame.IsBlock = (flags[5] > 0);
+                frame.SkipReadOnly = (flags[5] > 0);
             }
             if (flags[6] >= 0)
             {
-                frame.IsHidden = (flags[6] > 0);
+                frame.fldNum[0] = (flags[6] > 0);
             }
 
-            // Styling the current frame invalidates its cached style and resets the active
-            // editor's match and search range to the whole buffer, so the new style is applied
-            // from the start.
+            // Changing the current frame clears its modified flag and resets the active editor's
+            // match and search range to the whole buffer, so the next search starts afresh.
             if (isGlobal == false)
             {
-                frame.IsStyleValid = false;
+                frame.Modified = false;
                 XmlGridEditor editor = ActivePage;
                 if (editor != null)
                 {
@@ -790,7 +789,7 @@ namespace XmlEditor
                     {
                         editor.SearchCursor.Start = 0;
                         editor.SearchCursor.Offset = 0;
-                        editor.SearchCursor.End = editor.Buffer.Length;
+                        editor.SearchCursor.End = editor.Buffer.ByteLength;
                     }
                 }
             }
@@ -805,7 +804,7 @@ namespace XmlEditor
         {
             long result = -1L;
 
-            if (mainForm.MainPanel.HasFocus)
+            if (mainForm.MainPanel.IsRightOpen)
             {
                 result = mainForm.MainPanel.GetCaretOffset();
             }
@@ -1074,7 +1073,7 @@ namespace XmlEditor
         /// </summary>
         private object RequestBreak(List<ExpressionNode> arguments)
         {
-            Context.BreakRequested = true;
+            Context.Stopped = true;
 
             return null;        // Always null
         }
@@ -1084,13 +1083,13 @@ namespace XmlEditor
         /// </summary>
         private object RequestExit(List<ExpressionNode> arguments)
         {
-            Context.ExitRequested = true;
+            Context.Exited = true;
 
             return null;        // Always null
         }
 
         /// <summary>
-        /// Arguments 1 to 3 set the font name, foreground colour and background colour. A null or
+        /// Arguments 1 to 3 set the parent, ancestor and outer ancestor conditions. A null or
         /// omitted argument keeps the current value. Argument 0 being omitted selects the global
         /// frame.
         /// </summary>
@@ -1102,7 +1101,7 @@ namespace XmlEditor
 
             bool isGlobal = false;
 
-            ControlFrame frame = Context.CurrentFrame;
+            ControlFrame frame = Context.FindSettings;
 
             ExpressionNode firstArgument = arguments[0];
 
@@ -1131,32 +1130,32 @@ namespace XmlEditor
 
             bool changed = false;
 
-            // The change flag is raised only for real differences, so repeating the same style
-            // does not reset the editor's search state.
-            if ((values[0] != null) && (frame.FontName != values[0]))
+            // The change flag is raised only for real differences, so repeating the same
+            // conditions does not reset the editor's search state.
+            if ((values[0] != null) && (frame.Condition1 != values[0]))
             {
                 changed = true;
 
-                frame.FontName = values[0];
+                frame.Condition1 = values[0];
             }
-            if ((values[1] != null) && (frame.ForeColor != values[1]))
+            if ((values[1] != null) && (frame.Condition2 != values[1]))
             {
                 changed = true;
 
-                frame.ForeColor = values[1];
+                frame.Condition2 = values[1];
             }
-            if ((values[2] != null) && (frame.BackColor != values[2]))
+            if ((values[2] != null) && (frame.Condition3 != values[2]))
             {
                 changed = true;
 
-                frame.BackColor = values[2];
+                frame.Condition3 = values[2];
             }
 
             if (isGlobal == false)
             {
                 if (changed == true)
                 {
-                    frame.IsStyleValid = false;
+                    frame.Modified = false;
                     XmlGridEditor editor = ActivePage;
                     if (editor != null)
                     {
@@ -1166,7 +1165,7 @@ namespace XmlEditor
                         {
                             editor.SearchCursor.Start = 0;
                             editor.SearchCursor.Offset = 0;
-                            editor.SearchCursor.End = editor.Buffer.Length;
+                            editor.SearchCursor.End = editor.Buffer.ByteLength;
                         }
                     }
                 }

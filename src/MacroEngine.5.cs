@@ -56,7 +56,7 @@ namespace XmlEditor
 					}
 					// EvaluateReference is used so the removal changes the variable's own list
 					// rather than a copy of its value.
-					object obj3 = listNode.EvaluateReference(Context);
+					object obj3 = listNode.GetStorage(Context);
 					bool flag5 = obj3 is List<long>;
 					if (flag5)
 					{
@@ -185,7 +185,7 @@ namespace XmlEditor
 						}
 						else
 						{
-							flag5 = editor.Buffer.HandleKey(this, keyEventArgs);
+							flag5 = editor.Buffer.ProcessKeyCommand(this, keyEventArgs);
 						}
 					}
 					bool flag9 = !flag5;
@@ -230,11 +230,11 @@ namespace XmlEditor
 				bool flag3 = !string.IsNullOrEmpty(text);
 				if (flag3)
 				{
-					Context.FindSettings.SearchText = text;
+					Context.FindSettings.FindText = text;
 					bool flag4 = flag2;
 					if (flag4)
 					{
-						Context.FindSettings.ReplacementText = text2;
+						Context.FindSettings.ReplaceText = text2;
 					}
 					XmlGridEditor editor = ActivePage;
 					XmlTreeNode found = null;
@@ -254,7 +254,7 @@ namespace XmlEditor
 								{
 									mainForm.documentTabs.LoadOptions(Context.FindSettings);
 									mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
-									mainForm.ViewController.LoadSettings(Context.ViewSettings);
+									mainForm.ViewController.LoadSettings(Context.GlobalFrame);
 									// A hit on the first FindNext is followed by a second, quiet
 									// one, so the anchor moves on past the first match before the
 									// node is read.
@@ -403,7 +403,7 @@ namespace XmlEditor
 				bool flag2 = !UiHelper.IsAbsolutePath(text);
 				if (flag2)
 				{
-					text = CombinePath(Context.ScriptDirectory, text);
+					text = CombinePath(Context.BaseDirectory, text);
 				}
 				bool flag3 = File.Exists(text);
 				if (flag3)
@@ -577,7 +577,7 @@ namespace XmlEditor
 							bool flag9 = num >= 0;
 							if (flag9)
 							{
-								treeNode = treeNode.Children.ItemAt(num);
+								treeNode = treeNode.Group.GetColumnNode(num);
 								// Renaming to the same name is skipped, so no change is recorded
 								// and 0 is returned.
 								bool flag10 = treeNode != null && editor.CanRename(treeNode, text2) && treeNode.Name != text2;
@@ -663,7 +663,7 @@ namespace XmlEditor
 			object result;
 			if (flag)
 			{
-				string text = GetString(arguments[0]);
+				string text = EvaluateString(arguments[0]);
 				string text2 = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				bool flag2 = (bool)GetArgument(arguments, 3, Defaults.Boolean, false);
 				result = (from r in text.Split(new string[]
@@ -715,18 +715,18 @@ namespace XmlEditor
 						{
 							editor.CurrentCell2 = editor.AnchorMatch.Node;
 						}
-						Context.FindSettings.SearchText = text;
-						Context.FindSettings.StartText = text2;
-						Context.FindSettings.EndText = text3;
-						Context.FindSettings.ColumnCount = (int)num;
-						Context.FindSettings.UseColumn = flag2;
+						Context.FindSettings.FindText = text;
+						Context.FindSettings.NameText = text2;
+						Context.FindSettings.ValueText = text3;
+						Context.FindSettings.Mode = (int)num;
+						Context.FindSettings.SearchBackward = flag2;
 						Context.FindSettings.Silent = false;
-						mainForm.tabWatcher.ApplySettings(Context.FindSettings);
-						bool flag6 = mainForm.tabWatcher.Search(flag2, false, true);
+						mainForm.tabWatcher.LoadOptions(Context.FindSettings);
+						bool flag6 = mainForm.tabWatcher.FindWithDirection(flag2, false, true);
 						if (flag6)
 						{
 							Context.FindSettings.Silent = true;
-							mainForm.tabWatcher.Search(false, false, true);
+							mainForm.tabWatcher.FindWithDirection(false, false, true);
 						}
 						return editor.AnchorMatch.Node;
 					}
@@ -810,11 +810,11 @@ namespace XmlEditor
 				bool flag3 = !string.IsNullOrEmpty(text);
 				if (flag3)
 				{
-					Context.FindSettings.SearchText = text;
+					Context.FindSettings.FindText = text;
 					bool flag4 = flag2;
 					if (flag4)
 					{
-						Context.FindSettings.ReplacementText = text2;
+						Context.FindSettings.ReplaceText = text2;
 					}
 					XmlGridEditor editor = ActivePage;
 					bool flag5 = editor != null && editor.CanRedo;
@@ -825,17 +825,17 @@ namespace XmlEditor
 						if (flag6)
 						{
 							editor.EnsureTextPanel(mainForm);
-							bool flag7 = mainForm.searchPanel != null;
+							bool flag7 = mainForm.searchForm != null;
 							if (flag7)
 							{
-								mainForm.searchPanel.ApplySettings(Context.FindSettings);
+								mainForm.searchForm.ApplySettings(Context.FindSettings);
 								mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
-								mainForm.ViewController.LoadSettings(Context.ViewSettings);
-								bool flag8 = mainForm.searchPanel.FindNext(flag2, false, true);
+								mainForm.ViewController.LoadSettings(Context.GlobalFrame);
+								bool flag8 = mainForm.searchForm.FindNext(flag2, false, true);
 								if (flag8)
 								{
 									Context.FindSettings.Silent = true;
-									mainForm.searchPanel.FindNext(false, false, true);
+									mainForm.searchForm.FindNext(false, false, true);
 								}
 								bool flag9 = editor.AnchorMatch.Found;
 								if (flag9)
@@ -860,7 +860,7 @@ namespace XmlEditor
 			object result;
 			if (flag)
 			{
-				string text = GetString(arguments[0]);
+				string text = EvaluateString(arguments[0]);
 				string text2 = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				string text3 = GetArgument(arguments, 3, Defaults.Text, "") as string;
 				bool flag2 = !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2);
@@ -1090,7 +1090,7 @@ namespace XmlEditor
 						{
 							num = 0;
 						}
-						object obj3 = listNode.EvaluateReference(Context);
+						object obj3 = listNode.GetStorage(Context);
 						bool flag5 = obj3 is List<long>;
 						if (flag5)
 						{
@@ -1194,10 +1194,10 @@ namespace XmlEditor
 				{
 					object obj = node.Evaluate(Context);
 					XmlTreeNode treeNode = obj as XmlTreeNode;
-					bool flag3 = treeNode != null && !treeNode.IsTextNode && treeNode.Children != null;
+					bool flag3 = treeNode != null && !treeNode.IsTextNode && treeNode.Group != null;
 					if (flag3)
 					{
-						result = treeNode.Children.Names;
+						result = treeNode.Group.Names;
 						return result;
 					}
 				}
@@ -1298,7 +1298,7 @@ namespace XmlEditor
 			object result;
 			if (flag)
 			{
-				string text = GetString(arguments[0]);
+				string text = EvaluateString(arguments[0]);
 				long num = (long)GetArgument(arguments, 2, Defaults.Integer, 0L);
 				long num2 = (long)GetArgument(arguments, 3, Defaults.Integer, (long)(text.Length - 1));
 				if (num < 0L)

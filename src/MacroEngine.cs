@@ -2,11 +2,152 @@ using System;
 using System.Collections.Generic;
 using System.Resources;
 using System.Runtime.CompilerServices;
+using System.Text;
 
 namespace XmlEditor
 {
 	internal partial class MacroEngine
 	{
+		/// <summary>
+		/// The built-in names the parser knows: FunctionNames lists them in the order of
+		/// OpcodeTable (a property's name starts with a dot), KnownNames holds every name the parser
+		/// accepts, and KnownObjects the names that take an object's priority. The names are
+		/// script text the program hides, and the first commit holds no list of them, so the lists
+		/// start empty and the parser reports a built-in name as unknown.
+		/// </summary>
+		internal static readonly List<string> FunctionNames = new List<string>();
+		internal static readonly HashSet<string> KnownNames = new HashSet<string>();
+		internal static readonly HashSet<string> KnownObjects = new HashSet<string>();
+
+		internal ScriptContext Context;
+		internal MainForm mainForm;
+		private Stack<ScriptFile> frames;
+
+		public MacroEngine(ScriptContext context, MainForm form, ScriptFile frame)
+		{
+			Context = context;
+			mainForm = form;
+			context.Form = form;
+			frames = new Stack<ScriptFile>();
+			Frame = frame;
+		}
+
+		/// <summary>
+		/// The script file running now. A file sharing this engine (an included one) makes itself
+		/// the frame when it is loaded, and Release hands the frame back to the file that loaded it.
+		/// </summary>
+		internal ScriptFile Frame
+		{
+			get
+			{
+				return (frames.Count > 0) ? frames.Peek() : null;
+			}
+			set
+			{
+				frames.Push(value);
+			}
+		}
+
+		/// <summary>
+		/// Ends the current frame after an included file has run.
+		/// </summary>
+		internal void Release()
+		{
+			if (frames.Count > 1)
+			{
+				frames.Pop();
+			}
+		}
+
+		/// <summary>
+		/// Drops every frame but the engine's own file, before a new run.
+		/// </summary>
+		internal void ClearCache()
+		{
+			while (frames.Count > 1)
+			{
+				frames.Pop();
+			}
+		}
+
+		private XmlGridEditor ActivePage
+		{
+			get
+			{
+				return mainForm.GetActiveTab();
+			}
+		}
+
+		/// <summary>
+		/// The editor of the sub-table window opened last, or null.
+		/// </summary>
+		private XmlGridEditor PeerDocument
+		{
+			get
+			{
+				return (mainForm.BackStack.Count > 0) ? mainForm.BackStack.Peek() : null;
+			}
+		}
+
+		/// <summary>
+		/// The sub-table window opened last, or null.
+		/// </summary>
+		private System.Windows.Forms.Form HostWindow
+		{
+			get
+			{
+				return (mainForm.ForwardStack.Count > 0) ? mainForm.ForwardStack.Peek() : null;
+			}
+		}
+
+		/// <summary>
+		/// A run without the main window on screen, where nothing may wait for the user.
+		/// </summary>
+		private bool IsHeadless
+		{
+			get
+			{
+				return !mainForm.Visible;
+			}
+		}
+
+		private bool HasArguments(List<ExpressionNode> args, int count)
+		{
+			return (args != null) && (args.Count >= count);
+		}
+
+		/// <summary>
+		/// Argument number index (1-based, so a property's owner is argument 1) converted to the
+		/// given kind, or defaultValue when the call has fewer arguments.
+		/// </summary>
+		private object GetArgument(List<ExpressionNode> args, int index, Defaults kind, object defaultValue)
+		{
+			if (HasArguments(args, index) && (args[index - 1] != null))
+			{
+				return ConvertTo(kind, args[index - 1].Evaluate(Context));
+			}
+			return defaultValue;
+		}
+
+		private string EvaluateString(ExpressionNode node)
+		{
+			return ConvertTo(Defaults.String, node.Evaluate(Context)) as string;
+		}
+
+		private string CombinePath(string folder, string name)
+		{
+			return System.IO.Path.Combine(folder, name);
+		}
+
+		/// <summary>
+		/// ExecuteOpcode for a plain call, where no owner kind comes in or goes out.
+		/// </summary>
+		public List<int> ExecuteOpcode(ExpressionNode node, int opcode)
+		{
+			Defaults outputKind = Defaults.None;
+			return ExecuteOpcode(node, opcode, ref outputKind);
+		}
+
 		/// <summary>
 		/// Binds the handler for one macro instruction to the node and sets the node's result kind.
 		/// It returns the expected argument kind codes in argument order, so the order of the Add
@@ -866,6 +1007,521 @@ namespace XmlEditor
 				break;
 			}
 			return result;
+		}
+
+		// =======================================================================
+		// BUILT-INS BOUND ABOVE WHOSE BODIES THE OTHER FILES DO NOT HOLD. Each does what its
+		// name says with the arguments, owner and result kind its case above gives it.
+		// =======================================================================
+
+		/// <summary>
+		/// Puts argument 4 into the active page's text view at line argument 1 and column
+		/// argument 2 (both 0-based; left out, the text goes to the caret), replacing the
+		/// selection when argument 3 is true, and returns the node selected afterwards.
+		/// </summary>
+		private object InsertText(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && (editor.Buffer != null))
+			{
+				long line = (long)GetArgument(args, 1, Defaults.Integer, -1L);
+				long column = (long)GetArgument(args, 2, Defaults.Integer, -1L);
+				bool replace = (bool)GetArgument(args, 3, Defaults.Boolean, false);
+				string text = GetArgument(args, 4, Defaults.Text, "") as string;
+				if ((line >= 0) && (column >= 0))
+				{
+					editor.TryApplyText("", (int)line, (int)column, 0);
+				}
+				editor.Buffer.ReplaceSelectionWith(ref text, replace);
+				return editor.SelectedNode;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The date and time a text gives, read with the current culture, or null.
+		/// </summary>
+		private object ParseDate(List<ExpressionNode> args)
+		{
+			DateTime date;
+			if (HasArguments(args, 1) && DateTime.TryParse(EvaluateString(args[0]), out date))
+			{
+				return date;
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Counts the matches of argument 2 in the active document with the script's search
+		/// settings, limited like SetSelection to column argument 3 (1 to 10, 0 for any) and to
+		/// between the texts of arguments 4 and 5.
+		/// </summary>
+		private object MakeArray(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && HasArguments(args, 3))
+			{
+				string text = GetArgument(args, 2, Defaults.Text, "") as string;
+				long column = (long)GetArgument(args, 3, Defaults.Integer, 0L);
+				if (!string.IsNullOrEmpty(text) && (column >= 0L) && (column <= 10L))
+				{
+					Context.FindSettings.FindText = text;
+					Context.FindSettings.NameText = GetArgument(args, 4, Defaults.Text, "") as string;
+					Context.FindSettings.ValueText = GetArgument(args, 5, Defaults.Text, "") as string;
+					Context.FindSettings.Mode = (column == 0L) ? 1 : (int)column;
+					Context.FindSettings.SearchBackward = column != 0L;
+					return (long)editor.CollectMatches(editor.RootNode, Context.FindSettings, false).Count;
+				}
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// The nodes of the active document that match argument 2 with the script's search
+		/// settings.
+		/// </summary>
+		private object ToArray(List<ExpressionNode> args)
+		{
+			List<XmlTreeNode> nodes = new List<XmlTreeNode>();
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && HasArguments(args, 2))
+			{
+				string text = GetArgument(args, 2, Defaults.Text, "") as string;
+				if (!string.IsNullOrEmpty(text))
+				{
+					Context.FindSettings.FindText = text;
+					foreach (Line match in editor.CollectMatches(editor.RootNode, Context.FindSettings, false))
+					{
+						nodes.Add(match.Node);
+					}
+				}
+			}
+			return nodes;
+		}
+
+		/// <summary>
+		/// Replaces every match of argument 2 by argument 3 in the active page's text view with
+		/// the script's search settings, and returns how many were replaced.
+		/// </summary>
+		private object ZipArrays(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && (editor.Buffer != null) && HasArguments(args, 3))
+			{
+				string text = GetArgument(args, 2, Defaults.Text, "") as string;
+				if (!string.IsNullOrEmpty(text))
+				{
+					Context.FindSettings.FindText = text;
+					Context.FindSettings.ReplaceText = GetArgument(args, 3, Defaults.Text, "") as string;
+					return (long)editor.Buffer.ComputeVisibleRows(Context.FindSettings);
+				}
+			}
+			return 0L;
+		}
+
+		private object ClearLog(List<ExpressionNode> args)
+		{
+			mainForm.OutputList.Items.Clear();
+			return null;
+		}
+
+		/// <summary>
+		/// The number of rows of a table node's group, or 0 for any other node.
+		/// </summary>
+		private object GetLineCount(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			if ((node != null) && node.IsTable && (node.Group != null))
+			{
+				return (long)node.Group.RowCount;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// The number of columns of a table node's group, or 0 for any other node.
+		/// </summary>
+		private object GetTabNames(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			if ((node != null) && node.IsTable && (node.Group != null))
+			{
+				return (long)node.Group.ColumnCount;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// 1 when the node belongs to the document of the active page, otherwise 0.
+		/// </summary>
+		private object GetActiveWindow(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			XmlGridEditor editor = ActivePage;
+			if ((node != null) && (editor != null) && node.IsDescendantOf(editor.RootNode, false))
+			{
+				return 1L;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// Replaces every match of argument 1 by argument 4 in the active page's text view,
+		/// matching case when argument 2 is true and only in column argument 3 (1 to 10, 0 for
+		/// any); returns how many were replaced.
+		/// </summary>
+		private object ReplaceRange(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && (editor.Buffer != null) && HasArguments(args, 1))
+			{
+				string text = GetArgument(args, 1, Defaults.Text, "") as string;
+				long column = (long)GetArgument(args, 3, Defaults.Integer, 0L);
+				if (!string.IsNullOrEmpty(text) && (column >= 0L) && (column <= 10L))
+				{
+					Context.FindSettings.FindText = text;
+					Context.FindSettings.MatchCase = (bool)GetArgument(args, 2, Defaults.Boolean, false);
+					Context.FindSettings.Mode = (column == 0L) ? 1 : (int)column;
+					Context.FindSettings.SearchBackward = column != 0L;
+					Context.FindSettings.ReplaceText = GetArgument(args, 4, Defaults.Text, "") as string;
+					return (long)editor.Buffer.ComputeVisibleRows(Context.FindSettings);
+				}
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// Sets how many milliseconds pass between the moments a running script lets the window
+		/// handle its input (see ConfirmAbort). Returns 1, or 0 for a value below 1.
+		/// </summary>
+		private object SetTimeout(List<ExpressionNode> args)
+		{
+			long interval = (long)GetArgument(args, 1, Defaults.Integer, 0L);
+			if (interval >= 1L)
+			{
+				mainForm.RefreshTimer.Interval = interval;
+				return 1L;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// The length of a text buffer, or the number of items of a list.
+		/// </summary>
+		private object GetCollection(List<ExpressionNode> args)
+		{
+			if (HasArguments(args, 1))
+			{
+				object storage = args[0].GetStorage(Context);
+				if (storage is StringBuilder)
+				{
+					return (long)(storage as StringBuilder).Length;
+				}
+				if (storage is System.Collections.IList)
+				{
+					return (long)(storage as System.Collections.IList).Count;
+				}
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// Marks the active document as changed (true) or unchanged (false), the state GetModified
+		/// reads.
+		/// </summary>
+		private object SetStatus(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && HasArguments(args, 1))
+			{
+				bool modified = (bool)GetArgument(args, 1, Defaults.Boolean, false);
+				if (editor.CanUndo)
+				{
+					editor.IsModified = modified;
+				}
+				else
+				{
+					editor.Buffer.IsModified = modified;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Removes every occurrence of argument 2 from a text buffer, from position argument 3
+		/// on (0 when left out), and returns how many were removed.
+		/// </summary>
+		private object RemoveItem(List<ExpressionNode> args)
+		{
+			long count = 0L;
+			if (HasArguments(args, 2))
+			{
+				StringBuilder buffer = args[0].GetStorage(Context) as StringBuilder;
+				string text = GetArgument(args, 2, Defaults.Text, "") as string;
+				long start = (long)GetArgument(args, 3, Defaults.Integer, 0L);
+				if ((buffer != null) && !string.IsNullOrEmpty(text) && (start >= 0L))
+				{
+					int position = (int)Math.Min(start, (long)buffer.Length);
+					while ((position = buffer.ToString().IndexOf(text, position, StringComparison.Ordinal)) >= 0)
+					{
+						buffer.Remove(position, text.Length);
+						count++;
+					}
+				}
+			}
+			return count;
+		}
+
+		/// <summary>
+		/// The lines of argument 1, each with argument 2 in front and argument 4 after it; with
+		/// argument 3 true, empty lines are left out.
+		/// </summary>
+		private object FormatText(List<ExpressionNode> args)
+		{
+			List<string> lines = new List<string>();
+			string text = GetArgument(args, 1, Defaults.Text, "") as string;
+			string prefix = GetArgument(args, 2, Defaults.Text, "") as string;
+			bool skipEmpty = (bool)GetArgument(args, 3, Defaults.Boolean, false);
+			string suffix = GetArgument(args, 4, Defaults.Text, "") as string;
+			foreach (string line in text.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None))
+			{
+				if (!skipEmpty || (line.Length > 0))
+				{
+					lines.Add(prefix + line + suffix);
+				}
+			}
+			return lines;
+		}
+
+		private object ToNumber(List<ExpressionNode> args)
+		{
+			return GetArgument(args, 1, Defaults.Integer, 0L);
+		}
+
+		/// <summary>
+		/// The folder part of a path, or "".
+		/// </summary>
+		private object GetFolderName(List<ExpressionNode> args)
+		{
+			if (HasArguments(args, 1))
+			{
+				string text = EvaluateString(args[0]);
+				try
+				{
+					return System.IO.Path.GetDirectoryName(text) ?? "";
+				}
+				catch (ArgumentException)
+				{
+				}
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// The node after the given one under the same parent, the next item when walking a
+		/// node's children; null after the last.
+		/// </summary>
+		private object GetCurrentItem(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			return (node != null) ? node.NextSibling : null;
+		}
+
+		/// <summary>
+		/// Types argument 1 into the focused window, with Shift, Control and Alt (arguments 2 to
+		/// 4) held as in SendKeyCombo. Returns 1, or 0 when the keys cannot be sent.
+		/// </summary>
+		private object ComposeText(List<ExpressionNode> args)
+		{
+			string text = GetArgument(args, 1, Defaults.Text, "") as string;
+			bool shift = (bool)GetArgument(args, 2, Defaults.Boolean, false);
+			bool control = (bool)GetArgument(args, 3, Defaults.Boolean, false);
+			bool alt = (bool)GetArgument(args, 4, Defaults.Boolean, false);
+			if (string.IsNullOrEmpty(text))
+			{
+				return 0L;
+			}
+			// Characters SendKeys reads as commands are put in braces, so the text is typed as
+			// it stands.
+			StringBuilder keys = new StringBuilder();
+			foreach (char ch in text)
+			{
+				if ("+^%~(){}[]".IndexOf(ch) >= 0)
+				{
+					keys.Append("{" + ch + "}");
+				}
+				else
+				{
+					keys.Append(ch);
+				}
+			}
+			string modifiers = (shift ? "+" : "") + (control ? "^" : "") + (alt ? "%" : "");
+			try
+			{
+				System.Windows.Forms.SendKeys.SendWait((modifiers.Length > 0) ? modifiers + "(" + keys.ToString() + ")" : keys.ToString());
+			}
+			catch (Exception)
+			{
+				return 0L;
+			}
+			return 1L;
+		}
+
+		/// <summary>
+		/// Puts argument 2 on the clipboard for the given node's document; 1 when done.
+		/// </summary>
+		private object SetClipboardText(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			if ((node != null) && HasArguments(args, 2))
+			{
+				UiHelper.CopyToClipboard(GetArgument(args, 2, Defaults.Text, "") as string, true, mainForm.IsSyntaxHighlighted);
+				return 1L;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// The number of nodes selected in the active document (the owner is SX).
+		/// </summary>
+		private object GetSelection(List<ExpressionNode> args)
+		{
+			List<XmlTreeNode> nodes = HasArguments(args, 1) ? args[0].Evaluate(Context) as List<XmlTreeNode> : null;
+			return (nodes != null) ? (long)nodes.Count : 0L;
+		}
+
+		/// <summary>
+		/// The number of items of a list.
+		/// </summary>
+		private object GetSelectedItems(List<ExpressionNode> args)
+		{
+			System.Collections.IList list = HasArguments(args, 1) ? args[0].GetStorage(Context) as System.Collections.IList : null;
+			return (list != null) ? (long)list.Count : 0L;
+		}
+
+		/// <summary>
+		/// The cell of a table node at row argument 2 and column argument 3 (a number or a
+		/// column name), as GetCellText reads it.
+		/// </summary>
+		private object SetCellText(List<ExpressionNode> args)
+		{
+			return ResolveCell(args);
+		}
+
+		/// <summary>
+		/// The child of a node at index argument 2, or null.
+		/// </summary>
+		private object FindItem(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			long index = (long)GetArgument(args, 2, Defaults.Integer, -1L);
+			if ((node != null) && (index >= 0L) && (index < node.ChildrenOrEmpty.Count))
+			{
+				return node.ChildrenOrEmpty[(int)index];
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// 1 when the text ends with argument 2 (argument 3 true ignores case), otherwise 0.
+		/// </summary>
+		private object TextIndexOf(List<ExpressionNode> args)
+		{
+			return MatchText(args, true);
+		}
+
+		/// <summary>
+		/// The forward search of FindText, for a call without a direction.
+		/// </summary>
+		private object FindText(List<ExpressionNode> arguments)
+		{
+			return FindText(arguments, false);
+		}
+
+		/// <summary>
+		/// Selects line argument 1 (0-based) of the active page's text view; 1 when done.
+		/// </summary>
+		private object GetLineText(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			long line = (long)GetArgument(args, 1, Defaults.Integer, -1L);
+			if ((editor != null) && (line >= 0L) && editor.TryApplyText("", (int)line, 0, 0))
+			{
+				return 1L;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// 1 when the node is one of the nodes selected in the active document, otherwise 0.
+		/// </summary>
+		private object GetSelectedText(List<ExpressionNode> args)
+		{
+			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
+			XmlGridEditor editor = ActivePage;
+			if ((node != null) && (editor != null) && editor.GetSelectedNodes().Contains(node))
+			{
+				return 1L;
+			}
+			return 0L;
+		}
+
+		/// <summary>
+		/// The file name part of a path, or "".
+		/// </summary>
+		private object GetFileName(List<ExpressionNode> args)
+		{
+			if (HasArguments(args, 1))
+			{
+				string text = EvaluateString(args[0]);
+				try
+				{
+					return System.IO.Path.GetFileName(text);
+				}
+				catch (ArgumentException)
+				{
+				}
+			}
+			return "";
+		}
+
+		/// <summary>
+		/// The node selected in the active page, or null.
+		/// </summary>
+		private object GetActiveItem(List<ExpressionNode> args)
+		{
+			XmlGridEditor editor = ActivePage;
+			return (editor != null) ? editor.SelectedNode : null;
+		}
+
+		/// <summary>
+		/// Sets the widths of the columns of the active table view named in argument 1 (a name,
+		/// or a list of names; "@" in front matches the name ignoring case, as in GetCellText) to
+		/// the numbers of argument 2, taken from position argument 3 on. Returns how many
+		/// columns were set.
+		/// </summary>
+		private object SetOption(List<ExpressionNode> args)
+		{
+			long count = 0L;
+			XmlGridEditor editor = ActivePage;
+			if ((editor != null) && editor.CanUndo && HasArguments(args, 2) && (editor.Info.ActiveGroup != null))
+			{
+				object names = args[0].Evaluate(Context);
+				List<string> columns = (names is List<string>) ? names as List<string> : new List<string> { ConvertTo(Defaults.String, names) as string };
+				List<long> widths = GetArgument(args, 2, Defaults.IntegerList, null) as List<long>;
+				long start = (long)GetArgument(args, 3, Defaults.Integer, 0L);
+				NodeGroup group = editor.Info.ActiveGroup;
+				for (int index = 0; (widths != null) && (index < columns.Count) && (start + index >= 0L) && (start + index < widths.Count); index++)
+				{
+					long column = ResolveIndex(group, columns[index]);
+					if ((column >= 0L) && (column < group.ColumnCount) && (widths[(int)start + index] > 0L))
+					{
+						editor.Grid.Columns[group.GetColumn((int)column).Column].Width = (int)widths[(int)start + index];
+						count++;
+					}
+				}
+			}
+			return count;
 		}
 	}
 }

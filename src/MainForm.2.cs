@@ -54,11 +54,11 @@ namespace XmlEditor
 		{
 			get
 			{
-				return MainPanel.ActiveTabControl;
+				return MainPanel.ActiveTabs;
 			}
 			set
 			{
-				MainPanel.ActiveTabControl = value;
+				MainPanel.ActiveTabs = value;
 			}
 		}
 		internal int FontSizeLevel
@@ -143,33 +143,33 @@ namespace XmlEditor
 						// are switched to a monospace font. Sizes at or below the threshold are
 						// raised to 11.25pt for Consolas or 12pt for the generic font. Larger
 						// sizes are kept.
-						bool usesDefaultFont = schema.Font.FontFamily.Name == SystemFonts.DefaultFont.FontFamily.Name || string.Compare(schema.Name, "General", true) == 0;
+						bool usesDefaultFont = schema.CustomEditorFont.FontFamily.Name == SystemFonts.DefaultFont.FontFamily.Name || string.Compare(schema.Name, "General", true) == 0;
 						if (usesDefaultFont)
 						{
 							if (isConsolas)
 							{
-								if (schema.Font.SizeInPoints <= 11f)
+								if (schema.CustomEditorFont.SizeInPoints <= 11f)
 								{
-									schema.Font = ConfigStore.CreateFont("Consolas", 11.25f, FontStyle.Regular);
+									schema.CustomEditorFont = ConfigStore.CreateFont("Consolas", 11.25f, FontStyle.Regular);
 								}
 								else
 								{
-									schema.Font = ConfigStore.CreateFont("Consolas", schema.Font.SizeInPoints, FontStyle.Regular);
+									schema.CustomEditorFont = ConfigStore.CreateFont("Consolas", schema.CustomEditorFont.SizeInPoints, FontStyle.Regular);
 								}
 							}
 							else
 							{
-								if (schema.Font.SizeInPoints <= 12f)
+								if (schema.CustomEditorFont.SizeInPoints <= 12f)
 								{
-									schema.Font = ConfigStore.CreateFont(FontFamily.GenericMonospace.Name, 12f, FontStyle.Regular);
+									schema.CustomEditorFont = ConfigStore.CreateFont(FontFamily.GenericMonospace.Name, 12f, FontStyle.Regular);
 								}
 								else
 								{
-									schema.Font = ConfigStore.CreateFont(FontFamily.GenericMonospace.Name, schema.Font.SizeInPoints, FontStyle.Regular);
+									schema.CustomEditorFont = ConfigStore.CreateFont(FontFamily.GenericMonospace.Name, schema.CustomEditorFont.SizeInPoints, FontStyle.Regular);
 								}
 							}
 							fontWasUpdated = true;
-							schema.Save(configXml, schema.Name);
+							schema.SaveSchema(configXml, schema.Name);
 						}
 					}
 				}
@@ -247,15 +247,15 @@ namespace XmlEditor
 		}
 		public XmlGridEditor GetActiveTab()
 		{
-			return MainPanel.GetTabForPage(ActiveTabControl.SelectedTab);
+			return MainPanel.GetEditorForPage(ActiveTabControl.SelectedTab);
 		}
 		public XmlGridEditor GetSecondaryTab()
 		{
-			return MainPanel.GetTabForPage(MainPanel.LeftTabs.SelectedTab);
+			return MainPanel.GetEditorForPage(MainPanel.LeftTabs.SelectedTab);
 		}
 		public XmlGridEditor GetThirdTab()
 		{
-			return MainPanel.GetTabForPage(MainPanel.RightTabs.SelectedTab);
+			return MainPanel.GetEditorForPage(MainPanel.RightTabs.SelectedTab);
 		}
 		public XmlGridEditor GetTabForPage(TabPage page)
 		{
@@ -283,7 +283,7 @@ namespace XmlEditor
 		}
 		public bool HasActiveDocument()
 		{
-			XmlGridEditor activeEditor = MainPanel.GetActiveTab();
+			XmlGridEditor activeEditor = MainPanel.GetActiveEditor();
 			if (activeEditor != null)
 			{
 				// Here, a document counts as active only if its editor can undo.
@@ -542,7 +542,7 @@ namespace XmlEditor
 				{
 					AppSettings storedSettings = new AppSettings();
 					storedSettings.LoadSettingsFile();
-					DocumentModel.ApplyStoredValues(storedSettings);
+					DocumentModel.MergeFrom(storedSettings);
 				}
 				Rectangle currentBounds = new Rectangle(0, 0, 0, 0);
 				DocumentModel.WindowIsMaximized = (WindowState == FormWindowState.Maximized);
@@ -604,21 +604,21 @@ namespace XmlEditor
 					// pane.
 					if (tabControl.ParentPanel.IsRightOpen)
 					{
-						if (tabControl.ParentPanel.MainWindow.DocumentSettingsValue.CompareAutomatically)
+						if (tabControl.ParentPanel.Owner.DocumentSettingsValue.CompareAutomatically)
 						{
-							tabControl.ParentPanel.CompareDocuments();
+							tabControl.ParentPanel.Compare();
 						}
 						else
 						{
 							if (tabControl.ParentPanel.RightTabs == tabControl)
 							{
-								tabControl.ParentPanel.CompareDocuments();
+								tabControl.ParentPanel.Compare();
 							}
 						}
 					}
 					if (IsSplitMode)
 					{
-						LeftPane.RefreshTree();
+						LeftPane.Refresh();
 					}
 				}
 			}
@@ -635,7 +635,7 @@ namespace XmlEditor
 				}
 				if (!tabControl.TabPages.Contains(packageTab))
 				{
-					MainPanel.ShowTab(packageTab);
+					MainPanel.MoveTab(packageTab);
 				}
 				tabControl.SelectedTab = packageTab;
 				packageTabPanel = GetTabForPage(packageTab);
@@ -741,7 +741,7 @@ namespace XmlEditor
 						break;
 					}
 				}
-				UpdateSingleTabState();
+				RefreshToolbarState();
 				UiHelper.SetCursor(cursor1);
 			}
 		}
@@ -800,7 +800,7 @@ namespace XmlEditor
 				{
 					// In the table view, auto-indent is applied before saving. Drawing is
 					// suspended so the grid does not repaint on every change.
-					if (editor.Options3.AutoIndent)
+					if (editor.Options3.NormalizeSpaceOnSave)
 					{
 						UiHelper.SuspendDrawing(editor.Grid);
 						editor.ApplyIndent(editor.Options3.IndentChar, editor.Options3.IndentCount, editor.Options3.LineBreak);
@@ -832,7 +832,7 @@ namespace XmlEditor
 				{
 					if (result)
 					{
-						editor.Host.RefreshTitle();
+						editor.Host.MarkBoundary();
 					}
 				}
 				UiHelper.SetCursor(cursor1);
@@ -904,14 +904,14 @@ namespace XmlEditor
 				{
 					if (editor == GetActiveTab())
 					{
-						XmlGridEditor packageTabPanel = LeftPane.CurrentEditor;
+						XmlGridEditor packageTabPanel = LeftPane.ActiveEditor;
 						if (packageTabPanel == editor)
 						{
-							editor.Model.FillList(ItemsTertiary);
+							editor.Model.RefreshErrorList(ItemsTertiary);
 						}
 						else
 						{
-							if (packageTabPanel != null && packageTabPanel.Model.Documents.Includes(editor))
+							if (packageTabPanel != null && packageTabPanel.Model.SchemaEntries.Contains(editor))
 							{
 								if (packageTabPanel.CanUndo)
 								{
@@ -919,7 +919,7 @@ namespace XmlEditor
 								}
 								else
 								{
-									packageTabPanel.Buffer.CloseEditor();
+									packageTabPanel.Buffer.ValidateDocumentAsync();
 								}
 							}
 						}
@@ -931,7 +931,7 @@ namespace XmlEditor
 		internal void OnInsertXmlUtf16Click(object sender, EventArgs e)
 		{
 			string templateText = "<?xml version=\"1.0\" encoding=\"UTF-16\"?>\r\n<Root>\r\n\t<Element>value</Element>\r\n</Root>";
-			string layoutName = MainPanel.GetNewDocumentName();
+			string layoutName = MainPanel.GetUniqueName();
 			HideSearchPanel();
 			byte[] templateBytes = Encoding.Unicode.GetBytes(templateText);
 			using (MemoryStream ms = new MemoryStream(templateBytes))
@@ -946,7 +946,7 @@ namespace XmlEditor
 		internal void OnInsertXmlUtf8Click(object sender, EventArgs e)
 		{
 			string templateText = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<Root>\r\n\t<Element>value</Element>\r\n</Root>";
-			string layoutName = MainPanel.GetNewDocumentName();
+			string layoutName = MainPanel.GetUniqueName();
 			HideSearchPanel();
 			byte[] templateBytes = Encoding.UTF8.GetBytes(templateText);
 			using (MemoryStream ms = new MemoryStream(templateBytes))
@@ -961,7 +961,7 @@ namespace XmlEditor
 		internal void LoadOpenDocuments(object sender, EventArgs e)
 		{
 			string templateText = "<?xml version=\"1.0\" encoding=\"UTF-32\"?>\r\n<Root>\r\n\t<Element>value</Element>\r\n</Root>";
-			string layoutName = MainPanel.GetNewDocumentName();
+			string layoutName = MainPanel.GetUniqueName();
 			HideSearchPanel();
 			byte[] templateBytes = Encoding.UTF32.GetBytes(templateText);
 			using (MemoryStream ms = new MemoryStream(templateBytes))
@@ -979,7 +979,7 @@ namespace XmlEditor
 		}
 		internal XmlGridEditor CreateTextTab(string text)
 		{
-			string layoutName = MainPanel.GetNewDocumentName("txt");
+			string layoutName = MainPanel.GetUniqueName("txt");
 			HideAllPanels();
 			byte[] textBytes = Encoding.UTF8.GetBytes(text);
 			using (MemoryStream ms = new MemoryStream(textBytes))
@@ -1001,7 +1001,7 @@ namespace XmlEditor
 		internal void OnInsertJsonClick(object sender, EventArgs e)
 		{
 			string templateText = "{\r\n\t\"Element\":\"\"\r\n}";
-			string layoutName = MainPanel.GetNewDocumentName("json");
+			string layoutName = MainPanel.GetUniqueName("json");
 			HideSearchPanel();
 			byte[] templateBytes = Encoding.UTF8.GetBytes(templateText);
 			using (MemoryStream ms = new MemoryStream(templateBytes))
@@ -1105,6 +1105,113 @@ namespace XmlEditor
 		public bool CloseTab(TabPage page)
 		{
 			return TryCloseTab(page, false);
+		}
+		/// <summary>
+		/// Closes the tab of page. Unless force is set, a document with unsaved changes is offered
+		/// for saving first: Cancel, or a save that fails, keeps the tab and returns false.
+		/// </summary>
+		public bool TryCloseTab(TabPage page, bool force)
+		{
+			if (page == null)
+			{
+				return false;
+			}
+			XmlGridEditor editor = GetTabForPage(page);
+			if (editor != null && !force)
+			{
+				bool isUnsaved = (editor.HasUnsavedChanges && !editor.IsReadOnlyView) || (editor.IsModified && (!editor.HasUnsavedChanges || !editor.IsReadOnlyView));
+				if (isUnsaved)
+				{
+					DialogResult dlgResult = UiHelper.ShowMessage(16, "Close", "Save changes to '" + editor.DocumentText + "'?", MessageBoxButtons.YesNoCancel, MessageBoxDefaultButton.Button3);
+					if (dlgResult == DialogResult.Cancel)
+					{
+						return false;
+					}
+					if (dlgResult == DialogResult.Yes && !SaveTab(editor, false))
+					{
+						return false;
+					}
+				}
+			}
+			editor?.StopWorker();
+			TabContainer tabControl = GetOwningTabControl(page);
+			RemoveTab(ref page, ref editor);
+			RefreshToolbarState();
+			// The pair shown by an open split has changed, so its comparison is redone.
+			if (tabControl != null && tabControl.ParentPanel.IsRightOpen)
+			{
+				tabControl.ParentPanel.RefreshComparison();
+				tabControl.ParentPanel.LeftPane.Refresh();
+			}
+			return true;
+		}
+		/// <summary>
+		/// Closes the tabs of both sides, from the last; stops at the first tab kept open.
+		/// </summary>
+		private void CloseAllTabs(object sender, EventArgs e)
+		{
+			TabContainer[] sides = { MainPanel.RightTabs, MainPanel.LeftTabs };
+			foreach (TabContainer side in sides)
+			{
+				for (int j = side.TabCount - 1; j >= 0; j--)
+				{
+					if (!TryCloseTab(side.TabPages[j], false))
+					{
+						return;
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Closes the selected tab of the active side, from the File menu or the tab menu.
+		/// </summary>
+		private void OnEditorMenuItem1Click(object sender, EventArgs e)
+		{
+			TryCloseTab(ActiveTabControl.SelectedTab, false);
+		}
+		/// <summary>
+		/// Closes every other tab of the active side.
+		/// </summary>
+		private void OnEditorMenuItem2Click(object sender, EventArgs e)
+		{
+			TabContainer tabControl = ActiveTabControl;
+			TabPage keep = tabControl.SelectedTab;
+			for (int j = tabControl.TabCount - 1; j >= 0; j--)
+			{
+				if (tabControl.TabPages[j] != keep && !TryCloseTab(tabControl.TabPages[j], false))
+				{
+					return;
+				}
+			}
+		}
+		/// <summary>
+		/// Opens files sent by a second copy of the program or given on the command line, in the
+		/// active side. Holding Escape stops opening the rest.
+		/// </summary>
+		internal void OpenFilesFromList(string[] fileNames)
+		{
+			foreach (string file in fileNames)
+			{
+				OpenDocument(ActiveTabControl, file, 1);
+				if (UiHelper.GetAsyncKeyState(27) != 0)
+				{
+					break;
+				}
+			}
+			RefreshToolbarState();
+			if (WindowState == FormWindowState.Minimized)
+			{
+				WindowState = FormWindowState.Normal;
+			}
+			Activate();
+		}
+		/// <summary>
+		/// Scripts run only at level 1: the run item and the panel's run buttons follow the level.
+		/// </summary>
+		private void UpdateEnabledState()
+		{
+			ToggleTopmostMenuItem.Enabled = PageIndex == 1;
+			MainPanel.UpdateRunButtons();
 		}
 	}
 }

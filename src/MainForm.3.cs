@@ -6,12 +6,12 @@ namespace XmlEditor
 {
     public partial class MainForm : Form
     {
-        private void RefreshMenuStates()
+        private void RefreshMenuStates(object sender, EventArgs e)
         {
             PopulateRecentMenu();
             PopulateBookmarkMenu();
-            GridMenuItem.Enabled = HasActiveDocument();
-            CloseTabMenuItem.Enabled = (ActiveTabControl.TabCount > 0);
+            FileMenuItem17.Enabled = HasActiveDocument();
+            MenuEdit.Enabled = (ActiveTabControl.TabCount > 0);
         }
 
         internal void PopulateRecentMenu()
@@ -24,12 +24,12 @@ namespace XmlEditor
             // strings mark unused slots and are skipped rather than shown as blank items.
             for (int i = 0; i < 15; i++)
             {
-                string entry = DocumentModel.RecentFiles[i];
+                string entry = DocumentModel.RecentFileList[i];
                 if (entry.Length > 0)
                 {
                     // The last argument marks a recent file that is also bookmarked, so the same
                     // path shows its bookmark state here.
-                    RecentFilesMenuItem.DropDownItems.Add(new RemovableMenuItem(entry, entry, this, true, DocumentModel.Bookmarks.Contains(entry)));
+                    RecentFilesMenuItem.DropDownItems.Add(new RemovableMenuItem(entry, entry, this, true, DocumentModel.FavouriteFileList.Contains(entry)));
                     num++;
                     RecentFilesMenuItem.DropDownItems[num].Click += OnTabClickedHandler;
                     RecentFilesMenuItem.DropDownItems[num].MouseDown += OnRecentItemMouse;
@@ -52,9 +52,9 @@ namespace XmlEditor
             // menu. The dropdown must be cleared first for the indexes to line up.
             int num = -1;
             AboutMenuItem.DropDownItems.Clear();
-            for (int i = 0; i < DocumentModel.Bookmarks.Count; i++)
+            for (int i = 0; i < DocumentModel.FavouriteFileList.Count; i++)
             {
-                string entry = DocumentModel.Bookmarks[i];
+                string entry = DocumentModel.FavouriteFileList[i];
                 if (entry.Length > 0)
                 {
                     // Bookmark items pass false for both flags, unlike recent items, which report
@@ -116,6 +116,40 @@ namespace XmlEditor
                     {
                         UiHelper.MarkMissing(item);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens the file of a recent or bookmark entry in the active side.
+        /// </summary>
+        private void OnTabClickedHandler(object sender, EventArgs e)
+        {
+            RemovableMenuItem item = sender as RemovableMenuItem;
+            if (item != null)
+            {
+                Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
+                OpenDocument(ActiveTabControl, item.EntryValue, 1);
+                UiHelper.SetCursor(cursor);
+            }
+        }
+
+        /// <summary>
+        /// Keeps the mark of the entry under the mouse current, as its file may have gone since the
+        /// menu opened.
+        /// </summary>
+        private void OnRecentItemMouse(object sender, MouseEventArgs e)
+        {
+            RemovableMenuItem item = sender as RemovableMenuItem;
+            if (item != null)
+            {
+                if (UiHelper.IsExistingFile(item.EntryValue))
+                {
+                    UiHelper.MarkAvailable(item);
+                }
+                else
+                {
+                    UiHelper.MarkMissing(item);
                 }
             }
         }
@@ -202,7 +236,7 @@ namespace XmlEditor
             // The whole report, message box included, is built only when an active tab exists and
             // its document has at least one element. Otherwise the command does nothing at all,
             // with no message.
-            if (editor != null && editor.Changes.ElementCount > 0)
+            if (editor != null && editor.Changes.elementCount > 0)
             {
                 text2 += UiHelper.Decode(new byte[]
                 {
@@ -223,7 +257,7 @@ namespace XmlEditor
                     57,
                     16,
                     16
-                }, 25) + editor.Changes.MaxDepth.ToString() + Environment.NewLine;
+                }, 25) + editor.Changes.maxDepth.ToString() + Environment.NewLine;
                 text2 += UiHelper.Decode(new byte[]
                 {
                     51,
@@ -247,7 +281,7 @@ namespace XmlEditor
                     71,
                     93,
                     116
-                }, 125) + editor.Changes.ElementCount.ToString() + Environment.NewLine;
+                }, 125) + editor.Changes.elementCount.ToString() + Environment.NewLine;
                 text2 += UiHelper.Decode(new byte[]
                 {
                     131,
@@ -273,7 +307,7 @@ namespace XmlEditor
                     247,
                     237,
                     196
-                }, 205) + editor.Changes.AttributeCount.ToString() + Environment.NewLine;
+                }, 205) + editor.Changes.attributeCount.ToString() + Environment.NewLine;
                 text2 += UiHelper.Decode(new byte[]
                 {
                     230,
@@ -294,7 +328,7 @@ namespace XmlEditor
                     146,
                     161,
                     161
-                }, 168) + editor.Changes.TextNodeCount.ToString() + Environment.NewLine;
+                }, 168) + editor.Changes.textCount.ToString() + Environment.NewLine;
                 text2 += UiHelper.Decode(new byte[]
                 {
                     179,
@@ -318,7 +352,7 @@ namespace XmlEditor
                     199,
                     221,
                     244
-                }, 253) + editor.Changes.CommentCount.ToString() + Environment.NewLine;
+                }, 253) + editor.Changes.commentCount.ToString() + Environment.NewLine;
                 // Each namespace pair becomes one line of "key:", a tab, then the value. The
                 // section heading is added only when at least one pair produced text.
                 List<KeyValuePair<string, string>> list = editor.GetNamespaceAttributes();
@@ -356,12 +390,12 @@ namespace XmlEditor
                         }, 138) + Environment.NewLine + text4;
                     }
                 }
-                // The notes and the character list are both gated on SpecialCharacters being
+                // The entity names and the character list are both gated on codePoints being
                 // non-null. Notes are not shown for a document whose character list is null, even
                 // if notes exist.
-                if (editor.Changes.SpecialCharacters != null)
+                if (editor.Changes.codePoints != null)
                 {
-                    if (editor.Changes.Notes.Count > 0)
+                    if (editor.Changes.documentEntityNames.Count > 0)
                     {
                         text2 = text2 + Environment.NewLine + new string('-', 19) + UiHelper.Decode(new byte[]
                         {
@@ -376,7 +410,7 @@ namespace XmlEditor
                             237,
                             190
                         }, 158) + new string('-', 19) + Environment.NewLine;
-                        foreach (string text5 in editor.Changes.Notes)
+                        foreach (string text5 in editor.Changes.documentEntityNames)
                         {
                             text2 = text2 + text5 + Environment.NewLine;
                         }
@@ -386,7 +420,7 @@ namespace XmlEditor
                     // negative form. Any other non-negative value is printed only as a hex
                     // reference. Any other negative value is printed as its character followed by
                     // the hex reference.
-                    foreach (long num in editor.Changes.SpecialCharacters)
+                    foreach (long num in editor.Changes.codePoints)
                     {
                         if (Math.Abs(num) == 983041L)
                         {
@@ -621,15 +655,15 @@ namespace XmlEditor
             {
                 if (editor != null)
                 {
-                    SaveSessionMenuItem.Enabled = editor.CanSave;
-                    PrintSessionMenuItem.Enabled = editor.CanPrint;
+                    UndoMenuItem.Enabled = editor.CanSave;
+                    RedoMenuItem.Enabled = editor.CanPrint;
                     return;
                 }
             }
             else if (editor != null)
             {
-                SaveSessionMenuItem.Enabled = editor.Buffer.CanRender;
-                PrintSessionMenuItem.Enabled = editor.Buffer.CanEdit;
+                UndoMenuItem.Enabled = editor.Buffer.CanRender;
+                RedoMenuItem.Enabled = editor.Buffer.CanEdit;
             }
         }
 
@@ -714,10 +748,10 @@ namespace XmlEditor
         {
             if (panel != null)
             {
-                XmlGridEditor editor = panel.GetActiveTab();
+                XmlGridEditor editor = panel.GetActiveEditor();
                 if (editor != null)
                 {
-                    if (panel.IsGridView())
+                    if (panel.ActiveCanUndo())
                     {
                         if (editor.CanNavigate)
                         {
@@ -771,10 +805,10 @@ namespace XmlEditor
         {
             if (panel != null)
             {
-                XmlGridEditor editor = panel.GetActiveTab();
+                XmlGridEditor editor = panel.GetActiveEditor();
                 if (editor != null)
                 {
-                    if (panel.IsGridView())
+                    if (panel.ActiveCanUndo())
                     {
                         if (editor.CanEditPath)
                         {
@@ -822,42 +856,42 @@ namespace XmlEditor
         /// </summary>
         public void RefreshToolbarState()
         {
-            bool flag = MainPanel.IsGridView();
-            bool flag2 = MainPanel.IsTextView();
+            bool flag = MainPanel.ActiveCanUndo();
+            bool flag2 = MainPanel.ActiveCanRedo();
             // The value of enabled drives visibility only, not the enabled state.
             bool enabled = flag || ActiveTabControl.TabCount == 0;
-            GridMenuItem.Enabled = flag;
-            CloseTabMenuItem.Enabled = (ActiveTabControl.TabCount > 0);
-            CollapseAllMenuItem.Enabled = flag;
+            FileMenuItem17.Enabled = flag;
+            MenuEdit.Enabled = (ActiveTabControl.TabCount > 0);
+            EditMenuItem18.Enabled = flag;
             ZoomResetMenuItem.Enabled = (flag2 || flag);
-            ExpandAllMenuItem.Enabled = flag;
-            ExpandAllMenuItem.Visible = enabled;
-            CollapseAllMenuItem.Enabled = flag;
-            CollapseAllMenuItem.Visible = enabled;
+            EditMenuItem10.Enabled = flag;
+            EditMenuItem10.Visible = enabled;
+            EditMenuItem18.Enabled = flag;
+            EditMenuItem18.Visible = enabled;
             ContextSeparatorBottom.Enabled = flag;
             ContextSeparatorBottom.Visible = enabled;
             ToggleSplitMenuItem.Enabled = flag;
             ToggleSplitMenuItem.Visible = enabled;
-            // RevertMenuItem is set from the grid flag here. When tabs exist it is reset below to
+            // EditMenuItem15 is set from the grid flag here. When tabs exist it is reset below to
             // depend on CanUndo, so this value only stands when no tab is open.
-            RevertMenuItem.Enabled = flag;
-            RevertMenuItem.Visible = enabled;
-            GridSeparatorTop.Visible = enabled;
-            GridSeparatorBottom.Visible = enabled;
-            TextToolsMenuItem.Visible = flag2;
-            TextSeparator.Visible = flag2;
-            CutTextMenuItem.Visible = flag2;
-            CopyTextMenuItem.Visible = flag2;
-            PasteTextMenuItem.Visible = flag2;
+            EditMenuItem15.Enabled = flag;
+            EditMenuItem15.Visible = enabled;
+            EditMenuSeparator4.Visible = enabled;
+            EditMenuSeparator5.Visible = enabled;
+            EditMenuItem12.Visible = flag2;
+            EditMenuSeparator1.Visible = flag2;
+            CutMenuItem.Visible = flag2;
+            CopyMenuItem.Visible = flag2;
+            PasteMenuItem.Visible = flag2;
             if (ActiveTabControl.TabCount > 0)
             {
-                PropertiesMenuItem.Enabled = true;
-                StatisticsMenuItem.Enabled = true;
-                RevertMenuItem.Enabled = false;
-                TextToolsMenuItem.Enabled = flag2;
-                CutTextMenuItem.Enabled = false;
-                CopyTextMenuItem.Enabled = false;
-                PasteTextMenuItem.Enabled = false;
+                EditMenuItem9.Enabled = true;
+                EditMenuItem8.Enabled = true;
+                EditMenuItem15.Enabled = false;
+                EditMenuItem12.Enabled = flag2;
+                CutMenuItem.Enabled = false;
+                CopyMenuItem.Enabled = false;
+                PasteMenuItem.Enabled = false;
                 // Cut, copy and paste start disabled. They are enabled only when the editor cannot
                 // undo, from the buffer's changed range and the context flags.
                 XmlGridEditor editor = GetActiveTab();
@@ -865,33 +899,33 @@ namespace XmlEditor
                 {
                     if (editor.CanUndo)
                     {
-                        RevertMenuItem.Enabled = true;
+                        EditMenuItem15.Enabled = true;
                     }
                     else
                     {
-                        CutTextMenuItem.Enabled = editor.Buffer.FirstRangeChanged;
-                        CopyTextMenuItem.Enabled = editor.Buffer.FirstRangeChanged;
-                        PasteTextMenuItem.Enabled = UiHelper.AllowsAction(editor.Context.IsAborted, editor.Context.IsSyntaxHighlighted);
+                        CutMenuItem.Enabled = editor.Buffer.FirstRangeChanged;
+                        CopyMenuItem.Enabled = editor.Buffer.FirstRangeChanged;
+                        PasteMenuItem.Enabled = UiHelper.AllowsAction(editor.Context.IsAborted, editor.Context.IsSyntaxHighlighted);
                     }
                 }
             }
             else
             {
-                PropertiesMenuItem.Enabled = false;
-                StatisticsMenuItem.Enabled = false;
-                RevertMenuItem.Enabled = false;
-                TextToolsMenuItem.Enabled = false;
+                EditMenuItem9.Enabled = false;
+                EditMenuItem8.Enabled = false;
+                EditMenuItem15.Enabled = false;
+                EditMenuItem12.Enabled = false;
             }
             // Save and print are always left disabled here. RefreshSessionButtons re-enables them
             // after this call.
-            SaveSessionMenuItem.Enabled = false;
-            PrintSessionMenuItem.Enabled = false;
+            UndoMenuItem.Enabled = false;
+            RedoMenuItem.Enabled = false;
             string text = "";
             // The pane marker is "<" when the left pane is active and ">" when the right is, and
             // it is shown only while the right pane is open.
             if (MainPanel.IsRightOpen)
             {
-                if (MainPanel.ActiveTabControl == MainPanel.LeftTabs)
+                if (MainPanel.ActiveTabs == MainPanel.LeftTabs)
                 {
                     text = "<";
                 }
@@ -922,18 +956,18 @@ namespace XmlEditor
         /// </summary>
         public void BindMenuTags(object target)
         {
-            ContextCutMenuItem.Tag = target;
-            ContextCutMenuItem.Enabled = false;
+            TrayCopyMenuItem.Tag = target;
+            TrayCopyMenuItem.Enabled = false;
             DetailsMenuItem.Tag = target;
             DetailsMenuItem.Enabled = false;
             SortByNameMenuItem.Tag = target;
             SortByNameMenuItem.Enabled = false;
             SortBySizeMenuItem.Tag = target;
             SortBySizeMenuItem.Enabled = false;
-            ContextUndoMenuItem.Tag = target;
-            ContextUndoMenuItem.Enabled = false;
-            ContextRedoMenuItem.Tag = target;
-            ContextRedoMenuItem.Enabled = false;
+            TrayUndoMenuItem.Tag = target;
+            TrayUndoMenuItem.Enabled = false;
+            TrayRedoMenuItem.Tag = target;
+            TrayRedoMenuItem.Enabled = false;
             LanguageMenuItem.Tag = target;
             LanguageMenuItem.Enabled = false;
             bool flag = false;
@@ -941,7 +975,7 @@ namespace XmlEditor
             XmlGridEditor editor = null;
             if (target is SplitEditorPanel)
             {
-                editor = (target as SplitEditorPanel).GetActiveTab();
+                editor = (target as SplitEditorPanel).GetActiveEditor();
                 if (editor != null)
                 {
                     textEditor = editor.Buffer;
@@ -964,15 +998,15 @@ namespace XmlEditor
                     // text editor.
                     SortBySizeMenuItem.Enabled = !flag;
                     bool hasSelection = textEditor.FirstRangeChanged;
-                    ContextCutMenuItem.Enabled = hasSelection;
+                    TrayCopyMenuItem.Enabled = hasSelection;
                     DetailsMenuItem.Enabled = hasSelection;
                     LanguageMenuItem.Enabled = hasSelection;
                     // Without a grid editor there is no context, so the aborted flag is taken as
                     // false.
                     bool flag2 = editor != null && editor.Context.IsAborted;
                     SortByNameMenuItem.Enabled = UiHelper.AllowsAction(flag2, IsTopmost);
-                    ContextUndoMenuItem.Enabled = textEditor.Renderer.CanUndo;
-                    ContextRedoMenuItem.Enabled = textEditor.Renderer.CanRedo;
+                    TrayUndoMenuItem.Enabled = textEditor.Renderer.HasCurrent;
+                    TrayRedoMenuItem.Enabled = textEditor.Renderer.HasNext;
                 }
             }
         }
@@ -1053,7 +1087,7 @@ namespace XmlEditor
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 if (panel != null)
                 {
-                    panel.CloseActiveTab();
+                    panel.ShowGoToLine();
                 }
             }
         }
@@ -1068,8 +1102,8 @@ namespace XmlEditor
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
-                XmlGridEditor editor = panel.GetActiveTab();
-                if (editor != null && panel.IsTextView())
+                XmlGridEditor editor = panel.GetActiveEditor();
+                if (editor != null && panel.ActiveCanRedo())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1090,8 +1124,8 @@ namespace XmlEditor
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
-                XmlGridEditor editor = panel.GetActiveTab();
-                if (editor != null && panel.IsTextView())
+                XmlGridEditor editor = panel.GetActiveEditor();
+                if (editor != null && panel.ActiveCanRedo())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1111,8 +1145,8 @@ namespace XmlEditor
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
-                XmlGridEditor editor = panel.GetActiveTab();
-                if (editor != null && panel.IsTextView())
+                XmlGridEditor editor = panel.GetActiveEditor();
+                if (editor != null && panel.ActiveCanRedo())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1132,8 +1166,8 @@ namespace XmlEditor
             if (textEditor == null)
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
-                XmlGridEditor editor = panel.GetActiveTab();
-                if (editor != null && panel.IsTextView())
+                XmlGridEditor editor = panel.GetActiveEditor();
+                if (editor != null && panel.ActiveCanRedo())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1151,7 +1185,7 @@ namespace XmlEditor
 
         private void OnLayoutFirstClick(object sender, EventArgs e)
         {
-            HandleViewChange(MainPanel, MainForm.ControlKind.Single);
+            HandleViewChange(MainPanel, MainForm.ControlKind.Normal);
         }
 
         private void OnLayoutSecondClick(object sender, EventArgs e)
@@ -1161,17 +1195,17 @@ namespace XmlEditor
             // one tab.
             if (IsCompactMode && MainPanel.LeftTabs.TabCount > 0 && (MainPanel.LeftTabs.TabCount == 1 && MainPanel.RightTabs.TabCount == 1))
             {
-                MainPanel.MergePanes();
+                MainPanel.Compare();
             }
         }
 
         private void OnLayoutThirdClick(object sender, EventArgs e)
         {
-            HandleViewChange(MainPanel, MainForm.ControlKind.Grid);
+            HandleViewChange(MainPanel, MainForm.ControlKind.Split);
             // The grid is only rebuilt in split mode. Otherwise only the view kind changes.
             if (IsSplitMode)
             {
-                XmlGridEditor editor = MainPanel.GetActiveTab();
+                XmlGridEditor editor = MainPanel.GetActiveEditor();
                 if (editor != null)
                 {
                     Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
@@ -1182,15 +1216,15 @@ namespace XmlEditor
                         editor.ReplaceRootNode(editor.RootNode, false);
                         editor.RebuildGrid(false, true);
                     }
-                    Dispatcher.Raise(null, EditCommand.AddReturnLine, new object[]
+                    Dispatcher.RecordAction(null, EditCommand.AddReturnLine, new object[]
                     {
                         this
                     });
-                    editor.Model.Refresh(editor.CanRedo, false, flatMenuItem.Checked);
+                    editor.Model.ValidateSchema(editor.CanRedo, false, flatMenuItem.Checked);
                     editor.ShowCell(false);
-                    editor.Model.ApplyItems(ItemsTertiary);
+                    editor.Model.RefreshErrorList(ItemsTertiary);
                     // The pane is attached last, after the model and items are final.
-                    LeftPane.Attach(editor, this);
+                    LeftPane.FillTree(editor, this);
                     UiHelper.SetCursor(cursor);
                 }
             }
@@ -1198,7 +1232,242 @@ namespace XmlEditor
 
         private void OnLayoutFourthClick(object sender, EventArgs e)
         {
-            HandleViewChange(MainPanel, MainForm.ControlKind.Source);
+            HandleViewChange(MainPanel, MainForm.ControlKind.Wide);
+        }
+
+        /// <summary>
+        /// Loads the active document again from its file; unsaved changes are dropped only after
+        /// the user agrees.
+        /// </summary>
+        private void ReloadActiveDocument(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && System.IO.File.Exists(editor.DocumentText))
+            {
+                if (editor.IsModified && UiHelper.ShowMessage(16, "Reload", "Discard the changes of '" + editor.DocumentText + "'?", MessageBoxButtons.YesNo, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+                {
+                    return;
+                }
+                Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
+                // A document shown as text is loaded as text again.
+                editor.Load(editor.DocumentText, editor.CanRedo ? new LoadOptions(0, 0) : null, 1);
+                editor.UpdateFilePath(editor.DocumentText);
+                UiHelper.SetCursor(cursor);
+            }
+        }
+
+        /// <summary>
+        /// Opens the find window of the grid or of the text, whichever the active document shows.
+        /// </summary>
+        private void OnEditMenuItem9Click(object sender, EventArgs e)
+        {
+            MainPanel.SwitchView();
+        }
+
+        /// <summary>
+        /// Opens the search and replace window of the grid.
+        /// </summary>
+        private void OnEditMenuItem10Click(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && editor.CanUndo)
+            {
+                editor.ShowGridPanel();
+            }
+        }
+
+        /// <summary>
+        /// Adds the path of the grid to its bookmarks, or removes it when it is one.
+        /// </summary>
+        private void OnSubMenuItem1Click(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && editor.CanUndo)
+            {
+                editor.AddToHistory(editor.PathTextBox.Text.Trim());
+            }
+        }
+
+        /// <summary>
+        /// Goes to the next bookmarked path.
+        /// </summary>
+        private void OnSubMenuItem2Click(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && editor.CanUndo)
+            {
+                editor.NavigateHistory(true);
+            }
+        }
+
+        /// <summary>
+        /// Goes to the previous bookmarked path.
+        /// </summary>
+        private void OnSubMenuItem3Click(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && editor.CanUndo)
+            {
+                editor.NavigateHistory(false);
+            }
+        }
+
+        /// <summary>
+        /// Deletes every bookmarked path of the grid.
+        /// </summary>
+        private void OnSubMenuItem4Click(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && editor.CanUndo)
+            {
+                editor.ClearHistory();
+            }
+        }
+
+        /// <summary>
+        /// The settings dialogs edit copies of the settings made when they are created, so each
+        /// showing gets a new dialog.
+        /// </summary>
+        private void ShowPreferences(object sender, EventArgs e)
+        {
+            ClipboardWatcher = new OptionsForm(DocumentModel);
+            ClipboardWatcher.ShowDialog(this);
+            ClipboardWatcher = null;
+            BringToFront();
+        }
+
+        private void ConfirmSaveAll(object sender, EventArgs e)
+        {
+            schemaEditorForm = new SchemaEditorForm(this, DocumentModel, ListBuilder, schemaList);
+            schemaEditorForm.ShowDialog(this);
+            schemaEditorForm = null;
+            BringToFront();
+        }
+
+        /// <summary>
+        /// Changed compare settings are applied to the comparison on screen.
+        /// </summary>
+        private void ShowConfigDialog(object sender, EventArgs e)
+        {
+            secondaryForm = new MainForm2(this, DocumentModel, ListBuilder);
+            secondaryForm.ShowDialog(this);
+            secondaryForm = null;
+            if (OptionsChangedFlags != 0)
+            {
+                MainPanel.Compare(true);
+            }
+            BringToFront();
+        }
+
+        private void ShowAboutDialog(object sender, EventArgs e)
+        {
+            scriptPathForm = new ScriptPathForm(DocumentModel);
+            scriptPathForm.ShowDialog(this);
+            scriptPathForm = null;
+            BringToFront();
+        }
+
+        /// <summary>
+        /// Moves the selected tab to the other side.
+        /// </summary>
+        private void OnSaveRequested(object sender, EventArgs e)
+        {
+            MainPanel.MoveSelectedTab();
+        }
+
+        /// <summary>
+        /// Opens the folder of the active document's file.
+        /// </summary>
+        private void OpenInExplorer(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null && System.IO.File.Exists(editor.DocumentText))
+            {
+                try
+                {
+                    System.Diagnostics.Process.Start(System.IO.Path.GetDirectoryName(editor.DocumentText));
+                }
+                catch (System.ComponentModel.Win32Exception ex)
+                {
+                    UiHelper.ShowMessage(8, "Open folder", ex.Message, MessageBoxButtons.OK);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the path of the active document.
+        /// </summary>
+        private void OnCopyPathClick(object sender, EventArgs e)
+        {
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null)
+            {
+                Clipboard.SetText(editor.DocumentText);
+            }
+        }
+
+        /// <summary>
+        /// Hides the tool windows of the grid, as the document now shows text or a sub-table opens.
+        /// </summary>
+        internal void HideAllPanels()
+        {
+            if (documentTabs != null)
+            {
+                documentTabs.Hide();
+            }
+            if (recentFileList != null)
+            {
+                recentFileList.Hide();
+            }
+            if (tabWatcher != null)
+            {
+                tabWatcher.Hide();
+            }
+            if (xpathQueryForm != null)
+            {
+                xpathQueryForm.Hide();
+            }
+            if (tabCollection != null)
+            {
+                tabCollection.Hide();
+            }
+        }
+
+        /// <summary>
+        /// Hides the search window of the text, as the document now shows the grid.
+        /// </summary>
+        internal void HideSearchPanel()
+        {
+            if (searchForm != null)
+            {
+                searchForm.Hide();
+            }
+        }
+
+        /// <summary>
+        /// Hides the schema window, which belongs to the validation layout.
+        /// </summary>
+        private void HideReplacePanel()
+        {
+            if (tabCollection != null)
+            {
+                tabCollection.Hide();
+            }
+        }
+
+        /// <summary>
+        /// Fills the script tree with the built-in script names; a node inserts its name.
+        /// </summary>
+        internal void PopulateTree()
+        {
+            AssemblyTree.BeginUpdate();
+            AssemblyTree.Nodes.Clear();
+            foreach (string name in MacroEngine.FunctionNames)
+            {
+                TreeNode node = AssemblyTree.Nodes.Add(name);
+                node.Tag = name;
+            }
+            AssemblyTree.EndUpdate();
         }
     }
 }

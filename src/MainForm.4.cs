@@ -25,9 +25,9 @@ namespace XmlEditor
             bool isText;
             XmlGridEditor editor;
 
-            hasDocument = MainPanel.HasActiveDocument();
-            isText = MainPanel.HasTextDocument();
-            editor = MainPanel.GetActiveTab();
+            hasDocument = MainPanel.ActiveCanUndo();
+            isText = MainPanel.ActiveCanRedo();
+            editor = MainPanel.GetActiveEditor();
             if (editor != null)
             {
                 if (hasDocument || isText)
@@ -313,11 +313,11 @@ namespace XmlEditor
 
         XmlGridEditor editor;
 
-        editor = MainPanel.GetActiveTab();
+        editor = MainPanel.GetActiveEditor();
         if (editor != null)
         {
-          bool flag1 = MainPanel.HasActiveDocument();
-          bool flag2 = MainPanel.HasTextDocument();
+          bool flag1 = MainPanel.ActiveCanUndo();
+          bool flag2 = MainPanel.ActiveCanRedo();
           if (flag1 || flag2)
           {
             SchemaValidator validator = editor.Model;
@@ -364,7 +364,7 @@ namespace XmlEditor
 
     private void OpenSelectedFile(object sender, EventArgs e)
     {
-      if (IsSplitMode && !ItemsTertiary.IsRefreshing && !ItemsTertiary.IsSuppressed)
+      if (IsSplitMode && !ItemsTertiary.IsBusy && !ItemsTertiary.SuppressSelection)
       {
         XmlGridEditor editor = ActiveEditor;
         if (editor == null)
@@ -401,13 +401,13 @@ namespace XmlEditor
           if (!String.IsNullOrEmpty(text))
           {
             XmlGridEditor stats = null;
-            System.Windows.Forms.TabPage currentTabPage = MainPanel.AddTabPage(text, path);
+            System.Windows.Forms.TabPage currentTabPage = MainPanel.FindTab(text, path);
             
             if (currentTabPage != null)
             {
-              stats = OpenTab(ActiveTabControl, text, path, 0);
-              TransferEntries(editor.Model, stats, num);
-              if (ItemsTertiary.KeepFocus)
+              stats = OpenDocument(ActiveTabControl, text, path, 0);
+              GoToErrorLocation(editor.Model, stats, num);
+              if (ItemsTertiary.AutoExtent)
               {
                 ItemsTertiary.Focus();
               }
@@ -427,7 +427,7 @@ namespace XmlEditor
 
     private void ShowItemToolTip(object sender, MouseEventArgs e)
     {
-      if (!contextMenu.IsAccessible && !ItemsTertiary.IsSuppressed)
+      if (!contextMenu.IsAccessible && !ItemsTertiary.SuppressSelection)
       {
         Point p = ItemsTertiary.PointToClient(MousePosition);
         int num = ItemsTertiary.IndexFromPoint(p);
@@ -471,10 +471,10 @@ namespace XmlEditor
         {
           XmlGridEditor editor;
 
-          editor = MainPanel.GetActiveTab();
+          editor = MainPanel.GetActiveEditor();
           if (editor != null)
           {
-            if (MainPanel.HasActiveDocument())
+            if (MainPanel.ActiveCanUndo())
             {
               editor.FocusEditor();
             }
@@ -503,7 +503,7 @@ namespace XmlEditor
       toolTip.SetToolTip(AddressPanel, 
         UiHelper.Decode(new byte[] { 202, 229, 224, 248, 233, 254, 172, 229, 255, 172 }, 140) + (isEnabled ? "" : UiHelper.Decode(new byte[] { 98, 99, 120 }, 12)) + 
         UiHelper.Decode(new byte[] { 233, 168, 170, 189, 160, 191, 172 }, 201));
-      AddressPanel.Image = isEnabled ? MainPanel.FilterOnImage : MainPanel.FilterOffImage;
+      AddressPanel.Image = isEnabled ? MainPanel.FilterIcon : MainPanel.FilterPlusIcon;
     }
 
     private void OnToggleClick(object sender, EventArgs e)
@@ -523,7 +523,7 @@ namespace XmlEditor
         XmlGridEditor editor = CurrentEntry;
         if (editor == null)
         {
-          editor = MainPanel.GetActiveTab();
+          editor = MainPanel.GetActiveEditor();
         }
         SchemaValidator validator;
         if (editor != null)
@@ -567,7 +567,7 @@ namespace XmlEditor
         SchemaEntry file = SchemaEntry.Load(path, out e);
         if (file != null)
         {
-          StatusBarModel.AddEntry(file, false, true, true, out success);
+          StatusBarModel.Add(file, false, true, true, out success);
         }
         mustAddToRecentFiles = mustAddToRecentFiles || success;
 
@@ -613,7 +613,7 @@ namespace XmlEditor
           foreach (SchemaEntry file in StatusBarModel.Entries)
           {
             // flag is reused as the out parameter here. Its value is not read after this loop.
-            editor.Model.SchemaEntries.AddEntry(file, true, file.IsChecked, true, out flag);
+            editor.Model.SchemaEntries.Add(file, true, file.IsEnabled, true, out flag);
           }
 
           if (editor.CanUndo)
@@ -637,8 +637,8 @@ namespace XmlEditor
         {
           XmlGridEditor tabInfo;
 
-          OpenTab(ActiveTabControl, path, 1);
-          tabInfo = MainPanel.GetActiveTab();
+          OpenDocument(ActiveTabControl, path, 1);
+          tabInfo = MainPanel.GetActiveEditor();
           if (tabInfo != null)
           {
             EditorBox lineEdit;
@@ -676,8 +676,8 @@ namespace XmlEditor
         {
           XmlGridEditor activeTab;
 
-          OpenTab(ActiveTabControl, path, 2);
-          activeTab = MainPanel.GetActiveTab();
+          OpenDocument(ActiveTabControl, path, 2);
+          activeTab = MainPanel.GetActiveEditor();
           if (activeTab != null && activeTab.CanUndo)
           {
             UiHelper.SetCursor(previousCursor);
@@ -835,10 +835,10 @@ namespace XmlEditor
 
           xu = StatusBarModel.FindMatch(xe);
           // The node's source and its match in the shared list are kept in the same state.
-          xe.IsChecked = isChecked;
+          xe.IsEnabled = isChecked;
           if (xu != null)
           {
-            xu.IsChecked = isChecked;
+            xu.IsEnabled = isChecked;
           }
           node.Text = xe.DisplayText;
           node.ToolTipText = xe.ToolTip;
@@ -865,11 +865,11 @@ namespace XmlEditor
           bool isChecked;
 
           xu = StatusBarModel.FindMatch(xe);
-          isChecked = !xe.IsChecked;
-          xe.IsChecked = isChecked;
+          isChecked = !xe.IsEnabled;
+          xe.IsEnabled = isChecked;
           if (xu != null)
           {
-            xu.IsChecked = isChecked;
+            xu.IsEnabled = isChecked;
           }
           node.Text = xe.DisplayText;
           node.ToolTipText = xe.ToolTip;

@@ -293,7 +293,7 @@ namespace XmlEditor
 			this.MenuEdit.ShortcutKeys = System.Windows.Forms.Keys.F4 | System.Windows.Forms.Keys.Control;
 			this.MenuEdit.Size = new System.Drawing.Size(273, 22);
 			this.MenuEdit.Text = UiHelper.Decode(new byte[] { 108, 9, 38, 37, 57, 47 }, 74);
-			this.MenuEdit.Click += new System.EventHandler(this.HandleTabChanged);
+			this.MenuEdit.Click += new System.EventHandler(this.OnEditorMenuItem1Click);
 			// 
 			// FileMenuItem7
 			// 
@@ -474,7 +474,7 @@ namespace XmlEditor
 			this.EditMenuItem8.Size = new System.Drawing.Size(276, 22);
 			this.EditMenuItem8.Text = UiHelper.Decode(new byte[] { 106, 69, 66, 72 }, 44);
 			this.EditMenuItem8.Visible = false;
-			this.EditMenuItem8.Click += new System.EventHandler(this.SaveCurrent);
+			this.EditMenuItem8.Click += new System.EventHandler(this.OnEditMenuItem9Click);
 			// 
 			// EditMenuItem9
 			// 
@@ -809,7 +809,7 @@ namespace XmlEditor
 			this.EditorMenuItem4.Name = "EditorMenuItem4";
 			this.EditorMenuItem4.Size = new System.Drawing.Size(212, 22);
 			this.EditorMenuItem4.Text = UiHelper.Decode(new byte[] { 52, 6, 17, 2 }, 103);
-			this.EditorMenuItem4.Click += new System.EventHandler(this.OnEditorMenuItem4Click);
+			this.EditorMenuItem4.Click += new System.EventHandler(this.OnSaveClick);
 			// 
 			// EditorMenuSeparator2
 			// 
@@ -841,7 +841,7 @@ namespace XmlEditor
 			this.ShowStatusBarMenuItem.Name = "ShowStatusBarMenuItem";
 			this.ShowStatusBarMenuItem.Size = new System.Drawing.Size(212, 22);
 			this.ShowStatusBarMenuItem.Text = UiHelper.Decode(new byte[] { 250, 214, 201, 192, 153, 201, 216, 205, 209, 153, 205, 214, 153, 218, 213, 208, 201, 219, 214, 216, 203, 221 }, 185);
-			this.ShowStatusBarMenuItem.Click += new System.EventHandler(this.OpenDocument);
+			this.ShowStatusBarMenuItem.Click += new System.EventHandler(this.OnCopyPathClick);
 			// 
 			// toolTip
 			// 
@@ -875,7 +875,7 @@ namespace XmlEditor
 			this.SearchBox.TabIndex = 2;
 			this.toolTip.SetToolTip(this.SearchBox, resources.GetString("lllllllIlllI.ToolTip"));
 			this.SearchBox.TextChanged += new System.EventHandler(this.SyncSessionSettings);
-			this.SearchBox.MouseHover += new System.EventHandler(this.OnSearchBoxMouseHover);
+			this.SearchBox.MouseHover += new System.EventHandler(this.OnSearchBoxShowTip);
 			// 
 			// TrayContextMenu
 			// 
@@ -960,7 +960,7 @@ namespace XmlEditor
 			this.flatMenuItem});
 			this.ListContextMenu.Name = "ListContextMenu";
 			this.ListContextMenu.Size = new System.Drawing.Size(302, 92);
-			this.ListContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.OnListMenuOpening);
+			this.ListContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.BuildListMenu);
 			// 
 			// ContextProperties
 			// 
@@ -968,7 +968,7 @@ namespace XmlEditor
 			this.ContextProperties.ShortcutKeyDisplayString = "(Double click / Enter)";
 			this.ContextProperties.Size = new System.Drawing.Size(301, 22);
 			this.ContextProperties.Text = UiHelper.Decode(new byte[] { 54, 23, 26, 7, 83, 0, 16, 27, 22, 30, 18 }, 115);
-			this.ContextProperties.Click += new System.EventHandler(this.OnListMenuItem1Click);
+			this.ContextProperties.Click += new System.EventHandler(this.OnContextPropertiesClick);
 			// 
 			// ContextRefresh
 			// 
@@ -976,7 +976,7 @@ namespace XmlEditor
 			this.ContextRefresh.ShortcutKeyDisplayString = "(Double click / Enter)";
 			this.ContextRefresh.Size = new System.Drawing.Size(301, 22);
 			this.ContextRefresh.Text = UiHelper.Decode(new byte[] { 66, 99, 110, 115, 39, 100, 104, 119, 126, 39, 104, 97, 39, 116, 100, 111, 98, 106, 102 }, 7);
-			this.ContextRefresh.Click += new System.EventHandler(this.OnListMenuItem2Click);
+			this.ContextRefresh.Click += new System.EventHandler(this.OnContextRefreshClick);
 			// 
 			// ContextSelectAll
 			// 
@@ -984,14 +984,14 @@ namespace XmlEditor
 			this.ContextSelectAll.ShortcutKeyDisplayString = "Ctrl+C";
 			this.ContextSelectAll.Size = new System.Drawing.Size(301, 22);
 			this.ContextSelectAll.Text = UiHelper.Decode(new byte[] { 224, 204, 211, 218, 131, 198, 209, 209, 204, 209, 208 }, 163);
-			this.ContextSelectAll.Click += new System.EventHandler(this.OnListMenuItem3Click);
+			this.ContextSelectAll.Click += new System.EventHandler(this.OnCopyListClick);
 			// 
 			// flatMenuItem
 			// 
 			this.flatMenuItem.Name = "flatMenuItem";
 			this.flatMenuItem.Size = new System.Drawing.Size(301, 22);
 			this.flatMenuItem.Text = UiHelper.Decode(new byte[] { 78, 117, 114, 106, 61, 106, 124, 111, 115, 116, 115, 122, 110 }, 29);
-			this.flatMenuItem.Click += new System.EventHandler(this.OnListMenuItem4Click);
+			this.flatMenuItem.Click += new System.EventHandler(this.OnFlatMenuClick);
 			// 
 			// contextMenu
 			// 
@@ -1009,7 +1009,7 @@ namespace XmlEditor
 			this.ContextSendTo});
 			this.contextMenu.Name = "contextMenu";
 			this.contextMenu.Size = new System.Drawing.Size(195, 214);
-			this.contextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.OnTreeContextMenuOpening);
+			this.contextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.BuildTreeMenu);
 			// 
 			// TrayMenuOpen
 			// 
@@ -1023,21 +1023,21 @@ namespace XmlEditor
 			this.CheckUpdatesMenuItem.Name = "CheckUpdatesMenuItem";
 			this.CheckUpdatesMenuItem.Size = new System.Drawing.Size(194, 22);
 			this.CheckUpdatesMenuItem.Text = UiHelper.Decode(new byte[] { 185, 156, 136, 141, 152, 137, 204, 159, 143, 132, 137, 129, 141 }, 236);
-			this.CheckUpdatesMenuItem.Click += new System.EventHandler(this.OnTreeMenuItem2Click);
+			this.CheckUpdatesMenuItem.Click += new System.EventHandler(this.OnCheckUpdatesClick);
 			// 
 			// ContextCopy
 			// 
 			this.ContextCopy.Name = "ContextCopy";
 			this.ContextCopy.Size = new System.Drawing.Size(194, 22);
 			this.ContextCopy.Text = UiHelper.Decode(new byte[] { 82, 115, 126, 99, 55, 100, 116, 127, 114, 122, 118 }, 23);
-			this.ContextCopy.Click += new System.EventHandler(this.OnTreeMenuItem3Click);
+			this.ContextCopy.Click += new System.EventHandler(this.OnContextCopyClick);
 			// 
 			// ContextRename
 			// 
 			this.ContextRename.Name = "ContextRename";
 			this.ContextRename.Size = new System.Drawing.Size(194, 22);
 			this.ContextRename.Text = UiHelper.Decode(new byte[] { 94, 127, 114, 111, 59, 120, 116, 107, 98, 59, 116, 125, 59, 104, 120, 115, 126, 118, 122 }, 27);
-			this.ContextRename.Click += new System.EventHandler(this.OnTreeMenuItem4Click);
+			this.ContextRename.Click += new System.EventHandler(this.OnContextRenameClick);
 			// 
 			// tabMenuItem
 			// 
@@ -1078,14 +1078,14 @@ namespace XmlEditor
 			this.ContextOpen.ShortcutKeyDisplayString = "Ctrl+C";
 			this.ContextOpen.Size = new System.Drawing.Size(194, 22);
 			this.ContextOpen.Text = UiHelper.Decode(new byte[] { 32, 12, 19, 26, 67, 16, 23, 17, 22, 0, 23, 22, 17, 6 }, 99);
-			this.ContextOpen.Click += new System.EventHandler(this.OnTreeMenuItem10Click);
+			this.ContextOpen.Click += new System.EventHandler(this.OnCopyTreeClick);
 			// 
 			// ContextSendTo
 			// 
 			this.ContextSendTo.Name = "ContextSendTo";
 			this.ContextSendTo.Size = new System.Drawing.Size(194, 22);
 			this.ContextSendTo.Text = UiHelper.Decode(new byte[] { 76, 123, 118, 115, 126, 123, 110, 127 }, 26);
-			this.ContextSendTo.Click += new System.EventHandler(this.OnTreeMenuItem11Click);
+			this.ContextSendTo.Click += new System.EventHandler(this.OnGenerateClick);
 			// 
 			// ItemContextMenu
 			// 
@@ -1170,16 +1170,16 @@ namespace XmlEditor
 			this.ItemsTertiary.FormattingEnabled = true;
 			this.ItemsTertiary.HorizontalScrollbar = true;
 			this.ItemsTertiary.IntegralHeight = false;
-			this.ItemsTertiary.AllowDragReorder = false;
-			this.ItemsTertiary.ShowItemIndex = false;
-			this.ItemsTertiary.OwnerDrawItems = true;
+			this.ItemsTertiary.SuppressSelection = false;
+			this.ItemsTertiary.ShowTips = false;
+			this.ItemsTertiary.AutoExtent = true;
 			this.ItemsTertiary.Location = new System.Drawing.Point(-1, 28);
 			this.ItemsTertiary.Name = "ItemsTertiary";
 			this.ItemsTertiary.Size = new System.Drawing.Size(363, 158);
 			this.ItemsTertiary.TabIndex = 3;
 			this.ItemsTertiary.SelectedIndexChanged += new System.EventHandler(this.OpenSelectedFile);
 			this.ItemsTertiary.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnItemsKeyDown);
-			this.ItemsTertiary.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.OnItemsMouseDoubleClick);
+			this.ItemsTertiary.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.OnItemsMouseClick);
 			this.ItemsTertiary.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnItemsMouseDown);
 			this.ItemsTertiary.MouseMove += new System.Windows.Forms.MouseEventHandler(this.ShowItemToolTip);
 			this.ItemsTertiary.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.HandleEscapeKey);
@@ -1193,23 +1193,23 @@ namespace XmlEditor
 			this.OutputList.FormattingEnabled = true;
 			this.OutputList.HorizontalScrollbar = true;
 			this.OutputList.IntegralHeight = false;
-			this.OutputList.AllowDragReorder = false;
-			this.OutputList.ShowItemIndex = false;
-			this.OutputList.OwnerDrawItems = true;
+			this.OutputList.SuppressSelection = false;
+			this.OutputList.ShowTips = false;
+			this.OutputList.AutoExtent = true;
 			this.OutputList.Location = new System.Drawing.Point(-1, -1);
 			this.OutputList.Name = "OutputList";
 			this.OutputList.Size = new System.Drawing.Size(363, 187);
 			this.OutputList.TabIndex = 4;
-			this.OutputList.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnOutputListKeyDown);
-			this.OutputList.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnOutputListMouseDown);
+			this.OutputList.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnOutputKeyDown);
+			this.OutputList.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnOutputMouseClick);
 			// 
 			// ItemsSecondary
 			// 
 			this.ItemsSecondary.Anchor = System.Windows.Forms.AnchorStyles.None;
 			this.ItemsSecondary.HorizontalScrollbar = true;
-			this.ItemsSecondary.AllowDragReorder = false;
-			this.ItemsSecondary.ShowItemIndex = false;
-			this.ItemsSecondary.OwnerDrawItems = true;
+			this.ItemsSecondary.SuppressSelection = false;
+			this.ItemsSecondary.ShowTips = false;
+			this.ItemsSecondary.AutoExtent = true;
 			this.ItemsSecondary.Location = new System.Drawing.Point(12, 194);
 			this.ItemsSecondary.MaximumSize = new System.Drawing.Size(1000, 160);
 			this.ItemsSecondary.MinimumSize = new System.Drawing.Size(100, 4);
@@ -1278,7 +1278,7 @@ namespace XmlEditor
 			this.AssemblyTree.ShowNodeToolTips = true;
 			this.AssemblyTree.Size = new System.Drawing.Size(100, 100);
 			this.AssemblyTree.TabIndex = 0;
-			this.AssemblyTree.DoubleClick += new System.EventHandler(this.OnViewerLoad);
+			this.AssemblyTree.DoubleClick += new System.EventHandler(this.OnTreeNodeDoubleClick);
 			this.AssemblyTree.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnAssemblyTreeKeyDown);
 			// 
 			// MainForm

@@ -17,6 +17,60 @@ namespace XmlEditor
             this.Close();
         }
 
+        /// <summary>
+        /// Runs once the window shows: starts the idle timer of scripts, opens the files of the
+        /// command line and applies the start-up modes. Compare mode starts always, or for exactly
+        /// two files; then the second file goes to the right side. A script given on the command
+        /// line runs last, and a hidden run closes the program when the script succeeds.
+        /// </summary>
+        private void OnLoaded(object sender, EventArgs e)
+        {
+            RefreshTimer.Start();
+            int fileCount = LaunchArguments != null ? LaunchArguments.Length : 0;
+            if (fileCount > 0)
+            {
+                OpenFilesFromList(LaunchArguments);
+            }
+            if (DocumentModel.CompareModeStartUp == 1 || (DocumentModel.CompareModeStartUp == 2 && fileCount == 2))
+            {
+                HandleViewChange(MainPanel, ControlKind.Compact);
+                if (fileCount == 2)
+                {
+                    MainPanel.Compare();
+                }
+            }
+            else if (DocumentModel.ValidationModeStartUp)
+            {
+                HandleViewChange(MainPanel, ControlKind.Split);
+            }
+            if (StartupPath.Length > 0)
+            {
+                if (OpenScript(StartupPath) && IsDebugMode)
+                {
+                    Close();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Escape stops a script only while this window is active, as the key state is read from
+        /// the whole system. Coming back also looks for outside changes of the active document.
+        /// </summary>
+        private void OnFormActivated(object sender, EventArgs e)
+        {
+            IsReady = true;
+            XmlGridEditor editor = GetActiveTab();
+            if (editor != null)
+            {
+                editor.CheckExternalChanges();
+            }
+        }
+
+        private void OnFormDeactivate(object sender, EventArgs e)
+        {
+            IsReady = false;
+        }
+
         #region Misc
         private delegate void InvokeHandler();
         private delegate void SetTitleHandler(string title);
@@ -26,24 +80,10 @@ namespace XmlEditor
         /// </summary>
         internal enum ControlKind
         {
-            First = 1,
-            Second = 2,
-            Third = 3,
-            Fourth = 4,
-            // The names the callers use: HandleViewChange's layouts (Normal, Compact, Split,
-            // Wide), the layout menu's (Single, Grid, Source), the script's view modes (Focused,
-            // DeleteEmpty, Filtered) and Output, the wide layout where the output list shows.
-            Normal = First,
-            Single = First,
-            Compact = Second,
-            Focused = Second,
-            Split = Third,
-            Grid = Third,
-            DeleteEmpty = Third,
-            Wide = Fourth,
-            Source = Fourth,
-            Filtered = Fourth,
-            Output = Fourth
+            Normal = 1,
+            Compact = 2,
+            Split = 3,
+            Wide = 4
         }
         #endregion
     }

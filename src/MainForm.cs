@@ -21,9 +21,9 @@ namespace XmlEditor
         internal SearchDialog ViewController;
         internal ReplaceNumberForm SelectionController;
         internal SearchReplaceForm tabWatcher;
-        internal XPathQueryForm xPathQueryForm;
+        internal XPathQueryForm xpathQueryForm;
         internal XPathForm tabCollection;
-        internal IndentOptionsForm indentOptionsForm;
+        internal IndentOptionsForm IndentOptions;
         internal FileSelectionForm Options;
         internal LayoutNavigator NavigationController;
         internal InsertRequest tableRequest;
@@ -35,7 +35,7 @@ namespace XmlEditor
         internal System.Timers.Timer RefreshTimer;
         internal MatchRegistry LayoutManager;
         private DiagramStyle ListBuilder;
-        internal int currentMode;
+        internal int OptionsChangedFlags;
         internal SourceFileCache Compiler;
         private System.Collections.Generic.List<NodeBuilder> PendingItems;
         internal System.Collections.Generic.Stack<XmlGridEditor> BackStack;
@@ -89,86 +89,86 @@ namespace XmlEditor
         private System.Windows.Forms.ToolStripMenuItem MenuEdit;
         private System.Windows.Forms.ToolStripMenuItem MenuEditCopy;
         private System.Windows.Forms.ToolStripMenuItem MenuEditPaste;
-        private System.Windows.Forms.ToolStripSeparator menuEditSeparator;
+        private System.Windows.Forms.ToolStripSeparator NewMenuSeparator1;
         private System.Windows.Forms.ToolStripMenuItem MenuEditDelete;
         private System.Windows.Forms.OpenFileDialog OpenFileDialog;
         private System.Windows.Forms.SaveFileDialog SaveFileDialog;
         private System.Windows.Forms.ToolStripMenuItem MenuHelp;
         private System.Windows.Forms.ToolStripMenuItem MenuHelpAbout;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem1;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem2;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem3;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem4;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem5;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator2;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem6;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator3;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem7;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem8;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem9;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem10;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem11;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem12;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem13;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem14;
+        private System.Windows.Forms.ToolStripMenuItem NewMenuItem3;
+        private System.Windows.Forms.ToolStripMenuItem NewMenuItem5;
+        private System.Windows.Forms.ToolStripMenuItem FileMenuItem7;
+        private System.Windows.Forms.ToolStripMenuItem FileMenuItem10;
+        private System.Windows.Forms.ToolStripMenuItem FileMenuItem15;
+        private System.Windows.Forms.ToolStripSeparator NewMenuSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem FileMenuItem17;
+        private System.Windows.Forms.ToolStripSeparator FileMenuSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem TopMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem UndoMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem RedoMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem CutMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem CopyMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem PasteMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem8;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem9;
         private System.Windows.Forms.ToolStripMenuItem ZoomInMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator4;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator5;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem15;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator6;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem16;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator7;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem17;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator8;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem18;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator9;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem19;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem20;
+        private System.Windows.Forms.ToolStripSeparator FileMenuSeparator2;
+        private System.Windows.Forms.ToolStripSeparator FileMenuSeparator3;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem10;
+        private System.Windows.Forms.ToolStripSeparator EditMenuSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem12;
+        private System.Windows.Forms.ToolStripSeparator EditMenuSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem SubMenuItem2;
+        private System.Windows.Forms.ToolStripSeparator EditMenuSeparator3;
+        private System.Windows.Forms.ToolStripMenuItem SubMenuItem3;
+        private System.Windows.Forms.ToolStripSeparator EditMenuSeparator4;
+        private System.Windows.Forms.ToolStripMenuItem SubMenuItem4;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem15;
         private System.Windows.Forms.ToolStripMenuItem ContextSeparatorBottom;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem21;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem22;
+        private System.Windows.Forms.ToolStripMenuItem EditMenuItem18;
+        private System.Windows.Forms.ToolStripMenuItem TopMenuItem3;
         public System.Windows.Forms.ToolTip toolTip;
         private System.Windows.Forms.ToolStripMenuItem ToggleSplitMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator10;
+        private System.Windows.Forms.ToolStripSeparator EditMenuSeparator5;
         private System.Windows.Forms.ToolStripMenuItem ToggleLockMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem23;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem24;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem25;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem26;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator11;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem27;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem28;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem29;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem30;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator12;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem31;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem32;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem33;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator13;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem34;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem35;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator14;
-        private System.Windows.Forms.ToolStripMenuItem compactMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem OptionsMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem OptionsMenuItem2;
+        private System.Windows.Forms.ToolStripMenuItem FileAssociationMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem TopMenuItem4;
+        private System.Windows.Forms.ToolStripSeparator OptionsMenuSeparator;
+        private System.Windows.Forms.ToolStripMenuItem LayoutMenuItem9;
+        private System.Windows.Forms.ToolStripMenuItem LayoutMenuItem10;
+        private System.Windows.Forms.ToolStripMenuItem HelpMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem HelpMenuItem3;
+        private System.Windows.Forms.ToolStripSeparator LayoutMenuSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem HelpMenuItem4;
+        private System.Windows.Forms.ToolStripMenuItem EditorMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem EditorMenuItem2;
+        private System.Windows.Forms.ToolStripSeparator LayoutMenuSeparator2;
+        private System.Windows.Forms.ToolStripMenuItem EditorMenuItem4;
+        private System.Windows.Forms.ToolStripMenuItem EditorMenuItem8;
+        private System.Windows.Forms.ToolStripSeparator HelpMenuSeparator;
+        private System.Windows.Forms.ToolStripMenuItem LayoutMenuItem2;
         public System.Windows.Forms.ContextMenuStrip TrayContextMenu;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem36;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem37;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator15;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem38;
+        private System.Windows.Forms.ToolStripMenuItem TrayUndoMenuItem;
+        private System.Windows.Forms.ToolStripMenuItem TrayRedoMenuItem;
+        private System.Windows.Forms.ToolStripSeparator EditorMenuSeparator1;
+        private System.Windows.Forms.ToolStripMenuItem TrayCopyMenuItem;
         private System.Windows.Forms.ToolStripMenuItem DetailsMenuItem;
         private System.Windows.Forms.ToolStripMenuItem SortByNameMenuItem;
         private System.Windows.Forms.ToolStripMenuItem LanguageMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator16;
+        private System.Windows.Forms.ToolStripSeparator EditorMenuSeparator2;
         private System.Windows.Forms.ToolStripMenuItem SortBySizeMenuItem;
         internal System.Windows.Forms.ToolStripMenuItem ToggleCompactMenuItem;
         internal System.Windows.Forms.ToolStripSeparator ToggleCompactSeparator;
         private System.Windows.Forms.ToolStripMenuItem TrayMenuSeparator;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator17;
+        private System.Windows.Forms.ToolStripSeparator TrayMenuSeparator1;
         private System.Windows.Forms.ToolStripMenuItem ShowToolbarMenuItem;
         private System.Windows.Forms.ToolStripMenuItem ShowStatusBarMenuItem;
         private System.Windows.Forms.ToolStripMenuItem ZoomOutMenuItem;
         private System.Windows.Forms.ToolStripMenuItem ZoomResetMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator18;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator19;
+        private System.Windows.Forms.ToolStripSeparator TrayMenuSeparator2;
+        private System.Windows.Forms.ToolStripSeparator TreeMenuSeparator1;
         internal IdentifiedPanel ItemsPrimary;
         internal DropDownList2 ItemsSecondary;
         internal DropDownList2 ItemsTertiary;
@@ -176,12 +176,12 @@ namespace XmlEditor
         internal ActionButton AddressPanel;
         internal System.Windows.Forms.Button SearchButton;
         internal IdentifiedPanel ToolPanel;
-        internal IdentifiedPanel auxPanel;
+        internal IdentifiedPanel TreePanel;
         internal NodeTreeView LeftPane;
         internal NodeTreeView AssemblyTree;
         internal System.Windows.Forms.ContextMenuStrip contextMenu;
         private System.Windows.Forms.ToolStripMenuItem TrayMenuOpen;
-        internal System.Windows.Forms.ContextMenuStrip secondaryContextMenu;
+        internal System.Windows.Forms.ContextMenuStrip EditorContextMenu;
         private System.Windows.Forms.ToolStripMenuItem ContextCopy;
         private System.Windows.Forms.ToolStripMenuItem ContextRename;
         private System.Windows.Forms.ToolStripMenuItem ContextOpen;
@@ -189,13 +189,13 @@ namespace XmlEditor
         private System.Windows.Forms.ToolStripMenuItem ContextRefresh;
         private System.Windows.Forms.ToolStripMenuItem ContextSelectAll;
         private System.Windows.Forms.ToolStripMenuItem tabMenuItem;
-        private System.Windows.Forms.ToolStripMenuItem ErrorLog;
+        private System.Windows.Forms.ToolStripSeparator ErrorLog;
         private System.Windows.Forms.ToolStripMenuItem HelpTopicsMenuItem;
-        private System.Windows.Forms.ToolStripSeparator toolStripSeparator20;
+        private System.Windows.Forms.ToolStripSeparator TreeMenuSeparator2;
         private System.Windows.Forms.ToolStripSeparator toolStripSeparator21;
         private System.Windows.Forms.ToolStripMenuItem CheckUpdatesMenuItem;
         private System.Windows.Forms.ToolStripMenuItem ContextSendTo;
-        internal System.Windows.Forms.ContextMenuStrip auxContextMenu;
+        internal System.Windows.Forms.ContextMenuStrip ListContextMenu;
         internal System.Windows.Forms.ToolStripMenuItem flatMenuItem;
         internal System.Windows.Forms.MenuStrip MainMenu;
         private System.Windows.Forms.ToolStripMenuItem RecentFilesMenuItem;
@@ -207,8 +207,9 @@ namespace XmlEditor
         private System.Windows.Forms.ToolStripMenuItem PreviewMenuItem;
         private System.Windows.Forms.ToolStripMenuItem ResetLayoutMenuItem;
         internal System.Windows.Forms.ContextMenuStrip ItemContextMenu;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem39;
-        private System.Windows.Forms.ToolStripMenuItem toolStripMenuItem40;
+        private System.Windows.Forms.ToolStripMenuItem TreeMenuItem8;
+        private System.Windows.Forms.ToolStripMenuItem AssemblyMenuItem1;
+        private System.Windows.Forms.ToolStripMenuItem AssemblyMenuItem2;
         private System.Windows.Forms.ToolStripMenuItem TrayMenuSettings;
         internal System.Windows.Forms.ToolStripMenuItem StateItem;
         public System.Windows.Forms.ToolTip ToolTipHelper;
@@ -405,7 +406,7 @@ namespace XmlEditor
             UiHelper.RegisterControl(AssemblyTree);
             UiHelper.RegisterControl(LeftPane);
             UiHelper.RegisterControl(ItemsPrimary);
-            UiHelper.RegisterControl(MainPanel.InnerPanel);
+            UiHelper.RegisterControl(MainPanel.TabsPanel);
 
             // If having valid rectangle retrieved from settings, set the control size and location
             if (savedBounds.Width > 0 && savedBounds.Height > 0)
@@ -773,7 +774,7 @@ namespace XmlEditor
             }
 
             IsCompactMode = enable;
-            compactMenuItem.Checked = IsCompactMode;
+            LayoutMenuItem2.Checked = IsCompactMode;
 
             if (!enable)
             {
@@ -786,7 +787,7 @@ namespace XmlEditor
                 this.MinimumSize = new System.Drawing.Size(660, 200);
             }
 
-            panel.SetCompactLayout(enable);
+            panel.SetSplit(enable);
 
             // LayoutManager is null on the first call from the constructor, which runs before it
             // is created, so the null check is required.
@@ -826,7 +827,7 @@ namespace XmlEditor
             IsSplitMode = enable;
             ZoomOutMenuItem.Checked = IsSplitMode;
 
-            panel.SetSplitLayout(enable);
+            panel.SetBottomPanelOpen(enable);
         }//SetSplitLayout
 
         private void SetWideLayout(SplitEditorPanel panel, bool enable)
@@ -860,7 +861,7 @@ namespace XmlEditor
                 this.MinimumSize = new System.Drawing.Size(660, 200);
             }
 
-            panel.SetWideLayout(enable);
+            panel.SetCollapsed(enable);
         }//SetWideLayout
 
         protected override void SetVisibleCore(bool value)

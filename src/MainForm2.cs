@@ -119,12 +119,12 @@ namespace XmlEditor
 		{
 			// Applied to every sample editor. The two fixed column widths of 35 and the hidden
 			// features keep the small preview readable.
-			options.LeftColumnWidth   = 35;
-			options.RightColumnWidth  = 35;
-			options.ShowLineNumbers   = false;
+			options.FirstColumnWidth  = 35;
+			options.MinColumnWidth    = 35;
+			options.ShowRowNumbers    = false;
 			options.ShowGridLines     = false;
 			options.ShowRowHeaders    = false;
-			options.ShowColumnHeaders = false;
+			options.ShowColumnNumbers = false;
 			options.ShowAttributes    = false;
 			options.ShowComments      = false;
 			options.ShowToolTips      = false;
@@ -149,9 +149,9 @@ namespace XmlEditor
 			textPanel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 
 			textPanel.SetNavigationVisible(false);
-			textPanel.SetTopPanelVisible(false);
+			textPanel.SetShowTabPaths(false);
 			textPanel.ShowNavigation(false);
-			textPanel.SetEditorFocus(true);
+			textPanel.SetSplit(true);
 
 			Controls.Add(textPanel);
 			
@@ -190,7 +190,7 @@ namespace XmlEditor
 					tabs[index].Load(stream, System.Text.Encoding.UTF8, fileNames[index], true); // isText = true
 				}
 
-				editors[index]            = textPanel.GetTabForPage(tabs[index].SelectedTab);
+				editors[index]            = textPanel.GetEditorForPage(tabs[index].SelectedTab);
 				// Loading marks the editors as modified. Clearing both flags keeps the samples
 				// from appearing as unsaved documents.
 				editors[index].IsModified = false;
@@ -205,9 +205,9 @@ namespace XmlEditor
 			// The comparison must run before ArrangePanels and UpdateViews so that the views are
 			// laid out from its results.
 			textPanel.RunComparison(true, false);
-			textPanel.ArrangePanels();
-			textPanel.UpdateViews();
-			textPanel.Redisplay();
+			textPanel.ExtendGrids();
+			textPanel.UpdateButtonStates();
+			textPanel.Refresh();
 		}
 		//--------------------------------------
 		// options of the sample editors are reapplied when their text box is invalidated
@@ -227,9 +227,9 @@ namespace XmlEditor
 			xmlPanel.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 
 			xmlPanel.SetNavigationVisible(false);
-			xmlPanel.SetTopPanelVisible(false);
+			xmlPanel.SetShowTabPaths(false);
 			xmlPanel.ShowNavigation(false);
-			xmlPanel.SetEditorFocus(true);
+			xmlPanel.SetSplit(true);
 
 			Controls.Add(xmlPanel);
 
@@ -261,7 +261,7 @@ namespace XmlEditor
 					tabs[index].Load(stream, System.Text.Encoding.UTF8, fileNames[index], false); // isText = false
 				}
 
-				editors[index]            = xmlPanel.GetTabForPage(tabs[index].SelectedTab);
+				editors[index]            = xmlPanel.GetEditorForPage(tabs[index].SelectedTab);
 				editors[index].IsModified = false;
 				editors[index].IsDirty    = false;
 				ApplyPreviewOptions(editors[index].Options3);
@@ -271,8 +271,8 @@ namespace XmlEditor
 			// collapsed and the cursor is placed at cell 0,0 in both editors before the cells are
 			// refreshed.
 			xmlPanel.RunComparison(false, true); // don't compare, show xml
-			xmlPanel.ArrangePanels();
-			xmlPanel.UpdateViews();
+			xmlPanel.ExtendGrids();
+			xmlPanel.UpdateButtonStates();
 			editors[0].CollapseSubtree(editors[0].RootNode);
 			editors[1].CollapseSubtree(editors[1].RootNode);
 			editors[0].NavigateToCell(0, 0, false);
@@ -280,7 +280,7 @@ namespace XmlEditor
 			editors[0].RefreshCell();
 			editors[1].RefreshCell();
 
-			xmlPanel.Redisplay();
+			xmlPanel.Refresh();
 
 			// The left and right grids get different third arguments, 5 and 6, for both their fore
 			// and back colors.
@@ -341,7 +341,7 @@ namespace XmlEditor
 				if (textSettingsChanged) mainForm.OptionsChangedFlags |= 1;
 				if (xmlSettingsChanged)  mainForm.OptionsChangedFlags |= 2;
 
-				MatchRegistry registry = textPanel.OwnerForm.LayoutManager;
+				MatchRegistry registry = textPanel.Owner.LayoutManager;
 				// The registry may be null. When it is present, the diff entries of both sample
 				// panels are removed so they do not stay registered after the dialog closes.
 				if (registry != null)
@@ -359,7 +359,7 @@ namespace XmlEditor
 
 			string path = appSettings.SettingsFilePath;
 			System.Xml.XmlDocument document = UiHelper.LoadXmlDocument(path);
-			style.SaveTo(document);
+			style.WriteSettings(document);
 			
 			try
 			{
@@ -471,7 +471,7 @@ namespace XmlEditor
 			if (button == textNewLineModifiedButton)    style.TextNewLineModifiedColor  = color;
 			if (button == textInsertedModifiedButton)   style.TextInsertedModifiedColor = color;
 
-			// Colors need only a repaint. Changes to whitespace rules instead set ForceRefresh so
+			// Colors need only a repaint. Changes to whitespace rules instead set Active so
 			// the comparison is applied again.
 			textPanel.Refresh();
 		}
@@ -509,10 +509,10 @@ namespace XmlEditor
 			style.TextIgnoreLeadingSpaces = textIgnoreLeadingCheckBox.Checked;
 			SetChanged(true);
 
-			// Without ForceRefresh, Redisplay may reuse the previous comparison and the new
+			// Without Active, Redisplay may reuse the previous comparison and the new
 			// whitespace rule would not show.
-			textPanel.ActiveDiff.ForceRefresh = true; // redisplay: force settings application
-			textPanel.Redisplay();
+			textPanel.ActiveDiff.Active = true; // redisplay: force settings application
+			textPanel.Refresh();
 		}
 		//--------------------------------------
 		// change settings of text compare
@@ -530,8 +530,8 @@ namespace XmlEditor
 			}
 			else textIgnoreLineFeedCheckBox.Enabled = true;
 
-			textPanel.ActiveDiff.ForceRefresh = true; // redisplay: force settings change
-			textPanel.Redisplay();
+			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
+			textPanel.Refresh();
 		}
 		//--------------------------------------
 		// change settings of text compare
@@ -545,8 +545,8 @@ namespace XmlEditor
 			if (suppressEvents) return;
 			SetChanged(true);
 			
-			textPanel.ActiveDiff.ForceRefresh = true; // redisplay: force settings change
-			textPanel.Redisplay();
+			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
+			textPanel.Refresh();
 		}
 		//--------------------------------------
 		// change settings of text compare mode for xml comparing
@@ -583,13 +583,13 @@ namespace XmlEditor
 		{
 			// Both sides of the pending diff reset their change tracker to the root node and
 			// redraw, so the prefix rules take effect on the sample.
-			XmlGridEditor editor = xmlPanel.PendingDiff.LeftEditor; // left part
-			editor.ChangeTracker.SetSource(editor.RootNode);
-			editor.ChangeTracker.Redraw();
+			XmlGridEditor editor = xmlPanel.PendingDiff.LeftEnd; // left part
+			editor.ChangeTracker.Rebuild(editor.RootNode);
+			editor.ChangeTracker.Flush();
 			 
-			editor = xmlPanel.PendingDiff.RightEditor; // right part
-			editor.ChangeTracker.SetSource(editor.RootNode);
-			editor.ChangeTracker.Redraw();
+			editor = xmlPanel.PendingDiff.RightEnd; // right part
+			editor.ChangeTracker.Rebuild(editor.RootNode);
+			editor.ChangeTracker.Flush();
 		}
 		//--------------------------------------
 		// change settings of xml compare
@@ -608,7 +608,7 @@ namespace XmlEditor
 			else xmlIgnorePrefixValuesCheckBox.Enabled = true;
 
 			RefreshZoomEditors();
-			xmlPanel.Redisplay();
+			xmlPanel.Refresh();
 		}
 		//--------------------------------------
 		// change settings of xml compare
@@ -622,7 +622,7 @@ namespace XmlEditor
 			SetChanged(true);
 
 			RefreshZoomEditors();
-			xmlPanel.Redisplay();
+			xmlPanel.Refresh();
 		}
 		//--------------------------------------
 		// reset settings of text compare
@@ -634,8 +634,8 @@ namespace XmlEditor
 			SetChanged(true);
 			InitControls(style); // initialize settings
 
-			textPanel.ActiveDiff.ForceRefresh = true; // redisplay: force settings change
-			textPanel.Redisplay();
+			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
+			textPanel.Refresh();
 		}
 		//--------------------------------------
 		// reset all settings of xml compare
@@ -646,7 +646,7 @@ namespace XmlEditor
 			InitControls(style); // initialize settings
 
 			RefreshZoomEditors();
-			xmlPanel.Redisplay();
+			xmlPanel.Refresh();
 		}
 		//--------------------------------------
 		protected override void Dispose(bool disposing)

@@ -109,14 +109,14 @@ namespace XmlEditor
                         // If the startup file is open with unsaved edits, the buffer text is
                         // compiled instead of the file on disk. An unmodified or unopened file
                         // falls through to LoadFile below.
-                        TabPage tp = MainPanel.FindPage(startupFile);
+                        TabPage tp = MainPanel.FindTab(startupFile);
                         if (tp != null)
                         {
                             XmlGridEditor tempState = GetTabForPage(tp);
                             if (tempState != null && tempState.IsModified)
                             {
                                 string txt = "";
-                                tempState.Buffer.GetText(ref txt);
+                                tempState.Buffer.ReadAllText(ref txt);
 
                                 compilerInfo = Compiler.LoadFromText(tempState.DocumentText, txt, null,
                                                                      out compilerfr);
@@ -153,21 +153,21 @@ namespace XmlEditor
                                 EnterLayoutMode();
                             }
 
-                            XmlGridEditor currentTabState = OpenDocumentTab(oFile, 0, false);
+                            XmlGridEditor currentTabState = OpenDocument(oFile, 0, false);
                             if (currentTabState != null && compilerInfo != null && PageIndex == 1)
                             {
                                 compilerInfo.RunScript(null);
                                 compilerfr = compilerInfo.Execute();
                                 // A cancelled script returns without ExitLayoutMode, so the UI
                                 // lock is left to whatever cancelled it.
-                                if (compilerInfo.context.IsCancelled)
+                                if (compilerInfo.context.Aborted)
                                 {
                                     IsHighContrast = false;
                                     return;
                                 }
 
                                 bool ExitProcess = false;
-                                if (compilerInfo.context.IsStopRequested)
+                                if (compilerInfo.context.Stopped)
                                 {
                                     ExitProcess = true;
                                 }
@@ -409,7 +409,7 @@ namespace XmlEditor
                     if (tempState.IsModified)
                     {
                         string txt = "";
-                        tempState.Buffer.GetText(ref txt);
+                        tempState.Buffer.ReadAllText(ref txt);
 
                         res = Compiler.LoadFromText(tempState.DocumentText, txt, null, out fr);
                     }
@@ -435,7 +435,7 @@ namespace XmlEditor
                         res.RunScript(null);
                         fr = res.Execute();
                         // A cancelled run returns without unlocking or reporting.
-                        if (res.context.IsCancelled)
+                        if (res.context.Aborted)
                         {
                             return;
                         }
@@ -483,7 +483,7 @@ namespace XmlEditor
                 // In narrow mode the output view may be hidden, so it is switched to first.
                 if (!IsWideMode)
                 {
-                    HandleViewChange(MainPanel, MainForm.ControlKind.Output);
+                    HandleViewChange(MainPanel, MainForm.ControlKind.Wide);
                 }
 
                 OutputList.Items.Clear();
@@ -495,7 +495,7 @@ namespace XmlEditor
                 PendingItems.Add(result);
 
                 XmlGridEditor tempState =
-                    OpenDocumentTab(ActiveTabControl, result.FileName, System.String.Empty, 0, 2, false);
+                    OpenDocument(ActiveTabControl, result.FilePath, System.String.Empty, 0, 2, false);
                 if (tempState != null)
                 {
                     // The result uses 1-based line and column numbers and the editor uses 0-based
@@ -565,7 +565,7 @@ namespace XmlEditor
                 //Get our files and associated options...
                 string sTitle = OpenFileDialog.Title;
                 OpenFileDialog.Title = UiHelper.Decode(new byte[] {92, 123, 96, 46, 125, 109, 124, 103, 126, 122}, 14);
-                string[] strFiles = SelectFiles(true);
+                string[] strFiles = ShowOpenDialog(true);
                 OpenFileDialog.Title = sTitle;
 
                 if (strFiles != null && strFiles.Length > 0)
@@ -617,7 +617,7 @@ namespace XmlEditor
             cmplr.RunScript(SwitchValues);
 
             fr = cmplr.Execute();
-            if (cmplr.context.IsCancelled)
+            if (cmplr.context.Aborted)
             {
                 return true;
             }
@@ -667,7 +667,7 @@ namespace XmlEditor
         /// </summary>
         private void HideStatus()
         {
-            Dispatcher.RecordAction(ActiveTabControl.CurrentEditor, EditCommand.AddPendingLines,
+            Dispatcher.RecordAction(ActiveTabControl.ActiveEditor, EditCommand.AddPendingLines,
                                     null);
             IsFullscreen = false;
 
@@ -676,7 +676,7 @@ namespace XmlEditor
 
             if (DocumentModel.StopRecordingGoToScriptMode)
             {
-                HandleViewChange(MainPanel, MainForm.ControlKind.Output);
+                HandleViewChange(MainPanel, MainForm.ControlKind.Wide);
             }
             CreateTextTab(Dispatcher.GetScript());
         }

@@ -5,6 +5,7 @@ namespace XmlEditor
     /// </summary>
     public enum MessageType
     {
-        Error
+        Error,
+        Warning
     }
 }

@@ -22,7 +22,7 @@ namespace XmlEditor
             tableCountUpDown.Value = request.TableCount;
             attributeCountUpDown.Value = request.AttributeCount;
             // Shows the insertion target as text only; it is not returned or editable.
-            targetLabel.Text = request.Target.ToString();
+            targetLabel.Text = request.ColumnCount.ToString();
         }
 
         public string TableName

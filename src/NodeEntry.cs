@@ -5,8 +5,15 @@ namespace XmlEditor
     /// </summary>
     public class NodeEntry
     {
+        public XmlTreeNode Node;
+        public int GroupIndex;
+        public int Position;
+
         public NodeEntry(XmlTreeNode node, int groupIndex, int position)
         {
+            Node = node;
+            GroupIndex = groupIndex;
+            Position = position;
         }
     }
 }

@@ -178,21 +178,21 @@ namespace XmlEditor
           {
             // Recent lists are kept at a fixed length: the entry and its details are removed at
             // the same index and an empty slot is appended to both.
-            int index = mainForm.DocumentSettingsValue.RecentFiles.IndexOf(EntryValue);
+            int index = mainForm.DocumentSettingsValue.RecentFileList.IndexOf(EntryValue);
             if (index >= 0)
             {
-              mainForm.DocumentSettingsValue.RecentFiles.RemoveAt(index);
-              mainForm.DocumentSettingsValue.RecentFileDetails.RemoveAt(index);
-              mainForm.DocumentSettingsValue.RecentFiles.Add("");
-              mainForm.DocumentSettingsValue.RecentFileDetails.Add("");
+              mainForm.DocumentSettingsValue.RecentFileList.RemoveAt(index);
+              mainForm.DocumentSettingsValue.RecentXPathList.RemoveAt(index);
+              mainForm.DocumentSettingsValue.RecentFileList.Add("");
+              mainForm.DocumentSettingsValue.RecentXPathList.Add("");
             }
           }
           else
           {
-            int index = mainForm.DocumentSettingsValue.Bookmarks.IndexOf(EntryValue);
+            int index = mainForm.DocumentSettingsValue.FavouriteFileList.IndexOf(EntryValue);
             if (index >= 0)
             {
-              mainForm.DocumentSettingsValue.Bookmarks.RemoveAt(index);
+              mainForm.DocumentSettingsValue.FavouriteFileList.RemoveAt(index);
               mainForm.PopulateRecentMenu();
             }
           }
@@ -231,14 +231,14 @@ namespace XmlEditor
           // Delete INI entry 
           bookmarkPressed = false;
           // Removing any existing copy first keeps the bookmark unique and moves it to the front.
-          int index = mainForm.DocumentSettingsValue.Bookmarks.IndexOf(EntryValue);
+          int index = mainForm.DocumentSettingsValue.FavouriteFileList.IndexOf(EntryValue);
           if (index >= 0)
           {
-            mainForm.DocumentSettingsValue.Bookmarks.RemoveAt(index);
+            mainForm.DocumentSettingsValue.FavouriteFileList.RemoveAt(index);
           }
 
           // Add as 1st
-          mainForm.DocumentSettingsValue.Bookmarks.Insert(0, EntryValue);
+          mainForm.DocumentSettingsValue.FavouriteFileList.Insert(0, EntryValue);
           mainForm.PopulateBookmarkMenu();
           isBookmarked = true;
         }

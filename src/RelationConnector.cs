@@ -315,7 +315,7 @@ namespace XmlEditor
 			{
 				// owner must be set, which only the four-argument constructor ensures. The right
 				// editor is primary unless the owner marks it secondary.
-				if (!owner.IsSecondary(rightEditor))
+				if (!owner.IsInRightPane(rightEditor))
 				{
 					return rightEditor;
 				}
@@ -957,7 +957,7 @@ namespace XmlEditor
 				return;
 			}
 
-			owner.IsSecondary(leftEditor);
+			owner.IsInRightPane(leftEditor);
 			bool unused, first, second;
 			// Get the other side of the active editor.
 			XmlGridEditor other = (active == leftEditor) ? rightEditor : leftEditor;
@@ -1017,7 +1017,7 @@ namespace XmlEditor
 				return;
 			}
 
-			bool leftIsPrimary = ! owner.IsSecondary(leftEditor);
+			bool leftIsPrimary = ! owner.IsInRightPane(leftEditor);
 			int primaryOffset = leftIsPrimary ? leftEditor.RowOffset : rightEditor.RowOffset;
 			int secondaryOffset = leftIsPrimary ? rightEditor.RowOffset : leftEditor.RowOffset;
 

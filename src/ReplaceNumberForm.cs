@@ -400,15 +400,15 @@ namespace XmlEditor
             // The form is kept inside the main window's height. A form taller than the main window
             // is cut to its height and aligned to its top, and otherwise it is moved up until its
             // bottom fits.
-            if (Height > AppContext.MainWindow.Height)
+            if (Height > AppContext.WorkingArea.Height)
             {
-                Height = AppContext.MainWindow.Height;
-                Top = AppContext.MainWindow.Top;
+                Height = AppContext.WorkingArea.Height;
+                Top = AppContext.WorkingArea.Top;
             }
             else
-            if (Bottom > AppContext.MainWindow.Height)
+            if (Bottom > AppContext.WorkingArea.Height)
             {
-                Top = AppContext.MainWindow.Height - Height;
+                Top = AppContext.WorkingArea.Height - Height;
             }
 
             if (needResize)

@@ -191,7 +191,7 @@ namespace XmlEditor
 			schema.ShowDeclaration = false;
             schema.ShowCData = false;
 			schema.ShowDocType = false;
-			schema.ShowTooltips = false;
+			schema.ShowToolTips = false;
 			schema.ShowStatusBar = false;
         }
 
@@ -249,8 +249,8 @@ namespace XmlEditor
                     // layout of the sample document.
                     XmlTreeNode selectedNode = gridEditor.Info.GetNode(12, 4);
                     XmlTreeNode foundNode = gridEditor.Info.GetNode(9, 1);
-                    gridEditor.Model.SelectedNodes.Add(selectedNode);
-                    gridEditor.Model.FoundNodes.Add(foundNode);
+                    gridEditor.Model.ActiveNodes.Add(selectedNode);
+                    gridEditor.Model.NodeClosure.Add(foundNode);
                     gridEditor.Grid.Show();
 					LoadSchemaControls(gridEditor.Options3);
                     textEditor = new global::TextEditor.EditorBox();

@@ -243,7 +243,7 @@ namespace XmlEditor
             if (Directory.Exists(documentDirectory))
                 Directory.SetCurrentDirectory(documentDirectory);
             else
-                Directory.SetCurrentDirectory(Document.Options.DefaultDirectory);
+                Directory.SetCurrentDirectory(Document.Options.SettingsFolder);
 
             // ClearResults must run before any result is added. The schema reload loop below can
             // add errors through GetErrorMessage.
@@ -366,7 +366,7 @@ namespace XmlEditor
                     {
                         foreach (SchemaSource source in entry.Sources)
                         {
-                            if (source.IsEnabled && !source.IsAutoDetected)
+                            if (source.IsEnabled && source.IsCustom)
                             {
                                 settings.Schemas.Add(source.Schema);
                             }
@@ -2050,7 +2050,7 @@ namespace XmlEditor
                         }
                         else
                         {
-                            text = document.FragmentParser.Serialize(xmlDocument.DocumentElement, null, document.FormatSettings, out bool serialized);
+                            text = document.FragmentParser.ConvertElement(xmlDocument.DocumentElement, null, document.FormatSettings, out bool serialized);
                         }
                     }
                 }
@@ -2068,7 +2068,7 @@ namespace XmlEditor
                 if (document.AllowCellOverflow)
                 {
                     offset = document.Buffer.GetCumulativeOffset(line, position);
-                    path = document.FragmentParser.GetXPathAt(offset);
+                    path = document.FragmentParser.GetNodePath(offset);
                 }
                 else
                 {
@@ -2265,7 +2265,7 @@ namespace XmlEditor
 
             list.BeginUpdate();
             list.Items.Clear();
-            Document.Anchor.ActiveDocument = Document;
+            Document.Anchor.ActiveEditor = Document;
 
             int lockId = tracker.EnterRead(errorMessages);
             List<string> messages = new List<string>(errorMessages);
@@ -2322,13 +2322,13 @@ namespace XmlEditor
             selectedIndex = Math.Min(selectedIndex, list.Items.Count - 1);
             if (selectedIndex >= 0)
             {
-                list.IgnoreSelectionChange = true;
+                list.SuppressSelection = true;
                 list.SelectedIndex = selectedIndex;
-                list.IgnoreSelectionChange = false;
+                list.SuppressSelection = false;
             }
 
             list.EndUpdate();
-            list.AdjustWidth();
+            list.UpdateHorizontalExtent();
 
             UiHelper.ResumeDrawing(list);
             list.Refresh();

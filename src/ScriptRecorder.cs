@@ -170,7 +170,7 @@ namespace XmlEditor
         /// <param name="editor"></param>
         /// <param name="command"></param>
         /// <param name="args"></param>
-        public void RecordAction(XmlGridEditor editor, EditCommand command, object[] args)
+        public void RecordAction(XmlGridEditor editor, EditCommand command, params object[] args)
         {
             // While suppressed, nothing is recorded, including EndEdit and the editor switch,
             // rename and remove actions.
@@ -312,7 +312,7 @@ namespace XmlEditor
                 // itself.
                 if (secondNode != null)
                 {
-                    string secondPath = editor.GetNodePath(secondNode);
+                    string secondPath = editor.GetNodePath(secondNode, false);
                     this.scriptLines.Add(
                         UiHelper.Decode
                         (new byte[] { 209, 162, 178, 175, 178, 202, 226, 243, 230, 250, 195, 231, 247, 224, 235, 186, 176 }, 146) +
@@ -323,7 +323,7 @@ namespace XmlEditor
                 string callLine = UiHelper.Decode(new byte[] { 37, 9, 10, 10, 7, 22, 21, 3, 78 }, 102) + callIndex.ToString();
                 if (firstNode != null)
                 {
-                    string firstPath = editor.GetNodePath(firstNode);
+                    string firstPath = editor.GetNodePath(firstNode, false);
                     this.scriptLines.Add(
                         UiHelper.Decode(new byte[] { 154, 233, 249, 228, 249, 129, 169, 184, 173, 177, 136, 172, 188, 171, 160, 241, 251 }, 217) +
                         firstPath + "\")");
@@ -776,7 +776,7 @@ namespace XmlEditor
         {
             // Keys are flushed only with a back entry or an active document, the same gate used to
             // queue them.
-            if (this.HasBackEntry(editor) || editor.Settings.HasActiveDocument())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
             {
                 string key = this.GetPoolKey(editor);
                 if (commandPool.ContainsKey(key))
@@ -805,7 +805,7 @@ namespace XmlEditor
 
         private void ClearCommands(XmlGridEditor editor)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.HasActiveDocument())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
             {
                 string key = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -823,7 +823,7 @@ namespace XmlEditor
         }
         private void AddKey(XmlGridEditor editor, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.HasActiveDocument())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -837,7 +837,7 @@ namespace XmlEditor
         }
         private void AddKeyForNode(XmlGridEditor editor, XmlTreeNode node, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.HasActiveDocument())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -881,12 +881,12 @@ namespace XmlEditor
                 // CanUndo is written as 1 or 2. ", 1" or ", -1" for selected or unselected is
                 // added only in tabbed mode when the page is found.
                 string line = UiHelper.Decode(new byte[] { 21, 42, 63, 52, 114, 26, 120 }, 90) + currentEditor + "\", " + (editor.CanUndo ? "1" : "2");
-                if (editor.Context.MainPanel.IsTabbed)
+                if (editor.Context.MainPanel.IsRightOpen)
                 {
-                    TabPage page = editor.Context.MainPanel.FindTabPage(editor.DocumentText);
+                    TabPage page = editor.Context.MainPanel.FindTab(editor.DocumentText);
                     if (page != null)
                     {
-                        if (editor.Context.MainPanel.IsTabSelected(page))
+                        if (editor.Context.MainPanel.IsRightPage(page))
                         {
                             line += ", 1";
                         }
@@ -959,22 +959,22 @@ namespace XmlEditor
             // along with them.
             bool firstSlot = source.fldNum[0];
             string line = string.Format(prefix + UiHelper.Decode(new byte[] { 139, 246, 192, 209, 234, 213, 209, 204, 202, 203, 214, 141, 222, 149, 216, 137, 133, 222, 148, 216, 137, 133, 222, 151, 216, 137, 133, 222, 150, 216, 137, 133, 222, 145, 216, 137, 133, 222, 144, 216, 137, 133, 222, 147, 216, 140 }, 165),
+                source.UseRegex ? 1 : 0,
                 source.InSelection ? 1 : 0,
                 source.MatchCase ? 1 : 0,
                 source.WholeWord ? 1 : 0,
                 source.MatchStart ? 1 : 0,
                 source.SkipReadOnly ? 1 : 0,
-                source.UseRegex ? 1 : 0,
                 firstSlot ? 1 : 0);
             // Copying to the target keeps the snapshot equal to what was written, so the next diff
             // sees no change here.
             this.pendingLines.Add(line);
+            target.UseRegex = source.UseRegex;
             target.InSelection = source.InSelection;
             target.MatchCase = source.MatchCase;
             target.WholeWord = source.WholeWord;
             target.MatchStart = source.MatchStart;
             target.SkipReadOnly = source.SkipReadOnly;
-            target.UseRegex = source.UseRegex;
             target.fldNum[0] = firstSlot;
         }
         private void WriteValues(ControlFrame source, string prefix, ref ControlFrame target)

@@ -64,8 +64,8 @@ namespace XmlEditor
 			}
 
 			// keep the window on screen, near the main window
-			if (Left >= AppContext.ScreenArea.Width - Width)
-				Left = Math.Min(mainForm.Left + 10, AppContext.ScreenArea.Width - Width);
+			if (Left >= AppContext.WorkingArea.Width - Width)
+				Left = Math.Min(mainForm.Left + 10, AppContext.WorkingArea.Width - Width);
 
 			this.findReplaceForm = replaceForm;
 			this.searchForm = findForm;
@@ -309,7 +309,7 @@ namespace XmlEditor
 			sParams.MatchStart = chkOption3.Checked;
 			sParams.SkipReadOnly = chkSkipReadOnly.Checked;
 			sParams.UseRegex = chkWildcards.Checked;
-			sParams.AlternateMode = false;
+			sParams.RegexReplace = false;
 			sParams.SearchAttributes = chkCompareOption2.Checked;
             sParams.SearchNames = chkCompareOption1.Checked;
             sParams.SearchComments = chkCompareOption3.Checked;

@@ -193,13 +193,13 @@ namespace XmlEditor
 				HideAll();
 				if (owner != null)
 				{
-					owner.ActivateEditor();
+					owner.BringEditorToFront();
 
 					// Activation is repeated after the message queue drains, because focus can
 					// still be moving back from this window when the first call runs.
 					this.BeginInvoke(new Action(() =>
 					{
-						owner.ActivateEditor();
+						owner.BringEditorToFront();
 					}));
 				}
 				e.Cancel = true;
@@ -214,7 +214,7 @@ namespace XmlEditor
 				HideAll();
 				if (owner != null)
 				{
-					owner.ActivateEditor();
+					owner.BringEditorToFront();
 				}
 			}
 
@@ -246,7 +246,7 @@ namespace XmlEditor
 
 		/// <summary>
 		/// Packs the form's options into a ControlFrame. With remember set, non-empty texts are
-		/// added to the recent lists. Whole-word, backward and extended search are always off here.
+		/// added to the recent lists. Whole-word, match-start and skip-read-only are always off here.
 		/// </summary>
 		ControlFrame BuildSearchParams(bool remember)
 		{
@@ -259,15 +259,15 @@ namespace XmlEditor
 			frame.MatchCase = matchCaseCheckBox.Checked; // Match case
 
 			frame.WholeWord = false;
-			frame.SearchBackward = false;
-			frame.UseEscapes = false;
+			frame.MatchStart = false;
+			frame.SkipReadOnly = false;
 
 			frame.UseRegex = regexCheckBox.Checked; // regexpSearch
 			frame.RegexReplace = regexCheckBox.Checked; // regexpReplace
 
-			frame.ScopeText = "";
-			frame.PrefixText = "";
-			frame.SuffixText = "";
+			frame.Condition1 = "";
+			frame.Condition2 = "";
+			frame.Condition3 = "";
 
 			frame.FindText = findText; // srchText
 			frame.ReplaceText = replaceText; // repText
@@ -343,7 +343,7 @@ namespace XmlEditor
 		{
 			bool notFound = false;
 			ControlFrame r = BuildSearchParams(true);
-			XmlGridEditor editor = owner.GetActiveTab();
+			XmlGridEditor editor = owner.GetActiveEditor();
 
 			if (editor != null && r.FindText.Length > 0)
 			{ // 0 means replace none of them
@@ -354,19 +354,19 @@ namespace XmlEditor
 				{
 					// Without selection-only, the whole text is selected first so the search
 					// covers the full document.
-					editor.Buffer.SetSelectionMode(1); // Set Whole text select
+					editor.Buffer.ClearSelectionAt(1); // Set Whole text select
 				}
-				editor.Context.Dispatcher.Execute(editor, EditCommand.AddTrackedSelectLine, new object[] { r });
+				editor.Context.Dispatcher.RecordAction(editor, EditCommand.AddTrackedSelectLine, new object[] { r });
 
-				LoadOptions startPosition = editor.Buffer.CurrentPosition;
+				LoadOptions startPosition = editor.Buffer.SelectionStartPosition;
 				// If the caret still sits on the previous match, the search starts at the next
 				// position; otherwise repeated Find would find the same match again.
 				if (startPosition == editor.AnchorMatch.Details)
 				{
-					long caretOffset = editor.Buffer.CaretOffset;
+					long caretOffset = editor.Buffer.CharIndex2;
 					if (caretOffset == editor.AnchorMatch.Start)
 					{
-						startPosition = editor.Buffer.NextPosition;
+						startPosition = editor.Buffer.SelectionEndPosition;
 					}
 				}
 
@@ -380,7 +380,7 @@ namespace XmlEditor
 					notFound = true;
 					if (!silent)
 					{
-						MainForm mainForm = owner.MainWindow;
+						MainForm mainForm = owner.Owner;
 						int left = owner.Left;
 						int top = owner.Top;
 						int width = owner.Width;
@@ -482,32 +482,32 @@ namespace XmlEditor
 		/// </summary>
 		internal int ReplaceAllMatches(bool silent)
 		{
-			XmlGridEditor editor = owner.GetActiveTab();
+			XmlGridEditor editor = owner.GetActiveEditor();
 			ControlFrame frame = BuildSearchParams(true);
 			int count = 0;
 			if (editor != null && frame.FindText.Length > 0)
 			{
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 
-				editor.Buffer.SaveEditPosition();
+				editor.Buffer.CaptureLocation();
 
 				if (!frame.InSelection)
 				{
 					// Selection mode is reset to 0 before setting 1, so a whole-text selection is
 					// built fresh instead of kept from before.
-					editor.Buffer.SetSelectionMode(0);
-					editor.Buffer.SetSelectionMode(1);
+					editor.Buffer.ClearSelectionAt(0);
+					editor.Buffer.ClearSelectionAt(1);
 				}
 
-				editor.Context.Dispatcher.Execute(editor, EditCommand.AddTrackedDataLine, new object[] { frame });
+				editor.Context.Dispatcher.RecordAction(editor, EditCommand.AddTrackedDataLine, new object[] { frame });
 
-				count = editor.Buffer.ReplaceAll(frame);
+				count = editor.Buffer.ComputeVisibleRows(frame);
 
 				replaceNumberForm.LoadAccumulatedValues(frame);
 
 				if (count > 0)
 				{
-					editor.Buffer.CommitChanges();
+					editor.Buffer.ValidateDocumentAsync();
 				}
 
 				UiHelper.SetCursor(previousCursor);

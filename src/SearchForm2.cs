@@ -111,9 +111,9 @@ namespace XmlEditor
 		public void ApplyGridStyle(EditorSettings r)
 		{
 			_settings = r;
-			dataGridView1.DefaultCellStyle.BackColor = _settings.BackColor;
-			dataGridView1.DefaultCellStyle.ForeColor = _settings.ForeColor;
-			Font tmp = _settings.Font;
+			dataGridView1.DefaultCellStyle.BackColor = _settings.BackgroundColor;
+			dataGridView1.DefaultCellStyle.ForeColor = _settings.TextColor;
+			Font tmp = _settings.TextFont;
 			Font font = dataGridView1.Font;
 			if (!UiHelper.FontsEqual(font, tmp))
 			{
@@ -233,9 +233,9 @@ namespace XmlEditor
 						Color clrForeGround;
 						clrForeGround = (selected ? e.CellStyle.SelectionForeColor : e.CellStyle.ForeColor);
 						Color clrMatchText;
-						clrMatchText = (selected ? _settings.ForeColor : _settings.MatchForeColor);
+						clrMatchText = (selected ? _settings.TextColor : _settings.HighlightTextColor);
 						Color clrHighlight;
-						clrHighlight = (selected ? _settings.BackColor : _settings.MatchBackColor);
+						clrHighlight = (selected ? _settings.BackgroundColor : _settings.HighlightBackgroundColor);
 						if (rect1.Width > 0)
 						{
 							TextRenderer.DrawText(e.Graphics, s_part2, font, rect1, clrMatchText, clrHighlight, flags);
@@ -268,7 +268,7 @@ namespace XmlEditor
 					row.Cells[0].ReadOnly = false;
 					if ((row.Cells[1].Style.Font == null) || !UiHelper.FontsEqual(row.Cells[1].Style.Font, dataGridView1.DefaultCellStyle.Font, FontStyle.Bold))
 					{
-						Font newFont = _appContext.GetFont(dataGridView1.DefaultCellStyle.Font, FontStyle.Bold);
+						Font newFont = _appContext.CreateFont(dataGridView1.DefaultCellStyle.Font, FontStyle.Bold);
 						row.Cells[1].Style.Font = newFont; row.Cells[2].Style.Font = newFont;
 					}
 				}
@@ -704,7 +704,7 @@ namespace XmlEditor
 				editor.SaveEditPosition();
 				bool showGridLines = editor.ShowGridLines;
 				editor.ShowGridLines = _searchInSelection;
-				editor.ExpandAll(editor.RootNode, true, false);
+				editor.ShowNodeImmediate(editor.RootNode, true, false);
 				editor.ShowGridLines = showGridLines;
 				lines.Add(line);
 				int remaining = _results[sub].EffectiveCount - lineIndex;
@@ -998,7 +998,7 @@ namespace XmlEditor
 		{
 			checkBoxX1.Tag = (newState ? "1" : "0");
 			ToolTip1.SetToolTip(checkBoxX1, UiHelper.Decode(new byte[] { 38, 9, 12, 20, 5, 18, 64, 9, 19, 64 }, 96) + (newState ? "" : UiHelper.Decode(new byte[] { 77, 76, 87 }, 35)) + UiHelper.Decode(new byte[] { 194, 131, 129, 150, 139, 148, 135 }, 226));
-			checkBoxX1.Image = (newState ? _mainForm.MainPanel.FilterOnImage : _mainForm.MainPanel.FilterOffImage);
+			checkBoxX1.Image = (newState ? _mainForm.MainPanel.FilterIcon : _mainForm.MainPanel.FilterPlusIcon);
 		}
 
 		private void checkBoxX1_Click(object sender, EventArgs e)

@@ -438,15 +438,15 @@ namespace XmlEditor
 				System.Windows.Forms.Cursor current = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
 				gridEditor.RefreshTableView(false);
 				gridEditor.SaveEditPosition();
-				this.MainWindow.Dispatcher.Execute(gridEditor, EditCommand.AddIndexedLine, new object[]
+				this.MainWindow.Dispatcher.RecordAction(gridEditor, EditCommand.AddIndexedLine, new object[]
 				{
 					options
 				});
-				// SelectionOnly is passed to the tree update through ShowGridLines for this one
+				// InSelection is passed to the tree update through ShowGridLines for this one
 				// call. The user's setting is restored right after.
 				bool showGridLines = gridEditor.ShowGridLines;
 				gridEditor.ShowGridLines = options.InSelection;
-				gridEditor.UpdateNodeTree(gridEditor.RootNode, true, false);
+				gridEditor.ShowNodeImmediate(gridEditor.RootNode, true, false);
 				gridEditor.ShowGridLines = showGridLines;
 				// The Skip flags for the chosen kind are forced on here, whatever the checkbox
 				// said in CollectOptions, so a bulk apply never stops at a node that cannot take
@@ -708,7 +708,7 @@ namespace XmlEditor
 				gridEditor.RefreshTableView(false);
 				options.SearchBackward = backward;
 				options.OperationId = operation.Id;
-				this.MainWindow.Dispatcher.Execute(gridEditor, EditCommand.AddSkippedLine, new object[]
+				this.MainWindow.Dispatcher.RecordAction(gridEditor, EditCommand.AddSkippedLine, new object[]
 				{
 					options
 				});

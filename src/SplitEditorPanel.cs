@@ -201,8 +201,8 @@ namespace XmlEditor {
 
 			if(embedded) {
 				// In embedded mode the host's side panel fills column 4 across rows 1-3.
-				Controls.Add(mainForm.SidePanel,4,1);
-				SetRowSpan(mainForm.SidePanel,3);
+				Controls.Add(mainForm.TreePanel,4,1);
+				SetRowSpan(mainForm.TreePanel,3);
 			}
 
 			Resize+=new System.EventHandler(OnPanelResize);
@@ -860,7 +860,7 @@ namespace XmlEditor {
 			HideBottomPanel();
 
 			if(embedded) {
-				mainForm.SidePanel.Anchor=AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+				mainForm.TreePanel.Anchor=AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
 			}
 
 			Controls.Add(TabsPanel,0,0);
@@ -908,8 +908,8 @@ namespace XmlEditor {
 		private void ShowBottomPanel() {
 			int required=205+(int)bottomHeight;
 			if(mainForm.Height<required) {
-				if(mainForm.Top+required>global::AppContext.WorkArea.Height) {
-					mainForm.Top=Math.Max(0,global::AppContext.WorkArea.Height-Top-required);
+				if(mainForm.Top+required>global::AppContext.WorkingArea.Height) {
+					mainForm.Top=Math.Max(0,global::AppContext.WorkingArea.Height-Top-required);
 				}
 				mainForm.Height=required;
 			}
@@ -988,9 +988,9 @@ namespace XmlEditor {
 		private void CollapseLayout() {
 			XmlGridEditor editor=mainForm.GetActiveTab();
 			if(editor!=null) {
-				mainForm.AssemblyTree.SelectSchema(editor.Options3.SchemaKey);
+				mainForm.AssemblyTree.SelectSchema(editor.Options3.Name);
 			} else {
-				mainForm.AssemblyTree.SelectSchema(mainForm.SchemaEntries[0].SchemaKey);
+				mainForm.AssemblyTree.SelectSchema(mainForm.SchemaEntries[0].Name);
 			}
 			RowStyles[0].Height=20;
 			RowStyles[1].Height=80;
@@ -2161,6 +2161,26 @@ namespace XmlEditor {
 			}
 		}			
 		
+		/// <summary>
+		/// Text is not edited while the panel moves pages between its sides.
+		/// </summary>
+		public bool IsEditable {
+			get {
+				return !resizing;
+			}
+		}
+
+		/// <summary>
+		/// Caret column of the active text editor, or -1 without one.
+		/// </summary>
+		public int GetCaretOffset() {
+			XmlGridEditor editor=GetActiveEditor();
+			if(editor!=null&&editor.Buffer!=null) {
+				return editor.Buffer.CaretLine+editor.Buffer.CaretCharWidth;
+			}
+			return -1;
+		}
+
 		public bool IsResizing {
 			get {
 				return resizing;
@@ -2257,7 +2277,7 @@ namespace XmlEditor {
 					string diffLeftName=diffLeft.Context.DocumentText;
 					string diffRightName=diffRight.Context.DocumentText;
 					if(diffLeft.Context.Options3!=null) {
-						textColor=diffLeft.Context.Options3.TitleColor;
+						textColor=diffLeft.Context.Options3.TextColor;
 					}
 					if(leftName==diffLeftName||leftName==diffRightName) {
 						if(rightName==diffLeftName||rightName==diffRightName) {
@@ -2281,7 +2301,7 @@ namespace XmlEditor {
 					string linkLeftName=linkLeft.DocumentText;
 					string linkRightName=linkRight.DocumentText;
 					if(linkLeft.Options3!=null) {
-						textColor=linkLeft.Options3.TitleColor;
+						textColor=linkLeft.Options3.TextColor;
 					}
 					if(leftName==linkLeftName||leftName==linkRightName) {
 						if(rightName==linkLeftName||rightName==linkRightName) {
@@ -2395,13 +2415,13 @@ namespace XmlEditor {
 			XmlGridEditor editor=GetEditorForPage(page);
 			if(editor!=null) {
 				// Tells the host before the move: 1 means left to right, -1 means right to left.
-				mainForm.Dispatcher.Execute(editor,EditCommand.None2,new object[]{editor.DocumentText,LeftTabs.TabPages.Contains(page)?1:-1});
+				mainForm.Dispatcher.RecordAction(editor,EditCommand.None2,new object[]{editor.DocumentText,LeftTabs.TabPages.Contains(page)?1:-1});
 			}
 
 			IsResizing=true;
 			SuppressLayout=false;
 			// The owner is read before the move; auto-compare uses it afterwards.
-			SplitEditorPanel owningPanel=LeftTabs.OwnerPanel;
+			SplitEditorPanel owningPanel=LeftTabs.ParentPanel;
 			if(LeftTabs.TabPages.Contains(page)) {
 				RightTabs.TabPages.Add(page);
 				RightTabs.AttachPage(page);
@@ -2419,7 +2439,7 @@ namespace XmlEditor {
 			SuppressLayout=true;
 			IsResizing=false;
 
-			if(owningPanel.Owner.DocumentSettingsValue.AutoCompare) {
+			if(owningPanel.Owner.DocumentSettingsValue.CompareAutomatically) {
 				owningPanel.Compare();
 			} else {
 				LeftPane.Refresh();
@@ -2486,6 +2506,22 @@ namespace XmlEditor {
 		}
 
 		/// <summary>
+		/// Shows both sides for a preview or compare window. compare runs the comparison of the
+		/// selected pair; showTable only links the pair, so it shows without a comparison.
+		/// </summary>
+		public void RunComparison(bool compare,bool showTable) {
+			if(!IsRightOpen) {
+				SetSplit(true);
+			}
+			if(compare) {
+				Compare();
+			}
+			if(showTable) {
+				RefreshComparison();
+			}
+		}
+
+		/// <summary>
 		/// Returns -1 when there is no comparable pair (right side closed, mixed kinds, missing or
 		/// embedded editor), 0 when identical, 1 otherwise.
 		/// </summary>
@@ -2521,7 +2557,7 @@ namespace XmlEditor {
 				return -1;
 			}
 
-			mainForm.Dispatcher.Execute(null,EditCommand.AddClearLine,new object[]{mainForm});
+			mainForm.Dispatcher.RecordAction(null,EditCommand.AddClearLine,new object[]{mainForm});
 
 			MatchRegistry registry=Owner.LayoutManager;
 			bool reused;
@@ -2702,9 +2738,9 @@ namespace XmlEditor {
 			            // With ChangeCount 0 or 1 a full analysis runs, otherwise an incremental
 			            // one.
 			            if(leftEditor.ChangeTracker.ChangeCount<=1) {
-			                leftEditor.Analyzer.Analyze();
+			                leftEditor.Analyzer.Activate();
 			            } else {
-			                leftEditor.Analyzer.Reanalyze();
+			                leftEditor.Analyzer.Refresh();
 						}
 						if(leftDirty) {
 			            	registry.MarkChanged(leftEditor.Analyzer);
@@ -2716,9 +2752,9 @@ namespace XmlEditor {
 
 					bool rightDirty=rightEditor.ChangeTracker.IsDirty;
 		            if(rightEditor.ChangeTracker.ChangeCount<=1) {
-		                rightEditor.Analyzer.Analyze();
+		                rightEditor.Analyzer.Activate();
 		            } else {
-		                rightEditor.Analyzer.Reanalyze();
+		                rightEditor.Analyzer.Refresh();
 					}
 					if(rightDirty) {
 		            	registry.MarkChanged(rightEditor.Analyzer);

@@ -231,7 +231,7 @@ namespace XmlEditor {
 					valueList.Clear();
 				}
 				// Depth 1 always uses the mirrored editor pairing.
-				bool mirrored = owner.IsMirrored(depth) || (depth == 1);
+				bool mirrored = owner.IsSwapped(depth) || (depth == 1);
 				int start = 1;
 				do {
 					start = AdjustGaps(depth, resultIndex, resultValue, start, mirrored ? owner.RightEditor : owner.LeftEditor);

@@ -347,10 +347,11 @@ namespace XmlEditor
                     {
                         continue;
                     }
-                    TextLayout table = new TextLayout(child, cellArrays);
-                    child.LayoutSource = table;
+                    XmlTreeNode header = child.Group.Header ?? child;
+                    TextLayout table = new TextLayout(header, cellArrays);
+                    header.LayoutSource = table;
                     tables.Add(table);
-                    block = table.MeasureTable(parent, this);
+                    block = table.MeasureTable(this);
                 }
                 else
                 {
@@ -377,28 +378,26 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Measures the table of this layout's header: its members are the parent's children of
-        /// the header's group, its columns the member children's source indexes.
+        /// Measures the table of this layout's header: one line per member of the group, one
+        /// table column per column key; a member's cell in a column is its child whose source
+        /// index is that column.
         /// </summary>
-        private Size MeasureTable(XmlTreeNode parent, TextLayout root)
+        private Size MeasureTable(TextLayout root)
         {
             NodeGroup group = headerNode.Group;
-            int columns = 0;
-            foreach (XmlTreeNode child in parent.ChildrenOrEmpty)
+            lines.AddRange(group.Members);
+            int columns = group.Keys.Count;
+            foreach (XmlTreeNode member in lines)
             {
-                if (child.Group == group && child.GroupIndex >= 0)
+                foreach (XmlTreeNode item in member.ChildrenOrEmpty)
                 {
-                    lines.Add(child);
-                    foreach (XmlTreeNode item in child.ChildrenOrEmpty)
-                    {
-                        columns = Math.Max(columns, item.SourceIndex + 1);
-                    }
+                    columns = Math.Max(columns, item.SourceIndex + 1);
                 }
             }
             for (int k = 0; k < columns; k++)
             {
                 columnWidths.Add(1);
-                columnNodes.Add(null);
+                columnNodes.Add(k < group.Keys.Count ? group.Keys[k] : null);
             }
             foreach (XmlTreeNode member in lines)
             {
@@ -406,7 +405,7 @@ namespace XmlEditor
                 for (int k = 0; k < columns; k++)
                 {
                     XmlTreeNode item = member.FindChildByValue(k);
-                    if (item != null && columnNodes[k] == null && item.SourceNode != null)
+                    if (item != null && columnNodes[k] == null)
                     {
                         columnNodes[k] = item.SourceNode;
                     }
@@ -463,11 +462,12 @@ namespace XmlEditor
             {
                 if (IsMember(child))
                 {
-                    if (!seen.Add(child.Group) || child.LayoutSource == null)
+                    XmlTreeNode header = child.Group.Header ?? child;
+                    if (!seen.Add(child.Group) || header.LayoutSource == null)
                     {
                         continue;
                     }
-                    TextLayout table = child.LayoutSource;
+                    TextLayout table = header.LayoutSource;
                     table.PlaceTable(row, column, model, this);
                     row += table.size.Height;
                 }

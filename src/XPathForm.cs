@@ -79,7 +79,7 @@ namespace XmlEditor {
         private bool IsShowingActiveFile {
             get {
                 if ((this.editor != null)) {
-                    TabPage tabPage = this.host.MainPanel.FindTabPage(this.editor.DocumentText, this.editor.TableName);
+                    TabPage tabPage = this.host.MainPanel.FindTab(this.editor.DocumentText, this.editor.TableName);
                     if (((tabPage != null) 
                                 && (this.editor.CanDeleteEmptyNodes 
                                 && (!this.editor.IsEmbedded 
@@ -196,7 +196,7 @@ namespace XmlEditor {
                                 bool italic = ((tag.Key & 2) == 2);
                                 FontStyle style = (((bold ? FontStyle.Bold : FontStyle.Regular) 
                                                 | (italic ? FontStyle.Italic : FontStyle.Regular)));
-                                treeNode.NodeFont = this.host.ConfigStore.GetFont(clonedFont, style);
+                                treeNode.NodeFont = this.host.ConfigStore.CreateFont(clonedFont, style);
                             }
                         }
                     }
@@ -248,7 +248,7 @@ namespace XmlEditor {
                         treeNode.ToolTipText = this.particle.Descriptions[i];
                         if ((isRequired == true)) {
                             FontStyle style = FontStyle.Bold;
-                            treeNode.NodeFont = this.host.ConfigStore.GetFont(structureTree.Font, style);
+                            treeNode.NodeFont = this.host.ConfigStore.CreateFont(structureTree.Font, style);
                             treeNode.Tag = new KeyValuePair<int, string>(1, key);
                         }
                         else {
@@ -446,12 +446,12 @@ namespace XmlEditor {
                 UiHelper.SuspendDrawing(this.editor.Grid);
                 this.editor.HighlightNode(node, false);
                 UiHelper.ResumeDrawing(this.editor.Grid);
-                TabPage tabPage = this.host.MainPanel.FindTabPage(this.editor.DocumentText, this.editor.TableName);
+                TabPage tabPage = this.host.MainPanel.FindTab(this.editor.DocumentText, this.editor.TableName);
                 if ((tabPage != null)) {
                     // The tab is selected only if it differs from the current one, which avoids a
                     // needless tab change.
-                    if ((this.host.MainPanel.Tabs.SelectedTab != tabPage)) {
-                        this.host.MainPanel.Tabs.SelectedTab = tabPage;
+                    if ((this.host.MainPanel.ActiveTabs.SelectedTab != tabPage)) {
+                        this.host.MainPanel.ActiveTabs.SelectedTab = tabPage;
                     }
                 }
             }

@@ -188,9 +188,9 @@ namespace XmlEditor {
 			this.matchList.FormattingEnabled = true;
 			this.matchList.HorizontalScrollbar = true;
 			this.matchList.IntegralHeight = false;
-			this.matchList.AllowEditing = false;
-			this.matchList.AutoHide = false;
-			this.matchList.ShowItemTooltips = true;
+			this.matchList.SuppressSelection = false;
+			this.matchList.AutoExtent = false;
+			this.matchList.ShowTips = true;
 			this.matchList.Location = new System.Drawing.Point(12, 55);
 			this.matchList.Name = "matchList";
 			this.matchList.Size = new System.Drawing.Size(566, 251);
@@ -239,7 +239,7 @@ namespace XmlEditor {
 		private ToolStripMenuItem queryContinuouslyMenuItem;
 
 		void InitializeExtraComponents() {
-			matchList.SetListFont(editorSettings.ListFont);
+			matchList.ApplyFont(editorSettings.ErrorListFont);
 			limitLabel.Text = UiHelper.Decode(new byte[] { 199, 230, 228, 241, 168, 238, 225, 250, 251, 252, 168 },
 				136) + 30000.ToString() +
 				UiHelper.Decode(new byte[] { 159, 205, 218, 204, 202, 211, 203, 204, 159, 222, 205, 218, 159, 219, 214, 204, 207, 211, 222,
@@ -266,7 +266,7 @@ namespace XmlEditor {
 			this.settings = settings;
 			this.editorSettings = editorSettings;
 			// settings and editorSettings must be assigned before this. InitializeExtraComponents
-			// reads editorSettings.ListFont and settings.RecentXPathHistoryList.
+			// reads editorSettings.ErrorListFont and settings.RecentXPathHistoryList.
 			InitializeComponent();
 			InitializeExtraComponents();
 			Icon = UiHelper.GetAppIcon();
@@ -292,7 +292,7 @@ namespace XmlEditor {
 		/// </summary>
 		/// <param name="font">Font to use.</param>
 		public void SetListFont(Font font) {
-			matchList.SetListFont(font);
+			matchList.ApplyFont(font);
 		}
 
 		/// <summary>
@@ -524,12 +524,12 @@ namespace XmlEditor {
 				matchList.Items.Clear();
 				matchList.Items.AddRange(matches.ToArray());
 				// Clears tooltips and populates them with given data
-				matchList.SetItemTooltips(matchTooltips.ToArray(), toolTip);
+				matchList.SetTipTexts(matchTooltips.ToArray(), toolTip);
 				matchList.EndUpdate();
 			} else {
 				// This clears the tooltips and items left over from a previous query that had
 				// results.
-				matchList.SetItemTooltips(null, toolTip);
+				matchList.SetTipTexts(null, toolTip);
 				matchList.Items.Clear();
 			}
 
@@ -596,7 +596,7 @@ namespace XmlEditor {
 		}
 
 		void copyResultsMenuItem_Click(object sender, EventArgs e) {
-			matchList.CopySelectedToClipboard();
+			matchList.ExportItemsAsText();
 		}
 
 		void dropDownButton_Click(object sender, EventArgs e) {

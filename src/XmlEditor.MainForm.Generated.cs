@@ -40,8 +40,8 @@ namespace XmlEditor
             ContextCopy.Tag = null;
             ContextRename.Tag = null;
             tabMenuItem.Tag = null;
-            ErrorLog.Tag = null;
             HelpTopicsMenuItem.Tag = null;
+            TreeMenuItem8.Tag = null;
             CheckUpdatesMenuItem.Tag = null;
             ContextSendTo.Tag = null;
 
@@ -50,8 +50,8 @@ namespace XmlEditor
             ContextRename.ToolTipText = "";
             ContextOpen.ToolTipText = "";
             tabMenuItem.ToolTipText = "";
-            ErrorLog.ToolTipText = "";
             HelpTopicsMenuItem.ToolTipText = "";
+            TreeMenuItem8.ToolTipText = "";
             CheckUpdatesMenuItem.ToolTipText = "";
             ContextSendTo.ToolTipText = "";
 
@@ -68,10 +68,10 @@ namespace XmlEditor
             tabMenuItem.Visible = false;
             UiHelper.DisableItem(tabMenuItem);
 
-            ErrorLog.Visible = false;
             HelpTopicsMenuItem.Visible = false;
-            toggleSeparator.Visible = false;
-            openSeparator.Visible = true;
+            TreeMenuItem8.Visible = false;
+            TreeMenuSeparator1.Visible = false;
+            TreeMenuSeparator2.Visible = true;
 
             CheckUpdatesMenuItem.Visible = false;
             UiHelper.EnableItem(CheckUpdatesMenuItem);
@@ -84,10 +84,10 @@ namespace XmlEditor
                 ContextRename.Visible = false;
                 ContextOpen.Visible = false;
                 tabMenuItem.Visible = false;
-                ErrorLog.Visible = false;
                 HelpTopicsMenuItem.Visible = false;
-                toggleSeparator.Visible = false;
-                openSeparator.Visible = false;
+                TreeMenuItem8.Visible = false;
+                TreeMenuSeparator1.Visible = false;
+                TreeMenuSeparator2.Visible = false;
                 CheckUpdatesMenuItem.Visible = false;
                 ContextSendTo.Visible = true;
 
@@ -139,35 +139,35 @@ namespace XmlEditor
                         UiHelper.EnableItem(tabMenuItem);
                         UiHelper.SetItemTag(tabMenuItem, node.Tag);
 
-                        UiHelper.EnableItem(ErrorLog);
+                        UiHelper.EnableItem(HelpTopicsMenuItem);
                         if (source.IsEnabled)
                         {
-                            ErrorLog.Text = "Disable schema (Space)";
+                            HelpTopicsMenuItem.Text = "Disable schema (Space)";
                         }
                         else
                         {
-                            ErrorLog.Text = "Enable schema (Space)";
+                            HelpTopicsMenuItem.Text = "Enable schema (Space)";
                         }
-                        ErrorLog.Visible = true;
-                        toggleSeparator.Visible = true;
+                        HelpTopicsMenuItem.Visible = true;
+                        TreeMenuSeparator1.Visible = true;
 
-                        if (StatusBarModel.EntryCount > 0)
+                        if (StatusBarModel.Count > 0)
                         {
                             // The label comes from the first entry alone. If Entries[0] is
-                            // disabled, it offers "Enable all schemas". OnHelpTopicsClick reads
+                            // disabled, it offers "Enable all schemas". OnTreeMenuItem8Click reads
                             // the same entry, so both places must stay in step.
                             bool enableAll = !StatusBarModel.Entries[0].IsEnabled;
                             if (enableAll)
                             {
-                                HelpTopicsMenuItem.Text = "Enable all schemas";
+                                TreeMenuItem8.Text = "Enable all schemas";
                             }
                             else
                             {
-                                HelpTopicsMenuItem.Text = "Disable all schemas";
+                                TreeMenuItem8.Text = "Disable all schemas";
                             }
-                            UiHelper.EnableItem(HelpTopicsMenuItem);
+                            UiHelper.EnableItem(TreeMenuItem8);
 
-                            HelpTopicsMenuItem.Visible = true;
+                            TreeMenuItem8.Visible = true;
                         }
                     }
                 }
@@ -255,7 +255,7 @@ namespace XmlEditor
                     int index = list.IndexFromPoint(list.PointToClient(Control.MousePosition));
                     if (index >= 0)
                     {
-                        XmlGridEditor editor = CurrentDocument;
+                        XmlGridEditor editor = ActiveEditor;
                         if (editor != null)
                         {
                             string source = editor.Model.GetErrorSource(index);
@@ -341,7 +341,7 @@ namespace XmlEditor
         private void OnContextPropertiesClick(object sender, System.EventArgs e)
         {
             // Acts only when the item is enabled and BuildListMenu has tagged it.
-            if (UiHelper.IsItemEnabled(ListMenu, ContextProperties))
+            if (UiHelper.IsItemEnabled(ListContextMenu, ContextProperties))
             {
                 object tag = UiHelper.GetItemTag(ContextProperties);
                 if (tag != null)
@@ -353,7 +353,7 @@ namespace XmlEditor
 
         private void OnContextRefreshClick(object sender, System.EventArgs e)
         {
-            if (UiHelper.IsItemEnabled(ListMenu, ContextRefresh))
+            if (UiHelper.IsItemEnabled(ListContextMenu, ContextRefresh))
             {
                 object tag = UiHelper.GetItemTag(ContextRefresh);
                 if (tag != null)
@@ -403,15 +403,15 @@ namespace XmlEditor
             if (UiHelper.IsItemEnabled(contextMenu, CheckUpdatesMenuItem))
             {
                 object tag = UiHelper.GetItemTag(CheckUpdatesMenuItem);
-                if (tag != null && CurrentDocument != null)
+                if (tag != null && ActiveEditor != null)
                 {
                     SchemaSource source = tag as SchemaSource;
                     if (source != null && source.IsRemote && !source.IsTopLevel)
                     {
                         // The flag is set before closing, so it is already in place when
                         // CloseEditor runs.
-                        CurrentDocument.Model.SkipSchemaReload = true;
-                        CurrentDocument.CloseEditor(false);
+                        ActiveEditor.Model.SkipSchemaReload = true;
+                        ActiveEditor.CloseEditor(false);
                     }
                 }
             }
@@ -448,7 +448,7 @@ namespace XmlEditor
         /// </summary>
         private void OpenItem(object item)
         {
-            XmlGridEditor current = CurrentDocument;
+            XmlGridEditor current = ActiveEditor;
             SchemaValidator validator = current != null ? current.Model : null;
             SchemaSource source = item as SchemaSource;
             XmlGridEditor opened = null;
@@ -527,10 +527,10 @@ namespace XmlEditor
                     NodeBuilder item = PendingItems[index];
                     if (item != null)
                     {
-                        XmlGridEditor editor = OpenFileInTab(ActiveTabControl, item.FilePath, "", 0, 2, false);
+                        XmlGridEditor editor = OpenDocument(ActiveTabControl, item.FilePath, "", 0, 2, false);
                         if (editor != null)
                         {
-                            editor.TryApplyText("", item.Line - 1, Math.Max(item.Column - 1, 0), 1);
+                            editor.TryApplyText("", item.LineNumber - 1, Math.Max(item.Column - 1, 0), 1);
                         }
                     }
                 }
@@ -575,19 +575,19 @@ namespace XmlEditor
             }
         }
 
-        private void OnErrorLogClick(object sender, System.EventArgs e)
+        private void OnTreeMenuItem7Click(object sender, System.EventArgs e)
         {
-            if (UiHelper.IsItemEnabled(contextMenu, ErrorLog))
+            if (UiHelper.IsItemEnabled(contextMenu, HelpTopicsMenuItem))
             {
                 ToggleNodeChecked(LeftPane.SelectedNode);
             }
         }
 
-        private void OnHelpTopicsClick(object sender, System.EventArgs e)
+        private void OnTreeMenuItem8Click(object sender, System.EventArgs e)
         {
-            if (UiHelper.IsItemEnabled(contextMenu, HelpTopicsMenuItem))
+            if (UiHelper.IsItemEnabled(contextMenu, TreeMenuItem8))
             {
-                if (StatusBarModel.EntryCount > 0)
+                if (StatusBarModel.Count > 0)
                 {
                     bool enable = !StatusBarModel.Entries[0].IsEnabled;
                     // The new state is applied from LeftPane.Nodes[0] and follows the label built
@@ -692,7 +692,7 @@ namespace XmlEditor
         private void OnFlatMenuClick(object sender, System.EventArgs e)
         {
             // While the item is disabled, a click forces it unchecked and generates nothing.
-            if (UiHelper.IsItemEnabled(ListMenu, flatMenuItem))
+            if (UiHelper.IsItemEnabled(ListContextMenu, flatMenuItem))
             {
                 flatMenuItem.Checked = !flatMenuItem.Checked;
                 RunSchemaGeneration();
@@ -707,7 +707,7 @@ namespace XmlEditor
 
         /// <summary>
         /// Opens a schema source, or a URI when source is null, and returns the editor or null.
-        /// File URIs go straight to OpenFileInTab under their local path, with no "Copy of" title.
+        /// File URIs go straight to OpenDocument under their local path, with no "Copy of" title.
         /// </summary>
         internal XmlGridEditor OpenSource(SchemaSource source, string sourceUri, int openMode)
         {
@@ -726,7 +726,7 @@ namespace XmlEditor
                 Uri address = new Uri(source.SourceUri);
                 if (address.IsFile)
                 {
-                    return OpenFileInTab(ActiveTabControl, UiHelper.GetLocalPath(address), openMode);
+                    return OpenDocument(ActiveTabControl, UiHelper.GetLocalPath(address), openMode);
                 }
 
                 name = "Copy of " + name;
@@ -781,7 +781,7 @@ namespace XmlEditor
                     // A missing local file returns null without a message.
                     if (File.Exists(UiHelper.GetLocalPath(address)))
                     {
-                        editor = OpenFileInTab(ActiveTabControl, UiHelper.GetLocalPath(address), openMode);
+                        editor = OpenDocument(ActiveTabControl, UiHelper.GetLocalPath(address), openMode);
                     }
                 }
                 else if (UiHelper.IsWebUri(address))

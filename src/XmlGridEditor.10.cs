@@ -51,10 +51,10 @@ namespace XmlEditor
 				if (CurrentCell2 != null && !IsGridFocused)
                     IsActive = false;
 
-				Color FGColor = IsActive ? Options3.SelectedForeColor : Options3.ForeColor;
-				Color BGColor = IsActive ? Options3.SelectedBackColor : Options3.BackColor;
-				Color TextColor = IsActive ? Options3.SelectedGroupBackColor : Options3.GroupBackColor;
-				Color CZColor = Options3.BackColor;
+				Color FGColor = IsActive ? Options3.SelectedTextColor : Options3.TextColor;
+				Color BGColor = IsActive ? Options3.SelectedBackgroundColor : Options3.BackgroundColor;
+				Color TextColor = IsActive ? Options3.SelectedHeaderColor : Options3.HeaderColor;
+				Color CZColor = Options3.BackgroundColor;
 				Color CellColor = TextColor;
 
 				XmlTreeNode TheCell = selection.GetNode(ClashRow, ClashCol);
@@ -65,12 +65,12 @@ namespace XmlEditor
 					// every cell of a spanned node shares the origin's selection colour.
 					Boundary = selection.IsCellSelected(TheCell.Row, TheCell.Column);
 					if (Boundary)
-						CZColor = Options3.SelectedBackColor;
+						CZColor = Options3.SelectedBackgroundColor;
 
 					if (TheCell.IsNodeValue && !TheCell.IsPlaceholder)
 					{
 						if (TheCell.IsDeleted)
-							BGColor = IsActive ? Options3.SelectedAttributeBackColor : Options3.AttributeBackColor;
+							BGColor = IsActive ? Options3.SelectedAttributeColor : Options3.AttributeColor;
 
 						// A value node with a source index takes the group colour, which overrides
 						// the attribute colour set above.
@@ -128,7 +128,7 @@ namespace XmlEditor
 					{
 						if (TheCell != null)
 						{
-                            XmlGridEditor Linked = CellWriter.GetLinkedEditor(this);
+                            XmlGridEditor Linked = CellWriter.GetOtherEnd(this);
 							XmlTreeNode Two = null;
 
                             if (TheCell.ChildCount == 0 && TheCell.IsTextNode && TheCell.IsDeleted && TheCell.IsNodeValue && !TheCell.IsPlaceholder)
@@ -300,7 +300,7 @@ namespace XmlEditor
 							if (!BorderCell.IsTextNode && BorderCell.IsInGroup && BorderCell.GroupIndex >= 0 && BorderCell.Group != null && BackSlashCol > 0)
 								BorderCell = BorderCell.Group.Members[BackSlashCol - 1];
 
-							IsSlashEdge = ComputeSelectionBorders(ref IsBackSlashEdge, BorderCell, ClashRow, ClashCol, false, IsTop);
+							IsSlashEdge = GetValidationBorders(ref IsBackSlashEdge, BorderCell, ClashRow, ClashCol, false, IsTop);
 						}
 					}
 
@@ -309,8 +309,8 @@ namespace XmlEditor
 						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.HasOnlyTextChild;
 						if (TheCell.IsTextNode || TheCell.Row == ClashRow || IsLeafOnly)
 						{
-							BGColor = Options3.CurrentBackColor;
-							FGColor = Options3.CurrentForeColor;
+							BGColor = Options3.HighlightBackgroundColor;
+							FGColor = Options3.HighlightTextColor;
 						}
 					}
 
@@ -325,7 +325,7 @@ namespace XmlEditor
 						Rectangle TextRect = Rectangle.Empty;
 
 						TextFormatFlags Flags = TextFormatFlags.NoPrefix;
-						if (Options3.WordWrap && TheCell.IsTextNode)
+						if (Options3.WrapCellText && TheCell.IsTextNode)
 							Flags |= TextFormatFlags.WordBreak | TextFormatFlags.WordEllipsis;
 						else
 							Flags |= TextFormatFlags.WordEllipsis;
@@ -395,14 +395,14 @@ namespace XmlEditor
 								if (CanDeleteEmptyNodes || HasSelectionBorders)
 								{
 									SchemaValidator Validator = Model;
-									if (Anchor.CompareEditor != null)
-										Validator = Anchor.CompareEditor.Model;
+									if (Anchor.ActiveEditor != null)
+										Validator = Anchor.ActiveEditor.Model;
 
 									if (Validator != null && Validator.NodeClosure.Contains(TheCell))
 										InClosure = true;
 								}
 
-								PaintCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.HasOnlyTextChild, Written, Required, InClosure, ShowSpace);
+								PaintExpanderCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.HasOnlyTextChild, Written, Required, InClosure, ShowSpace);
 
 								// The icon takes padding on both sides. The text area shrinks by
 								// that amount and moves right by it, so the negative offset change
@@ -493,7 +493,7 @@ namespace XmlEditor
 										ThemeEdges.Left = ThemeColEdges.Left & ThemeAtCol;
 										ThemeEdges.Right = ThemeColEdges.Right & ThemeAtCol;
 
-										DrawThemedBorders(e.Graphics, ThemeRect, ThemeEdges);
+										DrawHighlightBorder(e.Graphics, ThemeRect, ThemeEdges);
 									}
 								}
 							}
@@ -515,9 +515,9 @@ namespace XmlEditor
 										if (TheCell != LastPaintedCell)
 										{
 											if (SelAtRow)
-												SelRowEdges = ComputeSelectionBorders(ref SelExtra, TheCell, ClashRow, TheCell.Column, SelAtRow, SelAtCol);
+												SelRowEdges = GetValidationBorders(ref SelExtra, TheCell, ClashRow, TheCell.Column, SelAtRow, SelAtCol);
 											if (SelAtCol)
-												SelColEdges = ComputeSelectionBorders(ref SelExtra, TheCell, TheCell.Row, ClashCol, SelAtRow, SelAtCol);
+												SelColEdges = GetValidationBorders(ref SelExtra, TheCell, TheCell.Row, ClashCol, SelAtRow, SelAtCol);
 										}
 
 										Rectangle SelRect = new Rectangle(SpanRect.Left, SpanRect.Top, SpanRect.Width + 1, SpanRect.Height + 1);
@@ -551,7 +551,7 @@ namespace XmlEditor
 											DragEdges.Bottom = Drag.Markers.Below;
 
 										Rectangle DragRect = new Rectangle(SpanRect.Left, SpanRect.Top, SpanRect.Width + 1, SpanRect.Height + 1);
-										DrawBorders(e.Graphics, DragRect, DragEdges);
+										DrawSelectionBorder(e.Graphics, DragRect, DragEdges);
 									}
 								}
 							}
@@ -561,7 +561,7 @@ namespace XmlEditor
 							{
 								int Indent = IndentWidth;
 
-								if (Options3.WordWrap)
+								if (Options3.WrapCellText)
 								{
 									int TextWidth = TextRect.Width;
 									// Enough lines are requested to fill the rectangle, plus 2
@@ -622,12 +622,12 @@ namespace XmlEditor
 						}
 					}
 
-					Pen LeftMarginColor = (IsActive) ? new Pen(Options3.SelectedLineColor, 1.0F) : new Pen(Options3.LineColor, 1.0F);
-					Pen LeftMarginSpan = (IsActive) ? new Pen(Options3.SelectedLineColor, 1.0F) : new Pen(Options3.LineColor, 1.0F);
+					Pen LeftMarginColor = (IsActive) ? new Pen(Options3.SelectedGridLineColor, 1.0F) : new Pen(Options3.GridLineColor, 1.0F);
+					Pen LeftMarginSpan = (IsActive) ? new Pen(Options3.SelectedGridLineColor, 1.0F) : new Pen(Options3.GridLineColor, 1.0F);
 
 					if (GroupLeft)
 					{
-						Pen Tentacle = GetDashedBorderPen(TheCell, null, ClashRow, e, true);
+						Pen Tentacle = GetGroupBorderPen(TheCell, null, ClashRow, e, true);
 						if (Tentacle != null)
 							LeftMarginColor = Tentacle;
 
@@ -640,7 +640,7 @@ namespace XmlEditor
 					// edges are drawn over them.
 					PaintCellBorders(e, IsPartOfTVG ? IndexEdge : -1, GroupLeft);
 
-					DrawThemedBorders(e.Graphics, e.CellBounds, IsFrame);
+					DrawHighlightBorder(e.Graphics, e.CellBounds, IsFrame);
 
 					DrawCellBorders(e.Graphics, e.CellBounds, IsSlashEdge, IsBackSlashEdge, (TheCell.Column + TheCell.ColumnSpan - ClashCol > 0));
 
@@ -667,7 +667,7 @@ namespace XmlEditor
 								Active.Right = true;
 						}
 
-						DrawBorders(e.Graphics, e.CellBounds, Active);
+						DrawSelectionBorder(e.Graphics, e.CellBounds, Active);
 					}
 
 					if (IsPartOfSVG)

@@ -164,7 +164,7 @@ namespace XmlEditor
                 Point position = this.Grid.PointToScreen(point);
                 this.hostControl.PointToClient(position);
                 this.AutoComplete.ShowAt(this, this.Editor, position.X, position.Y);
-                this.AutoComplete.Activate();
+                this.AutoComplete.FocusList();
                 return;
             }
             // Without names, any schema annotations are shown as a hint tooltip instead.
@@ -442,7 +442,7 @@ namespace XmlEditor
                 // involved. Into counts as before.
                 bool insertBefore = this.Drag.Markers.DropBefore || this.Drag.Markers.DropInto;
                 bool noColumn = !hasColumn;
-                Context.Dispatcher.Execute(this, EditCommand.AddNestedLine, new object[]
+                Context.Dispatcher.RecordAction(this, EditCommand.AddNestedLine, new object[]
                 {
                     line,
                     isMove ? 0 : 1,
@@ -451,7 +451,7 @@ namespace XmlEditor
                 });
                 // Batching stays on until all the edits of this drop are done. It is cleared at
                 // the end.
-                Context.Dispatcher.IsBatching = true;
+                Context.Dispatcher.IsSuppressed = true;
                 string text = this.BuildText(false, true, this.Drag);
                 bool hasWrappers = this.Drag.Wrappers.Count > 0;
                 bool isTextEmpty = text.Length == 0;
@@ -473,10 +473,10 @@ namespace XmlEditor
                     }
                     else
                     {
-                        RefreshView(false, true, false);
-                        RefreshView(true);
+                        NavigateImmediateWithWait(false, true, false);
+                        EndEdit();
                     }
-                    SetBusy(true);
+                    SetSuppression(true);
                     Grid.CurrentCell = null;
                     if (this.Drag.TargetLine >= 0)
                     {
@@ -514,7 +514,7 @@ namespace XmlEditor
                     {
                         this.ApplyCell(this.Drag.SourceNode, true, true, false, false);
                     }
-                    RefreshView(false, true, true);
+                    NavigateImmediateWithWait(false, true, true);
                     if (this.Drag.IsRename)
                     {
                         XmlTreeNode labelNode = source;
@@ -621,7 +621,7 @@ namespace XmlEditor
                             if (!groupHandled)
                             {
                                 bool wasTextNode = source.IsTextNode;
-                                Context.Dispatcher.Execute(this, EditCommand.MoveNode, new object[]
+                                Context.Dispatcher.RecordAction(this, EditCommand.MoveNode, new object[]
                                 {
                                     this.Drag.Markers.DropBefore ? 1 : 0,
                                     0
@@ -632,7 +632,7 @@ namespace XmlEditor
                                 this.RebuildGrid(false, false);
                                 Grid.CurrentCell = null;
                                 this.ApplyCell(insertedNode, true, true, false, false);
-                                Context.Dispatcher.Execute(this, EditCommand.AddPendingLines, null);
+                                Context.Dispatcher.RecordAction(this, EditCommand.AddPendingLines, null);
                                 this.FormatDocument(ref text, true, new MergeOptions(), false);
                                 // A moved text node can leave its old copy behind. If the position
                                 // changed, the old copy is unlinked from the XML, and its previous
@@ -665,13 +665,13 @@ namespace XmlEditor
                             }
                         }
                     }
-                    this.RefreshView(true);
+                    this.EndEdit();
                     // Marks the undo history as changed for this drop.
-                    this.Host.Undo.HasChanges = true;
-                    SetBusy(false);
+                    this.Host.Undo.CurrentIsMarked = true;
+                    SetSuppression(false);
 
                 }
-                Context.Dispatcher.IsBatching = false;
+                Context.Dispatcher.IsSuppressed = false;
             }
 
             UiHelper.ResumeDrawing(this.Grid);

@@ -27,7 +27,7 @@ namespace XmlEditor
                 int column = hit.ColumnIndex;
                 int displayRow = hit.RowIndex;
                 // Grid rows are display rows. Adding RowOffset turns one into a document row, the
-                // index that selection.NodeAt and target.Row use. For example, display row 3 with
+                // index that selection.GetNode and target.Row use. For example, display row 3 with
                 // RowOffset 40 is document row 43.
                 int row = displayRow + RowOffset;
                 int pointY = clientPoint.Y;
@@ -590,8 +590,8 @@ namespace XmlEditor
                         // and 21.
                         last = node.Group.Header.Row + 2 + top + height - 1;
 
-                        first = Math.Min(first, selection.StartRow);
-                        last = Math.Max(last, selection.EndRow);
+                        first = Math.Min(first, selection.HighlightTop);
+                        last = Math.Max(last, selection.HighlightBottom);
 
                         selection.ActiveGroup = node.Group;
 
@@ -623,8 +623,8 @@ namespace XmlEditor
                         TextLayout layout = node.Group.Header.LayoutSource;
                         first = node.Column;
                         last = node.Column + node.ColumnSpan;
-                        first = Math.Min(first, selection.StartColumn);
-                        last = Math.Max(last, selection.EndColumn);
+                        first = Math.Min(first, selection.HighlightLeft);
+                        last = Math.Max(last, selection.HighlightRight);
                         selection.ActiveGroup = node.Group;
                         // The vertical extent comes from the header layout's RowSpan minus one.
                         ApplyCellBounds(node.Row, first, layout.RowSpan - 1, last - first, false, false, false, false);

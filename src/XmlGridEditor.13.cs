@@ -199,7 +199,7 @@ namespace XmlEditor
         // number font, and that number is what gets measured.
         if (number > 0)
         {
-          font = Options3.NumberFont;
+          font = Options3.IndexFont;
           text = number.ToString();
         }
 
@@ -216,7 +216,7 @@ namespace XmlEditor
           // spans below.
           if (node.Row == row)
             size.Width += 2 * Options3.ExpanderPadding + 
-              Options3.ExpanderSize + 4;
+              Options3.ExpanderWidth + 4;
         }
         if (AllowCellOverflow)
         {
@@ -415,7 +415,7 @@ namespace XmlEditor
 
         // The order is negated before dispatch: the line recorded carries the state the node is
         // about to leave.
-        Context.Dispatcher.Execute(this, EditCommand.AddCallLine,
+        Context.Dispatcher.RecordAction(this, EditCommand.AddCallLine,
           new object[] { -order, checkNode });
 
         var isChecked = ToggleNodeChecked(checkNode, -1);
@@ -598,7 +598,7 @@ namespace XmlEditor
       var tabParent = TabHost.Parent;
       if (tabParent != null)
       {
-        compareView.ActiveTabControl = tabParent.Parent as TabContainer;
+        compareView.ActiveTabs = tabParent.Parent as TabContainer;
       }
 
       OnCellMouseMove(args);
@@ -822,7 +822,7 @@ namespace XmlEditor
             if (template.IsTextNode)
             {
               var textNode = new XmlTreeNode(template, newRow, valueIndex, value);
-              textNode.SetMarkedState(Options3.MarkNewNodes);
+              textNode.SetMarkedState(Options3.RemoveEmptyElements);
             }
             else
             {
@@ -831,7 +831,7 @@ namespace XmlEditor
               cell.GroupIndex = -1;
               if (!cell.IsDeleted)
               {
-                if (cell.Name != "<Text>" && !Options3.MarkNewNodes)
+                if (cell.Name != "<Text>" && !Options3.RemoveEmptyElements)
                 {
                   cell.Parent.InsertChildXmlNode(cell, AllowCellOverflow);
                 }
@@ -852,14 +852,14 @@ namespace XmlEditor
                   {
                     textNode.Name = template.Children[0].Name;
                   }
-                  textNode.SetMarkedState(Options3.MarkNewNodes);
+                  textNode.SetMarkedState(Options3.RemoveEmptyElements);
                 }
               }
               else if (template.ChildCount > 0)
               {
                 var textNode = new XmlTreeNode(template.Children[0], cell, 0, value);
                 textNode.IsTextNode = true;
-                textNode.SetMarkedState(Options3.MarkNewNodes);
+                textNode.SetMarkedState(Options3.RemoveEmptyElements);
               }
             }
 

@@ -84,7 +84,7 @@ namespace XmlEditor {
 						if (column == selection.StartColumn) {
 							// A merged cell that starts left of the selection is skipped so the
 							// same node is not written twice.
-							if (!selection.IsCellSelected(node.Row, column))
+							if (!selection.IsCellOrigin(node.Row, column))
 								continue;
 						}
 						if (row == selection.StartRow) {
@@ -112,7 +112,7 @@ namespace XmlEditor {
 						continue;
 					}
 
-					if (selection.IsCellSelected(row, column)) {
+					if (selection.IsCellOrigin(row, column)) {
 						node = selection.GetNode(row, column);
 						if (node != null && node.Row == row && node.Column == column) {
 							written = true;
@@ -227,7 +227,7 @@ namespace XmlEditor {
 				ApplyNodeChanges(rootNode);
 				ReplaceAttributes(renamedParents, oldNames);
 				ReplaceRootNode(RootNode, false);
-				ChangeTracker.Refresh(RootNode);
+				ChangeTracker.Rebuild(RootNode);
 			}
 		}
 		/// <summary>

@@ -1050,7 +1050,7 @@ namespace XmlEditor
 					{
 						current = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					}
-					Context.Recorder.RecordAction(this, EditCommand.Outline, new object[] { -order, null, current });
+					Context.Dispatcher.RecordAction(this, EditCommand.Outline, new object[] { -order, null, current });
 				}
 				MarkNodeOrder(-1, null);
 				UiHelper.SwapCursor(previous);
@@ -1101,7 +1101,7 @@ namespace XmlEditor
 						bool collapse = args.KeyCode == Keys.Subtract;
 						// The outline step is recorded before it is applied: 3 for collapse, -3
 						// for expand. The key is consumed even when outlining is off.
-						Context.Recorder.RecordAction(this, EditCommand.Outline, new object[] { collapse ? 3 : -3 });
+						Context.Dispatcher.RecordAction(this, EditCommand.Outline, new object[] { collapse ? 3 : -3 });
 						ChangeOutlineLevel(collapse);
 						UiHelper.SwapCursor(previous);
 					}
@@ -1119,7 +1119,7 @@ namespace XmlEditor
 					{
 						Cursor previous = UiHelper.SwapCursor(Cursors.WaitCursor);
 						// Expand-all is recorded as 4 before it runs.
-						Context.Recorder.RecordAction(this, EditCommand.Outline, new object[] { 4 });
+						Context.Dispatcher.RecordAction(this, EditCommand.Outline, new object[] { 4 });
 						ExpandAll(true);
 						UiHelper.SwapCursor(previous);
 					}
@@ -1355,7 +1355,7 @@ namespace XmlEditor
 			{
 				if (!args.Control && !args.Shift && !args.Alt)
 				{
-					Context.ShowOutput();
+					Context.ToggleStatusPanel();
 
 					args.Handled = true;
 				}
@@ -1383,7 +1383,7 @@ namespace XmlEditor
 			{
 				if (!args.Control & !args.Shift & !args.Alt & args.KeyCode == Keys.F5)
 				{
-					Context.RunFromCursor();
+					Context.RunSchemaGeneration();
 
 					args.Handled = true;
 				}
@@ -1436,7 +1436,7 @@ namespace XmlEditor
 				{
 					CurrentCell2 = null;
 					// Clearing CurrentCell2 is recorded as a KeyStroke action before the refresh.
-					Context.Recorder.RecordAction(this, EditCommand.KeyStroke, new object[] {
+					Context.Dispatcher.RecordAction(this, EditCommand.KeyStroke, new object[] {
 						UiHelper.Decode(new byte[] { 216, 238, 254, 252, 237, 248 }, 157)
 						,0
 						,0

@@ -20,8 +20,8 @@ namespace XmlEditor {
         /// </summary>
         public bool CanUndo { get{return IsEmbedded ? true : TabHost.CanUndo;} }
         public bool CanRedo { get{return IsEmbedded ? false : TabHost.CanRedo;} }
-        public bool CanSave { get{return Host.CanSave && Options3.SaveEnabled && Options.IsEditable && !HasSelection;} }
-        public bool CanPrint { get { return Host.CanPrint && Options3.PrintEnabled && Options.IsEditable && !HasSelection;}}
+        public bool CanSave { get{return Host.CanUndo && Options3.SaveEnabled && Options3.AllowEditing && !HasSelection;} }
+        public bool CanPrint { get { return Host.CanRedo && Options3.PrintEnabled && Options3.AllowEditing && !HasSelection;}}
         /// <summary>
         /// A thread counts as running in every state except Unstarted and Stopped, so a thread that
         /// was created but never started reads as not running.
@@ -46,14 +46,14 @@ namespace XmlEditor {
         public bool IsLocked { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.locked;} set {locked = value;}}
         public bool CanDeleteEmptyNodes { get { return Settings != null ? Settings.IsLeftOpen : false;} }
         public bool HasSelectionBorders { get { return selectionBorders; } set { selectionBorders = value;}}
-        public bool HasPendingChanges {get {return AutoComplete.HasPending;}}
-        public AutoCompleteSource AutoComplete {get {return hostControl.AutoComplete;}}
-        public bool CanCompare {get {return HasFocus && CellWriter != null && CellWriter.FindPartner(this).CellWriter == CellWriter;} }
+        public bool HasPendingChanges {get {return AutoComplete.IsListShown;}}
+        public AutoCompleteSource AutoComplete {get {return hostControl.autoCompleteSource;}}
+        public bool CanCompare {get {return HasFocus && CellWriter != null && CellWriter.GetOtherEnd(this).CellWriter == CellWriter;} }
         public bool HasFocus { get { return Settings != null ? Settings.IsRightOpen : false;} }
         public bool CanEditCell { get { return Settings != null ? Settings.IsBothOpen : false;} }
         public bool IsSorted { get { return Settings != null ? Settings.IsRightOnly : false;} }
         public bool IsFiltered { get { return Settings != null ? Settings.IsCollapsed : false;} }
-        public bool IsLocked2 { get{return Options.AllowEdit && !isRefreshing && !HasFocus && !CanDeleteEmptyNodes; } }
+        public bool IsLocked2 { get{return Options.DisplayElementsAsTable && !isRefreshing && !HasFocus && !CanDeleteEmptyNodes; } }
         public string TableName { get{return tableName;} set{tableName = value;}}
         public string DocumentText {
             get {
@@ -184,7 +184,7 @@ namespace XmlEditor {
                 // dirty and everModified only ever gain true here. Clearing IsModified leaves them
                 // set.
                 modified = value; dirty |= value; everModified |= value;
-                if (value && !HasFocus && ChangeTracker != null) { ChangeTracker.IsModified = true; if (RootNode != null) RootNode.IsModified = true; }
+                if (value && !HasFocus && ChangeTracker != null) { ChangeTracker.IsDirty = true; if (RootNode != null) RootNode.IsModified = true; }
                 // Assigning the property to itself reruns its setter, which redraws the " *"
                 // marker in the tab titles. This happens only when the modified flag actually
                 // flips.

@@ -24,7 +24,7 @@ namespace XmlEditor
 			int lastColumn=selection.EndColumn;
 			List<XmlTreeNode> namespaceNodes=new List<XmlTreeNode>();
 			List<string> oldValues=new List<string>();
-			Context.Dispatcher.Execute(this, EditCommand.AddIdLine, 
+			Context.Dispatcher.RecordAction(this, EditCommand.AddIdLine, 
 				new object[] { decode ? 10 : 11 });
 			// PrepareEdit runs only for a non-empty, non-negative selection range, but EndEdit
 			// below always runs, so the pair must stay valid when this guard is false.
@@ -158,7 +158,7 @@ namespace XmlEditor
 			{
 				commandId=7;
 			}
-			Context.Dispatcher.Execute(this, EditCommand.AddIdLine, new object[] { commandId });
+			Context.Dispatcher.RecordAction(this, EditCommand.AddIdLine, new object[] { commandId });
 			if(lastRow >= firstRow && lastColumn >= firstColumn && lastRow >= 0 && lastColumn >= 0)
 			{
 				PrepareEdit(false, false);
@@ -236,7 +236,7 @@ namespace XmlEditor
 			int firstColumn=selection.StartColumn;
 			int lastRow=selection.EndRow;
 			int lastColumn=selection.EndColumn;
-			Context.Dispatcher.Execute(this, EditCommand.AddIdLine, 
+			Context.Dispatcher.RecordAction(this, EditCommand.AddIdLine, 
 				new object[] { remove ? 8 : 9 });
 			if(lastRow >= firstRow && lastColumn >= firstColumn && lastRow >= 0 && lastColumn >= 0)
 			{
@@ -309,7 +309,7 @@ namespace XmlEditor
 			int firstColumn=selection.StartColumn;
 			int lastRow=selection.EndRow;
 			int lastColumn=selection.EndColumn;
-			Context.Dispatcher.Execute(this, EditCommand.AddIdLine,
+			Context.Dispatcher.RecordAction(this, EditCommand.AddIdLine,
 				new object[] { 12 });
 			PreservingXmlDocument document=new PreservingXmlDocument();
 			// No resolver, so external entities or DTDs are not fetched while parsing. Whitespace
@@ -541,7 +541,7 @@ namespace XmlEditor
 		{
 			XmlTreeNode node;
 			XmlTreeNode result=null;
-			Context.Dispatcher.Execute(this, EditCommand.MoveNode, 
+			Context.Dispatcher.RecordAction(this, EditCommand.MoveNode, 
 				new object[] { before ? 0 : 1, 0 });
 			if(selection.CurrentRow >= 0 && selection.StartColumn >= 0)
 			{
@@ -640,7 +640,7 @@ namespace XmlEditor
 		{
 			XmlTreeNode current, parent;
 			XmlTreeNode comment=null;
-			Context.Dispatcher.Execute(this, EditCommand.MoveNode, 
+			Context.Dispatcher.RecordAction(this, EditCommand.MoveNode, 
 				new object[] { after ? 1 : 0, 2 });
 			if(selection.CurrentRow >= 0 && selection.StartColumn >= 0)
 			{
@@ -663,7 +663,7 @@ namespace XmlEditor
 
 					if(!isDeclaration && !current.IsNodeValue && !isAttributeText && !hasSource && !isTextContent)
 					{
-						TryRecordChange(false, true);
+						NavigateImmediate(false, true);
 						int index, count;
 						// The current node is an attribute, so the comment goes before the first
 						// following non-attribute child. If there is none, it goes at the last
@@ -1000,7 +1000,7 @@ namespace XmlEditor
 		{
 			XmlTreeNode current;
 			XmlTreeNode result=null;
-			Context.Dispatcher.Execute(this, EditCommand.MoveNode,
+			Context.Dispatcher.RecordAction(this, EditCommand.MoveNode,
 				new object[] { after ? 1 : 0, 
 				asAttribute ? 1 : 0 });
 
@@ -1013,7 +1013,7 @@ namespace XmlEditor
 				// Otherwise nothing is edited and null is returned.
 				if(current != null && current.CanMergeWith(rootNode))
 				{
-					TryRecordChange(false, true);
+					NavigateImmediate(false, true);
 					result=WrapNode(current, asAttribute, after, "", "");
 					RebuildGrid(false, true);
 					selection.SelectRange(false, true, result.Row, 

@@ -65,12 +65,12 @@ namespace XmlEditor
             int x = (pt.X - 100);
             int y = (Cursor.Position.Y - 400);
 
-            if ((x + lForm.Width) >= AppContext.ScreenBounds.Width)
-                x = (AppContext.ScreenBounds.Width - lForm.Width);
+            if ((x + lForm.Width) >= AppContext.WorkingArea.Width)
+                x = (AppContext.WorkingArea.Width - lForm.Width);
             if (y < 0)
                 y = 0;
-            if ((y + lForm.Height) >= AppContext.ScreenBounds.Height)
-                y = (AppContext.ScreenBounds.Height - lForm.Height);
+            if ((y + lForm.Height) >= AppContext.WorkingArea.Height)
+                y = (AppContext.WorkingArea.Height - lForm.Height);
 
             lForm.Left = x;
             lForm.Top = y;
@@ -112,7 +112,7 @@ namespace XmlEditor
             XmlTreeNode iiNodeXMLToSelect = null;
             // The insert command is dispatched before the tree is changed, with the clipboard flag
             // passed as 1 or 0.
-            Context.Dispatcher.Dispatch(this, EditCommand.InsertTable, new object[] { request.TableCount, request.AttributeCount, bUseClipboard ? 1 : 0, request.TableName });
+            Context.Dispatcher.RecordAction(this, EditCommand.InsertTable, new object[] { request.TableCount, request.AttributeCount, bUseClipboard ? 1 : 0, request.TableName });
             if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
             {
                 XmlTreeNode iiCurrent = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
@@ -129,7 +129,7 @@ namespace XmlEditor
                     // text node, on an attribute (SourceIndex >= 0) or under a "<Text>" parent.
                     if ((iiCurrent.Parent != rootNode) && (iiCurrent.IsEditable()) && (!bEnvelope) && (!bAttribute) && (!bDocElem))
                     {
-                        TryRecordChange(false, true);
+                        NavigateImmediate(false, true);
                         int iPosition;
                         // For a deleted current node, the new block goes before the next undeleted
                         // sibling, or after the last child if there is none. It is never placed
@@ -516,10 +516,10 @@ namespace XmlEditor
                 {
                     if ((lCurrent.NodeType == XmlNodeType.None) || (lCurrent.NodeType == XmlNodeType.Element))
                     {
-                        Context.Dispatcher.Dispatch(this, EditCommand.AddPendingLines, null);
+                        Context.Dispatcher.RecordAction(this, EditCommand.AddPendingLines, null);
                         // The pending-lines and switch-line commands are dispatched before the
                         // state change, in the same order as in EndEditingNode.
-                        Context.Dispatcher.Dispatch(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
+                        Context.Dispatcher.RecordAction(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
 
                         Builder.EditedNode = lCurrent;
                         lCurrent.IsCollapsed = false;
@@ -579,8 +579,8 @@ namespace XmlEditor
                         // item.
                         int iLast = lCurrent.LayoutSource.IndexOfLine(selection.EndRow - llselection.Header.Row - 2) + 1;
 
-                        Context.Dispatcher.Dispatch(this, EditCommand.AddPendingLines, null);
-                        Context.Dispatcher.Dispatch(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
+                        Context.Dispatcher.RecordAction(this, EditCommand.AddPendingLines, null);
+                        Context.Dispatcher.RecordAction(this, EditCommand.AddSwitchLine, new object[] { "E", 1, 0, 0 });
 
                         SelectNodeRange(llselection, iStart, iLast);
 
@@ -590,7 +590,7 @@ namespace XmlEditor
 
                         // RangeStart is set by SelectNodeRange above, so the cursor lands on the
                         // first node of the selected range.
-                        XmlTreeNode lRow = Builder.RangeStart;
+                        XmlTreeNode lRow = Builder.StartNode;
                         int iRStart = lRow.Row;
                         int iRLast = lRow.Column;
                         int iIndex = lRow.RowSpan;
@@ -853,7 +853,7 @@ namespace XmlEditor
                 {
                     if ((lCurrent.IsInGroup == true) && (!lCurrent.IsCollapsed))
                     {
-                        TryRecordChange(false, true);
+                        NavigateImmediate(false, true);
                         NodeGroup llselection = lCurrent.Group;
                         // The bounds are inclusive. FlushEditing runs before this, so pending cell
                         // edits are committed before any group is detached.

@@ -50,7 +50,7 @@ namespace XmlEditor
 		}
 		internal void ApplyPendingEdit()
 		{
-			Context.Dispatcher.Post(this, EditCommand.DeleteCells, new object[]
+			Context.Dispatcher.RecordAction(this, EditCommand.DeleteCells, new object[]
 			{
 				0
 			});
@@ -61,7 +61,7 @@ namespace XmlEditor
 				XmlTreeNode piAlreadyNode = this.selection.GetNode(this.selection.StartRow, this.selection.StartColumn);
 				if (piAlreadyNode != null && piAlreadyNode.IsInGroup && !piAlreadyNode.IsCollapsed)
 				{
-					this.TryRecordChange(false, true);
+					this.NavigateImmediate(false, true);
 					bool llPasting;
 					XmlTreeNode lpNode;
 					// Selection rows are turned into group row indexes relative to the header. The
@@ -158,7 +158,7 @@ namespace XmlEditor
 					{
 						this.Grid.Refresh();
 					}
-					this.UpdateState();
+					this.EndEdit();
 				}
 			}
 		}
@@ -459,7 +459,7 @@ namespace XmlEditor
 			int i;
 			int z = -1;
 			int x = -1;
-			this.Context.Dispatcher.Post(this, EditCommand.DeleteCells, new object[]
+			this.Context.Dispatcher.RecordAction(this, EditCommand.DeleteCells, new object[]
 			{
 				removeContent ? 1 : 0
 			});
@@ -539,7 +539,7 @@ namespace XmlEditor
 					x = this.selection.StartColumn;
 				}
 			}
-			this.TryRecordChange(removeContent, true);
+			this.NavigateImmediate(removeContent, true);
 			for (int j = this.selection.StartRow; j <= this.selection.EndRow; j++)
 			{
 				for (i = this.selection.StartColumn; i <= this.selection.EndColumn; i++)
@@ -634,7 +634,7 @@ namespace XmlEditor
 					this.ShowCell(false);
 				}
 			}
-			this.UpdateState();
+			this.EndEdit();
 		}
 		internal void TryEdit(bool removeContent)
 		{

@@ -23,7 +23,7 @@ namespace XmlEditor
             // The command is recorded with one code: 1 for forced selection, 2 for ignored
             // selection, 0 otherwise. forceSelection wins over ignoreSelection here, but
             // ignoreSelection wins below, so both flags set is recorded as 1 and handled as 2.
-            Context.Dispatcher.Record(this, EditCommand.CopyText,
+            Context.Dispatcher.RecordAction(this, EditCommand.CopyText,
                 new object[] { forceSelection ? 1 : ignoreSelection ? 2 : 0 });
 
             // hadSelection keeps the real state so the delimiter rule further down can tell a
@@ -186,13 +186,13 @@ namespace XmlEditor
                                     }
                                     if (_cNext.Row >= 0)
                                     {
-                                        if (_cNext.HasNames)
+                                        if (_cNext.IsComplete)
                                         {
-                                            if (_cNext.RowName.Length > 0) {
-                                                newline = _cNext.RowName;
+                                            if (_cNext.ChildName.Length > 0) {
+                                                newline = _cNext.ChildName;
                                             }
-                                            if (_cNext.TableName.Length > 0) {
-                                                tablename = _cNext.TableName;
+                                            if (_cNext.ColumnName.Length > 0) {
+                                                tablename = _cNext.ColumnName;
                                             }
                                         }
 
@@ -202,7 +202,7 @@ namespace XmlEditor
                                         // it.
                                         row = _cNext.Row;
                                         col = _cNext.Column;
-                                        tablemarkup = _cNext.Closing;
+                                        tablemarkup = _cNext.TrailingText;
                                     }
                                 }
                             }
@@ -328,16 +328,16 @@ namespace XmlEditor
         /// </summary>
         internal void ApplyFormatting(bool forceSelection)
         {
-            Context.Dispatcher.Record(this,
+            Context.Dispatcher.RecordAction(this,
                 EditCommand.Format, new object[] { forceSelection ? 1 : 0 });
 
-            Context.Dispatcher.IsBusy = true;
+            Context.Dispatcher.IsSuppressed = true;
             SaveEditPosition();
 
             SyncView(forceSelection, false);
             TryEdit(true);
             CloseEditor(false);
-            Context.Dispatcher.IsBusy = false;
+            Context.Dispatcher.IsSuppressed = false;
         }
 
         /// <summary>
@@ -361,7 +361,7 @@ namespace XmlEditor
 
             XmlTreeNode _c;
             XmlTreeNode firstCell = null;
-            Context.Dispatcher.Record(this, EditCommand.AddHandleLine, new object[] { 1 });
+            Context.Dispatcher.RecordAction(this, EditCommand.AddHandleLine, new object[] { 1 });
             List<XmlTreeNode> _cells =
                 CollectNodes(updateEvenIfNoChange, out listOfNodeCounts);
 
@@ -386,7 +386,7 @@ namespace XmlEditor
                 return 0;
 
             SaveEditPosition();
-            TryRecordChange(updateEvenIfNoChange, true);
+            NavigateImmediate(updateEvenIfNoChange, true);
             UiHelper.SuspendDrawing(Grid);
 
             StringBuilder sb = new StringBuilder();
@@ -561,7 +561,7 @@ namespace XmlEditor
             SelectChanged(newNodes);
 
             UiHelper.ResumeDrawing(Grid);
-            RefreshView(true);
+            EndEdit();
             CloseEditor(false);
 
             int numberOfChanged = newNodes.Count;

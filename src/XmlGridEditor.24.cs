@@ -40,7 +40,7 @@ namespace XmlEditor {
 			fragmentDocument.XmlResolver = null;
 			fragmentDocument.PreserveWhitespace = true;
 
-			Context.Dispatcher.Dispatch(this, EditCommand.AddHandleLine, new object[] { -1 });
+			Context.Dispatcher.RecordAction(this, EditCommand.AddHandleLine, new object[] { -1 });
 
 			System.Collections.Generic.List<XmlTreeNode> selectedNodes = GetSelectedNodes2();
 			// Walks backwards so that removing an entry does not shift the entries still to be
@@ -65,7 +65,7 @@ namespace XmlEditor {
 				return 0;
 
 			SaveEditPosition();
-			TryRecordChange(true, true);
+			NavigateImmediate(true, true);
 
 			// Drawing stays suspended until the end of the method; an exception escaping the loop
 			// would leave the grid undrawn.
@@ -369,7 +369,7 @@ namespace XmlEditor {
 			SelectChanged(changedNodes);
 
 			UiHelper.ResumeDrawing(Grid);
-			RefreshView(true);
+			EndEdit();
 			CloseEditor(false);
 
 			return changedCount;

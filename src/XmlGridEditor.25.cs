@@ -269,7 +269,7 @@ namespace XmlEditor
         {
             // The command is recorded before the permission check, so it is recorded even when
             // deletion is not allowed.
-            Context.Dispatcher.Record(this, EditCommand.DeleteCells, new object[] { 1 });
+            Context.Dispatcher.RecordAction(this, EditCommand.DeleteCells, new object[] { 1 });
             if (!Options3.AllowDelete)
             {
                 return;
@@ -294,7 +294,7 @@ namespace XmlEditor
 
             // Deletion works only in the anchor column, walking the selected rows from AnchorY to
             // EndY.
-            TryRecordChange(false, true);
+            NavigateImmediate(false, true);
             int start_index = selection.StartRow;
             int j = -1;
             int row_idx;
@@ -460,7 +460,7 @@ namespace XmlEditor
         {
             // Recorded with the MoveNode command code and flag arguments 1 or 0. This happens
             // before the permission check.
-            Context.Dispatcher.Record(this, EditCommand.MoveNode, new object[] { insertAfter ? 1 : 0, isAttribute ? 1 : 0 });
+            Context.Dispatcher.RecordAction(this, EditCommand.MoveNode, new object[] { insertAfter ? 1 : 0, isAttribute ? 1 : 0 });
             if (!Options3.AllowInsert)
             {
                 return null;
@@ -490,7 +490,7 @@ namespace XmlEditor
             int j = selection.StartColumn;
             if (selection.IsCellSelected(start_index, j))
             {
-                TryRecordChange(false, true);
+                NavigateImmediate(false, true);
                 ll_node = selection.GetNode(start_index, j);
                 if ((ll_node != null) && ll_node.IsMarked && (ll_node.SourceIndex >= 0))
                 {
@@ -630,7 +630,7 @@ namespace XmlEditor
         {
             // Recorded before the permission and feasibility checks. Moving uses the insert
             // permission.
-            Context.Dispatcher.Record(this, EditCommand.MoveCells, new object[1] { offset });
+            Context.Dispatcher.RecordAction(this, EditCommand.MoveCells, new object[1] { offset });
             if (!Options3.AllowInsert)
             {
                 return;
@@ -704,7 +704,7 @@ namespace XmlEditor
                             offset = -Math.Min(-offset, ll_node.SourceIndex);
                         }
                     }
-                    TryRecordChange(false, true);
+                    NavigateImmediate(false, true);
 
                     List<XmlTreeNode>[] cell_cache;
                     XmlTreeNode node_cell_found;

@@ -52,7 +52,7 @@ namespace XmlEditor
                 document = UiHelper.GetOwnerDocument(element.XmlNode);
                 // The builder's start and end rows refer to children by index, so they are moved
                 // through the same mapping before the children are reordered.
-                if (this.Builder.IsActive && (this.Builder.StartNode.Parent == element))
+                if (this.Builder.HasSelection && (this.Builder.StartNode.Parent == element))
                 {
                     int index = this.Builder.StartNode.Index;
                     int num3 = shuffle_order[index];
@@ -258,7 +258,7 @@ namespace XmlEditor
         /// </summary>
         internal void Refresh(bool recursive, List<XmlTreeNode> nodes)
         {
-            if (this.Options3.IsEditable)
+            if (this.Options3.AllowEditing)
             {
                 if (this.CanDeleteEmptyNodes && (this.selection.StartRow >= 0) && (this.selection.EndRow >= 0))
                 {
@@ -276,7 +276,7 @@ namespace XmlEditor
                         // committed, and undo state is captured before the tree is changed, so
                         // that undo restores the committed edit.
                         this.SaveEditPosition();
-                        this.TryRecordChange(true, true);
+                        this.NavigateImmediate(true, true);
                         this.SaveUndoState(true);
                         this.RebuildNodes(nodes, recursive, ref flag);
                         if (flag)
@@ -286,7 +286,7 @@ namespace XmlEditor
                             this.RebuildGrid(false, true);
                             this.ShowCell(false);
                             this.IsModified = true;
-                            this.RefreshView(true);
+                            this.EndEdit();
                         }
                         this.CloseEditor(false);
                     }
@@ -306,7 +306,7 @@ namespace XmlEditor
                 bool flag = false;
                 this.SaveEditPosition();
                 Cursor currentCursor = UiHelper.SetCursor(Cursors.WaitCursor);
-                this.TryRecordChange(true, true);
+                this.NavigateImmediate(true, true);
                 this.PrepareNode(element);
                 this.RebuildChildren(element, suggested_element_names, true, ref flag);
                 if (flag)
@@ -315,7 +315,7 @@ namespace XmlEditor
                     this.ReplaceRootNode(this.rootNode, false);
                     this.RebuildGrid(false, true);
                     this.IsModified = true;
-                    this.RefreshView(true);
+                    this.EndEdit();
                 }
                 this.CloseEditor(false);
                 UiHelper.SetCursor(currentCursor);

@@ -243,7 +243,7 @@ namespace XmlEditor
         private bool MoveLinesCore(int offset)
         {
             bool handled = false;
-            Context.Dispatcher.LogCommand(this, EditCommand.MoveLines,
+            Context.Dispatcher.RecordAction(this, EditCommand.MoveLines,
                                                new object[] { offset });
             if (!CanEditCurrent()) { return handled; }
             if (IsEmbedded) { return handled; }
@@ -295,7 +295,7 @@ namespace XmlEditor
                     {
                         XmlTreeNode parent = group.Header.Parent;
                         List<int> order = new List<int>();
-                        EndEdit(false, true);
+                        NavigateImmediate(false, true);
                         // Five slices of the parent's children, concatenated in this order:
                         // everything before the target range, the displaced block after the
                         // selection, the selection itself, the displaced block before it, then
@@ -344,7 +344,7 @@ namespace XmlEditor
                                 selection.EndColumn - selection.StartColumn);
                             RefreshCell();
                             RefreshSelection();
-                            RefreshView(true);
+                            EndEdit();
                         }
                     }
                     applying = false;
@@ -365,7 +365,7 @@ namespace XmlEditor
         private bool SortLinesCore(int sortMode)
         {
             bool sorted = false;
-            Context.Dispatcher.LogCommand(this, EditCommand.AddKeyLine,
+            Context.Dispatcher.RecordAction(this, EditCommand.AddKeyLine,
                                                new object[] { sortMode });
             if (selection.StartRow >= 0 && selection.EndRow >= 0)
             {
@@ -396,7 +396,7 @@ namespace XmlEditor
                     XmlTreeNode parent = group.Header.Parent;
                     List<int> order = new List<int>();
                     List<SortableMatch> matches = new List<SortableMatch>();
-                    EndEdit(false, true);
+                    NavigateImmediate(false, true);
                     if (compact)
                     {
                         for (int child = firstIndex; child <= lastIndex; child++)
@@ -633,7 +633,7 @@ namespace XmlEditor
                         RefreshCell();
                         UiHelper.ResumeDrawing(this.Grid);
                         RefreshSelection();
-                        RefreshView(true);
+                        EndEdit();
                     }
                 }
             }

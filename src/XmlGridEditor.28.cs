@@ -20,7 +20,7 @@ namespace XmlEditor
             int groups;
             List<KeyValuePair<int, int>> duplicateKeys;
             bool ignoreCase = Context.tabNotifierExtra.IgnoreCase;
-            Context.Dispatcher.Record(this, EditCommand.AddPairLine, new object[] { 0, ignoreCase ? 1 : 0 });
+            Context.Dispatcher.RecordAction(this, EditCommand.AddPairLine, new object[] { 0, ignoreCase ? 1 : 0 });
             NodeGroup result = BuildLineOrder(ignoreCase, out duplicateKeys, out count, out groups);
             if (result != null)
             {
@@ -143,7 +143,7 @@ namespace XmlEditor
         {
             // The first argument, 1, marks this variant for the recorded command. ReportDuplicates
             // records 0, and the range variant records 2.
-            Context.Dispatcher.Record(this, EditCommand.AddPairLine, new object[] { 1, ignoreCase ? 1 : 0 });
+            Context.Dispatcher.RecordAction(this, EditCommand.AddPairLine, new object[] { 1, ignoreCase ? 1 : 0 });
             int count;
             int groups;
             List<KeyValuePair<int, int>> duplicateKeys;
@@ -185,7 +185,7 @@ namespace XmlEditor
                         XmlTreeNode layer = result.Header.Parent;
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
-                        TryRecordChange(false, true);
+                        NavigateImmediate(false, true);
                         int childCount = layer.ChildCount;
                         // Children outside the group's index range keep their positions. Inside
                         // it, kept children are listed first, and the moved ones are appended when
@@ -247,7 +247,7 @@ namespace XmlEditor
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
                         UiHelper.ResumeDrawing(Grid);
-                        EndChange();
+                        EndEdit();
                         CloseEditor(false);
                     }
                 }
@@ -267,7 +267,7 @@ namespace XmlEditor
         /// </summary>
         internal int RemoveDuplicateRangeCore(bool ignoreCase)
         {
-            Context.Dispatcher.Record(this, EditCommand.AddPairLine, new object[] { 2, ignoreCase ? 1 : 0 });
+            Context.Dispatcher.RecordAction(this, EditCommand.AddPairLine, new object[] { 2, ignoreCase ? 1 : 0 });
             int count;
             int groups;
             List<KeyValuePair<int, int>> duplicateKeys;
@@ -326,7 +326,7 @@ namespace XmlEditor
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
 
-                        TryRecordChange(false, true);
+                        NavigateImmediate(false, true);
                         int childCount = layer.ChildCount;
                         for (int npos = 0; npos < childCount; npos++)
                         {
@@ -398,7 +398,7 @@ namespace XmlEditor
                         }
                         RefreshCell();
                         UiHelper.ResumeDrawing(Grid);
-                        EndChange();
+                        EndEdit();
                         CloseEditor(false);
                     }
                 }                
@@ -551,7 +551,7 @@ namespace XmlEditor
                     XmlTreeNode parent = group.Header.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
-                    TryRecordChange(false, true);
+                    NavigateImmediate(false, true);
                     int childCount = parent.ChildCount;
                     for (int npos = 0; npos < childCount; npos++)
                     {
@@ -590,7 +590,7 @@ namespace XmlEditor
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
                         UpdateHighlight();
-                        EndChange();
+                        EndEdit();
                     }
                     // applying is cleared on every path that set it, which keeps re-entry blocked
                     // only while the reorder runs.
@@ -670,7 +670,7 @@ namespace XmlEditor
                     XmlTreeNode parent = group.Header.Parent;
                     List<int> newOrder = new List<int>();
                     List<XmlTreeNode> newNodes = new List<XmlTreeNode>();
-                    TryRecordChange(false, true);
+                    NavigateImmediate(false, true);
                     int childCount = parent.ChildCount;
                     int num5;
                     for (int npos = 0; npos < childCount; npos++)
@@ -705,7 +705,7 @@ namespace XmlEditor
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
                         UpdateHighlight();
-                        EndChange();
+                        EndEdit();
                     }
                     applying = false;
                 }
@@ -754,7 +754,7 @@ namespace XmlEditor
         private int NumberCellsCore(double start, double step, bool asInteger)
         {
             int result = 0;
-            Context.Dispatcher.Record(this, EditCommand.AddPointLine, new object[] { start, step });
+            Context.Dispatcher.RecordAction(this, EditCommand.AddPointLine, new object[] { start, step });
             // Only the fractional part is used here, for counting decimals. For a negative value,
             // the floor is moved up by one, so -1.5 gives -0.5 and the sign is then trimmed.
             double startFraction = start - (System.Math.Floor(start) + (start < 0 ? 1 : 0));
@@ -781,7 +781,7 @@ namespace XmlEditor
                     int target1key2 = hubinfo.Members[last].Index;
                     XmlTreeNode pos = hubinfo.Header.Parent;
                     IsModified = true;
-                    TryRecordChange(false, true);
+                    NavigateImmediate(false, true);
                     // Adding or subtracting 0.1 before truncating keeps a value that is slightly
                     // below a whole number from dropping one. Any real fraction is still cut off,
                     // so a step of 1.5 becomes 1.
@@ -820,7 +820,7 @@ namespace XmlEditor
                         }
                     }
                     RefreshCell();                    
-                    EndChange();
+                    EndEdit();
                 }
             }
             return result;

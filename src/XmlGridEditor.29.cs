@@ -20,7 +20,7 @@ namespace XmlEditor
 	{
 		public bool ShowCompare(bool alwaysUseTextEditors, bool verifyResult)
 		{
-			XmlGridEditor partner = CellWriter.GetPartner(this);
+			XmlGridEditor partner = CellWriter.GetOtherEnd(this);
 			GridModel otherTableRows = partner.selection;
 			XmlTreeNode thisRow = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 			XmlTreeNode otherRow = otherTableRows.GetNode(otherTableRows.CurrentRow, otherTableRows.CurrentColumn);
@@ -139,14 +139,14 @@ namespace XmlEditor
 		
 		public void ResetView()
 		{
-			ChangeTracker.Invalidate(RootNode);
+			ChangeTracker.Rebuild(RootNode);
 			ChangeTracker.Flush();
-			compareView.UpdateLayout();
+			compareView.Compare();
 		}
 
 		internal int GetHostIndex()
 		{
-			return Context.GetHostIndex();
+			return Context.ItemsTertiary.SelectedIndex;
 		}
 
 		public void CompareIfReady()
@@ -161,7 +161,7 @@ namespace XmlEditor
 		public bool CanShowCompare()
 		{
 			if (CanCompare && CanEditCell) {
-				XmlGridEditor thisDocumentTable = CellWriter.GetPartner(this);
+				XmlGridEditor thisDocumentTable = CellWriter.GetOtherEnd(this);
 				XmlTreeNode thisRow = selection.CurrentNode;
 				XmlTreeNode otherRow = thisDocumentTable.selection.CurrentNode;
 				if (thisRow != null && otherRow != null && thisRow.IsTextNode && otherRow.IsTextNode &&
@@ -260,7 +260,7 @@ namespace XmlEditor
 				10,
 				(hostControl.Height - formHeight) / 2);
 
-			Rectangle leftTopWidthHeight = Settings.CompareBounds;
+			Rectangle leftTopWidthHeight = Settings.DragBounds;
 			// A stored rectangle with nonzero width overrides the computed position and size, so
 			// the dialog reopens where it was last closed.
 			if (leftTopWidthHeight.Width != 0) {
@@ -288,10 +288,10 @@ namespace XmlEditor
 				documentTable,
 				false);
 			compareLocal.SetNavigationVisible(false);
-			compareLocal.ShowToolbar(false);
+			compareLocal.SetShowTabPaths(false);
 			compareLocal.ShowNavigation(false);
 			compareLocal.ShiftButtonsLeft(5);
-			compareLocal.SetCompareMode(true);
+			compareLocal.SetCompareButtonState(true);
 			form.Controls.Add(compareLocal);
 			form.Size = new Size(formWidth, formHeight);
 			form.Icon = UiHelper.GetAppIcon(); 
@@ -308,7 +308,7 @@ namespace XmlEditor
 				sides[N].IsModified = false;
 				sides[N].IsDirty = false;
 			}
-			compareLocal.ArrangePanes(true, false);
+			compareLocal.RunComparison(true, false);
 
 			if (hostControl.documentTabs != null) {
 				hostControl.documentTabs.Hide();
@@ -325,11 +325,11 @@ namespace XmlEditor
 			if (hostControl.tabWatcher != null) {
 				hostControl.tabWatcher.Hide();
 			}
-			if (hostControl.findPanel != null) {
-				hostControl.findPanel.Hide();
+			if (hostControl.searchForm != null) {
+				hostControl.searchForm.Hide();
 			}
-			if (hostControl.outlinePanel != null) {
-				hostControl.outlinePanel.Hide();
+			if (hostControl.xpathQueryForm != null) {
+				hostControl.xpathQueryForm.Hide();
 			}
 			if (hostControl.tabCollection != null) {
 				hostControl.tabCollection.Hide();
@@ -341,20 +341,20 @@ namespace XmlEditor
 				sides,
 				rows);
 			form.Tag = compareState;
-			compareLocal.UpdateLayout();
+			compareLocal.Compare();
 			// ShowDialog blocks here; the closing handler may cancel the close for invalid values
 			// or set Discarded.
 			form.ShowDialog();
 
 			Options2.SplitPosition = documentTable.SplitPosition;
 			Options2.ZoomLevel = documentTable.ZoomLevel;
-			Settings.CompareBounds = new Rectangle(
+			Settings.DragBounds = new Rectangle(
 				form.Left,
 				form.Top,
 				form.Width,
 				form.Height);
-			hostControl.LayoutManager.RemoveEntry(thisTexts[0]);
-			hostControl.LayoutManager.RemoveEntry(thisTexts[1]);
+			hostControl.LayoutManager.RemoveByName(thisTexts[0]);
+			hostControl.LayoutManager.RemoveByName(thisTexts[1]);
 			form.FormClosing -= OnCompareFormClosing;
 			form.Shown -= OnCompareFormShown;
 			form.Icon.Dispose();
@@ -378,7 +378,7 @@ namespace XmlEditor
 							bool xmlns = false;
 							// Undo is recorded before the name is overwritten so the old value can
 							// be restored.
-							documentTables[N].RecordUndo(rows[N], false);
+							documentTables[N].SelectNodeImmediate(rows[N], false);
 							string name = rows[N].Name;
 							rows[N].Name = allTexts[N];
 							rows[N].MarkAncestorsModified();
@@ -402,10 +402,10 @@ namespace XmlEditor
 							UiHelper.SuspendDrawing(documentTables[N].Grid);
 							if (xmlns) {
 								documentTables[N].ReplaceRootNode(documentTables[N].rootNode, false);
-								documentTables[N].ChangeTracker.Invalidate(documentTables[N].rootNode);
+								documentTables[N].ChangeTracker.Rebuild(documentTables[N].rootNode);
 							}
 							else {
-								documentTables[N].ChangeTracker.Invalidate(rows[N]);
+								documentTables[N].ChangeTracker.Rebuild(rows[N]);
 							}
 							documentTables[N].RebuildGrid(false, false);
 							documentTables[N].ShowCell(false);
@@ -418,12 +418,12 @@ namespace XmlEditor
 				if (changed[0] || changed[1]) {
 					if (changed[0]) {
 						left.SaveEditPosition();
-						left.RefreshView(true);
+						left.EndEdit();
 						left.CloseEditor(false);
 					}
 					if (changed[1]) {
 						right.SaveEditPosition();
-						right.RefreshView(true);
+						right.EndEdit();
 						right.CloseEditor(false);
 					}
 				}
@@ -571,14 +571,14 @@ namespace XmlEditor
 					Point point = Cursor.Position;
 					int left = point.X + 100;
 					int top = Cursor.Position.Y - 400;
-					if (left + form.Width >= AppContext.ScreenBounds.Width) {
-						left = AppContext.ScreenBounds.Width - form.Width;
+					if (left + form.Width >= AppContext.WorkingArea.Width) {
+						left = AppContext.WorkingArea.Width - form.Width;
 					}
 					if (top < 0) {
 						top = 0;
 					}
-					if (top + form.Height >= AppContext.ScreenBounds.Height) {
-						top = AppContext.ScreenBounds.Height - form.Height;
+					if (top + form.Height >= AppContext.WorkingArea.Height) {
+						top = AppContext.WorkingArea.Height - form.Height;
 					}
 					form.Left = left;
 					form.Top = top;
@@ -605,9 +605,9 @@ namespace XmlEditor
 
 						// The count is the rise in ReplaceCount across FormatDocument, e.g. 12
 						// before and 15 after gives 3.
-						int count_1 = currentRow.Group.ReplaceCount;
+						int count_1 = currentRow.Group.Count;
 						FormatDocument(ref text, false, refreshHandler, true, false, useSelectedText);
-						occurrenceCount = currentRow.Group.ReplaceCount - count_1;
+						occurrenceCount = currentRow.Group.Count - count_1;
 
 						CloseEditor(false);
 						UiHelper.SetCursor(oldCursor);
@@ -638,7 +638,7 @@ namespace XmlEditor
 			}
 			else {
 				if (inputState != null) {
-					newFilterParameters = new InsertRequest(inputState.LastInsertRequest);
+					newFilterParameters = new InsertRequest(inputState.tableRequest);
 				}
 				else {
 					newFilterParameters = new InsertRequest(
@@ -651,11 +651,11 @@ namespace XmlEditor
 
 			if (validFilter) {
 				if (inputState != null) {
-					inputState.LastInsertRequest = new InsertRequest(newFilterParameters);
+					inputState.tableRequest = new InsertRequest(newFilterParameters);
 				}
 				// Nothing is inserted when the element and attribute counts add up to zero, and
 				// null is returned.
-				if (newFilterParameters.ElementCount + newFilterParameters.AttributeCount > 0) {
+				if (newFilterParameters.TableCount + newFilterParameters.AttributeCount > 0) {
 					row = InsertNodeWithCursor(leftSide, newFilterParameters);
 				}
 			}
@@ -756,14 +756,14 @@ namespace XmlEditor
 		{
 			Form owner = ActiveForm;
 
-			Context.Dispatcher.Execute(
+			Context.Dispatcher.RecordAction(
 				this,
 				EditCommand.AddPendingLines,
 				null);
 
 			OpacityForm contextMenu = OpenSubTable();
 			if (contextMenu != null) {
-				Context.Dispatcher.Execute(
+				Context.Dispatcher.RecordAction(
 					this,
 					EditCommand.OpenToolWindow,
 					null);

@@ -528,7 +528,7 @@ namespace XmlEditor
             // Is filepath & file handle valid?
             if (!fileExists && stream == null) {
                 if (promptMode != 0) {
-                    UiHelper.ShowMessage(MessageType.Error, TableConstants.RootElementName, "File not found", MessageBoxButtons.OK);
+                    UiHelper.ShowMessage(MessageType.Error, TableConstants.SecondDecodedText, "File not found", MessageBoxButtons.OK);
                 }
                 return 1;
             }
@@ -538,7 +538,7 @@ namespace XmlEditor
                 Exception xExcept = UiHelper.CheckFileAccess(filePath);
                 if (xExcept != null) {
                     if (promptMode != 0) {
-                        UiHelper.ShowMessage(MessageType.Error, TableConstants.RootElementName, xExcept.Message, MessageBoxButtons.OK);
+                        UiHelper.ShowMessage(MessageType.Error, TableConstants.SecondDecodedText, xExcept.Message, MessageBoxButtons.OK);
                     }
                     return 1;
                 }
@@ -613,8 +613,8 @@ namespace XmlEditor
                         if (UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont) == false)
                             Buffer.ApplyFont(Options3.EditorFont);
 
-                        Buffer.SetBackground(Options3.BackColor);
-                        Buffer.SetForeground(Options3.ForeColor);
+                        Buffer.SetBackground(Options3.BackgroundColor);
+                        Buffer.SetForeground(Options3.TextColor);
                     }
 
                     using (StreamReader b = new StreamReader(stream)) {
@@ -671,7 +671,7 @@ namespace XmlEditor
                         }
                         catch (Exception ex3) {
                             UiHelper.SetCursor(OldCursor);
-                            UiHelper.ShowMessage(MessageType.Error, TableConstants.RootElementName, UiHelper.Decode(new byte[] { 101, 88, 67, 69, 80, 84, 73, 79, 78, 26, 0 }, 32) + ex3.Message, MessageBoxButtons.OK);
+                            UiHelper.ShowMessage(MessageType.Error, TableConstants.SecondDecodedText, UiHelper.Decode(new byte[] { 101, 88, 67, 69, 80, 84, 73, 79, 78, 26, 0 }, 32) + ex3.Message, MessageBoxButtons.OK);
                             return 1;
                         }
                     }
@@ -686,7 +686,7 @@ namespace XmlEditor
                         catch (Exception ex3) {
                             UiHelper.SetCursor(OldCursor);
 
-                            UiHelper.ShowMessage(MessageType.Error, TableConstants.RootElementName, UiHelper.Decode(new byte[] { 12, 49, 42, 44, 57, 61, 32, 38, 39, 115, 105 }, 73) + ex3.Message, MessageBoxButtons.OK);
+                            UiHelper.ShowMessage(MessageType.Error, TableConstants.SecondDecodedText, UiHelper.Decode(new byte[] { 12, 49, 42, 44, 57, 61, 32, 38, 39, 115, 105 }, 73) + ex3.Message, MessageBoxButtons.OK);
                             return 1;
                         }
                     }
@@ -848,8 +848,8 @@ namespace XmlEditor
                         if (UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont) == false)
                             Buffer.ApplyFont(Options3.EditorFont);
 
-                        Buffer.SetBackground(Options3.BackColor);
-                        Buffer.SetForeground(Options3.ForeColor);
+                        Buffer.SetBackground(Options3.BackgroundColor);
+                        Buffer.SetForeground(Options3.TextColor);
 
                         // Force UI update
                         Buffer.LoadWithEncoding(this.TextEncoding, ref sFileData);
@@ -877,7 +877,7 @@ namespace XmlEditor
 
 
                 if (towardsRawText == false && promptMode != 0)
-                    UiHelper.ShowMessage(MessageType.Error, TableConstants.RootElementName, sErrorMessage, MessageBoxButtons.OK);
+                    UiHelper.ShowMessage(MessageType.Error, TableConstants.SecondDecodedText, sErrorMessage, MessageBoxButtons.OK);
                 return 0;
             }
 
@@ -1171,6 +1171,126 @@ namespace XmlEditor
 
             // Do some UI cleanup
             this.RestoreValue(ref text, this.Options3, true);
+        }
+
+
+        /// <summary>
+        /// Writes the values of node and of every node below it into their XML nodes, so the XML
+        /// can be read out. Returns true when any XML node changed.
+        /// </summary>
+        internal bool ValidateNodes(XmlTreeNode node) {
+            return ValidateNodes(node, false, false);
+        }
+
+        /// <summary>
+        /// With modifiedOnly only edited nodes are written and the XML gets none of the
+        /// placeholders that keep empty elements and line breaks in attribute values in their
+        /// written form; the XML then needs no RestoreNodeValues afterwards. With collectEntities
+        /// the names of the document's entities that the values refer to are gathered in
+        /// pendingNames.
+        /// </summary>
+        internal bool ValidateNodes(XmlTreeNode node, bool modifiedOnly, bool collectEntities) {
+            if (node == null)
+                return false;
+
+            bool changedEntities, addedPlaceholder;
+            bool changed = node.UpdateXmlNode(this.Options3, this.Changes, this.namespaceManager, modifiedOnly, out changedEntities, out addedPlaceholder);
+            this.attributesChanged |= addedPlaceholder;
+            if (collectEntities && node.IsTextNode && node.Name.IndexOf('&') >= 0) {
+                foreach (string entityName in this.Changes.documentEntityNames) {
+                    if (!pendingNames.Contains(entityName) && node.Name.Contains("&" + entityName))
+                        pendingNames.Add(entityName);
+                }
+            }
+
+            foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
+                changed |= ValidateNodes(child, modifiedOnly, collectEntities);
+            }
+            return changed | changedEntities;
+        }
+
+        /// <summary>
+        /// Writes the edited nodes of node's subtree into the XML after the tree was changed.
+        /// </summary>
+        internal void ApplyNodeChanges(XmlTreeNode node) {
+            ValidateNodes(node, true, false);
+        }
+
+        /// <summary>
+        /// Takes out of text, read from XML that ValidateNodes prepared, what was put there only
+        /// for writing: the placeholder attribute of empty elements, and the marker characters of
+        /// line breaks in attribute values, which become character references. Protected entity
+        /// references are turned back into references unless keepEntities is set; then they stay
+        /// escaped, so the text can be read without the document type that declares them.
+        /// </summary>
+        public void RestoreValue(ref string text, EditorSettings settings, bool keepEntities = false) {
+            if (string.IsNullOrEmpty(text))
+                return;
+
+            text = text.Replace(" " + TableConstants.LookupTokenA + "=\"" + TableConstants.SegmentMarker2A + "\"", "");
+            text = text.Replace(TableConstants.SegmentMarker6, "&#xA;");
+            text = text.Replace(TableConstants.SegmentMarker5, "&#xD;");
+            if (!keepEntities)
+                this.Changes.RestoreEntities(ref text);
+        }
+
+        /// <summary>
+        /// Undoes in the XML node what ValidateNodes added for writing: the placeholder attribute
+        /// goes, and the marker characters in attribute values become line breaks again. With
+        /// recursive the nodes below node are cleaned too.
+        /// </summary>
+        public void RestoreNodeValues(XmlNode node, EditorSettings settings, bool recursive) {
+            if (node == null)
+                return;
+
+            XmlAttributeCollection attributes = node.Attributes;
+            if (attributes != null) {
+                XmlAttribute placeholder = attributes[TableConstants.LookupTokenA];
+                if (placeholder != null && placeholder.Value == TableConstants.SegmentMarker2A)
+                    attributes.Remove(placeholder);
+
+                foreach (XmlAttribute attribute in attributes) {
+                    string value = attribute.Value;
+                    if (value.IndexOf(TableConstants.SegmentMarker6, StringComparison.Ordinal) >= 0 || value.IndexOf(TableConstants.SegmentMarker5, StringComparison.Ordinal) >= 0)
+                        attribute.Value = value.Replace(TableConstants.SegmentMarker6, "\n").Replace(TableConstants.SegmentMarker5, "\r");
+                }
+            }
+
+            if (recursive) {
+                foreach (XmlNode child in node.ChildNodes) {
+                    RestoreNodeValues(child, settings, true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A copy written without its document type no longer declares the document's entities,
+        /// so the listed entity names lose their protection in the copy's values: their
+        /// references are then written as plain text.
+        /// </summary>
+        private void ApplyPendingNamespaces(XmlTreeNode node, XmlDocument document, List<string> entityNames) {
+            XmlNode xmlNode = node.XmlNode;
+            if (node.IsTextNode && xmlNode != null && node.NodeType != XmlNodeType.DocumentType) {
+                if (node.IsDeleted) {
+                    XmlAttribute attribute = xmlNode.Attributes != null && node.Parent != null ? xmlNode.Attributes[node.Parent.Name] : null;
+                    if (attribute != null)
+                        attribute.Value = RemoveEntityMarkers(attribute.Value, entityNames);
+                }
+                else if (xmlNode.Value != null) {
+                    xmlNode.Value = RemoveEntityMarkers(xmlNode.Value, entityNames);
+                }
+            }
+
+            foreach (XmlTreeNode child in node.ChildrenOrEmpty) {
+                ApplyPendingNamespaces(child, document, entityNames);
+            }
+        }
+
+        private string RemoveEntityMarkers(string value, List<string> entityNames) {
+            foreach (string entityName in entityNames) {
+                value = value.Replace("\uf000B" + entityName, entityName);
+            }
+            return value;
         }
         // ============================================
         // End of Update RAW-XML from XmlDocument edits

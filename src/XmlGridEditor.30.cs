@@ -20,7 +20,7 @@ namespace XmlEditor
             // Refreshing the table view first keeps the selection and node lookups below
             // consistent with what is on screen.
             RefreshTableView(false);
-            Context.HideFindPanels();
+            Context.HideAllPanels();
             if (selection.StartRow >= 0 && selection.EndRow >= 0)
             {
                 XmlTreeNode selectedNode = selection.GetNode(selection.StartRow, selection.StartColumn);
@@ -30,12 +30,12 @@ namespace XmlEditor
                     {
                         // Pending edits are committed before the copy is made, so the sub-table
                         // starts from the current values. Embedded editors skip this step.
-                        TryRecordChange(false, true);
+                        NavigateImmediate(false, true);
                     }
 
                     NodeGroup group = selectedNode.Group;
                     string tableName = selectedNode.Name;
-                    XmlGridEditor subEditor = new XmlGridEditor(null, null, Options, Options2, null, Options3.Layout, fontStyler);
+                    XmlGridEditor subEditor = new XmlGridEditor(null, null, Options, Options2, null, Options3.DpiX, fontStyler);
                     subEditor.Options3 = new EditorSettings(Options3, false, fontStyler);
 
                     // ownerDocument always points at the top-level editor, while ownerEditor
@@ -550,7 +550,7 @@ namespace XmlEditor
 
             subEditor.RefreshTableView(false);
 
-            Context.Dispatcher.Post(this, EditCommand.AddResetLine, null);
+            Context.Dispatcher.RecordAction(this, EditCommand.AddResetLine, null);
 
             System.Windows.Forms.Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
             // The modified flag carries up to the parent, but never clears it.
@@ -745,7 +745,7 @@ namespace XmlEditor
 
                                     sourceNode.InsertChildAt(insertIndex, newNode, false);
                                     newNode.CreateMissingXmlNodes(AllowCellOverflow);
-                                    newNode.SetMarkedState(Options3.MarkChanges);
+                                    newNode.SetMarkedState(Options3.RemoveEmptyElements);
 
                                 }
                             }
@@ -760,7 +760,7 @@ namespace XmlEditor
                                 {
                                     // merge contents
                                     mainNode.Name = child.Name;
-                                    mainNode.SetMarkedState(Options3.MarkChanges);
+                                    mainNode.SetMarkedState(Options3.RemoveEmptyElements);
                                     child = null;
                                     break;
                                 }
@@ -782,7 +782,7 @@ namespace XmlEditor
                                     copiedChild.Parent = newNode;
                                 }
                                 newNode.CreateMissingXmlNodes(AllowCellOverflow);
-                                sourceNode.SetMarkedState(Options3.MarkChanges);
+                                sourceNode.SetMarkedState(Options3.RemoveEmptyElements);
                                 changed = true;
                             }
                         }

@@ -15,8 +15,8 @@ namespace XmlEditor
 				if (!UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont)) {
 					Buffer.ApplyFont(Options3.EditorFont);
 				}
-				Buffer.SetBackground(Options3.BackColor);
-				Buffer.SetForeground(Options3.ForeColor);
+				Buffer.SetBackground(Options3.BackgroundColor);
+				Buffer.SetForeground(Options3.TextColor);
 				XmlDocument document = (XmlDocument)rootNode.XmlNode;
 				string text = "";
 				bool converted = false;
@@ -101,7 +101,7 @@ namespace XmlEditor
 					XmlTreeNode selectedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
 					bool nextColumn = false;
 					if (selectedNode != null) {
-						if (!selection.IsCellSelected(selectedNode.Row, selection.CurrentColumn)) {
+						if (!selection.IsCellOrigin(selectedNode.Row, selection.CurrentColumn)) {
 							selectedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
 							nextColumn = true;
 						}
@@ -241,7 +241,7 @@ namespace XmlEditor
 				container = (parent.Parent as TabContainer);
 			}
 			if (container != null) {
-				container.UpdateTabs();
+				container.RefreshTabs();
 			}
 			Buffer.ValidateDocumentAsync();
 			Buffer.UpdateToolbarState();
@@ -259,14 +259,14 @@ namespace XmlEditor
 				Load(DocumentText, null);
 				UiHelper.SetCursor(cursor);
 				IsDirty = true;
-				ChangeTracker.Reset(RootNode);
-				ChangeTracker.Commit();
+				ChangeTracker.Rebuild(RootNode);
+				ChangeTracker.Flush();
 			} else if (IsDirty) {
 				// Text of 100,000,000 bytes or more is not parsed into the grid; the Text tab is
 				// selected again instead.
 				if (Buffer.TextByteCount >= 100000000L) {
 					SelectTabByName("Text");
-					UiHelper.ShowMessage(8, TableConstants.RootElementName, "File is too big for xml editor." + Environment.NewLine + (!AllowCellOverflow ? "You can try split/join tool in the menu" : ""), System.Windows.Forms.MessageBoxButtons.OK);
+					UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, "File is too big for xml editor." + Environment.NewLine + (!AllowCellOverflow ? "You can try split/join tool in the menu" : ""), System.Windows.Forms.MessageBoxButtons.OK);
 				} else {
 					System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
 					int loadResult;
@@ -279,8 +279,8 @@ namespace XmlEditor
 					if (loadResult == -1) {
 						IsDirty = false;
 						IsTabSwitching = false;
-						ChangeTracker.Reset(RootNode);
-						ChangeTracker.Commit();
+						ChangeTracker.Rebuild(RootNode);
+						ChangeTracker.Flush();
 					}
 					UiHelper.SetCursor(cursor);
 				}
@@ -317,7 +317,7 @@ namespace XmlEditor
 				container = (parent.Parent as TabContainer);
 			}
 			if (container != null) {
-				container.UpdateTabs();
+				container.RefreshTabs();
 			}
 			if (Options3.ReloadPending) {
 				Options3.ReloadPending = false;
@@ -361,8 +361,8 @@ namespace XmlEditor
 					if (hostControl.tabWatcher != null) {
 						hostControl.tabWatcher.Hide();
 					}
-					if (hostControl.replacePanel != null) {
-						hostControl.replacePanel.Hide();
+					if (hostControl.xpathQueryForm != null) {
+						hostControl.xpathQueryForm.Hide();
 					}
 					if (hostControl.tabCollection != null) {
 						hostControl.tabCollection.Hide();
@@ -370,8 +370,8 @@ namespace XmlEditor
 					Buffer.Focus();
 				}
 				if (CanUndo) {
-					if (hostControl.highlightPanel != null) {
-						hostControl.highlightPanel.Hide();
+					if (hostControl.searchForm != null) {
+						hostControl.searchForm.Hide();
 					}
 					Grid.Focus();
 					UpdateStatus(CountMatches(HistoryBox.Text, true) > 0, 1);
@@ -408,8 +408,8 @@ namespace XmlEditor
 		public void SetHighlight(bool visible)
 		{
 			if (hostControl != null) {
-				if (hostControl.highlightPanel != null && hostControl.highlightPanel.GetItems().Length > 0) {
-					hostControl.highlightPanel.UpdateResults(visible, false, false);
+				if (hostControl.searchForm != null && hostControl.searchForm.GetItems().Length > 0) {
+					hostControl.searchForm.UpdateResults(visible, false, false);
 				}
 			}
 		}

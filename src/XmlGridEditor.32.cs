@@ -17,9 +17,9 @@ namespace XmlEditor
 			if (FormatSettings != null)
 			{
 				EditorSettings settings = ((index >= 0 && index < columnDefinitions.Count) ? columnDefinitions[index] : Options3);
-				FormatSettings.NewLine = settings.NewLine;
+				FormatSettings.NewLine = settings.LineBreak;
 				FormatSettings.IndentChar = settings.IndentChar;
-				FormatSettings.IndentSize = (((FormatSettings.IndentChar == '\t') ? settings.TabIndentSize : settings.SpaceIndentSize));
+				FormatSettings.IndentSize = (((FormatSettings.IndentChar == '\t') ? settings.IndentTabCount : settings.IndentSpaceCount));
 			}
 			// Tag holds "1" while the other handler sets this box, so the reload is not repeated.
 			// Tag must always hold a string.
@@ -31,14 +31,14 @@ namespace XmlEditor
 			{
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 				Options3 = new EditorSettings(columnDefinitions[index], false, fontStyler);
-				Options3.Load();
+				Options3.CreateFonts();
 				Options3.ApplyTo(hostControl);
 				RebuildGrid(false, true);
-				Buffer.ApplyFont(Options3.BufferFont);
-				Buffer.SetBackground(Options3.BufferBackColor);
-				Buffer.SetForeground(Options3.BufferForeColor);
-				Editor.SetBackground(Options3.EditorBackColor);
-				Editor.SetForeground(Options3.EditorForeColor);
+				Buffer.ApplyFont(Options3.EditorFont);
+				Buffer.SetBackground(Options3.BackgroundColor);
+				Buffer.SetForeground(Options3.TextColor);
+				Editor.SetBackground(Options3.EditBackgroundColor);
+				Editor.SetForeground(Options3.EditTextColor);
 				UiHelper.SetCursor(previousCursor);
 				// Sync the other box under its guard so its handler returns at once, then clear
 				// the guard.
@@ -59,13 +59,13 @@ namespace XmlEditor
 			{
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 				Options3 = new EditorSettings(columnDefinitions[index], false, fontStyler);
-				Options3.Load();
+				Options3.CreateFonts();
 				Options3.ApplyTo(hostControl);
-				Buffer.ApplyFont(Options3.BufferFont);
-				Buffer.SetBackground(Options3.BufferBackColor);
-				Buffer.SetForeground(Options3.BufferForeColor);
-				Editor.SetBackground(Options3.EditorBackColor);
-				Editor.SetForeground(Options3.EditorForeColor);
+				Buffer.ApplyFont(Options3.EditorFont);
+				Buffer.SetBackground(Options3.BackgroundColor);
+				Buffer.SetForeground(Options3.TextColor);
+				Editor.SetBackground(Options3.EditBackgroundColor);
+				Editor.SetForeground(Options3.EditTextColor);
 				UiHelper.SetCursor(previousCursor);
 				NamespaceBox.Tag = ("1");
 				NamespaceBox.SelectedIndex = index;
@@ -118,15 +118,15 @@ namespace XmlEditor
 					index = 0;
 					Options3 = new EditorSettings(columnDefinitions[0], false, fontStyler);
 				}
-				Options3.Load();
+				Options3.CreateFonts();
 				Options3.ApplyTo(hostControl);
 				FillSettingsBoxes(columnDefinitions, index);
 				RebuildGrid(false, true);
-				Editor.SetBackground(Options3.EditorBackColor);
-				Editor.SetForeground(Options3.EditorForeColor);
-				Buffer.ApplyFont(Options3.BufferFont);
-				Buffer.SetBackground(Options3.BufferBackColor);
-				Buffer.SetForeground(Options3.BufferForeColor);
+				Editor.SetBackground(Options3.EditBackgroundColor);
+				Editor.SetForeground(Options3.EditTextColor);
+				Buffer.ApplyFont(Options3.EditorFont);
+				Buffer.SetBackground(Options3.BackgroundColor);
+				Buffer.SetForeground(Options3.TextColor);
 			}
 		}
 
@@ -576,7 +576,7 @@ namespace XmlEditor
             }
         }
 
-        public void ApplyPendingLoad()
+        public void EndEdit()
 		{
 			// Re-records the host's current entry with the present selection paths. Internal
 			// entries are found by their recorded grid cell. Others are parsed from their text,
@@ -591,15 +591,15 @@ namespace XmlEditor
 					Thread.Sleep(10);
 				}
 				HistoryEntry entry = Host.UndoCurrentEntry;
-				string text = entry.Text;
+				string text = entry.Label;
 				GetPathStrings(out var startPath, out var currentPath, out var endPath);
-				bool isInternal = entry.IsInternal;
-				bool suppress = entry.Suppress;
+				bool isInternal = entry.IsTransient;
+				bool suppress = entry.IsBoundary;
 				XmlNode xmlNode = entry.Node;
 				XmlTreeNode target = null;
 				if (isInternal)
 				{
-					XmlTreeNode recorded = entry.TreeNode;
+					XmlTreeNode recorded = entry.Tree;
 					target = selection.GetNode(recorded.Row, recorded.Column);
 					if (target.XmlNode != null)
 					{
@@ -628,7 +628,7 @@ namespace XmlEditor
 				{
 					Thread.Sleep(10);
 				}
-				Host.Redo.Suppressed = suppress;
+				Host.Redo.CurrentIsBoundary = suppress;
 			}
 		}
 
@@ -700,7 +700,7 @@ namespace XmlEditor
 			}
 		}
 
-        public void NavigateQueued(bool skipParent, bool combine)
+        public void PrepareEdit(bool skipParent, bool combine)
         {
             NavigateCore(skipParent, combine, true);
         }
@@ -773,8 +773,8 @@ namespace XmlEditor
 		{
 			// The active node and tracking are set even when history is off.
 			activeNode = node;
-			ChangeTracker.Track(node);
-			if (Options3.HistoryEnabled && Options.UseUndo)
+			ChangeTracker.Register(node);
+			if (Options3.UndoEnabled && Options.UseUndo)
 			{
 				while (Host.IsWorking)
 				{
@@ -886,8 +886,8 @@ namespace XmlEditor
 		}
 
         private void ShowNodeText(XmlTreeNode node, bool combine, bool suppress, bool deferred) {
-            ChangeTracker.Track(node);
-            if (Options3.HistoryEnabled & Options.UseUndo && node != null) {
+            ChangeTracker.Register(node);
+            if (Options3.UndoEnabled & Options.UseUndo && node != null) {
                 string path = GetPath(node);
                 if (deferred) {
                     // Text steps are recorded with empty text and the node's own path as start,
@@ -926,7 +926,7 @@ namespace XmlEditor
             UiHelper.ResumeDrawing(Grid);
         }
 
-        internal bool CanNavigate => Host.CanUndo & Options3.HistoryEnabled & Options.UseUndo;
+        internal bool CanNavigate => Host.CanUndo & Options3.UndoEnabled & Options.UseUndo;
 
         public void StepForward()
         {
@@ -948,7 +948,7 @@ namespace XmlEditor
             UiHelper.ResumeDrawing(Grid);
         }
 
-        public void Reset()
+        public void CommitChanges()
 		{
 			Host.CommitPending();
 		}

@@ -723,5 +723,95 @@ namespace XmlEditor
 				DiffChildren(leftNode, otherEditor, rightNode, true);
 				DiffChildren(leftNode, otherEditor, rightNode, false);
 			}
+		/// <summary>
+		/// Sorts the first count hashes ascending and carries the child indices along. Within a
+		/// run of equal hashes the indices are put in rising order, so MatchHashes pairs equal
+		/// entries in document order.
+		/// </summary>
+		internal void SortByHash (ulong[] hashes, int[] indices, int count)
+			{
+				Array.Sort <ulong, int>(hashes, indices, 0, count);
+				int start = 0;
+				for (int n = 1; n <= count; n++)
+				{
+					if (n == count || hashes[n] != hashes[start])
+					{
+						if (n - start > 1)
+						{
+							Array.Sort <int>(indices, start, n - start);
+						}
+						start = n;
+					}
+				}
+			}
+		/// <summary>
+		/// Sorts the first count scores ascending and carries the pair order along.
+		/// </summary>
+		internal void SortByScore (int[] scores, int[] order, int count)
+			{
+				Array.Sort <int, int>(scores, order, 0, count);
+			}
+		/// <summary>
+		/// Pairs the children of two hash lists sorted by SortByHash: equal hashes on both sides
+		/// are taken in order and each pair is diffed. Without merge only a hash found once on
+		/// each side makes a pair. The unpaired entries are moved to the front of both lists, and
+		/// the remaining counts are lowered to them.
+		/// </summary>
+		internal void MatchHashes (ulong[] leftHashes, ref int leftRemaining, int[] leftIndices, ulong[] rightHashes, ref int rightRemaining, int[] rightIndices, XmlTreeNode leftParent, XmlGridEditor otherEditor, XmlTreeNode rightParent, bool merge)
+			{
+				int left = 0;
+				int right = 0;
+				int leftKept = 0;
+				int rightKept = 0;
+				while (left < leftRemaining || right < rightRemaining)
+				{
+					if (right >= rightRemaining || (left < leftRemaining && leftHashes[left] < rightHashes[right]))
+					{
+						leftHashes[leftKept] = leftHashes[left];
+						leftIndices[leftKept++] = leftIndices[left++];
+						continue;
+					}
+					if (left >= leftRemaining || rightHashes[right] < leftHashes[left])
+					{
+						rightHashes[rightKept] = rightHashes[right];
+						rightIndices[rightKept++] = rightIndices[right++];
+						continue;
+					}
+					ulong hash = leftHashes[left];
+					int leftEnd = left;
+					int rightEnd = right;
+					while (leftEnd < leftRemaining && leftHashes[leftEnd] == hash)
+					{
+						leftEnd++;
+					}
+					while (rightEnd < rightRemaining && rightHashes[rightEnd] == hash)
+					{
+						rightEnd++;
+					}
+					int pairs = Math.Min(leftEnd - left, rightEnd - right);
+					if (!merge && (leftEnd - left > 1 || rightEnd - right > 1))
+					{
+						pairs = 0;
+					}
+					for (int n = 0; n < pairs; n++)
+					{
+						DiffNodes(leftParent.Children[leftIndices[left + n]], otherEditor, rightParent.Children[rightIndices[right + n]]);
+					}
+					for (int n = left + pairs; n < leftEnd; n++)
+					{
+						leftHashes[leftKept] = leftHashes[n];
+						leftIndices[leftKept++] = leftIndices[n];
+					}
+					for (int n = right + pairs; n < rightEnd; n++)
+					{
+						rightHashes[rightKept] = rightHashes[n];
+						rightIndices[rightKept++] = rightIndices[n];
+					}
+					left = leftEnd;
+					right = rightEnd;
+				}
+				leftRemaining = leftKept;
+				rightRemaining = rightKept;
+			}
 	}
 }

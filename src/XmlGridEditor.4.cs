@@ -97,9 +97,9 @@ namespace XmlEditor
 				if (!string.IsNullOrEmpty(text) && string.Compare(text, path, ignoreCase: true) != 0) {
 					path = text;
 				}
-				Buffer.WordWrap = false;
+				Buffer.IsModified = false;
 				HasUnsavedChanges = false;
-				Buffer.Renderer.lIIIIIlIIlll();
+				Buffer.Renderer.MarkBoundaries();
 				UpdateFilePath(path);
 				return true;
 			} catch {
@@ -146,7 +146,7 @@ namespace XmlEditor
 			if (dialogResult == DialogResult.Yes) {
 				LoadOptions position = null;
 				if (hostControl != null) {
-					TabPage tabPage = compareView.IlIlIlIIII(DocumentText);
+					TabPage tabPage = compareView.FindTab(DocumentText);
 					if (tabPage != null) {
 						try {
 							DocumentTabPage documentTabs = tabPage.Controls.OfType<TabControl>().First() as DocumentTabPage;
@@ -165,14 +165,14 @@ namespace XmlEditor
 						}
 					}
 				}
-				TabContainer tabContainer = compareView.IIlIIIllllI;
-				XmlGridEditor activeEditor = tabContainer?.lIlllllllI;
+				TabContainer tabContainer = compareView.ActiveTabs;
+				XmlGridEditor activeEditor = tabContainer?.ActiveEditor;
 				UiHelper.lIIIllllIl(compareView);
 				// Both option flags are forced on for the reload and restored afterwards.
-				bool previousFirst = Options2.IlIIIllIIlI;
-				bool previousSecond = Options2.lIlllIlIIII;
-				Options2.IlIIIllIIlI = true;
-				Options2.lIlllIlIIII = true;
+				bool previousFirst = Options2.SyncLocked;
+				bool previousSecond = Options2.CursorAtLastEdit;
+				Options2.SyncLocked = true;
+				Options2.CursorAtLastEdit = true;
 				if (activeEditor != null) {
 					activeEditor.PathTextBox.TabStop = false;
 				}
@@ -180,25 +180,25 @@ namespace XmlEditor
 				if (activeEditor != null) {
 					activeEditor.PathTextBox.TabStop = true;
 				}
-				Options2.IlIIIllIIlI = previousFirst;
-				Options2.lIlllIlIIII = previousSecond;
+				Options2.SyncLocked = previousFirst;
+				Options2.CursorAtLastEdit = previousSecond;
 				if (HasFocus) {
 					// Diff states are captured before the layout manager call below.
 					bool hasActiveDiff = compareView.ActiveDiff != null;
 					bool hasPendingDiff = compareView.PendingDiff != null;
-					hostControl.LayoutManager.IlIlIlIlII(DocumentText);
+					hostControl.LayoutManager.MarkDirtyByName(DocumentText);
 					if (RootNode != null) {
-						ChangeTracker.lIIlIIIIIllI(RootNode);
-						ChangeTracker.llIlIllIIIII();
+						ChangeTracker.Rebuild(RootNode);
+						ChangeTracker.Flush();
 						if (CanCompare && CanEditCell) {
 							if (hasPendingDiff) {
-								compareView.IllIIIIIll(true);
+								compareView.Compare(true);
 							}
 						}
 					}
 					if (Buffer != null && Buffer.IsCollapsed2 && IsSorted) {
 						if (hasActiveDiff) {
-							compareView.IllIIIIIll(true);
+							compareView.Compare(true);
 						}
 					}
 				}
@@ -274,8 +274,8 @@ namespace XmlEditor
 				rowScrollBar.Height = Grid.Height;
 				rowScrollBar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
 				AdjustScrollBarPosition(showScrollBar & HasFocus);
-				Editor.SetBackground(Options3.lIIIIllIIII);
-				Editor.SetForeground(Options3.IlIlllllIll);
+				Editor.SetBackground(Options3.EditBackgroundColor);
+				Editor.SetForeground(Options3.EditTextColor);
 				HeaderLabel.Location = new Point(left, height - num2 + 8);
 				tablePage.Controls.Add(rowScrollBar);
 				tablePage.Controls.Add(Editor);
@@ -310,7 +310,7 @@ namespace XmlEditor
 				ModeBox.Location = new Point(width - ModeBox.Width - 1, height - num2 + 5);
 				ModeLabel.Location = new Point(ModeBox.Location.X - ModeLabel.Width - 5, height - num2 + 8);
 				Buffer.Initialize(this, Container, num2, ValueBox);
-				Buffer.ApplyFont(Options3.llIIlIIIlII);
+				Buffer.ApplyFont(Options3.EditorFont);
 				Buffer.AdjustScrollBarPosition(showScrollBar & HasFocus);
 				Container.Controls.Add(ValueBox);
 				Container.Controls.Add(Buffer);
@@ -334,8 +334,8 @@ namespace XmlEditor
 				Grid.TabStop = false;
 				rowScrollBar.Location = new Point(Grid.Width + 3, Grid.Top + 1);
 				rowScrollBar.Height = Grid.Height;
-				Editor.SetBackground(Options3.lIIIIllIIII);
-				Editor.SetForeground(Options3.IlIlllllIll);
+				Editor.SetBackground(Options3.EditBackgroundColor);
+				Editor.SetForeground(Options3.EditTextColor);
 				controls.Add(rowScrollBar);
 				controls.Add(Editor);
 				controls.Add(Grid);
@@ -633,7 +633,7 @@ namespace XmlEditor
 							namespaceUri = GetDefaultNamespace();
 							if (namespaceUri != null) {
 								int num = 0;
-								string baseName = TableConstants.RootElementName;
+								string baseName = TableConstants.SecondDecodedText;
 								prefix = baseName;
 								// Looks for an unbound prefix: the base name first, then base+"0",
 								// base+"1" and so on. If the base and base+"0" are taken, base+"1"

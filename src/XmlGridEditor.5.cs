@@ -917,7 +917,7 @@ namespace XmlEditor
             {
                 // When the current column has no cell at the node's row, the path is taken from
                 // the next column.
-                if (!selection.IsCellSelected(cellNode.Row, selection.CurrentColumn))
+                if (!selection.IsCellOrigin(cellNode.Row, selection.CurrentColumn))
                 {
                     cellNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn + 1);
                     nextColumn = true;

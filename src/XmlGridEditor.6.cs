@@ -202,8 +202,8 @@ namespace XmlEditor
         {
             // Reloads only when undo is possible, a document is loaded, and the two options hold
             // the stated values. The wait cursor is always set back afterwards.
-            if (CanUndo && rootNode != null && TrimWhitespace != Options.Default &&
-                IsLocked2 == Options.Default)
+            if (CanUndo && rootNode != null && TrimWhitespace != Options.DisplayElementsAsTable &&
+                IsLocked2 == Options.DisplayElementsAsTable)
             {
                 Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
                 ReloadAll();
@@ -283,8 +283,8 @@ namespace XmlEditor
                     if (!keepList)
                     {
                         hostControl.LeftPane.EndValidation(this, Anchor);
-                        Model.ApplyFilter(hostControl.IsInferenceEnabled, hostControl.SearchBox.Text);
-                        Model.FillList(hostControl.ItemsTertiary);
+                        Model.ApplyTextFilter(hostControl.IsInferenceEnabled, hostControl.SearchBox.Text);
+                        Model.RefreshErrorList(hostControl.ItemsTertiary);
                     }
                     if (CanUndo) { ShowCell(false); }
                     if (CanRedo) { Buffer.Refresh(); }
@@ -292,16 +292,16 @@ namespace XmlEditor
                     // Results of the active editor are merged into the editor that started
                     // validation; the worker sets both only when they are linked.
                     if (originEditor != null)
-                    { originEditor.Model.MergeResults(activeEditor); }
+                    { originEditor.Model.AttachDocument(activeEditor); }
                     hostControl.SearchButton.Text = "Validate";
                     hostControl.ItemsTertiary.IsBusy = false;
                     hostControl.ItemsTertiary.Refresh();
                     if (activeEditor != null) { activeEditor.ShowCell(false, false); }
                     if (hostControl.tabCollection != null && hostControl.tabCollection.Visible &&
-                        hostControl.tabCollection.FocusPending)
+                        hostControl.tabCollection.SuppressRefresh)
                     {
                         hostControl.tabCollection.Focus();
-                        hostControl.tabCollection.FocusPending = false;
+                        hostControl.tabCollection.SuppressRefresh = false;
                     }
                 }
             }
@@ -318,16 +318,16 @@ namespace XmlEditor
             }
             activeNode = null;
             nodeDirty = false;
-            if (Buffer != null && Buffer.Pending != null && IsDirty)
-            { Buffer.Pending.Flush(); }
-            Host.SetMode(Options.Idle);
+            if (Buffer != null && Buffer.Renderer != null && IsDirty)
+            { Buffer.Renderer.EndUpdate(); }
+            Host.Trim(Options.UndoSteps);
             // skipValidation skips validation, comparing and button updates; the edit state above
             // is already reset.
             if (skipValidation) { return; }
             if (CanDeleteEmptyNodes && !IsEmbedded)
             {
                 if (hostControl.tabCollection != null && hostControl.tabCollection.Visible)
-                { hostControl.tabCollection.CommitEdit(); }
+                { hostControl.tabCollection.RefreshNodeTexts(); }
                 // The render position saved by SaveEditPosition is restored before validation
                 // starts.
                 Anchor.RenderCache.ExitWrite(savedPosition);
@@ -342,13 +342,13 @@ namespace XmlEditor
                         StopWorker();
                         UiHelper.SetCursor(previousCursor);
                     }
-                    Model.Aborted = false;
-                    if (Host.IsBusy)
+                    Model.CancelRequested = false;
+                    if (Host.IsWorking)
                     {
                         Cursor waitCursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         // Waits on the UI thread, checking every 5 ms, until the host is no longer
                         // busy. The UI blocks for that whole time.
-                        while (Host.IsBusy) { Thread.Sleep(5); }
+                        while (Host.IsWorking) { Thread.Sleep(5); }
                         UiHelper.SetCursor(waitCursor);
                     }
                     // These values are read on the UI thread and captured, so the worker does not
@@ -356,38 +356,38 @@ namespace XmlEditor
                     MainForm xForm1 = Anchor;
                     XmlGridEditor xmlFormActive = xForm1.GetActiveTab();
                     bool bShowWarnings = xForm1.flatMenuItem.Checked;
-                    XmlGridEditor xProtectOrigForm = hostControl.ValidationOrigin;
+                    XmlGridEditor xProtectOrigForm = hostControl.ActiveEditor;
                     // This editor becomes the validation origin. The old origin is kept so linked
                     // editors can share its list.
-                    hostControl.ValidationOrigin = this;
+                    hostControl.ActiveEditor = this;
                     XmlGridEditor xCurrForm = this;
                     workerThread = new Thread(delegate ()
                     {
                         bool clearList = true;
                         // A linked editor keeps the origin's list instead of clearing it.
                         if (xProtectOrigForm != null && xCurrForm != xProtectOrigForm &&
-                            xProtectOrigForm.Model.LinkedEditors.Includes(xCurrForm))
+                            xProtectOrigForm.Model.SchemaEntries.Contains(xCurrForm))
                         { clearList = false; }
                         ApplyValidationResult(true, false, !clearList, null, null);
-                        xCurrForm.Model.Validate(false, xCurrForm.IsLocked, bShowWarnings);
+                        xCurrForm.Model.ValidateSchema(false, xCurrForm.IsLocked, bShowWarnings);
                         bool mergeResults = false;
                         bool keepOrigin = true;
-                        if (!Model.Aborted && xProtectOrigForm != null && xProtectOrigForm.Model != null)
+                        if (!Model.CancelRequested && xProtectOrigForm != null && xProtectOrigForm.Model != null)
                         {
                             // With no errors in a linked editor, the origin goes back to the
                             // earlier editor and the list is not kept.
                             if (Model.ErrorCount == 0 && xCurrForm != xProtectOrigForm &&
-                               xProtectOrigForm.Model.LinkedEditors.Includes(xCurrForm))
+                               xProtectOrigForm.Model.SchemaEntries.Contains(xCurrForm))
                             {
-                                xForm1.ValidationOrigin = xProtectOrigForm;
+                                xForm1.ActiveEditor = xProtectOrigForm;
                                 keepOrigin = false;
                             }
                             if (xmlFormActive != xProtectOrigForm &&
-                                xProtectOrigForm.Model.LinkedEditors.Includes(xmlFormActive)) { mergeResults = true; }
+                                xProtectOrigForm.Model.SchemaEntries.Contains(xmlFormActive)) { mergeResults = true; }
                         }
                         // Results of an aborted validation are not shown; the busy state set by
                         // the starting call stays as it is.
-                        if (!Model.Aborted)
+                        if (!Model.CancelRequested)
                         {
                             ApplyValidationResult(false, false, !keepOrigin, mergeResults ? xmlFormActive : null, mergeResults ? xProtectOrigForm : null);
                         }
@@ -401,18 +401,18 @@ namespace XmlEditor
             {
                 if (CellWriter != null)
                 {
-                    XmlGridEditor counterpart = CellWriter.GetCounterpart(this);
-                    if (TryRecordChange(true, true)) { ChangeTracker.HasChanges = true; }
-                    if (counterpart.TryRecordChange(true, true)) { counterpart.ChangeTracker.HasChanges = true; }
+                    XmlGridEditor counterpart = CellWriter.GetOtherEnd(this);
+                    if (TryRecordChange(true, true)) { ChangeTracker.IsDirty = true; }
+                    if (counterpart.TryRecordChange(true, true)) { counterpart.ChangeTracker.IsDirty = true; }
                     UiHelper.SuspendDrawing(Grid);
                     UiHelper.SuspendDrawing(counterpart.Grid);
-                    compareView.Recompare();
+                    compareView.Compare(true);
                     UiHelper.ResumeDrawing(counterpart.Grid);
                     UiHelper.ResumeDrawing(Grid);
                 }
-                else if (Options.AutoCompare)
+                else if (Options.CompareAutomatically)
                 {
-                    compareView.Recompare();
+                    compareView.Compare(true);
                 }
             }
             UpdateButtonStates();
@@ -433,12 +433,12 @@ namespace XmlEditor
                     if (parent != null) { node = parent; usedParent = true; }
                 }
                 Grid.Refresh();
-                CellWriter.GetCounterpart(this);
+                CellWriter.GetOtherEnd(this);
                 RevealNode(node, usedParent);
                 UpdateButtonStates();
             }
             UpdateErrorMarkers();
-            Context.Dispatcher.NotifyChanged(this, keyArgs);
+            Context.Dispatcher.HandleKeyEvent(this, keyArgs);
         }
 
         public void RefreshView(bool updateAll = false)
@@ -448,7 +448,7 @@ namespace XmlEditor
                 UpdateButtonStates();
                 UpdateErrorMarkers();
             }
-            Context.Dispatcher.NotifyChanged(this, null);
+            Context.Dispatcher.HandleKeyEvent(this, null);
         }
 
         public void ResetState()
@@ -460,7 +460,7 @@ namespace XmlEditor
             if (CanDeleteEmptyNodes)
             {
                 XmlTreeNode focus = selection.CurrentNode;
-                List<int> errorRows = Model.GetErrorRows(focus);
+                List<int> errorRows = Model.GetErrorIndexes(focus);
                 hostControl.ItemsTertiary.MarkRows(errorRows);
             }
         }
@@ -470,66 +470,66 @@ namespace XmlEditor
             // Without a compare view there are no buttons to update. A filtered view disables them
             // all.
             if (compareView == null) { return; }
-            if (IsFiltered) { compareView.DisableAll(); return; }
+            if (IsFiltered) { compareView.UpdateRunButtons(); return; }
             if (CanCompare)
             {
                 // Only the active side sets copy and navigation buttons, so the two editors do not
                 // overwrite each other.
                 if (compareView.GetActiveEditor() == this)
                 {
-                    bool canCopyLeft = CellWriter.CanCopyLeft(this, selection.CurrentNode,
-                        CellWriter.GetCounterpart(this).selection.FocusNode);
-                    bool canCopyRight = CellWriter.CanCopyRight(this, selection.CurrentNode,
-                        CellWriter.GetCounterpart(this).selection.FocusNode);
-                    compareView.EnableCopy(true, canCopyLeft);
-                    compareView.EnableCopy(false, canCopyRight);
+                    bool canCopyLeft = CellWriter.CanMoveNext(this, selection.CurrentNode,
+                        CellWriter.GetOtherEnd(this).selection.CurrentNode);
+                    bool canCopyRight = CellWriter.CanMovePrevious(this, selection.CurrentNode,
+                        CellWriter.GetOtherEnd(this).selection.CurrentNode);
+                    compareView.SetSaveButtonState(true, canCopyLeft);
+                    compareView.SetSaveButtonState(false, canCopyRight);
                     bool leftAvailable;
                     bool rightAvailable;
                     bool canPrevious;
                     bool canNext;
                     bool canLast;
-                    CellWriter.GetNavigationState(out leftAvailable, out rightAvailable, out canPrevious, out canNext, out canLast);
-                    compareView.EnableNavigation(true, leftAvailable, canPrevious, canNext, canLast);
-                    compareView.EnableNavigation(false, rightAvailable, canPrevious, canNext, canLast);
+                    CellWriter.ComputeDrawFlags(out leftAvailable, out rightAvailable, out canPrevious, out canNext, out canLast);
+                    compareView.SetMainButtonsState(true, leftAvailable, canPrevious, canNext, canLast);
+                    compareView.SetMainButtonsState(false, rightAvailable, canPrevious, canNext, canLast);
                 }
             }
             else if (HasFocus)
             {
-                compareView.EnableCopy(true, false);
-                compareView.EnableCopy(false, false);
+                compareView.SetSaveButtonState(true, false);
+                compareView.SetSaveButtonState(false, false);
                 // Outside compare mode only the last navigation flag stays on, on both sides.
-                compareView.EnableNavigation(true, false, false, false, true);
-                compareView.EnableNavigation(false, false, false, false, true);
+                compareView.SetMainButtonsState(true, false, false, false, true);
+                compareView.SetMainButtonsState(false, false, false, false, true);
             }
-            if (HasFocus && compareView.IsComparing)
+            if (HasFocus && compareView.IsBothOpen)
             {
-                compareView.SetCompareMode(true);
-                compareView.EnableOpen(false);
-                compareView.EnableClose(true);
-                compareView.EnableSave(false);
-                compareView.EnableReload(false);
-                compareView.EnableSwap(CanShowCompare());
-                compareView.EnableSync(true);
-                compareView.SetIgnoreOrder(Options2.IgnoreOrder);
+                compareView.SetCompareButtonState(true);
+                compareView.SetAlignButtonVisible(false);
+                compareView.HideToolbarButtons(true);
+                compareView.SetLinkButtonVisible(false);
+                compareView.ShowToolbarButtons(false);
+                compareView.SetFindButtonState(CanShowCompare());
+                compareView.SetUndoButtonState(true);
+                compareView.SetBarIcon(Options2.IgnoreOrder);
             }
             else
             {
-                compareView.SetCompareMode(false);
-                bool hasDocument = compareView.HasDocument;
-                compareView.EnableOpen(hasDocument);
-                compareView.EnableClose(false);
-                compareView.EnableSave(hasDocument);
-                compareView.EnableReload(hasDocument);
+                compareView.SetCompareButtonState(false);
+                bool hasDocument = compareView.IsRightOnly;
+                compareView.SetAlignButtonVisible(hasDocument);
+                compareView.HideToolbarButtons(false);
+                compareView.SetLinkButtonVisible(hasDocument);
+                compareView.ShowToolbarButtons(hasDocument);
             }
-            XmlGridEditor leftEditor = compareView.LeftSide.Editor;
-            XmlGridEditor rightEditor = compareView.RightSide.Editor;
+            XmlGridEditor leftEditor = compareView.LeftTabs.ActiveEditor;
+            XmlGridEditor rightEditor = compareView.RightTabs.ActiveEditor;
             if (leftEditor != null) {
-                compareView.EnableSaveSide(true, leftEditor.CanSave);
-                compareView.EnablePrintSide(true, leftEditor.CanPrint);
+                compareView.SetCloseButtonState(true, leftEditor.CanSave);
+                compareView.SetSplitButtonState(true, leftEditor.CanPrint);
             }
             if (rightEditor != null) {
-                compareView.EnableSaveSide(false, rightEditor.CanSave);
-                compareView.EnablePrintSide(false, rightEditor.CanPrint);
+                compareView.SetCloseButtonState(false, rightEditor.CanSave);
+                compareView.SetSplitButtonState(false, rightEditor.CanPrint);
             }
         }
 
@@ -706,7 +706,7 @@ namespace XmlEditor
                 {
                     // With no match for the group, the search starts again from the node before
                     // the group header. If there is no such node, the node itself is searched.
-                    XmlTreeNode groupMatch = Analyzer.GetMatch<NodeGroup>(node.Group);
+                    XmlTreeNode groupMatch = Analyzer.GetLink<NodeGroup>(node.Group);
                     if (groupMatch == null)
                     {
                         XmlTreeNode previous = node.Group.Header.PreviousNode;
@@ -728,7 +728,7 @@ namespace XmlEditor
                 }
             }
             XmlTreeNode current = node;
-            if (Analyzer.IsDifferent<XmlTreeNode>(node))
+            if (Analyzer.IsUsed<XmlTreeNode>(node))
             {
                 if (node.IsTextNode)
                 {
@@ -745,7 +745,7 @@ namespace XmlEditor
                         }
                     }
                     if (grandParent != null && grandParent.IsInGroup && grandParent.GroupIndex >= 0 &&
-                        !Analyzer.IsUnmatched<XmlTreeNode>(grandParent))
+                        !Analyzer.IsUnlinked<XmlTreeNode>(grandParent))
                     {
                         XmlTreeNode found = FindErrorCell(grandParent, false, expand, out isUnmatched, out usedParent,
                             out groupUnmatched);
@@ -782,13 +782,13 @@ namespace XmlEditor
                             }
                             else
                             {
-                                XmlTreeNode parentMatch = Analyzer.GetMatch<XmlTreeNode>(parent);
+                                XmlTreeNode parentMatch = Analyzer.GetLink<XmlTreeNode>(parent);
                                 if (parentMatch != null) { return parentMatch; }
                             }
                         }
                     }
                 }
-                if (Analyzer.IsUnmatched<XmlTreeNode>(node))
+                if (Analyzer.IsUnlinked<XmlTreeNode>(node))
                 {
                     isUnmatched = true;
                     XmlTreeNode ancestor = current;
@@ -797,7 +797,7 @@ namespace XmlEditor
                     while (ancestor.Parent != null)
                     {
                         ancestor = ancestor.Parent;
-                        if (!Analyzer.IsUnmatched<XmlTreeNode>(ancestor)) { break; }
+                        if (!Analyzer.IsUnlinked<XmlTreeNode>(ancestor)) { break; }
                         current = ancestor;
                     }
                     bool useGroupMatch = true;
@@ -805,7 +805,7 @@ namespace XmlEditor
                     XmlTreeNode sibling = null;
                     if (current.IsInGroup && current.GroupIndex >= 0 && owner != null)
                     {
-                        if (!Analyzer.IsUnmatched<NodeGroup>(current.Group))
+                        if (!Analyzer.IsUnlinked<NodeGroup>(current.Group))
                         {
                             int groupId = current.GroupId;
                             // Looks back through same-group siblings for a matched one to use. If
@@ -814,7 +814,7 @@ namespace XmlEditor
                             {
                                 XmlTreeNode candidate = owner.Children[index];
                                 if (candidate.GroupId != groupId) { break; }
-                                if (!Analyzer.IsUnmatched<XmlTreeNode>(candidate))
+                                if (!Analyzer.IsUnlinked<XmlTreeNode>(candidate))
                                 {
                                     useGroupMatch = false;
                                     sibling = candidate;
@@ -828,7 +828,7 @@ namespace XmlEditor
                     {
                         if (useGroupMatch)
                         {
-                            ancestor = Analyzer.GetMatch<NodeGroup>(current.Group);
+                            ancestor = Analyzer.GetLink<NodeGroup>(current.Group);
                             if (ancestor != null)
                             {
                                 usedParent = !groupUnmatched;
@@ -841,7 +841,7 @@ namespace XmlEditor
                         for (int index = current.IndexInParent - 1; index >= 0; index--)
                         {
                             XmlTreeNode candidate = owner.Children[index];
-                            if (!Analyzer.IsUnmatched<XmlTreeNode>(candidate))
+                            if (!Analyzer.IsUnlinked<XmlTreeNode>(candidate))
                             {
                                 if (candidate.IsInGroup && candidate.Group != null)
                                 { candidate = candidate.Group.Header; }
@@ -854,7 +854,7 @@ namespace XmlEditor
                         // As a last resort the owner's first child is used, but only when it shows
                         // no difference.
                         if (sibling == null && owner.ChildCount > 0 &&
-                            !Analyzer.IsDifferent<XmlTreeNode>(owner.Children[0]))
+                            !Analyzer.IsUsed<XmlTreeNode>(owner.Children[0]))
                         { sibling = owner.Children[0]; }
                     }
                     if (owner != null)
@@ -866,7 +866,7 @@ namespace XmlEditor
                     }
                 }
             }
-            return Analyzer.GetMatch<XmlTreeNode>(current);
+            return Analyzer.GetLink<XmlTreeNode>(current);
         }
 
     }

@@ -306,11 +306,11 @@ namespace XmlEditor
                     heightNode = node.GetRowHeight(this.selection);
                     if (node.IsInGroup)
                     {
-                        heightNode = Math.Max(heightNode, this.Options3.AlternateFont.Height);
+                        heightNode = Math.Max(heightNode, this.Options3.HeaderFont.Height);
                     }
                     else
                     {
-                        heightNode = Math.Max(heightNode, this.Options3.ValueFont.Height);
+                        heightNode = Math.Max(heightNode, this.Options3.ElementFont.Height);
                     }
                     heightNode += 3;
                 }
@@ -380,11 +380,11 @@ namespace XmlEditor
                     Font font = null;
                     if (node.IsTextNode)
                     {
-                        font = this.Options3.NameFont;
+                        font = this.Options3.TextFont;
                     }
                     else
                     {
-                        font = this.Options3.ValueFont;
+                        font = this.Options3.ElementFont;
                     }
                     this.Editor.ApplyFont(font);
                     this.Editor.Tag = node;
@@ -419,7 +419,7 @@ namespace XmlEditor
                         {
                             cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         }
-                        this.ReloadTree(this.rootNode, true, false);
+                        this.ShowNodeDeferred(this.rootNode, true, false);
                         if (cursor != null)
                         {
                             UiHelper.SetCursor(cursor);
@@ -432,7 +432,7 @@ namespace XmlEditor
                         {
                             cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         }
-                        this.UpdateNodeRows(node, false);
+                        this.SelectNodeDeferred(node, false);
                         if (cursor != null)
                         {
                             UiHelper.SetCursor(cursor);
@@ -480,7 +480,7 @@ namespace XmlEditor
                     if (this.Options3.ZoomEnabled && this.Options3.ChangeZoom(zoomIn, false))
                     {
                         Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
-                        this.Options3.ApplyZoom(this.hostControl);
+                        this.Options3.ApplyTo(this.hostControl);
                         this.RebuildGrid(false, true);
                         this.ScaleAllColumns(true, zoomIn ? 1.2 : 0.8);
                         UiHelper.SetCursor(cursor);
@@ -550,9 +550,9 @@ namespace XmlEditor
 
         private void OnEditBoxLeave(object sender, EventArgs e)
         {
-            if (this.CanDeleteEmptyNodes && this.AutoComplete.IsActive)
+            if (this.CanDeleteEmptyNodes && this.AutoComplete.IsListShown)
             {
-                this.AutoComplete.Filter(this.Editor.PlainText);
+                this.AutoComplete.SelectBestMatch(this.Editor.PlainText);
             }
         }
 
@@ -563,7 +563,7 @@ namespace XmlEditor
             {
                 if (this.CanDeleteEmptyNodes)
                 {
-                    if (this.AutoComplete.IsAvailable)
+                    if (this.AutoComplete.ShouldReopen)
                     {
                         bool openList = false;
                         // Down opens the suggestion list only when the editor holds at most one
@@ -582,7 +582,7 @@ namespace XmlEditor
                         }
                         if (openList)
                         {
-                            this.AutoComplete.Populate();
+                            this.AutoComplete.Reopen();
                             this.AutoComplete.Show();
                             e.SuppressKeyPress = true;
                             return;
@@ -592,14 +592,14 @@ namespace XmlEditor
                     {
                         if (e.KeyCode == Keys.Escape)
                         {
-                            this.AutoComplete.Close(false);
+                            this.AutoComplete.DismissList(false);
                             return;
                         }
                         // Return and Tab accept the highlighted suggestion. Tab also moves the
                         // caret to the end and is not typed into the text.
                         if ((e.KeyCode == Keys.Return) || (e.KeyCode == Keys.Tab))
                         {
-                            string selected = this.AutoComplete.SelectedItem;
+                            string selected = this.AutoComplete.SelectedText;
                             if (selected != null)
                             {
                                 this.Editor.PlainText = selected;
@@ -609,9 +609,9 @@ namespace XmlEditor
                                 e.SuppressKeyPress = true;
                                 this.Editor.CharIndex2 = this.Editor.PlainText.Length;
                             }
-                            this.AutoComplete.Close(false);
+                            this.AutoComplete.DismissList(false);
                         }
-                        if (this.AutoComplete.HandleKey(e.KeyCode))
+                        if (this.AutoComplete.HandleNavigationKey(e.KeyCode))
                         {
                             e.SuppressKeyPress = true;
                             return;
@@ -647,7 +647,7 @@ namespace XmlEditor
                             this.Context.ServerController.TrackInvoke(ar, this.Editor, this);
                             return;
                         }
-                        this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });
+                        this.Context.Dispatcher.RecordAction(this, EditCommand.EditFinished, new object[] { 1, tag });
                         this.CommitEdit(true);
                         return;
                     }
@@ -688,7 +688,7 @@ namespace XmlEditor
                             Exception docTypeError = UiHelper.ValidateDocumentType(documentType, this.Editor.PlainText);
                             if (docTypeError == null)
                             {
-                                this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });
+                                this.Context.Dispatcher.RecordAction(this, EditCommand.EditFinished, new object[] { 1, tag });
                                 this.CommitEdit(true);
                                 return;
                             }
@@ -706,7 +706,7 @@ namespace XmlEditor
                             this.Context.ServerController.TrackInvoke(result, this.Editor, this);
                             return;
                         }
-                        this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 1, tag });
+                        this.Context.Dispatcher.RecordAction(this, EditCommand.EditFinished, new object[] { 1, tag });
                         this.CommitEdit(true);
                     }
                 }
@@ -716,7 +716,7 @@ namespace XmlEditor
                 {
                     e.SuppressKeyPress = true;
                     this.Editor.PlainText = tag.Name;
-                    this.Context.Dispatcher.Execute(this, EditCommand.EditFinished, new object[] { 0, tag });
+                    this.Context.Dispatcher.RecordAction(this, EditCommand.EditFinished, new object[] { 0, tag });
                     this.CommitEdit(false);
                 }
                 if (((e.KeyCode == Keys.F3) && !e.Control) && (!e.Shift && !e.Alt))

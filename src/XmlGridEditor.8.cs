@@ -43,7 +43,7 @@ namespace XmlEditor
 
                 if (HasPendingChanges)
                 {
-                    AutoComplete.Refresh(true);
+                    AutoComplete.DismissList(true);
                 }
             }
 
@@ -286,7 +286,7 @@ namespace XmlEditor
                             // the dispatcher.
                             if (record)
                             {
-                                Context.Dispatcher.Record(this, EditCommand.AddTextLine, new object[] { node, newName });
+                                Context.Dispatcher.RecordAction(this, EditCommand.AddTextLine, new object[] { node, newName });
                             }
                             renamed = RenameNode(node, newName);
                             if (!renamed & xmlnsValueMissing)
@@ -299,7 +299,7 @@ namespace XmlEditor
                             {
                                 UiHelper.SetCursor(previousCursor);
                             }
-                            RestoreEditPosition();
+                            CommitChanges();
                         }
                     }
                 }
@@ -347,7 +347,7 @@ namespace XmlEditor
                 }
                 UiHelper.ResumeDrawing(Grid);  //  ResumeLayout
 
-                RefreshView(true);
+                EndEdit();
                 if (changed)
                 {
                     // The editor is closed only when the name differed on entry or a rename ran.

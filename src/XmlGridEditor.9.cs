@@ -52,7 +52,7 @@ namespace XmlEditor
         /// </summary>
         private void DrawInsertMarker(DataGridViewCellPaintingEventArgs e, Rectangle cellBounds, int markerHeight, bool isActive)
         {
-            Color markerColor = isActive ? Options3.ActiveMarkerColor : Options3.InactiveMarkerColor;
+            Color markerColor = isActive ? Options3.SelectedJsonSignColor : Options3.JsonSignColor;
 
             Pen markerPen = new Pen(markerColor);
             markerPen.Width = 1;
@@ -89,9 +89,9 @@ namespace XmlEditor
             SchemaValidator validator;
             validator = Model;
             // A linked editor's model takes precedence over this editor's own model.
-            if (Anchor.LinkedEditor != null)
+            if (Anchor.ActiveEditor != null)
             {
-                validator = Anchor.LinkedEditor.Model;
+                validator = Anchor.ActiveEditor.Model;
             }
             if (validator is null)
             {
@@ -264,7 +264,7 @@ namespace XmlEditor
         public SummaryFlags ComputeNeighborBorders(XmlTreeNode node, int row, int column)
         {
             SummaryFlags result = new SummaryFlags(false);
-            XmlGridEditor editor = CellWriter.ResolveEditor(this);
+            XmlGridEditor editor = CellWriter.GetOtherEnd(this);
             if (node is null)
             {
                 return result;
@@ -573,7 +573,7 @@ namespace XmlEditor
                     XmlTreeNode node = selection.GetNode(selection.StartRow, selection.StartColumn);
                     if (!(node is null))
                     {
-                        if (!selection.IsCellSelected(node.Row, selection.StartColumn))
+                        if (!selection.IsCellOrigin(node.Row, selection.StartColumn))
                         {
                             node = selection.GetNode(selection.StartRow, selection.StartColumn + 1);
                             shifted = true;
@@ -616,7 +616,7 @@ namespace XmlEditor
                                     // in this column, counting moves to the next column.
                                     if ((first != null))
                                     {
-                                        if (!selection.IsCellSelected(first.Row, col))
+                                        if (!selection.IsCellOrigin(first.Row, col))
                                         {
                                             col += 1;
                                         }
@@ -627,7 +627,7 @@ namespace XmlEditor
                                     // further.
                                     for (var r = selection.StartRow; r <= selection.EndRow; r++)
                                     {
-                                        if (selection.IsCellSelected(r, col))
+                                        if (selection.IsCellOrigin(r, col))
                                         {
                                             XmlTreeNode cellNode = selection.GetNode(r, col);
                                             if ((cellNode != null))
@@ -655,7 +655,7 @@ namespace XmlEditor
                                         // Counts distinct nodes whose anchor cell lies on the top
                                         // row, so a node spanning several columns is counted once.
                                         int topRow = selection.StartRow;
-                                        if (selection.IsCellSelected(topRow, col))
+                                        if (selection.IsCellOrigin(topRow, col))
                                         {
                                             XmlTreeNode cellNode = selection.GetNode(topRow, col);
                                             if ((cellNode != null))

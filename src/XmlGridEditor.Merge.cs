@@ -448,11 +448,11 @@ namespace XmlEditor
                                         }
                                         // An empty text node that is its parent's only child marks
                                         // the parent as well and removes the parent's XML node.
-                                        if (Options3.MarkEmptyText && node.IsTextNode &&
+                                        if (Options3.RemoveEmptyElements && node.IsTextNode &&
                                             node.Name.Length == 0) {
-                                            node.SetMarkedState(Options3.MarkEmptyText);
+                                            node.SetMarkedState(Options3.RemoveEmptyElements);
                                             if (node.Parent.ChildCount == 1) {
-                                                node.Parent.SetMarkedState(Options3.MarkEmptyText);
+                                                node.Parent.SetMarkedState(Options3.RemoveEmptyElements);
                                                 XmlNode emptyXml = node.Parent.XmlNode;
                                                 if (emptyXml != null) {
                                                     UiHelper.RemoveXmlNode(emptyXml,

@@ -11,7 +11,7 @@ namespace XmlEditor {
             // The dispatched command takes three numbers: spaces per level (0 when tabs are used),
             // tabs per level (0 when spaces are used) and a newline code, where 0 is CRLF, 1 is LF
             // and anything else is 2. For example, a tab indent of 1 with "\n" sends {0, 1, 1}.
-            Context.Dispatcher.Execute(this, EditCommand.AddMoveLine, new object[] {
+            Context.Dispatcher.RecordAction(this, EditCommand.AddMoveLine, new object[] {
                                                                                        c == '\t' ? 0 : size,
                                                                                        c == '\t' ? size : 0,
                                                                                        newline == "\r\n"
@@ -377,7 +377,7 @@ namespace XmlEditor {
             bool tableContinuous = Options.TableContinuous;
             bool orphan = false;
             bool isLocked = IsLocked2;
-            XmlTreeNode selected = Builder.SelectedNode;
+            XmlTreeNode selected = Builder.EditedNode;
             XmlTreeNode previousComment = null;
             XmlTreeNode nextComment = null;
             if (count > 0) {
@@ -544,11 +544,11 @@ namespace XmlEditor {
                 XmlTreeNode reverseBefore = null, reverseAfter = null;
                 // A sibling run takes precedence over a reverse run for the sorted column names.
                 // Runs are reset whenever a reverse run was found.
-                if (Builder.UseSiblingRuns)
+                if (Builder.HasSelection)
                 {
                     siblingRun = FindSiblingRun(node.Children[0], false, out runFirst, out runLast, out unusedBefore, out unusedAfter);
                 }
-                if (Builder.UseReverseRuns) {
+                if (Builder.HasEnvelope) {
                     reverseRun = FindSiblingRun(node.Children[0], true, out reverseFirst, out reverseLast, out reverseBefore, out reverseAfter);
                 }
                 if (siblingRun) {
@@ -727,8 +727,8 @@ namespace XmlEditor {
                     widened = true;
                 }
                 if (widened) {
-                    Options3.Save();
-                    Options3.Apply(hostControl);
+                    Options3.CreateFonts();
+                    Options3.ApplyTo(hostControl);
                 }
             }
         }

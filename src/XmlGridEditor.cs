@@ -336,7 +336,7 @@ namespace XmlEditor
             if (Context != null)
             {
                 Context.ServerController.RemoveEditor(this);
-                Context.Dispatcher.NotifyClosed(this);
+                Context.Dispatcher.Forget(this);
                 Context.NotifyClosed(this);
             }
 

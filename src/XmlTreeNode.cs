@@ -1591,7 +1591,7 @@ namespace XmlEditor {
 								if ( tPar.XmlNode.OuterXml.IndexOf( " />",StringComparison.Ordinal ) >= 0 ) {
 									XmlNode xmlnNode=tPar.XmlNode;
 									if ( xmlnNode.OuterXml.EndsWith( " />",StringComparison.Ordinal ) ) {
-										if ( tPar.IsCreated && settings.IIllIllllIl || settings.lIlIlIlllII ) {
+										if ( tPar.IsCreated && settings.ShortEmptyNewTags || settings.ShortEmptyAllTags ) {
 											xmlnNode.InnerText=""; }
 										else {
 											XmlDocument doc=UiHelper.IlIlIllIlII(tPar.XmlNode);
@@ -1608,7 +1608,7 @@ namespace XmlEditor {
 						if ( IsTextNode && XmlNode != null ) {
 							string strName = Name;
 							if ( !IsNodeValue && !skipUnmodified ) {
-								changedEntities=changedEntities || settings.IlIIlIllIII(ref strName, protector, true, true );
+								changedEntities=changedEntities || settings.EscapeText(ref strName, protector, true, true );
 							}
 							if ( NodeType != XmlNodeType.DocumentType ) {
 								string strRaw = protector.RestoreEntities(XmlNode.Value);
@@ -1639,15 +1639,15 @@ namespace XmlEditor {
 					if ( xmlaAttr != null ) {
 						string strName = Name;
 						if ( !IsNodeValue && !skipUnmodified ) {
-							changedEntities=changedEntities || settings.IlIIlIllIII(ref strName, protector, true, true );
+							changedEntities=changedEntities || settings.EscapeText(ref strName, protector, true, true );
 							// Unless settings or the protector keep them, line breaks in attribute
 							// text are swapped for private-use marker characters.
-							if ( !settings.lIllIlllIII && !protector.codePoints.Contains(10) ) {
-								if ( !settings.lllIlIllIII || !settings.IlllIIIlIII.Contains(10) ) {
+							if ( !settings.EscapeLineFeeds && !protector.codePoints.Contains(10) ) {
+								if ( !settings.EscapeCustomChars || !settings.CustomEscapeCodes.Contains(10) ) {
 									int iLen=strName.Length; strName=strName.Replace( "\n",   "\uF0006" );
 									changedEntities=changedEntities || (iLen!=strName.Length); } }
-							if ( !settings.llIIlIlllII && !protector.codePoints.Contains(13) ) {
-								if ( !settings.lllIlIllIII || !settings.IlllIIIlIII.Contains(13) ) {
+							if ( !settings.EscapeCarriageReturns && !protector.codePoints.Contains(13) ) {
+								if ( !settings.EscapeCustomChars || !settings.CustomEscapeCodes.Contains(13) ) {
 									int iLen=strName.Length; strName=strName.Replace( "\r",   "\uF0005" );
 									changedEntities=changedEntities || (iLen!=strName.Length); } } }
 						string strRaw = protector.RestoreEntities(xmlaAttr.Value);
@@ -2254,10 +2254,10 @@ namespace XmlEditor {
 					if ( Children[i].IsVisited==false ) { linePrefixWidth=i; return i; } }
 				return ChildCount; } }
 		public Font ResolveFont( EditorSettings settings ) {
-			Font fntTag = settings.lIlIllIIlIl;
-			if ( IsInGroup ) { fntTag=settings.llllllIllII; }
-			if ( !IsInGroup && !IsTextNode ) { fntTag=settings.llllIlIIIIl; }
-			if ( !IsInGroup && !IsTextNode && SourceIndex>=0 && IsMarked ) { fntTag=settings.IlIlIIlIlIl; }
+			Font fntTag = settings.TextFont;
+			if ( IsInGroup ) { fntTag=settings.HeaderFont; }
+			if ( !IsInGroup && !IsTextNode ) { fntTag=settings.ElementFont; }
+			if ( !IsInGroup && !IsTextNode && SourceIndex>=0 && IsMarked ) { fntTag=settings.AttributeFont; }
 			return fntTag;
 		}
 		public string DocumentTypeInfo( bool forAttributes ) {

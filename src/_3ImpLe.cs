@@ -344,8 +344,8 @@ namespace XmlEditor
             XmlTreeNode sourceRoot = _source.Root;
             XmlTreeNode targetRoot = _target.Root;
             Int32[] targetRowIndices = _target.RowIndices;
-            Int32 sourceDepth = _source.RowTemplate.Depth;
-            Int32 targetDepth = _target.RowTemplate.Depth;
+            Int32 sourceDepth = _source.RowTemplate.GroupId;
+            Int32 targetDepth = _target.RowTemplate.GroupId;
             Int32[] sourceRowIndices = _source.RowIndices;
             String[][] sourceCellTexts = _source.CellTexts;
             String[][] targetCellTexts = _target.CellTexts;
@@ -473,8 +473,8 @@ namespace XmlEditor
                         // Cache node
                         XmlTreeNode node = sourceRoot.Children[sourceNodes[position]];
 
-                        // Delete row
-                        _source.Document.Tree.RemoveNode(node, 2);
+                        // Flag the row as removed
+                        _source.Document.Analyzer.ResolveAll(node, 2);
                         sourceNodes[position] = -1;
                         removed = true;
                     }
@@ -514,15 +514,15 @@ namespace XmlEditor
                 sourceNodes[position] = -1;
                         
             // Sort the keys in place             
-            _source.Document.SortByKey(sourceKeys, sourceRows, sourceMatches);
-            _target.Document.SortByKey(targetKeys, targetRows, targetMatches);
+            _source.Document.SortByHash(sourceKeys, sourceRows, sourceMatches);
+            _target.Document.SortByHash(targetKeys, targetRows, targetMatches);
 
             // Init the remaining counts
             Int32 sourceRemaining = sourceMatches;
             Int32 targetRemaining = targetMatches;
 
             // Merge rows with matching keys
-            _source.Document.MergeRows(sourceKeys, ref sourceRemaining, sourceRows, targetKeys, ref targetRemaining, targetRows, sourceRoot, _target.Document, targetRoot, merge);
+            _source.Document.MatchHashes(sourceKeys, ref sourceRemaining, sourceRows, targetKeys, ref targetRemaining, targetRows, sourceRoot, _target.Document, targetRoot, merge);
 
             // Restore remaining source rows
             for (Int32 index = 0; index < sourceRemaining; index++)

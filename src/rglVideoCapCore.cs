@@ -68,12 +68,12 @@ namespace XmlEditor {
                 return;
             }
             int index = entries.FindIndex(new System.Predicate<CacheEntry>((CacheEntry x) => {
-                return x.IllllllllII == array;
+                return x.Data == array;
             } ));
             if (index >= 0) {
                 entry = entries[index];
-                entry.Illllllllll = null;
-                entry.IIIIllIIIll = false;
+                entry.Holder = null;
+                entry.InUse = false;
                 entries[index] = entry;
             }
         }
@@ -85,15 +85,15 @@ namespace XmlEditor {
             CacheEntry entry;
             int count = rowCounts.Count;
             for (int index = (count - 1); index >= 0; index--) {
-                bool matches = (entries[index].Illllllllll == holder);
+                bool matches = (entries[index].Holder == holder);
                 if (matches) {
                     entry = entries[index];
-                    entry.IIIIllIIIll = false;
-                    entry.Illllllllll = null;
+                    entry.InUse = false;
+                    entry.Holder = null;
                     entries[index] = entry;
                 }
-                if (!entries[index].IIIIllIIIll) {
-                    if (matches || entries[index].Illllllllll == null) {
+                if (!entries[index].InUse) {
+                    if (matches || entries[index].Holder == null) {
                         if (HasSimilarFree(index)) {
                             entries.RemoveAt(index);
                             rowCounts.RemoveAt(index);
@@ -105,29 +105,29 @@ namespace XmlEditor {
 
         private void MarkInUse(int index) {
             CacheEntry entry = entries[index];
-            entry.Illllllllll = pendingValue;
-            entry.IIIIllIIIll = true;
+            entry.Holder = pendingValue;
+            entry.InUse = true;
             entries[index] = entry;
-            if (entry.IllllllllII is XmlTreeNode[,]) {
-                System.Array.Clear((System.Array)entry.IllllllllII, 0, (rowCounts[index] * entry.IllllIIIlIl));
+            if (entry.Data is XmlTreeNode[,]) {
+                System.Array.Clear((System.Array)entry.Data, 0, (rowCounts[index] * entry.Columns));
                 return;
             }
-            System.Array.Clear((System.Array)entry.IllllllllII, 0, (rowCounts[index] * entry.IllllIIIlIl));
+            System.Array.Clear((System.Array)entry.Data, 0, (rowCounts[index] * entry.Columns));
         }
 
         private void AddEntry(object array, int rows, int columns) {
             CacheEntry entry;
             entry = default(CacheEntry);
-            entry.Illllllllll = PendingValue;
-            entry.IllllllllII = array;
-            entry.IllllIIIlIl = columns;
-            entry.IIIIllIIIll = true;
+            entry.Holder = PendingValue;
+            entry.Data = array;
+            entry.Columns = columns;
+            entry.InUse = true;
             int insertAt = FindFirstIndex(rows);
             int start = insertAt;
             int count = entries.Count;
             if (insertAt >= 0 && insertAt < count && rows == rowCounts[insertAt]) {
                 for (int index = start; index < count; index++) {
-                    if (rows != rowCounts[index] || columns <= entries[index].IllllIIIlIl) {
+                    if (rows != rowCounts[index] || columns <= entries[index].Columns) {
                         break;
                     }
                     insertAt++;
@@ -158,7 +158,7 @@ namespace XmlEditor {
                         if (rowCounts[index] > maxRows) {
                             break;
                         }
-                        if (!entries[index].IIIIllIIIll && columns <= entries[index].IllllIIIlIl) {
+                        if (!entries[index].InUse && columns <= entries[index].Columns) {
                             found = index;
                             break;
                         }
@@ -174,13 +174,13 @@ namespace XmlEditor {
                 return false;
             }
             int rows = rowCounts[index];
-            int columns = entries[index].IllllIIIlIl;
+            int columns = entries[index].Columns;
             int maxRows = (int)(rows * 1.2) + 1;
             int maxColumns = (int)(columns * 1.2) + 1;
             for (int other = 0; other < count; other++) {
-                if (other != index && !entries[other].IIIIllIIIll) {
+                if (other != index && !entries[other].InUse) {
                     int otherRows = rowCounts[other];
-                    int otherColumns = entries[other].IllllIIIlIl;
+                    int otherColumns = entries[other].Columns;
                     if (otherRows >= rows && otherColumns >= columns && otherRows <= maxRows && otherColumns <= maxColumns) {
                         return true;
                     }
@@ -200,7 +200,7 @@ namespace XmlEditor {
                     array = new XmlTreeNode[rows, columns];
                     AddEntry(array, rows, columns);
                 } else {
-                    array = (XmlTreeNode[,])entries[index].IllllllllII;
+                    array = (XmlTreeNode[,])entries[index].Data;
                     MarkInUse(index);
                 }
             }
@@ -218,7 +218,7 @@ namespace XmlEditor {
                     array = new byte[rows, columns];
                     AddEntry(array, rows, columns);
                 } else {
-                    array = (byte[,])entries[index].IllllllllII;
+                    array = (byte[,])entries[index].Data;
                     MarkInUse(index);
                 }
             }

@@ -46,7 +46,7 @@ namespace XmlEditor
                 dirtyFlags[index] = true;
                 files[index].scope.ClearCache();
             }
-            form.ScriptMenu.Reload();
+            form.PopulateTree();
         }
         /// <summary>
         /// Parses and compiles text that is not backed by a file. The result is never stored in the
@@ -176,7 +176,7 @@ namespace XmlEditor
             if (parentFile == null)
             {
                 context = new ScriptContext();
-                context.Title = mainForm.DocumentSettingsValue.ScriptTitle;
+                context.Title = System.IO.Path.GetFileName(filePath);
                 context.BaseDirectory = System.IO.Path.GetDirectoryName(filePath);
                 scope = new MacroEngine(context, form, this);
             }
@@ -295,7 +295,7 @@ namespace XmlEditor
                 // Null nodes are skipped here and also when the script runs.
                 if (nodes[index] != null)
                 {
-                    StatementKind kind = nodes[index].Kind;
+                    StatementKind kind = nodes[index].Statement;
                     switch (kind)
                     {
                         case StatementKind.Empty:
@@ -486,7 +486,7 @@ namespace XmlEditor
         private int FindEndIf(int ifIndex)
         {
             int current = nodes[ifIndex].JumpTarget;
-            for (; nodes[current].Kind != StatementKind.EndIf; current = nodes[current].JumpTarget)
+            for (; nodes[current].Statement != StatementKind.EndIf; current = nodes[current].JumpTarget)
             {
             }
             return current;
@@ -505,7 +505,7 @@ namespace XmlEditor
                 ExpressionNode node = nodes[index];
                 if (node != null)
                 {
-                    StatementKind kind = node.Kind;
+                    StatementKind kind = node.Statement;
                     switch (kind)
                     {
                         case StatementKind.Else:
@@ -572,12 +572,12 @@ namespace XmlEditor
             int errorIndex = LinkBlocks(-1, StatementCount);
             if (errorIndex >= 0)
             {
-                if (nodes[errorIndex].Kind == StatementKind.If)
+                if (nodes[errorIndex].Statement == StatementKind.If)
                 {
                     result.AddLineError(UiHelper.Decode(new byte[] { 141, 227, 204, 141, 138, 197, 196, 138, 198, 195, 196, 207, 138 }, 170), errorIndex + 1, UiHelper.Decode(new byte[] { 180, 249, 225, 231, 224, 180, 246, 241, 180, 241, 250, 240, 241, 240, 180, 253,250, 231, 253, 240, 241, 180, 248, 251, 251, 228, 185, 241, 250, 240, 248, 251, 251, 228 }, 148));
                     return result;
                 }
-                if (nodes[errorIndex].Kind == StatementKind.ElseIf)
+                if (nodes[errorIndex].Statement == StatementKind.ElseIf)
                 {
                     result.AddLineError(UiHelper.Decode(new byte[] { 87, 53, 28, 3, 21, 57, 22, 87, 80, 17, 22, 4, 21, 2, 80, 87,21, 28, 3, 21, 87, 80, 31, 30, 80, 28, 25, 30, 21, 80 }, 112), errorIndex + 1);
                     return result;
@@ -635,15 +635,15 @@ namespace XmlEditor
             bool maximizeBox = true;
             string formText = "";
             Cursor previousCursor = null;
-            bool undoEnabled = form.DocumentSettingsValue.UndoEnabled;
-            bool trackChanges = form.DocumentSettingsValue.TrackChanges;
+            bool undoEnabled = form.DocumentSettingsValue.UseUndo;
+            bool trackChanges = form.DocumentSettingsValue.UseUndoText;
             // The title, maximize box, undo setting, track-changes setting and cursor are saved
             // here and restored after the loop. An exception thrown by Evaluate would skip that
             // restore.
             if (parent == null)
             {
                 form.IsAborted = true;
-                form.DocumentSettingsValue.UndoEnabled = false;
+                form.DocumentSettingsValue.UseUndo = false;
                 maximizeBox = form.MaximizeBox;
                 form.MaximizeBox = false;
                 form.ActiveControl = null;
@@ -724,12 +724,12 @@ namespace XmlEditor
                         bool isTrue = value is long && (long)value != 0L;
                         if (isTrue)
                         {
-                            if (node.Kind == StatementKind.EndLoop)
+                            if (node.Statement == StatementKind.EndLoop)
                             {
                                 skip = false;
                             }
                         }
-                        else if (node.Kind == StatementKind.If || node.Kind == StatementKind.ElseIf)
+                        else if (node.Statement == StatementKind.If || node.Statement == StatementKind.ElseIf)
                         {
                             skip = false;
                         }
@@ -739,7 +739,7 @@ namespace XmlEditor
                             continue;
                         }
                     }
-                    StatementKind kind = node.Kind;
+                    StatementKind kind = node.Statement;
                     switch (kind)
                     {
                         case StatementKind.ExitLoop:
@@ -819,8 +819,8 @@ namespace XmlEditor
                 }
                 form.RefreshTimer.Stop();
                 form.MaximizeBox = maximizeBox;
-                form.DocumentSettingsValue.UndoEnabled = undoEnabled;
-                form.DocumentSettingsValue.TrackChanges = trackChanges;
+                form.DocumentSettingsValue.UseUndo = undoEnabled;
+                form.DocumentSettingsValue.UseUndoText = trackChanges;
                 form.Text = formText;
                 form.IsAborted = false;
             }

@@ -48,7 +48,7 @@ namespace TextEditor
 			
 			bool nextOpenDrawn = true;
 			
-			Color newLineColor = !IsEmbedded ? Context.Options3.MarkerLineColor : this.ForeColor;
+			Color newLineColor = !IsEmbedded ? Context.Options3.CompareLineColor : this.ForeColor;
 				
 			isPainting = true;
 			
@@ -66,11 +66,11 @@ namespace TextEditor
 			
 			Color defaultForeColor = this.ForeColor;
 			
-			Color[][] colorSets = new Color[2][] { new Color[] { Context.Options3.SelectionBack, Context.Options3.SecondaryBack }, new Color[] { Context.Options3.SelectionFore, Context.Options3.SecondaryFore } };
+			Color[][] colorSets = new Color[2][] { new Color[] { Context.Options3.SelectedBackgroundColor, Context.Options3.HighlightBackgroundColor }, new Color[] { Context.Options3.SelectedTextColor, Context.Options3.HighlightTextColor } };
 			
 			if (IsEmbedded) {
-				colorSets[0][0] = Context.Options3.InactiveSelectionBack;
-				colorSets[1][0] = Context.Options3.InactiveSelectionFore;
+				colorSets[0][0] = Context.Options3.EditSelectionBackgroundColor;
+				colorSets[1][0] = Context.Options3.EditSelectionTextColor;
 			}
 			
 			int[][] lineInfo = new int[2][] { new int[4], new int[4] };
@@ -133,7 +133,7 @@ namespace TextEditor
 				
 				if (Engine != null && matchedLines != null && oppositeLines != null && matchedLines.Length == oppositeLines.Length) {
 					int curLine = line;
-					if (curLine < Buffer.TotalLines && DiffColors.ShowInlineChanges) {
+					if (curLine < Buffer.LineCount && DiffColors.ShowInlineChanges) {
 						int validPos = Engine.FindUnmatchedLine(this, curLine + 1) - 1;
 
 						if (validPos >= 0) {
@@ -239,7 +239,7 @@ namespace TextEditor
 					
 					lineColor = defaultBackColor;
 					
-					if (curLine < Buffer.TotalLines) {
+					if (curLine < Buffer.LineCount) {
 						// matchedLines holds 1-based line numbers, hence curLine + 1. A line that
 						// is not found has no counterpart and is shaded as missing.
 						int indexOfAnyLine = Array.BinarySearch(matchedLines, curLine + 1);
@@ -278,7 +278,7 @@ namespace TextEditor
 									// reaching to the end.
 									int last = oppositeLines.Length - 1;
 									
-									if (oppositeLines[last] < marksInfoTmp.Buffer.TotalLines) {
+									if (oppositeLines[last] < marksInfoTmp.Buffer.LineCount) {
 										lineColor = DiffColors.GapLineBack;
 										newLineColor = DiffColors.GapLineBorder;
 									
@@ -347,7 +347,7 @@ namespace TextEditor
 
 						int lastLine = (int)Engine.GetLineCount(this);
 						
-						if (oppositeLines[last - 1] < lastLine && matchedLines[last - 1] >= Buffer.TotalLines) {
+						if (oppositeLines[last - 1] < lastLine && matchedLines[last - 1] >= Buffer.LineCount) {
 							haveMatch = true;
 						
 							lineMarkers[i] = 1;
@@ -717,12 +717,12 @@ namespace TextEditor
 
 				// Text is gathered from the following lines until it reaches value chars, then
 				// trimmed to exactly value. Its display length becomes the selection length.
-				string number = Buffer.GetLineText(line, column, value, false);
+				string number = Buffer.GetText(line, column, value, false);
 				
 				int jj = line + 1;
 				
 				while (number.Length < value) {
-					number += Buffer.GetLineText(jj, 0, value, false);
+					number += Buffer.GetText(jj, 0, value, false);
 					jj++;
 				}
 				

@@ -30,7 +30,7 @@ public partial class EditorBox : RichTextBox
         {
             frame.IndentText = "\t";
         }
-        Buffer.TransformLines(firstLine, 0, lastLine, lastColumn, frame, operation, false, null, false, 1, -1);
+        Buffer.Search(firstLine, 0, lastLine, lastColumn, frame, operation, false, null, false, 1, -1);
         Buffer.MarkLinesChanged(-1, -1, -1, -1, firstLine, lineCount);
         // The caret moves right unless it sits on the last line at column 0, which is not
         // indented.
@@ -71,7 +71,7 @@ public partial class EditorBox : RichTextBox
         frame.UnindentText = "\t";
         // The trailing argument passes the caret line to the transform; the text it removed comes
         // back in result.Note and sets how far the caret shifts.
-        result = Buffer.TransformLines(firstLine, 0, lastLine, lastColumn, frame, operation, false, null, false, 2, caretLine);
+        result = Buffer.Search(firstLine, 0, lastLine, lastColumn, frame, operation, false, null, false, 2, caretLine);
         Buffer.MarkLinesChanged(-1, -1, -1, -1, firstLine, lineCount);
         TextBuffer removed = new TextBuffer(ref result.Note, null, FileEncoding);
         removedLength = removed.StringLength;
@@ -177,7 +177,7 @@ public partial class EditorBox : RichTextBox
         SplitEditorPanel panel = Context.Settings;
         if (panel != null)
         {
-            panel.DropTarget.HandleDragEnter(sender, e);
+            panel.ActiveTabs.HandleDragEnter(sender, e);
         }
     }
     private void OnDragDropEditor(object sender, System.Windows.Forms.DragEventArgs e)
@@ -185,7 +185,7 @@ public partial class EditorBox : RichTextBox
         SplitEditorPanel panel = Context.Settings;
         if (panel != null)
         {
-            panel.DropTarget.HandleDragDrop(sender, e);
+            panel.ActiveTabs.HandleDragDrop(sender, e);
         }
     }
     private void OnMouseWheelScroll(object sender, System.Windows.Forms.MouseEventArgs e)
@@ -201,13 +201,13 @@ public partial class EditorBox : RichTextBox
         {
             if (e.Delta != 0)
             {
-                if (Context.Options3.ZoomEnabled && Context.Options3.TryZoom(e.Delta > 0, true))
+                if (Context.Options3.ZoomEnabled && Context.Options3.ChangeZoom(e.Delta > 0, true))
                 {
                     // The caret is read before the font changes and restored after, since a new
                     // font changes the layout.
                     GetCaretPosition(out var line, out var column);
-                    ApplyFont(Context.Options3.ZoomedFont);
-                    Context.Options3.ApplyZoomTo(Context.Anchor);
+                    ApplyFont(Context.Options3.EditorFont);
+                    Context.Options3.ApplyTo(Context.Anchor);
                     SelectPosition(line, column, true);
                 }
                 // Marking the event handled stops the base control from zooming as well; without
@@ -338,7 +338,7 @@ public partial class EditorBox : RichTextBox
         int lineLength = (int)Buffer.GetLineLength(AnchorIndex + CurrentLineIndex, false);
         int windowStart = System.Math.Max(0, position - 1000);
         int windowEnd = System.Math.Min(position + 1000, lineLength);
-        string text = Buffer.GetLineText(AnchorIndex + CurrentLineIndex, windowStart, windowEnd - windowStart, false);
+        string text = Buffer.GetText(AnchorIndex + CurrentLineIndex, windowStart, windowEnd - windowStart, false);
         TextBuffer textBuffer = new TextBuffer(ref text, null, FileEncoding);
         int charIndex = textBuffer.CodePointToCharIndex(position - windowStart);
         FindSeparatorBounds(ref text, tokenChar, charIndex, out tokenStart, out tokenEnd);
@@ -379,7 +379,7 @@ public partial class EditorBox : RichTextBox
         {
             windowStart = 0;
             windowEnd = lineLength;
-            text = Buffer.GetLineText(AnchorIndex + CurrentLineIndex, 0, lineLength, false);
+            text = Buffer.GetText(AnchorIndex + CurrentLineIndex, 0, lineLength, false);
             textBuffer = new TextBuffer(ref text, null, FileEncoding);
             charIndex = textBuffer.CodePointToCharIndex(position);
             FindSeparatorBounds(ref text, tokenChar, charIndex, out tokenStart, out tokenEnd);
@@ -614,7 +614,7 @@ public partial class EditorBox : RichTextBox
         {
             return;
         }
-        int count = view.CurrentAlignment.Count;
+        int count = view.CurrentAlignment.MaxLength;
         // The hunk index equal to the count is valid only when either side still has lines after
         // the last matched line.
         bool trailing = hunk == count && (view.LeftMatchedLines[hunk] < view.LeftLineCount || view.RightMatchedLines[hunk] < view.RightLineCount);
@@ -781,21 +781,21 @@ public partial class EditorBox : RichTextBox
             // Source text is saved to a stream before the target is changed.
             if (sourceRange.Length > 0)
             {
-                source.WriteRangeToStream(memoryStream, sourceLine, sourceRange.StartColumn, sourceLine, sourceRange.EndColumn);
+                source.WriteRangeToStream(memoryStream, sourceLine, sourceRange.CharStart, sourceLine, sourceRange.CharEnd);
             }
             if (targetRange.Length > 0)
             {
-                int lineEnd = (int)target.Buffer.GetLineEndColumn(targetLine);
+                int lineEnd = (int)target.Buffer.GetLineLength(targetLine, false);
                 int deleteEndLine = targetLine;
-                int deleteEndColumn = targetRange.EndColumn;
+                int deleteEndColumn = targetRange.CharEnd;
                 // Deleting up to the line end also takes the line break, by ending at column 0 of
                 // the next line.
-                if (targetRange.EndColumn == lineEnd)
+                if (targetRange.CharEnd == lineEnd)
                 {
                     deleteEndLine++;
                     deleteEndColumn = 0;
                 }
-                target.Buffer.DeleteRange(targetLine, targetRange.StartColumn, deleteEndLine, deleteEndColumn, true, false, true);
+                target.Buffer.DeleteRange(targetLine, targetRange.CharStart, deleteEndLine, deleteEndColumn, true, false, true);
             }
             if (sourceRange.Length > 0)
             {
@@ -805,17 +805,17 @@ public partial class EditorBox : RichTextBox
                 // either way.
                 if (source.FileEncoding.EncodingName == target.FileEncoding.EncodingName)
                 {
-                    target.Buffer.InsertText(targetLine, targetRange.StartColumn, ref text, bytes, true);
+                    target.Buffer.InsertText(targetLine, targetRange.CharStart, ref text, bytes, true);
                 }
                 else
                 {
-                    target.Buffer.InsertText(targetLine, targetRange.StartColumn, ref text, System.Text.Encoding.Convert(source.FileEncoding, target.FileEncoding, bytes), true);
+                    target.Buffer.InsertText(targetLine, targetRange.CharStart, ref text, System.Text.Encoding.Convert(source.FileEncoding, target.FileEncoding, bytes), true);
                 }
             }
         }
         UiHelper.BeginUpdate(target);
         target.SelectPosition(targetLine, targetRange.Start, false);
-        target.SetCaretSelection(targetLine, targetRange.StartColumn, sourceRange.Length);
+        target.SetCaretSelection(targetLine, targetRange.CharStart, sourceRange.Length);
         target.EnsureVisible();
         target.RedrawEditor();
         target.Renderer.EndUpdate();

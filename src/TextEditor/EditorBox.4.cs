@@ -25,7 +25,7 @@ namespace TextEditor
 
 			// With spaces enabled a tab becomes EffectiveTabWidth spaces, and the caret moves over
 			// each of them.
-			if (text == "\t" && ColorScheme.UseSpaces) {
+			if (text == "\t" && ColorScheme.TabReplacedBySpaces) {
 				text = new string(' ', EffectiveTabWidth);
 				moveCount = EffectiveTabWidth;
 			}
@@ -161,7 +161,7 @@ namespace TextEditor
 				return;
 
 			if (!IsEmbedded)
-				Context.Context.Recorder.Record(Context, EditCommand.InsertText, null);
+				Context.Context.Dispatcher.RecordAction(Context, EditCommand.InsertText, null);
 
 			if (text.Length > 0) {
 				UpdateScrollPosition();
@@ -281,8 +281,8 @@ namespace TextEditor
 			// paused so it does not log the inner steps as edits of their own.
 			if (FirstRangeChanged) {
 				if (!IsEmbedded) {
-					Context.Context.Recorder.Record(Context, EditCommand.Cut, 0);
-					Context.Context.Recorder.IsPaused = true;
+					Context.Context.Dispatcher.RecordAction(Context, EditCommand.Cut, 0);
+					Context.Context.Dispatcher.IsSuppressed = true;
 				}
 
 				CaptureLocation();
@@ -298,7 +298,7 @@ namespace TextEditor
 				ValidateDocumentAsync();
 
 				if (!IsEmbedded)
-					Context.Context.Recorder.IsPaused = false;
+					Context.Context.Dispatcher.IsSuppressed = false;
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace TextEditor
 		{
 			CaptureLocation();
 			ClearSelectionAt(1);
-			var text = UiHelper.GetDateTimeText(!IsEmbedded && Context.Context.UseLongDateFormat, false);
+			var text = UiHelper.GetDateTimeText(!IsEmbedded && Context.Context.IsAborted, false);
 			ReplaceSelectionWith(ref text, false);
 			ValidateDocumentAsync();
 		}
@@ -392,7 +392,7 @@ namespace TextEditor
 
 			for (var s = segmentIndex; s < segmentCount; s++) {
 				var segment = Buffer.Segments[s];
-				var linesInSegment = segment.LineCount;
+				var linesInSegment = segment.Count;
 				for (var l = lineInSegment; l < linesInSegment; l++) {
 					var length = segment.CharLengths[l];
 					if (column >= length) {
@@ -461,7 +461,7 @@ namespace TextEditor
 
 			for (var s = segmentIndex; s < segmentCount; s++) {
 				var segment = Buffer.Segments[s];
-				var linesInSegment = segment.LineCount;
+				var linesInSegment = segment.Count;
 				for (var l = lineInSegment; l < linesInSegment; l++) {
 					var length = segment.GetCodePointLength(l, true);
 					if (offset >= length) {
@@ -509,14 +509,14 @@ namespace TextEditor
 			if (segmentIndex < 0 || segmentIndex >= segmentCount)
 				return 0;
 
-			// Sums the char lengths of every line before the target. Segments flagged IsRemoved
+			// Sums the char lengths of every line before the target. Segments flagged IsDeleted
 			// add nothing.
 			for (var s = 0; s <= segmentIndex; s++) {
 				var segment = Buffer.Segments[s];
-				var linesInSegment = segment.LineCount;
+				var linesInSegment = segment.Count;
 				if (s == segmentIndex)
 					linesInSegment = lineInSegment;
-				if (!segment.IsRemoved) {
+				if (!segment.IsDeleted) {
 					for (var l = 0; l < linesInSegment; l++)
 						total += segment.CharLengths[l];
 				}
@@ -535,8 +535,8 @@ namespace TextEditor
 
 			for (var s = 0; s < segmentCount; s++) {
 				var segment = Buffer.Segments[s];
-				var linesInSegment = segment.LineCount;
-				if (!segment.IsRemoved) {
+				var linesInSegment = segment.Count;
+				if (!segment.IsDeleted) {
 					for (var l = 0; l < linesInSegment; l++) {
 						total += segment.CharLengths[l];
 						// Offsets that land in the first line of a segment are given the line
@@ -565,7 +565,7 @@ namespace TextEditor
 
 			// An offset beyond the text maps to the end of the last line.
 			line = Buffer.LineCount - 1;
-			column = (int)Buffer.GetLineEnd(line);
+			column = (int)Buffer.GetLineLength(line, false);
 		}
 
 		public string GetTextSpan(int line, int column, int length)
@@ -838,7 +838,7 @@ namespace TextEditor
 				Action syncPartner = () => {
 					if (IsDisposed)
 						return;
-					var partner = Engine.GetLinkedEditor(this);
+					var partner = Engine.GetOtherEditor(this);
 					partner.isSyncing = true;
 					partner.SetScrollOffset(Math.Max(partner.BaseLineHeight - delta, 0));
 					partner.isSyncing = false;
@@ -854,7 +854,7 @@ namespace TextEditor
 				return;
 			}
 
-			if (FloatingScrollBar && !(Context.Settings.ShowHorizontalScrollBar)) {
+			if (FloatingScrollBar && !(Context.Settings.IsRightOpen)) {
 				return;
 			}
 
@@ -867,7 +867,7 @@ namespace TextEditor
 			// visible?
 			bar.ForceHandleCreation();
 			var visible = bar.Visible;
-			var maxWidth = Buffer.MaxLineWidth;
+			var maxWidth = Buffer.MaxWidth;
 			// The bar is hidden when the widest line fits in the view.
 			if (maxWidth < ContentWidth - ReservedColumns) {
 				// hide
@@ -885,7 +885,7 @@ namespace TextEditor
 					bar.Maximum = maximum;
 
 					if (FloatingScrollBar) {
-						bar.borderColor = Context.Settings.BorderColor;
+						bar.borderColor = Context.Settings.Style.LineColor;
 
 						// update position
 						bar.Location = new Point(Left, Top + Height);

@@ -52,7 +52,7 @@ namespace TextEditor
                     {
                         bool l;
                         var y = UiHelper.GetThumbAreaHeight(container);
-                        var x = v.GetDiffMarks(this, out l);
+                        var x = v.GetLineFlags(this, out l);
                         if ((l) && (x != null) && (x.Length == ByteLength))
                         {
                             var w = lineNumberCanvas.Width;
@@ -320,7 +320,7 @@ namespace TextEditor
 
         /// <summary>
         /// Scrolls the paired view so its top matches this view's top line. It only does so when
-        /// the partner's caret has left the matching range or when force is set. GetPartnerLine
+        /// the partner's caret has left the matching range or when force is set. MapLine
         /// uses 1-based lines, hence the +1 and -1; a negative result means no matching line, and
         /// then nothing is done.
         /// </summary>
@@ -333,11 +333,11 @@ namespace TextEditor
             {
                 var startRow = AnchorIndex;
                 var stopRow = Math.Max( Math.Min(AnchorIndex + RowHeight, (int)Buffer.LineCount - 1), 0);
-                var targetRow = Engine.GetPartnerLine(this, startRow + 1) - 1;
+                var targetRow = Engine.MapLine(this, startRow + 1) - 1;
                 if (targetRow >= 0)
                 {
-                    var partner = Engine.GetPartner(this);
-                    var partnerStopRow = Engine.GetPartnerLine(this, stopRow + 1) - 1;
+                    var partner = Engine.GetOtherEditor(this);
+                    var partnerStopRow = Engine.MapLine(this, stopRow + 1) - 1;
                     var partnerLastRow = Math.Max(Math.Min(partner.AnchorIndex + partner.RowHeight, (int)partner.Buffer.LineCount - 1), 0);
                     var partnerCaretRow = Math.Min(Math.Max(partner.AnchorIndex + partner.CurrentLineIndex, partner.AnchorIndex), partnerLastRow);
                     var caretVisible = (partnerCaretRow >= targetRow) && (partnerCaretRow <= partnerStopRow);
@@ -573,13 +573,13 @@ namespace TextEditor
                     {
                         var n = 0;
                         int block, ch, offset;
-                        var lB0 = Buffer.MeasureLine(index, -1);
+                        var lB0 = Buffer.GetXPosition(index, -1);
                         if (lB0 > Buffer.MaxWidth)
                         {
                             widthChanged = true;
                             Buffer.MaxWidthRow = firstRow;
                             Buffer.MaxWidth = lB0;
-                            if (Buffer.FindPosition((long)index, ref n, out block, out ch))
+                            if (Buffer.FindSegment((long)index, ref n, out block, out ch))
                             {
                                 offset = Buffer.Segments[block].Offsets[ch];
                             }
@@ -642,7 +642,7 @@ namespace TextEditor
                             nRows--;
                             if ((nRows == 1) && (anchorCol == 0))
                             {
-                                anchorCol = (int)Buffer.GetLineEnd(caretRow, false);
+                                anchorCol = (int)Buffer.GetLineLength(caretRow, false);
                             }
                         }
                         if (nRows <= 1)
@@ -709,11 +709,11 @@ namespace TextEditor
                     stream.Write(preamble, 0, preamble.Length);
                 }
                 var saver = new SaveBuffer(5000000, FileEncoding, Context);
-                var eof = Buffer.WriteChunk((long)0, (int)0, saver);
+                var eof = Buffer.ReadInto((long)0, (int)0, saver);
                 stream.Write(saver.Data, 0, saver.Count);
                 while (!eof)
                 {
-                    eof = Buffer.WriteChunk(saver.NextPosition, (int)saver.NextOffset, (int)0, saver, 0L, 0);
+                    eof = Buffer.ReadInto(saver.NextLine, (int)saver.NextColumn, (int)0, saver, 0L, 0);
                     stream.Write(saver.Data, 0, saver.Count);
                 }
                 saver.Dispose();
@@ -787,7 +787,7 @@ namespace TextEditor
 
         public void ApplyRenderOptions(DiagramStyle style)
         {
-            Buffer.ApplyRenderOptions(Buffer.Root, 0, -1, style, false);
+            Buffer.ApplyRenderOptions(Buffer.ActiveLine, 0, -1, style, false);
         }
 
         public void ApplyEditRange(ref SequenceTable table, int start, int length, int offset,
@@ -852,14 +852,14 @@ namespace TextEditor
                     xSchemaValidation.CancelRequested = false;
                     var xmlFormActive = xForm1.GetActiveTab();
                     var xmlForm = Context;
-                    var xProtectOrigForm = xForm1.ValidatingEditor;
+                    var xProtectOrigForm = xForm1.ActiveEditor;
                     // The captured values are read on the UI thread before the thread starts,
                     // because the thread may not touch the menu controls. When the run ends
                     // without cancellation and with no errors, the previously validating editor is
                     // restored if this document is one of its schema entries.
                     renderThread = new Thread(() =>
                     {
-                        xForm1.ValidatingEditor = xmlForm;
+                        xForm1.ActiveEditor = xmlForm;
                         var bt = true;
                         if ((xProtectOrigForm != null) && (xmlForm != xProtectOrigForm) &&
                             xProtectOrigForm.Model.SchemaEntries.Contains(xmlForm))
@@ -873,13 +873,13 @@ namespace TextEditor
                         var bxSchemaValidation = true;
                         if (!xSchemaValidation.CancelRequested)
                         {
-                            var formActive = xForm1.ValidatingEditor;
+                            var formActive = xForm1.ActiveEditor;
                             if ((xSchemaValidation.ErrorCount == 0) &&
                                 (xProtectOrigForm != null) &&
                                 (xProtectOrigForm != formActive) &&
                                 (xProtectOrigForm.Model.SchemaEntries.Contains(formActive)))
                             {
-                                xForm1.ValidatingEditor = xProtectOrigForm;
+                                xForm1.ActiveEditor = xProtectOrigForm;
                                 bxSchemaValidation = false;
                             }
                         }
@@ -908,14 +908,14 @@ namespace TextEditor
                     // Both panes are placed in an update block while the panels refresh, and they
                     // are released in reverse order.
                     UiHelper.BeginUpdate(this);
-                    UiHelper.BeginUpdate(Engine.GetPartner(this));
-                    Context.Settings.RefreshPanels();
-                    UiHelper.EndUpdate(Engine.GetPartner(this));
+                    UiHelper.BeginUpdate(Engine.GetOtherEditor(this));
+                    Context.Settings.Refresh();
+                    UiHelper.EndUpdate(Engine.GetOtherEditor(this));
                     UiHelper.EndUpdate(this);
                 }
-                else if (ColorScheme.IsActive)
+                else if (ColorScheme.CompareAutomatically)
                 {
-                    Context.Settings.RefreshPanels();
+                    Context.Settings.Refresh();
                 }
             }
 
@@ -939,20 +939,20 @@ namespace TextEditor
             }
             if (CanRun)
             {
-                panel.DisableAll();
+                panel.UpdateRunButtons();
                 return;
             }
-            if ((IsCollapsed2) && (!Engine.IsBusy))
+            if ((IsCollapsed2) && (!Engine.Refreshing))
             {
                 if (Focused)
                 {
                     // The engine lookups take 1-based line numbers, hence iRow + 1.
                     var iRow = AnchorIndex + CurrentLineIndex;
-                    var parentLine = Engine.GetParentLine(this, iRow + 1);
+                    var parentLine = Engine.FindNextHunk(this, iRow + 1);
                     panel.SetHelpButtonState(true, parentLine >= 0);
-                    var siblingLine = Engine.GetSiblingLine(this, iRow + 1);
+                    var siblingLine = Engine.FindPreviousHunk(this, iRow + 1);
                     panel.SetHelpButtonState(false, (siblingLine >= 0) && (siblingLine != iRow));
-                    var bounds = Engine.GetBlockBounds(this, iRow + 1);
+                    var bounds = Engine.GetHunkRectangle(this, iRow + 1);
                     // A block counts as found only when all four bounds are non-negative.
                     if ((bounds.X >= 0) && (bounds.Y >= 0) && (bounds.Width >= 0) &&
                         (bounds.Height >= 0))
@@ -965,10 +965,10 @@ namespace TextEditor
                         panel.SetSaveButtonState(true, false);
                         panel.SetSaveButtonState(false, false);
                     }
-                    var tagLine = Engine.GetTagLine(this, iRow + 1);
+                    var tagLine = Engine.FindUnmatchedLine(this, iRow + 1);
                     panel.SetBackButtons((tagLine >= 0));
                     DiffRange firstRange, secondRange;
-                    var a0 = Engine.HasDiffAt(this, Engine.GetPartner(this), false, out firstRange, out secondRange);
+                    var a0 = Engine.TryMatchBlocks(this, Engine.GetOtherEditor(this), false, out firstRange, out secondRange);
                     panel.SetForwardButtons(a0);
                 }
             }
@@ -983,24 +983,24 @@ namespace TextEditor
             }
             if (HasRedo && panel.IsRightOnly)
             {
-                panel.SetCompareState(true);
+                panel.SetCompareButtonState(true);
                 panel.ShowToolbarButtons(true);
                 panel.HideToolbarButtons(false);
-                panel.SetNextDiffState(true);
-                panel.SetPrevDiffState(true);
+                panel.SetAlignButtonVisible(true);
+                panel.SetLinkButtonVisible(true);
             }
             else
             {
-                panel.SetCompareState(false);
+                panel.SetCompareButtonState(false);
                 panel.HideNavigation();
-                panel.SetNextDiffState(false);
-                panel.SetPrevDiffState(false);
+                panel.SetAlignButtonVisible(false);
+                panel.SetLinkButtonVisible(false);
             }
             panel.SetRefreshButtonState(true);
-            panel.SetDocTypeState(true);
+            panel.SetLinkButtonEnabled(true);
 
             panel.SetPreviewButtonState(DiffColors.CursorAtLastEdit);
-            panel.SetJustifyState(DiffColors.LinkPanes);
+            panel.SetLinkIcon(DiffColors.LinkPanes);
             var leftEditor = panel.LeftTabs.ActiveEditor;
             var rightEditor = panel.RightTabs.ActiveEditor;
             if (leftEditor != null)

@@ -106,7 +106,7 @@ namespace TextEditor
             // start on a fresh line.
             if (targetStart == target.ByteLength)
             {
-              target.Buffer.InsertString(targetStart - 1, (int)target.Buffer.GetLineLength(targetStart - 1, true), System.Environment.NewLine);
+              target.Buffer.Insert(targetStart - 1, (int)target.Buffer.GetLineLength(targetStart - 1, true), System.Environment.NewLine);
             }
             byte[] data = stream.ToArray();
             // The text is decoded with the source encoding. The raw bytes are re-encoded when the
@@ -114,11 +114,11 @@ namespace TextEditor
             string text = source.FileEncoding.GetString(data);
             if (source.FileEncoding.EncodingName == target.FileEncoding.EncodingName)
             {
-              target.Buffer.InsertBytes((long)targetStart, 0, ref text, data, true);
+              target.Buffer.InsertText((long)targetStart, 0, ref text, data, true);
             }
             else
             {
-              target.Buffer.InsertBytes((long)targetStart, 0, ref text, System.Text.Encoding.Convert(source.FileEncoding, target.FileEncoding, data), true);
+              target.Buffer.InsertText((long)targetStart, 0, ref text, System.Text.Encoding.Convert(source.FileEncoding, target.FileEncoding, data), true);
             }
           }
         }
@@ -606,7 +606,7 @@ namespace TextEditor
         RedrawEditor();
         // Ctrl+A selects from the start to the end of the last line, including its line break, and
         // is recorded with the dispatcher.
-        Context.Context.Dispatcher.Record(Context, XmlEditor.EditCommand.AddSwitchLine, new object[] { "A", 1, 0, 0 });
+        Context.Context.Dispatcher.RecordAction(Context, XmlEditor.EditCommand.AddSwitchLine, new object[] { "A", 1, 0, 0 });
         e.Handled = true;
       }
       if (e.KeyCode == System.Windows.Forms.Keys.Z && e.Control)
@@ -628,7 +628,7 @@ namespace TextEditor
       {
         XmlEditor.SplitEditorPanel panel = Context.Settings;
         XmlEditor.XmlGridEditor activeEditor = panel.GetActiveEditor();
-        panel.SwapPanes();
+        panel.MoveSelectedTab();
         if (activeEditor != null)
         {
           activeEditor.Buffer.Focus();
@@ -672,12 +672,12 @@ namespace TextEditor
       }
       if (!IsEmbedded && e.Control && (e.KeyCode == System.Windows.Forms.Keys.F || e.KeyCode == System.Windows.Forms.Keys.H))
       {
-        Context.Settings.ShowFindDialog();
+        Context.Settings.SwitchView();
         e.Handled = true;
       }
       if (!IsEmbedded && e.Control && (e.KeyCode == System.Windows.Forms.Keys.G))
       {
-        Context.Settings.ShowGoToDialog();
+        Context.Settings.ShowGoToLine();
         e.Handled = true;
       }
       if (e.KeyCode == Keys.Apps)
@@ -986,9 +986,9 @@ namespace TextEditor
     {
       if (!IsEmbedded)
       {
-        Context.Context.Dispatcher.Record(Context, XmlEditor.EditCommand.DeleteSelection, new object[] { 0 });
+        Context.Context.Dispatcher.RecordAction(Context, XmlEditor.EditCommand.DeleteSelection, new object[] { 0 });
       }
-      if (!Context.Options3.IsEditable)
+      if (!Context.Options3.AllowEditing)
       {
         return;
       }
@@ -1046,7 +1046,7 @@ namespace TextEditor
       if (!IsEmbedded)
       {
         // As in ReplaceSelectedText, the copy is recorded before the selection check.
-        Context.Context.Dispatcher.Record(Context, XmlEditor.EditCommand.CopySelection, new object[] { 0 });
+        Context.Context.Dispatcher.RecordAction(Context, XmlEditor.EditCommand.CopySelection, new object[] { 0 });
       }
       if (!FirstRangeChanged)
       {

@@ -92,6 +92,7 @@ namespace TextEditor {
         int charCount;
         int baseLineHeight;
         int tabSize;
+        int endLine;
         bool wrapEnabled;
         bool altNavigation;
         int caretColumnOffset;
@@ -238,8 +239,8 @@ namespace TextEditor {
             }
             ApplyFont(Font);
             if (Context != null) {
-                SetBackground(Context.Options3.BackColor);
-                SetForeground(Context.Options3.ForeColor);
+                SetBackground(Context.Options3.BackgroundColor);
+                SetForeground(Context.Options3.TextColor);
             }
 
             ResetState();
@@ -292,7 +293,7 @@ namespace TextEditor {
 
         public void RefreshMarkers() {
             if (Converter != null) {
-                Converter.RefreshMarkers();
+                Converter.Close();
             }
         }
 
@@ -383,7 +384,7 @@ namespace TextEditor {
             GotFocus -= OnTextChangedRefresh;
 
             if (Context != null) {
-                Context.Context.Editors.Unregister(this);
+                Context.Context.ServerController.RemoveEditor(Context);
             }
         }
 

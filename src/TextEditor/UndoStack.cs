@@ -178,7 +178,7 @@ namespace TextEditor
 
 		/// <summary>
 		/// Step current+1 is the only one with UndoState false and step current the only one with
-		/// RedoState false. TryUndo and TryRedo copy these flags into editor.WordWrap.
+		/// RedoState false. TryUndo and TryRedo copy these flags into editor.IsModified.
 		/// </summary>
 		public void MarkBoundaries() {
 			for (int index = 0; index < Count; index++) {
@@ -302,7 +302,7 @@ namespace TextEditor
 		/// state is restored.
 		/// </summary>
 		public bool TryUndo(TextDocument document) {
-			if (document.Editor.Context != null && !document.Editor.Context.Options.CanUndo) {
+			if (document.Editor.Context != null && !document.Editor.Context.Options.UseUndoText) {
 				return false;
 			}
 			if (!document.Editor.CanRender) {
@@ -339,7 +339,7 @@ namespace TextEditor
 					// kept for marker resizing.
 					if (entry.ChangedRun != null || entry.RemovedRun != null || entry.InsertedRun != null) {
 						if (entry.ChangedRun != null) {
-							document.ApplyChange(entry.ChangedRun.Position, entry.ChangedRun.Length, -1, -1, new ControlFrame(), null, false, entry.ChangedRun, false);
+							document.Search(entry.ChangedRun.Position, entry.ChangedRun.Length, -1, -1, new ControlFrame(), null, false, entry.ChangedRun, false);
 						}
 						if (entry.RemovedRun != null) {
 							long grown = document.Length;
@@ -456,7 +456,7 @@ namespace TextEditor
 						}
 					}
 				}
-				editor.WordWrap = entries[current + 1].UndoState;
+				editor.IsModified = entries[current + 1].UndoState;
 				RestoreCaret(entries[current + 1], true);
 				return true;
 			} else {
@@ -470,7 +470,7 @@ namespace TextEditor
 		/// where TryUndo uses CanRender.
 		/// </summary>
 		public bool TryRedo(TextDocument document) {
-			if (document.Editor.Context != null && !document.Editor.Context.Options.CanRedo) {
+			if (document.Editor.Context != null && !document.Editor.Context.Options.UseUndoText) {
 				return false;
 			}
 			if (!document.Editor.CanEdit) {
@@ -503,7 +503,7 @@ namespace TextEditor
 					}
 					if (entry.ChangedRun != null || entry.RemovedRun != null || entry.InsertedRun != null) {
 						if (entry.ChangedRun != null) {
-							document.ApplyChange(entry.ChangedRun.Position, entry.ChangedRun.Length, -1, -1, new ControlFrame(), null, false, entry.ChangedRun, true);
+							document.Search(entry.ChangedRun.Position, entry.ChangedRun.Length, -1, -1, new ControlFrame(), null, false, entry.ChangedRun, true);
 						}
 						if (entry.RemovedRun != null) {
 							// Redoing a removal deletes the run's range again; redoing an
@@ -554,7 +554,7 @@ namespace TextEditor
 				}
 				--current;
 				if (current >= 0 && current < Count) {
-					editor.WordWrap = entries[current].RedoState;
+					editor.IsModified = entries[current].RedoState;
 				}
 				RestoreCaret(entries[current], false);
 				return true;

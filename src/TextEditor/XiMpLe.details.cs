@@ -14,7 +14,7 @@ namespace TextEditor
         {
             get
             {
-                return this.Context.Context.FontFactory;
+                return this.Context.Context.ConfigStore;
             }
         }
 
@@ -26,7 +26,7 @@ namespace TextEditor
             }
         }
 
-        public bool WordWrap
+        public bool IsModified
         {
             get
             {
@@ -34,7 +34,7 @@ namespace TextEditor
             }
             set
             {
-                // Changing the wrap setting marks the context as modified and dirty and clears the
+                // Changing the flag marks the context as modified and dirty and clears the
                 // host. An embedded editor only stores the flag. WordWrapQuiet always only stores
                 // it.
                 if (!this.IsEmbedded)
@@ -43,7 +43,7 @@ namespace TextEditor
                     {
                         this.Context.IsModified = value;
                         this.Context.IsDirty = true;
-                        this.Context.Host.ClearAll();
+                        this.Context.Host.Reset();
                     }
                 }
                 this.wrapEnabled = value;
@@ -71,7 +71,7 @@ namespace TextEditor
                         int lineCount = segment.Count;
                         for (int i = 0; i < lineCount; i++)
                         {
-                            total += segment.ByteCounts[i];
+                            total += segment.Lengths[i];
                             if (total > 0L)
                             {
                                 return false;
@@ -223,7 +223,7 @@ namespace TextEditor
         {
             get
             {
-                return this.Buffer.ByteLength;
+                return this.Buffer.LineCount;
             }
         }
 
@@ -273,7 +273,7 @@ namespace TextEditor
         {
             get
             {
-                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.CanRun;
+                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsCollapsed;
             }
         }
 
@@ -281,7 +281,7 @@ namespace TextEditor
         {
             get
             {
-                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.HasRedo;
+                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsRightOpen;
             }
         }
 
@@ -307,7 +307,7 @@ namespace TextEditor
             this.FileEncoding = Encoding.GetEncoding(encoding.BodyName, EncoderFallback.ReplacementFallback, decoderFallback);
             this.Converter = new DocumentLoader(encoding, ref text);
             this.Buffer = new TextDocument(this, this.FileEncoding);
-            this.Converter.LoadInto(this.Buffer, this.FileEncoding, this.preambleLength);
+            this.Converter.Load(this.Buffer, this.FileEncoding, this.preambleLength);
             if (!this.IsEmbedded && this.Context != null)
             {
                 WordWrapQuiet = this.Context.IsModified;
@@ -318,11 +318,11 @@ namespace TextEditor
             {
                 if (this.Engine.LeftEditor == this)
                 {
-                    this.Engine.LeftSnapshot = this.Buffer.Snapshot;
+                    this.Engine.LeftSnapshot = this.Buffer.ActiveLine;
                 }
                 if (this.Engine.RightEditor == this)
                 {
-                    this.Engine.RightSnapshot = this.Buffer.Snapshot;
+                    this.Engine.RightSnapshot = this.Buffer.ActiveLine;
                 }
             }
             this.RedrawEditor();
@@ -442,7 +442,7 @@ namespace TextEditor
                         int lineCount = segment.Count;
                         for (int i = 0; i < lineCount; i++)
                         {
-                            total += segment.ByteCounts[i];
+                            total += segment.Lengths[i];
                         }
                     }
                 }
@@ -609,7 +609,7 @@ namespace TextEditor
             int segmentCount;
             int lineIndex;
             int length;
-            if (this.Buffer.Locate(line, ref position, out segmentIndex, out lineIndex))
+            if (this.Buffer.FindSegment(line, ref position, out segmentIndex, out lineIndex))
             {
                 // Going forward, the first line is counted from the starting column. Every later
                 // line is counted from column 0. A line that has a break moves the result to the
@@ -634,10 +634,10 @@ namespace TextEditor
                                     roughLine.Column = 0;
                                 }
                             }
-                            // The count passed to GetCharCount includes the line break. Reaching
+                            // The count passed to GetCodePointLength includes the line break. Reaching
                             // exactly the end of a line therefore continues into the next line
                             // rather than stopping after the break.
-                            length = segment.GetCharCount(j, true) - position;
+                            length = segment.GetCodePointLength(j, true) - position;
                             // The stop test is strict, so an offset equal to the rest of the line
                             // moves on to the following line. If the document ends first, the last
                             // position reached is returned.
@@ -677,7 +677,7 @@ namespace TextEditor
                         {
                             if (!first)
                             {
-                                position = segment.GetCharCount(j, true);
+                                position = segment.GetCodePointLength(j, true);
                             }
                             if (afterBreak)
                             {
@@ -773,7 +773,7 @@ namespace TextEditor
                 this.GetSelectionBounds(out fromLine, out toLine, out fromColumn, out toColumn);
                 for (int i = fromLine; i <= toLine; i++)
                 {
-                    long count = this.Buffer.GetLineCharCount(i, true);
+                    long count = this.Buffer.GetLineLength(i, true);
                     long lineTotal = count;
                     if (i == fromLine)
                     {
@@ -1143,14 +1143,14 @@ namespace TextEditor
             // on the same side.
             while (width < this.ReservedColumns)
             {
-                font = this.FontFactoryAccess.GetFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
+                font = this.FontFactoryAccess.CreateFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
                 this.SetCurrentFont(font);
                 width = this.GetTextWidth(ref value, null);
                 targetSize += step;
             }
             while (width > this.ReservedColumns)
             {
-                font = this.FontFactoryAccess.GetFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
+                font = this.FontFactoryAccess.CreateFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
                 this.SetCurrentFont(font);
                 width = this.GetTextWidth(ref value, null);
                 targetSize += step;
@@ -1160,7 +1160,7 @@ namespace TextEditor
             // as it is.
             if (this.Font.SizeInPoints != targetSize && font != null)
             {
-                this.Font = this.FontFactoryAccess.GetStyledFont(font, FontStyle.Regular);
+                this.Font = this.FontFactoryAccess.CreateFont(font, FontStyle.Regular);
             }
         }
 
