@@ -1131,9 +1131,9 @@ namespace XmlEditor
 		private object GetLineCount(List<ExpressionNode> args)
 		{
 			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
-			if ((node != null) && node.IsTable && (node.Group != null))
+			if ((node != null) && node.IsInGroup && (node.Group != null))
 			{
-				return (long)node.Group.RowCount;
+				return (long)node.Group.Count;
 			}
 			return 0L;
 		}
@@ -1144,7 +1144,7 @@ namespace XmlEditor
 		private object GetTabNames(List<ExpressionNode> args)
 		{
 			XmlTreeNode node = GetArgument(args, 1, Defaults.Node, null) as XmlTreeNode;
-			if ((node != null) && node.IsTable && (node.Group != null))
+			if ((node != null) && node.IsInGroup && (node.Group != null))
 			{
 				return (long)node.Group.ColumnCount;
 			}
@@ -1516,7 +1516,7 @@ namespace XmlEditor
 					long column = ResolveIndex(group, columns[index]);
 					if ((column >= 0L) && (column < group.ColumnCount) && (widths[(int)start + index] > 0L))
 					{
-						editor.Grid.Columns[group.GetColumn((int)column).Column].Width = (int)widths[(int)start + index];
+						editor.Grid.Columns[group.GetColumnNode((int)column).Column].Width = (int)widths[(int)start + index];
 						count++;
 					}
 				}

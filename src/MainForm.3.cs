@@ -1087,7 +1087,7 @@ namespace XmlEditor
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 if (panel != null)
                 {
-                    panel.ShowGoToLine();
+                    CloseTab(panel.ActiveTabs.SelectedTab);
                 }
             }
         }

@@ -156,7 +156,7 @@ namespace XmlEditor
                 // Tooltips left over from an earlier list are cleared before the new descriptions
                 // are attached.
                 this.hostControl.ToolTipHelper.RemoveAll();
-                completionList.SetDescriptions(descriptions, this.hostControl.ToolTipHelper);
+                completionList.SetTipTexts(descriptions, this.hostControl.ToolTipHelper);
                 completionList.Height = completionList.ItemHeight;
                 completionList.EndUpdate();
                 // The list opens one pixel below the editor, in screen coordinates.

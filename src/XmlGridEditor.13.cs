@@ -474,7 +474,7 @@ namespace XmlEditor
             if (CanDeleteEmptyNodes)
             {
               var errorIndexes = Model.GetErrorIndexes(item);
-              hostControl.ItemsTertiary.ShowErrors(errorIndexes);
+              hostControl.ItemsTertiary.SelectFirstOf(errorIndexes);
             }
 
             Cursor.Current = Options3.GroupSelectCursor;

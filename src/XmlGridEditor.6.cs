@@ -461,7 +461,7 @@ namespace XmlEditor
             {
                 XmlTreeNode focus = selection.CurrentNode;
                 List<int> errorRows = Model.GetErrorIndexes(focus);
-                hostControl.ItemsTertiary.MarkRows(errorRows);
+                hostControl.ItemsTertiary.SelectFirstOf(errorRows);
             }
         }
 
