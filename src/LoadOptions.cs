@@ -28,5 +28,37 @@ namespace XmlEditor
                 return Line >= 0 && Column >= 0;
             }
         }
+
+        /// <summary>
+        /// Two positions are equal when line and column are, so a search can tell that the caret
+        /// still sits where it found its last match.
+        /// </summary>
+        public static bool operator ==(LoadOptions a, LoadOptions b)
+        {
+            if (ReferenceEquals(a, b))
+            {
+                return true;
+            }
+            if (ReferenceEquals(a, null) || ReferenceEquals(b, null))
+            {
+                return false;
+            }
+            return a.Line == b.Line && a.Column == b.Column;
+        }
+
+        public static bool operator !=(LoadOptions a, LoadOptions b)
+        {
+            return !(a == b);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this == obj as LoadOptions;
+        }
+
+        public override int GetHashCode()
+        {
+            return Line * 397 ^ Column;
+        }
     }
 }

@@ -828,14 +828,14 @@ namespace XmlEditor
 							bool flag7 = mainForm.searchForm != null;
 							if (flag7)
 							{
-								mainForm.searchForm.ApplySettings(Context.FindSettings);
+								mainForm.searchForm.LoadSettings(Context.FindSettings);
 								mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
 								mainForm.ViewController.LoadSettings(Context.GlobalFrame);
-								bool flag8 = mainForm.searchForm.FindNext(flag2, false, true);
+								bool flag8 = mainForm.searchForm.RunSearch(flag2, false, true);
 								if (flag8)
 								{
 									Context.FindSettings.Silent = true;
-									mainForm.searchForm.FindNext(false, false, true);
+									mainForm.searchForm.RunSearch(false, false, true);
 								}
 								bool flag9 = editor.AnchorMatch.Found;
 								if (flag9)

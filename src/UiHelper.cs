@@ -868,19 +868,6 @@ namespace XmlEditor
 			return ((int)span.TotalSeconds).ToString();
 		}
 
-		/// <summary>
-		/// The current date and time in the user's short or long format, or the date alone.
-		/// </summary>
-		public static string GetDateTimeText(bool longFormat, bool dateOnly)
-		{
-			DateTime now = DateTime.Now;
-			if (longFormat)
-			{
-				return dateOnly ? now.ToLongDateString() : now.ToLongDateString() + " " + now.ToLongTimeString();
-			}
-			return dateOnly ? now.ToShortDateString() : now.ToShortDateString() + " " + now.ToShortTimeString();
-		}
-
 		#endregion
 
 		#region Device contexts

@@ -775,6 +775,59 @@ namespace XmlEditor
             }
             return group;
         }
+        /// <summary>
+        /// Hashes a table line for the duplicate search. With children the values below the node
+        /// count, except the children whose indices are in excluded; with name the node's own
+        /// name counts too. ignoreCase and trimWhitespace make lines that differ only in letter
+        /// case or in surrounding blanks hash alike.
+        /// </summary>
+        private void ComputeNodeHash(XmlTreeNode node, bool children, bool name, bool ignoreCase,
+            bool trimWhitespace, HashSet<int> excluded, out ulong hash)
+        {
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            if (name)
+            {
+                AppendHashText(text, node, false, ignoreCase, trimWhitespace);
+            }
+            if (children)
+            {
+                int childCount = node.ChildCount;
+                for (int child = 0; child < childCount; child++)
+                {
+                    if (excluded == null || !excluded.Contains(child))
+                    {
+                        AppendHashText(text, node.ChildrenOrEmpty[child], true, ignoreCase, trimWhitespace);
+                    }
+                }
+            }
+            string key = text.ToString();
+            hash = UiHelper.HashText(ref key);
+        }
+        private void AppendHashText(System.Text.StringBuilder text, XmlTreeNode node, bool subtree,
+            bool ignoreCase, bool trimWhitespace)
+        {
+            string value = node.Name;
+            if (trimWhitespace)
+            {
+                value = value.Trim();
+            }
+            if (ignoreCase)
+            {
+                value = value.ToLowerInvariant();
+            }
+            // The kind marks keep an attribute, a value and an element of the same text apart.
+            text.Append(node.IsDeleted ? '@' : node.IsTextNode ? '#' : '<');
+            text.Append(value);
+            text.Append('\u0001');
+            if (subtree)
+            {
+                foreach (XmlTreeNode child in node.ChildrenOrEmpty)
+                {
+                    AppendHashText(text, child, true, ignoreCase, trimWhitespace);
+                }
+                text.Append('\u0002');
+            }
+        }
         internal int CountDuplicateLines(bool looseCompare)
         {
             int duplicates, groups;

@@ -408,8 +408,8 @@ namespace XmlEditor
 		public void SetHighlight(bool visible)
 		{
 			if (hostControl != null) {
-				if (hostControl.searchForm != null && hostControl.searchForm.GetItems().Length > 0) {
-					hostControl.searchForm.UpdateResults(visible, false, false);
+				if (hostControl.searchForm != null && hostControl.searchForm.GetFindText().Length > 0) {
+					hostControl.searchForm.RunSearch(visible, false, false);
 				}
 			}
 		}

@@ -652,11 +652,11 @@ namespace XmlEditor
 					XmlTreeNode firstChild = secondary.Children[0];
 					if (secondary.GroupIndex == 0)
 					{
-						secondaryEditor.AlignNode <XmlTreeNode>(secondary, 0, primary);
+						secondaryEditor.FlagNode <XmlTreeNode>(secondary, 0, primary);
 					}
 					if (firstChild.GroupIndex == 0)
 					{
-						secondaryEditor.AlignNode <XmlTreeNode>(firstChild, 0, anchor);
+						secondaryEditor.FlagNode <XmlTreeNode>(firstChild, 0, anchor);
 					}
 					CellWriter.ReplaceLinks(secondaryEditor, secondary, primary);
 					if (!useAttributes)
@@ -812,6 +812,56 @@ namespace XmlEditor
 				}
 				leftRemaining = leftKept;
 				rightRemaining = rightKept;
+			}
+		/// <summary>
+		/// The key nodes are paired by when their content differs: the namespace and local name of
+		/// an element or attribute, and the node type of a text, comment or other value node, whose
+		/// text is left out so a changed value still pairs with its old self.
+		/// </summary>
+		private string GetNodeKey (XmlTreeNode node)
+			{
+				if (node.IsTextNode)
+				{
+					return (node.IsDeleted ? "@#" : "#") + node.NodeType.ToString();
+				}
+				string prefix;
+				string namespaceUri = node.GetNamespace(out prefix);
+				string localName = node.Name;
+				int colon = localName.IndexOf(':');
+				if (colon >= 0)
+				{
+					namespaceUri = node.GetNamespaceOfPrefix(localName.Substring(0, colon));
+					localName = localName.Substring(colon + 1);
+				}
+				return (node.IsDeleted ? "@" : "") + namespaceUri + "|" + localName;
+			}
+		/// <summary>
+		/// The child at index of sourceParent has no counterpart on the other side: it is flagged
+		/// as read and linked to targetParent, the place where it is missing, and targetParent
+		/// gets flag 32 in the other editor.
+		/// </summary>
+		internal void RecordRemoval (XmlTreeNode sourceParent, XmlTreeNode targetParent, int index)
+			{
+				XmlTreeNode node = sourceParent.Children[index];
+				FlagNode <XmlTreeNode>(node, 2, targetParent);
+				CellWriter.GetOtherEnd(this).Analyzer.MergeFlags(targetParent, 32);
+			}
+		/// <summary>
+		/// Replaces the flags of item, as FlowState.ReplaceFlags does (0 clears them), and links it
+		/// to link, its counterpart in the other editor; a null link leaves it without one.
+		/// </summary>
+		internal void FlagNode <T>(T item, byte flags, XmlTreeNode link) where T : ColumnKey
+			{
+				XmlTreeNode node = item as XmlTreeNode;
+				if (node != null)
+				{
+					Analyzer.ReplaceFlags(node, flags);
+				}
+				else
+				{
+					Analyzer.ReplaceFlags(item as NodeGroup, flags);
+				}
+				Analyzer.SetLink <ColumnKey>(item, link);
 			}
 	}
 }

@@ -320,7 +320,7 @@ namespace TextEditor
 		{
 			CaptureLocation();
 			ClearSelectionAt(1);
-			var text = UiHelper.GetDateTimeText(!IsEmbedded && Context.Context.IsAborted, false);
+			var text = UiHelper.GetClipboardText(!IsEmbedded && Context.Context.IsAborted, false);
 			ReplaceSelectionWith(ref text, false);
 			ValidateDocumentAsync();
 		}
