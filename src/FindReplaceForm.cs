@@ -1129,7 +1129,7 @@ namespace XmlEditor
 			// Forces the skip-read-only flag for the whole replace-all run, whatever the checkbox
 			// says, so the replace step below is only asked to write editable cells.
 			options.SkipReadOnly = true;
-			int replacedCount = editor.lIlIIllIIlIl(options,
+			int replacedCount = editor.ReplaceAll(options,
 				out failedCount,
 				out unchangedCount);
 			replaceOverlay.LoadAccumulatedValues(options);
@@ -1139,8 +1139,8 @@ namespace XmlEditor
 			{
 				editor.RebuildGrid(false, true);
 				editor.ShowCell(false);
-				editor.lllIlllIIII();
-				editor.lIIIIIlIlIlI();
+				editor.RefreshSelection();
+				editor.EndEdit();
 			}
 			editor.CloseEditor(false);
 			return replacedCount;

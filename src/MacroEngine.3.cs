@@ -459,12 +459,12 @@ namespace XmlEditor
 
                object obj2 = fromText.Evaluate(Context);
                string searchString = KeyValidator.ToInvariantString(obj2);
-               if (editor.ContainsText(listResult, searchString))
+               if (editor.CanRenameNode(listResult, searchString))
                {
                   // The document is marked modified before selecting. The grid is rebuilt and
                   // scrolled only when the selection succeeds or the node has a source position.
                   editor.IsModified = true;
-                  if (editor.SelectText(listResult, searchString, false, true) || listResult.SourceIndex >= 0)
+                  if (editor.RenameNode(listResult, searchString) || listResult.SourceIndex >= 0)
                   {
                      editor.ReplaceRootNode(editor.RootNode, false);
                      editor.RebuildGrid(false, true);
@@ -568,7 +568,7 @@ namespace XmlEditor
                {
                   case -1L:
                   case 1L:
-                     editor.FormatNode(enable ? 1 : 0, node);
+                     editor.MarkNodeOrder(enable ? 1 : 0, node);
                      break;
                   case -2L:
                   case 2L:
@@ -576,11 +576,11 @@ namespace XmlEditor
                      break;
                   case -3L:
                   case 3L:
-                     editor.IndentAll(enable);
+                     editor.ChangeOutlineLevel(enable);
                      break;
                   case -4L:
                   case 4L:
-                     editor.FormatAll(enable);
+                     editor.ExpandAll(enable);
                      break;
                   default:
                      break;
@@ -931,7 +931,7 @@ namespace XmlEditor
                   {
                      if (editor.CanUndo)
                      {
-                        editor.ResetCurrentCell();
+                        editor.FocusEditor();
                      }
                      else
                      {
@@ -1022,9 +1022,7 @@ namespace XmlEditor
                editor.CurrentMatch.Node = editor.SelectedNode;
                if (editor.Buffer != null)
                {
-                  editor.BufferMatch.Line = 0;
-                  editor.BufferMatch.Position = 0;
-                  editor.BufferMatch.Content = editor.Buffer.ByteLength;
+                  editor.Buffer.SetSelectionIndexed(1, 0, 0, (int)editor.Buffer.ByteLength);
                }
             }
          }

@@ -787,9 +787,7 @@ namespace XmlEditor
                     editor.CurrentMatch.Node = editor.SelectedNode;
                     if (editor.Buffer != null)
                     {
-                        editor.SearchCursor.Start = 0;
-                        editor.SearchCursor.Offset = 0;
-                        editor.SearchCursor.End = editor.Buffer.ByteLength;
+                        editor.Buffer.SetSelectionIndexed(1, 0, 0, (int)editor.Buffer.ByteLength);
                     }
                 }
             }
@@ -1163,9 +1161,7 @@ namespace XmlEditor
                         editor.CurrentMatch.Node = editor.SelectedNode;
                         if (editor.Buffer != null)
                         {
-                            editor.SearchCursor.Start = 0;
-                            editor.SearchCursor.Offset = 0;
-                            editor.SearchCursor.End = editor.Buffer.ByteLength;
+                            editor.Buffer.SetSelectionIndexed(1, 0, 0, (int)editor.Buffer.ByteLength);
                         }
                     }
                 }

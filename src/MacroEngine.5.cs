@@ -180,7 +180,7 @@ namespace XmlEditor
 							bool flag8 = !flag5;
 							if (flag8)
 							{
-								flag5 = editor.ProcessKey(this, keyEventArgs);
+								flag5 = editor.HandleKeyDown(this, keyEventArgs);
 							}
 						}
 						else
@@ -580,11 +580,11 @@ namespace XmlEditor
 								treeNode = treeNode.Group.GetColumnNode(num);
 								// Renaming to the same name is skipped, so no change is recorded
 								// and 0 is returned.
-								bool flag10 = treeNode != null && editor.CanRename(treeNode, text2) && treeNode.Name != text2;
+								bool flag10 = treeNode != null && editor.CanRenameNode(treeNode, text2) && treeNode.Name != text2;
 								if (flag10)
 								{
 									editor.IsModified = true;
-									bool flag11 = editor.Rename(treeNode, text2, flag2);
+									bool flag11 = editor.RenameNode(treeNode, text2);
 									if (flag11)
 									{
 										editor.ReplaceRootNode(editor.RootNode, false);

@@ -650,6 +650,279 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Finds the next match from startNode and startIndex among the nodes not yet in visited,
+        /// going round the whole document once, and selects and shows it. The found node is added
+        /// to visited, so a run of searches meets each node once. screenPosition is the top left
+        /// of the found cell on the screen, (-1, -1) when nothing was found.
+        /// </summary>
+        public Line FindNext(XmlTreeNode startNode, int startIndex, ControlFrame options, ref List<XmlTreeNode> visited, out Point screenPosition)
+        {
+            screenPosition = new Point(-1, -1);
+            Line match = FindMatch(startNode, startIndex, options, CurrentMatch, false, visited);
+            if (match.Node == null)
+            {
+                CurrentMatch.Length = -1;
+                match = FindMatch(RootNode, 0, options, CurrentMatch, false, visited);
+            }
+            if (match.Node == null || match.Start < 0)
+            {
+                return new Line(null);
+            }
+            visited.Add(match.Node);
+            XmlTreeNode shown = match.Node;
+            MoveToParentIfHidden(ref shown);
+            ApplyCell(shown, false, true, true, false);
+            Rectangle cell = GetCellRectangle(Grid, shown.Column, shown.Row, true);
+            screenPosition = Grid.PointToScreen(new Point(cell.Left, cell.Top));
+            return match;
+        }
+
+        /// <summary>
+        /// Replaces every match of options in the document, or in the selection with InSelection.
+        /// Returns the number of cells changed. failedCount counts the cells whose new text is no
+        /// valid name or value for them, unchangedCount those the replacement left as they were.
+        /// </summary>
+        internal int ReplaceAll(ControlFrame options, out int failedCount, out int unchangedCount)
+        {
+            List<Line> matches = CollectMatches(RootNode, options, true);
+            int firstLine, lastLine;
+            return ReplaceMatches(matches, options, out failedCount, out unchangedCount, out firstLine, out lastLine);
+        }
+
+        /// <summary>
+        /// Replaces the given matches, each in its own cell. firstLine and lastLine are the indices
+        /// in lines of the first and the last match whose cell changed, -1 when none did.
+        /// </summary>
+        internal int ReplaceInLines(List<Line> lines, ControlFrame options, out int firstLine, out int lastLine)
+        {
+            int failedCount, unchangedCount;
+            return ReplaceMatches(lines, options, out failedCount, out unchangedCount, out firstLine, out lastLine);
+        }
+
+        /// <summary>
+        /// The matches of one cell are replaced from the last to the first, so the positions of
+        /// the earlier ones stay valid, and the cell then takes the new text as RenameNode gives
+        /// it. Returns the number of cells changed.
+        /// </summary>
+        private int ReplaceMatches(List<Line> lines, ControlFrame options, out int failedCount, out int unchangedCount, out int firstLine, out int lastLine)
+        {
+            failedCount = 0;
+            unchangedCount = 0;
+            firstLine = -1;
+            lastLine = -1;
+            int replacedCount = 0;
+            var command = new EditOperation(this, options);
+            var done = new HashSet<XmlTreeNode>();
+            for (int index = 0; index < lines.Count; index++)
+            {
+                XmlTreeNode node = lines[index].Node;
+                if (node == null || done.Contains(node))
+                {
+                    continue;
+                }
+                done.Add(node);
+                List<Line> nodeMatches = lines.Where(line => line.Node == node && line.Start >= 0).OrderByDescending(line => line.Start).ToList();
+                string text = node.Name;
+                foreach (Line match in nodeMatches)
+                {
+                    int replacementEnd;
+                    string replacement;
+                    text = ReplaceInText(text, match, command, options, out replacementEnd, out replacement);
+                }
+                if (text == node.Name)
+                {
+                    unchangedCount++;
+                }
+                else if (!CanRenameNode(node, text))
+                {
+                    failedCount++;
+                }
+                else
+                {
+                    RenameNode(node, text);
+                    replacedCount++;
+                    if (firstLine < 0)
+                    {
+                        firstLine = index;
+                    }
+                    lastLine = lines.FindLastIndex(line => line.Node == node);
+                }
+            }
+            if (replacedCount > 0)
+            {
+                IsModified = true;
+                ReplaceRootNode(RootNode, false);
+            }
+            return replacedCount;
+        }
+
+        /// <summary>
+        /// Applies the operation options.Mode names to each element or attribute that matches
+        /// options, a match in a value standing for the node that holds it: 1 deletes it; 2 and 6
+        /// put a new attribute (NameText, ValueText) before or after a matched attribute, 3 and 7
+        /// a new element before or after a matched element; 4 and 8 make the attribute the first
+        /// or last of a matched element, 5 and 9 the element its first or last child; 10 puts the
+        /// XML in text in place of a matched element. A node the operation does not suit is
+        /// counted in skippedCount, one where it fails in failedCount. Returns the number of nodes
+        /// changed; the tree is then built again from the document.
+        /// </summary>
+        internal int ApplyModifications(ControlFrame options, ref string text, out int failedCount, out int skippedCount)
+        {
+            failedCount = 0;
+            skippedCount = 0;
+            int modified = 0;
+            int mode = options.Mode;
+            System.Xml.XmlDocument document = Document;
+            System.Xml.XmlNode pastedRoot = null;
+            if (UiHelper.IsModeOfKind(mode, 4))
+            {
+                PreservingXmlDocument source = new PreservingXmlDocument();
+                source.PreserveWhitespace = true;
+                source.XmlResolver = null;
+                if (TryLoadXml(ref source, "<root>" + text + "</root>", Changes) != null)
+                {
+                    return 0;
+                }
+                pastedRoot = source.DocumentElement;
+            }
+            var nodes = new List<XmlTreeNode>();
+            foreach (Line match in CollectMatches(RootNode, options, true))
+            {
+                XmlTreeNode node = match.Node;
+                while (node != null && node.IsTextNode)
+                {
+                    node = node.Parent;
+                }
+                if (node != null && !nodes.Contains(node))
+                {
+                    nodes.Add(node);
+                }
+            }
+            foreach (XmlTreeNode node in nodes)
+            {
+                bool isAttribute = node.IsDeleted;
+                System.Xml.XmlElement owner = node.XmlNode as System.Xml.XmlElement;
+                if (owner == null || node.Parent == null || node.Parent == RootNode)
+                {
+                    skippedCount++;
+                    continue;
+                }
+                try
+                {
+                    switch (mode)
+                    {
+                        case 1:
+                            if (isAttribute)
+                            {
+                                owner.RemoveAttribute(node.Name);
+                            }
+                            else
+                            {
+                                System.Xml.XmlNode previous = owner.PreviousSibling;
+                                if (UiHelper.IsWhitespace(previous))
+                                {
+                                    owner.ParentNode.RemoveChild(previous);
+                                }
+                                owner.ParentNode.RemoveChild(owner);
+                            }
+                            break;
+                        case 2:
+                        case 6:
+                        case 4:
+                        case 8:
+                            // An attribute goes beside a matched attribute, or into a matched
+                            // element.
+                            if (isAttribute != (mode == 2 || mode == 6))
+                            {
+                                skippedCount++;
+                                continue;
+                            }
+                            System.Xml.XmlAttribute attribute = document.CreateAttribute(options.NameText);
+                            attribute.Value = options.ValueText;
+                            System.Xml.XmlAttribute existing = owner.Attributes[isAttribute ? node.Name : options.NameText];
+                            if (mode == 2)
+                            {
+                                owner.Attributes.InsertBefore(attribute, existing);
+                            }
+                            else if (mode == 6)
+                            {
+                                owner.Attributes.InsertAfter(attribute, existing);
+                            }
+                            else if (mode == 4)
+                            {
+                                owner.Attributes.Prepend(attribute);
+                            }
+                            else
+                            {
+                                owner.Attributes.Append(attribute);
+                            }
+                            break;
+                        case 3:
+                        case 7:
+                        case 5:
+                        case 9:
+                        case 10:
+                            if (isAttribute)
+                            {
+                                skippedCount++;
+                                continue;
+                            }
+                            if (mode == 10)
+                            {
+                                foreach (System.Xml.XmlNode child in pastedRoot.ChildNodes)
+                                {
+                                    owner.ParentNode.InsertBefore(document.ImportNode(child, true), owner);
+                                }
+                                owner.ParentNode.RemoveChild(owner);
+                                break;
+                            }
+                            System.Xml.XmlElement element = document.CreateElement(options.NameText, owner.NamespaceURI);
+                            if (options.ValueText.Length > 0)
+                            {
+                                element.InnerText = options.ValueText;
+                            }
+                            if (mode == 3)
+                            {
+                                owner.ParentNode.InsertBefore(element, owner);
+                            }
+                            else if (mode == 7)
+                            {
+                                owner.ParentNode.InsertAfter(element, owner);
+                            }
+                            else if (mode == 5)
+                            {
+                                owner.PrependChild(element);
+                            }
+                            else
+                            {
+                                owner.AppendChild(element);
+                            }
+                            break;
+                        default:
+                            skippedCount++;
+                            continue;
+                    }
+                    modified++;
+                }
+                catch (System.Xml.XmlException)
+                {
+                    failedCount++;
+                }
+                catch (ArgumentException)
+                {
+                    failedCount++;
+                }
+            }
+            if (modified > 0)
+            {
+                UpdateDocument();
+                ReplaceRootNode(RootNode, false);
+                IsModified = true;
+            }
+            return modified;
+        }
+
+        /// <summary>
         /// A hidden group member with no grid row cannot be shown, so the node is replaced by its
         /// group's first node.
         /// </summary>

@@ -1017,7 +1017,7 @@ namespace XmlEditor
             if (editor != null)
             {
                 Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
-                editor.FlushChanges();
+                editor.RemoveDuplicates();
                 UiHelper.SetCursor(cursor);
             }
         }

@@ -108,7 +108,7 @@ namespace XmlEditor
                             // shift, to FindMarkupAt.
                             lineNumber = Math.Max(xmlSchemaException.LineNumber, 0);
                             linePosition = Math.Max(xmlSchemaException.LinePosition, 0);
-                            string markup = editor.FindMarkupAt(xml, lineNumber, linePosition);
+                            string markup = editor.ComputePath(xml, lineNumber, linePosition);
                             if (markup != null)
                             {
                                 editor.CountMatches(markup, true);
@@ -650,7 +650,7 @@ namespace XmlEditor
               string markup;
 
               xml = File.ReadAllText(tabInfo.DocumentText, tabInfo.TextEncoding);
-              markup = tabInfo.FindMarkupAt(xml, xmlSchemaException.LineNumber, xmlSchemaException.LinePosition);
+              markup = tabInfo.ComputePath(xml, xmlSchemaException.LineNumber, xmlSchemaException.LinePosition);
               if (markup != null && tabInfo.CountMatches(markup, true) != 0)
               {
                 tabInfo.SetEditorText(markup, null);

@@ -653,7 +653,7 @@ namespace XmlEditor
                 // After the forms are shown again, the current cell is reset and the grid scrolls
                 // back to the selected node. The scroll happens only when both the selection and
                 // the node have non-negative row and column values.
-                activeEditor.ResetCurrentCell();
+                activeEditor.FocusEditor();
 
                 GridModel grid = activeEditor.Info;
                 if (grid != null && grid.CurrentRow >= 0 && grid.CurrentColumn >= 0)

@@ -460,7 +460,7 @@ namespace XmlEditor
                     {
                         if (tempState.CanUndo)
                         {
-                            tempState.ResetCurrentCell();
+                            tempState.FocusEditor();
                         }
                         else
                         {

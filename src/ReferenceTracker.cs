@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Threading;
 
@@ -36,12 +37,33 @@ namespace XmlEditor
 
         public int EnterRead(object target)
         {
+            return EnterRead(target, Timeout.Infinite);
+        }
+
+        /// <summary>
+        /// Waits at most timeout milliseconds (Timeout.Infinite: no limit) and returns -1 when
+        /// another thread still holds the write lock then.
+        /// </summary>
+        public int EnterRead(object target, int timeout)
+        {
             lock (sync)
             {
                 Entry entry = GetEntry(target);
+                DateTime end = DateTime.UtcNow.AddMilliseconds(timeout);
                 while (entry.Writer != null && entry.Writer != Thread.CurrentThread)
                 {
-                    Monitor.Wait(sync);
+                    if (timeout == Timeout.Infinite)
+                    {
+                        Monitor.Wait(sync);
+                    }
+                    else
+                    {
+                        int left = (int)(end - DateTime.UtcNow).TotalMilliseconds;
+                        if (left <= 0 || !Monitor.Wait(sync, left))
+                        {
+                            return -1;
+                        }
+                    }
                 }
                 entry.Readers++;
                 return AddHeld(entry, false);

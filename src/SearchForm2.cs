@@ -699,7 +699,7 @@ namespace XmlEditor
 				rec = _results[sub];
 				line = rec.GetLine(lineIndex);
 				XmlGridEditor editor = rec.Context;
-				editor.BatchMode = true;
+				editor.Context.Dispatcher.IsSuppressed = true;
 				editor.RefreshTableView(true);
 				editor.SaveEditPosition();
 				bool showGridLines = editor.ShowGridLines;
@@ -754,10 +754,10 @@ namespace XmlEditor
 					editor.RebuildGrid(false, true);
 					editor.ShowCell(false);
 					editor.RefreshSelection();
-					editor.IsModified = true;
+					editor.EndEdit();
 				}
 				editor.CloseEditor(false);
-				editor.BatchMode = false;
+				editor.Context.Dispatcher.IsSuppressed = false;
 			}
 			// Result lists are only changed after all replacements are done, because MapRow above
 			// depends on the old layout while the loop runs.

@@ -528,7 +528,7 @@ namespace XmlEditor
 					}
 					gridEditor.ShowCell(false);
 					gridEditor.RefreshSelection();
-					gridEditor.IsModified = true;
+					gridEditor.EndEdit();
 				}
 				// Runs whether or not anything changed, so the editor is closed and the cursor
 				// restored after every non-empty run.

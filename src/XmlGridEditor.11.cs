@@ -151,7 +151,7 @@ namespace XmlEditor
                 completionList.Items.Clear();
                 // Names and descriptions are sorted together as key and value arrays, so each
                 // description stays with its name.
-                Array.Sort<string, string>(items, descriptions, GridHelpers.NameComparer);
+                Array.Sort<string, string>(items, descriptions, StringComparer.CurrentCulture);
                 completionList.Items.AddRange(items);
                 // Tooltips left over from an earlier list are cleared before the new descriptions
                 // are attached.

@@ -94,6 +94,97 @@ namespace XmlEditor
       return isChecked;
     }
 
+    /// <summary>
+    /// Folds (state 1) or unfolds (state 0) node, or the focused cell when node is null; -1 turns
+    /// it over. A cell that cannot fold is left alone. The grid is rebuilt around the cell.
+    /// </summary>
+    internal void MarkNodeOrder(int state, XmlTreeNode node)
+    {
+      if (node == null && selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
+        node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+
+      if (node == null || GetNodeOrder(node) == 0)
+        return;
+
+      var isChecked = ToggleNodeChecked(node, state);
+      NavigateToCell(node.Row, node.Column, isChecked);
+    }
+
+    /// <summary>
+    /// Folds (collapse) or unfolds every foldable cell of the selection.
+    /// </summary>
+    internal void ChangeOutlineLevel(bool collapse)
+    {
+      if (selection.StartRow < 0 || selection.StartColumn < 0)
+        return;
+
+      for (var row = selection.StartRow; row <= selection.EndRow; row++)
+      {
+        for (var column = selection.StartColumn; column <= selection.EndColumn; column++)
+        {
+          if (selection.IsCellSelected(row, column))
+          {
+            var node = selection.GetNode(row, column);
+            if (node != null && node.Row == row && node.Column == column && GetNodeOrder(node) != 0)
+              ToggleNodeChecked(node, collapse ? 1 : 0);
+          }
+        }
+      }
+
+      NavigateToCell(selection.CurrentRow, selection.CurrentColumn, false);
+    }
+
+    /// <summary>
+    /// Unfolds (expand) or folds every foldable node of the document.
+    /// </summary>
+    internal void ExpandAll(bool expand)
+    {
+      if (rootNode == null)
+        return;
+
+      SetFolded(rootNode, !expand);
+      NavigateToCell(selection.CurrentRow, selection.CurrentColumn, false);
+    }
+
+    /// <summary>
+    /// Folds (fold) or unfolds node and every foldable node below it, or below the focused cell
+    /// when node is null.
+    /// </summary>
+    internal void IndentNode(bool fold, XmlTreeNode node)
+    {
+      if (node == null && selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
+        node = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+
+      if (node == null)
+        return;
+
+      if (GetNodeOrder(node) != 0)
+        ToggleNodeChecked(node, fold ? 1 : 0);
+      SetFolded(node, fold);
+      NavigateToCell(selection.CurrentRow, selection.CurrentColumn, false);
+    }
+
+    private void SetFolded(XmlTreeNode parent, bool fold)
+    {
+      foreach (var child in parent.ChildrenOrEmpty)
+      {
+        if (GetNodeOrder(child) != 0)
+          child.IsSourceChanged = fold;
+        SetFolded(child, fold);
+      }
+    }
+
+    /// <summary>
+    /// The depth of node in the document tree: 0 for the root.
+    /// </summary>
+    private int GetNodeLevel(XmlTreeNode node)
+    {
+      var level = 0;
+      for (var parent = node.Parent; parent != null; parent = parent.Parent)
+        level++;
+      return level;
+    }
+
     private void RefreshAllColumns(bool scrollToCurrent)
     {
       var columnCount = Grid.ColumnCount;

@@ -163,7 +163,7 @@ namespace XmlEditor {
 												// Every item's child with the same source index is
 												// renamed first, then the group's column, so rows
 												// and header stay aligned.
-												if (CanRenameColumn(node, value)) {
+												if (CanRenameNode(node, value)) {
 													for (int itemCount = node.Group.Members.Count, itemIndex = 0; itemIndex < itemCount; itemIndex++) {
 														XmlTreeNode item = node.Group.Members[itemIndex];
 														for (int childIndex = 0; childIndex < item.ChildCount; childIndex++) {
@@ -225,7 +225,7 @@ namespace XmlEditor {
 			// prefixes resolve against the new declarations.
 			if (renamedParents.Count > 0) {
 				ApplyNodeChanges(rootNode);
-				ReplaceAttributes(renamedParents, oldNames);
+				RemoveAttributeValues(renamedParents, oldNames);
 				ReplaceRootNode(RootNode, false);
 				ChangeTracker.Rebuild(RootNode);
 			}

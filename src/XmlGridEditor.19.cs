@@ -1306,7 +1306,7 @@ namespace XmlEditor
 			if (args.Control & args.KeyCode == Keys.M)
 			{
 				Cursor previous = UiHelper.SwapCursor(Cursors.WaitCursor);
-				ToggleMarks();
+				RemoveDuplicates();
 				UiHelper.SwapCursor(previous);
 
 				args.Handled = true;

@@ -99,7 +99,7 @@ namespace XmlEditor
 				if (namespaceNodes.Count > 0)
 				{
 					ApplyNodeChanges(rootNode);
-					ReplaceAttributes(namespaceNodes, oldValues);
+					RemoveAttributeValues(namespaceNodes, oldValues);
 					ReplaceRootNode(RootNode, false);
 					ChangeTracker.Rebuild(RootNode);
 				}
@@ -107,6 +107,32 @@ namespace XmlEditor
 			EndEdit();
 			RebuildGrid(false, true);
 			return errorCount;
+		}
+
+		/// <summary>
+		/// Reads value as Base64 and returns the bytes it stands for as text in encoding. When value
+		/// is no Base64, failed is set and value comes back unchanged.
+		/// </summary>
+		private string DecodeValue(string value, Encoding encoding, out bool failed)
+		{
+			failed=false;
+			try
+			{
+				return encoding.GetString(Convert.FromBase64String(value));
+			}
+			catch(FormatException)
+			{
+				failed=true;
+				return value;
+			}
+		}
+
+		/// <summary>
+		/// Returns the bytes of value in encoding, written as Base64.
+		/// </summary>
+		private string EncodeValue(string value, Encoding encoding)
+		{
+			return Convert.ToBase64String(encoding.GetBytes(value));
 		}
 
 		internal void InsertGuids(bool upperCase, bool withBraces, 

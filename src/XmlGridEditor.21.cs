@@ -881,7 +881,7 @@ namespace XmlEditor
                         // were all ungrouped already leaves IsModified untouched.
                         if (bUngrouped)
                         {
-                            RefreshNodeTree();
+                            ReloadAll();
                             IsModified = true;
                         }
 
@@ -895,6 +895,111 @@ namespace XmlEditor
         #endregion
 
         #region ChildTagGroupMerger | ParentTag
+
+        /// <summary>
+        /// Markup imported from source was parsed on its own, so its elements are bound as that
+        /// parse saw them. Placed at target, an element takes the namespace its prefix has there:
+        /// a declaration in the markup counts first, then target's scope. An element bound
+        /// otherwise is made again in document with that namespace. Declarations that repeat
+        /// target's scope are dropped; the others are made known to manager.
+        /// </summary>
+        private void CopyNamespaceDeclarations(XmlTreeNode target, XmlTreeNode tree, XmlDocument source, XmlDocument document, XmlNamespaceManager manager)
+        {
+            XmlTreeNode scopeNode = target.XmlNode != null ? target : target.FindParentWithXmlNode();
+            XmlNode scope = scopeNode != null ? scopeNode.XmlNode : null;
+            foreach (XmlTreeNode child in tree.ChildrenOrEmpty.ToList())
+            {
+                RebindNamespaces(child, scope, document, manager);
+            }
+        }
+
+        private void RebindNamespaces(XmlTreeNode node, XmlNode scope, XmlDocument document, XmlNamespaceManager manager)
+        {
+            XmlElement element = node.XmlNode as XmlElement;
+            if (element != null && !node.IsDeleted && !node.IsTextNode)
+            {
+                foreach (XmlAttribute attribute in element.Attributes.Cast<XmlAttribute>().ToList())
+                {
+                    if (attribute.Name != "xmlns" && attribute.Prefix != "xmlns")
+                    {
+                        continue;
+                    }
+                    string prefix = attribute.Prefix == "xmlns" ? attribute.LocalName : "";
+                    if (scope != null && scope.GetNamespaceOfPrefix(prefix) == attribute.Value)
+                    {
+                        element.Attributes.Remove(attribute);
+                        XmlTreeNode declaration = node.FindChildByNameAndFlag(attribute.Name, true);
+                        if (declaration != null)
+                        {
+                            node.RemoveChildAt(node.ChildrenOrEmpty.IndexOf(declaration));
+                        }
+                    }
+                    else if (prefix != "xml" && (prefix.Length == 0 || attribute.Value.Length > 0))
+                    {
+                        manager.AddNamespace(prefix, attribute.Value);
+                    }
+                }
+                string namespaceUri = FindDeclaredNamespace(element, element.Prefix);
+                if (namespaceUri == null)
+                {
+                    namespaceUri = scope != null ? scope.GetNamespaceOfPrefix(element.Prefix) : "";
+                }
+                if (namespaceUri != element.NamespaceURI)
+                {
+                    XmlElement rebound = document.CreateElement(element.Prefix, element.LocalName, namespaceUri);
+                    while (element.Attributes.Count > 0)
+                    {
+                        rebound.Attributes.Append(element.Attributes[0]);
+                    }
+                    while (element.FirstChild != null)
+                    {
+                        rebound.AppendChild(element.FirstChild);
+                    }
+                    if (element.ParentNode != null)
+                    {
+                        element.ParentNode.ReplaceChild(rebound, element);
+                    }
+                    // The element's own cell and its attribute cells all stand on the element.
+                    node.XmlNode = rebound;
+                    foreach (XmlTreeNode child in node.ChildrenOrEmpty)
+                    {
+                        if (child.XmlNode == element)
+                        {
+                            child.XmlNode = rebound;
+                        }
+                        foreach (XmlTreeNode value in child.ChildrenOrEmpty)
+                        {
+                            if (value.XmlNode == element)
+                            {
+                                value.XmlNode = rebound;
+                            }
+                        }
+                    }
+                }
+            }
+            foreach (XmlTreeNode child in node.ChildrenOrEmpty.ToList())
+            {
+                RebindNamespaces(child, scope, document, manager);
+            }
+        }
+
+        /// <summary>
+        /// The namespace a declaration inside the imported markup gives prefix at element, or null
+        /// when the markup declares none for it.
+        /// </summary>
+        private string FindDeclaredNamespace(XmlElement element, string prefix)
+        {
+            string name = prefix.Length == 0 ? "xmlns" : "xmlns:" + prefix;
+            for (XmlNode current = element; current is XmlElement; current = current.ParentNode)
+            {
+                XmlAttribute declaration = current.Attributes[name];
+                if (declaration != null)
+                {
+                    return declaration.Value;
+                }
+            }
+            return null;
+        }
 
         internal void ClearSelectionWithCursor()
         {

@@ -580,7 +580,7 @@ namespace XmlEditor
 			}
 			if (lbChanged || lbIndent)
 			{
-				this.OnStructureChanged();
+				this.ReloadAll();
 			}
 			if (lpFound != null)
 			{

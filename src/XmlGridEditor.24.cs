@@ -750,6 +750,93 @@ namespace XmlEditor {
 		private bool FormatDocument(ref string text, bool insert, MergeOptions options, bool formatAll) {
 			return FormatDocument(ref text, insert, options, formatAll, false, true);
 		}
+
+		/// <summary>
+		/// Pastes text at the selection. Text that a grid did not copy as markup (it lacks the
+		/// NamespaceTagWrapper line) fills the selected cells one field per cell, compact with
+		/// formatAll. Markup is parsed (JSON is turned into XML) and taken into the document:
+		/// without insert it is laid over the selected cells as far as they match it; with insert,
+		/// or when nothing matched, its nodes go in as siblings after the current node, or after
+		/// the last node of its table with atEnd. Returns false when nothing could be pasted.
+		/// </summary>
+		private bool FormatDocument(ref string text, bool insert, MergeOptions options, bool formatAll, bool atEnd, bool showErrors) {
+			if (text == null || text.Length == 0 || rootNode == null)
+				return false;
+
+			if (!text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
+				NavigateImmediate(false, true);
+				PasteText(text, formatAll);
+				ReplaceRootNode(rootNode, false);
+				RebuildGrid(false, true);
+				ShowCell(false);
+				EndEdit();
+				return true;
+			}
+
+			XmlTreeNode current = null;
+			if (selection.CurrentRow >= 0 && selection.StartColumn >= 0)
+				current = selection.GetNode(selection.CurrentRow, selection.StartColumn);
+			if (current == null)
+				return false;
+
+			PreservingXmlDocument document = new PreservingXmlDocument();
+			document.PreserveWhitespace = true;
+			document.XmlResolver = null;
+			if (!PasteFromClipboard(ref document, text, true, showErrors))
+				return false;
+
+			NavigateImmediate(false, true);
+			XmlDocument target = Document;
+			XmlNode importedRoot = target.ImportNode(document.DocumentElement, true);
+			XmlTreeNode importedTree = new XmlTreeNode(0, importedRoot, null, Changes);
+			BuildNodeTree(importedTree, importedRoot, null, Changes, false, true);
+			CopyNamespaceDeclarations(current, importedTree, document, target, namespaceManager);
+			ReplaceRootNode(importedTree, true);
+
+			XmlTreeNode focusNode = null;
+			bool pasted = !insert && TryMatchNodes(importedTree, true, out focusNode);
+			if (!pasted) {
+				// The nodes go in after the current node, which for a table row is the last row
+				// of its table when atEnd is set.
+				XmlTreeNode anchor = current;
+				while (anchor != null && (anchor.IsDeleted || anchor.IsTextNode || anchor.XmlNode == null || anchor.XmlNode.ParentNode == null || anchor.XmlNode is XmlDocument))
+					anchor = anchor.Parent;
+				if (anchor != null && anchor.XmlNode.ParentNode is XmlElement) {
+					if (atEnd && anchor.IsInGroup && anchor.Group != null && anchor.Group.Count > 0)
+						anchor = anchor.Group.Members[anchor.Group.Count - 1];
+					XmlNode reference = anchor.XmlNode;
+					XmlNode parent = reference.ParentNode;
+					XmlNode whitespace = UiHelper.IsWhitespace(anchor.PrecedingXmlNode) ? anchor.PrecedingXmlNode : null;
+					foreach (XmlNode child in importedRoot.ChildNodes.Cast<XmlNode>().ToList()) {
+						if (UiHelper.IsWhitespace(child))
+							continue;
+						if (whitespace != null) {
+							reference = parent.InsertAfter(whitespace.CloneNode(true), reference);
+						}
+						reference = parent.InsertAfter(child, reference);
+						pasted = true;
+					}
+				}
+				if (pasted) {
+					UpdateDocument();
+				}
+			}
+
+			if (pasted) {
+				IsModified = true;
+				ReplaceRootNode(rootNode, false);
+				RebuildGrid(false, true);
+				if (focusNode != null)
+					ApplyCell(focusNode, false, true, true, false);
+				else
+					ShowCell(false);
+			} else {
+				ReplaceRootNode(rootNode, false);
+				RebuildGrid(false, true);
+			}
+			EndEdit();
+			return pasted;
+		}
 	}
 
 }

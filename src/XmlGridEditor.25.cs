@@ -83,7 +83,7 @@ namespace XmlEditor
                     {
                         // Opens the edit before any rename, so the renames below belong to one
                         // cell edit.
-                        BeginCellEdit(false, true);
+                        NavigateImmediate(false, true);
                         var ll_cell_count = ll_row.ColumnCount;
                         List<string> new_attr_values = new List<string>();
                         List<string> new_elem_values = new List<string>();
@@ -212,7 +212,7 @@ namespace XmlEditor
                             cell_value = ll_cell3.Name;
                             if ((temp_names[cell_idx].Length > 0) && (cell_value != temp_names[cell_idx]))
                             {
-                                RenameCell(cell_idx, ll_cell3, temp_names[cell_idx]);
+                                RenameNode(ll_cell3, temp_names[cell_idx]);
                             }
                         }
 
@@ -234,7 +234,7 @@ namespace XmlEditor
                             {
                                 IsModified = true;
                                 node_addr_refactoring = true;
-                                RenameCell(cell_idx, ll_cell4, cell_value);
+                                RenameNode(ll_cell4, cell_value);
                             }
                         }
 
@@ -242,7 +242,7 @@ namespace XmlEditor
                         // not once per cell.
                         if (node_addr_refactoring)
                         {
-                            UpdateMarkers();
+                            UpdateErrorMarkers();
                             RefreshSelection();
                             RebuildGrid(false, false);
                             ShowCell(false);
@@ -257,7 +257,7 @@ namespace XmlEditor
         /// Deletes the selected cells, showing a wait cursor for the duration. The edit position is
         /// saved before the change and the editor is closed after it.
         /// </summary>
-        internal void RefreshView()
+        internal void RemoveSelectedCellsWithCursor()
         {
             System.Windows.Forms.Cursor currentCursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
             SaveEditPosition();

@@ -277,7 +277,7 @@ namespace XmlEditor
                         // that undo restores the committed edit.
                         this.SaveEditPosition();
                         this.NavigateImmediate(true, true);
-                        this.SaveUndoState(true);
+                        this.RefreshTableView(true);
                         this.RebuildNodes(nodes, recursive, ref flag);
                         if (flag)
                         {
@@ -296,6 +296,18 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// The XML document was changed directly, so the tree is built from it again and
+        /// numbered afresh.
+        /// </summary>
+        private void UpdateDocument()
+        {
+            XmlDocument document = this.Document;
+            this.rootNode = new XmlTreeNode(0, document, null, this.Changes);
+            this.BuildNodeTree(this.rootNode, document, null, this.Changes, false, false);
+            this.ChangeTracker.Rebuild(this.rootNode);
+        }
+
+        /// <summary>
         /// Inserts placeholder children for the given suggestions under one element. Nothing
         /// happens when either argument is null.
         /// </summary>
@@ -307,7 +319,7 @@ namespace XmlEditor
                 this.SaveEditPosition();
                 Cursor currentCursor = UiHelper.SetCursor(Cursors.WaitCursor);
                 this.NavigateImmediate(true, true);
-                this.PrepareNode(element);
+                this.ApplyNodeChanges(element);
                 this.RebuildChildren(element, suggested_element_names, true, ref flag);
                 if (flag)
                 {
@@ -336,7 +348,7 @@ namespace XmlEditor
                 XmlTreeNode ancestor;
                 if ((element.NodeType == XmlNodeType.Element) || (element.NodeType == XmlNodeType.None))
                 {
-                    StringLists lists = this.GetChildNameLists(element);
+                    StringLists lists = this.BuildNamePath(element);
                     // The "@a" entry and its empty note are put at index 0 of both lists so that
                     // Names and Notes stay aligned.
                     lists.Names.Insert(0, "@a");

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using System.Xml;
 
 namespace XmlEditor
 {    
@@ -589,7 +590,7 @@ namespace XmlEditor
                             topLeft.ColumnSpan, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
-                        UpdateHighlight();
+                        RefreshSelection();
                         EndEdit();
                     }
                     // applying is cleared on every path that set it, which keeps re-entry blocked
@@ -704,7 +705,7 @@ namespace XmlEditor
                             topLeft.ColumnSpan, false);
                         ScrollToCell(selection.StartRow, selection.StartColumn, selection.EndRow - selection.StartRow, selection.EndColumn - selection.StartColumn);
                         RefreshCell();
-                        UpdateHighlight();
+                        RefreshSelection();
                         EndEdit();
                     }
                     applying = false;
@@ -846,6 +847,106 @@ namespace XmlEditor
             target.CloseEditor(true);            
             UpdateButtonStates();
         }        
+        /// <summary>
+        /// Carries the selected cells of source over to target, its compare partner. With
+        /// copyValues a selected value whose counterpart holds another text gives it its own. With
+        /// copyLayout a selected element or attribute that has no counterpart is copied into the
+        /// counterpart of its parent: an attribute onto that element, an element after the
+        /// counterpart of its nearest matched previous sibling, or first when there is none. The
+        /// two documents are then compared again.
+        /// </summary>
+        private void CopyBetween(XmlGridEditor source, XmlGridEditor target, bool copyValues, bool copyLayout)
+        {
+            GridModel model = source.selection;
+            if (model == null || model.StartRow < 0 || model.StartColumn < 0)
+            {
+                return;
+            }
+            List<XmlTreeNode> cells = new List<XmlTreeNode>();
+            for (int row = model.StartRow; row <= model.EndRow; row++)
+            {
+                for (int column = model.StartColumn; column <= model.EndColumn; column++)
+                {
+                    XmlTreeNode cell = model.IsCellSelected(row, column) ? model.GetNode(row, column) : null;
+                    if (cell != null && cell.Row == row && cell.Column == column && !cells.Contains(cell))
+                    {
+                        cells.Add(cell);
+                    }
+                }
+            }
+            if (cells.Count == 0)
+            {
+                return;
+            }
+            target.NavigateImmediate(false, true);
+            bool changed = false;
+            bool structureChanged = false;
+            XmlDocument targetDocument = target.Document;
+            foreach (XmlTreeNode cell in cells)
+            {
+                XmlTreeNode link = source.Analyzer.GetLink<XmlTreeNode>(cell);
+                if (link != null)
+                {
+                    if (copyValues && cell.IsTextNode && link.IsTextNode && link.Name != cell.Name && target.CanRenameNode(link, cell.Name))
+                    {
+                        changed |= target.RenameNode(link, cell.Name);
+                    }
+                    continue;
+                }
+                if (!copyLayout || cell.IsTextNode || cell.XmlNode == null || cell.Parent == null)
+                {
+                    continue;
+                }
+                XmlTreeNode parentLink = source.Analyzer.GetLink<XmlTreeNode>(cell.Parent);
+                if (parentLink == null || !(parentLink.XmlNode is XmlElement))
+                {
+                    continue;
+                }
+                XmlElement targetParent = (XmlElement)parentLink.XmlNode;
+                if (cell.IsDeleted)
+                {
+                    XmlAttribute attribute = cell.XmlNode.Attributes != null ? cell.XmlNode.Attributes[cell.Name] : null;
+                    if (attribute != null && targetParent.Attributes[cell.Name] == null)
+                    {
+                        targetParent.Attributes.Append((XmlAttribute)targetDocument.ImportNode(attribute, true));
+                        structureChanged = true;
+                    }
+                    continue;
+                }
+                XmlNode copy = targetDocument.ImportNode(cell.XmlNode, true);
+                XmlNode reference = null;
+                for (XmlTreeNode previous = cell.PreviousSibling; previous != null && reference == null; previous = previous.PreviousSibling)
+                {
+                    XmlTreeNode previousLink = previous.IsDeleted ? null : source.Analyzer.GetLink<XmlTreeNode>(previous);
+                    if (previousLink != null && previousLink.XmlNode != null && previousLink.XmlNode.ParentNode == targetParent)
+                    {
+                        reference = previousLink.XmlNode;
+                    }
+                }
+                if (reference != null)
+                {
+                    targetParent.InsertAfter(copy, reference);
+                }
+                else
+                {
+                    targetParent.PrependChild(copy);
+                }
+                structureChanged = true;
+            }
+            if (structureChanged)
+            {
+                target.UpdateDocument();
+            }
+            if (changed || structureChanged)
+            {
+                target.IsModified = true;
+                target.ReplaceRootNode(target.rootNode, false);
+                target.RebuildGrid(false, true);
+                target.EndEdit();
+                target.ResetView();
+            }
+        }
+
         public bool ApplyChanges(bool refresh)
         {
             return ShowCompare(refresh, false);

@@ -113,6 +113,61 @@ namespace XmlEditor
 			return thisResult != null;
 		}
 
+		/// <summary>
+		/// Shows node, the difference a compare step found on this side: the cell is selected and
+		/// scrolled into view, a member of a hidden group by its group. The active side, where the
+		/// step was asked for, keeps the focus.
+		/// </summary>
+		private void ShowCompareResult(XmlTreeNode node, XmlTreeNode counterpart, bool wrapped, bool forward, bool isActive)
+		{
+			if (node == null) {
+				return;
+			}
+			MoveToParentIfHidden(ref node);
+			ApplyCell(node, false, true, true, false, false, false);
+			if (isActive) {
+				FocusEditor();
+			}
+		}
+
+		/// <summary>
+		/// Why value cannot become the name or value of node, or null when it can: a document type
+		/// must parse, a comment may neither hold "--" nor end in "-", and an element, attribute
+		/// or column name must be a valid XML name. These are the checks CommitEdit makes.
+		/// </summary>
+		internal string GetValueError(XmlTreeNode node, string value)
+		{
+			if (node.IsTextNode && node.NodeType == System.Xml.XmlNodeType.DocumentType) {
+				System.Xml.XmlDocumentType documentType = Document.DocumentType;
+				if (documentType != null) {
+					Exception docTypeError = UiHelper.ValidateDocumentType(documentType, value);
+					if (docTypeError != null) {
+						return docTypeError.Message;
+					}
+				}
+			}
+			if (node.IsTextNode && node.NodeType == System.Xml.XmlNodeType.Comment) {
+				if (value.EndsWith("-")) {
+					return UiHelper.Decode(new byte[] { 248, 212, 214, 214, 222, 213, 207, 155, 216, 218, 213, 156, 207, 155, 222, 213, 223, 155, 217, 194, 155, 218, 155, 211, 194, 203, 211, 222, 213, 149 }, 187);
+				}
+				if (value.Contains("--")) {
+					return UiHelper.Decode(new byte[] { 107, 71, 69, 69, 77, 70, 92, 8, 75, 73, 70, 15, 92, 8, 75, 71, 70, 92, 73, 65, 70, 8, 76, 71, 93, 74, 68, 77, 8, 64, 81, 88, 64, 77, 70, 6 }, 40);
+				}
+			}
+			if (!node.IsTextNode || node.SourceIndex >= 0) {
+				Exception nameError = UiHelper.ValidateName(value);
+				if (nameError != null) {
+					return nameError.Message;
+				}
+			}
+			return null;
+		}
+
+		internal bool CanApplyValue(XmlTreeNode node, string value)
+		{
+			return GetValueError(node, value) == null;
+		}
+
 		public void FocusOtherSide()
 		{
 			if (HasFocus) {
@@ -392,7 +447,7 @@ namespace XmlEditor
 							if (rows[N].IsDeleted && rows[N].Parent != null) {
 								string value = rows[N].Parent.Name;
 								if (value.StartsWith("xmlns:", StringComparison.Ordinal)) {
-									documentTables[N].ApplyAttributeChange(ref value, ref name);
+									documentTables[N].RemoveAttributeValue(ref value, ref name);
 									xmlns = true;
 								}
 							}

@@ -262,7 +262,7 @@ namespace XmlEditor
             if (!IsEmbedded)
             {
                 SaveEditPosition();
-                RestoreFocus();
+                EndEdit();
                 CloseEditor(false);
             }
         }

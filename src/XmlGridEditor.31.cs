@@ -114,7 +114,7 @@ namespace XmlEditor
 						XmlTreeNode endNode;
 						bool hasEnd = selection.TryGetSelectionEnd(CanEditCurrent(), out endNode);
 						XmlTreeNode pathNode;
-						string path = BuildNodePath(selectedNode, nextColumn, out pathNode);
+						string path = GetNodePath(selectedNode, nextColumn, out pathNode);
 						if (selectedNode.IsTextNode && !selectedNode.IsDeleted && !CanEditCurrent()) {
 							if (selectedNode.NodeType == XmlNodeType.Element || selectedNode.NodeType == XmlNodeType.None) {
 								path += "/text()";
@@ -146,7 +146,7 @@ namespace XmlEditor
 							if ((selectedNode.Group != endNode.Group)) {
 								endNextColumn = false;
 							}
-							string endPath = BuildNodePath(endNode, endNextColumn);
+							string endPath = GetNodePath(endNode, endNextColumn);
 							int endStartLine, endStartColumn, endEndLine, endEndColumn;
 							TryGetLocation(endPath, bufferText, out endStartLine, out endStartColumn, out endEndLine, out endEndColumn);
 							endLine = (endEndLine - 1);
@@ -304,7 +304,7 @@ namespace XmlEditor
 						// Navigation only happens when the path matches at least one node; a null
 						// path rebuilds the grid instead.
 						if (CountMatches(path, true) != 0) {
-							NavigateToPath(path, null);
+							SetEditorText(path, null);
 						}
 					} else {
 						RebuildGrid(false, true);
@@ -659,6 +659,28 @@ namespace XmlEditor
 				}
 			}
 			return null;
+		}
+
+		/// <summary>
+		/// Searches the text view from start for the next match of options, selects it and
+		/// scrolls it into view. The match's Start is then the caret offset. matchPoint is the
+		/// match's place on the screen, (-1, -1) when nothing was found; the Details of the match
+		/// are not valid then.
+		/// </summary>
+		public Line FindNext(LoadOptions start, ControlFrame options, out System.Drawing.Point matchPoint)
+		{
+			matchPoint = new System.Drawing.Point(-1, -1);
+			Line match = Buffer.BuildRenderResult(start, options);
+			if (match.Details.IsValid) {
+				int line = match.Details.Line;
+				int column = match.Details.Column;
+				Buffer.SelectPosition(line, column, match.Length, false);
+				Buffer.SetSelection(line, column, line, column + match.Length);
+				Buffer.Refresh();
+				match.Start = (int)Buffer.CharIndex2;
+				matchPoint = Buffer.PointToScreen(new System.Drawing.Point(Buffer.CaretX, Buffer.CaretY));
+			}
+			return match;
 		}
 
 		public Line FindNext(XmlTreeNode startNode, int start, ControlFrame options, Line previous, bool forward)

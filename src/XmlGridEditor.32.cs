@@ -773,6 +773,8 @@ namespace XmlEditor
 		{
 			// The active node and tracking are set even when history is off.
 			activeNode = node;
+			// CloseEditor tells the search results about the node once the step is over.
+			nodeDirty = true;
 			ChangeTracker.Register(node);
 			if (Options3.UndoEnabled && Options.UseUndo)
 			{
@@ -898,6 +900,83 @@ namespace XmlEditor
                     Host.Record(true, node, null, "", IsModified, true, combine, path, path, path, suppress);
                 }
             }
+        }
+
+        /// <summary>
+        /// One undo (undo) or redo step. The snapshot the history holds for the step goes back
+        /// into the document: the XML node at the entry's path, or the whole document for the
+        /// root; an entry that kept a tree copy gives its cell the copy's text. The tree and the
+        /// grid are built again, the cells the step recorded are selected, and the modified flag
+        /// goes back to what the entry noted. Returns true when the step is joined to the next
+        /// one in its direction, so the caller steps on; false also when there is no step left.
+        /// </summary>
+        private bool StepOnce(bool undo)
+        {
+            HistoryList history = undo ? Host.Undo : Host.Redo;
+            if (!history.IsInRange)
+            {
+                return false;
+            }
+            while (Host.IsWorking)
+            {
+                Thread.Sleep(10);
+            }
+            HistoryEntry entry = history.CurrentEntry;
+            if (!entry.IsMarked)
+            {
+                if (entry.IsTransient)
+                {
+                    XmlTreeNode cell = string.IsNullOrEmpty(entry.Summary) ? null : FindNode(entry.Summary, true);
+                    if (cell != null && entry.Tree != null)
+                    {
+                        cell.Name = entry.Tree.Name;
+                        cell.IsModified = true;
+                        cell.WriteToXmlNode(Options3, Changes, namespaceManager);
+                    }
+                }
+                else if (entry.Node != null)
+                {
+                    XmlDocument document = Document;
+                    XmlNode current = string.IsNullOrEmpty(entry.Label) ? document : GetNodeByPath(entry.Label, true);
+                    if (current is XmlDocument || current == null)
+                    {
+                        document.RemoveAll();
+                        foreach (XmlNode child in entry.Node.ChildNodes)
+                        {
+                            document.AppendChild(document.ImportNode(child, true));
+                        }
+                    }
+                    else
+                    {
+                        current.ParentNode.ReplaceChild(document.ImportNode(entry.Node, true), current);
+                    }
+                    UpdateDocument();
+                }
+            }
+            // EndRecord moves both cursors and restores the group states the snapshot carried.
+            Host.EndRecord(undo, rootNode);
+            ReplaceRootNode(rootNode, false);
+            ChangeTracker.Rebuild(rootNode);
+            RebuildGrid(false, false);
+            IsModified = entry.IsHidden;
+            XmlTreeNode start = string.IsNullOrEmpty(entry.Title) ? null : FindNode(entry.Title, true);
+            XmlTreeNode end = string.IsNullOrEmpty(entry.Detail) ? null : FindNode(entry.Detail, true);
+            if (start != null)
+            {
+                selection.ClearSelection(false);
+                ApplyCell(start, false, true, true, false, false, false);
+                if (end != null && end != start)
+                {
+                    selection.SelectNode(end, true);
+                }
+                RefreshCell();
+            }
+            if (undo)
+            {
+                return entry.IsMarked;
+            }
+            HistoryEntry next;
+            return Host.Undo.TryGetEntry(Host.UndoPosition + 1, out next) && next.IsMarked;
         }
 
         internal bool CanEditPath => Host.CanRedo & Options3.UndoEnabled & Options.UseUndo;

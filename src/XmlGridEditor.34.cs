@@ -847,6 +847,63 @@ namespace XmlEditor
 				CellWriter.GetOtherEnd(this).Analyzer.MergeFlags(targetParent, 32);
 			}
 		/// <summary>
+		/// Gives Analyzer room for the nodes numbered since its lists were made: node, and with
+		/// subtree every node below it, gets a cleared flag and no link in each slot up to its
+		/// own that its list does not have yet. A group takes its slot with its first member. The
+		/// flags come first, since appending a link reads the flags of the next sibling.
+		/// </summary>
+		internal void RebuildRows (XmlTreeNode node, bool subtree)
+			{
+				int primaryCount = Analyzer.FlagCount;
+				int secondaryCount = Analyzer.SecondaryFlagCount;
+				ColumnKey primaryItem = null;
+				ColumnKey secondaryItem = null;
+				AddFlagSlots(node, subtree, ref primaryItem, ref secondaryItem);
+				for (; primaryCount < Analyzer.FlagCount; primaryCount++)
+				{
+					Analyzer.AppendLink <ColumnKey>(primaryItem, null);
+				}
+				for (; secondaryCount < Analyzer.SecondaryFlagCount; secondaryCount++)
+				{
+					Analyzer.AppendLink <ColumnKey>(secondaryItem, null);
+				}
+			}
+		private void AddFlagSlots (XmlTreeNode node, bool subtree, ref ColumnKey primaryItem, ref ColumnKey secondaryItem)
+			{
+				AddFlagSlots(node, ref primaryItem, ref secondaryItem);
+				if (node.IsInGroup && node.Group != null && node.GroupIndex == 0)
+				{
+					AddFlagSlots(node.Group, ref primaryItem, ref secondaryItem);
+				}
+				if (subtree)
+				{
+					foreach (XmlTreeNode child in node.ChildrenOrEmpty)
+					{
+						AddFlagSlots(child, true, ref primaryItem, ref secondaryItem);
+					}
+				}
+			}
+		private void AddFlagSlots (ColumnKey item, ref ColumnKey primaryItem, ref ColumnKey secondaryItem)
+			{
+				int count = item.IsSecondary ? Analyzer.SecondaryFlagCount : Analyzer.FlagCount;
+				if (count > item.Index)
+				{
+					return;
+				}
+				for (; count <= item.Index; count++)
+				{
+					Analyzer.AppendFlags <ColumnKey>(item, 0);
+				}
+				if (item.IsSecondary)
+				{
+					secondaryItem = item;
+				}
+				else
+				{
+					primaryItem = item;
+				}
+			}
+		/// <summary>
 		/// Replaces the flags of item, as FlowState.ReplaceFlags does (0 clears them), and links it
 		/// to link, its counterpart in the other editor; a null link leaves it without one.
 		/// </summary>

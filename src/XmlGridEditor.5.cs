@@ -324,6 +324,22 @@ namespace XmlEditor
             return path;
         }
 
+        /// <summary>
+        /// For a path that matched no node: a path still being typed may end in an incomplete
+        /// step. The XML node the path reaches before it fails is returned, or null when the path
+        /// reaches nothing below the document or matches in full.
+        /// </summary>
+        private XmlNode FindPartialNode(string xpath, bool exact)
+        {
+            bool found;
+            XmlTreeNode node = FindNode(xpath, exact, out found);
+            if (node == null || found || node == rootNode)
+            {
+                return null;
+            }
+            return node.XmlNode;
+        }
+
         public XmlTreeNode FindRequiredNode(string path, bool exact)
         {
             bool found = false;

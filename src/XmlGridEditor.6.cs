@@ -309,9 +309,9 @@ namespace XmlEditor
 
         public void CloseEditor(bool skipValidation = false)
         {
-            // Only an open, uncancelled edit that has changes reaches the node: it is hidden when
-            // the node is gone or the editor is unavailable.
-            if (editorOpen && !editCancelled && nodeDirty)
+            // The node the last step changed reaches the shown search results, unless the editor
+            // is closing: they are hidden when the node is gone or the results are unavailable.
+            if (IsSearchFormVisible && !isClosing && nodeDirty)
             {
                 if (activeNode == null || IsEditorUnavailable) { HideEditor(); }
                 else { NotifyNodeSelected(activeNode); }
@@ -867,6 +867,46 @@ namespace XmlEditor
                 }
             }
             return Analyzer.GetLink<XmlTreeNode>(current);
+        }
+
+        /// <summary>
+        /// In a compare, shows in the other editor the cell that matches node and draws the link
+        /// between the two. With expand a collapsed group on the other side is opened to reach the
+        /// matching member.
+        /// </summary>
+        internal void RevealNode(XmlTreeNode node, bool expand)
+        {
+            if (node == null || !CanCompare) { return; }
+            bool isUnmatched, usedParent, groupUnmatched;
+            XmlTreeNode match = FindErrorCell(node, true, expand, out isUnmatched, out usedParent, out groupUnmatched);
+            if (match == null) { return; }
+            XmlGridEditor other = CellWriter.GetOtherEnd(this);
+            CellWriter.SetSelected(this, node, match, isUnmatched || usedParent || groupUnmatched);
+            other.ShowCompareResult(match, node, false, false, false);
+            CellWriter.Redraw();
+        }
+
+        /// <summary>
+        /// Gathers the namespace declarations of the tree below node: each xmlns attribute goes
+        /// into declaredNodes, and its prefix with its namespace into manager.
+        /// </summary>
+        private void CollectXmlnsAttributes(XmlTreeNode node, XmlNamespaceManager manager)
+        {
+            foreach (XmlTreeNode child in node.ChildrenOrEmpty)
+            {
+                if (child.IsDeleted && !child.IsTextNode &&
+                    (child.Name == "xmlns" || child.Name.StartsWith("xmlns:", StringComparison.Ordinal)))
+                {
+                    declaredNodes.Add(child);
+                    string prefix = child.Name == "xmlns" ? "" : child.Name.Substring("xmlns:".Length);
+                    string namespaceUri = child.ChildCount > 0 ? child.Children[0].Name : "";
+                    // A prefix cannot be bound to no namespace, and xml and xmlns are bound
+                    // already.
+                    if ((prefix.Length == 0 || namespaceUri.Length > 0) && prefix != "xml" && prefix != "xmlns")
+                    { manager.AddNamespace(prefix, namespaceUri); }
+                }
+                CollectXmlnsAttributes(child, manager);
+            }
         }
 
     }

@@ -721,11 +721,11 @@ namespace XmlEditor
                 }
                 if (((e.KeyCode == Keys.F3) && !e.Control) && (!e.Shift && !e.Alt))
                 {
-                    this.FindNext(false);
+                    this.UpdateSearchPanel(false);
                 }
                 if (((e.KeyCode == Keys.F4) && !e.Control) && (!e.Shift && !e.Alt))
                 {
-                    this.FindNext(true);
+                    this.UpdateSearchPanel(true);
                 }
                 if (e.Control && ((e.KeyCode == Keys.F) || (e.KeyCode == Keys.H)))
                 {

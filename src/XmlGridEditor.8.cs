@@ -358,6 +358,121 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Whether node can be given the name newName: the value must pass GetValueError, a table
+        /// column may not take the name of another column of its kind, an attribute column
+        /// becomes xml:space only over valid values, and an attribute may not take the name of a
+        /// sibling attribute.
+        /// </summary>
+        internal bool CanRenameNode(XmlTreeNode node, string newName)
+        {
+            if (GetValueError(node, newName) != null)
+            {
+                return false;
+            }
+            if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Group != null)
+            {
+                int existingIndex = node.Group.IndexOf(newName, node.IsDeleted);
+                if (existingIndex >= 0 && existingIndex != node.SourceIndex)
+                {
+                    return false;
+                }
+                if (node.IsDeleted && !node.IsTextNode && newName == "xml:space")
+                {
+                    string invalidValue;
+                    int invalidRow;
+                    return CheckXmlSpaceValues(node, out invalidValue, out invalidRow);
+                }
+            }
+            else if (node.IsDeleted && !node.IsTextNode && node.Parent != null)
+            {
+                XmlTreeNode sibling = node.Parent.FindChildByName(newName);
+                if (sibling != null && sibling != node)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Gives node the name newName in the tree and in the XML. A table column header renames
+        /// its column in every row of the table; an attribute is renamed on its element; an
+        /// element's XML node, or a value cell's text, takes the new name. Returns whether the
+        /// name changed.
+        /// </summary>
+        internal bool RenameNode(XmlTreeNode node, string newName)
+        {
+            if (node.Name == newName)
+            {
+                return false;
+            }
+            if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Group != null)
+            {
+                foreach (XmlTreeNode item in node.Group.Members)
+                {
+                    foreach (XmlTreeNode cell in item.ChildrenOrEmpty)
+                    {
+                        if (cell.SourceIndex == node.SourceIndex && cell.Name != newName)
+                        {
+                            RenameSingleNode(cell, newName);
+                        }
+                    }
+                }
+                node.Group.RenameColumn(node.SourceIndex, newName, node.IsDeleted);
+                node.Name = newName;
+                node.IsModified = true;
+                return true;
+            }
+            RenameSingleNode(node, newName);
+            return true;
+        }
+
+        private void RenameSingleNode(XmlTreeNode node, string newName)
+        {
+            if (node.IsDeleted && !node.IsTextNode)
+            {
+                // An attribute's cell stands on its element, so the attribute is renamed there.
+                node.RenameAttribute(newName, node.Name);
+                node.Name = newName;
+            }
+            else
+            {
+                node.Name = newName;
+                node.IsModified = true;
+                node.WriteToXmlNode(Options3, Changes, namespaceManager);
+            }
+            node.MarkAncestorsModified();
+        }
+
+        /// <summary>
+        /// An attribute column may become xml:space only when every row holds "default" or
+        /// "preserve" in it. The first other value and its zero-based row are reported.
+        /// </summary>
+        private bool CheckXmlSpaceValues(XmlTreeNode node, out string invalidValue, out int invalidRow)
+        {
+            invalidValue = "";
+            invalidRow = -1;
+            NodeGroup group = node.Group;
+            for (int row = 0; row < group.Count; row++)
+            {
+                foreach (XmlTreeNode cell in group.Members[row].ChildrenOrEmpty)
+                {
+                    if (cell.SourceIndex == node.SourceIndex)
+                    {
+                        string value = cell.ChildCount > 0 ? cell.Children[0].Name : "";
+                        if (value != "default" && value != "preserve")
+                        {
+                            invalidValue = value;
+                            invalidRow = row;
+                            return false;
+                        }
+                    }
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Marks every attribute named attributeName whose value equals attributeValue, across all
         /// nodes in declaredNodes.
         /// </summary>

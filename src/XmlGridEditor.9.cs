@@ -583,7 +583,7 @@ namespace XmlEditor
                     // painting the overlay can continue.
                     try
                     {
-                        int direction = GetInsertDirection(node, shifted);
+                        int direction = UpdatePathDisplay(node, shifted);
                         if (direction != 0)
                         {
                             UpdateStatus(direction == 1, direction < 0 ? 0 : 1);

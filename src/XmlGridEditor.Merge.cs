@@ -173,12 +173,12 @@ namespace XmlEditor
                                             column = cellNode.Column;
                                         }
                                         if (row < 0 && parent.IsLastInDocument &&
-                                            selection.IsInSelection(parent.Row,
+                                            selection.IsCellSelected(parent.Row,
                                                                      parent.Column)) {
                                             removing = true;
                                         }
                                     } else if (parent.IsLastInDocument &&
-                                               selection.IsInSelection(
+                                               selection.IsCellSelected(
                                                    parent.Row,
                                                    parent.Column)) {
                                         removing = true;
@@ -195,13 +195,13 @@ namespace XmlEditor
                                     } else {
                                         removing = false;
                                     }
-                                } else if (selection.IsInSelection(row, column)) {
+                                } else if (selection.IsCellSelected(row, column)) {
                                     removing = true;
                                 } else if (child.IsLastInDocument) {
                                     removing = false;
                                 }
                                 if (removing) {
-                                    if (selection.IsInSelection(row, column) ||
+                                    if (selection.IsCellSelected(row, column) ||
                                         !child.IsLastInDocument || singleTarget) {
                                         XmlTreeNode removed = child;
                                         var removedXml =
@@ -759,7 +759,7 @@ namespace XmlEditor
                         // A first-column cell whose own row lies outside the selection belongs to
                         // a span that started above, so it is skipped.
                         if (gridColumn == selection.StartColumn &&
-                            !selection.IsInSelection(cell.Row, gridColumn)) {
+                            !selection.IsCellSelected(cell.Row, gridColumn)) {
                             continue;
                         }
 
@@ -789,7 +789,7 @@ namespace XmlEditor
                     if (mapColumns) {
                         targetColumn = childColumns[sourceRowIndex][childIndex];
                     }
-                    if (selection.IsInSelection(gridRow, targetColumn)) {
+                    if (selection.IsCellSelected(gridRow, targetColumn)) {
                         cell = selection.GetNode(gridRow, targetColumn);
                         if (cell != null) {
                             if (cell.Row == gridRow &&

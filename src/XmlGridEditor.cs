@@ -58,8 +58,6 @@ namespace XmlEditor
         /// Write lock id that SaveEditPosition took on this editor; -1 when none is held.
         /// </summary>
         private int savedPosition = -1;
-        private bool editorOpen;
-        private bool editCancelled;
         /// <summary>
         /// Cell style the grid is filled with; null keeps the grid's own default style.
         /// </summary>

@@ -591,7 +591,7 @@ namespace TextEditor
 				bool drawRect = Focused;
 				
 				if (!drawRect) {
-					if (Context.Focus.IsActive && Context.Tabs.SelectedPage == hostControl.Parent.Parent.Parent) {
+					if (Context.AnchorMatch.IsActive && Context.Settings.ActiveTabs.SelectedTab == hostControl.Parent.Parent.Parent) {
 						drawRect = true;
 					}
 				}

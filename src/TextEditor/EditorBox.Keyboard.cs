@@ -657,12 +657,12 @@ namespace TextEditor
       }
       if (!IsEmbedded && !e.Control && !shift && !alt && (e.KeyCode == System.Windows.Forms.Keys.F3))
       {
-        Context.FindNext(false);
+        Context.SetHighlight(false);
         e.Handled = true;
       }
       if (!IsEmbedded && !e.Control && !shift && !alt && (e.KeyCode == System.Windows.Forms.Keys.F4))
       {
-        Context.FindNext(true);
+        Context.SetHighlight(true);
         e.Handled = true;
       }
       if (!IsEmbedded && !e.Control && e.Shift && !e.Alt && (e.KeyCode == System.Windows.Forms.Keys.F6 || e.KeyCode == System.Windows.Forms.Keys.F7 || e.KeyCode == System.Windows.Forms.Keys.F8 || e.KeyCode == System.Windows.Forms.Keys.F9 || e.KeyCode == System.Windows.Forms.Keys.F10))

@@ -1,0 +1,21 @@
+using System.IO;
+using XmlEditor;
+using Xunit;
+
+public class IndentTests
+{
+	[Fact]
+	public void IndentPutsEachElementOnItsOwnLine()
+	{
+		string path = MainWindow.Write("a.xml", "<r><a><b>1</b></a><c/></r>");
+		string copy = Path.Combine(MainWindow.Folder(), "b.xml");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ApplyIndent(' ', 2, "\n");
+			Assert.True(editor.IsModified);
+			Assert.True(form.ReplaceDocumentFile(editor, copy));
+		}
+		Assert.Equal("<r>\n  <a>\n    <b>1</b>\n  </a>\n  <c />\n</r>", File.ReadAllText(copy));
+	}
+}

@@ -1,0 +1,37 @@
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using XmlEditor;
+
+/// <summary>
+/// Starts the main window the way Program.Main does, and writes the small files the tests open.
+/// </summary>
+static class MainWindow
+{
+	public static MainForm Start(params string[] files)
+	{
+		MainForm form = new MainForm(files);
+		form.Show();
+		Application.DoEvents();
+		return form;
+	}
+
+	public static string Folder()
+	{
+		string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	public static string Write(string name, string text)
+	{
+		return Write(name, text, new UTF8Encoding(false));
+	}
+
+	public static string Write(string name, string text, Encoding encoding)
+	{
+		string path = Path.Combine(Folder(), name);
+		File.WriteAllText(path, text, encoding);
+		return path;
+	}
+}

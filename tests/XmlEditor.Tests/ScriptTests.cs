@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using XmlEditor;
+using Xunit;
+
+public class ScriptTests
+{
+	[Fact]
+	public void ScriptFileRunsWithItsArgumentsAndKeepsTheResultsInRegisters()
+	{
+		string path = MainWindow.Write("calc.txt", "I1 = 2 + 3 * 4\r\nS1 = S0 + \"!\"\nB1 = I1 > 10 AND NOT FALSE\n");
+		using (MainForm form = MainWindow.Start())
+		{
+			NodeBuilder result;
+			ScriptFile script = form.Compiler.LoadFile(path, null, out result);
+			Assert.True(result.Success, result.Message);
+			script.RunScript(new[] { "hi" });
+			script.Execute();
+			ScriptContext context = script.context;
+			Assert.Equal(14L, context.Registers[1]);
+			Assert.Equal("hi!", ((List<string>)context.GetStorage(context.GetAddress(Defaults.String, 0)))[1]);
+			Assert.Equal(1L, ((List<long>)context.GetStorage(context.GetAddress(Defaults.Boolean, 0)))[1]);
+		}
+	}
+
+	[Fact]
+	public void SyntaxErrorIsReportedAtItsLineAndNothingRuns()
+	{
+		string path = MainWindow.Write("bad.txt", "I1 = 1\nI2 = (2 + 3\n");
+		using (MainForm form = MainWindow.Start())
+		{
+			NodeBuilder result;
+			Assert.Null(form.Compiler.LoadFile(path, null, out result));
+			Assert.False(result.Success);
+			Assert.Equal(2, result.LineNumber);
+		}
+	}
+}

@@ -1,0 +1,76 @@
+using System.Drawing;
+using System.IO;
+using System.Xml;
+using XmlEditor;
+using Xunit;
+
+public class SettingsTests
+{
+	[Fact]
+	public void SavedSettingsAreLoadedBack()
+	{
+		string folder = MainWindow.Folder();
+		string recent = Path.Combine(folder, "a.xml");
+		AppSettings saved = new AppSettings();
+		saved.SettingsFolder = folder;
+		saved.TabWidth = 4;
+		saved.CompareModeStartUp = 1;
+		saved.OverwriteReadOnly = true;
+		saved.DisplayElementsAsTable = true;
+		saved.SeparatorCopyText = " ; ";
+		saved.AddRecentFile(recent);
+		saved.SetRecentFileXPath(recent, "/r/b[2]", false);
+		saved.AddRecentSearch("needle");
+		saved.AddFavouriteFile(recent);
+		saved.SaveSettings(new Rectangle(10, 20, 300, 200));
+
+		AppSettings loaded = new AppSettings();
+		loaded.SettingsFolder = folder;
+		Assert.Equal(new Rectangle(10, 20, 300, 200), loaded.LoadSettingsFile());
+		Assert.Equal(4, loaded.TabWidth);
+		Assert.Equal(1, loaded.CompareModeStartUp);
+		Assert.True(loaded.OverwriteReadOnly);
+		// The table display is never restored at start.
+		Assert.False(loaded.DisplayElementsAsTable);
+		// Brackets keep the spaces of a separator through the trimming on load.
+		Assert.Equal(" ; ", loaded.SeparatorCopyText);
+		Assert.Equal(recent, loaded.RecentFileList[0]);
+		Assert.Equal("/r/b[2]", loaded.GetRecentFileXPath(recent));
+		Assert.Equal(15, loaded.RecentFileList.Count);
+		Assert.Equal(new[] { "needle" }, loaded.RecentSearchList);
+		Assert.Equal(new[] { recent }, loaded.FavouriteFileList);
+	}
+
+	[Fact]
+	public void BrokenSettingsFileLeavesTheDefaults()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "Settings.xml"), "<broken>");
+		AppSettings settings = new AppSettings();
+		settings.SettingsFolder = folder;
+		Assert.Equal(Rectangle.Empty, settings.LoadSettingsFile());
+		Assert.Equal(2, settings.CompareModeStartUp);
+		Assert.False(settings.TryLoadStartupSettings());
+	}
+
+	[Fact]
+	public void DisplaySchemeIsSavedAndLoadedByName()
+	{
+		XmlDocument document = UiHelper.LoadXmlDocument(Path.Combine(MainWindow.Folder(), "Settings.xml"));
+		EditorSettings saved = new EditorSettings("Dark", 96f, new AppContext());
+		saved.TextColor = Color.FromArgb(255, 10, 20, 30);
+		saved.IndentSpaceCount = 3;
+		saved.IndentText = "  ";
+		saved.WrapCellText = !saved.WrapCellText;
+		saved.SaveSchema(document, "Dark");
+		new EditorSettings("General", 96f, new AppContext()).SaveSchema(document, "General");
+
+		EditorSettings loaded = new EditorSettings("", 96f, new AppContext());
+		loaded.Load(document, "Dark");
+		Assert.Equal("Dark", loaded.Name);
+		Assert.Equal(saved.TextColor.ToArgb(), loaded.TextColor.ToArgb());
+		Assert.Equal(3, loaded.IndentSpaceCount);
+		Assert.Equal("  ", loaded.IndentText);
+		Assert.Equal(saved.WrapCellText, loaded.WrapCellText);
+	}
+}

@@ -1,0 +1,30 @@
+using System.IO;
+using XmlEditor;
+using Xunit;
+
+public class ValidateTests
+{
+	[Fact]
+	public void DocumentIsValidatedAgainstTheSchemaItNames()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"),
+			"<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">\n" +
+			"\t<xs:element name=\"r\"><xs:complexType><xs:sequence>\n" +
+			"\t\t<xs:element name=\"n\" type=\"xs:int\" maxOccurs=\"unbounded\"/>\n" +
+			"\t</xs:sequence></xs:complexType></xs:element>\n" +
+			"</xs:schema>");
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n>1</n>\n\t<n>abc</n>\n</r>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Model.ValidateSchema(false, false, false);
+			Assert.True(editor.Model.HasErrors);
+			Assert.Equal(1, editor.Model.ErrorCount);
+			int line, position;
+			Assert.Equal("n", editor.Model.GetErrorPath(0, out line, out position));
+			Assert.Equal(2, line);
+		}
+	}
+}

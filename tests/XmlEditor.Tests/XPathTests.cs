@@ -1,0 +1,36 @@
+using System.Xml;
+using XmlEditor;
+using Xunit;
+
+public class XPathTests
+{
+	const string Xml = "<r>\n\t<b>1</b>\n\t<b>2</b>\n</r>";
+
+	[Fact]
+	public void PathBoxSelectsTheNodeOfTheXPath()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.SetPathAndEvaluate("/r/b[2]", false);
+			XmlTreeNode node = editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn);
+			Assert.Same(editor.Document.SelectNodes("/r/b")[1], node.XmlNode);
+		}
+	}
+
+	[Fact]
+	public void QueriesSkipFormattingAndReportInvalidPaths()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			// The whitespace between the elements is no match of node().
+			Assert.Equal(2, editor.QueryNodes("/r/node()").Count);
+			Assert.Null(editor.QueryNodes("/r/["));
+			// An index past the last match lands on the last node.
+			Assert.Equal(1, editor.CountMatches("/r/b[5]", false));
+			XmlTreeNode node = editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn);
+			Assert.Same(editor.Document.SelectNodes("/r/b")[1], node.XmlNode);
+		}
+	}
+}
