@@ -14,7 +14,7 @@ public class AppContext
     /// Fonts already handed out, by family, size, style and unit, so that asking for the same font
     /// twice gives the same instance instead of a new GDI font each time.
     /// </summary>
-    private readonly Dictionary<string, Font> fonts = new Dictionary<string, Font>();
+    private static readonly Dictionary<string, Font> fonts = new Dictionary<string, Font>();
 
     /// <summary>
     /// The working area of the primary screen: the desktop less the task bar. Forms are kept
@@ -61,5 +61,23 @@ public class AppContext
     public Font CreateFont(Font prototype, FontStyle style)
     {
         return CreateFont(prototype.FontFamily.Name, prototype.Size, style, prototype.Unit);
+    }
+
+    /// <summary>
+    /// The handed-out font whose GDI handle (Font.ToHfont) this is, or null.
+    /// </summary>
+    public static Font FindFont(System.IntPtr fontHandle)
+    {
+        lock (fonts)
+        {
+            foreach (Font font in fonts.Values)
+            {
+                if (font.ToHfont() == fontHandle)
+                {
+                    return font;
+                }
+            }
+        }
+        return null;
     }
 }

@@ -1023,7 +1023,7 @@ namespace XmlEditor
         /// </summary>
         private XmlTreeNode ShownNode(XmlTreeNode node)
         {
-            XmlTreeNode shown = node != null ? node.FindMatchingNode(false) : null;
+            XmlTreeNode shown = node != null ? node.FindMatchingNode(true) : null;
             while (shown != null && GetNode(shown.Row, shown.Column) != shown)
             {
                 shown = shown.Parent != null ? shown.Parent.FindMatchingNode(false) : null;

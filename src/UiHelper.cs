@@ -971,6 +971,11 @@ namespace XmlEditor
 			catch (NotImplementedException)
 			{
 			}
+			Font cached = global::AppContext.FindFont(fontHandle);
+			if (cached != null)
+			{
+				return cached;
+			}
 			foreach (Form form in Application.OpenForms)
 			{
 				Font found = FindFont(form, fontHandle);

@@ -316,13 +316,13 @@ namespace XmlEditor
 				Container.Controls.Add(Buffer);
 				Container.Controls.Add(ModeLabel);
 				Container.Controls.Add(ModeBox);
+				// Adding the pages (under Mono) and selecting the table page raise tab events; the
+				// flag lets handlers ignore this setup change.
+				suppressTabEvents = true;
 				if (!Options.HideTextTab) {
 					TabHost.TabPages.Add(Container);
 				}
 				TabHost.TabPages.Add(tablePage);
-				// Selecting the table page raises tab events; the flag lets handlers ignore this
-				// setup change.
-				suppressTabEvents = true;
 				// The table page is always added last, so this selects it whether or not the text
 				// tab is shown.
 				TabHost.SelectedTab = TabHost.TabPages[TabHost.TabCount - 1];

@@ -12,7 +12,7 @@ public class JsonConversionTests
 		Assert.True(converter.TryParse(null));
 		XmlDocument document = converter.Document;
 		Assert.Equal("x", document.SelectSingleNode("//name").InnerText);
-		Assert.Equal("2.5", document.SelectSingleNode("//list/*[2]").InnerText);
+		Assert.Equal("2.5", document.SelectSingleNode("//list[2]").InnerText);
 		Assert.Equal(json, converter.ConvertElement(document.DocumentElement, null, new Indenter('\t', 1, "\n")));
 	}
 
