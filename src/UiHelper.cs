@@ -112,7 +112,8 @@ namespace XmlEditor
 
 		/// <summary>
 		/// Closes a SuspendDrawing bracket. The outermost one lays the control out again and redraws
-		/// it with its children.
+		/// it with its children. Like switching redraw back on in Windows, it also shows the control
+		/// when it was hidden.
 		/// </summary>
 		public static void ResumeDrawing(Control control)
 		{
@@ -152,6 +153,7 @@ namespace XmlEditor
 				((ComboBox)control).EndUpdate();
 			}
 			control.ResumeLayout(true);
+			control.Visible = true;
 			control.Invalidate(true);
 		}
 

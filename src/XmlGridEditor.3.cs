@@ -899,6 +899,8 @@ namespace XmlEditor
 
 
             SelectTabByName("Table");
+            if (!TabHost.Visible)
+                TabHost.Show();
 
 
 
