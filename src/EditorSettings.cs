@@ -1343,7 +1343,11 @@ namespace XmlEditor
             GetOrCreateNode(node, "LineBreakIndex").InnerText = LineBreakIndex.ToString(CultureInfo.InvariantCulture);
             GetOrCreateNode(node, "IndentTabCount").InnerText = IndentTabCount.ToString(CultureInfo.InvariantCulture);
             GetOrCreateNode(node, "IndentSpaceCount").InnerText = IndentSpaceCount.ToString(CultureInfo.InvariantCulture);
-            GetOrCreateNode(node, "IndentText").InnerText = IndentText;
+            XmlElement indentNode = (XmlElement)GetOrCreateNode(node, "IndentText");
+            // The indent is only blanks or a tab, which a settings reader that drops whitespace
+            // would lose; xml:space keeps it.
+            indentNode.SetAttribute("xml:space", "preserve");
+            indentNode.InnerText = IndentText;
             GetOrCreateNode(node, "CustomEscapeText").InnerText = CustomEscapeText;
         }
 

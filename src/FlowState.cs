@@ -152,6 +152,9 @@ namespace XmlEditor
 		{
 			if (editor != null)
 			{
+				// A full analysis starts from cleared flags and links, as Refresh does.
+				editor.Analyzer.ClearAllFlags ();
+				editor.Analyzer.ClearLinks ();
 				editor.RebuildRows (editor.RootNode, true);
 				// Rows are rebuilt before SecondaryCount is read back, so the count matches the
 				// secondary list as it stands after the rebuild.

@@ -35,6 +35,8 @@ namespace XmlEditor
         private int[] foreColors = new int[4];
         private int[] backColors = new int[4];
         private bool isRebuilding;
+        // Spans InvalidateSpan has had repainted since the cells were allocated.
+        private System.Collections.Generic.HashSet<Rectangle> repaintedSpans = new System.Collections.Generic.HashSet<Rectangle>();
 
         public GridModel(LargeArrayCache nodeCache, LargeArrayCache markCache)
         {
@@ -88,6 +90,7 @@ namespace XmlEditor
             Array.Clear(cells, 0, cells.Length);
             Array.Clear(marks, 0, marks.Length);
             rowHeights = new int[rowCount];
+            repaintedSpans.Clear();
             loadedRowCount = 0;
             startRow = startColumn = endRow = endColumn = -1;
         }
@@ -274,8 +277,10 @@ namespace XmlEditor
                 rowHeights[row] = baseHeight + (GetRowLines(row, grid, settings) - 1) * lineHeight;
             }
             loadedRowCount = rowCount;
-            // The grid shows a window of the model rows, as many as fit in its height.
-            int shown = Math.Min(rowCount, grid.ClientSize.Height / Math.Max(1, baseHeight) + 1);
+            // The grid shows a window of the model rows, as many as fit in its height, and 20
+            // rows more: the editor's row painting moves the window forward only when one of
+            // the last 20 grid rows paints.
+            int shown = Math.Min(rowCount, grid.ClientSize.Height / Math.Max(1, baseHeight) + 1) + 20;
             grid.RowCount = Math.Max(shown, grid.AllowUserToAddRows ? 1 : 0);
         }
 
@@ -540,6 +545,18 @@ namespace XmlEditor
             if (!area.IsEmpty)
             {
                 grid.Invalidate(area);
+            }
+        }
+
+        /// <summary>
+        /// Repaints the cells of a span once after its owner cell drew the span's text, so the
+        /// other cells match it; the repaint that follows orders no further one.
+        /// </summary>
+        public void InvalidateSpan(int row, int column, int rowSpan, int columnSpan)
+        {
+            if (repaintedSpans.Add(new Rectangle(column, row, columnSpan, rowSpan)))
+            {
+                Invalidate(row, column, rowSpan, columnSpan);
             }
         }
 

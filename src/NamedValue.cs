@@ -7,6 +7,13 @@ namespace XmlEditor
     {
         public NamedValue(TName name, TValue value)
         {
+            Text = name;
+            Value = value;
         }
+
+        // Bound by name: DisplayMember "Text", ValueMember "Value".
+        public TName Text { get; private set; }
+
+        public TValue Value { get; private set; }
     }
 }

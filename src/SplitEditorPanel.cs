@@ -2703,6 +2703,13 @@ namespace XmlEditor {
 					rightEditor.ReplaceRootNode(rightEditor.RootNode,false);
 					rightEditor.RebuildGrid(false,true);
 				}
+				// A rebuilt tree, its new groups included, gets its analyzer slots numbered afresh.
+				if(leftRecorded) {
+					leftEditor.ChangeTracker.Rebuild(leftEditor.RootNode);
+				}
+				if(rightRecorded) {
+					rightEditor.ChangeTracker.Rebuild(rightEditor.RootNode);
+				}
 				
 				leftEditor.Settings.SetCompareIcon(true);
 				leftEditor.Settings.TabsPanel.Refresh();

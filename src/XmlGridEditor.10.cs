@@ -86,7 +86,7 @@ namespace XmlEditor
 					// A text or leaf node that spans rows is painted as one block from its origin.
 					// IsLeft and IsTop then make the offsets below reach back to that origin.
 					if (TheCell.RowSpan > 0)
-						if (TheCell.IsTextNode || TheCell.HasOnlyTextChild)
+						if (TheCell.IsTextNode || TheCell.IsCollapsed)
 						{
 							IsLeft = true;
 							IsTop = true;
@@ -98,7 +98,7 @@ namespace XmlEditor
 					if (TheCell.Row == ClashRow && TheCell.Column == ClashCol)
 						IsPartOfSVG = true;
 
-					if (TheCell.IsInGroup && !TheCell.HasOnlyTextChild && TheCell.Column == ClashCol && !IsPartOfSVG)
+					if (TheCell.IsInGroup && !TheCell.IsCollapsed && TheCell.Column == ClashCol && !IsPartOfSVG)
 						IsPartOfTVG = true;
 
 					Point BorderPoint = ComputeBorderPoint(TheCell, ClashRow, ClashCol);
@@ -306,7 +306,7 @@ namespace XmlEditor
 
 					if (TheCell == CurrentCell2)
 					{
-						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.HasOnlyTextChild;
+						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.IsCollapsed;
 						if (TheCell.IsTextNode || TheCell.Row == ClashRow || IsLeafOnly)
 						{
 							BGColor = Options3.HighlightBackgroundColor;
@@ -402,7 +402,7 @@ namespace XmlEditor
 										InClosure = true;
 								}
 
-								PaintExpanderCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.HasOnlyTextChild, Written, Required, InClosure, ShowSpace);
+								PaintExpanderCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.IsCollapsed, Written, Required, InClosure, ShowSpace);
 
 								// The icon takes padding on both sides. The text area shrinks by
 								// that amount and moves right by it, so the negative offset change
@@ -573,7 +573,7 @@ namespace XmlEditor
 								else
 									CellText = UiHelper.IndentText(OwnerCell.FormattedText, Indent);
 
-								if (Options3.ShowSpacePreserve && OwnerCell.HasOnlyTextChild && OwnerCell.IsMultilineText)
+								if (Options3.ShowSpacePreserve && OwnerCell.IsCollapsed && OwnerCell.IsMultilineText)
 								{
 									// With space-preserve marks on, a leaf shows only its first
 									// line.
@@ -616,7 +616,7 @@ namespace XmlEditor
 								if (TextRect.Left + TextRect.Width <= e.ClipBounds.Left + e.ClipBounds.Width)
 								{
 									if (IsPartOfSVG || TheCell.IsTextNode)
-										selection.Invalidate(ClashRow, TheCell.Column, 0, TheCell.ColumnSpan);
+										selection.InvalidateSpan(ClashRow, TheCell.Column, 0, TheCell.ColumnSpan);
 								}
 							}
 						}

@@ -92,7 +92,7 @@ namespace XmlEditor
                 e.Cancel = true;
                 return;
             }
-            if (this.Options3.CollapseOnEdit && node.IsMultilineText && !node.IsCollapsed)
+            if (this.Options3.CollapseOnEdit && node.IsMultilineText && node.IsCollapsed)
             {
                 this.CollapseSubtree(node);
                 NavigateToCell(node.Row, node.Column, false);

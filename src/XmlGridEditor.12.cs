@@ -258,7 +258,7 @@ namespace XmlEditor
                         {
                             bool handled = false; // 光标是否在可折叠内容元素的行上
                             // 判定可折叠内容元素行上的丢弃位置
-                            if (target.IsInGroup & target.IsCollapsed && (target.Column == column)  )
+                            if (target.IsInGroup & !target.IsCollapsed && (target.Column == column)  )
                             {
                                 NodeGroup group = target.Group;
                                 XmlTreeNode header = group.Header;
@@ -718,7 +718,7 @@ namespace XmlEditor
 
 
 
-                        if (node.IsInGroup && (node.IsCollapsed) && node.Column == column && (!isFirstCell))   // 悬停行的节点是可折叠的
+                        if (node.IsInGroup && (!node.IsCollapsed) && node.Column == column && (!isFirstCell))   // 悬停行的节点是可折叠的
                         {
                             if (cell.ContentBounds.Left + cell.Size.Width - Options3.ExpanderWidth <= e.Location.X)
                             {
@@ -832,7 +832,7 @@ namespace XmlEditor
                         {
                             HighlightSubtree(child);
                         }
-                        node.IsCollapsed = false;
+                        node.IsCollapsed = true;
                     }
                     else
                     {
@@ -847,7 +847,7 @@ namespace XmlEditor
                                     {
                                         if (!node.HasOnlyTextChild)
                                         {
-                                            node.IsCollapsed = false;
+                                            node.IsCollapsed = true;
                                         }
                                     }
                                 }
@@ -857,7 +857,7 @@ namespace XmlEditor
                         {
                             if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                             {
-                                node.IsCollapsed = false;
+                                node.IsCollapsed = true;
                                 return;
                             }
                             else if (!node.IsTextNode && node.ChildCount > 0)
@@ -876,7 +876,7 @@ namespace XmlEditor
                 {
                     if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
-                        node.IsCollapsed = false;
+                        node.IsCollapsed = true;
                         return;
                     }
                 }
@@ -893,7 +893,7 @@ namespace XmlEditor
             {
                 if (!node.HasOnlyTextChild)
                 {
-                    node.IsCollapsed = false;
+                    node.IsCollapsed = true;
 
                     foreach (XmlTreeNode child in node.ChildrenOrEmpty) // 递归实现了一直会拆开直到一个节点没有子代为止 
                     {
@@ -913,7 +913,7 @@ namespace XmlEditor
                                 {
                                     if (!node.HasOnlyTextChild)
                                     {
-                                        node.IsCollapsed = false;
+                                        node.IsCollapsed = true;
                                     }
                                 }
                             }
@@ -923,7 +923,7 @@ namespace XmlEditor
                     {
                         if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                         {
-                            node.IsCollapsed = false;
+                            node.IsCollapsed = true;
                             return;
                         }
                         else if (!node.IsTextNode && node.ChildCount > 0)
@@ -940,7 +940,7 @@ namespace XmlEditor
                 {
                     if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
-                        node.IsCollapsed = false;
+                        node.IsCollapsed = true;
                         return;
                     }
                 }
@@ -957,7 +957,7 @@ namespace XmlEditor
             {
                 if (!node.HasOnlyTextChild)
                 {
-                    node.IsCollapsed = true;
+                    node.IsCollapsed = false;
 
                     foreach (XmlTreeNode child in node.ChildrenOrEmpty) // 递归一直处理到没有子代的节点为止 
                     {
@@ -971,14 +971,14 @@ namespace XmlEditor
                     {
                         if (!node.IsDeleted)
                         {
-                            node.IsCollapsed = true;
+                            node.IsCollapsed = false;
                         }
                     }
                     if (Options3.PreserveSpaceMode)   // 模式加强功能
                     {
                         if (node.IsMultilineText)
                         {
-                            node.IsCollapsed = true;
+                            node.IsCollapsed = false;
                             return;
                         }
                         else if (!node.IsTextNode && node.ChildCount > 0)
@@ -995,7 +995,7 @@ namespace XmlEditor
                 {
                     if (node.IsMultilineText)
                     {
-                        node.IsCollapsed = true;
+                        node.IsCollapsed = false;
                         return;
                     }
                 }
@@ -1035,7 +1035,7 @@ namespace XmlEditor
                         node.Group.Header.IsCollapsed = related.IsCollapsed;
                         if (!Options3.PreserveSpaceMode || !related.IsMultilineText)
                         {
-                            related.IsCollapsed = true;
+                            related.IsCollapsed = false;
                         }
                     }
                 }// 止于 取出相关行

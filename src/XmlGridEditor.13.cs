@@ -24,14 +24,14 @@ namespace XmlEditor
         // A group takes its order from its first row, so all rows of a group report the same sign.
         if (node.IsInGroup && node.Group != null && node.Group.Members.Count > 0)
         {
-          if (node.Group.Members[0].IsSourceChanged)
+          if (node.Group.Members[0].IsCollapsed)
             return +1;
           else
             return -1;
         }
         else
         {
-          return node.IsSourceChanged ? +1 : -1;
+          return node.IsCollapsed ? +1 : -1;
         }
       }
       else
@@ -62,17 +62,17 @@ namespace XmlEditor
         {
           if (node.Group.Members.Count > 0)
           {
-            isChecked = !node.Group.Members[0].IsSourceChanged;
+            isChecked = !node.Group.Members[0].IsCollapsed;
           }
           foreach (var row in node.Group.Members)
           {
-            row.IsSourceChanged = !row.IsSourceChanged;
+            row.IsCollapsed = !row.IsCollapsed;
           }
         }
         else
         {
-          isChecked = !node.IsSourceChanged;
-          node.IsSourceChanged = !node.IsSourceChanged;
+          isChecked = !node.IsCollapsed;
+          node.IsCollapsed = !node.IsCollapsed;
         }
       }
       else
@@ -82,12 +82,12 @@ namespace XmlEditor
         {
           foreach (var row in node.Group.Members)
           {
-            row.IsSourceChanged = newValue;
+            row.IsCollapsed = newValue;
           }
         }
         else
         {
-          node.IsSourceChanged = newValue;
+          node.IsCollapsed = newValue;
         }
       }
 
@@ -169,7 +169,7 @@ namespace XmlEditor
       foreach (var child in parent.ChildrenOrEmpty)
       {
         if (GetNodeOrder(child) != 0)
-          child.IsSourceChanged = fold;
+          child.IsCollapsed = fold;
         SetFolded(child, fold);
       }
     }
@@ -271,7 +271,7 @@ namespace XmlEditor
 
         var font = node.ResolveFont(Options3);
         var text = node.FormattedText;
-        if (Options3.EditTextNodes && node.IsSourceChanged && node.IsMultilineText)
+        if (Options3.EditTextNodes && node.IsCollapsed && node.IsMultilineText)
         {
           var lineEnd = text.IndexOfAny(new char[] { '\r', '\n' });
           if (lineEnd >= 0)

@@ -413,7 +413,7 @@ namespace XmlEditor {
 				if (CanEditCurrent()) {
 
 					node = selection.GetNode(selection.StartRow, selection.StartColumn);
-					if (node.IsInGroup && node.IsCollapsed && node.Group != null) {
+					if (node.IsInGroup && !node.IsCollapsed && node.Group != null) {
 
 						NodeGroup group = node.Group;
 

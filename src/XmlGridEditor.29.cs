@@ -76,15 +76,14 @@ namespace XmlEditor
 			CellWriter.SetSelected(this, thisResult, otherResult, swapped);
 
 			EditorView otherGrid = partner.Grid;
-			// The partner grid shows its result on its own UI thread while this side shows its
-			// result; EndInvoke then waits so CellWriter stays suspended until both sides are
-			// done.
-			IAsyncResult asyncResult = otherGrid.BeginInvoke((Action)(() => {
-				partner.ShowCompareResult(otherResult, thisResult, otherEscaping, alwaysUseTextEditors, false);
-			}));
+			// This side shows its result, then the partner grid on its own UI thread; Invoke waits
+			// so CellWriter stays suspended until both sides are done. (Both grids share this
+			// thread: a BeginInvoke here is run by Windows' EndInvoke, while Mono's waits forever.)
 			ShowCompareResult(thisResult, otherResult, swapped, alwaysUseTextEditors, true);
 			try {
-				otherGrid.EndInvoke(asyncResult);
+				otherGrid.Invoke((Action)(() => {
+					partner.ShowCompareResult(otherResult, thisResult, otherEscaping, alwaysUseTextEditors, false);
+				}));
 			}
 			catch {
 			}
@@ -123,8 +122,7 @@ namespace XmlEditor
 			if (node == null) {
 				return;
 			}
-			MoveToParentIfHidden(ref node);
-			ApplyCell(node, false, true, true, false, false, false);
+			HighlightNode(node, false);
 			if (isActive) {
 				FocusEditor();
 			}

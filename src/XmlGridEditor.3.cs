@@ -935,11 +935,11 @@ namespace XmlEditor
             // Collapse after load
             if (Options.CollapseAfterLoad) {
                 this.ExpandSubtree(rootNode);
-                rootNode.IsCollapsed = true;      // Don't show root node
+                rootNode.IsCollapsed = false;     // Don't show root node
 
                 foreach (XmlTreeNode _XmlData in rootNode.ChildrenOrEmpty) {
                     if (_XmlData.XmlNode == xmlDoc.DocumentElement) {
-                        _XmlData.IsCollapsed = true;
+                        _XmlData.IsCollapsed = false;
                     }
                 }
             }

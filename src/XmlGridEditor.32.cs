@@ -79,6 +79,11 @@ namespace XmlEditor
 		/// </summary>
 		private void FillSettingsBoxes(List<EditorSettings> profiles, int index)
 		{
+			// The schema editor's preview has no profile list; its boxes stay empty.
+			if (profiles == null)
+			{
+				return;
+			}
 			NamespaceBox.Tag = "1";
 			ModeBox.Tag = "1";
 			NamespaceBox.Items.Clear();

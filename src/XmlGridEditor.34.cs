@@ -815,14 +815,14 @@ namespace XmlEditor
 			}
 		/// <summary>
 		/// The key nodes are paired by when their content differs: the namespace and local name of
-		/// an element or attribute, and the node type of a text, comment or other value node, whose
-		/// text is left out so a changed value still pairs with its old self.
+		/// an element or attribute, and the node type and text of a text value. Texts pair by
+		/// order, so a changed value still meets its old self and its key tells the change.
 		/// </summary>
 		private string GetNodeKey (XmlTreeNode node)
 			{
 				if (node.IsTextNode)
 				{
-					return (node.IsDeleted ? "@#" : "#") + node.NodeType.ToString();
+					return (node.IsDeleted ? "@#" : "#") + node.NodeType.ToString() + "|" + node.Name;
 				}
 				string prefix;
 				string namespaceUri = node.GetNamespace(out prefix);

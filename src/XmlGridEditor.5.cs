@@ -742,7 +742,7 @@ namespace XmlEditor
 
                             if (!target.IsTextNode)
                             {
-                                if (target.IsInGroup)
+                                if (target.Group != null)
                                 {
                                     if (target.ChildCount == 1)
                                     {
