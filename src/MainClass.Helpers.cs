@@ -658,11 +658,19 @@ namespace XmlEditor
         public Line FindNext(XmlTreeNode startNode, int startIndex, ControlFrame options, ref List<XmlTreeNode> visited, out Point screenPosition)
         {
             screenPosition = new Point(-1, -1);
-            Line match = FindMatch(startNode, startIndex, options, CurrentMatch, false, visited);
-            if (match.Node == null)
+            Line match;
+            if (options.SearchBackward)
             {
-                CurrentMatch.Length = -1;
-                match = FindMatch(RootNode, 0, options, CurrentMatch, false, visited);
+                match = FindPreviousMatch(startNode, startIndex, options, visited);
+            }
+            else
+            {
+                match = FindMatch(startNode, startIndex, options, CurrentMatch, false, visited);
+                if (match.Node == null)
+                {
+                    CurrentMatch.Length = -1;
+                    match = FindMatch(RootNode, 0, options, CurrentMatch, false, visited);
+                }
             }
             if (match.Node == null || match.Start < 0)
             {
@@ -675,6 +683,47 @@ namespace XmlEditor
             Rectangle cell = GetCellRectangle(Grid, shown.Column, shown.Row, true);
             screenPosition = Grid.PointToScreen(new Point(cell.Left, cell.Top));
             return match;
+        }
+
+        /// <summary>
+        /// The last match not in visited that lies before startNode in document order (in
+        /// startNode itself too when startIndex is not negative), going round to the end of the
+        /// document once when there is none before it.
+        /// </summary>
+        private Line FindPreviousMatch(XmlTreeNode startNode, int startIndex, ControlFrame options, List<XmlTreeNode> visited)
+        {
+            var order = new Dictionary<XmlTreeNode, int>();
+            for (XmlTreeNode node = RootNode; node != null; node = node.NextInDocumentOrder)
+            {
+                order[node] = order.Count;
+            }
+            int start;
+            if (!order.TryGetValue(startNode, out start))
+            {
+                start = order.Count;
+            }
+            Line before = null;
+            Line last = null;
+            foreach (Line line in CollectMatches(RootNode, options, true))
+            {
+                int position;
+                if (line.Node == null || visited.Contains(line.Node) || !order.TryGetValue(line.Node, out position))
+                {
+                    continue;
+                }
+                if (position < start || (position == start && startIndex >= 0))
+                {
+                    if (before == null || position >= order[before.Node])
+                    {
+                        before = line;
+                    }
+                }
+                else if (last == null || position >= order[last.Node])
+                {
+                    last = line;
+                }
+            }
+            return before ?? last ?? new Line(null);
         }
 
         /// <summary>

@@ -1192,7 +1192,9 @@ namespace XmlEditor
 		{
 			foreach (string file in fileNames)
 			{
-				OpenDocument(ActiveTabControl, file, 1);
+				// A relative name is made absolute, as validation matches errors to documents by
+				// their full path.
+				OpenDocument(ActiveTabControl, File.Exists(file) ? Path.GetFullPath(file) : file, 1);
 				if (UiHelper.GetAsyncKeyState(27) != 0)
 				{
 					break;

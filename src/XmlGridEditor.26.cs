@@ -54,10 +54,10 @@ namespace XmlEditor
                 // through the same mapping before the children are reordered.
                 if (this.Builder.HasSelection && (this.Builder.StartNode.Parent == element))
                 {
-                    int index = this.Builder.StartNode.Index;
+                    int index = this.Builder.StartNode.IndexInParent;
                     int num3 = shuffle_order[index];
                     this.Builder.StartNode = element.ChildrenOrEmpty[num3];
-                    index = this.Builder.EndNode.Index;
+                    index = this.Builder.EndNode.IndexInParent;
                     num3 = shuffle_order[index];
                     this.Builder.EndNode = element.ChildrenOrEmpty[num3];
                 }
@@ -123,7 +123,7 @@ namespace XmlEditor
                             // Siblings between this child's node and the next tree child's node,
                             // such as comments or processing instructions, are copied along with
                             // the child so they keep following it after reordering.
-                            next = child.NextInDocumentOrder;
+                            next = child.NextSibling;
                             if (next == null)
                             {
                                 // For the last child, everything up to the held-back trailing
@@ -138,9 +138,9 @@ namespace XmlEditor
                                 sibling = childNode.NextSibling;
                                 // Tree children without an XML node are skipped to find the next
                                 // child that marks where the copied run of siblings ends.
-                                while ((next.XmlNode == null) && (next.NextInDocumentOrder != null))
+                                while ((next.XmlNode == null) && (next.NextSibling != null))
                                 {
-                                    next = next.NextInDocumentOrder;
+                                    next = next.NextSibling;
                                 }
                                 if (next.XmlNode != null)
                                 {
@@ -185,7 +185,7 @@ namespace XmlEditor
                     shuffled_children.Add(shuffled);
                     // Index must match the child's slot in the new Children list, because later
                     // lookups use ChildrenOrEmpty[Index].
-                    shuffled.Index = position;
+                    shuffled.IndexInParent = position;
                 }
                 // The tree's Children list and the XML order are swapped together at the end so
                 // the two stay in step.
@@ -710,7 +710,7 @@ namespace XmlEditor
                         if (flag3)
                         {
                             element.Group = null;
-                            element.RemoveChildAt(child.Index);
+                            element.RemoveChildAt(child.IndexInParent);
                             childCount--;
                             changed = true;
                             break;
@@ -754,7 +754,7 @@ namespace XmlEditor
                 {
                     closingWhitespace = null;
                 }
-                element.RemoveChildAt(dummy.Index);
+                element.RemoveChildAt(dummy.IndexInParent);
                 element.XmlNode = original;
             }
             element.XmlNode = fragment;

@@ -181,8 +181,8 @@ namespace XmlEditor
                         // The moved block must be placed after the group's last node, so the range
                         // is taken from the first and last nodes' indexes in the parent.
                         int last = result.Count - 1;
-                        int target3key1 = result.Members[first].Index;
-                        int target3key2 = result.Members[last].Index;
+                        int target3key1 = result.Members[first].IndexInParent;
+                        int target3key2 = result.Members[last].IndexInParent;
                         XmlTreeNode layer = result.Header.Parent;
                         List<int> order = new List<int>();
                         List<XmlTreeNode> nodes = new List<XmlTreeNode>();
@@ -320,8 +320,8 @@ namespace XmlEditor
                         int total3 = removedList.Count;
                         int first = 0;
                         int last = result.Count - 1;
-                        int target3key1 = result.Members[first].Index;
-                        int target3key2 = result.Members[last].Index;
+                        int target3key1 = result.Members[first].IndexInParent;
+                        int target3key2 = result.Members[last].IndexInParent;
 
                         XmlTreeNode layer = result.Header.Parent;
                         List<int> order = new List<int>();
@@ -778,8 +778,8 @@ namespace XmlEditor
                     int first = 0;
                     int last = hubinfo.Count - 1;
                     int dims = topLeft.SourceIndex;
-                    int target1key1 = hubinfo.Members[first].Index;
-                    int target1key2 = hubinfo.Members[last].Index;
+                    int target1key1 = hubinfo.Members[first].IndexInParent;
+                    int target1key2 = hubinfo.Members[last].IndexInParent;
                     XmlTreeNode pos = hubinfo.Header.Parent;
                     IsModified = true;
                     NavigateImmediate(false, true);

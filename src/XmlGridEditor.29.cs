@@ -113,9 +113,10 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// Shows node, the difference a compare step found on this side: the cell is selected and
-		/// scrolled into view, a member of a hidden group by its group. The active side, where the
-		/// step was asked for, keeps the focus.
+		/// Shows node, the difference a compare step found on this side, as HighlightNode shows a
+		/// found node: collapsed ancestors are expanded, the cell (a group member's table row) is
+		/// selected and scrolled into view. The active side, where the step was asked for, keeps
+		/// the focus.
 		/// </summary>
 		private void ShowCompareResult(XmlTreeNode node, XmlTreeNode counterpart, bool wrapped, bool forward, bool isActive)
 		{

@@ -4,16 +4,21 @@ using Xunit;
 public class CompareTests
 {
 	[Fact]
-	public void TwoFilesOnTheCommandLineAreCompared()
+	public void TwoFilesOnTheCommandLineAreComparedNodeByNode()
 	{
 		string left = MainWindow.Write("a.xml", "<r>\n\t<b>1</b>\n\t<c>2</c>\n</r>");
 		string right = MainWindow.Write("b.xml", "<r>\n\t<b>1</b>\n\t<c>3</c>\n</r>");
 		using (MainForm form = MainWindow.Start(left, right))
 		{
-			Assert.True(form.MainPanel.IsRightOpen);
-			Assert.Equal(left, form.MainPanel.LeftTabs.ActiveEditor.DocumentText);
-			Assert.Equal(right, form.MainPanel.RightTabs.ActiveEditor.DocumentText);
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlGridEditor rightEditor = form.MainPanel.RightTabs.ActiveEditor;
+			Assert.Equal(left, leftEditor.DocumentText);
+			Assert.Equal(right, rightEditor.DocumentText);
 			Assert.Equal(1, form.MainPanel.Compare());
+			XmlTreeNode changed = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/r/c"), leftEditor.RootNode);
+			XmlTreeNode counterpart = leftEditor.Analyzer.GetLink(changed);
+			Assert.Same(rightEditor.Document.SelectSingleNode("/r/c"), counterpart.XmlNode);
+			Assert.Equal("3", leftEditor.Analyzer.GetLink(changed.Children[0]).Name);
 		}
 	}
 

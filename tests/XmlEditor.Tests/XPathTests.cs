@@ -13,8 +13,7 @@ public class XPathTests
 		{
 			XmlGridEditor editor = form.GetActiveTab();
 			editor.SetPathAndEvaluate("/r/b[2]", false);
-			XmlTreeNode node = editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn);
-			Assert.Same(editor.Document.SelectNodes("/r/b")[1], node.XmlNode);
+			Assert.Same(editor.Document.SelectNodes("/r/b")[1], Assert.Single(editor.GetSelectedNodes()).XmlNode);
 		}
 	}
 
@@ -29,8 +28,7 @@ public class XPathTests
 			Assert.Null(editor.QueryNodes("/r/["));
 			// An index past the last match lands on the last node.
 			Assert.Equal(1, editor.CountMatches("/r/b[5]", false));
-			XmlTreeNode node = editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn);
-			Assert.Same(editor.Document.SelectNodes("/r/b")[1], node.XmlNode);
+			Assert.Same(editor.Document.SelectNodes("/r/b")[1], Assert.Single(editor.GetSelectedNodes()).XmlNode);
 		}
 	}
 }

@@ -1,0 +1,75 @@
+using System.Xml;
+using XmlEditor;
+using Xunit;
+
+public class TableTests
+{
+	const string Xml = "<r>\n\t<i><v>b</v><n>0</n></i>\n\t<i><v>c</v><n>0</n></i>\n\t<i><v>a</v><n>0</n></i>\n</r>";
+
+	// Opens the table of the repeated elements and selects the header cell of one of its columns.
+	static XmlTreeNode SelectColumn(XmlGridEditor editor, string name)
+	{
+		editor.CountMatches("/r/i[1]/v", false);
+		for (int row = 0; row < editor.Info.RowCount; row++)
+		{
+			for (int column = 0; column < editor.Info.ColumnCount; column++)
+			{
+				XmlTreeNode cell = editor.Info.GetNode(row, column);
+				if (cell != null && cell.IsFirstChildOfGroup && cell.Name == name)
+				{
+					editor.ApplyCell(cell, true, true, true, false);
+					return cell;
+				}
+			}
+		}
+		return null;
+	}
+
+	static string Values(XmlGridEditor editor, string name)
+	{
+		string values = "";
+		foreach (XmlNode node in editor.Document.SelectNodes("/r/i/" + name))
+		{
+			values += node.InnerText;
+		}
+		return values;
+	}
+
+	[Fact]
+	public void SortingAColumnReordersTheRows()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			Assert.True(editor.SortLines(1));
+			Assert.Equal("abc", Values(editor, "v"));
+			Assert.Equal(3, editor.Document.SelectNodes("/r/i").Count);
+			Assert.True(editor.IsModified);
+		}
+	}
+
+	[Fact]
+	public void NumberingFillsAColumnWithARunOfNumbers()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "n"));
+			Assert.Equal(3, editor.NumberCells(0.5, 0.25, false));
+			Assert.Equal("0.500.751.00", Values(editor, "n").Replace(',', '.'));
+		}
+	}
+
+	[Fact]
+	public void SortingNeedsAWholeColumnSelected()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/i[2]/v/text()", false);
+			Assert.False(editor.SortLines(1));
+			Assert.Equal("bca", Values(editor, "v"));
+		}
+	}
+}
