@@ -700,24 +700,24 @@ namespace XmlEditor
 							count=parent.ChildCount;
 							if(count > 0)
 							{
-								index=parent.Children[count-1].Index;
+								index=parent.Children[count-1].IndexInParent;
 							}
 							else
 							{
 								index=0;
 							}
-							for(int i=current.Index+1; i < count; i++)
+							for(int i=current.IndexInParent+1; i < count; i++)
 							{
 								if(!parent.Children[i].IsDeleted)
 								{
-									index=parent.Children[i].Index;
+									index=parent.Children[i].IndexInParent;
 									break;
 								}
 							}
 						}
 						else
 						{
-							index=current.Index;
+							index=current.IndexInParent;
 							if(after)
 							{
 								// In a table, "after" means after the whole row group. The code
@@ -731,7 +731,7 @@ namespace XmlEditor
 									{
 										last=last.NextSibling;
 									}
-									index=last.Index;
+									index=last.IndexInParent;
 									if(last.GroupId == current.GroupId && 
 										last.NextSibling == null)
 									{
@@ -814,24 +814,24 @@ namespace XmlEditor
 					count=parent.ChildCount;
 					if(count > 0)
 					{
-						index=parent.Children[0].Index;
+						index=parent.Children[0].IndexInParent;
 					}
 					else
 					{
 						index=0;
 					}
-					for(previous=node.Index-1; previous >= 0; previous--)
+					for(previous=node.IndexInParent-1; previous >= 0; previous--)
 					{
 						if(parent.Children[previous].IsDeleted)
 						{
-							index=parent.Children[previous].Index+1;
+							index=parent.Children[previous].IndexInParent+1;
 							break;
 						}
 					}
 				}
 				else
 				{
-					index=node.Index;
+					index=node.IndexInParent;
 					if(after)
 					{
 						index++;
@@ -907,17 +907,17 @@ namespace XmlEditor
 					count=parent.ChildCount;
 					if(count > 0)
 					{
-						index=parent.Children[count-1].Index;
+						index=parent.Children[count-1].IndexInParent;
 					}
 					else
 					{
 						index=0;
 					}
-					for(next=node.Index+1; next < count; next++)
+					for(next=node.IndexInParent+1; next < count; next++)
 					{
 						if(!parent.Children[next].IsDeleted)
 						{
-							index=parent.Children[next].Index;
+							index=parent.Children[next].IndexInParent;
 							break;
 						}
 					}
@@ -930,7 +930,7 @@ namespace XmlEditor
 				}
 				else
 				{
-					index=node.Index;
+					index=node.IndexInParent;
 					if(after)
 					{
 						if(node.IsInGroup)
@@ -941,7 +941,7 @@ namespace XmlEditor
 							{
 								last=last.NextSibling;
 							}
-							index=last.Index;
+							index=last.IndexInParent;
 							if(last.GroupId == node.GroupId && 
 								last.NextSibling == null)
 							{
@@ -1004,7 +1004,7 @@ namespace XmlEditor
 				child.SetMarkedState(false);
 				if(placeholder != null)
 				{
-					placeholder.Parent.RemoveChildAt(placeholder.Index);
+					placeholder.Parent.RemoveChildAt(placeholder.IndexInParent);
 				}
 				IsModified=true;
 			}

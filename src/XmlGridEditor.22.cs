@@ -366,7 +366,7 @@ namespace XmlEditor
 								}
 							}
 						}
-						node.Parent.RemoveChildAt(node.Index);
+						node.Parent.RemoveChildAt(node.IndexInParent);
 					}
 					else if (node.IsInGroup)
 					{
@@ -406,11 +406,11 @@ namespace XmlEditor
 					{
 						XmlTreeNode lpParent = node.PreviousSibling;
 						UiHelper.RemoveXmlNode(node.XmlNode, node.PrecedingXmlNode, lpParent, true);
-						node.Parent.RemoveChildAt(node.Index);
+						node.Parent.RemoveChildAt(node.IndexInParent);
 					}
 					else
 					{
-						node.Parent.RemoveChildAt(node.Index);
+						node.Parent.RemoveChildAt(node.IndexInParent);
 					}
 					// A parent left with no children is collapsed, so no open empty branch is
 					// shown.
@@ -424,7 +424,7 @@ namespace XmlEditor
 			// done.
 			if (lllInnerText)
 			{
-				node.Parent.RemoveChildAt(node.Index);
+				node.Parent.RemoveChildAt(node.IndexInParent);
 			}
 			if (llReindent)
 			{

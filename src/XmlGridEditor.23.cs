@@ -188,11 +188,11 @@ namespace XmlEditor
                                     {
                                         if (_cNext.IsComplete)
                                         {
-                                            if (_cNext.ChildName.Length > 0) {
-                                                newline = _cNext.ChildName;
-                                            }
                                             if (_cNext.ColumnName.Length > 0) {
-                                                tablename = _cNext.ColumnName;
+                                                newline = _cNext.ColumnName;
+                                            }
+                                            if (_cNext.ChildName.Length > 0) {
+                                                tablename = _cNext.ChildName;
                                             }
                                         }
 

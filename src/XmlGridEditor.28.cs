@@ -868,7 +868,16 @@ namespace XmlEditor
                 for (int column = model.StartColumn; column <= model.EndColumn; column++)
                 {
                     XmlTreeNode cell = model.IsCellSelected(row, column) ? model.GetNode(row, column) : null;
-                    if (cell != null && cell.Row == row && cell.Column == column && !cells.Contains(cell))
+                    // A table line starts in a cell of the table's header node: the line stands for its member.
+                    if (cell != null && cell.IsInGroup && cell.Row != row && cell.Column == column && cell.LayoutSource != null)
+                    {
+                        cell = cell.LayoutSource.GetRowNode(row);
+                    }
+                    else if (cell != null && (cell.Row != row || cell.Column != column))
+                    {
+                        cell = null;
+                    }
+                    if (cell != null && !cells.Contains(cell))
                     {
                         cells.Add(cell);
                     }
@@ -884,7 +893,8 @@ namespace XmlEditor
             XmlDocument targetDocument = target.Document;
             foreach (XmlTreeNode cell in cells)
             {
-                XmlTreeNode link = source.Analyzer.GetLink<XmlTreeNode>(cell);
+                // A read node (bit 2) has no counterpart: its link only marks where it would stand.
+                XmlTreeNode link = source.Analyzer.IsRead<XmlTreeNode>(cell) ? null : source.Analyzer.GetLink<XmlTreeNode>(cell);
                 if (link != null)
                 {
                     if (copyValues && cell.IsTextNode && link.IsTextNode && link.Name != cell.Name && target.CanRenameNode(link, cell.Name))
@@ -897,7 +907,7 @@ namespace XmlEditor
                 {
                     continue;
                 }
-                XmlTreeNode parentLink = source.Analyzer.GetLink<XmlTreeNode>(cell.Parent);
+                XmlTreeNode parentLink = source.Analyzer.IsRead<XmlTreeNode>(cell.Parent) ? null : source.Analyzer.GetLink<XmlTreeNode>(cell.Parent);
                 if (parentLink == null || !(parentLink.XmlNode is XmlElement))
                 {
                     continue;
@@ -917,7 +927,7 @@ namespace XmlEditor
                 XmlNode reference = null;
                 for (XmlTreeNode previous = cell.PreviousSibling; previous != null && reference == null; previous = previous.PreviousSibling)
                 {
-                    XmlTreeNode previousLink = previous.IsDeleted ? null : source.Analyzer.GetLink<XmlTreeNode>(previous);
+                    XmlTreeNode previousLink = previous.IsDeleted || source.Analyzer.IsRead<XmlTreeNode>(previous) ? null : source.Analyzer.GetLink<XmlTreeNode>(previous);
                     if (previousLink != null && previousLink.XmlNode != null && previousLink.XmlNode.ParentNode == targetParent)
                     {
                         reference = previousLink.XmlNode;

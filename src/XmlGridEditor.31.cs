@@ -43,13 +43,17 @@ namespace XmlEditor
 					}
 				}
 				if (IsDirty || !IsTabSwitching) {
-					if (!IsModified) {
+					// A new document has no file to load the text from, so it is written out
+					// from the grid as a modified one is.
+					if (!IsModified && (AllowCellOverflow || System.IO.File.Exists(documentText))) {
 						System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
 						if (!AllowCellOverflow) {
-							TryApplyText(pendingText2, 0, 0, 0);
+							TryApplyText(documentText, 0, 0, 0);
 						} else {
 							text = FragmentParser.ConvertElement(document.DocumentElement, currentNode, FormatSettings, out converted);
-							if (IsDirty) {
+							// A buffer never filled (Tag null, as Deactivate tests it) takes the
+							// converted text too, as a freshly opened JSON file has no text yet.
+							if (IsDirty || Buffer.Tag == null) {
 								Buffer.LoadWithEncoding(TextEncoding, ref text);
 							} else {
 								// Without pending changes nothing is loaded into the buffer, so
@@ -84,7 +88,7 @@ namespace XmlEditor
 							Context.ServerController.TrackInvoke(invokeResult, Editor, this);
 						} else {
 							cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
-							if (IsDirty) {
+							if (IsDirty || Buffer.Tag == null) {
 								Buffer.LoadWithEncoding(TextEncoding, ref text);
 							} else {
 								converted = false;
@@ -670,6 +674,22 @@ namespace XmlEditor
 		public Line FindNext(LoadOptions start, ControlFrame options, out System.Drawing.Point matchPoint)
 		{
 			matchPoint = new System.Drawing.Point(-1, -1);
+			// A replace takes the selection only while it is still exactly the last match; the
+			// search then goes on after the inserted text.
+			if (options.IsReplace && AnchorMatch.Details.IsValid && Buffer.SelectionStartPosition == AnchorMatch.Details && Buffer.CharIndex2 == AnchorMatch.Start) {
+				Line selected = new Line(null);
+				selected.Start = 0;
+				selected.Length = AnchorMatch.Label.Length;
+				selected.RegexMatch = AnchorMatch.RegexMatch;
+				int replacementEnd;
+				string replacement;
+				ReplaceInText(AnchorMatch.Label, selected, new EditOperation(this, options), options, out replacementEnd, out replacement);
+				// The replace is recorded as one step already, not as typed text.
+				Context.Dispatcher.IsSuppressed = true;
+				Buffer.ReplaceSelection(replacement);
+				Context.Dispatcher.IsSuppressed = false;
+				start = Buffer.SelectionEndPosition;
+			}
 			Line match = Buffer.BuildRenderResult(start, options);
 			if (match.Details.IsValid) {
 				int line = match.Details.Line;

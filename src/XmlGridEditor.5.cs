@@ -779,7 +779,6 @@ namespace XmlEditor
                     // Grid updates are batched between BeginUpdate and EndUpdate, so the rebuild
                     // and the selection change paint once.
                     UiHelper.BeginUpdate(Grid);
-Console.Error.WriteLine("DBG target " + target.Name + " " + target.Row + "," + target.Column + " vis=" + target.IsLastInDocument);
                     if (!target.IsLastInDocument)
                     {
                         target.ExpandAncestors();

@@ -99,7 +99,6 @@ namespace XmlEditor
         private GridModel pendingModel;
         private List<int> selectedRows = new List<int>();
         private string pendingText = "";
-        private string pendingText2 = "";
         private string lastSearchText = "";
         /// <summary>
         /// This equals DateTime.MinValue, so any real click time compares as later.
