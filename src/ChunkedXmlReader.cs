@@ -511,6 +511,8 @@ namespace XmlEditor
                 if (_pos >= _windowLen - 1)
                 {
                     uiConv = this._windowLen - 1;
+                    // The cut falls at the current depth, 0 once every element is closed.
+                    iBreakAt = _depth;
                 }
                 else
                 {

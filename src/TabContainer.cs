@@ -281,6 +281,9 @@ namespace XmlEditor
             page.Tag = sourceUri;
             page.UseVisualStyleBackColor = true;
             TabPages.Add(page);
+            // The page gets its window before the editor's, so the editor's windows are made as its
+            // children (Mono does not move them there later).
+            _ = page.Handle;
             XmlGridEditor editor = new XmlGridEditor(form, parentPanel, form.DocumentSettingsValue, parentPanel.Style, form.SchemaEntries, form.DpiX, form.ConfigStore);
             Size size = page.ClientSize;
             editor.InitializeControls(page.Controls, 0, 0, size.Height, size.Width, false, this == parentPanel.RightTabs);

@@ -514,7 +514,7 @@ namespace XmlEditor {
                         // group's last node, not after the placeholder.
                         if (((sibling.IsPlaceholder == true) 
                                     && (sibling.Group != null))) {
-                            insertIndex = (sibling.Group.LastRowNode.Index + 1);
+                            insertIndex = (sibling.Group.LastRowNode.IndexInParent + 1);
                             break;
                         }
                         else {
@@ -529,7 +529,7 @@ namespace XmlEditor {
                                 }
                             }
                         }
-                        insertIndex = (sibling.Index + 1);
+                        insertIndex = (sibling.IndexInParent + 1);
                         break;
                     }
                 }

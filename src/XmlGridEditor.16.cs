@@ -489,7 +489,7 @@ namespace XmlEditor
             {
                 if (child.IsTextNode || child.IsTextMarker)
                 {
-                    textIndex = child.Index;
+                    textIndex = child.IndexInParent;
                     break;
                 }
             }
@@ -531,7 +531,7 @@ namespace XmlEditor
                     foreach (XmlTreeNode item in removedItems)
                     {
                         UiHelper.RemoveXmlNode(item.XmlNode, item.PrecedingXmlNode, item.NextSibling);
-                        item.Parent.RemoveChildAt(item.Index);
+                        item.Parent.RemoveChildAt(item.IndexInParent);
                     }
                 }
                 else
@@ -650,7 +650,7 @@ namespace XmlEditor
                         if (!child.IsVisited)
                         {
                             remaining.Add(child);
-                            child.Index = newIndex++;
+                            child.IndexInParent = newIndex++;
                             if (child.XmlNode != null)
                             {
                                 if (child.IsDeleted)

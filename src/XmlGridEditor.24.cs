@@ -229,7 +229,7 @@ namespace XmlEditor {
 												if (sibling.IsPlaceholder) {
 													targetParent.ReplaceChildNode(newChild, sibling, true);
 												} else {
-													targetParent.InsertChildAt(sibling.Index, newChild, false);
+													targetParent.InsertChildAt(sibling.IndexInParent, newChild, false);
 												}
 
 												// The XML node must be placed explicitly because
@@ -326,7 +326,7 @@ namespace XmlEditor {
 										textChild.IsNodeValue = true;
 									// The new text child gets the index after the last existing
 									// child.
-									textChild.Index = parent.ChildCount;
+									textChild.IndexInParent = parent.ChildCount;
 									parent.AddChild(textChild);
 								}
 								// Comment text only replaces an empty, ungrouped text child;

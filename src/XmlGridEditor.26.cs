@@ -772,7 +772,7 @@ namespace XmlEditor
                     previous = oldChildren[k];
                     previous = this.AttachNode(previous, fragment, whitespace);
                     elementsList.Add(previous);
-                    previous.Index = nextIndex;
+                    previous.IndexInParent = nextIndex;
                     nextIndex++;
                     copied++;
                 }
@@ -894,7 +894,7 @@ namespace XmlEditor
                 previous = oldChildren[i];
                 previous = this.AttachNode(previous, fragment, whitespace);
                 elementsList.Add(previous);
-                previous.Index = nextIndex;
+                previous.IndexInParent = nextIndex;
                 nextIndex++;
             }
             if ((closingWhitespace != null) && !UiHelper.IsWhitespace(fragment.LastChild))

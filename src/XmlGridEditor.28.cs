@@ -169,7 +169,7 @@ namespace XmlEditor
                             continue;
                         }
                         int row = duplicateKeys[j].Value;
-                        index = result.Members[row].Index;
+                        index = result.Members[row].IndexInParent;
                         removedKeys.Add(index);
                         removedList.Add(index);
                     }
@@ -195,7 +195,7 @@ namespace XmlEditor
                         for (int npos = 0; npos < childCount; npos++)
                         {
                             XmlTreeNode child = layer.Children[npos];
-                            int nkey = child.Index;
+                            int nkey = child.IndexInParent;
                             if (nkey >= target3key1 && nkey <= target3key2)
                             {
                                 if (!removedKeys.Contains(nkey))
@@ -310,7 +310,7 @@ namespace XmlEditor
                             continue;
                         }
                         int row = duplicateKeys[j].Value;
-                        key = result.Members[row].Index;
+                        key = result.Members[row].IndexInParent;
                         removedKeys.Add(key);
                         removedList.Add(key);
                     }                   
@@ -332,7 +332,7 @@ namespace XmlEditor
                         for (int npos = 0; npos < childCount; npos++)
                         {
                             XmlTreeNode child = layer.Children[npos];
-                            int nkey1 = child.Index;
+                            int nkey1 = child.IndexInParent;
                             if (nkey1 >= target3key1 && nkey1 <= target3key2)
                             {                                
                                 if (!removedKeys.Contains(nkey1))
@@ -448,10 +448,10 @@ namespace XmlEditor
                     {
                         return result;
                     }
-                    int key1 = group.Members[firstRow].Index;
-                    int key2 = group.Members[lastRow].Index;
-                    int linkedFirst = linkedGroup.Members[0].Index;
-                    int linkedLast = linkedGroup.Members[linkedGroup.Count - 1].Index;
+                    int key1 = group.Members[firstRow].IndexInParent;
+                    int key2 = group.Members[lastRow].IndexInParent;
+                    int linkedFirst = linkedGroup.Members[0].IndexInParent;
+                    int linkedLast = linkedGroup.Members[linkedGroup.Count - 1].IndexInParent;
                     int linkedTotal = linkedLast - linkedFirst + 1;
                     result = true;
                     applying = true;
@@ -477,7 +477,7 @@ namespace XmlEditor
                         {
                             // Example: with linkedFirst 10, a row linked to index 12 has offset 3
                             // and goes to slot 6. The unlinked rows after it go to slot 7.
-                            int offset = linked.Index + 1 - linkedFirst;
+                            int offset = linked.IndexInParent + 1 - linkedFirst;
                             slot = 2 * offset;                                                        
                             buckets[slot] = 1;
                             slots[pos] = slot;
@@ -638,8 +638,8 @@ namespace XmlEditor
                     {
                         return result;
                     }
-                    int key1 = group.Members[firstRow].Index;
-                    int key2 = group.Members[lastRow].Index;
+                    int key1 = group.Members[firstRow].IndexInParent;
+                    int key2 = group.Members[lastRow].IndexInParent;
                     result = true;
                     applying = true;
                     int[] nums1 = new int[total];
@@ -655,7 +655,7 @@ namespace XmlEditor
                     while (j <= lastRow)
                     {
                         XmlTreeNode node = group.Members[j];
-                        nums2[num4] = node.Index;
+                        nums2[num4] = node.IndexInParent;
                         if (Analyzer.IsRead<XmlTreeNode>(node))
                         {
                             nums1[num4] = num3b++;

@@ -379,7 +379,7 @@ namespace XmlEditor
                 if (removable)
                 {
                     // delete element
-                    node.Parent.RemoveChildAt(node.Index);
+                    node.Parent.RemoveChildAt(node.IndexInParent);
                 }
                 else
                 {
@@ -388,7 +388,7 @@ namespace XmlEditor
                         parent = node.Parent;
                         if (parent != null)
                         {
-                            position = node.Index;
+                            position = node.IndexInParent;
 
                             // shift its subtable's elements back
                             node.Parent.RemoveChildAt(position);
@@ -433,7 +433,7 @@ namespace XmlEditor
                         parent = node.Parent;
                         if (parent != null)
                         {
-                            position = node.Index;
+                            position = node.IndexInParent;
                             node.Parent.RemoveChildAt(position);
                             shift--;
                         }
@@ -739,8 +739,8 @@ namespace XmlEditor
                                     newNode = child;
                                     // New elements take an index mapped from their position in the
                                     // sub-table. SourceNode is cleared so the node counts as new.
-                                    insertIndex = UiHelper.GetInsertIndex(node, child.Index);
-                                    newNode.Index = insertIndex;
+                                    insertIndex = UiHelper.GetInsertIndex(node, child.IndexInParent);
+                                    newNode.IndexInParent = insertIndex;
                                     newNode.SourceNode = null;
 
                                     sourceNode.InsertChildAt(insertIndex, newNode, false);
@@ -775,7 +775,7 @@ namespace XmlEditor
                                 newNode.SourceNode = null;
                                 newNode.XmlNode = null;
                                 newNode.Original = null;
-                                insertIndex = UiHelper.GetInsertIndex(node, child.Index);
+                                insertIndex = UiHelper.GetInsertIndex(node, child.IndexInParent);
                                 sourceNode.InsertChildAt(insertIndex, newNode, false);
                                 foreach (XmlTreeNode copiedChild in newNode.ChildrenOrEmpty)
                                 {
