@@ -1,3 +1,5 @@
+using System;
+using System.Reflection;
 using XmlEditor;
 using Xunit;
 
@@ -29,6 +31,25 @@ public class CompareTests
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", text), MainWindow.Write("b.xml", text)))
 		{
 			Assert.Equal(0, form.MainPanel.Compare());
+		}
+	}
+
+	[Fact]
+	public void CopyToLeftAddsARowThatOnlyTheRightHas()
+	{
+		string books = "<catalog>\n\t<book><title>Alpha</title></book>\n\t<book><title>Beta</title></book>\n";
+		string left = MainWindow.Write("a.xml", books + "</catalog>");
+		string right = MainWindow.Write("b.xml", books + "\t<book><title>Gamma</title></book>\n</catalog>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor rightEditor = form.MainPanel.RightTabs.ActiveEditor;
+			rightEditor.CountMatches("/catalog/book[3]", false);
+			form.MainPanel.ActiveTabs = form.MainPanel.RightTabs;
+			// The handler the copy-to-left button calls.
+			typeof(SplitEditorPanel).GetMethod("OnCopyToLeftClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.MainPanel, new object[] { null, EventArgs.Empty });
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			Assert.Equal(3, leftEditor.Document.SelectNodes("/catalog/book").Count);
+			Assert.Equal("Gamma", leftEditor.Document.SelectSingleNode("/catalog/book[3]/title").InnerText);
 		}
 	}
 }

@@ -27,19 +27,9 @@ public class SplitJoinTests
 		return new PathJoinDocumentBuilder().ParseJoinDefinition(joinFile);
 	}
 
-	[Fact]
-	public void SplitPartsAreWellFormedAndJoinBackToTheDocument()
+	// The parts the join file lists are well-formed and join back to the source document.
+	static void AssertPartsJoinBack(string folder, string source, string joinFile)
 	{
-		string folder = MainWindow.Folder();
-		string source = WriteList(folder, 40);
-		string joinFile = Path.Combine(folder, "join.xml");
-		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "parts"), joinFile))
-		{
-			split.Split();
-			Assert.False(split.IsOkBad, string.Join("\n", split.Messages));
-			Assert.True(split.Finished);
-			Assert.True(split.PartNumber > 2);
-		}
 		PathJoinState parts = ReadDefinition(joinFile);
 		Assert.Empty(parts.Errors);
 		XmlFileChecker checker = new XmlFileChecker();
@@ -54,6 +44,22 @@ public class SplitJoinTests
 		XmlDocument result = new XmlDocument();
 		result.Load(joined);
 		Assert.Equal(original.DocumentElement.OuterXml, result.DocumentElement.OuterXml);
+	}
+
+	[Fact]
+	public void SplitPartsAreWellFormedAndJoinBackToTheDocument()
+	{
+		string folder = MainWindow.Folder();
+		string source = WriteList(folder, 40);
+		string joinFile = Path.Combine(folder, "join.xml");
+		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "parts"), joinFile))
+		{
+			split.Split();
+			Assert.False(split.IsOkBad, string.Join("\n", split.Messages));
+			Assert.True(split.Finished);
+			Assert.True(split.PartNumber > 2);
+		}
+		AssertPartsJoinBack(folder, source, joinFile);
 	}
 
 	[Fact]
@@ -74,5 +80,22 @@ public class SplitJoinTests
 		Assert.True(wellFormed.IsOkBad);
 		Assert.Single(wellFormed.Messages);
 		Assert.StartsWith("Not well-formed file '" + Path.Combine(folder, "p_2.xml") + "'", wellFormed.Messages[0]);
+	}
+
+	[Fact]
+	public void AFileSmallerThanThePartSizeSplitsIntoOneWholePart()
+	{
+		string folder = MainWindow.Folder();
+		string source = WriteList(folder, 3);
+		string joinFile = Path.Combine(folder, "join.xml");
+		using (XmlSplitJob split = new XmlSplitJob(source, 100000, Path.Combine(folder, "parts"), joinFile))
+		{
+			split.Split();
+			Assert.False(split.IsOkBad, string.Join("\n", split.Messages));
+			Assert.True(split.Finished);
+			Assert.Equal(1, split.PartNumber);
+		}
+		Assert.Single(Directory.GetFiles(Path.Combine(folder, "parts")));
+		AssertPartsJoinBack(folder, source, joinFile);
 	}
 }
