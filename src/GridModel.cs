@@ -277,10 +277,12 @@ namespace XmlEditor
                 rowHeights[row] = baseHeight + (GetRowLines(row, grid, settings) - 1) * lineHeight;
             }
             loadedRowCount = rowCount;
-            // The grid shows a window of the model rows, as many as fit in its height, and 20
-            // rows more: the editor's row painting moves the window forward only when one of
-            // the last 20 grid rows paints.
-            int shown = Math.Min(rowCount, grid.ClientSize.Height / Math.Max(1, baseHeight) + 1) + 20;
+            // The grid shows a window of the model rows, as many as fit in the tallest height it
+            // can take (the screen, since it is resized without being filled again), and 20 rows
+            // more: the editor's row painting moves the window forward only when one of the last
+            // 20 grid rows paints, and would do so on every paint if one of them were shown.
+            int height = Math.Max(grid.ClientSize.Height, SystemInformation.VirtualScreen.Height);
+            int shown = Math.Min(rowCount, height / Math.Max(1, baseHeight) + 1) + 20;
             grid.RowCount = Math.Max(shown, grid.AllowUserToAddRows ? 1 : 0);
         }
 
