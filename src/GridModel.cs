@@ -277,13 +277,19 @@ namespace XmlEditor
                 rowHeights[row] = baseHeight + (GetRowLines(row, grid, settings) - 1) * lineHeight;
             }
             loadedRowCount = rowCount;
-            // The grid shows a window of the model rows, as many as fit in the tallest height it
-            // can take (the screen, since it is resized without being filled again), and 20 rows
-            // more: the editor's row painting moves the window forward only when one of the last
-            // 20 grid rows paints, and would do so on every paint if one of them were shown.
+            grid.RowCount = Math.Max(GetShownRows(grid), grid.AllowUserToAddRows ? 1 : 0);
+        }
+
+        /// <summary>
+        /// The grid shows a window of the model rows, as many as fit in its height (at least the
+        /// screen's, since it is resized without being filled again), and 20 rows more: the
+        /// editor's row painting moves the window forward when one of the last 20 grid rows
+        /// paints, and would do so on every paint if one of them were shown.
+        /// </summary>
+        private int GetShownRows(DataGridView grid)
+        {
             int height = Math.Max(grid.ClientSize.Height, SystemInformation.VirtualScreen.Height);
-            int shown = Math.Min(rowCount, height / Math.Max(1, baseHeight) + 1) + 20;
-            grid.RowCount = Math.Max(shown, grid.AllowUserToAddRows ? 1 : 0);
+            return Math.Min(rowCount, height / Math.Max(1, grid.RowTemplate.Height) + 1) + 20;
         }
 
         /// <summary>
@@ -445,6 +451,11 @@ namespace XmlEditor
             visibleEndRow = Math.Min(rowCount - 1, visibleStartRow + grid.DisplayedRowCount(true) - 1);
             visibleStartColumn = Math.Max(0, grid.FirstDisplayedScrollingColumnIndex);
             visibleEndColumn = Math.Min(columnCount - 1, visibleStartColumn + grid.DisplayedColumnCount(true) - 1);
+            // A grid grown taller than the rows it was filled with gets more of them.
+            if (grid.RowCount > 0 && grid.RowCount < GetShownRows(grid))
+            {
+                grid.RowCount = GetShownRows(grid);
+            }
         }
 
         /// <summary>
