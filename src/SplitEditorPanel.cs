@@ -2374,12 +2374,16 @@ namespace XmlEditor {
 				}
 				// Properties are set only on real change to avoid triggering more Resize events.
 				if(height>0) {
+					// The table layout would put the pane back into its cell at once (and so repaint it
+					// again, without end); the bounds set here hold until the next real layout.
+					SuspendLayout();
 					if(LeftPane.Top!=top) {
 						LeftPane.Top=top;
 					}
 					if(LeftPane.Height!=height) {
 						LeftPane.Height=height;
 					}
+					ResumeLayout(false);
 				}
 			}
 		}
