@@ -937,11 +937,11 @@ namespace XmlEditor
                   if (firstChild.IsTextMarker)
                   {
                     if (firstChild.ChildCount > 0)
-                      textNode.Name = firstChild.Children[0].Name;
+                      textNode.InnerValue = firstChild.Children[0].InnerValue;
                   }
                   else
                   {
-                    textNode.Name = template.Children[0].Name;
+                    textNode.InnerValue = template.Children[0].InnerValue;
                   }
                   textNode.SetMarkedState(Options3.RemoveEmptyElements);
                 }
