@@ -85,6 +85,9 @@ namespace XmlEditor
 			{
 				return;
 			}
+			// Like sending the redraw message to its window in Windows, this makes the control's
+			// window, so Invoke and BeginInvoke can be used on the control afterwards.
+			_ = control.Handle;
 			int count;
 			suspendedControls.TryGetValue(control, out count);
 			suspendedControls[control] = count + 1;
