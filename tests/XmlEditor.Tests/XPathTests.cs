@@ -31,4 +31,15 @@ public class XPathTests
 			Assert.Same(editor.Document.SelectNodes("/r/b")[1], Assert.Single(editor.GetSelectedNodes()).XmlNode);
 		}
 	}
+
+	[Fact]
+	public void PathBarLiesOnTheTablePageBelowTheGrid()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.True(editor.PathTextBox.Bottom <= editor.PathTextBox.Parent.ClientSize.Height);
+			Assert.True(editor.Grid.Bottom <= editor.PathTextBox.Top);
+		}
+	}
 }
