@@ -1555,7 +1555,8 @@ namespace XmlEditor {
 						XmlNode.Value=protector.MarkNumericEntities(Name);
 						IsModified=false; }
 				}
-				if ( !IsTextNode && XmlNode != null && Name != XmlNode.Name ) {
+				// A comment has no name to rename: its label, a hidden text, is no XML name.
+				if ( !IsTextNode && XmlNode != null && XmlNode.NodeType != XmlNodeType.Comment && Name != XmlNode.Name ) {
 					// A name that is not valid XML goes back to the DOM name and nothing is
 					// renamed.
 					try { XmlConvert.VerifyName(Name);

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
@@ -37,5 +38,20 @@ public class EditTests
 			Assert.Equal("old", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.False(editor.IsModified);
 		}
+	}
+
+	[Fact]
+	public void CommentedOutElementIsSavedInTheComment()
+	{
+		string path = MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>");
+		string copy = Path.Combine(MainWindow.Folder(), "b.xml");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/root/note", false));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			Assert.True(form.ReplaceDocumentFile(editor, copy));
+		}
+		Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
 	}
 }
