@@ -21,6 +21,7 @@ namespace XmlEditor {
             // Validation runs before the XML is rewritten. Relinking runs after it, because the
             // reindent pass replaces and inserts whitespace nodes that tree nodes point at.
             ValidateNodes(rootNode);
+            RestoreNodeValues(rootNode.XmlNode, Options3, true);
             ReindentChildren(rootNode.XmlNode, 0, c, size, newline);
             RelinkNodes(rootNode);
             IsModified = true;

@@ -18,4 +18,15 @@ public class IndentTests
 		}
 		Assert.Equal("<r>\n  <a>\n    <b>1</b>\n  </a>\n  <c />\n</r>", File.ReadAllText(copy));
 	}
+
+	[Fact]
+	public void IndentLeavesNoPlaceholderOnEmptyElements()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r><a><b>1</b><b>2</b></a><c/></r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ApplyIndent(' ', 4, "\n");
+			Assert.Equal("<r>\n    <a>\n        <b>1</b>\n        <b>2</b>\n    </a>\n    <c />\n</r>", editor.Document.OuterXml);
+		}
+	}
 }
