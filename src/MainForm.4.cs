@@ -567,6 +567,7 @@ namespace XmlEditor
         SchemaEntry file = SchemaEntry.Load(path, out e);
         if (file != null)
         {
+          file.IsAutoDetected = true;
           StatusBarModel.Add(file, false, true, true, out success);
         }
         mustAddToRecentFiles = mustAddToRecentFiles || success;

@@ -80,7 +80,7 @@ namespace XmlEditor
         {
             foreach (SchemaEntry entry in entries)
             {
-                if (detectedOnly && !entry.IsAutoDetected)
+                if (detectedOnly && entry.IsAutoDetected)
                 {
                     continue;
                 }

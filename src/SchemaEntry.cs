@@ -16,7 +16,9 @@ namespace XmlEditor
         /// </summary>
         public List<SchemaSource> Sources = new List<SchemaSource>();
         /// <summary>
-        /// Found in a document (by its schema location or inline) rather than added by the user.
+        /// An entry of the user's schema list (the status bar model) rather than one found in a
+        /// document: validation adds these to the schema set, reloads them and keeps them in step
+        /// with that list.
         /// </summary>
         public bool IsAutoDetected;
         /// <summary>
@@ -177,11 +179,12 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Whether both entries hold the same schemas.
+        /// Whether both entries hold the same schemas in the same enabled state, so a document's
+        /// copy of a list entry the user enabled or disabled no longer counts as that entry.
         /// </summary>
         public bool HasSameSources(SchemaEntry other)
         {
-            if (other == null || other.Sources.Count != Sources.Count)
+            if (other == null || other.Sources.Count != Sources.Count || other.IsEnabled != IsEnabled)
             {
                 return false;
             }

@@ -139,7 +139,7 @@ namespace XmlEditor
         {
             get
             {
-                return Entry != null && !Entry.IsAutoDetected;
+                return Entry != null && Entry.IsAutoDetected;
             }
         }
 

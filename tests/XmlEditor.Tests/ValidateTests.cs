@@ -1,19 +1,22 @@
 using System.IO;
+using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
 
 public class ValidateTests
 {
+	const string Schema =
+		"<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">\n" +
+		"\t<xs:element name=\"r\"><xs:complexType><xs:sequence>\n" +
+		"\t\t<xs:element name=\"n\" type=\"xs:int\" maxOccurs=\"unbounded\"/>\n" +
+		"\t</xs:sequence></xs:complexType></xs:element>\n" +
+		"</xs:schema>";
+
 	[Fact]
 	public void DocumentIsValidatedAgainstTheSchemaItNames()
 	{
 		string folder = MainWindow.Folder();
-		File.WriteAllText(Path.Combine(folder, "s.xsd"),
-			"<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\">\n" +
-			"\t<xs:element name=\"r\"><xs:complexType><xs:sequence>\n" +
-			"\t\t<xs:element name=\"n\" type=\"xs:int\" maxOccurs=\"unbounded\"/>\n" +
-			"\t</xs:sequence></xs:complexType></xs:element>\n" +
-			"</xs:schema>");
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), Schema);
 		string path = Path.Combine(folder, "a.xml");
 		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n>1</n>\n\t<n>abc</n>\n</r>");
 		using (MainForm form = MainWindow.Start(path))
@@ -27,4 +30,26 @@ public class ValidateTests
 			Assert.Equal(2, line);
 		}
 	}
+
+	[Fact]
+	public void SchemaAddedToTheListValidatesTheDocumentUntilDisabled()
+	{
+		string xsd = MainWindow.Write("s.xsd", Schema);
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<n>1</n>\n\t<n>abc</n>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			form.LoadFiles(new[] { xsd });
+			while (editor.IsWorkerRunning)
+			{
+				Application.DoEvents();
+			}
+			editor.Model.ValidateSchema(false, editor.IsLocked, false);
+			Assert.Equal(1, editor.Model.ErrorCount);
+			form.LeftPane.FillTree(editor, form);
+			form.ToggleNodeChecked(form.LeftPane.Nodes[0].Nodes[0]);
+			editor.Model.ValidateSchema(false, editor.IsLocked, false);
+			Assert.False(editor.Model.HasErrors);
+		}
+	}
+
 }
