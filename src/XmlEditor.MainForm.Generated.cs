@@ -922,6 +922,9 @@ namespace XmlEditor
                             editor.RebuildGrid(false, true);
                             editor.ShowCell(false);
                         }
+                        // A node without a cell of its own, such as an element shown as a cell of
+                        // a table, is selected by the cell that shows it.
+                        node = node.FindMatchingNode(true);
 
                         // Selection, cursor and scroll all use the node's row, column and spans
                         // after any rebuild, so they match the current layout.

@@ -52,4 +52,24 @@ public class ValidateTests
 		}
 	}
 
+	[Fact]
+	public void GoingToAnUnexpectedElementSelectsItsCell()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), Schema.Replace("type=\"xs:int\" maxOccurs=\"unbounded\"/>",
+			"maxOccurs=\"unbounded\"><xs:complexType><xs:sequence><xs:element name=\"v\"/></xs:sequence></xs:complexType></xs:element>"));
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n><v>1</v></n>\n\t<n><v>2</v><w>3</w></n>\n</r>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Model.ValidateSchema(false, false, false);
+			Assert.Equal(1, editor.Model.ErrorCount);
+			form.GoToErrorLocation(editor.Model, editor, 0);
+			XmlTreeNode cell = editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn);
+			Assert.NotNull(cell);
+			Assert.Equal("w", cell.Parent.Name);
+			Assert.Equal("3", cell.Name);
+		}
+	}
 }
