@@ -78,7 +78,7 @@ namespace XmlEditor
                 if (leftNodeIndex >= 0)
                 {
                     node = leftParent.Children[leftNodeIndex];
-                    leftGroup = node.GroupIndex;
+                    leftGroup = node.GroupId;
                     if (leftGroup >= 0)
                     {
                         // Consecutive nodes of the same group are collapsed, so each group
@@ -150,7 +150,7 @@ namespace XmlEditor
                 if (rightNodeIndex >= 0)
                 {
                     node = rightParent.Children[rightNodeIndex];
-                    rightGroup = node.GroupIndex;
+                    rightGroup = node.GroupId;
                     if (rightGroup >= 0)
                     {
                         if (rightGroup != lastGroup)

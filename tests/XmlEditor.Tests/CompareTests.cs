@@ -52,4 +52,29 @@ public class CompareTests
 			Assert.Equal("Gamma", leftEditor.Document.SelectSingleNode("/catalog/book[3]/title").InnerText);
 		}
 	}
+
+	static string Books(params string[] rows)
+	{
+		string text = "<books>\n";
+		foreach (string row in rows)
+		{
+			string[] cells = row.Split(' ');
+			text += "\t<book><title>" + cells[0] + "</title><price>" + cells[1] + "</price></book>\n";
+		}
+		return text + "</books>";
+	}
+
+	[Fact]
+	public void TableRowsWithAChangedAndARemovedRowCompareAtStart()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "B 2", "C 3", "D 4"));
+		string right = MainWindow.Write("b.xml", Books("A 9", "X 2", "C 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlTreeNode price = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/books/book[1]/price"), leftEditor.RootNode);
+			Assert.Equal("9", leftEditor.Analyzer.GetLink(price.Children[0]).Name);
+			Assert.Equal(1, form.MainPanel.Compare());
+		}
+	}
 }
