@@ -465,6 +465,20 @@ namespace XmlEditor
             }
         }
 
+        /// <summary>
+        /// The node at the cursor; in a table the member whose line holds the cursor, as
+        /// ShowCompare takes it.
+        /// </summary>
+        private XmlTreeNode NodeAtCursor()
+        {
+            XmlTreeNode node = selection.CurrentNode;
+            if (node != null && node.IsInGroup && node.LayoutSource != null && node.LayoutSource.GetRowNode(selection.CurrentRow) != null)
+            {
+                return node.LayoutSource.GetRowNode(selection.CurrentRow);
+            }
+            return node;
+        }
+
         public void UpdateButtonStates()
         {
             // Without a compare view there are no buttons to update. A filtered view disables them
@@ -477,12 +491,14 @@ namespace XmlEditor
                 // overwrite each other.
                 if (compareView.GetActiveEditor() == this)
                 {
-                    bool canCopyLeft = CellWriter.CanMoveNext(this, selection.CurrentNode,
-                        CellWriter.GetOtherEnd(this).selection.CurrentNode);
-                    bool canCopyRight = CellWriter.CanMovePrevious(this, selection.CurrentNode,
-                        CellWriter.GetOtherEnd(this).selection.CurrentNode);
-                    compareView.SetSaveButtonState(true, canCopyLeft);
-                    compareView.SetSaveButtonState(false, canCopyRight);
+                    // CanMovePrevious is true while the last difference lies after the selection,
+                    // CanMoveNext while the first one lies before it.
+                    bool hasNextDiff = CellWriter.CanMovePrevious(this, NodeAtCursor(),
+                        CellWriter.GetOtherEnd(this).NodeAtCursor());
+                    bool hasPreviousDiff = CellWriter.CanMoveNext(this, NodeAtCursor(),
+                        CellWriter.GetOtherEnd(this).NodeAtCursor());
+                    compareView.SetHelpButtonState(true, hasNextDiff);
+                    compareView.SetHelpButtonState(false, hasPreviousDiff);
                     bool leftAvailable;
                     bool rightAvailable;
                     bool canPrevious;
@@ -495,8 +511,8 @@ namespace XmlEditor
             }
             else if (HasFocus)
             {
-                compareView.SetSaveButtonState(true, false);
-                compareView.SetSaveButtonState(false, false);
+                compareView.SetHelpButtonState(true, false);
+                compareView.SetHelpButtonState(false, false);
                 // Outside compare mode only the last navigation flag stays on, on both sides.
                 compareView.SetMainButtonsState(true, false, false, false, true);
                 compareView.SetMainButtonsState(false, false, false, false, true);

@@ -77,4 +77,36 @@ public class CompareTests
 			Assert.Equal(1, form.MainPanel.Compare());
 		}
 	}
+
+	[Fact]
+	public void NextAndPreviousDifferenceButtonsStepThroughTheDifferences()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "B 2", "C 3", "D 4"));
+		string right = MainWindow.Write("b.xml", Books("A 9", "B 2", "C 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			SplitEditorPanel panel = form.MainPanel;
+			XmlGridEditor leftEditor = panel.LeftTabs.ActiveEditor;
+			ActionButton next = Button(panel, "nextDiffButton");
+			ActionButton previous = Button(panel, "prevDiffButton");
+			panel.ActiveTabs = panel.LeftTabs;
+			leftEditor.CountMatches("/books/book[1]/title", false);
+			leftEditor.UpdateButtonStates();
+			Assert.True(next.Active);
+			Assert.False(previous.Active);
+			next.PerformClick();
+			Assert.Equal("1", leftEditor.Info.CurrentNode.Name);
+			next.PerformClick();
+			// The removed fourth book is the last difference.
+			Assert.False(next.Active);
+			Assert.True(previous.Active);
+			previous.PerformClick();
+			Assert.Equal("1", leftEditor.Info.CurrentNode.Name);
+		}
+	}
+
+	static ActionButton Button(SplitEditorPanel panel, string name)
+	{
+		return (ActionButton)typeof(SplitEditorPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
+	}
 }
