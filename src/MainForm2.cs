@@ -269,7 +269,7 @@ namespace XmlEditor
 
 			// The XML sample is shown without an immediate comparison. The subtrees are then
 			// collapsed and the cursor is placed at cell 0,0 in both editors before the cells are
-			// refreshed.
+			// refreshed and the sample is compared, keeping that position.
 			xmlPanel.RunComparison(false, true); // don't compare, show xml
 			xmlPanel.ExtendGrids();
 			xmlPanel.UpdateButtonStates();
@@ -280,7 +280,7 @@ namespace XmlEditor
 			editors[0].RefreshCell();
 			editors[1].RefreshCell();
 
-			xmlPanel.Refresh();
+			xmlPanel.Compare(true);
 
 			// The left and right grids get different third arguments, 5 and 6, for both their fore
 			// and back colors.
@@ -608,7 +608,7 @@ namespace XmlEditor
 			else xmlIgnorePrefixValuesCheckBox.Enabled = true;
 
 			RefreshZoomEditors();
-			xmlPanel.Refresh();
+			xmlPanel.Compare(true);
 		}
 		//--------------------------------------
 		// change settings of xml compare
@@ -622,7 +622,7 @@ namespace XmlEditor
 			SetChanged(true);
 
 			RefreshZoomEditors();
-			xmlPanel.Refresh();
+			xmlPanel.Compare(true);
 		}
 		//--------------------------------------
 		// reset settings of text compare
@@ -646,7 +646,7 @@ namespace XmlEditor
 			InitControls(style); // initialize settings
 
 			RefreshZoomEditors();
-			xmlPanel.Refresh();
+			xmlPanel.Compare(true);
 		}
 		//--------------------------------------
 		protected override void Dispose(bool disposing)
