@@ -165,22 +165,6 @@ namespace XmlEditor
         /// </summary>
         public Color BorderLinkColor;
         /// <summary>
-        /// colour of a read (compared and different) cell, selected
-        /// </summary>
-        public Color ReadColor;
-        /// <summary>
-        /// colour of a read cell
-        /// </summary>
-        public Color ReadColorInactive;
-        /// <summary>
-        /// colour of a defined (only on this side) cell, selected
-        /// </summary>
-        public Color DefinedColor;
-        /// <summary>
-        /// colour of a defined cell
-        /// </summary>
-        public Color DefinedColorInactive;
-        /// <summary>
         /// colour of a read attribute cell, selected
         /// </summary>
         public Color ReadAttributeColor;
@@ -327,10 +311,6 @@ namespace XmlEditor
             BorderBarColor = source.BorderBarColor;
             ModifiedLinkColor = source.ModifiedLinkColor;
             BorderLinkColor = source.BorderLinkColor;
-            ReadColor = source.ReadColor;
-            ReadColorInactive = source.ReadColorInactive;
-            DefinedColor = source.DefinedColor;
-            DefinedColorInactive = source.DefinedColorInactive;
             ReadAttributeColor = source.ReadAttributeColor;
             ReadAttributeColorInactive = source.ReadAttributeColorInactive;
             DefinedAttributeColor = source.DefinedAttributeColor;
@@ -430,10 +410,6 @@ namespace XmlEditor
             BorderBarColor = Color.FromArgb(90, 140, 210);
             ModifiedLinkColor = Color.FromArgb(210, 170, 60);
             BorderLinkColor = Color.FromArgb(90, 140, 210);
-            ReadColor = Color.FromArgb(255, 210, 160);
-            ReadColorInactive = Color.FromArgb(255, 230, 200);
-            DefinedColor = Color.FromArgb(180, 230, 180);
-            DefinedColorInactive = Color.FromArgb(210, 245, 210);
             ReadAttributeColor = Color.FromArgb(240, 190, 140);
             ReadAttributeColorInactive = Color.FromArgb(250, 215, 180);
             DefinedAttributeColor = Color.FromArgb(160, 215, 160);

@@ -233,16 +233,16 @@ namespace XmlEditor
                                         if (Analyzer.IsRead<XmlTreeNode>(SlashToBase))
                                         {
                                             if (IsActive)
-                                                CellColor = Options2.ReadColor;
+                                                CellColor = Options2.XmlInsertedNodeModifiedColor;
                                             else
-                                                CellColor = Options2.ReadColorInactive;
+                                                CellColor = Options2.XmlInsertedNodeColor;
                                         }
                                         else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
                                         {
                                             if (IsActive)
-                                                CellColor = Options2.DefinedColor;
+                                                CellColor = Options2.XmlValueModifiedColor;
                                             else
-                                                CellColor = Options2.DefinedColorInactive;
+                                                CellColor = Options2.XmlValueColor;
                                         }
                                     }
                                 }
@@ -255,23 +255,23 @@ namespace XmlEditor
                                     Analyzer.ReplaceFlags(TheCell.Group, 2);
 
 								if (Analyzer.IsRead<NodeGroup>(TheCell.Group))
-									BGColor = IsActive ? Options2.ReadColor : Options2.ReadColorInactive;
+									BGColor = IsActive ? Options2.XmlInsertedNodeModifiedColor : Options2.XmlInsertedNodeColor;
 								else if (Analyzer.IsDefined<NodeGroup>(TheCell.Group))
-									BGColor = IsActive ? Options2.DefinedColor : Options2.DefinedColorInactive;
+									BGColor = IsActive ? Options2.XmlValueModifiedColor : Options2.XmlValueColor;
 							}
 							else if (Analyzer.IsRead<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColor : Options2.ReadColor;
+									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColor : Options2.XmlInsertedNodeModifiedColor;
 								else
-									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColorInactive : Options2.ReadColorInactive;
+									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColorInactive : Options2.XmlInsertedNodeColor;
 							}
 							else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColor : Options2.DefinedColor;
+									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColor : Options2.XmlValueModifiedColor;
 								else
-									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColorInactive : Options2.DefinedColorInactive;
+									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColorInactive : Options2.XmlValueColor;
 							}
 
 							// Frame borders are computed for every member except the first of its
