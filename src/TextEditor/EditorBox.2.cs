@@ -11,6 +11,22 @@ namespace TextEditor
 {
 	public partial class EditorBox : RichTextBox
 	{
+		/// <summary>
+		/// Mono's text box paints its own document on WM_PAINT and marks the paint as handled, so
+		/// OnPaint is not raised there even with UserPaint set. The control's drawing runs after it,
+		/// while the control is shown, as Windows sends no WM_PAINT to a hidden window.
+		/// </summary>
+		protected override void WndProc(ref Message m)
+		{
+			base.WndProc(ref m);
+			
+			if (m.Msg == 0x000F && Visible) {
+				using (Graphics graphics = CreateGraphics()) {
+					OnPaint(new PaintEventArgs(graphics, ClientRectangle));
+				}
+			}
+		}
+		
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);
