@@ -15,6 +15,7 @@ namespace XmlEditor {
         public XmlGridEditor ParentForm { get { return ownerDocument; }}
         public MainForm Anchor { get {return hostControl;}}
         public SplitEditorPanel Settings { get {return compareView;}}
+        internal AppContext ConfigStore { get {return fontStyler;}}
         /// <summary>
         /// An embedded editor always reports that undo is available and that redo is not.
         /// </summary>
@@ -209,6 +210,7 @@ this.HeaderLabel = new System.Windows.Forms.Label();
 this.NamespaceLabel = new System.Windows.Forms.Label();
 this.ModeLabel = new System.Windows.Forms.Label();
 this.Editor = new TextEditor.EditorBox();
+this.Editor.IsEmbedded = true;
 this.Editor.Initialize(this, this.Grid, 0, null);
     this.Editor.PlainText = "";
 this.ValueBox = new System.Windows.Forms.Label();

@@ -300,7 +300,7 @@ namespace XmlEditor
                 for (int index = 0; index < tableRoot.ChildCount; index++)
                 {
                     XmlTreeNode tableNode = tableRoot.Children[index];
-                    XmlTreeNode sourceNode = tableNode.SourceNode;
+                    XmlTreeNode sourceNode = tableNode.Original;
                     replaced = false;
                     if (sourceNode != null)
                     {

@@ -12,7 +12,7 @@ namespace TextEditor
 	{
 		public void InsertText(string text)
 		{
-			if (!Context.Settings.IsEditable)
+			if (Context.Settings != null && !Context.Settings.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -73,7 +73,7 @@ namespace TextEditor
 
 		public void DeleteAtCaret(bool wholeWord)
 		{
-			if (!Context.Settings.IsEditable)
+			if (Context.Settings != null && !Context.Settings.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -109,7 +109,7 @@ namespace TextEditor
 
 		public void BackspaceCharacter()
 		{
-			if (!Context.Settings.IsEditable)
+			if (Context.Settings != null && !Context.Settings.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -157,7 +157,7 @@ namespace TextEditor
 
 		public void ReplaceSelectionWith(ref string text, bool force)
 		{
-			if (!Context.Settings.IsEditable)
+			if (Context.Settings != null && !Context.Settings.IsEditable)
 				return;
 
 			if (!IsEmbedded)
@@ -854,7 +854,7 @@ namespace TextEditor
 				return;
 			}
 
-			if (FloatingScrollBar && !(Context.Settings.IsRightOpen)) {
+			if (FloatingScrollBar && !(Context.Settings != null && Context.Settings.IsRightOpen)) {
 				return;
 			}
 

@@ -14,7 +14,7 @@ namespace TextEditor
         {
             get
             {
-                return this.Context.Context.ConfigStore;
+                return this.Context.ConfigStore;
             }
         }
 

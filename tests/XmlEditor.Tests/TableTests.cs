@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using System.Xml;
 using XmlEditor;
 using Xunit;
@@ -70,6 +71,24 @@ public class TableTests
 			editor.CountMatches("/r/i[2]/v/text()", false);
 			Assert.False(editor.SortLines(1));
 			Assert.Equal("bca", Values(editor, "v"));
+		}
+	}
+
+	[Fact]
+	public void CtrlTOpensAColumnInItsOwnWindowAndMergesItBack()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			editor.HandleKeyDown(editor, new KeyEventArgs(Keys.Control | Keys.T));
+			Form window = form.ForwardStack.Peek();
+			XmlGridEditor table = (XmlGridEditor)window.Tag;
+			Assert.Equal(3, table.RootNode.ChildCount);
+			table.ApplyCell(table.Info.GetNode(1, 1), true, true, true, false);
+			Assert.Equal(3, table.NumberCells(1, 1, true));
+			window.Close();
+			Assert.Equal("123", Values(editor, "v"));
 		}
 	}
 }
