@@ -116,6 +116,10 @@ namespace XmlEditor
             if (selection.CurrentRow >= 0 && selection.CurrentColumn >= 0)
             {
                 XmlTreeNode iiCurrent = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+                // A row-number cell shows the table's header node; the row picked there is the
+                // member on the cursor's line, as ShowCompare reads it.
+                if (iiCurrent != null && iiCurrent.IsInGroup && iiCurrent.LayoutSource != null && iiCurrent.LayoutSource.GetRowNode(selection.CurrentRow) != null)
+                    iiCurrent = iiCurrent.LayoutSource.GetRowNode(selection.CurrentRow);
                 if (iiCurrent != null)
                 {
                     bool bEnvelope = (iiCurrent.IsDeleted && iiCurrent.IsTextNode);
