@@ -18,6 +18,8 @@ namespace XmlEditor
         /// Filled by CopyFrom or Parse before the keys are made, then kept in step by AddKey.
         /// </summary>
         public List<string> Names;
+        /// <summary>The number of rows a merge of rows updated or added in the table.</summary>
+        public int ReplaceCount;
         private List<bool> hasValue;
 
         public NodeGroup()

@@ -763,6 +763,10 @@ namespace XmlEditor {
 			if (text == null || text.Length == 0 || rootNode == null)
 				return false;
 
+			XmlTreeNode table = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+			if (options.TargetColumn.Length > 0 && table != null && table.Group != null)
+				return MergeRows(text, table.Group, options, showErrors);
+
 			if (!text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
 				NavigateImmediate(false, true);
 				PasteText(text, formatAll);
@@ -836,6 +840,89 @@ namespace XmlEditor {
 			}
 			EndEdit();
 			return pasted;
+		}
+
+		/// <summary>
+		/// Merges the rows of text into the table of group as options ask: a row whose value in the
+		/// target column equals (in the case chosen) that of rows of the table updates those rows,
+		/// any other row is added after the table's last row when new values are allowed. The text
+		/// is a grid copy, whose rows name their columns, or lines of fields in the order of the
+		/// table's columns. Each row updated or added counts in the group's ReplaceCount.
+		/// </summary>
+		private bool MergeRows(string text, NodeGroup group, MergeOptions options, bool showErrors) {
+			int target = group.IndexOf(options.TargetColumn, options.IsAttribute);
+			List<string[]> rows = new List<string[]>();
+			if (text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
+				PreservingXmlDocument document = new PreservingXmlDocument();
+				if (!PasteFromClipboard(ref document, text, true, showErrors))
+					return false;
+				foreach (XmlElement row in document.DocumentElement.ChildNodes.OfType<XmlElement>())
+					rows.Add(group.Keys.Select(key => FindColumnXml(row, key, false)).Select(node => node != null ? node.InnerText : null).ToArray());
+			} else {
+				string separator = Options.UseSeparatorPaste && Options.SeparatorPasteText.Length > 0 ? Options.SeparatorPasteText : "\t";
+				foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
+					rows.Add(line.Split(new string[] { separator }, StringSplitOptions.None).Select(field => UiHelper.DecodeCellText(field, Options.UseSeparatorCopy)).ToArray());
+			}
+			if (target < 0)
+				return false;
+
+			NavigateImmediate(false, true);
+			int count = group.ReplaceCount;
+			XmlNode last = group.LastRowNode.XmlNode;
+			foreach (string[] values in rows) {
+				if (target >= values.Length || values[target] == null)
+					continue;
+				bool matched = false;
+				foreach (XmlTreeNode member in group.Members) {
+					XmlNode key = FindColumnXml((XmlElement)member.XmlNode, group.Keys[target], false);
+					if (key != null && string.Equals(key.InnerText, values[target], options.CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)) {
+						SetColumnValues((XmlElement)member.XmlNode, group, values, false);
+						matched = true;
+						group.ReplaceCount++;
+					}
+				}
+				if (!matched && options.AllowNewValues) {
+					XmlElement added = (XmlElement)last.CloneNode(true);
+					SetColumnValues(added, group, values, true);
+					if (UiHelper.IsWhitespace(last.PreviousSibling))
+						last = last.ParentNode.InsertAfter(last.PreviousSibling.CloneNode(true), last);
+					last = last.ParentNode.InsertAfter(added, last);
+					group.ReplaceCount++;
+				}
+			}
+			if (group.ReplaceCount > count) {
+				IsModified = true;
+				UpdateDocument();
+			}
+			ReplaceRootNode(rootNode, false);
+			RebuildGrid(false, true);
+			ShowCell(false);
+			EndEdit();
+			return group.ReplaceCount > count;
+		}
+
+		/// <summary>
+		/// Writes values (one per column of group, null for none) into the row; with clear, the
+		/// columns without a value are emptied.
+		/// </summary>
+		private static void SetColumnValues(XmlElement row, NodeGroup group, string[] values, bool clear) {
+			for (int i = 0; i < group.ColumnCount; i++) {
+				string value = i < values.Length ? values[i] : null;
+				if (value != null || clear)
+					FindColumnXml(row, group.Keys[i], true).InnerText = value ?? "";
+			}
+		}
+
+		/// <summary>
+		/// The attribute or child element of row that holds the column of key (the row itself for
+		/// the text column), made when create is set and it is missing; otherwise null then.
+		/// </summary>
+		private static XmlNode FindColumnXml(XmlElement row, XmlTreeNode key, bool create) {
+			if (key.IsDeleted)
+				return row.GetAttributeNode(key.Name) ?? (create ? row.Attributes.Append(row.OwnerDocument.CreateAttribute(key.Name)) : null);
+			if (key.Name == "<Text>")
+				return row;
+			return row[key.Name] ?? (create ? row.AppendChild(row.OwnerDocument.CreateElement(key.Name, row.NamespaceURI)) : null);
 		}
 	}
 

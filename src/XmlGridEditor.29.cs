@@ -659,9 +659,9 @@ namespace XmlEditor
 
 						// The count is the rise in ReplaceCount across FormatDocument, e.g. 12
 						// before and 15 after gives 3.
-						int count_1 = currentRow.Group.Count;
+						int count_1 = currentRow.Group.ReplaceCount;
 						FormatDocument(ref text, false, refreshHandler, true, false, useSelectedText);
-						occurrenceCount = currentRow.Group.Count - count_1;
+						occurrenceCount = currentRow.Group.ReplaceCount - count_1;
 
 						CloseEditor(false);
 						UiHelper.SetCursor(oldCursor);

@@ -91,4 +91,22 @@ public class TableTests
 			Assert.Equal("123", Values(editor, "v"));
 		}
 	}
+
+	[Fact]
+	public void MergingRowsUpdatesMatchingRowsAndAddsTheOthers()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlTreeNode table = SelectColumn(editor, "v").Group.Header;
+			editor.ApplyCell(table, true, true, true, false);
+			UiHelper.CopyToClipboard("A\t1\nd\t2", form.IsAborted, form.IsSyntaxHighlighted);
+			MergeOptions options = new MergeOptions();
+			options.TargetColumn = "v";
+			options.CaseSensitive = false;
+			Assert.Equal(2, editor.EditValueInPopup(options, true));
+			Assert.Equal("bcAd", Values(editor, "v"));
+			Assert.Equal("0012", Values(editor, "n"));
+		}
+	}
 }
