@@ -763,11 +763,10 @@ namespace XmlEditor {
 			if (text == null || text.Length == 0 || rootNode == null)
 				return false;
 
-			XmlTreeNode table = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
-			if (options.TargetColumn.Length > 0 && table != null && table.Group != null)
-				return MergeRows(text, table.Group, options, showErrors);
-
 			if (!text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
+				XmlTreeNode table = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+				if (options.TargetColumn.Length > 0 && table != null && table.Group != null)
+					return MergeRows(text, table.Group, options);
 				NavigateImmediate(false, true);
 				PasteText(text, formatAll);
 				ReplaceRootNode(rootNode, false);
@@ -843,34 +842,24 @@ namespace XmlEditor {
 		}
 
 		/// <summary>
-		/// Merges the rows of text into the table of group as options ask: a row whose value in the
-		/// target column equals (in the case chosen) that of rows of the table updates those rows,
-		/// any other row is added after the table's last row when new values are allowed. The text
-		/// is a grid copy, whose rows name their columns, or lines of fields in the order of the
-		/// table's columns. Each row updated or added counts in the group's ReplaceCount.
+		/// Merges the lines of text, fields in the order of the table's columns, into the table of
+		/// group as options ask: a line whose field in the target column equals (in the case chosen)
+		/// the value of rows of the table updates those rows, any other line is added as a row after
+		/// the table's last row when new values are allowed. Each row updated or added counts in the
+		/// group's ReplaceCount.
 		/// </summary>
-		private bool MergeRows(string text, NodeGroup group, MergeOptions options, bool showErrors) {
+		private bool MergeRows(string text, NodeGroup group, MergeOptions options) {
 			int target = group.IndexOf(options.TargetColumn, options.IsAttribute);
-			List<string[]> rows = new List<string[]>();
-			if (text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
-				PreservingXmlDocument document = new PreservingXmlDocument();
-				if (!PasteFromClipboard(ref document, text, true, showErrors))
-					return false;
-				foreach (XmlElement row in document.DocumentElement.ChildNodes.OfType<XmlElement>())
-					rows.Add(group.Keys.Select(key => FindColumnXml(row, key, false)).Select(node => node != null ? node.InnerText : null).ToArray());
-			} else {
-				string separator = Options.UseSeparatorPaste && Options.SeparatorPasteText.Length > 0 ? Options.SeparatorPasteText : "\t";
-				foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
-					rows.Add(line.Split(new string[] { separator }, StringSplitOptions.None).Select(field => UiHelper.DecodeCellText(field, Options.UseSeparatorCopy)).ToArray());
-			}
 			if (target < 0)
 				return false;
 
 			NavigateImmediate(false, true);
+			string separator = Options.UseSeparatorPaste && Options.SeparatorPasteText.Length > 0 ? Options.SeparatorPasteText : "\t";
 			int count = group.ReplaceCount;
 			XmlNode last = group.LastRowNode.XmlNode;
-			foreach (string[] values in rows) {
-				if (target >= values.Length || values[target] == null)
+			foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
+				string[] values = line.Split(new string[] { separator }, StringSplitOptions.None).Select(field => UiHelper.DecodeCellText(field, Options.UseSeparatorCopy)).ToArray();
+				if (target >= values.Length)
 					continue;
 				bool matched = false;
 				foreach (XmlTreeNode member in group.Members) {
@@ -902,8 +891,8 @@ namespace XmlEditor {
 		}
 
 		/// <summary>
-		/// Writes values (one per column of group, null for none) into the row; with clear, the
-		/// columns without a value are emptied.
+		/// Writes values, one per column of group in order, into the row; with clear, the columns
+		/// past the values are emptied.
 		/// </summary>
 		private static void SetColumnValues(XmlElement row, NodeGroup group, string[] values, bool clear) {
 			for (int i = 0; i < group.ColumnCount; i++) {
