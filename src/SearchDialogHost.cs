@@ -33,7 +33,7 @@ namespace XmlEditor
             AddItem("Sort numbers ascending", node => node.IsFirstChildOfGroup, () => Editor.SortLines(2));
             AddItem("Sort numbers descending", node => node.IsFirstChildOfGroup, () => Editor.SortLines(-2));
             AddItem("Number column", node => node.IsFirstChildOfGroup, () => Editor.NumberCells());
-            AddItem("Move duplicates to end", node => node.IsInGroup, () => Editor.RemoveDuplicateRange());
+            AddItem("Remove duplicates", node => node.IsFirstChildOfGroup || node.IsInGroup, () => Editor.RemoveDuplicateRange());
             AddItem("Copy column names", node => node.Group != null, () => Editor.OnDisplayChanged(this, EventArgs.Empty));
             AddItem("Paste column names", node => node.Group != null, () => Editor.OnCollapseAll(this, EventArgs.Empty));
             AddItem("Insert table...", node => node.IsEditable(), () => Editor.CreateNodeFromTemplate(false, null));
