@@ -764,6 +764,9 @@ namespace XmlEditor {
 				return false;
 
 			if (!text.StartsWith(TableConstants.NamespaceTagWrapper, System.StringComparison.Ordinal)) {
+				XmlTreeNode table = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
+				if (options.TargetColumn.Length > 0 && table != null && table.Group != null)
+					return MergeRows(text, table.Group, options);
 				NavigateImmediate(false, true);
 				PasteText(text, formatAll);
 				ReplaceRootNode(rootNode, false);
@@ -836,6 +839,79 @@ namespace XmlEditor {
 			}
 			EndEdit();
 			return pasted;
+		}
+
+		/// <summary>
+		/// Merges the lines of text, fields in the order of the table's columns, into the table of
+		/// group as options ask: a line whose field in the target column equals (in the case chosen)
+		/// the value of rows of the table updates those rows, any other line is added as a row after
+		/// the table's last row when new values are allowed. Each row updated or added counts in the
+		/// group's ReplaceCount.
+		/// </summary>
+		private bool MergeRows(string text, NodeGroup group, MergeOptions options) {
+			int target = group.IndexOf(options.TargetColumn, options.IsAttribute);
+			if (target < 0)
+				return false;
+
+			NavigateImmediate(false, true);
+			string separator = Options.UseSeparatorPaste && Options.SeparatorPasteText.Length > 0 ? Options.SeparatorPasteText : "\t";
+			int count = group.ReplaceCount;
+			XmlNode last = group.LastRowNode.XmlNode;
+			foreach (string line in text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)) {
+				string[] values = line.Split(new string[] { separator }, StringSplitOptions.None).Select(field => UiHelper.DecodeCellText(field, Options.UseSeparatorCopy)).ToArray();
+				if (target >= values.Length)
+					continue;
+				bool matched = false;
+				foreach (XmlTreeNode member in group.Members) {
+					XmlNode key = FindColumnXml((XmlElement)member.XmlNode, group.Keys[target], false);
+					if (key != null && string.Equals(key.InnerText, values[target], options.CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase)) {
+						SetColumnValues((XmlElement)member.XmlNode, group, values, false);
+						matched = true;
+						group.ReplaceCount++;
+					}
+				}
+				if (!matched && options.AllowNewValues) {
+					XmlElement added = (XmlElement)last.CloneNode(true);
+					SetColumnValues(added, group, values, true);
+					if (UiHelper.IsWhitespace(last.PreviousSibling))
+						last = last.ParentNode.InsertAfter(last.PreviousSibling.CloneNode(true), last);
+					last = last.ParentNode.InsertAfter(added, last);
+					group.ReplaceCount++;
+				}
+			}
+			if (group.ReplaceCount > count) {
+				IsModified = true;
+				UpdateDocument();
+			}
+			ReplaceRootNode(rootNode, false);
+			RebuildGrid(false, true);
+			ShowCell(false);
+			EndEdit();
+			return group.ReplaceCount > count;
+		}
+
+		/// <summary>
+		/// Writes values, one per column of group in order, into the row; with clear, the columns
+		/// past the values are emptied.
+		/// </summary>
+		private static void SetColumnValues(XmlElement row, NodeGroup group, string[] values, bool clear) {
+			for (int i = 0; i < group.ColumnCount; i++) {
+				string value = i < values.Length ? values[i] : null;
+				if (value != null || clear)
+					FindColumnXml(row, group.Keys[i], true).InnerText = value ?? "";
+			}
+		}
+
+		/// <summary>
+		/// The attribute or child element of row that holds the column of key (the row itself for
+		/// the text column), made when create is set and it is missing; otherwise null then.
+		/// </summary>
+		private static XmlNode FindColumnXml(XmlElement row, XmlTreeNode key, bool create) {
+			if (key.IsDeleted)
+				return row.GetAttributeNode(key.Name) ?? (create ? row.Attributes.Append(row.OwnerDocument.CreateAttribute(key.Name)) : null);
+			if (key.Name == "<Text>")
+				return row;
+			return row[key.Name] ?? (create ? row.AppendChild(row.OwnerDocument.CreateElement(key.Name, row.NamespaceURI)) : null);
 		}
 	}
 

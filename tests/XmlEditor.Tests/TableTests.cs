@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using System.Xml;
 using XmlEditor;
 using Xunit;
@@ -70,6 +71,42 @@ public class TableTests
 			editor.CountMatches("/r/i[2]/v/text()", false);
 			Assert.False(editor.SortLines(1));
 			Assert.Equal("bca", Values(editor, "v"));
+		}
+	}
+
+	[Fact]
+	public void CtrlTOpensAColumnInItsOwnWindowAndMergesItBack()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			editor.HandleKeyDown(editor, new KeyEventArgs(Keys.Control | Keys.T));
+			Form window = form.ForwardStack.Peek();
+			XmlGridEditor table = (XmlGridEditor)window.Tag;
+			Assert.Equal(3, table.RootNode.ChildCount);
+			table.ApplyCell(table.Info.GetNode(1, 1), true, true, true, false);
+			Assert.Equal(3, table.NumberCells(1, 1, true));
+			window.Close();
+			Assert.Equal("123", Values(editor, "v"));
+		}
+	}
+
+	[Fact]
+	public void MergingRowsUpdatesMatchingRowsAndAddsTheOthers()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlTreeNode table = SelectColumn(editor, "v").Group.Header;
+			editor.ApplyCell(table, true, true, true, false);
+			UiHelper.CopyToClipboard("A\t1\nd\t2", form.IsAborted, form.IsSyntaxHighlighted);
+			MergeOptions options = new MergeOptions();
+			options.TargetColumn = "v";
+			options.CaseSensitive = false;
+			Assert.Equal(2, editor.EditValueInPopup(options, true));
+			Assert.Equal("bcAd", Values(editor, "v"));
+			Assert.Equal("0012", Values(editor, "n"));
 		}
 	}
 }
