@@ -303,6 +303,7 @@ namespace XmlEditor
                     else
                     {
                         // Slot definition
+                        bool isSlot = false;
                         if (args[i].StartsWith("/S", System.StringComparison.OrdinalIgnoreCase))
                         {
                             // Slot switches take the form /S0= through /S9=. The value starts
@@ -313,12 +314,16 @@ namespace XmlEditor
                                 if (args[i].StartsWith("/S" + j.ToString() + "=", System.StringComparison.OrdinalIgnoreCase))
                                 {
                                     SwitchValues[j] = args[i].Substring(4);
+                                    isSlot = true;
                                 }
                             }
                         }
 
                         // Remember all other parameters
-                        remainingArgs.Add(args[i]);
+                        if (!isSlot)
+                        {
+                            remainingArgs.Add(args[i]);
+                        }
                     }
                 }
 
