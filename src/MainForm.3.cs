@@ -1077,7 +1077,7 @@ namespace XmlEditor
 
         /// <summary>
         /// A tagged text editor makes this a no-op. Only a panel target, or MainPanel by fallback,
-        /// closes its active tab.
+        /// asks for a line of its active text view and moves there.
         /// </summary>
         public void OnCloseRequested(object sender, EventArgs e)
         {
@@ -1087,7 +1087,7 @@ namespace XmlEditor
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 if (panel != null)
                 {
-                    CloseTab(panel.ActiveTabs.SelectedTab);
+                    panel.ShowGoToLine();
                 }
             }
         }
