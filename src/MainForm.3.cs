@@ -1024,21 +1024,23 @@ namespace XmlEditor
 
         private void ShowSettingsWindow(object sender, EventArgs e)
         {
-            new AboutForm(this).ShowDialog();
+            AboutForm aboutForm = new AboutForm(this);
+            aboutForm.ShowDialog();
+            aboutForm.Dispose();
         }
 
         private void ShowFindDialog(object sender, EventArgs e)
         {
             RegistrationForm registrationForm = new RegistrationForm(this, false);
             registrationForm.ShowDialog();
-            registrationForm = null;
+            registrationForm.Dispose();
         }
 
         private void ShowReplaceDialog(object sender, EventArgs e)
         {
             RegistrationForm registrationForm = new RegistrationForm(this, true);
             registrationForm.ShowDialog();
-            registrationForm = null;
+            registrationForm.Dispose();
         }
 
         private void ShowOutputPanel(object sender, EventArgs e)
