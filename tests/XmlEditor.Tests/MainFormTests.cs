@@ -1,0 +1,75 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+using XmlEditor;
+using Xunit;
+
+public class MainFormTests
+{
+	[Fact]
+	public void SlotSwitchOnTheCommandLineIsNoFile()
+	{
+		string path = MainWindow.Write("a.xml", "<r/>");
+		MainForm form = null;
+		string dialog = Answer("", () => form = MainWindow.Start(path, "/S3=abc"));
+		using (form)
+		{
+			Assert.Null(dialog);
+			Assert.Equal(1, form.MainPanel.LeftTabs.TabPages.Count);
+		}
+	}
+
+	[Fact]
+	public void EditMenuGoToLineMovesToTheLineInTheTextView()
+	{
+		string path = MainWindow.Write("c.txt", "one\ntwo\nthree\nfour\n");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			ToolStripMenuItem item = (ToolStripMenuItem)typeof(MainForm).GetField("EditMenuItem12", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			Assert.Equal("Go To Line", Answer("3", item.PerformClick));
+			Assert.Equal(1, form.MainPanel.LeftTabs.TabPages.Count);
+			int fromLine, toLine, fromColumn, toColumn;
+			form.MainPanel.LeftTabs.ActiveEditor.Buffer.GetSelectionBounds(out fromLine, out toLine, out fromColumn, out toColumn);
+			Assert.Equal(2, fromLine);
+		}
+	}
+
+	// Runs the action and answers the first window other than the main one that it opens: fills in
+	// its text box and presses its accept button, or closes it. Returns the window's title, or null.
+	static string Answer(string text, Action action)
+	{
+		string title = null;
+		Timer timer = new Timer { Interval = 100 };
+		timer.Tick += delegate
+		{
+			foreach (Form open in Application.OpenForms)
+			{
+				if (!(open is MainForm) && open.Visible)
+				{
+					timer.Stop();
+					title = open.Text;
+					foreach (Control control in open.Controls)
+					{
+						if (control is TextBox)
+						{
+							control.Text = text;
+						}
+					}
+					if (open.AcceptButton != null)
+					{
+						open.AcceptButton.PerformClick();
+					}
+					else
+					{
+						open.Close();
+					}
+					return;
+				}
+			}
+		};
+		timer.Start();
+		action();
+		timer.Dispose();
+		return title;
+	}
+}
