@@ -1024,21 +1024,23 @@ namespace XmlEditor
 
         private void ShowSettingsWindow(object sender, EventArgs e)
         {
-            new AboutForm(this).ShowDialog();
+            AboutForm aboutForm = new AboutForm(this);
+            aboutForm.ShowDialog();
+            aboutForm.Dispose();
         }
 
         private void ShowFindDialog(object sender, EventArgs e)
         {
             RegistrationForm registrationForm = new RegistrationForm(this, false);
             registrationForm.ShowDialog();
-            registrationForm = null;
+            registrationForm.Dispose();
         }
 
         private void ShowReplaceDialog(object sender, EventArgs e)
         {
             RegistrationForm registrationForm = new RegistrationForm(this, true);
             registrationForm.ShowDialog();
-            registrationForm = null;
+            registrationForm.Dispose();
         }
 
         private void ShowOutputPanel(object sender, EventArgs e)
@@ -1077,7 +1079,7 @@ namespace XmlEditor
 
         /// <summary>
         /// A tagged text editor makes this a no-op. Only a panel target, or MainPanel by fallback,
-        /// closes its active tab.
+        /// asks for a line of its active text view and moves there.
         /// </summary>
         public void OnCloseRequested(object sender, EventArgs e)
         {
@@ -1087,7 +1089,7 @@ namespace XmlEditor
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 if (panel != null)
                 {
-                    CloseTab(panel.ActiveTabs.SelectedTab);
+                    panel.ShowGoToLine();
                 }
             }
         }
