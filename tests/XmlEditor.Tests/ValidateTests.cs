@@ -72,4 +72,25 @@ public class ValidateTests
 			Assert.Equal("3", cell.Name);
 		}
 	}
+
+	[Fact]
+	public void GoingToAValueErrorOfATableRowSelectsACellInThatRow()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), Schema.Replace("type=\"xs:int\" maxOccurs=\"unbounded\"/>",
+			"maxOccurs=\"unbounded\"><xs:complexType><xs:sequence><xs:element name=\"v\"/></xs:sequence><xs:attribute name=\"id\" type=\"xs:int\"/></xs:complexType></xs:element>"));
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n id=\"y\"><v>1</v></n>\n\t<n id=\"x\"><v>2</v></n>\n</r>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Model.ValidateSchema(false, false, false);
+			Assert.Equal(2, editor.Model.ErrorCount);
+			for (int i = 1; i >= 0; i--)
+			{
+				form.GoToErrorLocation(editor.Model, editor, i);
+				Assert.Equal(i == 0 ? "y" : "x", editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn).Name);
+			}
+		}
+	}
 }
