@@ -116,6 +116,11 @@ namespace XmlEditor
                 return;
             }
             Number(node, true);
+            // In a compare the analyzer's lists are indexed by these slots, so they grow with them.
+            if (editor.Analyzer != null)
+            {
+                editor.RebuildRows(node, true);
+            }
             isDirty = true;
             isPending = true;
         }

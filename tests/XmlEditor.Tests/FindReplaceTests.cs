@@ -21,4 +21,26 @@ public class FindReplaceTests
 			Assert.NotNull(editor.Document.SelectSingleNode("/r/cat"));
 		}
 	}
+
+	[Fact]
+	public void ReplaceInAComparedFileGivesTheEditedNodeItsFlags()
+	{
+		string left = MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>dog cat</b>\n</r>");
+		string right = MainWindow.Write("b.xml", "<r>\n\t<a>cat</a>\n\t<b>dog</b>\n</r>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor editor = form.MainPanel.LeftTabs.ActiveEditor;
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "cow";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal("dog cow", editor.Document.SelectSingleNode("/r/b").InnerText);
+			Assert.False(editor.Analyzer.IsUsed(editor.SelectedNode));
+		}
+	}
 }
