@@ -259,7 +259,9 @@ namespace XmlEditor
                 currNode = currNode.Parent;
             }
 
-            if ((currNode.IsFirstChildOfGroup) && (currNode.SourceIndex >= 0))
+            // Only a column key (a node with no parent) is written as a column head; a row's own
+            // "<Text>" cell is marked the same way but goes through its row below.
+            if ((currNode.IsFirstChildOfGroup) && (currNode.SourceIndex >= 0) && (currNode.Parent == null))
             {
                 if (currNode.IsDeleted)
                 {

@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
 
@@ -41,6 +42,23 @@ public class FindReplaceTests
 			form.documentTabs.FindNextMatch(true, false, true);
 			Assert.Equal("dog cow", editor.Document.SelectSingleNode("/r/b").InnerText);
 			Assert.False(editor.Analyzer.IsUsed(editor.SelectedNode));
+		}
+	}
+
+	[Fact]
+	public void FindAllShowsTheRowOfEachHitInItsPath()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<shop>\n\t<item>cat</item>\n\t<item>dog</item>\n\t<item>cat food</item>\n</shop>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindAllMatches(false);
+			DataGridView results = (DataGridView)form.recentFileList.Controls.Find("dataGridView1", false)[0];
+			Assert.Equal("/shop/item[3]/<Text>/<Value>", results.Rows[2].Cells[2].FormattedValue);
 		}
 	}
 }
