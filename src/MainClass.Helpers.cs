@@ -582,7 +582,11 @@ namespace XmlEditor
             {
                 foreach (var member in node.Group.Members)
                 {
-                    AddMatchesAt(member, options, ref matches);
+                    // The head itself was searched already, as includeSelf or as its parent's child.
+                    if (member != node)
+                    {
+                        AddMatchesAt(member, options, ref matches);
+                    }
                 }
             }
             {

@@ -650,6 +650,11 @@ namespace XmlEditor
 				}
 			}
 			var foundNode = result.Node;
+			// An operation on the nodes (search and modify) takes every match, also in the rows
+			// and cells a table draws within its own lines.
+			if (foundNode != null && options.Mode > 0) {
+				return result;
+			}
 			if (foundNode != null) {
 				// Found nodes are returned only if they are a parentless first child of a group,
 				// have a grid position or are not last in the document, and are either not hidden
@@ -712,9 +717,6 @@ namespace XmlEditor
 		{
 			var node = match.Node;
 			if (node != null) {
-				if (node.IsCollapsed) {
-					return false;
-				}
 				return true;
 			}
 			return false;

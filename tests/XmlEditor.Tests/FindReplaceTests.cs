@@ -61,4 +61,24 @@ public class FindReplaceTests
 			Assert.Equal("/shop/item[3]/<Text>/<Value>", results.Rows[2].Cells[2].FormattedValue);
 		}
 	}
+
+	[Fact]
+	public void SearchAndModifyReachesEveryRowOfATable()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title><price>1</price></book>\n\t<book id=\"2\"><title>B</title><price>2</price></book>\n\t<book id=\"3\"><title>C</title><price>3</price></book>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 8;
+			options.FindText = "book";
+			options.NameText = "y";
+			options.ValueText = "2";
+			options.SearchNames = true;
+			form.tabWatcher.LoadOptions(options);
+			Assert.Equal(3, form.tabWatcher.ApplyModifications(true));
+			Assert.Equal(3, editor.Document.SelectNodes("/lib/book[@y='2']").Count);
+		}
+	}
 }
