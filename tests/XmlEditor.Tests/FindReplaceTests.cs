@@ -1,3 +1,4 @@
+using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
 
@@ -19,6 +20,65 @@ public class FindReplaceTests
 			Assert.Equal("cow", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.Equal("dog cow", editor.Document.SelectSingleNode("/r/b").InnerText);
 			Assert.NotNull(editor.Document.SelectSingleNode("/r/cat"));
+		}
+	}
+
+	[Fact]
+	public void ReplaceInAComparedFileGivesTheEditedNodeItsFlags()
+	{
+		string left = MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>dog cat</b>\n</r>");
+		string right = MainWindow.Write("b.xml", "<r>\n\t<a>cat</a>\n\t<b>dog</b>\n</r>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor editor = form.MainPanel.LeftTabs.ActiveEditor;
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "cow";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal("dog cow", editor.Document.SelectSingleNode("/r/b").InnerText);
+			Assert.False(editor.Analyzer.IsUsed(editor.SelectedNode));
+		}
+	}
+
+	[Fact]
+	public void FindAllShowsTheRowOfEachHitInItsPath()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<shop>\n\t<item>cat</item>\n\t<item>dog</item>\n\t<item>cat food</item>\n</shop>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindAllMatches(false);
+			DataGridView results = (DataGridView)form.recentFileList.Controls.Find("dataGridView1", false)[0];
+			Assert.Equal("/shop/item[3]/<Text>/<Value>", results.Rows[2].Cells[2].FormattedValue);
+		}
+	}
+
+	[Fact]
+	public void SearchAndModifyReachesEveryRowOfATable()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title><price>1</price></book>\n\t<book id=\"2\"><title>B</title><price>2</price></book>\n\t<book id=\"3\"><title>C</title><price>3</price></book>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 8;
+			options.FindText = "book";
+			options.NameText = "y";
+			options.ValueText = "2";
+			options.SearchNames = true;
+			form.tabWatcher.LoadOptions(options);
+			Assert.Equal(3, form.tabWatcher.ApplyModifications(true));
+			Assert.Equal(3, editor.Document.SelectNodes("/lib/book[@y='2']").Count);
 		}
 	}
 }
