@@ -72,7 +72,7 @@ namespace XmlEditor
                 if (word == "=")
                     offset = offsets[10];
 
-                if (word == "==" || word == "<=" || word == ">=" || word == "<" || word == ">")
+                if (word == "==" || word == "!=" || word == "<>" || word == "<=" || word == ">=" || word == "<" || word == ">")
                     offset = offsets[4];
 
                 if (word == UiHelper.Decode(new byte[] { 0xD6, 0xD7, 0xCC }, 0x98))

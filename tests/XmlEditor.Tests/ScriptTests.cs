@@ -7,7 +7,7 @@ public class ScriptTests
 	[Fact]
 	public void ScriptFileRunsWithItsArgumentsAndKeepsTheResultsInRegisters()
 	{
-		string path = MainWindow.Write("calc.txt", "I1 = 2 + 3 * 4\r\nS1 = S0 + \"!\"\nB1 = I1 > 10 AND NOT FALSE\n");
+		string path = MainWindow.Write("calc.txt", "I1 = 2 + 3 * 4\r\nI2 = I1 <> 5\nS1 = S0 + \"!\"\nB1 = I1 > 10 AND NOT FALSE\n");
 		using (MainForm form = MainWindow.Start())
 		{
 			NodeBuilder result;
@@ -17,6 +17,7 @@ public class ScriptTests
 			script.Execute();
 			ScriptContext context = script.context;
 			Assert.Equal(14L, context.Registers[1]);
+			Assert.Equal(1L, context.Registers[2]);
 			Assert.Equal("hi!", ((List<string>)context.GetStorage(context.GetAddress(Defaults.String, 0)))[1]);
 			Assert.Equal(1L, ((List<long>)context.GetStorage(context.GetAddress(Defaults.Boolean, 0)))[1]);
 		}
