@@ -110,11 +110,13 @@ namespace XmlEditor
         }
         /// <summary>
         /// Closing by the user, or through Close() in OkButton_Click, only hides the form so it can
-        /// be shown again. Other close reasons, such as application exit, are let through.
+        /// be shown again. Other close reasons, such as application exit, are let through. Shown as
+        /// a dialog, the close goes through: that only hides the form, and under Mono a cancelled
+        /// close would leave the owner disabled.
         /// </summary>
         private void FileSelectionForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            if (e.CloseReason == CloseReason.None || e.CloseReason == CloseReason.UserClosing)
+            if ((e.CloseReason == CloseReason.None || e.CloseReason == CloseReason.UserClosing) && !Modal)
             {
                 this.Hide();
                 e.Cancel = true;

@@ -216,8 +216,9 @@ namespace XmlEditor
 		{
 			// A user close only hides the form and cancels the close, so the same instance and its
 			// settings are reused. Other close reasons, such as application exit, close it for
-			// real.
-			if (e.CloseReason == CloseReason.None || e.CloseReason == CloseReason.UserClosing)
+			// real. Shown as a dialog, the close goes through: that only hides the form, and
+			// under Mono a cancelled close would leave the owner disabled.
+			if ((e.CloseReason == CloseReason.None || e.CloseReason == CloseReason.UserClosing) && !Modal)
 			{
 				Hide();
 				e.Cancel = true;

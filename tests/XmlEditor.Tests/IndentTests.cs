@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
 
@@ -27,6 +29,26 @@ public class IndentTests
 			XmlGridEditor editor = form.GetActiveTab();
 			editor.ApplyIndent(' ', 4, "\n");
 			Assert.Equal("<r>\n    <a>\n        <b>1</b>\n        <b>2</b>\n    </a>\n    <c />\n</r>", editor.Document.OuterXml);
+		}
+	}
+
+	[Fact]
+	public void MainWindowTakesInputAgainAfterTheIndentDialogApplied()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r><a/></r>")))
+		{
+			ToolStripMenuItem item = (ToolStripMenuItem)typeof(MainForm).GetField("EditMenuItem18", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += delegate
+			{
+				timer.Stop();
+				((Button)form.IndentOptions.Controls["applyButton"]).PerformClick();
+			};
+			timer.Start();
+			item.PerformClick();
+			timer.Dispose();
+			Assert.Equal("<r>\n\t<a />\n</r>", form.GetActiveTab().Document.OuterXml.Replace("\r", ""));
+			Assert.True(form.Enabled);
 		}
 	}
 }
