@@ -549,7 +549,7 @@ namespace XmlEditor
             // The form is shown only while a find or search window is visible and the text holds a
             // number sign. Otherwise it is hidden and IsShown is cleared. When the conditions hold
             // but none of the show flags is set, nothing changes.
-            if (fieldUpd && UiHelper.HasReplacePattern(text) && visible != false)
+            if (fieldUpd && UiHelper.ContainsNumberSign(text) && visible != false)
             {
                 if (ignoreVisibility || IsShown || nextSetup)
                 {

@@ -153,7 +153,7 @@ namespace XmlEditor
 				}
 			}
 
-			if (regexCheckBox.Checked && UiHelper.HasReplacePattern(replaceTextBox.Text))
+			if (regexCheckBox.Checked && UiHelper.ContainsNumberSign(replaceTextBox.Text))
 			{
 				expandButton.Show();
 				UpdateExpandToolTip();

@@ -2607,10 +2607,19 @@ namespace XmlEditor
 		}
 
 		/// <summary>
+		/// True when the replacement text holds the "%" that takes the value looked up in another
+		/// document (the search dialog's options).
+		/// </summary>
+		public static bool HasReplacePattern(string text)
+		{
+			return !string.IsNullOrEmpty(text) && text.IndexOf('%') >= 0;
+		}
+
+		/// <summary>
 		/// True when the replacement text holds a number placeholder: a "#" not escaped as "\#"
 		/// (an escaped backslash "\\" does not escape it).
 		/// </summary>
-		public static bool HasReplacePattern(string text)
+		public static bool ContainsNumberSign(string text)
 		{
 			if (string.IsNullOrEmpty(text))
 			{
@@ -2632,7 +2641,7 @@ namespace XmlEditor
 
 		public static bool lllllIIIlll(string text)
 		{
-			return HasReplacePattern(text);
+			return ContainsNumberSign(text);
 		}
 
 		public static bool llIllIlllII(string text)

@@ -63,6 +63,34 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void NumberedReplaceGoesOnFromTheReplaceToReplaceAll()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n\t<c>cat</c>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "^cat$";
+			options.ReplaceText = "cat#";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			options.HasNums = true;
+			options.numFix[0] = 100;
+			options.numInc[0] = 5;
+			options.numDig[0] = 4;
+			form.documentTabs.LoadOptions(options);
+			form.SelectionController.LoadSpinValues(options);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.ReplaceAllMatches(true);
+			string[] values = { editor.Document.SelectSingleNode("/r/a").InnerText, editor.Document.SelectSingleNode("/r/b").InnerText, editor.Document.SelectSingleNode("/r/c").InnerText };
+			System.Array.Sort(values);
+			Assert.Equal(new[] { "cat0100", "cat0105", "cat0110" }, values);
+		}
+	}
+
+	[Fact]
 	public void SearchAndModifyReachesEveryRowOfATable()
 	{
 		string books = "<lib>\n\t<book id=\"1\"><title>A</title><price>1</price></book>\n\t<book id=\"2\"><title>B</title><price>2</price></book>\n\t<book id=\"3\"><title>C</title><price>3</price></book>\n</lib>";
