@@ -634,6 +634,7 @@ namespace XmlEditor
 				return null;
 			}
 			Line result = MatchAt(ref text, start, options);
+			result.Text = text;
 			if (result.Start >= 0) {
 				if (!options.SkipReadOnly || node.IsEditable(node.Row, node.Column)) {
 					if (!options.SkipUnmergeable || node.CanMergeWith(rootNode)) {

@@ -91,6 +91,25 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void FindNextWithALookupInTheReplaceTextFindsTheHit()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "x%";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			Assert.False(form.documentTabs.FindNextMatch(false, false, true));
+			Assert.Equal("cat", editor.SelectedNode.Name);
+		}
+	}
+
+	[Fact]
 	public void SearchAndModifyReachesEveryRowOfATable()
 	{
 		string books = "<lib>\n\t<book id=\"1\"><title>A</title><price>1</price></book>\n\t<book id=\"2\"><title>B</title><price>2</price></book>\n\t<book id=\"3\"><title>C</title><price>3</price></book>\n</lib>";
