@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using XmlEditor;
@@ -36,15 +38,17 @@ public class MainFormTests
 
 	// Runs the action and answers the first window other than the main one that it opens: fills in
 	// its text box and presses its accept button, or closes it. Returns the window's title, or null.
+	// Windows left open by earlier tests are passed over.
 	static string Answer(string text, Action action)
 	{
 		string title = null;
+		List<Form> earlier = new List<Form>(Application.OpenForms.Cast<Form>());
 		Timer timer = new Timer { Interval = 100 };
 		timer.Tick += delegate
 		{
 			foreach (Form open in Application.OpenForms)
 			{
-				if (!(open is MainForm) && open.Visible)
+				if (!(open is MainForm) && open.Visible && !earlier.Contains(open))
 				{
 					timer.Stop();
 					title = open.Text;
