@@ -117,9 +117,8 @@ namespace XmlEditor
             {
                 XmlTreeNode iiCurrent = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
                 // A row-number cell shows the table's header node; the row picked there is the
-                // member on the cursor's line, as ShowCompare reads it.
-                if (iiCurrent != null && iiCurrent.IsInGroup && iiCurrent.LayoutSource != null && iiCurrent.LayoutSource.GetRowNode(selection.CurrentRow) != null)
-                    iiCurrent = iiCurrent.LayoutSource.GetRowNode(selection.CurrentRow);
+                // member on the cursor's line.
+                iiCurrent = NodeAtCursor(iiCurrent);
                 if (iiCurrent != null)
                 {
                     bool bEnvelope = (iiCurrent.IsDeleted && iiCurrent.IsTextNode);

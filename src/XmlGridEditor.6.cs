@@ -469,9 +469,8 @@ namespace XmlEditor
         /// The node at the cursor; in a table the member whose line holds the cursor, as
         /// ShowCompare takes it.
         /// </summary>
-        private XmlTreeNode NodeAtCursor()
+        private XmlTreeNode NodeAtCursor(XmlTreeNode node)
         {
-            XmlTreeNode node = selection.CurrentNode;
             if (node != null && node.IsInGroup && node.LayoutSource != null && node.LayoutSource.GetRowNode(selection.CurrentRow) != null)
             {
                 return node.LayoutSource.GetRowNode(selection.CurrentRow);
@@ -493,10 +492,11 @@ namespace XmlEditor
                 {
                     // CanMovePrevious is true while the last difference lies after the selection,
                     // CanMoveNext while the first one lies before it.
-                    bool hasNextDiff = CellWriter.CanMovePrevious(this, NodeAtCursor(),
-                        CellWriter.GetOtherEnd(this).NodeAtCursor());
-                    bool hasPreviousDiff = CellWriter.CanMoveNext(this, NodeAtCursor(),
-                        CellWriter.GetOtherEnd(this).NodeAtCursor());
+                    XmlGridEditor other = CellWriter.GetOtherEnd(this);
+                    bool hasNextDiff = CellWriter.CanMovePrevious(this, NodeAtCursor(selection.CurrentNode),
+                        other.NodeAtCursor(other.selection.CurrentNode));
+                    bool hasPreviousDiff = CellWriter.CanMoveNext(this, NodeAtCursor(selection.CurrentNode),
+                        other.NodeAtCursor(other.selection.CurrentNode));
                     compareView.SetHelpButtonState(true, hasNextDiff);
                     compareView.SetHelpButtonState(false, hasPreviousDiff);
                     bool leftAvailable;
