@@ -891,7 +891,7 @@ namespace TextEditor
 						bar.Location = new Point(Left, Top + Height);
 						bar.Size = new Size(Width, bar.Height);
 
-						var container = Context.Container.Parent;
+						var container = Context.Grid.Parent;
 						if (container != null) {
 							if (bar.Parent != container)
 								bar.Parent = container;

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
 
@@ -50,6 +51,21 @@ public class CompareTests
 			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
 			Assert.Equal(3, leftEditor.Document.SelectNodes("/catalog/book").Count);
 			Assert.Equal("Gamma", leftEditor.Document.SelectSingleNode("/catalog/book[3]/title").InnerText);
+		}
+	}
+
+	[Fact]
+	public void F2OnACellWiderThanItsColumnOpensTheCellEditorInAComparison()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "Birdandcatsongwiderthanitscolumn 3"));
+		string right = MainWindow.Write("b.xml", Books("A 9", "Birdandcatsongwiderthanitscolumn 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			leftEditor.CountMatches("/books/book[2]/title", false);
+			leftEditor.HandleKeyDown(leftEditor.Grid, new KeyEventArgs(Keys.F2));
+			Assert.True(leftEditor.Editor.Visible);
+			Assert.Equal("Birdandcatsongwiderthanitscolumn", leftEditor.Editor.PlainText);
 		}
 	}
 
