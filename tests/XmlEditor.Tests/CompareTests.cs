@@ -55,6 +55,22 @@ public class CompareTests
 	}
 
 	[Fact]
+	public void CopyToLeftAddsAnElementThatOnlyTheRightHasInATableRow()
+	{
+		string left = MainWindow.Write("a.xml", "<catalog>\n\t<book><title>A</title></book>\n\t<book><title>B</title></book>\n</catalog>");
+		string right = MainWindow.Write("b.xml", "<catalog>\n\t<book><title>A</title></book>\n\t<book><title>B</title><note>n</note></book>\n</catalog>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			// Selects the note's table cell.
+			form.MainPanel.RightTabs.ActiveEditor.CountMatches("/catalog/book[2]/note", false);
+			form.MainPanel.ActiveTabs = form.MainPanel.RightTabs;
+			typeof(SplitEditorPanel).GetMethod("OnCopyToLeftClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.MainPanel, new object[] { null, EventArgs.Empty });
+			Assert.Equal("n", form.MainPanel.LeftTabs.ActiveEditor.Document.SelectSingleNode("/catalog/book[2]/note").InnerText);
+			Assert.Equal(0, form.MainPanel.Compare());
+		}
+	}
+
+	[Fact]
 	public void F2OnACellWiderThanItsColumnOpensTheCellEditorInAComparison()
 	{
 		string left = MainWindow.Write("a.xml", Books("A 1", "Birdandcatsongwiderthanitscolumn 3"));
