@@ -44,7 +44,7 @@ namespace XmlEditor
             AddItem("Quote literals", node => Editor.AllowCellOverflow, () => Editor.ToggleComments(false));
             AddItem("Unquote literals", node => Editor.AllowCellOverflow, () => Editor.ToggleComments(true));
             AddItem("Order rows as other side", node => Editor.CanCompare && node.IsInGroup, () => Editor.OnHighlightClick(this, EventArgs.Empty));
-            AddItem("Unmatched rows first", node => Editor.CanCompare && node.IsInGroup, () => Editor.OnHighlightRangeClick(this, EventArgs.Empty));
+            AddItem("Matched rows first", node => Editor.CanCompare && node.IsInGroup, () => Editor.OnHighlightRangeClick(this, EventArgs.Empty));
         }
 
         /// <summary>
