@@ -680,13 +680,17 @@ namespace XmlEditor
 		public Line FindNext(LoadOptions start, ControlFrame options, out System.Drawing.Point matchPoint)
 		{
 			matchPoint = new System.Drawing.Point(-1, -1);
-			// A replace takes the selection only while it is still exactly the last match; the
-			// search then goes on after the inserted text.
-			if (options.IsReplace && AnchorMatch.Details.IsValid && Buffer.SelectionStartPosition == AnchorMatch.Details && Buffer.CharIndex2 == AnchorMatch.Start) {
+			// A replace takes the selection only while it is still exactly the last match and
+			// MatchAt finds the same span at that place of its line under the current options;
+			// the search then goes on after the inserted text.
+			string lineText = Buffer.LineBuffer.GetText(AnchorMatch.Details.Line, 0, int.MaxValue, false);
+			int anchorIndex = Buffer.LineBuffer.GetText(AnchorMatch.Details.Line, 0, AnchorMatch.Details.Column, false).Length;
+			Line anchorCheck = MatchAt(ref lineText, anchorIndex, options);
+			if (options.IsReplace && AnchorMatch.Details.IsValid && Buffer.SelectionStartPosition == AnchorMatch.Details && Buffer.CharIndex2 == AnchorMatch.Start && anchorCheck.Start == anchorIndex && anchorCheck.Length == AnchorMatch.Label.Length) {
 				Line selected = new Line(null);
 				selected.Start = 0;
 				selected.Length = AnchorMatch.Label.Length;
-				selected.RegexMatch = AnchorMatch.RegexMatch;
+				selected.RegexMatch = anchorCheck.RegexMatch;
 				int replacementEnd;
 				string replacement;
 				ReplaceInText(AnchorMatch.Label, selected, new EditOperation(this, options), options, out replacementEnd, out replacement);
