@@ -1161,7 +1161,15 @@ namespace TextEditor
             {
                 pattern = "\\b" + pattern + "\\b";
             }
-            return new Regex(pattern, frame.MatchCase ? RegexOptions.CultureInvariant : RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            try
+            {
+                return new Regex(pattern, frame.MatchCase ? RegexOptions.CultureInvariant : RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+            }
+            catch (ArgumentException)
+            {
+                // A pattern that is no valid expression matches nothing, as in the grid's search.
+                return null;
+            }
         }
 
         private SearchResult FindFirst(Regex regex, long line, int column, long endLine, int endColumn)
