@@ -561,12 +561,17 @@ namespace XmlEditor
 		/// <summary>
 		/// The character a key gives on a US keyboard layout: letters in upper case when upper is
 		/// set, digits and punctuation shifted when the key data holds Shift. The empty string for
-		/// keys that give no character.
+		/// keys that give no character. With Control a letter gives its control character (Ctrl+S
+		/// gives 0x13) and other keys give none.
 		/// </summary>
 		public static string KeyToText(Keys keyData, bool upper)
 		{
 			Keys key = keyData & Keys.KeyCode;
 			bool shift = (keyData & Keys.Shift) == Keys.Shift;
+			if ((keyData & Keys.Control) == Keys.Control)
+			{
+				return key >= Keys.A && key <= Keys.Z ? ((char)(key - Keys.A + 1)).ToString() : "";
+			}
 			if (key >= Keys.A && key <= Keys.Z)
 			{
 				char letter = (char)('a' + (key - Keys.A));
