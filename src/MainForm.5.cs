@@ -1285,7 +1285,6 @@ namespace XmlEditor
 			// 
 			this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-			this.AutoScroll = true;
 			this.ClientSize = new System.Drawing.Size(784, 366);
 			this.Controls.Add(this.ItemsPrimary);
 			this.Controls.Add(this.ItemsSecondary);

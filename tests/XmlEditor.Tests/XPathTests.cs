@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.Xml;
 using XmlEditor;
 using Xunit;
@@ -40,6 +41,19 @@ public class XPathTests
 			XmlGridEditor editor = form.GetActiveTab();
 			Assert.True(editor.PathTextBox.Bottom <= editor.PathTextBox.Parent.ClientSize.Height);
 			Assert.True(editor.Grid.Bottom <= editor.PathTextBox.Top);
+		}
+	}
+
+	[Fact]
+	public void PathBarFollowsTheWindowWhenItShrinks()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			form.Size = new Size(1300, 850);
+			form.Size = new Size(900, 420);
+			Rectangle box = form.RectangleToClient(editor.PathTextBox.RectangleToScreen(editor.PathTextBox.ClientRectangle));
+			Assert.True(box.Bottom <= form.ClientSize.Height);
 		}
 	}
 }
