@@ -805,7 +805,8 @@ namespace XmlEditor
 
         /// <summary>
         /// Selects the area. Without add the old selection is cleared first and the area becomes
-        /// the anchor; with add the area joins the selection. With repaint the grid is redrawn.
+        /// the anchor; with add the selection grows to the rectangle that holds it and the area.
+        /// With repaint the grid is redrawn.
         /// </summary>
         public void SelectRange(bool add, bool repaint, int row, int column, int rowSpan, int columnSpan)
         {
@@ -816,6 +817,7 @@ namespace XmlEditor
                 rangeStart = GetNode(row, column);
             }
             Mark(row, column, rowSpan, columnSpan);
+            Mark(startRow, startColumn, endRow - startRow, endColumn - startColumn);
             if (rangeStart == null)
             {
                 rangeStart = GetNode(row, column);

@@ -109,4 +109,17 @@ public class TableTests
 			Assert.Equal("0012", Values(editor, "n"));
 		}
 	}
+
+	[Fact]
+	public void ExtendingToARowSelectsTheRowsBetween()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlNodeList rows = editor.Document.SelectNodes("/r/i");
+			editor.HighlightNode(editor.FindTreeNode(rows[0], editor.RootNode), true);
+			editor.HighlightNode(editor.FindTreeNode(rows[2], editor.RootNode), true);
+			Assert.Equal(3, editor.GetSelectedNodes().Count);
+		}
+	}
 }
