@@ -567,6 +567,12 @@ namespace XmlEditor
 		{
 			Keys key = keyData & Keys.KeyCode;
 			bool shift = (keyData & Keys.Shift) == Keys.Shift;
+			if ((keyData & (Keys.Control | Keys.Alt)) == Keys.Control)
+			{
+				// Ctrl gives a control character with a letter (Ctrl+A 1, Ctrl+S 19) and none
+				// with other keys.
+				return key >= Keys.A && key <= Keys.Z ? ((char)(key - Keys.A + 1)).ToString() : "";
+			}
 			if (key >= Keys.A && key <= Keys.Z)
 			{
 				char letter = (char)('a' + (key - Keys.A));
