@@ -732,6 +732,7 @@ namespace XmlEditor
 				match = editor.SelectMatch(ref node, startRow,
 					options,
 					out pos, true);
+				replaceOverlay.LoadAccumulatedValues(options);
 				// When nothing is found, the current match is reset to column 0 on the last node
 				// tried, so the next search starts from there.
 				if (match.Node == null)
@@ -752,7 +753,6 @@ namespace XmlEditor
 				}
 				else
 				{
-					replaceOverlay.LoadAccumulatedValues(options);
 					if (options.ReplacePattern != null &&
 					    searchDialog != null)
 					{

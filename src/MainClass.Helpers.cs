@@ -297,6 +297,7 @@ namespace XmlEditor
             screenPosition = new Point(-1, -1);
             lastKey = Keys.None;
             var oldCursor = Cursors.Default;
+            bool replaced = false;
 
             if (showWaitCursor)
             {
@@ -335,6 +336,7 @@ namespace XmlEditor
                             var command = new EditOperation(this, options);
                             editorText = ReplaceInText(originalText, AnchorMatch, command, options, out int replacementEnd, out string replacement);
                             Editor.PlainText = editorText;
+                            replaced = true;
                             // Resumes just past the inserted text, so the replacement itself
                             // cannot match again.
                             startIndex = AnchorMatch.Start + replacementEnd + 1;
@@ -400,6 +402,12 @@ namespace XmlEditor
                         match = new Line(null);
                     }
                 }
+            }
+
+            // A replace made in the cell editor is written even when no hit follows it.
+            if (match.Node == null && replaced)
+            {
+                CommitEdit(false);
             }
 
             var foundNode = match.Node;

@@ -91,6 +91,37 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void ReplaceWritesTheLastHitAndCountsIt()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "^cat$";
+			options.ReplaceText = "cat#";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			options.HasNums = true;
+			options.numFix[0] = 100;
+			options.numInc[0] = 5;
+			options.numDig[0] = 4;
+			form.documentTabs.LoadOptions(options);
+			form.SelectionController.LoadSpinValues(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.True(form.documentTabs.FindNextMatch(true, false, true));
+			string[] values = { editor.Document.SelectSingleNode("/r/a").InnerText, editor.Document.SelectSingleNode("/r/b").InnerText };
+			System.Array.Sort(values);
+			Assert.Equal(new[] { "cat0100", "cat0105" }, values);
+			ControlFrame counter = new ControlFrame();
+			form.SelectionController.SaveSpinValues(counter);
+			Assert.Equal(10, counter.numNum[0]);
+		}
+	}
+
+	[Fact]
 	public void FindNextWithALookupInTheReplaceTextFindsTheHit()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
