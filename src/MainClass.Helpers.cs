@@ -639,7 +639,8 @@ namespace XmlEditor
 
         /// <summary>
         /// Adds every match in one node by searching again from just past the previous match. It
-        /// stops at the first null or non-matching result.
+        /// stops at the first null, non-matching or empty result, as an empty find text matches
+        /// at every position without moving on.
         /// </summary>
         private void AddMatchesAt(XmlTreeNode node, ControlFrame options, ref List<Line> matches)
         {
@@ -651,7 +652,7 @@ namespace XmlEditor
                 if (found != null)
                 {
                     var match = (Line)found;
-                    if ((IsMatch(match)))
+                    if (IsMatch(match) && match.Length > 0)
                     {
                         matches.Add(match);
                         position = match.Start + match.Length;

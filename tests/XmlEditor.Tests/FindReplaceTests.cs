@@ -122,6 +122,52 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void ReplaceAllInAllFilesWithAnEmptyFindTextEnds()
+	{
+		string first = MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>");
+		string second = MainWindow.Write("b.xml", "<r>\n\t<b>dog</b>\n</r>");
+		string texts = null;
+		// Runs on its own thread, so a replace that never ends fails the test instead of holding it.
+		System.Threading.Thread run = new System.Threading.Thread(() =>
+		{
+			using (MainForm form = MainWindow.Start(first))
+			{
+				form.OpenDocument(second, 0).ShowPrimaryWindow();
+				ControlFrame options = new ControlFrame();
+				options.ReplaceText = "cow";
+				options.SearchValues = true;
+				form.documentTabs.LoadOptions(options);
+				((CheckBox)form.documentTabs.Controls.Find("searchAllFiles", true)[0]).Checked = true;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					foreach (Form open in Application.OpenForms)
+					{
+						if (open.Modal)
+						{
+							open.Close();
+							return;
+						}
+					}
+				};
+				timer.Start();
+				((Button)form.documentTabs.Controls.Find("replaceAllButton", true)[0]).PerformClick();
+				timer.Dispose();
+				foreach (TabPage page in form.MainPanel.LeftTabs.TabPages)
+				{
+					texts += form.GetTabForPage(page).Document.OuterXml;
+				}
+			}
+		});
+		run.IsBackground = true;
+		run.SetApartmentState(System.Threading.ApartmentState.STA);
+		run.Start();
+		Assert.True(run.Join(60000));
+		Assert.Contains("<a>cat</a>", texts);
+		Assert.Contains("<b>dog</b>", texts);
+	}
+
+	[Fact]
 	public void FindNextWithALookupInTheReplaceTextFindsTheHit()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
