@@ -446,10 +446,10 @@ namespace XmlEditor
 	    }
 
 		/// <summary>
-		/// The dialog is shown only when show is true, fileName passes IsValidFile, and at least
-		/// one owner form is visible. In every other case it is hidden. The owner is the replace
-		/// form when there is one, otherwise the search form, and focus goes back to that owner
-		/// after Show().
+		/// The dialog is shown only when show is true, fileName (the owner's replace text) holds
+		/// the "%" of a lookup, and at least one owner form is visible. In every other case it is
+		/// hidden. The owner is the replace form when there is one, otherwise the search form, and
+		/// focus goes back to that owner after Show().
 		/// </summary>
 		public void UpdateVisibility(
 									string fileName,
@@ -466,7 +466,7 @@ namespace XmlEditor
 
 			if (show)
 			{
-				if (UiHelper.IsExistingFile(fileName))
+				if (UiHelper.HasReplacePattern(fileName))
 				{
                     // Position and owner references must be updated before the file list is
                     // refreshed and the owner chosen, because the branch below reads the fields

@@ -187,6 +187,34 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void ReplaceWithALookupShowsTheSearchDialogAndWritesTheValueFound()
+	{
+		string prices = MainWindow.Write("p.xml", "<r>\n\t<item><key>cat</key><value>cow</value></item>\n</r>");
+		using (MainForm form = MainWindow.Start(prices))
+		{
+			XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>"), 0);
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "%";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			Assert.True(form.ViewController.Visible);
+			ControlFrame lookup = new ControlFrame();
+			lookup.FindText = "%";
+			lookup.SearchValues = true;
+			lookup.FileName = prices;
+			lookup.ElementName = "value";
+			form.ViewController.LoadSettings(lookup);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal("cow", editor.Document.SelectSingleNode("/r/a").InnerText);
+		}
+	}
+
+	[Fact]
 	public void SearchAndModifyReachesEveryRowOfATable()
 	{
 		string books = "<lib>\n\t<book id=\"1\"><title>A</title><price>1</price></book>\n\t<book id=\"2\"><title>B</title><price>2</price></book>\n\t<book id=\"3\"><title>C</title><price>3</price></book>\n</lib>";
