@@ -690,10 +690,8 @@ namespace XmlEditor
                 return new Line(null);
             }
             visited.Add(match.Node);
-            XmlTreeNode shown = match.Node;
-            MoveToParentIfHidden(ref shown);
-            ApplyCell(shown, false, true, true, false);
-            Rectangle cell = GetCellRectangle(Grid, shown.Column, shown.Row, true);
+            GoToNode(match.Node, false);
+            Rectangle cell = GetCellRectangle(Grid, selection.CurrentColumn, selection.CurrentRow, true);
             screenPosition = Grid.PointToScreen(new Point(cell.Left, cell.Top));
             return match;
         }
@@ -982,6 +980,59 @@ namespace XmlEditor
                 IsModified = true;
             }
             return modified;
+        }
+
+        /// <summary>
+        /// Selects the cell that shows node and scrolls it into view, unfolding what hides it: a
+        /// row of a table is selected as its line of the table. rebuild asks for the grid to be
+        /// built again even when nothing had to be unfolded.
+        /// </summary>
+        internal void GoToNode(XmlTreeNode node, bool rebuild)
+        {
+            // Revealing changes the layout, so the grid is rebuilt before rows and columns are read
+            // below.
+            if (!node.IsLastInDocument)
+            {
+                node.ExpandAncestors();
+                rebuild = true;
+            }
+            // A row of a folded table counts as shown, as its table is, but has no line to select
+            // until the table is unfolded.
+            if (node.IsInGroup && node.Group.Header.ExpandAncestors() != null)
+            {
+                rebuild = true;
+            }
+            if (rebuild)
+            {
+                RebuildGrid(false, true);
+                ShowCell(false);
+            }
+            // A table row stands in the grid only as a line of its table, found through the
+            // table's layout as when a line is picked there: the line's cells are selected, the
+            // cursor on its first.
+            TextLayout table = node.IsInGroup ? node.Group.Header.LayoutSource : null;
+            if (table == null)
+            {
+                // A node without a cell of its own, such as an element shown as a cell of a table,
+                // is selected by the cell that shows it.
+                node = node.FindMatchingNode(true);
+            }
+            int row = table == null ? node.Row : node.Group.Header.Row + 2 + table.GetTop(node.GroupIndex);
+            int column = table == null ? node.Column : node.Group.Header.Column + 1;
+            int rowSpan = table == null ? node.RowSpan : table.LineHeights[node.GroupIndex] - 1;
+            int columnSpan = table == null ? node.ColumnSpan : table.ColumnCount - 1;
+
+            // Selection, cursor and scroll all use the area found after any rebuild, so they match
+            // the current layout.
+            GridModel grid = Info;
+            grid.ClearSelection(true);
+            grid.SelectRange(row, column,
+                rowSpan, columnSpan);
+
+            grid.SetCursor(row, column, rowSpan, columnSpan);
+            ScrollToCell(row, column,
+                rowSpan, columnSpan, true, true);
+            ShowCell(false, false);
         }
 
         /// <summary>
