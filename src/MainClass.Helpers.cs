@@ -297,6 +297,7 @@ namespace XmlEditor
             screenPosition = new Point(-1, -1);
             lastKey = Keys.None;
             var oldCursor = Cursors.Default;
+            bool replaced = false;
 
             if (showWaitCursor)
             {
@@ -335,6 +336,7 @@ namespace XmlEditor
                             var command = new EditOperation(this, options);
                             editorText = ReplaceInText(originalText, AnchorMatch, command, options, out int replacementEnd, out string replacement);
                             Editor.PlainText = editorText;
+                            replaced = true;
                             // Resumes just past the inserted text, so the replacement itself
                             // cannot match again.
                             startIndex = AnchorMatch.Start + replacementEnd + 1;
@@ -400,6 +402,12 @@ namespace XmlEditor
                         match = new Line(null);
                     }
                 }
+            }
+
+            // A replace made in the cell editor is written even when no hit follows it.
+            if (match.Node == null && replaced)
+            {
+                CommitEdit(false);
             }
 
             var foundNode = match.Node;
@@ -631,7 +639,8 @@ namespace XmlEditor
 
         /// <summary>
         /// Adds every match in one node by searching again from just past the previous match. It
-        /// stops at the first null or non-matching result.
+        /// stops at the first null, non-matching or empty result, as an empty find text matches
+        /// at every position without moving on.
         /// </summary>
         private void AddMatchesAt(XmlTreeNode node, ControlFrame options, ref List<Line> matches)
         {
@@ -643,7 +652,7 @@ namespace XmlEditor
                 if (found != null)
                 {
                     var match = (Line)found;
-                    if ((IsMatch(match)))
+                    if (IsMatch(match) && match.Length > 0)
                     {
                         matches.Add(match);
                         position = match.Start + match.Length;
@@ -681,10 +690,8 @@ namespace XmlEditor
                 return new Line(null);
             }
             visited.Add(match.Node);
-            XmlTreeNode shown = match.Node;
-            MoveToParentIfHidden(ref shown);
-            ApplyCell(shown, false, true, true, false);
-            Rectangle cell = GetCellRectangle(Grid, shown.Column, shown.Row, true);
+            GoToNode(match.Node, false);
+            Rectangle cell = GetCellRectangle(Grid, selection.CurrentColumn, selection.CurrentRow, true);
             screenPosition = Grid.PointToScreen(new Point(cell.Left, cell.Top));
             return match;
         }
@@ -973,6 +980,59 @@ namespace XmlEditor
                 IsModified = true;
             }
             return modified;
+        }
+
+        /// <summary>
+        /// Selects the cell that shows node and scrolls it into view, unfolding what hides it: a
+        /// row of a table is selected as its line of the table. rebuild asks for the grid to be
+        /// built again even when nothing had to be unfolded.
+        /// </summary>
+        internal void GoToNode(XmlTreeNode node, bool rebuild)
+        {
+            // Revealing changes the layout, so the grid is rebuilt before rows and columns are read
+            // below.
+            if (!node.IsLastInDocument)
+            {
+                node.ExpandAncestors();
+                rebuild = true;
+            }
+            // A row of a folded table counts as shown, as its table is, but has no line to select
+            // until the table is unfolded.
+            if (node.IsInGroup && node.Group.Header.ExpandAncestors() != null)
+            {
+                rebuild = true;
+            }
+            if (rebuild)
+            {
+                RebuildGrid(false, true);
+                ShowCell(false);
+            }
+            // A table row stands in the grid only as a line of its table, found through the
+            // table's layout as when a line is picked there: the line's cells are selected, the
+            // cursor on its first.
+            TextLayout table = node.IsInGroup ? node.Group.Header.LayoutSource : null;
+            if (table == null)
+            {
+                // A node without a cell of its own, such as an element shown as a cell of a table,
+                // is selected by the cell that shows it.
+                node = node.FindMatchingNode(true);
+            }
+            int row = table == null ? node.Row : node.Group.Header.Row + 2 + table.GetTop(node.GroupIndex);
+            int column = table == null ? node.Column : node.Group.Header.Column + 1;
+            int rowSpan = table == null ? node.RowSpan : table.LineHeights[node.GroupIndex] - 1;
+            int columnSpan = table == null ? node.ColumnSpan : table.ColumnCount - 1;
+
+            // Selection, cursor and scroll all use the area found after any rebuild, so they match
+            // the current layout.
+            GridModel grid = Info;
+            grid.ClearSelection(true);
+            grid.SelectRange(row, column,
+                rowSpan, columnSpan);
+
+            grid.SetCursor(row, column, rowSpan, columnSpan);
+            ScrollToCell(row, column,
+                rowSpan, columnSpan, true, true);
+            ShowCell(false, false);
         }
 
         /// <summary>

@@ -91,6 +91,83 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void ReplaceWritesTheLastHitAndCountsIt()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "^cat$";
+			options.ReplaceText = "cat#";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			options.HasNums = true;
+			options.numFix[0] = 100;
+			options.numInc[0] = 5;
+			options.numDig[0] = 4;
+			form.documentTabs.LoadOptions(options);
+			form.SelectionController.LoadSpinValues(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.True(form.documentTabs.FindNextMatch(true, false, true));
+			string[] values = { editor.Document.SelectSingleNode("/r/a").InnerText, editor.Document.SelectSingleNode("/r/b").InnerText };
+			System.Array.Sort(values);
+			Assert.Equal(new[] { "cat0100", "cat0105" }, values);
+			ControlFrame counter = new ControlFrame();
+			form.SelectionController.SaveSpinValues(counter);
+			Assert.Equal(10, counter.numNum[0]);
+		}
+	}
+
+	[Fact]
+	public void ReplaceAllInAllFilesWithAnEmptyFindTextEnds()
+	{
+		string first = MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>");
+		string second = MainWindow.Write("b.xml", "<r>\n\t<b>dog</b>\n</r>");
+		string texts = null;
+		// Runs on its own thread, so a replace that never ends fails the test instead of holding it.
+		System.Threading.Thread run = new System.Threading.Thread(() =>
+		{
+			using (MainForm form = MainWindow.Start(first))
+			{
+				form.OpenDocument(second, 0).ShowPrimaryWindow();
+				ControlFrame options = new ControlFrame();
+				options.ReplaceText = "cow";
+				options.SearchValues = true;
+				form.documentTabs.LoadOptions(options);
+				((CheckBox)form.documentTabs.Controls.Find("searchAllFiles", true)[0]).Checked = true;
+				Timer timer = new Timer { Interval = 100 };
+				timer.Tick += delegate
+				{
+					foreach (Form open in Application.OpenForms)
+					{
+						if (open.Modal)
+						{
+							open.Close();
+							return;
+						}
+					}
+				};
+				timer.Start();
+				((Button)form.documentTabs.Controls.Find("replaceAllButton", true)[0]).PerformClick();
+				timer.Dispose();
+				foreach (TabPage page in form.MainPanel.LeftTabs.TabPages)
+				{
+					texts += form.GetTabForPage(page).Document.OuterXml;
+				}
+			}
+		});
+		run.IsBackground = true;
+		run.SetApartmentState(System.Threading.ApartmentState.STA);
+		run.Start();
+		Assert.True(run.Join(60000));
+		Assert.Contains("<a>cat</a>", texts);
+		Assert.Contains("<b>dog</b>", texts);
+	}
+
+	[Fact]
 	public void FindNextWithALookupInTheReplaceTextFindsTheHit()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
@@ -106,6 +183,34 @@ public class FindReplaceTests
 			form.documentTabs.LoadOptions(options);
 			Assert.False(form.documentTabs.FindNextMatch(false, false, true));
 			Assert.Equal("cat", editor.SelectedNode.Name);
+		}
+	}
+
+	[Fact]
+	public void ReplaceWithALookupShowsTheSearchDialogAndWritesTheValueFound()
+	{
+		string prices = MainWindow.Write("p.xml", "<r>\n\t<item><key>cat</key><value>cow</value></item>\n</r>");
+		using (MainForm form = MainWindow.Start(prices))
+		{
+			XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>"), 0);
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "%";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			Assert.True(form.ViewController.Visible);
+			ControlFrame lookup = new ControlFrame();
+			lookup.FindText = "%";
+			lookup.SearchValues = true;
+			lookup.FileName = prices;
+			lookup.ElementName = "value";
+			form.ViewController.LoadSettings(lookup);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal("cow", editor.Document.SelectSingleNode("/r/a").InnerText);
 		}
 	}
 
