@@ -18,6 +18,37 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// The key message the grid handles at the moment, 0 outside one.
+        /// </summary>
+        private int keyMessage;
+
+        /// <summary>
+        /// Under Mono the grid begins an edit of its current cell on every key message, a key up
+        /// or a typed character as well; WinForms begins one only on a key down (see BeginEdit).
+        /// </summary>
+        protected override bool ProcessKeyEventArgs(ref Message m)
+        {
+            keyMessage = m.Msg;
+            try
+            {
+                return base.ProcessKeyEventArgs(ref m);
+            }
+            finally
+            {
+                keyMessage = 0;
+            }
+        }
+
+        /// <summary>
+        /// Begins an edit, except while a key up or a typed character is handled: the key down
+        /// before it has already begun the edit, with the key as its first character.
+        /// </summary>
+        public override bool BeginEdit(bool selectAll)
+        {
+            return (keyMessage == 0 || keyMessage == 0x100 || keyMessage == 0x104) && base.BeginEdit(selectAll);
+        }
+
+        /// <summary>
         /// Takes over the colours of the editor's display settings.
         /// </summary>
         public void ApplyOptions(EditorSettings options)

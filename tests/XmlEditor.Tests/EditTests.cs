@@ -56,13 +56,17 @@ public class EditTests
 		Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
 	}
 
-	// Ctrl+S as the message loop under Mono hands it to the grid: the key down goes to the
-	// shortcuts (it saves), the key up to the grid, which begins an edit of its current cell.
-	static void PressCtrlS(Control grid)
+	// A key as the message loop under Mono hands it to the grid: the key down (unless a shortcut
+	// takes it, as Save takes Ctrl+S), the character the key types, if any, and the key up.
+	static void Press(Control grid, Keys key, char typed)
 	{
-		foreach (int kind in new int[] { 0x100, 0x101 })
+		foreach (int kind in new int[] { 0x100, 0x102, 0x101 })
 		{
-			Message message = Message.Create(grid.Handle, kind, (IntPtr)(int)(Keys.Control | Keys.S), IntPtr.Zero);
+			if (kind == 0x102 && typed == '\0')
+			{
+				continue;
+			}
+			Message message = Message.Create(grid.Handle, kind, kind == 0x102 ? (IntPtr)typed : (IntPtr)(int)key, IntPtr.Zero);
 			if (grid.PreProcessControlMessage(ref message) != PreProcessControlState.MessageProcessed)
 			{
 				grid.WindowTarget.OnMessage(ref message);
@@ -83,11 +87,11 @@ public class EditTests
 			editor.ApplyCell(head, true, true, true, false);
 			// the grid's own click on the head makes it the current cell
 			editor.Grid.CurrentCell = editor.Grid.Rows[head.Row - editor.RowOffset].Cells[head.Column];
-			PressCtrlS(editor.Grid);
-			Assert.Equal("n", editor.Editor.PlainText);
-			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Escape));
-			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.X));
-			Assert.Equal("x", editor.Editor.PlainText);
+			Press(editor.Grid, Keys.Control | Keys.S, '\0');
+			editor.CloseEditor();
+			Assert.Equal("n", head.Name);
+			Press(editor.Grid, Keys.G, 'g');
+			Assert.Equal("g", editor.Editor.PlainText);
 		}
 	}
 }
