@@ -780,7 +780,7 @@ namespace XmlEditor
 			activeNode = node;
 			// CloseEditor tells the search results about the node once the step is over.
 			nodeDirty = true;
-			ChangeTracker.Register(node);
+			ChangeTracker.IsDirty = true;
 			if (Options3.UndoEnabled && Options.UseUndo)
 			{
 				while (Host.IsWorking)
@@ -893,7 +893,7 @@ namespace XmlEditor
 		}
 
         private void ShowNodeText(XmlTreeNode node, bool combine, bool suppress, bool deferred) {
-            ChangeTracker.Register(node);
+            ChangeTracker.IsDirty = true;
             if (Options3.UndoEnabled & Options.UseUndo && node != null) {
                 string path = GetPath(node);
                 if (deferred) {

@@ -85,6 +85,33 @@ public class CompareTests
 		}
 	}
 
+	[Fact]
+	public void FindNextOntoTheRootKeepsTheComparison()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "Oaks 3"));
+		string right = MainWindow.Write("b.xml", Books("A 9", "Oaks 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			leftEditor.CountMatches("/books/book[1]/title", false);
+			leftEditor.Grid.Focus();
+			leftEditor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "ks";
+			options.SearchNames = true;
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			// The first hit opens the cell editor on "Oaks", the second goes on to the root "books".
+			form.documentTabs.FindNextMatch(false, false, true);
+			form.documentTabs.FindNextMatch(false, false, true);
+			Assert.Equal("books", leftEditor.SelectedNode.Name);
+			XmlTreeNode price = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/books/book[1]/price"), leftEditor.RootNode);
+			XmlTreeNode counterpart = leftEditor.Analyzer.GetLink(price.Children[0]);
+			Assert.NotNull(counterpart);
+			Assert.Equal("9", counterpart.Name);
+		}
+	}
+
 	static string Books(params string[] rows)
 	{
 		string text = "<books>\n";
