@@ -231,6 +231,9 @@ namespace TextEditor {
             scrollBarCover.Location = new Point(VerticalBar.Location.X, VerticalBar.Location.Y);
             scrollBarCover.Size = new Size(0, Height);
             scrollBarCover.TabStop = false;
+            // In an embedded editor no layout pass places these before RefreshScrollLayout shows
+            // the bar for a tall text; Mono would draw the zero-width cover as a 1 pixel line.
+            VerticalBar.Visible = scrollBarCover.Visible = !IsEmbedded;
 
             if (hostControl != null) {
                 hostControl.Controls.Add(horizontalBar);
