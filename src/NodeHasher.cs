@@ -163,8 +163,9 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// A hash of a node's subtree: name, kind and, in order, the children's hashes. Equal
-        /// subtrees give equal hashes in both editors of a compare.
+        /// A hash of a node's subtree: compare key (name as the prefix options have it), kind and,
+        /// in order, the children's hashes. Equal subtrees give equal hashes in both editors of a
+        /// compare.
         /// </summary>
         public ulong ComputeHash<T>(T item) where T : ColumnKey
         {
@@ -182,7 +183,7 @@ namespace XmlEditor
                 }
                 return groupHash;
             }
-            string key = (node.IsDeleted ? "@" : "") + (node.IsTextNode ? "#" : "<") + node.Name;
+            string key = (node.IsDeleted ? "@" : "") + (node.IsTextNode ? "#" : "<") + editor.GetNodeKey(node);
             ulong hash = UiHelper.HashText(ref key);
             if (node.Children != null)
             {

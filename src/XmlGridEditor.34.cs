@@ -814,23 +814,30 @@ namespace XmlEditor
 				rightRemaining = rightKept;
 			}
 		/// <summary>
-		/// The key nodes are paired by when their content differs: the namespace and local name of
-		/// an element or attribute, and the node type and text of a text value. Texts pair by
-		/// order, so a changed value still meets its old self and its key tells the change.
+		/// The key nodes are paired by when their content differs: the name of an element or
+		/// attribute as written, and the node type and text of a text value. Texts pair by order,
+		/// so a changed value still meets its old self and its key tells the change. With the
+		/// compare option XmlIgnorePrefixes the name is its local name alone, with
+		/// XmlIgnorePrefixValues its namespace and local name; "xmlns:" and "xml:space" names
+		/// keep their prefix either way.
 		/// </summary>
-		private string GetNodeKey (XmlTreeNode node)
+		internal string GetNodeKey (XmlTreeNode node)
 			{
 				if (node.IsTextNode)
 				{
 					return (node.IsDeleted ? "@#" : "#") + node.NodeType.ToString() + "|" + node.Name;
 				}
-				string prefix;
-				string namespaceUri = node.GetNamespace(out prefix);
 				string localName = node.Name;
+				if (!Options2.XmlIgnorePrefixes && !Options2.XmlIgnorePrefixValues || localName.StartsWith("xmlns:", StringComparison.Ordinal) || localName == "xml:space")
+				{
+					return (node.IsDeleted ? "@" : "") + localName;
+				}
+				string prefix;
+				string namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespace(out prefix);
 				int colon = localName.IndexOf(':');
 				if (colon >= 0)
 				{
-					namespaceUri = node.GetNamespaceOfPrefix(localName.Substring(0, colon));
+					namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespaceOfPrefix(localName.Substring(0, colon));
 					localName = localName.Substring(colon + 1);
 				}
 				return (node.IsDeleted ? "@" : "") + namespaceUri + "|" + localName;

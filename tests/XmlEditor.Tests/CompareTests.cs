@@ -138,6 +138,19 @@ public class CompareTests
 	}
 
 	[Fact]
+	public void ElementsDifferingOnlyInPrefixMatchWhenPrefixesAreIgnored()
+	{
+		string left = MainWindow.Write("a.xml", "<r xmlns:a=\"u\" xmlns:b=\"u\">\n\t<a:x>1</a:x>\n</r>");
+		string right = MainWindow.Write("b.xml", "<r xmlns:a=\"u\" xmlns:b=\"u\">\n\t<b:x>1</b:x>\n</r>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			Assert.Equal(1, form.MainPanel.Compare());
+			form.SchemaList.XmlIgnorePrefixes = true;
+			Assert.Equal(0, form.MainPanel.Compare());
+		}
+	}
+
+	[Fact]
 	public void NextAndPreviousDifferenceButtonsStepThroughTheDifferences()
 	{
 		string left = MainWindow.Write("a.xml", Books("A 1", "B 2", "C 3", "D 4"));
