@@ -284,12 +284,13 @@ namespace XmlEditor
         /// The grid shows a window of the model rows, as many as fit in its height (at least the
         /// screen's, since it is resized without being filled again), and 20 rows more: the
         /// editor's row painting moves the window forward when one of the last 20 grid rows
-        /// paints, and would do so on every paint if one of them were shown.
+        /// paints, and would do so on every paint if one of them were shown. A short model still
+        /// gets the rows for the whole height; those past its end paint as the empty area.
         /// </summary>
         private int GetShownRows(DataGridView grid)
         {
             int height = Math.Max(grid.ClientSize.Height, SystemInformation.VirtualScreen.Height);
-            return Math.Min(rowCount, height / Math.Max(1, grid.RowTemplate.Height) + 1) + 20;
+            return height / Math.Max(1, grid.RowTemplate.Height) + 1 + 20;
         }
 
         /// <summary>

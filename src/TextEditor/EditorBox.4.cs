@@ -369,6 +369,9 @@ namespace TextEditor
 
 			Buffer.FinishLoading();
 
+			// The box was laid out before it had text, so the vertical bar is placed and the box
+			// narrowed for it now.
+			RefreshScrollLayout();
 			UpdateScrollBar();
 			RedrawEditor();
 
