@@ -326,6 +326,12 @@ namespace TextEditor
                 }
             }
             this.RedrawEditor();
+            // As in OpenFile, the vertical bar is laid out for the loaded text; an embedded editor
+            // leaves its floating bar to the edit that shows it.
+            if (!this.IsEmbedded)
+            {
+                this.RefreshScrollLayout();
+            }
             this.UpdateScrollBar();
         }
 
