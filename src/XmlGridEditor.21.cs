@@ -589,20 +589,11 @@ namespace XmlEditor
 
                         UiHelper.BeginUpdate(Grid);
                         RebuildGrid(false, false);
-                        selection.ClearSelection(true);
 
                         // RangeStart is set by SelectNodeRange above, so the cursor lands on the
                         // first node of the selected range.
-                        XmlTreeNode lRow = Builder.StartNode;
-                        int iRStart = lRow.Row;
-                        int iRLast = lRow.Column;
-                        int iIndex = lRow.RowSpan;
-                        int iEndIndex = lRow.ColumnSpan;
-                        selection.SetCursor(iRStart, iRLast, iIndex, iEndIndex);
-                        selection.SetRange(iRStart, iRLast, iIndex, iEndIndex);
-                        ScrollToCell(iRStart, iRLast, iIndex, iEndIndex);
-
-                        ShowCell(false);
+                        // A table row has no cell of its own: it is selected as its line of the table.
+                        GoToNode(Builder.StartNode, false);
 
                         UiHelper.EndUpdate((Control)Grid);
                     }

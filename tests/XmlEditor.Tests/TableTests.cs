@@ -122,4 +122,18 @@ public class TableTests
 			Assert.Equal(3, editor.GetSelectedNodes().Count);
 		}
 	}
+
+	[Fact]
+	public void CtrlEOnATableRowLeavesTheCursorOnTheRow()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.HighlightNode(editor.FindTreeNode(editor.Document.SelectNodes("/r/i")[1], editor.RootNode), true);
+			int line = editor.Info.CurrentRow;
+			editor.HandleKeyDown(editor, new KeyEventArgs(Keys.Control | Keys.E));
+			Assert.Equal(line, editor.Info.CurrentRow);
+			Assert.True(editor.Info.IsCellSelected(line, editor.Info.CurrentColumn));
+		}
+	}
 }
