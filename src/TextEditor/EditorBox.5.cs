@@ -764,8 +764,9 @@ namespace TextEditor
             var g           = CreateGraphics();
             var W1Size      = TextRenderer.MeasureText(g, new string('W', 1), Font);
             var W2Size      = TextRenderer.MeasureText(g, new string('W', 2), Font);
-            var tabSizeNoPr = TextRenderer.MeasureText(g, "\t", Font, new Size(0, 0), textFormatFlags);
-            var tabSizeWiPr = TextRenderer.MeasureText(g, "\t\t", Font, new Size(0, 0), textFormatFlags);
+            // A W after the tabs keeps them from being trailing white space, which Mono leaves out.
+            var tabSizeNoPr = TextRenderer.MeasureText(g, "\tW", Font, new Size(0, 0), textFormatFlags);
+            var tabSizeWiPr = TextRenderer.MeasureText(g, "\t\tW", Font, new Size(0, 0), textFormatFlags);
             var sSpaceSize  = TextRenderer.MeasureText(g, " ", Font, new Size(0, 0), textFormatFlags);
             var dx          = W2Size.Width - W1Size.Width;
             var dy          = W2Size.Height;
