@@ -448,7 +448,7 @@ namespace XmlEditor {
 							// Only the cell where a node starts is handled, and a node linked to
 							// the node just handled in the same row is skipped, so spanning cells
 							// are counted once.
-							if (node != null && node.Row == row && node.Column == column && node.SourceNode != previousNode) {
+							if (node != null && node.Row == row && node.Column == column && (node.SourceNode == null || node.SourceNode != previousNode)) {
 
 								rowSkip = Math.Max(rowSkip, node.RowSpan);
 								columnSkip = node.ColumnSpan;

@@ -56,6 +56,22 @@ public class EditTests
 		Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
 	}
 
+	[Fact]
+	public void UncommentingACommentedOutElementBringsTheElementBack()
+	{
+		string path = MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>");
+		string copy = Path.Combine(MainWindow.Folder(), "b.xml");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/root/note", false));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Shift | Keys.K));
+			Assert.True(form.ReplaceDocumentFile(editor, copy));
+		}
+		Assert.Equal("<root><title>t</title><note>n1</note></root>", File.ReadAllText(copy));
+	}
+
 	// A key as the message loop under Mono hands it to the grid: the key down (unless a shortcut
 	// takes it, as Save takes Ctrl+S), the character the key types, if any, and the key up.
 	static void Press(Control grid, Keys key, char typed)
