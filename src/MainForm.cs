@@ -387,6 +387,9 @@ namespace XmlEditor
             StatusBarModel = new SchemaEntryList();
 
             MainPanel = new SplitEditorPanel(this, ClientSize, ListBuilder, true);
+            // The panel starts under the menu bar, whose height follows the menu font (30 px
+            // under Mono), not at the 24 px the panel assumes, so the bar covers no tab header.
+            MainPanel.SetBounds(MainPanel.Left, MainMenu.Bottom, MainPanel.Width, ClientSize.Height - MainMenu.Bottom - 1);
 
             Controls.Add(MainPanel);
 
