@@ -138,7 +138,7 @@ namespace XmlEditor
 
         /// <summary>
         /// Pairs the rows left on both sides in order and diffs each pair; the paired rows are
-        /// taken out of both corpora. True when any pair was made.
+        /// taken out of both corpora and their index lists. True when any pair was made.
         /// </summary>
         public bool MergeRemaining(Corpus other, bool last)
         {
@@ -164,7 +164,39 @@ namespace XmlEditor
                 other.NodeIndices[otherPosition] = -1;
                 changed = true;
             }
+            if (changed)
+            {
+                Compact();
+                other.Compact();
+            }
             return changed;
+        }
+
+        /// <summary>
+        /// Takes the positions set to -1 out of NodeIndices, the others keeping their order, and
+        /// lowers NodeCount to them, as ResolveMatches does; the start and value sets are taken
+        /// again.
+        /// </summary>
+        private void Compact()
+        {
+            int kept = 0;
+            int first = -1;
+            for (int position = 0; position < NodeCount; position++)
+            {
+                if (NodeIndices[position] >= 0)
+                {
+                    NodeIndices[kept++] = NodeIndices[position];
+                }
+                else if (first < 0)
+                {
+                    first = position;
+                }
+            }
+            NodeCount = kept;
+            if (first >= 0)
+            {
+                ReindexFrom(first);
+            }
         }
 
         private bool IsRow(XmlTreeNode child)

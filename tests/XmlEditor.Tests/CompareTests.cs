@@ -138,6 +138,22 @@ public class CompareTests
 	}
 
 	[Fact]
+	public void AChangedAttributeBesideARemovedElementCompareAtStart()
+	{
+		string left = MainWindow.Write("a.xml", "<root>\n  <a x=\"1\">hello</a>\n  <b/>\n</root>");
+		string right = MainWindow.Write("b.xml", "<root>\n  <a x=\"2\">hello</a>\n</root>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlTreeNode removed = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/root/b"), leftEditor.RootNode);
+			Assert.Same(form.MainPanel.RightTabs.ActiveEditor.Document.DocumentElement, leftEditor.Analyzer.GetLink(removed).XmlNode);
+			XmlTreeNode a = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/root/a"), leftEditor.RootNode);
+			// The value of the attribute x, its first child.
+			Assert.Equal("2", leftEditor.Analyzer.GetLink(a.Children[0].Children[0]).Name);
+		}
+	}
+
+	[Fact]
 	public void ElementsDifferingOnlyInPrefixMatchWhenPrefixesAreIgnored()
 	{
 		string left = MainWindow.Write("a.xml", "<r xmlns:a=\"u\" xmlns:b=\"u\">\n\t<a:x>1</a:x>\n</r>");
