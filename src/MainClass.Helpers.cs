@@ -65,6 +65,11 @@ namespace XmlEditor
             {
                 foreach (var member in node.Group.Members)
                 {
+                    // The head's own text was searched above from startIndex, or skipped.
+                    if (member == node)
+                    {
+                        continue;
+                    }
                     // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                     if (!excludedNodes.Contains(member))
                     {

@@ -233,4 +233,24 @@ public class FindReplaceTests
 			Assert.Equal(3, editor.Document.SelectNodes("/lib/book[@y='2']").Count);
 		}
 	}
+
+	[Fact]
+	public void FindNextFromTheHeadOfATableGoesOnToTheNextHit()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title></book>\n\t<book id=\"2\"><title>B</title></book>\n\t<bookshop>x</bookshop>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "book";
+			options.SearchNames = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			Assert.Equal("book", editor.SelectedNode.Name);
+			form.documentTabs.FindNextMatch(false, false, true);
+			Assert.Equal("bookshop", editor.SelectedNode.Name);
+		}
+	}
 }
