@@ -677,6 +677,13 @@ namespace XmlEditor
         {
             screenPosition = new Point(-1, -1);
             Line match;
+            // A new run goes round from its own start, not from where an earlier search began.
+            if (visited.Count == 0)
+            {
+                CurrentMatch.Node = startNode;
+                CurrentMatch.Start = 0;
+                CurrentMatch.Length = 0;
+            }
             if (options.SearchBackward)
             {
                 match = FindPreviousMatch(startNode, startIndex, options, visited);

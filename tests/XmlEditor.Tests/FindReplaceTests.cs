@@ -253,4 +253,27 @@ public class FindReplaceTests
 			Assert.Equal("bookshop", editor.SelectedNode.Name);
 		}
 	}
+
+	[Fact]
+	public void SearchAndModifyFindNextReachesEveryRowAgainAfterGoingRound()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title></book>\n\t<book id=\"2\"><title>B</title></book>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 1;
+			options.FindText = "book";
+			options.SearchNames = true;
+			form.tabWatcher.LoadOptions(options);
+			// book 1, book 2, not found, then book 1 again.
+			for (int i = 0; i < 4; i++)
+			{
+				form.tabWatcher.FindWithDirection(false, false, true);
+			}
+			Assert.False(form.tabWatcher.FindWithDirection(false, false, true));
+			Assert.Equal("2", ((System.Xml.XmlElement)editor.SelectedNode.XmlNode).GetAttribute("id"));
+		}
+	}
 }
