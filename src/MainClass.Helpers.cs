@@ -65,6 +65,11 @@ namespace XmlEditor
             {
                 foreach (var member in node.Group.Members)
                 {
+                    // The head's own text was searched above from startIndex, or skipped.
+                    if (member == node)
+                    {
+                        continue;
+                    }
                     // nichts machen, wenn dieser Knoten in der unabhängigen Liste ist.
                     if (!excludedNodes.Contains(member))
                     {
@@ -672,6 +677,13 @@ namespace XmlEditor
         {
             screenPosition = new Point(-1, -1);
             Line match;
+            // A new run goes round from its own start, not from where an earlier search began.
+            if (visited.Count == 0)
+            {
+                CurrentMatch.Node = startNode;
+                CurrentMatch.Start = 0;
+                CurrentMatch.Length = 0;
+            }
             if (options.SearchBackward)
             {
                 match = FindPreviousMatch(startNode, startIndex, options, visited);

@@ -233,4 +233,47 @@ public class FindReplaceTests
 			Assert.Equal(3, editor.Document.SelectNodes("/lib/book[@y='2']").Count);
 		}
 	}
+
+	[Fact]
+	public void FindNextFromTheHeadOfATableGoesOnToTheNextHit()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title></book>\n\t<book id=\"2\"><title>B</title></book>\n\t<bookshop>x</bookshop>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "book";
+			options.SearchNames = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			Assert.Equal("book", editor.SelectedNode.Name);
+			form.documentTabs.FindNextMatch(false, false, true);
+			Assert.Equal("bookshop", editor.SelectedNode.Name);
+		}
+	}
+
+	[Fact]
+	public void SearchAndModifyFindNextReachesEveryRowAgainAfterGoingRound()
+	{
+		string books = "<lib>\n\t<book id=\"1\"><title>A</title></book>\n\t<book id=\"2\"><title>B</title></book>\n</lib>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 1;
+			options.FindText = "book";
+			options.SearchNames = true;
+			form.tabWatcher.LoadOptions(options);
+			// book 1, book 2, not found, then book 1 again.
+			for (int i = 0; i < 4; i++)
+			{
+				form.tabWatcher.FindWithDirection(false, false, true);
+			}
+			Assert.False(form.tabWatcher.FindWithDirection(false, false, true));
+			Assert.Equal("2", ((System.Xml.XmlElement)editor.SelectedNode.XmlNode).GetAttribute("id"));
+		}
+	}
 }
