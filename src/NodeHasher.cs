@@ -183,7 +183,7 @@ namespace XmlEditor
                 }
                 return groupHash;
             }
-            string key = (node.IsDeleted ? "@" : "") + (node.IsTextNode ? "#" : "<") + editor.GetNodeKey(node);
+            string key = (node.IsTextNode ? "#" : "<") + editor.GetNodeKey(node);
             ulong hash = UiHelper.HashText(ref key);
             if (node.Children != null)
             {

@@ -877,7 +877,8 @@ namespace XmlEditor
                     {
                         cell = null;
                     }
-                    // A table cell's node is the text of the element it shows (that element has no row): a one-sided cell stands for the element.
+                    // A table cell's node is the text of the element it shows, and that element has
+                    // no row: a one-sided cell stands for the element.
                     if (cell != null && cell.IsTextNode && cell.Parent != null && cell.Parent.Row < 0 && source.Analyzer.IsRead<XmlTreeNode>(cell.Parent))
                     {
                         cell = cell.Parent;

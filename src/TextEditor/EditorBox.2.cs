@@ -19,14 +19,14 @@ namespace TextEditor
 		protected override void WndProc(ref Message m)
 		{
 			base.WndProc(ref m);
-			
+
 			if (m.Msg == 0x000F && Visible) {
 				using (Graphics graphics = CreateGraphics()) {
 					OnPaint(new PaintEventArgs(graphics, ClientRectangle));
 				}
 			}
 		}
-		
+
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			base.OnPaint(e);

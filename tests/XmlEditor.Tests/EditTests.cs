@@ -42,7 +42,7 @@ public class EditTests
 	}
 
 	[Fact]
-	public void CommentedOutElementIsSavedInTheComment()
+	public void CommentedOutElementIsSavedInTheCommentAndUncommentingBringsItBack()
 	{
 		string path = MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>");
 		string copy = Path.Combine(MainWindow.Folder(), "b.xml");
@@ -52,20 +52,7 @@ public class EditTests
 			Assert.Equal(1, editor.CountMatches("/root/note", false));
 			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
 			Assert.True(form.ReplaceDocumentFile(editor, copy));
-		}
-		Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
-	}
-
-	[Fact]
-	public void UncommentingACommentedOutElementBringsTheElementBack()
-	{
-		string path = MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>");
-		string copy = Path.Combine(MainWindow.Folder(), "b.xml");
-		using (MainForm form = MainWindow.Start(path))
-		{
-			XmlGridEditor editor = form.GetActiveTab();
-			Assert.Equal(1, editor.CountMatches("/root/note", false));
-			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
 			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Shift | Keys.K));
 			Assert.True(form.ReplaceDocumentFile(editor, copy));
 		}

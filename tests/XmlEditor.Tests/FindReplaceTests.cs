@@ -62,25 +62,32 @@ public class FindReplaceTests
 		}
 	}
 
+	// Find "cat" as a whole value, replace it with "cat#" numbered from 100 in steps of 5, four digits.
+	static XmlGridEditor StartNumberedReplace(MainForm form)
+	{
+		XmlGridEditor editor = form.GetActiveTab();
+		editor.Grid.Focus();
+		editor.ShowPrimaryWindow();
+		ControlFrame options = new ControlFrame();
+		options.FindText = "^cat$";
+		options.ReplaceText = "cat#";
+		options.UseRegex = true;
+		options.SearchValues = true;
+		options.HasNums = true;
+		options.numFix[0] = 100;
+		options.numInc[0] = 5;
+		options.numDig[0] = 4;
+		form.documentTabs.LoadOptions(options);
+		form.SelectionController.LoadSpinValues(options);
+		return editor;
+	}
+
 	[Fact]
 	public void NumberedReplaceGoesOnFromTheReplaceToReplaceAll()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n\t<c>cat</c>\n</r>")))
 		{
-			XmlGridEditor editor = form.GetActiveTab();
-			editor.Grid.Focus();
-			editor.ShowPrimaryWindow();
-			ControlFrame options = new ControlFrame();
-			options.FindText = "^cat$";
-			options.ReplaceText = "cat#";
-			options.UseRegex = true;
-			options.SearchValues = true;
-			options.HasNums = true;
-			options.numFix[0] = 100;
-			options.numInc[0] = 5;
-			options.numDig[0] = 4;
-			form.documentTabs.LoadOptions(options);
-			form.SelectionController.LoadSpinValues(options);
+			XmlGridEditor editor = StartNumberedReplace(form);
 			form.documentTabs.FindNextMatch(true, false, true);
 			form.documentTabs.FindNextMatch(true, false, true);
 			form.documentTabs.ReplaceAllMatches(true);
@@ -95,20 +102,7 @@ public class FindReplaceTests
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n</r>")))
 		{
-			XmlGridEditor editor = form.GetActiveTab();
-			editor.Grid.Focus();
-			editor.ShowPrimaryWindow();
-			ControlFrame options = new ControlFrame();
-			options.FindText = "^cat$";
-			options.ReplaceText = "cat#";
-			options.UseRegex = true;
-			options.SearchValues = true;
-			options.HasNums = true;
-			options.numFix[0] = 100;
-			options.numInc[0] = 5;
-			options.numDig[0] = 4;
-			form.documentTabs.LoadOptions(options);
-			form.SelectionController.LoadSpinValues(options);
+			XmlGridEditor editor = StartNumberedReplace(form);
 			form.documentTabs.FindNextMatch(false, false, true);
 			form.documentTabs.FindNextMatch(true, false, true);
 			Assert.True(form.documentTabs.FindNextMatch(true, false, true));
