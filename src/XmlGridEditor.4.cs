@@ -268,6 +268,9 @@ namespace XmlEditor
 					Text = "Table"
 				};
 				tablePage.AttachTableLayout();
+				// The cell editor's window is made before this page's; Mono puts a hidden child's
+				// window into its page's only if the page has one when the child is added.
+				_ = tablePage.Handle;
 				Grid.Location = new Point(left, top);
 				Grid.Size = new Size(width - rowScrollBar.Width, height - num2);
 				rowScrollBar.Location = new Point(Grid.Width, Grid.Top);
