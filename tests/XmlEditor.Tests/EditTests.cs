@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using XmlEditor;
@@ -26,6 +27,21 @@ public class EditTests
 			Assert.Equal("new", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.Equal("x", editor.Document.SelectSingleNode("/r/b").InnerText);
 			Assert.True(editor.IsModified);
+		}
+	}
+
+	[Fact]
+	public void TheCellEditorStandsOnTheCellItEdits()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/a/text()", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			DataGridViewCell cell = editor.Grid.CurrentCell;
+			Rectangle onScreen = editor.Grid.RectangleToScreen(editor.Grid.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, false));
+			Assert.True(editor.Editor.Visible);
+			Assert.True(onScreen.Contains(editor.Editor.PointToScreen(new Point(editor.Editor.Width / 2, editor.Editor.Height / 2))));
 		}
 	}
 
