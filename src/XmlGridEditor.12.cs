@@ -699,13 +699,13 @@ namespace XmlEditor
                         {
                             if (isFirstCell)
                             {
-                                if (cell.ContentBounds.Left + Options3.CheckBoxLeft <= e.Location.X)
+                                if (Options3.CheckBoxLeft <= e.Location.X)
                                 {
-                                    if (e.Location.X <= (cell.ContentBounds.Left + Options3.CheckBoxLeft + Options3.CheckBoxWidth))
+                                    if (e.Location.X <= (Options3.CheckBoxLeft + Options3.CheckBoxWidth))
                                     {
-                                        if (cell.ContentBounds.Top + Options3.CheckBoxTop <= e.Location.Y)
+                                        if (Options3.CheckBoxTop <= e.Location.Y)
                                         {
-                                            if (e.Location.Y <= (cell.ContentBounds.Top + Options3.CheckBoxTop + Options3.CheckBoxHeight))
+                                            if (e.Location.Y <= (Options3.CheckBoxTop + Options3.CheckBoxHeight))
                                             {
                                                 isCheckBoxHit = true;// 光标在可折叠内容元素的Start标记第一行上
                                                 cursor = Options3.CheckBoxCursor;
