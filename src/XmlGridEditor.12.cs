@@ -593,10 +593,9 @@ namespace XmlEditor
                         first = Math.Min(first, selection.HighlightTop);
                         last = Math.Max(last, selection.HighlightBottom);
 
-                        selection.ActiveGroup = node.Group;
-
                         // 在图像中的每一行都显示一个标记，即当前注释的矩形
                         ApplyCellBounds(first, column, last - first, layout.ColumnCount, false, false, false, false);
+                        selection.ActiveGroup = node.Group;
 
                         hoverChanged = true;
 
@@ -650,6 +649,7 @@ namespace XmlEditor
                 selection.ExtendTo(node, true);   //  node所及的矩形都将被成为选择状态
 
                 RefreshCell();
+                hoverChanged = true;
                 UpdateButtonStates();
                 if (node != hoverNode)
                 {

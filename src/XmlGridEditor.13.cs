@@ -654,6 +654,7 @@ namespace XmlEditor
               {
                 selection.ExtendTo(clickedNode, true);
                 RefreshCell();
+                hoverChanged = true;
               }
               else
                 ApplyCell(clickedNode, true, true, false, false);
