@@ -1562,11 +1562,12 @@ namespace XmlEditor {
 					try { XmlConvert.VerifyName(Name);
 					} catch (Exception) { Name = XmlNode.Name; }
 					if ( Name != XmlNode.Name ) {
-						// All members of a group share one element name, so each member's DOM node
-						// is renamed.
+						// All members of a group share one element name, so each member, and its DOM
+						// node, is renamed.
 						if ( IsInGroup ) {
 							for ( int i=0; i<Group.Members.Count; i++ ) {
 								XmlTreeNode xd=Group.Members[i];
+								xd.Name=Name;
 								if ( xd.XmlNode != null ) {
 									xd.RenameXmlNode(xd.XmlNode, Name, nsManager); } }
 						} else {

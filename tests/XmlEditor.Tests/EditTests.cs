@@ -58,6 +58,27 @@ public class EditTests
 	}
 
 	[Fact]
+	public void RenamingAFoldedTableRenamesEveryRowInTheGrid()
+	{
+		const string stock = "<stock>\n\t<item>a</item>\n\t<item>b</item>\n\t<item>c</item>\n</stock>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("stock.xml", stock)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlTreeNode table = editor.Info.GetNode(0, 1);
+			Assert.Equal("item", table.Name);
+			editor.ApplyCell(table, true, true, true, false);
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			editor.Editor.PlainText = "gr";
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal(3, editor.Document.SelectNodes("/stock/gr").Count);
+			table = editor.Info.GetNode(0, 1);
+			Assert.Equal("gr", table.Name);
+			Assert.True(table.IsInGroup);
+			Assert.Equal(3, table.Group.Count);
+		}
+	}
+
+	[Fact]
 	public void CommentedOutElementIsSavedInTheCommentAndUncommentingBringsItBack()
 	{
 		string path = MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>");
