@@ -593,10 +593,9 @@ namespace XmlEditor
                         first = Math.Min(first, selection.HighlightTop);
                         last = Math.Max(last, selection.HighlightBottom);
 
-                        selection.ActiveGroup = node.Group;
-
                         // 在图像中的每一行都显示一个标记，即当前注释的矩形
                         ApplyCellBounds(first, column, last - first, layout.ColumnCount, false, false, false, false);
+                        selection.ActiveGroup = node.Group;
 
                         hoverChanged = true;
 
@@ -650,6 +649,7 @@ namespace XmlEditor
                 selection.ExtendTo(node, true);   //  node所及的矩形都将被成为选择状态
 
                 RefreshCell();
+                hoverChanged = true;
                 UpdateButtonStates();
                 if (node != hoverNode)
                 {
@@ -699,13 +699,13 @@ namespace XmlEditor
                         {
                             if (isFirstCell)
                             {
-                                if (cell.ContentBounds.Left + Options3.CheckBoxLeft <= e.Location.X)
+                                if (Options3.CheckBoxLeft <= e.Location.X)
                                 {
-                                    if (e.Location.X <= (cell.ContentBounds.Left + Options3.CheckBoxLeft + Options3.CheckBoxWidth))
+                                    if (e.Location.X <= (Options3.CheckBoxLeft + Options3.CheckBoxWidth))
                                     {
-                                        if (cell.ContentBounds.Top + Options3.CheckBoxTop <= e.Location.Y)
+                                        if (Options3.CheckBoxTop <= e.Location.Y)
                                         {
-                                            if (e.Location.Y <= (cell.ContentBounds.Top + Options3.CheckBoxTop + Options3.CheckBoxHeight))
+                                            if (e.Location.Y <= (Options3.CheckBoxTop + Options3.CheckBoxHeight))
                                             {
                                                 isCheckBoxHit = true;// 光标在可折叠内容元素的Start标记第一行上
                                                 cursor = Options3.CheckBoxCursor;

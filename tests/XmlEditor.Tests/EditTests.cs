@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using XmlEditor;
@@ -30,6 +31,21 @@ public class EditTests
 	}
 
 	[Fact]
+	public void TheCellEditorStandsOnTheCellItEdits()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/a/text()", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			DataGridViewCell cell = editor.Grid.CurrentCell;
+			Rectangle onScreen = editor.Grid.RectangleToScreen(editor.Grid.GetCellDisplayRectangle(cell.ColumnIndex, cell.RowIndex, false));
+			Assert.True(editor.Editor.Visible);
+			Assert.True(onScreen.Contains(editor.Editor.PointToScreen(new Point(editor.Editor.Width / 2, editor.Editor.Height / 2))));
+		}
+	}
+
+	[Fact]
 	public void EscapeLeavesTheValueAsItWas()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
@@ -38,6 +54,27 @@ public class EditTests
 			TypeIntoValueOfA(editor, "new", Keys.Escape);
 			Assert.Equal("old", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.False(editor.IsModified);
+		}
+	}
+
+	[Fact]
+	public void RenamingAFoldedTableRenamesEveryRowInTheGrid()
+	{
+		const string stock = "<stock>\n\t<item>a</item>\n\t<item>b</item>\n\t<item>c</item>\n</stock>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("stock.xml", stock)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlTreeNode table = editor.Info.GetNode(0, 1);
+			Assert.Equal("item", table.Name);
+			editor.ApplyCell(table, true, true, true, false);
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			editor.Editor.PlainText = "gr";
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal(3, editor.Document.SelectNodes("/stock/gr").Count);
+			table = editor.Info.GetNode(0, 1);
+			Assert.Equal("gr", table.Name);
+			Assert.True(table.IsInGroup);
+			Assert.Equal(3, table.Group.Count);
 		}
 	}
 
