@@ -624,9 +624,9 @@ namespace XmlEditor
                         last = node.Column + node.ColumnSpan;
                         first = Math.Min(first, selection.HighlightLeft);
                         last = Math.Max(last, selection.HighlightRight);
-                        selection.ActiveGroup = node.Group;
                         // The vertical extent comes from the header layout's RowSpan minus one.
                         ApplyCellBounds(node.Row, first, layout.RowSpan - 1, last - first, false, false, false, false);
+                        selection.ActiveGroup = node.Group;
 
                         hoverChanged = true;
 
