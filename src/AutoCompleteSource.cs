@@ -52,7 +52,9 @@ namespace XmlEditor
             Size = listBox.Size;
             listBox.Location = Point.Empty;
             Items.Add(controlHost);
-            this.Show(0, 0);
+            // Visible, not Show(x, y): under Mono, Show takes the keyboard capture, which Close does not
+            // give back, and every key of the main window is dropped while it is held.
+            this.Visible = true;
             this.Close();
         }
 

@@ -36,6 +36,18 @@ public class MainFormTests
 		}
 	}
 
+	[Fact]
+	public void NoToolStripHoldsTheKeysAfterTheStart()
+	{
+		string path = MainWindow.Write("a.xml", "<r/>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			// Mono's message loop drops every key message, shortcuts included, while a tool strip
+			// holds its keyboard capture.
+			Assert.Null(typeof(Application).GetField("keyboard_capture", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+		}
+	}
+
 	// Runs the action and answers the first window other than the main one that it opens: fills in
 	// its text box and presses its accept button, or closes it. Returns the window's title, or null.
 	// Windows left open by earlier tests are passed over.
