@@ -1102,7 +1102,7 @@ namespace XmlEditor
             ExecuteButton.Location = new Point(HistoryBox.Right + 2, HistoryBox.Top);
             CountLabel.Location = new Point(ExecuteButton.Right + 2, HistoryBox.Top + 3);
             NamespaceBox.Location = new Point(NamespaceBox.Parent.Width - NamespaceBox.Width - 1, NamespaceBox.Location.Y);
-            NamespaceLabel.Location = new Point(NamespaceBox.Location.X - NamespaceLabel.Width - 5, NamespaceLabel.Location.Y);
+            NamespaceLabel.Location = new Point(NamespaceBox.Location.X - NamespaceLabel.Width - 5, NamespaceBox.Location.Y + 3);
 
             // The namespace label is hidden when it would overlap the history box.
             if (HistoryBox.Right + 2 < NamespaceLabel.Left)
@@ -1153,7 +1153,7 @@ namespace XmlEditor
             // The value box takes parent width / 1.8. For example, 900 pixels gives 500.
             ValueBox.Size = new Size((int)(ValueBox.Parent.Width / 1.8), ValueBox.Size.Height);
             ModeBox.Location = new Point(ModeBox.Parent.Width - ModeBox.Width - 1, ModeBox.Location.Y);
-            ModeLabel.Location = new Point(ModeBox.Location.X - ModeLabel.Width - 5, ModeLabel.Location.Y);
+            ModeLabel.Location = new Point(ModeBox.Location.X - ModeLabel.Width - 5, ModeBox.Location.Y + 3);
 
             if (ValueBox.Right + 2 < ModeLabel.Left)
             {
