@@ -1104,8 +1104,9 @@ namespace XmlEditor
             NamespaceBox.Location = new Point(NamespaceBox.Parent.Width - NamespaceBox.Width - 1, NamespaceBox.Location.Y);
             NamespaceLabel.Location = new Point(NamespaceBox.Location.X - NamespaceLabel.Width - 5, NamespaceBox.Location.Y + 3);
 
-            // The namespace label is hidden when it would overlap the history box.
-            if (HistoryBox.Right + 2 < NamespaceLabel.Left)
+            // The namespace label is hidden when it would overlap the history box, the button or the
+            // counter.
+            if (CountLabel.Right + 2 < NamespaceLabel.Left)
             {
                 NamespaceLabel.Visible = true;
             }
