@@ -14,7 +14,7 @@ namespace XmlEditor
         /// <summary>The editor whose tree the rows come from.</summary>
         public XmlGridEditor Document;
         public XmlTreeNode Root;
-        /// <summary>The first row; rows are the children with its GroupId.</summary>
+        /// <summary>The first row; rows are the children with its GroupId and name (IsRow).</summary>
         public XmlTreeNode RowTemplate;
         public int FieldCount;
         /// <summary>Positions into Root.Children still taking part; -1 marks one taken out.</summary>
@@ -199,7 +199,7 @@ namespace XmlEditor
             }
         }
 
-        private bool IsRow(XmlTreeNode child)
+        internal bool IsRow(XmlTreeNode child)
         {
             return child.GroupId == RowTemplate.GroupId && child.Name == RowTemplate.Name;
         }

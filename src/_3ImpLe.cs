@@ -344,8 +344,6 @@ namespace XmlEditor
             XmlTreeNode sourceRoot = _source.Root;
             XmlTreeNode targetRoot = _target.Root;
             Int32[] targetRowIndices = _target.RowIndices;
-            Int32 sourceDepth = _source.RowTemplate.GroupId;
-            Int32 targetDepth = _target.RowTemplate.GroupId;
             Int32[] sourceRowIndices = _source.RowIndices;
             String[][] sourceCellTexts = _source.CellTexts;
             String[][] targetCellTexts = _target.CellTexts;
@@ -388,10 +386,8 @@ namespace XmlEditor
                     XmlTreeNode child = sourceRoot.Children[node];
 
                     // Only rows
-                    if (child.GroupId == sourceDepth)
+                    if (_source.IsRow(child))
                     {
-                        // Assumes RowIndices is sorted and holds every row node; a node that is
-                        // missing would give a negative row.
                         row = Array.BinarySearch(sourceRowIndices, 0, sourceRowCount, node);
                         String key = "";
 
@@ -436,7 +432,7 @@ namespace XmlEditor
                 XmlTreeNode child = targetRoot.Children[node];
 
                 // Only rows
-                if (child.GroupId == targetDepth)
+                if (_target.IsRow(child))
                 {
                     targetRow = Array.BinarySearch(targetRowIndices, 0, targetRowCount, node);
                     String key = "";

@@ -197,4 +197,17 @@ public class CompareTests
 	{
 		return (ActionButton)typeof(SplitEditorPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
 	}
+
+	[Fact]
+	public void AChangedTextBesideAnElementOnlyTheRightHasComparesAtStart()
+	{
+		string left = MainWindow.Write("a.xml", "<root><a><t>text</t></a></root>");
+		string right = MainWindow.Write("b.xml", "<root><a><t>txet</t></a><e/></root>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlTreeNode t = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/root/a/t"), leftEditor.RootNode);
+			Assert.Equal("txet", leftEditor.Analyzer.GetLink(t.Children[0]).Name);
+		}
+	}
 }
