@@ -792,7 +792,7 @@ namespace XmlEditor
                                 }
                                 XmlTreeNode child = found.FindChildByValue(childIndex);
                                 if (child != null) {
-                                    found = child.SourceNode;
+                                    found = child.FirstChildUnwrapped;
                                     return found;
                                 }
                             }

@@ -210,4 +210,18 @@ public class CompareTests
 			Assert.Equal("txet", leftEditor.Analyzer.GetLink(t.Children[0]).Name);
 		}
 	}
+
+	[Fact]
+	public void AClickOnAChangedAttributeCellInATableShowsItsCounterpart()
+	{
+		string books = "\t<book lang=\"en\"><title>B</title></book>\n</catalog>";
+		string left = MainWindow.Write("a.xml", "<catalog>\n\t<book lang=\"en\"><title>A</title></book>\n" + books);
+		string right = MainWindow.Write("b.xml", "<catalog>\n\t<book lang=\"de\"><title>A</title></book>\n" + books);
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			// Selects the value cell of book 1's lang, as a click on it does.
+			form.MainPanel.LeftTabs.ActiveEditor.CountMatches("/catalog/book[1]/@lang", false);
+			Assert.Equal("de", form.MainPanel.RightTabs.ActiveEditor.SelectedNode.Name);
+		}
+	}
 }
