@@ -543,6 +543,7 @@ namespace XmlEditor
 				if (result != null || extra != null)
 				{
 					state = false;
+					rightFlow.Phase = 0;
 					result = rightFlow.FindNextNode(rightFlow, rightEditor.TopAncestor, leftFlow, leftEditor.TopAncestor, false, out extra, ref state, true);
 					rightTopResult = result;
 					rightTopExtra = extra;
@@ -558,6 +559,7 @@ namespace XmlEditor
 			if (leftResult != null || leftExtra != null)
 			{
 				leftState = false;
+				leftFlow.Phase = 0;
 				leftResult = leftFlow.FindNextNode(leftFlow, leftEditor.TopAncestor, rightFlow, rightEditor.TopAncestor, false, out leftExtra, ref leftState, true);
 				leftTopResult = leftResult;
 				leftTopExtra = leftExtra;

@@ -224,4 +224,26 @@ public class CompareTests
 			Assert.Equal("de", form.MainPanel.RightTabs.ActiveEditor.SelectedNode.Name);
 		}
 	}
+
+	[Fact]
+	public void NextDifferenceAfterTheStopAtTheRootReachesTheChangedAttribute()
+	{
+		string left = MainWindow.Write("a.xml", "<root><d y=\"1\"/></root>");
+		string right = MainWindow.Write("b.xml", "<root><d y=\"2\"/><e z=\"3\"/></root>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			SplitEditorPanel panel = form.MainPanel;
+			XmlGridEditor leftEditor = panel.LeftTabs.ActiveEditor;
+			ActionButton next = Button(panel, "nextDiffButton");
+			panel.ActiveTabs = panel.LeftTabs;
+			leftEditor.CountMatches("/root", false);
+			leftEditor.UpdateButtonStates();
+			// The first stop is the root, where the right has e.
+			next.PerformClick();
+			Assert.Equal("e", panel.RightTabs.ActiveEditor.Info.CurrentNode.Name);
+			next.PerformClick();
+			Assert.Equal("1", leftEditor.Info.CurrentNode.Name);
+			Assert.False(next.Active);
+		}
+	}
 }
