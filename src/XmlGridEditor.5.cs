@@ -859,12 +859,12 @@ namespace XmlEditor
                     else
                     {
                         // hilight the text
-                        ShowCell(node.Group, header.Row + top + 2, header.Column,
-                            height - 1, header.ColumnSpan, false);
+                        ShowCell(node.Group, header.Row + top + 2, header.Column + 1,
+                            height - 1, header.ColumnSpan - 1, false);
 
                         // focus on the text
-                        ScrollToCell(header.Row + top + 2, header.Column,
-                            height - 1, header.ColumnSpan);
+                        ScrollToCell(header.Row + top + 2, header.Column + 1,
+                            height - 1, header.ColumnSpan - 1);
                     }
                    
                     RefreshCell();
