@@ -680,6 +680,18 @@ namespace XmlEditor
             if (force || firstShown < 0 || column < firstShown || column >= firstShown + shownColumns)
             {
                 Grid.FirstDisplayedScrollingColumnIndex = column;
+                // Under Mono that index is only kept: the grid scrolls to its current cell, one
+                // left of the shown columns becoming the first. So the current cell goes to the
+                // last column, the scroll bar back into its range (Mono leaves it past its end
+                // there), then to column, and is cleared again.
+                if (Grid.RowCount > 0)
+                {
+                    HScrollBar bar = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<HScrollBar>(Grid.Controls));
+                    Grid.CurrentCell = Grid[Grid.ColumnCount - 1, 0];
+                    bar.Value = Math.Max(0, Math.Min(bar.Value, bar.Maximum - bar.LargeChange + 1));
+                    Grid.CurrentCell = Grid[column, 0];
+                    Grid.CurrentCell = null;
+                }
             }
         }
 
