@@ -197,4 +197,53 @@ public class CompareTests
 	{
 		return (ActionButton)typeof(SplitEditorPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
 	}
+
+	[Fact]
+	public void AChangedTextBesideAnElementOnlyTheRightHasComparesAtStart()
+	{
+		string left = MainWindow.Write("a.xml", "<root><a><t>text</t></a></root>");
+		string right = MainWindow.Write("b.xml", "<root><a><t>txet</t></a><e/></root>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlTreeNode t = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/root/a/t"), leftEditor.RootNode);
+			Assert.Equal("txet", leftEditor.Analyzer.GetLink(t.Children[0]).Name);
+		}
+	}
+
+	[Fact]
+	public void AClickOnAChangedAttributeCellInATableShowsItsCounterpart()
+	{
+		string books = "\t<book lang=\"en\"><title>B</title></book>\n</catalog>";
+		string left = MainWindow.Write("a.xml", "<catalog>\n\t<book lang=\"en\"><title>A</title></book>\n" + books);
+		string right = MainWindow.Write("b.xml", "<catalog>\n\t<book lang=\"de\"><title>A</title></book>\n" + books);
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			// Selects the value cell of book 1's lang, as a click on it does.
+			form.MainPanel.LeftTabs.ActiveEditor.CountMatches("/catalog/book[1]/@lang", false);
+			Assert.Equal("de", form.MainPanel.RightTabs.ActiveEditor.SelectedNode.Name);
+		}
+	}
+
+	[Fact]
+	public void NextDifferenceAfterTheStopAtTheRootReachesTheChangedAttribute()
+	{
+		string left = MainWindow.Write("a.xml", "<root><d y=\"1\"/></root>");
+		string right = MainWindow.Write("b.xml", "<root><d y=\"2\"/><e z=\"3\"/></root>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			SplitEditorPanel panel = form.MainPanel;
+			XmlGridEditor leftEditor = panel.LeftTabs.ActiveEditor;
+			ActionButton next = Button(panel, "nextDiffButton");
+			panel.ActiveTabs = panel.LeftTabs;
+			leftEditor.CountMatches("/root", false);
+			leftEditor.UpdateButtonStates();
+			// The first stop is the root, where the right has e.
+			next.PerformClick();
+			Assert.Equal("e", panel.RightTabs.ActiveEditor.Info.CurrentNode.Name);
+			next.PerformClick();
+			Assert.Equal("1", leftEditor.Info.CurrentNode.Name);
+			Assert.False(next.Active);
+		}
+	}
 }
