@@ -769,6 +769,7 @@ namespace XmlEditor {
 					return MergeRows(text, table.Group, options);
 				NavigateImmediate(false, true);
 				PasteText(text, formatAll);
+				IsModified = true;
 				ReplaceRootNode(rootNode, false);
 				RebuildGrid(false, true);
 				ShowCell(false);

@@ -97,4 +97,33 @@ public class EditTests
 			Assert.Equal("g", editor.Editor.PlainText);
 		}
 	}
+
+	[Fact]
+	public void PastedTextMarksTheDocumentModified()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/a/text()", false));
+			UiHelper.CopyToClipboard("new", form.IsAborted, form.IsSyntaxHighlighted);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.V));
+			Assert.Equal("new", editor.Document.SelectSingleNode("/r/a").InnerText);
+			Assert.True(editor.IsModified);
+		}
+	}
+
+	[Fact]
+	public void ATableRowCommentedOutLeavesItsTable()
+	{
+		const string table = "<r>\n\t<i><v>a</v></i>\n\t<i><v>b</v></i>\n\t<i><v>c</v></i>\n</r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", table)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.HighlightNode(editor.FindTreeNode(editor.Document.SelectNodes("/r/i")[1], editor.RootNode), true);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			NodeGroup group = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/i"), editor.RootNode).Group;
+			Assert.Equal("ac", group.Members[0].XmlNode.InnerText + group.Members[1].XmlNode.InnerText);
+			Assert.Equal(2, group.Count);
+		}
+	}
 }
