@@ -24,7 +24,8 @@ namespace XmlEditor
 
         /// <summary>
         /// Under Mono the grid begins an edit of its current cell on every key message, a key up
-        /// or a typed character as well; WinForms begins one only on a key down (see BeginEdit).
+        /// or a typed character as well, and with Control or Alt held; WinForms begins one only on
+        /// a key down without them (see BeginEdit).
         /// </summary>
         protected override bool ProcessKeyEventArgs(ref Message m)
         {
@@ -41,11 +42,12 @@ namespace XmlEditor
 
         /// <summary>
         /// Begins an edit, except while a key up or a typed character is handled: the key down
-        /// before it has already begun the edit, with the key as its first character.
+        /// before it has already begun the edit, with the key as its first character. A key held
+        /// with Control or Alt is a command, not a first character.
         /// </summary>
         public override bool BeginEdit(bool selectAll)
         {
-            return (keyMessage == 0 || keyMessage == 0x100 || keyMessage == 0x104) && base.BeginEdit(selectAll);
+            return (keyMessage == 0 || (keyMessage == 0x100 || keyMessage == 0x104) && (ModifierKeys & (Keys.Control | Keys.Alt)) == 0) && base.BeginEdit(selectAll);
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace XmlEditor {
 				return 0;
 
 			SaveEditPosition();
-			NavigateImmediate(true, true);
+			NavigateImmediate(true, false);
 
 			// Drawing stays suspended until the end of the method; an exception escaping the loop
 			// would leave the grid undrawn.

@@ -126,4 +126,20 @@ public class EditTests
 			Assert.Equal(2, group.Count);
 		}
 	}
+
+	[Fact]
+	public void UndoAfterUncommentingBringsTheCommentBackAndRedoTakesItAway()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<root><title>t</title><note>n1</note></root>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/root/note", false));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Shift | Keys.K));
+			form.RunHostAction(form.MainPanel);
+			Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", editor.Document.OuterXml);
+			form.RunHostAlternateAction(form.MainPanel);
+			Assert.Equal("<root><title>t</title><note>n1</note></root>", editor.Document.OuterXml);
+		}
+	}
 }
