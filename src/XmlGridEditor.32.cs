@@ -880,7 +880,7 @@ namespace XmlEditor
 			// skips the parent. Otherwise the text node itself is recorded.
 			if (!node.IsTextNode || navigateUp)
 			{
-				NavigateImmediate(false, combine);
+				NavigateCore(false, combine, deferred);
 			}
             else if (marked)
 			{

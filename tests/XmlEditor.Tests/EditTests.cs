@@ -142,4 +142,21 @@ public class EditTests
 			Assert.Equal("<root><title>t</title><note>n1</note></root>", editor.Document.OuterXml);
 		}
 	}
+
+	[Fact]
+	public void UndoAfterARenameTypedOnTheNameCellBringsTheOldNameBack()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/a", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			editor.Editor.PlainText = "head";
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal("old", editor.Document.SelectSingleNode("/r/head").InnerText);
+			form.RunHostAction(form.MainPanel);
+			Assert.Equal("old", editor.Document.SelectSingleNode("/r/a").InnerText);
+			Assert.False(editor.IsModified);
+		}
+	}
 }
