@@ -65,7 +65,7 @@ namespace XmlEditor {
 				return 0;
 
 			SaveEditPosition();
-			NavigateImmediate(true, true);
+			NavigateImmediate(true, false);
 
 			// Drawing stays suspended until the end of the method; an exception escaping the loop
 			// would leave the grid undrawn.
@@ -769,6 +769,7 @@ namespace XmlEditor {
 					return MergeRows(text, table.Group, options);
 				NavigateImmediate(false, true);
 				PasteText(text, formatAll);
+				IsModified = true;
 				ReplaceRootNode(rootNode, false);
 				RebuildGrid(false, true);
 				ShowCell(false);
