@@ -628,6 +628,7 @@ namespace XmlEditor
             }
 
             selection.ActiveGroup = firstNode.Group;
+            selection.CurrentNode = firstNode;
 
             RefreshCell();
 

@@ -653,7 +653,7 @@ namespace XmlEditor
 			// A group's first child with no parent stands for the group's owner.
 			if (node.IsFirstChildOfGroup && node.Parent == null)
 			{
-				node = node.Group.Header;
+				node = node.Group.Header.Parent;
 			}
 			// Skipping applies to a live text node when skipParent is set, or when the parent
 			// starts a sibling run. The selection-start node then climbs two levels instead of

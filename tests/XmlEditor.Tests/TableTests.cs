@@ -51,6 +51,19 @@ public class TableTests
 	}
 
 	[Fact]
+	public void UndoingASortBringsBackEveryRow()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			Assert.True(editor.SortLines(1));
+			form.RunHostAction(form.MainPanel);
+			Assert.Equal("bca", Values(editor, "v"));
+		}
+	}
+
+	[Fact]
 	public void NumberingFillsAColumnWithARunOfNumbers()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
