@@ -1117,6 +1117,7 @@ namespace XmlEditor
 		                          out int failedCount,
 		                          out int unchangedCount)
 		{
+			editor.RefreshTableView(false);
 			editor.SaveEditPosition();
 			ActiveWorkbook.Dispatcher.RecordAction(editor, EditCommand.AddTrackedDataLine,
 				options);

@@ -270,4 +270,24 @@ public class FindReplaceTests
 			Assert.Equal("2", ((System.Xml.XmlElement)editor.SelectedNode.XmlNode).GetAttribute("id"));
 		}
 	}
+
+	[Fact]
+	public void ReplaceAllWithAnOpenCellEditorKeepsTheReplacedValue()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cats</a>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/a/text()", false);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2));
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "cow";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.ReplaceAllMatches(true);
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal("cows", editor.Document.SelectSingleNode("/r/a").InnerText);
+		}
+	}
 }
