@@ -22,6 +22,9 @@ namespace XmlEditor
 
 		private System.Collections.Generic.List<XmlTreeNode> visitedNodes;
 
+		// The options of the last search, to tell when a search starts a new pass.
+		private ControlFrame lastSearch = new ControlFrame();
+
 		private System.ComponentModel.IContainer components;
 
 		private System.Windows.Forms.ToolTip toolTip;
@@ -699,12 +702,13 @@ namespace XmlEditor
 			bool notFound = false;
 			if (gridEditor != null && options.FindText.Length > 0)
 			{
-				// Clearing the visited list when there is no current cell makes the next search
-				// begin a fresh pass.
-				if (gridEditor.CurrentCell2 == null)
+				// Clearing the visited list when there is no current cell, or when the find text,
+				// an option or the operation changed, makes the next search begin a fresh pass.
+				if (gridEditor.CurrentCell2 == null || options.FindText != this.lastSearch.FindText || options.GetChanges(this.lastSearch) != 0 || options.Mode != this.lastSearch.Mode)
 				{
 					this.visitedNodes = new System.Collections.Generic.List<XmlTreeNode>();
 				}
+				this.lastSearch = options;
 				gridEditor.RefreshTableView(false);
 				options.SearchBackward = backward;
 				options.OperationId = operation.Id;

@@ -290,4 +290,24 @@ public class FindReplaceTests
 			Assert.Equal("cows", editor.Document.SelectSingleNode("/r/a").InnerText);
 		}
 	}
+
+	[Fact]
+	public void SearchAndModifyFindNextWithAChangedFindTextFindsItAtOnce()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>Alpha</a>\n\t<b>Beta</b>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 1;
+			options.FindText = "Beta";
+			options.SearchValues = true;
+			form.tabWatcher.LoadOptions(options);
+			Assert.False(form.tabWatcher.FindWithDirection(false, false, true));
+			options.FindText = "Alpha";
+			form.tabWatcher.LoadOptions(options);
+			Assert.False(form.tabWatcher.FindWithDirection(false, false, true));
+			Assert.Equal("Alpha", editor.SelectedNode.XmlNode.InnerText);
+		}
+	}
 }
