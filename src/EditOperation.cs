@@ -43,7 +43,7 @@ namespace XmlEditor
         /// The replacement for one match. Each unescaped "#" of the first four takes the next number
         /// of its slot when the slot is used ("\#" is a plain "#"), group references are expanded
         /// against the match, and with a replace pattern "%" takes the value looked up for the
-        /// matched text in the other document.
+        /// matched text in the other document; a match with no value found is left as it is.
         /// </summary>
         public string ExpandReplacement(Match match, ControlFrame options, string matchedText)
         {
@@ -58,6 +58,10 @@ namespace XmlEditor
                 if (options.ReplacePattern.Found)
                 {
                     text = text.Replace("%", options.ReplacePattern.SourceText);
+                }
+                else
+                {
+                    text = matchedText;
                 }
             }
             return text;

@@ -180,28 +180,36 @@ public class FindReplaceTests
 		}
 	}
 
+	// Opens <a>hit</a> beside the lookup file prices, which holds the value cow for the key cat,
+	// and finds hit to replace it with "%", the value looked up for it there.
+	static XmlGridEditor StartLookupReplace(MainForm form, string prices, string hit)
+	{
+		XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>" + hit + "</a>\n</r>"), 0);
+		editor.Grid.Focus();
+		editor.ShowPrimaryWindow();
+		ControlFrame options = new ControlFrame();
+		options.FindText = hit;
+		options.ReplaceText = "%";
+		options.UseRegex = true;
+		options.SearchValues = true;
+		form.documentTabs.LoadOptions(options);
+		ControlFrame lookup = new ControlFrame();
+		lookup.FindText = "%";
+		lookup.SearchValues = true;
+		lookup.FileName = prices;
+		lookup.ElementName = "value";
+		form.ViewController.LoadSettings(lookup);
+		return editor;
+	}
+
 	[Fact]
 	public void ReplaceWithALookupShowsTheSearchDialogAndWritesTheValueFound()
 	{
 		string prices = MainWindow.Write("p.xml", "<r>\n\t<item><key>cat</key><value>cow</value></item>\n</r>");
 		using (MainForm form = MainWindow.Start(prices))
 		{
-			XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>"), 0);
-			editor.Grid.Focus();
-			editor.ShowPrimaryWindow();
-			ControlFrame options = new ControlFrame();
-			options.FindText = "cat";
-			options.ReplaceText = "%";
-			options.UseRegex = true;
-			options.SearchValues = true;
-			form.documentTabs.LoadOptions(options);
+			XmlGridEditor editor = StartLookupReplace(form, prices, "cat");
 			Assert.True(form.ViewController.Visible);
-			ControlFrame lookup = new ControlFrame();
-			lookup.FindText = "%";
-			lookup.SearchValues = true;
-			lookup.FileName = prices;
-			lookup.ElementName = "value";
-			form.ViewController.LoadSettings(lookup);
 			form.documentTabs.FindNextMatch(true, false, true);
 			form.documentTabs.FindNextMatch(true, false, true);
 			Assert.Equal("cow", editor.Document.SelectSingleNode("/r/a").InnerText);
@@ -308,6 +316,19 @@ public class FindReplaceTests
 			form.tabWatcher.LoadOptions(options);
 			Assert.False(form.tabWatcher.FindWithDirection(false, false, true));
 			Assert.Equal("Alpha", editor.SelectedNode.XmlNode.InnerText);
+		}
+	}
+
+	[Fact]
+	public void ReplaceWithALookupThatFindsNothingLeavesTheHit()
+	{
+		string prices = MainWindow.Write("p.xml", "<r>\n\t<item><key>cat</key><value>cow</value></item>\n</r>");
+		using (MainForm form = MainWindow.Start(prices))
+		{
+			XmlGridEditor editor = StartLookupReplace(form, prices, "emu");
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal("emu", editor.Document.SelectSingleNode("/r/a").InnerText);
 		}
 	}
 }
