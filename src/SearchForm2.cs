@@ -186,7 +186,7 @@ namespace XmlEditor
 				if ((e.ColumnIndex == 0) && (t >= 0))
 				{
 					e.Handled = true;
-					e.PaintBackground(e.CellBounds, selected);
+					e.Paint(e.CellBounds, DataGridViewPaintParts.Background | DataGridViewPaintParts.Border | DataGridViewPaintParts.SelectionBackground);
 					return;
 				}
 				if ((e.ColumnIndex == 1) && (t >= 0))
@@ -196,11 +196,11 @@ namespace XmlEditor
 					if (!e.Handled)
 					{
 						e.Handled = true;
-						e.PaintBackground(e.CellBounds, selected);
+						e.Paint(e.CellBounds, DataGridViewPaintParts.Background | DataGridViewPaintParts.Border | DataGridViewPaintParts.SelectionBackground);
 					}
 					if ((e.PaintParts & DataGridViewPaintParts.ContentForeground) != 0)
 					{
-						Size sizeOfSpace = TextRenderer.MeasureText(" ", e.CellStyle.Font);
+						Size sizeOfSpaceAndW = TextRenderer.MeasureText(" W", e.CellStyle.Font);
 						TextFormatFlags flags = TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter;
 						flags |= TextFormatFlags.PreserveGraphicsClipping;
 						int p1 = match.StartLine;
@@ -209,14 +209,15 @@ namespace XmlEditor
 						string s_part1 = val.Substring(0, p1);
 						string s_part2 = val.Substring(p1, p2);
 						string s_part3 = val.Substring(p1 + p2);
-						// A space is put in front and its width subtracted afterwards, so the
-						// measured size is not cut by TextRenderer's padding. '&' is swapped for
-						// '$' to keep the width measurement consistent.
-						Size sizeOfPart1 = TextRenderer.MeasureText(" " + s_part1.Replace('&', '$'), e.CellStyle.Font);
-						sizeOfPart1 -= sizeOfSpace;
+						// A space is put in front and a W behind, and their width subtracted
+						// afterwards, so the measured size is not cut by TextRenderer's padding nor
+						// loses trailing spaces, which Mono leaves out. '&' is swapped for '$' to
+						// keep the width measurement consistent.
+						Size sizeOfPart1 = TextRenderer.MeasureText(" " + s_part1.Replace('&', '$') + "W", e.CellStyle.Font);
+						sizeOfPart1 -= sizeOfSpaceAndW;
 						Font font = new Font(e.CellStyle.Font, FontStyle.Bold);
-						Size sizeOfPart2 = TextRenderer.MeasureText(" " + s_part2.Replace('&', '$'), font);
-						sizeOfPart2 -= sizeOfSpace;
+						Size sizeOfPart2 = TextRenderer.MeasureText(" " + s_part2.Replace('&', '$') + "W", font);
+						sizeOfPart2 -= TextRenderer.MeasureText(" W", font);
 						Rectangle rect0;
 						Rectangle rect1;
 						Rectangle rect2;
