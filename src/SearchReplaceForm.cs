@@ -815,10 +815,16 @@ namespace XmlEditor
 						}
 					}
 				}
-				gridEditor.SelectedNode = match.Node;
+				// A found node keeps the selection and cursor GoToNode gave it (a row of a table
+				// its line, the cursor on the line's first cell): shown selected, the cursor's cell
+				// marked as the current one.
+				if (match.Node == null)
+				{
+					gridEditor.SelectedNode = null;
+				}
 				gridEditor.AnchorMatch = match;
-				gridEditor.IsGridFocused = options.InSelection;
-				gridEditor.CurrentCell2 = match.Node;
+				gridEditor.IsGridFocused = true;
+				gridEditor.CurrentCell2 = gridEditor.SelectedNode;
 				gridEditor.RefreshCell();
 				if (focusDialog)
 				{
