@@ -307,6 +307,7 @@ namespace XmlEditor {
 
 									// count nr of changed nodes
 									changedCount++;
+									IsModified = true;
 
 								} catch {
 								}
@@ -347,6 +348,7 @@ namespace XmlEditor {
 									textChild.MarkAncestorsModified();
 									textChild.WriteToXmlNode(Options3, Changes, namespaceManager);
 									changedCount++;
+									IsModified = true;
 								}
 							}
 						}

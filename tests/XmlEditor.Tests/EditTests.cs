@@ -91,6 +91,7 @@ public class EditTests
 			Assert.True(form.ReplaceDocumentFile(editor, copy));
 			Assert.Equal("<root><title>t</title><!--<note>n1</note>--></root>", File.ReadAllText(copy));
 			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Shift | Keys.K));
+			Assert.True(editor.IsModified);
 			Assert.True(form.ReplaceDocumentFile(editor, copy));
 		}
 		Assert.Equal("<root><title>t</title><note>n1</note></root>", File.ReadAllText(copy));
