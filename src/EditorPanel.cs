@@ -25,14 +25,12 @@ namespace XmlEditor
 
         /// <summary>
         /// Makes this the Table page: the path bar controls are laid out again whenever the page
-        /// is resized or the counter changes its width. The page takes the size of the tab
-        /// control, as the Text page does.
+        /// is resized. The page takes the size of the tab control, as the Text page does.
         /// </summary>
         public void AttachTableLayout()
         {
             Size = Editor.TabHost.Size;
             Resize += Editor.LayoutPrimaryRow;
-            Editor.CountLabel.SizeChanged += Editor.LayoutPrimaryRow;
         }
     }
 }

@@ -591,6 +591,8 @@ namespace XmlEditor
             {
                 CountLabel.Text = "";
             }
+            // The row is laid out again for the counter's new width.
+            LayoutPrimaryRow(CountLabel, EventArgs.Empty);
         }
 
         private void OnPathTextChanged(object sender, EventArgs e)
@@ -1115,7 +1117,7 @@ namespace XmlEditor
                 NamespaceLabel.Visible = false;
             }
 
-            int txtXPathWidth = PathTextBox.Right + CountLabel.Width + SystemInformation.HorizontalScrollBarArrowWidth + 2;
+            int txtXPathWidth = PathTextBox.Right + ExecuteButton.Width + CountLabel.Width + SystemInformation.HorizontalScrollBarArrowWidth + 2;
             // When the path box and counter would reach the namespace box, the path box shrinks to
             // fit. The history box, button and counter are then placed again relative to it.
             if (txtXPathWidth >= NamespaceBox.Left)
