@@ -52,8 +52,9 @@ namespace XmlEditor
             Size = listBox.Size;
             listBox.Location = Point.Empty;
             Items.Add(controlHost);
-            // Visible, not Show(x, y): under Mono, Show takes the keyboard capture, which Close does not
-            // give back, and every key of the main window is dropped while it is held.
+            // Visible, not Show(x, y), here and where the list opens: under Mono, Show takes the
+            // keyboard capture, which Close does not give back, and every key of the main window is
+            // dropped while it is held.
             this.Visible = true;
             this.Close();
         }
@@ -133,7 +134,8 @@ namespace XmlEditor
             editor = textEditor;
 
             showLocation = new Point(x, y);
-            this.Show(showLocation);
+            this.Location = showLocation;
+            this.Visible = true;
 
             listBox.Top = 0;
             listBox.Left = 0;
@@ -155,7 +157,8 @@ namespace XmlEditor
             if (keepOpen && !IsListShown)
             {
                 lastSelectedIndex = -1;
-                this.Show(showLocation);
+                this.Location = showLocation;
+                this.Visible = true;
                 SelectBestMatch(editor.PlainText);
             }
         }

@@ -37,14 +37,20 @@ public class MainFormTests
 	}
 
 	[Fact]
-	public void NoToolStripHoldsTheKeysAfterTheStart()
+	public void NoToolStripHoldsTheKeysAfterTheStartOrTheSuggestionList()
 	{
 		string path = MainWindow.Write("a.xml", "<r/>");
 		using (MainForm form = MainWindow.Start(path))
 		{
 			// Mono's message loop drops every key message, shortcuts included, while a tool strip
 			// holds its keyboard capture.
-			Assert.Null(typeof(Application).GetField("keyboard_capture", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+			FieldInfo capture = typeof(Application).GetField("keyboard_capture", BindingFlags.NonPublic | BindingFlags.Static);
+			Assert.Null(capture.GetValue(null));
+			XmlGridEditor editor = form.GetActiveTab();
+			form.ItemsSecondary.Items.Add("Oslo");
+			editor.AutoComplete.ShowAt(editor, editor.Editor, 0, 0);
+			Assert.Null(capture.GetValue(null));
+			editor.AutoComplete.DismissList(true);
 		}
 	}
 
