@@ -650,7 +650,8 @@ namespace XmlEditor
 			{
 				return null;
 			}
-			// A group's first child with no parent stands for the group's owner.
+			// A group's first child with no parent (a column head) stands for the group's owner,
+			// the element holding its rows.
 			if (node.IsFirstChildOfGroup && node.Parent == null)
 			{
 				node = node.Group.Header.Parent;

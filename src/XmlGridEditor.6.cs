@@ -680,10 +680,11 @@ namespace XmlEditor
             if (force || firstShown < 0 || column < firstShown || column >= firstShown + shownColumns)
             {
                 Grid.FirstDisplayedScrollingColumnIndex = column;
-                // Under Mono that index is only kept: the grid scrolls to its current cell, one
-                // left of the shown columns becoming the first. So the current cell goes to the
-                // last column, the scroll bar back into its range (Mono leaves it past its end
-                // there), then to column, and is cleared again.
+                // Under Mono that index is only kept, and the grid scrolls only to show its current
+                // cell, a column coming from the right standing last. So the current cell goes to
+                // the last column (the grid scrolls to its end, the bar is put back into its range,
+                // which Mono leaves it past), then to column (the grid scrolls back until column
+                // stands first), and is cleared again.
                 if (Grid.RowCount > 0)
                 {
                     HScrollBar bar = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<HScrollBar>(Grid.Controls));
