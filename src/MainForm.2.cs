@@ -1090,6 +1090,9 @@ namespace XmlEditor
 				if (packageTabC != null)
 				{
 					packageTabC.TabPages.Remove(page);
+					// Mono's tab control keeps the index of a removed selected page and leaves the
+					// page now at it hidden.
+					packageTabC.SelectedTab?.Show();
 				}
 				// The page is disposed and nulled through the ref arguments, so the caller's
 				// references do not keep pointing at disposed controls.

@@ -111,7 +111,7 @@ namespace XmlEditor
 
     protected override void OnMouseMove(MouseEventArgs e)
     {
-      mousePosition = e.Location;
+      mousePosition = GetItemLocation(e);
       Rectangle closeRect = GetCloseButtonBounds();
       Rectangle bookmarkRect = GetBookmarkButtonBounds();
 
@@ -153,8 +153,8 @@ namespace XmlEditor
       Rectangle closeRect = GetCloseButtonBounds();
       Rectangle bookmarkRect = GetBookmarkButtonBounds();
 
-      closePressed = closeRect.Contains(e.Location);
-      bookmarkPressed = isRecentEntry && bookmarkRect.Contains(e.Location);
+      closePressed = closeRect.Contains(GetItemLocation(e));
+      bookmarkPressed = isRecentEntry && bookmarkRect.Contains(GetItemLocation(e));
 
       buttonActive = closePressed || bookmarkPressed;
 
@@ -171,7 +171,7 @@ namespace XmlEditor
       if (closePressed)
       {
         Rectangle closeRect = GetCloseButtonBounds();
-        if (closeRect.Contains(e.Location))
+        if (closeRect.Contains(GetItemLocation(e)))
         {
           // Delete INI entry
           if (isRecentEntry)
@@ -226,7 +226,7 @@ namespace XmlEditor
       if (bookmarkPressed)
       {
         Rectangle bookmarkRect = GetBookmarkButtonBounds();
-        if (bookmarkRect.Contains(e.Location))
+        if (bookmarkRect.Contains(GetItemLocation(e)))
         {
           // Delete INI entry 
           bookmarkPressed = false;
@@ -243,6 +243,14 @@ namespace XmlEditor
           isBookmarked = true;
         }
       }
+    }
+
+    /// <summary>
+    /// A click on a square is no click on the item; Mono raises Click whatever Selected says.
+    /// </summary>
+    protected override void OnClick(EventArgs e)
+    {
+      if (!buttonActive) base.OnClick(e);
     }
 
     /// <summary>
@@ -296,6 +304,14 @@ namespace XmlEditor
       Rectangle content = this.ContentRectangle;
       int size = content.Height;
       return new Rectangle(content.Left, content.Y, size, size);
+    }
+    /// <summary>
+    /// The pointer in the item's own coordinates, which the squares use: WinForms hands the item
+    /// its mouse events in these, Mono in its drop-down's.
+    /// </summary>
+    private Point GetItemLocation(MouseEventArgs e)
+    {
+      return Type.GetType("Mono.Runtime") != null ? e.Location - (Size)Bounds.Location : e.Location;
     }
 
     protected override void OnPaint(PaintEventArgs e)

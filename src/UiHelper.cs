@@ -703,7 +703,7 @@ namespace XmlEditor
 
 		/// <summary>
 		/// Searches the web for the keyword in the default browser, when outside services may be
-		/// used.
+		/// used. On Unix it opens through xdg-open, as Mono's Process.Start fails on a URL.
 		/// </summary>
 		public static void Search(string keyword, bool isLocal, bool shareWithSystem)
 		{
@@ -711,7 +711,9 @@ namespace XmlEditor
 			{
 				return;
 			}
-			Process.Start("https://duckduckgo.com/?q=" + Uri.EscapeDataString(keyword));
+			string url = "https://duckduckgo.com/?q=" + Uri.EscapeDataString(keyword);
+			bool unix = Environment.OSVersion.Platform == PlatformID.Unix;
+			Process.Start(unix ? "xdg-open" : url, unix ? url : "");
 		}
 
 		#endregion

@@ -54,6 +54,37 @@ public class MainFormTests
 		}
 	}
 
+	[Fact]
+	public void CtrlBTwiceTakesThePathOutOfTheHistoryAndAHistoryPathIsBold()
+	{
+		string path = MainWindow.Write("a.xml", "<catalog><note/></catalog>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.PathTextBox.Text = "/catalog/note";
+			editor.AddToHistory(editor.PathTextBox.Text.Trim());
+			Assert.True(editor.PathTextBox.Font.Bold);
+			editor.AddToHistory(editor.PathTextBox.Text.Trim());
+			Assert.Equal(0, editor.HistoryBox.Items.Count);
+			Assert.False(editor.PathTextBox.Font.Bold);
+		}
+	}
+
+	[Fact]
+	public void ClosingTheSelectedTabShowsThePageOfTheTabSelectedAfter()
+	{
+		string[] paths = { MainWindow.Write("a.xml", "<a/>"), MainWindow.Write("b.xml", "<b/>"), MainWindow.Write("c.xml", "<c/>"), MainWindow.Write("d.xml", "<d/>") };
+		using (MainForm form = MainWindow.Start(paths))
+		{
+			TabContainer tabs = form.MainPanel.LeftTabs;
+			tabs.SelectedIndex = 1;
+			Assert.True(form.CloseTab(tabs.SelectedTab));
+			Application.DoEvents();
+			Assert.Equal(3, tabs.TabCount);
+			Assert.True(tabs.SelectedTab.Visible);
+		}
+	}
+
 	// Runs the action and answers the first window other than the main one that it opens: fills in
 	// its text box and presses its accept button, or closes it. Returns the window's title, or null.
 	// Windows left open by earlier tests are passed over.
