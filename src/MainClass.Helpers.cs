@@ -751,14 +751,15 @@ namespace XmlEditor
 
         /// <summary>
         /// Replaces every match of options in the document, or in the selection with InSelection.
-        /// Returns the number of cells changed. failedCount counts the cells whose new text is no
-        /// valid name or value for them, unchangedCount those the replacement left as they were.
+        /// Returns the number of cells replaced, those left unchanged among them, which the caller
+        /// takes off. failedCount counts the cells whose new text is no valid name or value for
+        /// them, unchangedCount those the replacement left as they were.
         /// </summary>
         internal int ReplaceAll(ControlFrame options, out int failedCount, out int unchangedCount)
         {
             List<Line> matches = CollectMatches(RootNode, options, true);
             int firstLine, lastLine;
-            return ReplaceMatches(matches, options, out failedCount, out unchangedCount, out firstLine, out lastLine);
+            return ReplaceMatches(matches, options, out failedCount, out unchangedCount, out firstLine, out lastLine) + unchangedCount;
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 
 namespace XmlEditor
@@ -447,6 +448,14 @@ namespace XmlEditor
         /// </summary>
         public void SaveSpinValues(ControlFrame rpm)
         {
+            // Mono's NumericUpDown takes no note of the first edit after its text was set to the
+            // text it already held, so reading Value misses a typed value that WinForms commits;
+            // each box validates its text first, as Enter in the box does.
+            MethodInfo validate = typeof(UpDownBase).GetMethod("ValidateEditText", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (NumericUpDown box in new NumericUpDown[] { fld1Fix, fld2Fix, fld3Fix, fld4Fix, fld1Inc, fld2Inc, fld3Inc, fld4Inc, fld1Num, fld2Num, fld3Num, fld4Num, fld1Dig, fld2Dig, fld3Dig, fld4Dig })
+            {
+                validate.Invoke(box, null);
+            }
             rpm.numFix[0] = (long)fld1Fix.Value;
             rpm.numFix[1] = (long)fld2Fix.Value;
             rpm.numFix[2] = (long)fld3Fix.Value;

@@ -98,6 +98,20 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void NumberedReplaceTakesAValueTypedWithoutEnter()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
+		{
+			XmlGridEditor editor = StartNumberedReplace(form);
+			// Typed into the accumulated value's box, which still holds the 0 it was made with.
+			Control accumulated = form.SelectionController.Controls.Find("fld1Num", true)[0];
+			accumulated.Controls[1].Text = "3";
+			form.documentTabs.ReplaceAllMatches(true);
+			Assert.Equal("cat0103", editor.Document.SelectSingleNode("/r/a").InnerText);
+		}
+	}
+
+	[Fact]
 	public void ReplaceWritesTheLastHitAndCountsIt()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n</r>")))
@@ -180,11 +194,12 @@ public class FindReplaceTests
 		}
 	}
 
-	// Opens <a>hit</a> beside the lookup file prices, which holds the value cow for the key cat,
-	// and finds hit to replace it with "%", the value looked up for it there.
+	// Opens <a>hit</a> (an <a> for each alternative of hit) beside the lookup file prices, which
+	// holds the value cow for the key cat, and finds hit to replace it with "%", the value looked
+	// up for it there.
 	static XmlGridEditor StartLookupReplace(MainForm form, string prices, string hit)
 	{
-		XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>" + hit + "</a>\n</r>"), 0);
+		XmlGridEditor editor = form.OpenDocument(MainWindow.Write("a.xml", "<r>\n\t<a>" + hit.Replace("|", "</a>\n\t<a>") + "</a>\n</r>"), 0);
 		editor.Grid.Focus();
 		editor.ShowPrimaryWindow();
 		ControlFrame options = new ControlFrame();
@@ -200,6 +215,17 @@ public class FindReplaceTests
 		lookup.ElementName = "value";
 		form.ViewController.LoadSettings(lookup);
 		return editor;
+	}
+
+	[Fact]
+	public void ReplaceAllWithALookupCountsTheCellsChanged()
+	{
+		string prices = MainWindow.Write("p.xml", "<r>\n\t<item><key>cat</key><value>cow</value></item>\n\t<item><key>dog</key><value>ox</value></item>\n</r>");
+		using (MainForm form = MainWindow.Start(prices))
+		{
+			StartLookupReplace(form, prices, "cat|dog|emu");
+			Assert.Equal(2, form.documentTabs.ReplaceAllMatches(true));
+		}
 	}
 
 	[Fact]
