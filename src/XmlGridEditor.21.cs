@@ -389,6 +389,7 @@ namespace XmlEditor
                                             RefreshView();
                                             RefreshCell();
                                             ScrollToCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
+                                            EndEdit();
                                         }
                                     }
                                 }

@@ -524,13 +524,6 @@ namespace XmlEditor
                 _c.XmlNode.ParentNode.ReplaceChild(
                     thisNew.XmlNode, _c.XmlNode);
                 parentCell.ReplaceChildNode(thisNew, _c, false);
-                // A replaced row leaves its table as the rows after it left it in MergeRowSpan.
-                if (_c.IsInGroup && _c.Group != null)
-                {
-                    _c.Group.Members.RemoveAt(_c.GroupIndex);
-                    for (int j = _c.GroupIndex; j < _c.Group.Count; j++)
-                        _c.Group.Members[j].GroupIndex--;
-                }
 
                 // Generated comment siblings are removed from the end backwards, so removing one
                 // does not shift indices still to be checked. The new comment itself is kept.

@@ -716,6 +716,17 @@ namespace XmlEditor {
                             }
                         }
                     }
+                } else if (current.Group != null && current.GroupIndex >= 0) {
+                    // A row of an earlier table that pairs with no sibling now (a row split off
+                    // by a comment or an inserted table) leaves that table, as the row before a
+                    // comment does above.
+                    current.Group = null;
+                    current.GroupIndex = -1;
+                    foreach (XmlTreeNode item in current.ChildrenOrEmpty) {
+                        item.SourceNode = null;
+                        item.OwnSourceIndex = -1;
+                        item.GroupIndex = -1;
+                    }
                 }
                 MergeNodes(node.Children[i]);
             }

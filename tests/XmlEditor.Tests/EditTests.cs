@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using System.Xml;
 using XmlEditor;
 using Xunit;
 
@@ -159,9 +160,8 @@ public class EditTests
 			XmlGridEditor editor = form.GetActiveTab();
 			editor.HighlightNode(editor.FindTreeNode(editor.Document.SelectNodes("/r/i")[1], editor.RootNode), true);
 			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
-			NodeGroup group = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/i"), editor.RootNode).Group;
-			Assert.Equal("ac", group.Members[0].XmlNode.InnerText + group.Members[1].XmlNode.InnerText);
-			Assert.Equal(2, group.Count);
+			foreach (XmlNode row in editor.Document.SelectNodes("/r/i"))
+				Assert.Null(editor.FindTreeNode(row, editor.RootNode).Group);
 		}
 	}
 

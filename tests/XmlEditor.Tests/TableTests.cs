@@ -149,4 +149,33 @@ public class TableTests
 			Assert.True(editor.Info.IsCellSelected(line, editor.Info.CurrentColumn));
 		}
 	}
+
+	[Fact]
+	public void InsertingATableOnTheLastRowLeavesThatRowShown()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlNode row = editor.Document.SelectNodes("/r/i")[2];
+			editor.HighlightNode(editor.FindTreeNode(row, editor.RootNode), true);
+			editor.CreateNodeFromTemplate(false, new InsertRequest("Table", 0, 2));
+			XmlTreeNode last = editor.FindTreeNode(row, editor.RootNode);
+			Assert.Same(last, editor.Info.GetNode(last.Row, last.Column));
+		}
+	}
+
+	[Fact]
+	public void AnInsertedTableUndoneComesBackWithRedo()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.HighlightNode(editor.FindTreeNode(editor.Document.SelectSingleNode("/r/i"), editor.RootNode), true);
+			editor.CreateNodeFromTemplate(false, new InsertRequest("Table", 0, 2));
+			form.RunHostAction(form.MainPanel);
+			Assert.Equal(0, editor.Document.SelectNodes("/r/Table").Count);
+			form.RunHostAlternateAction(form.MainPanel);
+			Assert.Equal(2, editor.Document.SelectNodes("/r/Table").Count);
+		}
+	}
 }
