@@ -353,7 +353,7 @@ namespace XmlEditor
 			}
 		}
 
-		private void AddMarkers(XmlTreeNode parsedDOM, ref XmlDocument topLevelDocument)
+		public void AddMarkers(XmlTreeNode parsedDOM, ref XmlDocument topLevelDocument)
 		{
 			if (parsedDOM == null)
 				return;

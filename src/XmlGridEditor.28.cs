@@ -781,8 +781,8 @@ namespace XmlEditor
                     int target1key1 = hubinfo.Members[first].IndexInParent;
                     int target1key2 = hubinfo.Members[last].IndexInParent;
                     XmlTreeNode pos = hubinfo.Header.Parent;
-                    IsModified = true;
                     NavigateImmediate(false, true);
+                    IsModified = true;
                     // Adding or subtracting 0.1 before truncating keeps a value that is slightly
                     // below a whole number from dropping one. Any real fraction is still cut off,
                     // so a step of 1.5 becomes 1.

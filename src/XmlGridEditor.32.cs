@@ -954,6 +954,11 @@ namespace XmlEditor
                     }
                     else
                     {
+                        // The tree is built again from the whole document, so the groups outside
+                        // the snapshot put their open or closed state into it as well; their column
+                        // names are reset first, as the step may have changed the columns.
+                        ResetLeadingNodes(rootNode);
+                        history.AddMarkers(rootNode, ref document);
                         current.ParentNode.ReplaceChild(document.ImportNode(entry.Node, true), current);
                     }
                     UpdateDocument();
@@ -967,6 +972,7 @@ namespace XmlEditor
             IsModified = entry.IsHidden;
             XmlTreeNode start = string.IsNullOrEmpty(entry.Title) ? null : FindNode(entry.Title, true);
             XmlTreeNode end = string.IsNullOrEmpty(entry.Detail) ? null : FindNode(entry.Detail, true);
+            XmlTreeNode cursor = string.IsNullOrEmpty(entry.Summary) ? null : FindNode(entry.Summary, true);
             if (start != null)
             {
                 selection.ClearSelection(false);
@@ -974,6 +980,11 @@ namespace XmlEditor
                 if (end != null && end != start)
                 {
                     selection.SelectNode(end, true);
+                }
+                // The cursor goes back to the cell it was on, as SelectNode left it on end.
+                if (cursor != null)
+                {
+                    selection.CurrentNode = cursor;
                 }
                 RefreshCell();
             }
