@@ -852,8 +852,8 @@ namespace XmlEditor
         /// copyValues a selected value whose counterpart holds another text gives it its own. With
         /// copyLayout a selected element or attribute that has no counterpart is copied into the
         /// counterpart of its parent: an attribute onto that element, an element after the
-        /// counterpart of its nearest matched previous sibling, or first when there is none. The
-        /// two documents are then compared again.
+        /// counterpart of its nearest matched previous sibling (or after that sibling's copy, made
+        /// just before), or first when there is none. The two documents are then compared again.
         /// </summary>
         private void CopyBetween(XmlGridEditor source, XmlGridEditor target, bool copyValues, bool copyLayout)
         {
@@ -878,10 +878,17 @@ namespace XmlEditor
                         cell = null;
                     }
                     // A table cell's node is the text of the element it shows, and that element has
-                    // no row: a one-sided cell stands for the element.
-                    if (cell != null && cell.IsTextNode && cell.Parent != null && cell.Parent.Row < 0 && source.Analyzer.IsRead<XmlTreeNode>(cell.Parent))
+                    // no row: a one-sided cell stands for the element, and a cell of a one-sided
+                    // table row for the row.
+                    while (cell != null && cell.Parent != null && cell.Parent.Row < 0 && source.Analyzer.IsRead<XmlTreeNode>(cell.Parent))
                     {
                         cell = cell.Parent;
+                    }
+                    // A folded table's head stands for every row of the table.
+                    if (cell != null && cell.IsInGroup && cell.IsCollapsed)
+                    {
+                        cells.AddRange(cell.Group.Members.FindAll(member => !cells.Contains(member)));
+                        cell = null;
                     }
                     if (cell != null && !cells.Contains(cell))
                     {
@@ -896,6 +903,7 @@ namespace XmlEditor
             target.NavigateImmediate(false, true);
             bool changed = false;
             bool structureChanged = false;
+            Dictionary<XmlTreeNode, XmlNode> copies = new Dictionary<XmlTreeNode, XmlNode>();
             XmlDocument targetDocument = target.Document;
             foreach (XmlTreeNode cell in cells)
             {
@@ -938,6 +946,11 @@ namespace XmlEditor
                     {
                         reference = previousLink.XmlNode;
                     }
+                    // A sibling copied before has no counterpart to follow: its copy stands for it.
+                    else if (copies.ContainsKey(previous))
+                    {
+                        reference = copies[previous];
+                    }
                 }
                 if (reference != null)
                 {
@@ -947,6 +960,7 @@ namespace XmlEditor
                 {
                     targetParent.PrependChild(copy);
                 }
+                copies[cell] = copy;
                 structureChanged = true;
             }
             if (structureChanged)

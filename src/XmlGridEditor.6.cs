@@ -681,16 +681,36 @@ namespace XmlEditor
             {
                 Grid.FirstDisplayedScrollingColumnIndex = column;
                 // Under Mono that index is only kept, and the grid scrolls only to show its current
-                // cell, a column coming from the right standing last. So the current cell goes to
-                // the last column (the grid scrolls to its end, the bar is put back into its range,
-                // which Mono leaves it past), then to column (the grid scrolls back until column
-                // stands first), and is cleared again.
+                // cell, a column coming from the right standing last, by whole columns. So the
+                // current cell goes to the last column (the grid scrolls to its end), the bar to the
+                // left edge of the column then shown first (Mono leaves it past its end, and counts
+                // back from it), then the cell to column, the grid scrolling back until column
+                // stands first; a column whose left edge lies past the bar's range gives way to the
+                // one before it, as the grid would stand past its end, its first columns hidden.
+                // The bar is put back into its range and the cell cleared again.
                 if (Grid.RowCount > 0)
                 {
                     HScrollBar bar = System.Linq.Enumerable.First(System.Linq.Enumerable.OfType<HScrollBar>(Grid.Controls));
                     Grid.CurrentCell = Grid[Grid.ColumnCount - 1, 0];
-                    bar.Value = Math.Max(0, Math.Min(bar.Value, bar.Maximum - bar.LargeChange + 1));
+                    int end = bar.Maximum - bar.LargeChange + 1;
+                    int left = 0;
+                    for (int i = 0; i < Grid.ColumnCount - 1 && Grid.GetColumnDisplayRectangle(i, false).Width == 0; i++)
+                    {
+                        left += Grid.Columns[i].Width;
+                    }
+                    bar.Value = Math.Min(left, bar.Maximum);
+                    left = 0;
+                    for (int i = 0; i < column; i++)
+                    {
+                        left += Grid.Columns[i].Width;
+                    }
+                    while (column > 0 && left > end)
+                    {
+                        column--;
+                        left -= Grid.Columns[column].Width;
+                    }
                     Grid.CurrentCell = Grid[column, 0];
+                    bar.Value = Math.Max(0, Math.Min(bar.Value, end));
                     Grid.CurrentCell = null;
                 }
             }

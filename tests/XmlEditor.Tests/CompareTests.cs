@@ -246,4 +246,41 @@ public class CompareTests
 			Assert.False(next.Active);
 		}
 	}
+
+	[Fact]
+	public void CopyToRightAfterNextDifferenceCopiesTheRowOnlyTheLeftHas()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "B 2", "C 3", "D 4"));
+		string right = MainWindow.Write("b.xml", Books("A 9", "B 2", "C 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			SplitEditorPanel panel = form.MainPanel;
+			XmlGridEditor leftEditor = panel.LeftTabs.ActiveEditor;
+			panel.ActiveTabs = panel.LeftTabs;
+			leftEditor.CountMatches("/books/book[1]/title", false);
+			leftEditor.UpdateButtonStates();
+			// The second stop is the fourth book, which the right lacks.
+			Button(panel, "nextDiffButton").PerformClick();
+			Button(panel, "nextDiffButton").PerformClick();
+			typeof(SplitEditorPanel).GetMethod("OnCopyToRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, EventArgs.Empty });
+			Assert.Equal(4, panel.RightTabs.ActiveEditor.Document.SelectNodes("/books/book").Count);
+		}
+	}
+
+	[Fact]
+	public void CopyToRightKeepsTheOrderOfSeveralElementsOnlyTheLeftHas()
+	{
+		string left = MainWindow.Write("a.xml", "<r>\n\t<a/>\n\t<x1/>\n\t<x2/>\n\t<x3/>\n</r>");
+		string right = MainWindow.Write("b.xml", "<r>\n\t<a/>\n</r>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			leftEditor.CountMatches("/r/x1", false);
+			leftEditor.HandleKeyDown(leftEditor.Grid, new KeyEventArgs(Keys.Shift | Keys.Down));
+			leftEditor.HandleKeyDown(leftEditor.Grid, new KeyEventArgs(Keys.Shift | Keys.Down));
+			form.MainPanel.ActiveTabs = form.MainPanel.LeftTabs;
+			typeof(SplitEditorPanel).GetMethod("OnCopyToRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.MainPanel, new object[] { null, EventArgs.Empty });
+			Assert.Equal("\n\t<a /><x1 /><x2 /><x3 />\n", form.MainPanel.RightTabs.ActiveEditor.Document.DocumentElement.InnerXml);
+		}
+	}
 }
