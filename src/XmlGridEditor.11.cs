@@ -157,7 +157,11 @@ namespace XmlEditor
                 // are attached.
                 this.hostControl.ToolTipHelper.RemoveAll();
                 completionList.SetTipTexts(descriptions, this.hostControl.ToolTipHelper);
-                completionList.Height = completionList.ItemHeight;
+                // Mono's ListBox neither sizes itself to its items (AutoSize) nor counts its border
+                // in PreferredHeight, so the height is set from the items (the list box keeps it
+                // within its MaximumSize); nor does the drop-down that hosts it show it.
+                completionList.Height = completionList.ItemHeight * completionList.Items.Count + completionList.Height - completionList.ClientSize.Height;
+                completionList.Visible = true;
                 completionList.EndUpdate();
                 // The list opens one pixel below the editor, in screen coordinates.
                 Point point = new Point(this.Editor.Left, this.Editor.Bottom + 1);

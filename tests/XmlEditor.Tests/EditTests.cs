@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using XmlEditor;
 using Xunit;
@@ -195,6 +196,33 @@ public class EditTests
 			form.RunHostAction(form.MainPanel);
 			Assert.Equal("old", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.False(editor.IsModified);
+		}
+	}
+
+	[Fact]
+	public void TheSuggestionListShowsEverySchemaValueAndFollowsTheTypedText()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"c\"><xs:simpleType>" +
+			"<xs:restriction base=\"xs:string\"><xs:enumeration value=\"Oslo\"/><xs:enumeration value=\"Bergen\"/><xs:enumeration value=\"Trondheim\"/>" +
+			"<xs:enumeration value=\"Tromso\"/><xs:enumeration value=\"Bodo\"/></xs:restriction></xs:simpleType></xs:element></xs:schema>");
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<c xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">Oslo</c>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			// Ctrl+3: the schema pane, with completions
+			((ToolStripMenuItem)typeof(MainForm).GetField("ZoomOutMenuItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).PerformClick();
+			Assert.Equal(1, editor.CountMatches("/c/text()", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			Assert.True(editor.AutoComplete.IsListShown);
+			Assert.True(form.ItemsSecondary.Visible);
+			Assert.True(form.ItemsSecondary.ClientSize.Height >= 5 * form.ItemsSecondary.ItemHeight);
+			foreach (char typed in "Tron")
+			{
+				Press(editor.Editor, (Keys)char.ToUpper(typed), typed);
+			}
+			Assert.Equal("Trondheim", editor.AutoComplete.SelectedText);
 		}
 	}
 }
