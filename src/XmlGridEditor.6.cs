@@ -632,7 +632,7 @@ namespace XmlEditor
         {
             if (row >= 0)
             {
-                int visibleRows = Math.Max(1, GetVisibleHeight(Grid) / Grid.RowTemplate.Height);
+                int visibleRows = Math.Max(1, (GetVisibleHeight(Grid) - Grid.ColumnHeadersHeight) / Grid.RowTemplate.Height);
                 int lastRow = row + Math.Max(rowSpan, 0);
                 int offset = RowOffset;
                 if (force || row < offset)

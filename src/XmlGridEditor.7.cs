@@ -252,7 +252,7 @@ namespace XmlEditor
         /// </summary>
         private int GetTopRowIndex(DataGridView grid, GridModel model)
         {
-            int height = GetVisibleHeight(grid);
+            int height = GetVisibleHeight(grid) - grid.ColumnHeadersHeight;
             int top = model.RowCount;
             int used = 0;
             while (top > 0 && used + model.RowHeights[top - 1] <= height)

@@ -225,4 +225,25 @@ public class EditTests
 			Assert.Equal("Trondheim", editor.AutoComplete.SelectedText);
 		}
 	}
+
+	[Fact]
+	public void DownKeepsTheCursorRowInView()
+	{
+		string xml = "<r>";
+		for (int i = 1; i <= 30; i++)
+		{
+			xml += "<f" + i + ">v</f" + i + ">";
+		}
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", xml + "</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/f1/text()", false));
+			for (int i = 1; i < 30; i++)
+			{
+				editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Down));
+				Assert.InRange(editor.Info.CurrentRow - editor.RowOffset, 0, editor.Grid.DisplayedRowCount(false) - 1);
+			}
+			Assert.Equal("f30", editor.Info.GetNode(editor.Info.CurrentRow, 1).Name);
+		}
+	}
 }
