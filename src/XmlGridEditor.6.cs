@@ -907,7 +907,7 @@ namespace XmlEditor
         {
             if (node == null || !CanCompare) { return; }
             bool isUnmatched, usedParent, groupUnmatched;
-            XmlTreeNode match = FindErrorCell(node, true, expand, out isUnmatched, out usedParent, out groupUnmatched);
+            XmlTreeNode match = FindErrorCell(node, false, expand, out isUnmatched, out usedParent, out groupUnmatched);
             if (match == null) { return; }
             XmlGridEditor other = CellWriter.GetOtherEnd(this);
             CellWriter.SetSelected(this, node, match, isUnmatched || usedParent || groupUnmatched);

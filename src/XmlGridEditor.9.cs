@@ -579,6 +579,9 @@ namespace XmlEditor
                             shifted = true;
                         }
                     }
+                    // A row-number cell shows the table's header node; the row picked there is the
+                    // member on the cursor's line.
+                    node = NodeAtCursor(node);
                     // Any exception from the direction lookup or status update is swallowed so
                     // painting the overlay can continue.
                     try

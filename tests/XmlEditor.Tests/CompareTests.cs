@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 using XmlEditor;
@@ -244,6 +245,32 @@ public class CompareTests
 			next.PerformClick();
 			Assert.Equal("1", leftEditor.Info.CurrentNode.Name);
 			Assert.False(next.Active);
+		}
+	}
+
+	[Fact]
+	public void AClickOnARowNumberNamesThatRowAndShowsItsCounterpart()
+	{
+		string left = MainWindow.Write("a.xml", Books("A 1", "B 2", "C 3"));
+		string right = MainWindow.Write("b.xml", Books("A 1", "B 2", "X 3"));
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			XmlGridEditor leftEditor = form.MainPanel.LeftTabs.ActiveEditor;
+			XmlGridEditor rightEditor = form.MainPanel.RightTabs.ActiveEditor;
+			XmlTreeNode table = leftEditor.FindTreeNode(leftEditor.Document.SelectSingleNode("/books/book"), leftEditor.RootNode);
+			// Row 2's number stands at the right edge of the table's label cell, below the label,
+			// the column heads and row 1; it is pressed and released there.
+			Rectangle number = leftEditor.Grid.GetCellDisplayRectangle(table.Column, table.Row + 3 - leftEditor.RowOffset, false);
+			IntPtr point = (IntPtr)(((number.Top + number.Height / 2) << 16) | (number.Right - 6));
+			foreach (int kind in new int[] { 0x201, 0x202 })
+			{
+				Message message = Message.Create(leftEditor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
+				leftEditor.Grid.WindowTarget.OnMessage(ref message);
+			}
+			leftEditor.Grid.Refresh();
+			rightEditor.Grid.Refresh();
+			Assert.Equal("/books/book[2]", leftEditor.PathTextBox.Text);
+			Assert.StartsWith("/books/book[2]", rightEditor.PathTextBox.Text);
 		}
 	}
 }
