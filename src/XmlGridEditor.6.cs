@@ -632,7 +632,7 @@ namespace XmlEditor
         {
             if (row >= 0)
             {
-                int visibleRows = Math.Max(1, GetVisibleHeight(Grid) / Grid.RowTemplate.Height);
+                int visibleRows = Math.Max(1, (GetVisibleHeight(Grid) - Grid.ColumnHeadersHeight) / Grid.RowTemplate.Height);
                 int lastRow = row + Math.Max(rowSpan, 0);
                 int offset = RowOffset;
                 if (force || row < offset)
@@ -927,7 +927,7 @@ namespace XmlEditor
         {
             if (node == null || !CanCompare) { return; }
             bool isUnmatched, usedParent, groupUnmatched;
-            XmlTreeNode match = FindErrorCell(node, true, expand, out isUnmatched, out usedParent, out groupUnmatched);
+            XmlTreeNode match = FindErrorCell(node, false, expand, out isUnmatched, out usedParent, out groupUnmatched);
             if (match == null) { return; }
             XmlGridEditor other = CellWriter.GetOtherEnd(this);
             CellWriter.SetSelected(this, node, match, isUnmatched || usedParent || groupUnmatched);
