@@ -285,6 +285,9 @@ namespace XmlEditor
 						IsTabSwitching = false;
 						ChangeTracker.Rebuild(RootNode);
 						ChangeTracker.Flush();
+					} else if (args != null) {
+						// A failed load cancels the switch, so the text stays on screen to be mended.
+						args.Cancel = true;
 					}
 					UiHelper.SetCursor(cursor);
 				}

@@ -728,10 +728,7 @@ namespace TextEditor
 
         private void MarkModified()
         {
-            if (!Editor.IsModified)
-            {
-                Editor.IsModified = true;
-            }
+            Editor.IsModified = true;
         }
 
         /// <summary>
