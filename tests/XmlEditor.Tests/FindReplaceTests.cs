@@ -146,21 +146,10 @@ public class FindReplaceTests
 				options.SearchValues = true;
 				form.documentTabs.LoadOptions(options);
 				((CheckBox)form.documentTabs.Controls.Find("searchAllFiles", true)[0]).Checked = true;
-				Timer timer = new Timer { Interval = 100 };
-				timer.Tick += delegate
+				using (MainWindow.CloseDialogs())
 				{
-					foreach (Form open in Application.OpenForms)
-					{
-						if (open.Modal)
-						{
-							open.Close();
-							return;
-						}
-					}
-				};
-				timer.Start();
-				((Button)form.documentTabs.Controls.Find("replaceAllButton", true)[0]).PerformClick();
-				timer.Dispose();
+					((Button)form.documentTabs.Controls.Find("replaceAllButton", true)[0]).PerformClick();
+				}
 				foreach (TabPage page in form.MainPanel.LeftTabs.TabPages)
 				{
 					texts += form.GetTabForPage(page).Document.OuterXml;

@@ -34,4 +34,25 @@ static class MainWindow
 		File.WriteAllText(path, text, encoding);
 		return path;
 	}
+
+	/// <summary>
+	/// Closes each modal dialog soon after it opens, until the timer returned is disposed.
+	/// </summary>
+	public static Timer CloseDialogs()
+	{
+		Timer timer = new Timer { Interval = 100 };
+		timer.Tick += delegate
+		{
+			foreach (Form open in Application.OpenForms)
+			{
+				if (open.Modal)
+				{
+					open.Close();
+					return;
+				}
+			}
+		};
+		timer.Start();
+		return timer;
+	}
 }
