@@ -719,10 +719,11 @@ namespace XmlEditor {
                 } else if (current.Group != null && current.GroupIndex >= 0) {
                     // A row of an earlier table that pairs with no sibling now (a row split off
                     // by a comment or an inserted table) leaves that table, as the row before a
-                    // comment does above.
+                    // comment does above, and its text leaves the "<Text>" column of the table.
                     current.Group = null;
                     current.GroupIndex = -1;
-                    foreach (XmlTreeNode item in current.ChildrenOrEmpty) {
+                    for (int m = 0; m < current.ChildCount; m++) {
+                        XmlTreeNode item = current.Children[m].UnwrapTextMarker();
                         item.SourceNode = null;
                         item.OwnSourceIndex = -1;
                         item.GroupIndex = -1;
