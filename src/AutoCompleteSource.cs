@@ -47,6 +47,11 @@ namespace XmlEditor
             listBox.KeyDown += HandleKeyDown;
             listBox.KeyPress += HandleKeyPress;
             controlHost = new ToolStripControlHost(listBox);
+            // Without the drop-down's padding and the host's margin the list lies at the
+            // drop-down's top left, as ShowAt places it, and the drop-down, sized to the list,
+            // shows all of it.
+            Padding = Padding.Empty;
+            controlHost.Margin = Padding.Empty;
             MinimumSize = listBox.MinimumSize;
             MaximumSize = listBox.MaximumSize;
             Size = listBox.Size;

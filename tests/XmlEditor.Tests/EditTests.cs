@@ -218,6 +218,7 @@ public class EditTests
 			Assert.True(editor.AutoComplete.IsListShown);
 			Assert.True(form.ItemsSecondary.Visible);
 			Assert.True(form.ItemsSecondary.ClientSize.Height >= 5 * form.ItemsSecondary.ItemHeight);
+			Assert.True(editor.AutoComplete.ClientRectangle.Contains(form.ItemsSecondary.Bounds));
 			foreach (char typed in "Tron")
 			{
 				Press(editor.Editor, (Keys)char.ToUpper(typed), typed);
