@@ -583,7 +583,7 @@ namespace XmlEditor
                         if (openList)
                         {
                             this.AutoComplete.Reopen();
-                            this.AutoComplete.Show();
+                            this.AutoComplete.Visible = true;
                             e.SuppressKeyPress = true;
                             return;
                         }

@@ -224,6 +224,11 @@ public class EditTests
 				Press(editor.Editor, (Keys)char.ToUpper(typed), typed);
 			}
 			Assert.Equal("Trondheim", editor.AutoComplete.SelectedText);
+			// Escape closes the list and F2 opens it again; the keys stay with the editor.
+			Press(editor.Editor, Keys.Escape, '\0');
+			Press(editor.Editor, Keys.F2, '\0');
+			Assert.True(editor.AutoComplete.IsListShown);
+			Assert.Null(typeof(Application).GetField("keyboard_capture", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 		}
 	}
 
