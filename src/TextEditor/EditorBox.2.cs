@@ -18,6 +18,11 @@ namespace TextEditor
 		/// </summary>
 		protected override void WndProc(ref Message m)
 		{
+			// A click gives the box the focus, which a Windows rich edit takes itself; Mono's does not
+			// while its form holds no focus, as after a message box closed, and typed keys were lost.
+			if (m.Msg == 0x0201) {
+				Focus();
+			}
 			base.WndProc(ref m);
 
 			if (m.Msg == 0x000F && Visible) {
