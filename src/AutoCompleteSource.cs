@@ -323,6 +323,13 @@ namespace XmlEditor
 
         private void HandleKeyDown(object sender, KeyEventArgs args)
         {
+            // Mono's list box selects the first item that starts with a pressed letter or digit
+            // unless KeyDown is handled; the character goes to the editor (HandleKeyPress).
+            if (char.IsLetterOrDigit((char)args.KeyCode))
+            {
+                args.Handled = true;
+            }
+
             // Tab writes the choice into the editor without applying it to the grid, then sets
             // CharIndex2 to the text length.
             if (args.KeyCode == Keys.Tab)

@@ -224,6 +224,9 @@ public class EditTests
 				Press(editor.Editor, (Keys)char.ToUpper(typed), typed);
 			}
 			Assert.Equal("Trondheim", editor.AutoComplete.SelectedText);
+			// A letter the list receives goes to the editor; the list does not jump to an item by it.
+			Press(form.ItemsSecondary, Keys.B, 'b');
+			Assert.Equal("Trondheim", editor.AutoComplete.SelectedText);
 			// Escape closes the list and F2 opens it again; the keys stay with the editor.
 			Press(editor.Editor, Keys.Escape, '\0');
 			Press(editor.Editor, Keys.F2, '\0');
