@@ -712,8 +712,14 @@ namespace XmlEditor
 				return;
 			}
 			string url = "https://duckduckgo.com/?q=" + Uri.EscapeDataString(keyword);
-			bool unix = Environment.OSVersion.Platform == PlatformID.Unix;
-			Process.Start(unix ? "xdg-open" : url, unix ? url : "");
+			if (Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				Process.Start("xdg-open", url);
+			}
+			else
+			{
+				Process.Start(url);
+			}
 		}
 
 		#endregion

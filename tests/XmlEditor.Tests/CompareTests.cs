@@ -199,6 +199,12 @@ public class CompareTests
 		return (ActionButton)typeof(SplitEditorPanel).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(panel);
 	}
 
+	// Clicks "copy to right" for the selection of the active side.
+	static void CopyToRight(SplitEditorPanel panel)
+	{
+		typeof(SplitEditorPanel).GetMethod("OnCopyToRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, EventArgs.Empty });
+	}
+
 	[Fact]
 	public void AChangedTextBesideAnElementOnlyTheRightHasComparesAtStart()
 	{
@@ -263,7 +269,7 @@ public class CompareTests
 			// The second stop is the fourth book, which the right lacks.
 			Button(panel, "nextDiffButton").PerformClick();
 			Button(panel, "nextDiffButton").PerformClick();
-			typeof(SplitEditorPanel).GetMethod("OnCopyToRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, EventArgs.Empty });
+			CopyToRight(panel);
 			Assert.Equal(4, panel.RightTabs.ActiveEditor.Document.SelectNodes("/books/book").Count);
 		}
 	}
@@ -280,7 +286,7 @@ public class CompareTests
 			leftEditor.HandleKeyDown(leftEditor.Grid, new KeyEventArgs(Keys.Shift | Keys.Down));
 			leftEditor.HandleKeyDown(leftEditor.Grid, new KeyEventArgs(Keys.Shift | Keys.Down));
 			form.MainPanel.ActiveTabs = form.MainPanel.LeftTabs;
-			typeof(SplitEditorPanel).GetMethod("OnCopyToRightClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form.MainPanel, new object[] { null, EventArgs.Empty });
+			CopyToRight(form.MainPanel);
 			Assert.Equal("\n\t<a /><x1 /><x2 /><x3 />\n", form.MainPanel.RightTabs.ActiveEditor.Document.DocumentElement.InnerXml);
 		}
 	}
