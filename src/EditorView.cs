@@ -51,6 +51,28 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// A click gives the grid the focus, which a Windows grid takes itself; Mono's does not while
+        /// its form holds no focus, as after a dialog closed, and typed keys were lost.
+        /// </summary>
+        protected override void WndProc(ref Message m)
+        {
+            if (m.Msg == 0x0201)
+            {
+                Focus();
+            }
+            base.WndProc(ref m);
+        }
+
+        /// <summary>
+        /// The editor scrolls the rows by the wheel itself. Mono's grid hands its MouseWheel handlers
+        /// no HandledMouseEventArgs to stop its own scrolling, and scrolled its rows after them as well.
+        /// </summary>
+        protected override void OnMouseWheel(MouseEventArgs e)
+        {
+            Editor.OnGridMouseWheel(this, e);
+        }
+
+        /// <summary>
         /// Takes over the colours of the editor's display settings.
         /// </summary>
         public void ApplyOptions(EditorSettings options)

@@ -269,7 +269,6 @@ this.Grid.Paint += new System.Windows.Forms.PaintEventHandler(this.PaintOverlay)
 this.Grid.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.OnPreviewKeyDown);
 this.Grid.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnKeyDown);
 this.Grid.ColumnWidthChanged += new System.Windows.Forms.DataGridViewColumnEventHandler(this.OnColumnWidthChanged);
-this.Grid.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.OnGridMouseWheel);
 this.Grid.Resize += new System.EventHandler(this.OnGridSelectionChanged);
 this.Grid.LostFocus += new System.EventHandler(this.OnLostFocus);
 this.Grid.GotFocus += new System.EventHandler(this.OnGotFocus);

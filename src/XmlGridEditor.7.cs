@@ -463,13 +463,9 @@ namespace XmlEditor
             this.Grid.Invalidate();
         }
 
-        private void OnGridMouseWheel(object sender, MouseEventArgs e)
+        internal void OnGridMouseWheel(object sender, MouseEventArgs e)
         {
-            // A null check is needed here: this cast assumes the wheel event always arrives as
-            // HandledMouseEventArgs. Setting Handled stops the grid's own wheel scrolling.
             bool ctrlHeld = (Control.ModifierKeys & Keys.Control) == Keys.Control;
-            HandledMouseEventArgs args = e as HandledMouseEventArgs;
-            args.Handled = true;
             if (ctrlHeld)
             {
                 // Zoom is ignored while the editor is open. Columns are scaled by 1.2 to zoom in

@@ -273,7 +273,6 @@ namespace XmlEditor
                 Grid.PreviewKeyDown -= this.OnPreviewKeyDown;
                 Grid.KeyDown -= this.OnKeyDown;
                 Grid.ColumnWidthChanged -= this.OnColumnWidthChanged;
-                Grid.MouseWheel -= this.OnGridMouseWheel;
                 Grid.Resize -= this.OnGridSelectionChanged;
                 Grid.LostFocus -= this.OnLostFocus;
                 Grid.GotFocus -= this.OnGotFocus;

@@ -255,4 +255,24 @@ public class EditTests
 			Assert.Equal("f30", editor.Info.GetNode(editor.Info.CurrentRow, 1).Name);
 		}
 	}
+
+	[Fact]
+	public void OneWheelStepScrollsTheRowsOnce()
+	{
+		string xml = "<r>";
+		for (int i = 1; i <= 30; i++)
+		{
+			xml += "<f" + i + ">v</f" + i + ">";
+		}
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", xml + "</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			// one step down, as the message loop under Mono hands the wheel to the grid
+			Message message = Message.Create(editor.Grid.Handle, 0x020A, (IntPtr)(-120 << 16), IntPtr.Zero);
+			editor.Grid.WindowTarget.OnMessage(ref message);
+			Assert.Equal(4, editor.RowOffset);
+			Assert.Equal(0, editor.Grid.FirstDisplayedScrollingRowIndex);
+			Assert.Equal("f5", editor.Info.GetNode(editor.RowOffset, 1).Name);
+		}
+	}
 }
