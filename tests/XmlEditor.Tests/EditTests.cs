@@ -271,7 +271,8 @@ public class EditTests
 			Message message = Message.Create(editor.Grid.Handle, 0x020A, (IntPtr)(-120 << 16), IntPtr.Zero);
 			editor.Grid.WindowTarget.OnMessage(ref message);
 			Assert.Equal(4, editor.RowOffset);
-			Assert.Equal(0, editor.Grid.FirstDisplayedScrollingRowIndex);
+			// the grid's own rows stay where the editor put them
+			Assert.Equal(0, editor.Grid.VerticalScrollingOffset);
 			Assert.Equal("f5", editor.Info.GetNode(editor.RowOffset, 1).Name);
 		}
 	}
