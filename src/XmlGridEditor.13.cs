@@ -667,6 +667,11 @@ namespace XmlEditor
           }      
         }
 
+        // The grid's own current cell is dropped after every handled click, or the grid's own
+        // Ctrl+Down moves it to the empty rows below the document and shows only those.
+        if (handled)
+          Grid.CurrentCell = null;
+
         if (handled && CurrentCell2 != null)
         {
           // The edited cell is dropped when the click landed anywhere else.

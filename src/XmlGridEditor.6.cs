@@ -70,6 +70,9 @@ namespace XmlEditor
             else
             { selection.FillGrid(Grid, Options3, cellStyles); }
             selection.ApplyColumns(Grid);
+            // Mono makes the first cell current when rows are added to a grid without one; the
+            // grid's own keys would move it (Ctrl+Down to the empty rows past the document).
+            Grid.CurrentCell = null;
             SyncSelectionWithRow();
             ResizeGridToParent(Grid, preserveLayout);
             // Adding one row covers a part-visible row at the bottom. For example, a visible

@@ -1,3 +1,6 @@
+using System;
+using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using XmlEditor;
@@ -176,6 +179,37 @@ public class TableTests
 			Assert.Equal(0, editor.Document.SelectNodes("/r/Table").Count);
 			form.RunHostAlternateAction(form.MainPanel);
 			Assert.Equal(2, editor.Document.SelectNodes("/r/Table").Count);
+		}
+	}
+
+	[Fact]
+	public void CtrlDownAfterARowNumberClickKeepsTheRowsShown()
+	{
+		const string catalog = "<catalog><title>Spring</title><owner code=\"x1\">Ann</owner><item id=\"i1\"><name>pen</name><price>2</price></item><item id=\"i2\"><name>ink</name><price>5</price></item><item id=\"i3\"><name>pad</name><price>3</price></item><note>n1</note></catalog>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("c.xml", catalog)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/catalog/item[1]/name", false);
+			XmlTreeNode table = editor.FindTreeNode(editor.Document.SelectSingleNode("/catalog/item"), editor.RootNode);
+			// Row 1's number stands at the right edge of the table's label cell, below the label
+			// and the column heads; it is pressed and released there.
+			Rectangle number = editor.Grid.GetCellDisplayRectangle(table.Column, table.Row + 2 - editor.RowOffset, false);
+			IntPtr point = (IntPtr)(((number.Top + number.Height / 2) << 16) | (number.Right - 6));
+			foreach (int kind in new int[] { 0x201, 0x202 })
+			{
+				Message message = Message.Create(editor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
+				editor.Grid.WindowTarget.OnMessage(ref message);
+			}
+			// Ctrl+Alt+Down moves the row down, Ctrl+Down goes to the last row; the grid hears both.
+			foreach (Keys key in new Keys[] { Keys.Control | Keys.Alt | Keys.Down, Keys.Control | Keys.Down })
+			{
+				typeof(DataGridView).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor.Grid, new object[] { new KeyEventArgs(key) });
+				editor.Grid.Refresh();
+				// The editor shows its rows through RowOffset; the grid itself never scrolls down.
+				Assert.Equal(0, editor.Grid.VerticalScrollingOffset);
+			}
+			Assert.Equal("/catalog/item[3]", editor.PathTextBox.Text);
+			Assert.Equal("i1", editor.Document.SelectSingleNode("/catalog/item[2]/@id").Value);
 		}
 	}
 }
