@@ -347,11 +347,7 @@ namespace XmlEditor
                     {
                         continue;
                     }
-                    XmlTreeNode header = child.Group.Header ?? child;
-                    TextLayout table = new TextLayout(header, cellArrays);
-                    header.LayoutSource = table;
-                    tables.Add(table);
-                    block = table.MeasureTable(this);
+                    block = MeasureGroup(child);
                 }
                 else
                 {
@@ -364,11 +360,28 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Makes the layout of the member's group, kept by the group's header, and measures it.
+        /// </summary>
+        private Size MeasureGroup(XmlTreeNode member)
+        {
+            XmlTreeNode header = member.Group.Header ?? member;
+            TextLayout table = new TextLayout(header, cellArrays);
+            header.LayoutSource = table;
+            tables.Add(table);
+            return table.MeasureTable(this);
+        }
+
+        /// <summary>
         /// Size of what a member puts in one table cell: its child for the column, or that
-        /// child's value, in one cell, or the child's content stacked.
+        /// child's value, in one cell, or the child's content stacked; a child that is the first
+        /// of a group (the member has more of its kind) takes the table of that group.
         /// </summary>
         private Size MeasureCell(XmlTreeNode cell)
         {
+            if (cell != null && IsMember(cell))
+            {
+                return MeasureGroup(cell);
+            }
             if (cell == null || IsSingleCell(cell) || HasValueCell(cell))
             {
                 return new Size(1, 1);
@@ -485,7 +498,11 @@ namespace XmlEditor
             {
                 return;
             }
-            if (IsSingleCell(cell))
+            if (IsMember(cell))
+            {
+                cell.Group.Header.LayoutSource.PlaceTable(row, column, model, this);
+            }
+            else if (IsSingleCell(cell))
             {
                 model.SetNode(row, column, height - 1, width - 1, cell);
             }

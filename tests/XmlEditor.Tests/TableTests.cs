@@ -212,4 +212,32 @@ public class TableTests
 			Assert.Equal("i1", editor.Document.SelectSingleNode("/catalog/item[2]/@id").Value);
 		}
 	}
+	[Fact]
+	public void AnUnfoldedTableInATableColumnShowsAllItsRows()
+	{
+		const string nested = "<r><s no=\"1\"><b><t>x</t><y>1</y></b><b><t>y</t><y>2</y></b></s><s no=\"2\"><b><t>z</t><y>3</y></b><b><t>w</t><y>4</y></b></s></r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("n.xml", nested)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			// The box of "s [2]" and then that of row 1's "b [2]" is pressed and released.
+			foreach (string path in new string[] { "/r/s", "/r/s/b" })
+			{
+				XmlTreeNode table = editor.FindTreeNode(editor.Document.SelectSingleNode(path), editor.RootNode);
+				Rectangle cell = editor.Grid.GetCellDisplayRectangle(table.Column, table.Row - editor.RowOffset, false);
+				IntPtr point = (IntPtr)(((cell.Top + editor.Options3.CheckBoxTop + 2) << 16) | (cell.Left + editor.Options3.CheckBoxLeft + 2));
+				foreach (int kind in new int[] { 0x201, 0x202 })
+				{
+					Message message = Message.Create(editor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
+					editor.Grid.WindowTarget.OnMessage(ref message);
+				}
+			}
+			// The second b of row 1 has a line of its own, below the first, under the column heads.
+			XmlTreeNode first = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/s/b[1]/t/text()"), editor.RootNode);
+			XmlTreeNode second = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/s/b[2]/t/text()"), editor.RootNode);
+			Assert.Same(second, editor.Info.GetNode(second.Row, second.Column));
+			Assert.Equal(first.Row + 1, second.Row);
+			Assert.Equal(first.Column, second.Column);
+			Assert.Equal("t", editor.Info.GetNode(first.Row - 1, first.Column).Name);
+		}
+	}
 }
