@@ -1342,7 +1342,7 @@ namespace XmlEditor
         {
             schemaEditorForm = new SchemaEditorForm(this, DocumentModel, ListBuilder, schemaList);
             schemaEditorForm.ShowDialog(this);
-            schemaEditorForm = null;
+            schemaEditorForm.Dispose();
             BringToFront();
         }
 
@@ -1353,7 +1353,7 @@ namespace XmlEditor
         {
             secondaryForm = new MainForm2(this, DocumentModel, ListBuilder);
             secondaryForm.ShowDialog(this);
-            secondaryForm = null;
+            secondaryForm.Dispose();
             if (OptionsChangedFlags != 0)
             {
                 MainPanel.Compare(true);
