@@ -512,7 +512,7 @@ namespace XmlEditor
 			// Without Active, Redisplay may reuse the previous comparison and the new
 			// whitespace rule would not show.
 			textPanel.ActiveDiff.Active = true; // redisplay: force settings application
-			textPanel.Refresh();
+			textPanel.Compare(true);
 		}
 		//--------------------------------------
 		// change settings of text compare
@@ -531,7 +531,7 @@ namespace XmlEditor
 			else textIgnoreLineFeedCheckBox.Enabled = true;
 
 			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
-			textPanel.Refresh();
+			textPanel.Compare(true);
 		}
 		//--------------------------------------
 		// change settings of text compare
@@ -546,7 +546,7 @@ namespace XmlEditor
 			SetChanged(true);
 			
 			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
-			textPanel.Refresh();
+			textPanel.Compare(true);
 		}
 		//--------------------------------------
 		// change settings of text compare mode for xml comparing
@@ -635,7 +635,7 @@ namespace XmlEditor
 			InitControls(style); // initialize settings
 
 			textPanel.ActiveDiff.Active = true; // redisplay: force settings change
-			textPanel.Refresh();
+			textPanel.Compare(true);
 		}
 		//--------------------------------------
 		// reset all settings of xml compare
