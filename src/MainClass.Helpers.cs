@@ -837,7 +837,8 @@ namespace XmlEditor
         /// or last of a matched element, 5 and 9 the element its first or last child; 10 puts the
         /// XML in text in place of a matched element. A node the operation does not suit is
         /// counted in skippedCount, one where it fails in failedCount. Returns the number of nodes
-        /// changed; the tree is then built again from the document.
+        /// changed, those skipped added, which the caller takes off; the tree is then built again
+        /// from the document.
         /// </summary>
         internal int ApplyModifications(ControlFrame options, ref string text, out int failedCount, out int skippedCount)
         {
@@ -992,7 +993,7 @@ namespace XmlEditor
                 ReplaceRootNode(RootNode, false);
                 IsModified = true;
             }
-            return modified;
+            return modified + skippedCount;
         }
 
         /// <summary>

@@ -252,6 +252,28 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void SearchAndModifyCountsTheNodesChangedWithoutTheSkippedOnes()
+	{
+		// type names three attributes, which Append Child Attribute skips, and three elements.
+		string books = "<shelf><book type=\"novel\"><title>Alpha</title><type>paper</type></book><book type=\"poem\"><title>Beta</title><type>cloth</type></book><book type=\"essay\"><title>Gamma</title><type>paper</type></book></shelf>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.ShowGridPanel();
+			ControlFrame options = new ControlFrame();
+			options.Mode = 8;
+			options.FindText = "type";
+			options.NameText = "q";
+			options.ValueText = "1";
+			options.SearchNames = true;
+			options.SearchAttributes = true;
+			form.tabWatcher.LoadOptions(options);
+			Assert.Equal(3, form.tabWatcher.ApplyModifications(true));
+			Assert.Equal(3, editor.Document.SelectNodes("//*[@q='1']").Count);
+		}
+	}
+
+	[Fact]
 	public void FindNextFromTheHeadOfATableGoesOnToTheNextHit()
 	{
 		string books = "<lib>\n\t<book id=\"1\"><title>A</title></book>\n\t<book id=\"2\"><title>B</title></book>\n\t<bookshop>x</bookshop>\n</lib>";
