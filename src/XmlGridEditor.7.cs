@@ -468,8 +468,8 @@ namespace XmlEditor
             bool ctrlHeld = (Control.ModifierKeys & Keys.Control) == Keys.Control;
             if (ctrlHeld)
             {
-                // Zoom is ignored while the editor is open. Columns are scaled by 1.2 to zoom in
-                // and by 0.8 to zoom out.
+                // Zoom is ignored while the editor is open. The rebuild keeps the column widths,
+                // which are scaled by 1.2 to zoom in and by 0.8 to zoom out.
                 if ((e.Delta != 0) && !this.Editor.Visible)
                 {
                     bool zoomIn = e.Delta > 0;
@@ -477,7 +477,7 @@ namespace XmlEditor
                     {
                         Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         this.Options3.ApplyTo(this.hostControl);
-                        this.RebuildGrid(false, true);
+                        this.RebuildGrid(true, true);
                         this.ScaleAllColumns(true, zoomIn ? 1.2 : 0.8);
                         UiHelper.SetCursor(cursor);
                     }
