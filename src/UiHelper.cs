@@ -844,16 +844,12 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// Puts indent spaces in front of every line of the text.
+		/// The cell text as the grid paints it: its tabs expanded to the tab width, as ExpandTabs does
+		/// for the column widths.
 		/// </summary>
 		public static string IndentText(string text, int indent)
 		{
-			if (indent <= 0 || string.IsNullOrEmpty(text))
-			{
-				return text;
-			}
-			string padding = new string(' ', indent);
-			return padding + text.Replace("\n", "\n" + padding);
+			return ExpandTabs(text, indent);
 		}
 
 		/// <summary>
