@@ -304,12 +304,7 @@ public class CompareTests
 			// Row 2's number stands at the right edge of the table's label cell, below the label,
 			// the column heads and row 1; it is pressed and released there.
 			Rectangle number = leftEditor.Grid.GetCellDisplayRectangle(table.Column, table.Row + 3 - leftEditor.RowOffset, false);
-			IntPtr point = (IntPtr)(((number.Top + number.Height / 2) << 16) | (number.Right - 6));
-			foreach (int kind in new int[] { 0x201, 0x202 })
-			{
-				Message message = Message.Create(leftEditor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
-				leftEditor.Grid.WindowTarget.OnMessage(ref message);
-			}
+			MainWindow.Click(leftEditor.Grid, number.Right - 6, number.Top + number.Height / 2);
 			leftEditor.Grid.Refresh();
 			rightEditor.Grid.Refresh();
 			Assert.Equal("/books/book[2]", leftEditor.PathTextBox.Text);

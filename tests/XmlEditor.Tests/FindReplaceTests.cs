@@ -183,6 +183,22 @@ public class FindReplaceTests
 		}
 	}
 
+	// Search and modify on the names found (with the attributes' names where asked): operation 8
+	// appends the attribute name="value" to each; returns the count Modify All reports.
+	static int AppendAttributeToAll(MainForm form, string find, string name, string value, bool attributes)
+	{
+		form.GetActiveTab().ShowGridPanel();
+		ControlFrame options = new ControlFrame();
+		options.Mode = 8;
+		options.FindText = find;
+		options.NameText = name;
+		options.ValueText = value;
+		options.SearchNames = true;
+		options.SearchAttributes = attributes;
+		form.tabWatcher.LoadOptions(options);
+		return form.tabWatcher.ApplyModifications(true);
+	}
+
 	// Opens <a>hit</a> (an <a> for each alternative of hit) beside the lookup file prices, which
 	// holds the value cow for the key cat, and finds hit to replace it with "%", the value looked
 	// up for it there.
@@ -238,15 +254,7 @@ public class FindReplaceTests
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
 		{
 			XmlGridEditor editor = form.GetActiveTab();
-			editor.ShowGridPanel();
-			ControlFrame options = new ControlFrame();
-			options.Mode = 8;
-			options.FindText = "book";
-			options.NameText = "y";
-			options.ValueText = "2";
-			options.SearchNames = true;
-			form.tabWatcher.LoadOptions(options);
-			Assert.Equal(3, form.tabWatcher.ApplyModifications(true));
+			Assert.Equal(3, AppendAttributeToAll(form, "book", "y", "2", false));
 			Assert.Equal(3, editor.Document.SelectNodes("/lib/book[@y='2']").Count);
 		}
 	}
@@ -259,16 +267,7 @@ public class FindReplaceTests
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books)))
 		{
 			XmlGridEditor editor = form.GetActiveTab();
-			editor.ShowGridPanel();
-			ControlFrame options = new ControlFrame();
-			options.Mode = 8;
-			options.FindText = "type";
-			options.NameText = "q";
-			options.ValueText = "1";
-			options.SearchNames = true;
-			options.SearchAttributes = true;
-			form.tabWatcher.LoadOptions(options);
-			Assert.Equal(3, form.tabWatcher.ApplyModifications(true));
+			Assert.Equal(3, AppendAttributeToAll(form, "type", "q", "1", true));
 			Assert.Equal(3, editor.Document.SelectNodes("//*[@q='1']").Count);
 		}
 	}

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -33,6 +34,18 @@ static class MainWindow
 		string path = Path.Combine(Folder(), name);
 		File.WriteAllText(path, text, encoding);
 		return path;
+	}
+
+	/// <summary>
+	/// Presses and releases the left button at a point of the grid, as Mono's message loop hands it.
+	/// </summary>
+	public static void Click(DataGridView grid, int x, int y)
+	{
+		foreach (int kind in new int[] { 0x201, 0x202 })
+		{
+			Message message = Message.Create(grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), (IntPtr)((y << 16) | x));
+			grid.WindowTarget.OnMessage(ref message);
+		}
 	}
 
 	/// <summary>

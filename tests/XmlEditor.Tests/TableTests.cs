@@ -194,12 +194,7 @@ public class TableTests
 			// Row 1's number stands at the right edge of the table's label cell, below the label
 			// and the column heads; it is pressed and released there.
 			Rectangle number = editor.Grid.GetCellDisplayRectangle(table.Column, table.Row + 2 - editor.RowOffset, false);
-			IntPtr point = (IntPtr)(((number.Top + number.Height / 2) << 16) | (number.Right - 6));
-			foreach (int kind in new int[] { 0x201, 0x202 })
-			{
-				Message message = Message.Create(editor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
-				editor.Grid.WindowTarget.OnMessage(ref message);
-			}
+			MainWindow.Click(editor.Grid, number.Right - 6, number.Top + number.Height / 2);
 			// Ctrl+Alt+Down moves the row down, Ctrl+Down goes to the last row; the grid hears both.
 			foreach (Keys key in new Keys[] { Keys.Control | Keys.Alt | Keys.Down, Keys.Control | Keys.Down })
 			{
@@ -224,12 +219,7 @@ public class TableTests
 			{
 				XmlTreeNode table = editor.FindTreeNode(editor.Document.SelectSingleNode(path), editor.RootNode);
 				Rectangle cell = editor.Grid.GetCellDisplayRectangle(table.Column, table.Row - editor.RowOffset, false);
-				IntPtr point = (IntPtr)(((cell.Top + editor.Options3.CheckBoxTop + 2) << 16) | (cell.Left + editor.Options3.CheckBoxLeft + 2));
-				foreach (int kind in new int[] { 0x201, 0x202 })
-				{
-					Message message = Message.Create(editor.Grid.Handle, kind, (IntPtr)(kind == 0x201 ? 1 : 0), point);
-					editor.Grid.WindowTarget.OnMessage(ref message);
-				}
+				MainWindow.Click(editor.Grid, cell.Left + editor.Options3.CheckBoxLeft + 2, cell.Top + editor.Options3.CheckBoxTop + 2);
 			}
 			// The second b of row 1 has a line of its own, below the first, under the column heads.
 			XmlTreeNode first = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/s/b[1]/t/text()"), editor.RootNode);
