@@ -1356,6 +1356,7 @@ namespace XmlEditor
             secondaryForm.Dispose();
             if (OptionsChangedFlags != 0)
             {
+                LayoutManager.MarkAllDirty();
                 MainPanel.Compare(true);
             }
             BringToFront();
