@@ -235,15 +235,21 @@ public class EditTests
 		}
 	}
 
-	[Fact]
-	public void DownKeepsTheCursorRowInView()
+	// <r> with thirty elements f1 to f30, more rows than the grid shows.
+	static string ThirtyElements()
 	{
 		string xml = "<r>";
 		for (int i = 1; i <= 30; i++)
 		{
 			xml += "<f" + i + ">v</f" + i + ">";
 		}
-		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", xml + "</r>")))
+		return xml + "</r>";
+	}
+
+	[Fact]
+	public void DownKeepsTheCursorRowInView()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
 		{
 			XmlGridEditor editor = form.GetActiveTab();
 			Assert.Equal(1, editor.CountMatches("/r/f1/text()", false));
@@ -259,12 +265,7 @@ public class EditTests
 	[Fact]
 	public void OneWheelStepScrollsTheRowsOnce()
 	{
-		string xml = "<r>";
-		for (int i = 1; i <= 30; i++)
-		{
-			xml += "<f" + i + ">v</f" + i + ">";
-		}
-		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", xml + "</r>")))
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
 		{
 			XmlGridEditor editor = form.GetActiveTab();
 			// one step down, as the message loop under Mono hands the wheel to the grid

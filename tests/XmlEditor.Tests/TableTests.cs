@@ -1,4 +1,3 @@
-using System;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
@@ -207,6 +206,7 @@ public class TableTests
 			Assert.Equal("i1", editor.Document.SelectSingleNode("/catalog/item[2]/@id").Value);
 		}
 	}
+
 	[Fact]
 	public void AnUnfoldedTableInATableColumnShowsAllItsRows()
 	{
