@@ -73,6 +73,19 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// The editor handles a key first; a key it handled does nothing more in the grid. Mono's
+        /// grid ran its own keys after the KeyDown handlers whatever they had handled.
+        /// </summary>
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            Editor.OnKeyDown(this, e);
+            if (!e.Handled)
+            {
+                base.OnKeyDown(e);
+            }
+        }
+
+        /// <summary>
         /// Takes over the colours of the editor's display settings.
         /// </summary>
         public void ApplyOptions(EditorSettings options)

@@ -267,7 +267,6 @@ this.Grid.MouseUp += new System.Windows.Forms.MouseEventHandler(this.HandleGridM
 this.Grid.CellPainting += new System.Windows.Forms.DataGridViewCellPaintingEventHandler(this.OnCellPainting);
 this.Grid.Paint += new System.Windows.Forms.PaintEventHandler(this.PaintOverlay);
 this.Grid.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.OnPreviewKeyDown);
-this.Grid.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnKeyDown);
 this.Grid.ColumnWidthChanged += new System.Windows.Forms.DataGridViewColumnEventHandler(this.OnColumnWidthChanged);
 this.Grid.Resize += new System.EventHandler(this.OnGridSelectionChanged);
 this.Grid.LostFocus += new System.EventHandler(this.OnLostFocus);

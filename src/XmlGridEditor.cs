@@ -271,7 +271,6 @@ namespace XmlEditor
                 Grid.CellPainting -= this.OnCellPainting;
                 Grid.Paint -= this.PaintOverlay;
                 Grid.PreviewKeyDown -= this.OnPreviewKeyDown;
-                Grid.KeyDown -= this.OnKeyDown;
                 Grid.ColumnWidthChanged -= this.OnColumnWidthChanged;
                 Grid.Resize -= this.OnGridSelectionChanged;
                 Grid.LostFocus -= this.OnLostFocus;
