@@ -281,6 +281,7 @@ namespace TextEditor {
             ClearSelection();
             ClearSelectionAt(1);
             currentLine = 0;
+            charCount = 0;
 
             cacheKeys = new List<long>();
             cacheResults = new List<int>();
