@@ -277,4 +277,36 @@ public class EditTests
 			Assert.Equal("f5", editor.Info.GetNode(editor.RowOffset, 1).Name);
 		}
 	}
+
+	[Fact]
+	public void AKeyTheEditorHandledDoesNothingMoreInTheGrid()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Press(editor.Grid, Keys.Control | Keys.Home, '\0');
+			Press(editor.Grid, Keys.Control | Keys.Down, '\0');
+			// the editor shows its rows through RowOffset; the grid neither takes a cell nor scrolls
+			Assert.Null(editor.Grid.CurrentCell);
+			Assert.Equal(0, editor.Grid.VerticalScrollingOffset);
+		}
+	}
+
+	[Fact]
+	public void EveryF2PutsTheCaretAtTheStartOfTheValue()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			foreach (string path in new string[] { "/r/a/text()", "/r/b/text()" })
+			{
+				Assert.Equal(1, editor.CountMatches(path, false));
+				Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+				Press(editor.Editor, Keys.Q, 'Q');
+				editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			}
+			Assert.Equal("Qold", editor.Document.SelectSingleNode("/r/a").InnerText);
+			Assert.Equal("Qx", editor.Document.SelectSingleNode("/r/b").InnerText);
+		}
+	}
 }
