@@ -282,6 +282,8 @@ namespace TextEditor {
             ClearSelectionAt(1);
             currentLine = 0;
             charCount = 0;
+            zoomLevel = 0;
+            baseLineHeight = 0;
 
             cacheKeys = new List<long>();
             cacheResults = new List<int>();

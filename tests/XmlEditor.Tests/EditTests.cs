@@ -295,17 +295,21 @@ public class EditTests
 	[Fact]
 	public void EveryF2PutsTheCaretAtTheStartOfTheValue()
 	{
-		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		string longValue = new string('w', 200);
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r><a>" + longValue + "</a><b>x</b></r>")))
 		{
 			XmlGridEditor editor = form.GetActiveTab();
-			foreach (string path in new string[] { "/r/a/text()", "/r/b/text()" })
-			{
-				Assert.Equal(1, editor.CountMatches(path, false));
-				Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
-				Press(editor.Editor, Keys.Q, 'Q');
-				editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
-			}
-			Assert.Equal("Qold", editor.Document.SelectSingleNode("/r/a").InnerText);
+			Assert.Equal(1, editor.CountMatches("/r/a/text()", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			// End puts the caret after the last letter and scrolls the long value sideways
+			Press(editor.Editor, Keys.End, '\0');
+			Press(editor.Editor, Keys.Q, 'Q');
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal(1, editor.CountMatches("/r/b/text()", false));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			Press(editor.Editor, Keys.Q, 'Q');
+			editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal(longValue + "Q", editor.Document.SelectSingleNode("/r/a").InnerText);
 			Assert.Equal("Qx", editor.Document.SelectSingleNode("/r/b").InnerText);
 		}
 	}
