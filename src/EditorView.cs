@@ -86,6 +86,15 @@ namespace XmlEditor
         }
 
         /// <summary>
+        /// Tab and Shift+Tab are keys of the editor, as in a Windows grid with StandardTab off;
+        /// Mono's grid did not count Tab as an input key and moved the focus on.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData)
+        {
+            return (keyData & ~Keys.Shift) == Keys.Tab || base.IsInputKey(keyData);
+        }
+
+        /// <summary>
         /// Takes over the colours of the editor's display settings.
         /// </summary>
         public void ApplyOptions(EditorSettings options)

@@ -62,7 +62,7 @@ namespace XmlEditor {
             }
             set {
                 documentText = value;
-                if (hostControl != null)
+                if (compareView != null)
                 {
                     // Searches both sides of the split view for any tab that hosts TabHost. Index
                     // 0 is the left side, which is why side == 0 is passed below.
@@ -81,7 +81,7 @@ namespace XmlEditor {
                 }
                 else 
                 {
-                    // An embedded editor has no main form, so the marker goes on the grid's parent
+                    // An embedded editor has no split panel, so the marker goes on the grid's parent
                     // caption instead. Any '*' already in the text counts as the marker being
                     // present.
                     string text = Grid.Parent.Text;

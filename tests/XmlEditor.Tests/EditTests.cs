@@ -313,4 +313,38 @@ public class EditTests
 			Assert.Equal("Qx", editor.Document.SelectSingleNode("/r/b").InnerText);
 		}
 	}
+
+	[Fact]
+	public void TabAndShiftTabInTheGridReachTheEditor()
+	{
+		const string stock = "<stock><place>North</place><item><code>B7</code></item><item><code>A2</code></item></stock>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", stock), MainWindow.Write("b.xml", stock.Replace("North", "South"))))
+		{
+			XmlGridEditor left = form.MainPanel.LeftTabs.ActiveEditor;
+			Assert.Equal(1, left.CountMatches("/stock", false));
+			// Tab steps into the content, one row down and one column right
+			Press(left.Grid, Keys.Tab, '\t');
+			Assert.Equal("item", left.SelectedNode.Name);
+			// Shift+Tab switches to the other side of the comparison
+			left.FocusEditor();
+			Assert.True(left.Grid.Focused);
+			Press(left.Grid, Keys.Shift | Keys.Tab, '\t');
+			Assert.True(form.MainPanel.RightTabs.ActiveEditor.Grid.Focused);
+		}
+	}
+
+	[Fact]
+	public void AnEditInTheDisplaySchemeSampleShowsThere()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		using (SchemaEditorForm schemes = new SchemaEditorForm(form, form.DocumentSettingsValue, form.SchemaList, form.SchemaEntries))
+		{
+			XmlGridEditor sample = (XmlGridEditor)typeof(SchemaEditorForm).GetField("gridEditor", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(schemes);
+			Assert.Equal(1, sample.CountMatches("/Root/Table[3]/Col1/text()", false));
+			Assert.True(sample.HandleKeyDown(sample.Grid, new KeyEventArgs(Keys.F2)));
+			sample.Editor.PlainText = "xy";
+			sample.OnEditBoxKeyDown(sample.Editor, new KeyEventArgs(Keys.Return));
+			Assert.Equal("xy", sample.Document.SelectSingleNode("/Root/Table[3]/Col1").InnerText);
+		}
+	}
 }
