@@ -817,9 +817,9 @@ namespace XmlEditor
                         node.InnerText = "";
                 }
                 // Each pass rebuilds the whole favourites node from the full list, so the result
-                // is the same whatever the count. When the list is empty the loop body never runs,
-                // and favourites already in the file are left as they are.
-                for (favouriteIndex = 0; favouriteIndex < FavouriteFileList.Count; favouriteIndex++)
+                // is the same whatever the count. When the list is empty the loop body still runs
+                // once, so favourites already in the file are removed.
+                for (favouriteIndex = 0; favouriteIndex < Math.Max(1, FavouriteFileList.Count); favouriteIndex++)
                 {
                     nodeName = FavouritesNodeName;
                     node = GetOrCreateNode(settingsNode, nodeName);

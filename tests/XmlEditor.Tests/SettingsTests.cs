@@ -42,6 +42,23 @@ public class SettingsTests
 	}
 
 	[Fact]
+	public void RemovedFavouritesStayRemoved()
+	{
+		string folder = MainWindow.Folder();
+		AppSettings settings = new AppSettings();
+		settings.SettingsFolder = folder;
+		settings.AddFavouriteFile(Path.Combine(folder, "a.xml"));
+		settings.SaveSettings(new Rectangle(10, 20, 300, 200));
+		settings.FavouriteFileList.Clear();
+		settings.SaveSettings(new Rectangle(10, 20, 300, 200));
+
+		AppSettings loaded = new AppSettings();
+		loaded.SettingsFolder = folder;
+		loaded.LoadSettingsFile();
+		Assert.Empty(loaded.FavouriteFileList);
+	}
+
+	[Fact]
 	public void BrokenSettingsFileLeavesTheDefaults()
 	{
 		string folder = MainWindow.Folder();
