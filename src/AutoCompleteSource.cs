@@ -242,7 +242,7 @@ namespace XmlEditor
                     break;
             }
 
-            if (index != listBox.SelectedIndex)
+            if (index != listBox.SelectedIndex && count > 0)
             {
                 listBox.SelectedIndex = index;
             }
@@ -254,7 +254,7 @@ namespace XmlEditor
         {
             if (text.Length == 0)
             {
-                listBox.SelectedIndex = 0;
+                listBox.SelectedIndex = listBox.Items.Count > 0 ? 0 : -1;
                 return;
             }
 
