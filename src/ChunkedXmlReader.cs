@@ -86,10 +86,10 @@ namespace XmlEditor
 
         // Change encoding for decoder fallback to replace unknown characters by "?"
         int DummyWeight = _encoding.GetByteCount("A");
-        // The decoder is rebuilt from BodyName with a replacing fallback so that undecodable bytes
+        // The decoder is rebuilt from the code page with a replacing fallback so that undecodable bytes
         // become '?' instead of throwing. DummyWeight is the byte count of "A" in the detected
         // encoding, for example 1 for UTF-8 and 2 for UTF-16.
-        _encoding = System.Text.Encoding.GetEncoding(_encoding.BodyName, System.Text.EncoderFallback.ReplacementFallback, new CharDecoderFallback(DummyWeight, '?'));
+        _encoding = System.Text.Encoding.GetEncoding(_encoding.CodePage, System.Text.EncoderFallback.ReplacementFallback, new CharDecoderFallback(DummyWeight, '?'));
 
         // Calculate maximum character counter for for split: The number of bytes / character,
         _maxBufferLen = (int)(SplitMax / DummyWeight) + 1;
@@ -587,8 +587,8 @@ namespace XmlEditor
 
 
                 // This reads the character after '<'. A '<' as the last character of the window
-                // would index past the end.
-                char findPos2 = _text[iFind + 1];
+                // is read as '\0' and handled as an unclosed tag.
+                char findPos2 = iFind + 1 < _text.Length ? _text[iFind + 1] : '\0';
                 switch (findPos2)
                 {
                     case '/':
@@ -730,7 +730,8 @@ namespace XmlEditor
                                                 }
                                             }
                                         }
-                                        _documentElement = _documentElement + _text.Substring((u), iFind - u + 1) + Environment.NewLine;
+                                        if (iFind >= 0)
+                                            _documentElement = _documentElement + _text.Substring((u), iFind - u + 1) + Environment.NewLine;
                                     }
                                 }
                             }
@@ -939,7 +940,7 @@ namespace XmlEditor
                 iFind = this._text.IndexOf('<', _pos);
                 if (iFind >= 0)
                 {
-                    char findPos2 = _text[iFind + 1];
+                    char findPos2 = iFind + 1 < _text.Length ? _text[iFind + 1] : '\0';
                     switch (findPos2)
                     {
                         case '/' :

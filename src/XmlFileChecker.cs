@@ -51,7 +51,7 @@ namespace XmlEditor
           // The fallback is sized to the byte width of one character in the detected encoding, and
           // FallbackUsed records whether any undecodable byte was met.
           CharDecoderFallback fallback = new CharDecoderFallback(fileEncoding.GetByteCount("A"), '?');
-          readEncoding = Encoding.GetEncoding(fileEncoding.BodyName, System.Text.EncoderFallback.ReplacementFallback, fallback);
+          readEncoding = Encoding.GetEncoding(fileEncoding.CodePage, System.Text.EncoderFallback.ReplacementFallback, fallback);
           try
           {
             using (reader = new StreamReader(path, readEncoding))

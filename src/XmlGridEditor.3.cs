@@ -645,7 +645,7 @@ namespace XmlEditor
             Encoding newEncoding = null;
             CharDecoderFallback inv_byte_sequence = new CharDecoderFallback(this.TextEncoding.GetByteCount("A"), '?');
             newEncoding = Encoding.GetEncoding(
-                this.TextEncoding.BodyName,
+                this.TextEncoding.CodePage,
                 EncoderFallback.ReplacementFallback,
                 inv_byte_sequence
                 );

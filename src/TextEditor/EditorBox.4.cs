@@ -353,7 +353,7 @@ namespace TextEditor
 			// The decoder fallback is sized by the byte count of one character in the detected
 			// encoding, so undecodable bytes become '?' at the right width.
 			var decoderFallback = new CharDecoderFallback(FileEncoding.GetByteCount("A"), '?');
-			FileEncoding = Encoding.GetEncoding(FileEncoding.BodyName, EncoderFallback.ReplacementFallback, decoderFallback);
+			FileEncoding = Encoding.GetEncoding(FileEncoding.CodePage, EncoderFallback.ReplacementFallback, decoderFallback);
 
 
 			Converter = new DocumentLoader(path);

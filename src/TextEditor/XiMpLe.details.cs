@@ -304,7 +304,7 @@ namespace TextEditor
             this.preambleLength = this.preamble.Length;
             //用这个类来判断是否发生了解码异常.
             CharDecoderFallback decoderFallback = new CharDecoderFallback(encoding.GetByteCount("A"), '?');
-            this.FileEncoding = Encoding.GetEncoding(encoding.BodyName, EncoderFallback.ReplacementFallback, decoderFallback);
+            this.FileEncoding = Encoding.GetEncoding(encoding.CodePage, EncoderFallback.ReplacementFallback, decoderFallback);
             this.Converter = new DocumentLoader(encoding, ref text);
             this.Buffer = new TextDocument(this, this.FileEncoding);
             this.Converter.Load(this.Buffer, this.FileEncoding, this.preambleLength);

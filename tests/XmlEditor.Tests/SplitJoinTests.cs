@@ -63,6 +63,20 @@ public class SplitJoinTests
 	}
 
 	[Fact]
+	public void AFileEndingInAnOpeningBracketIsReportedAsUnclosed()
+	{
+		string folder = MainWindow.Folder();
+		string source = Path.Combine(folder, "data.xml");
+		File.WriteAllText(source, "<list><item/></list>\n<");
+		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "parts"), Path.Combine(folder, "join.xml")))
+		{
+			split.Split();
+			Assert.True(split.IsOkBad);
+			Assert.True(split.Finished);
+		}
+	}
+
+	[Fact]
 	public void MissingAndBrokenPartsAreReported()
 	{
 		string folder = MainWindow.Folder();
