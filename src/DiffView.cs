@@ -789,7 +789,7 @@ namespace XmlEditor
                     if (opposite[0] > 1)
                     {
                         otherStart = 1;
-                        otherEnd = RightMatchedLines[0] - 1;
+                        otherEnd = opposite[0] - 1;
                         thisStart = 1;
                         thisEnd = 0;
                     }
@@ -849,6 +849,7 @@ namespace XmlEditor
 
         public void RebuildLineFlags()
         {
+            if (alignment == null) { return; }
             var leftLines = LeftMatchedLines;
             var rightLines = RightMatchedLines;
             if (alignment == null || leftLines == null || rightLines == null) { return; }
@@ -927,8 +928,11 @@ namespace XmlEditor
             }
             // An insertion on the last line marks the last line across from it. Both sides must
             // have at least one line.
-            if ((leftFlags[LeftLineCount - 1] & 2) != 0) { rightFlags[RightLineCount - 1] |= 4; }
-            if ((rightFlags[RightLineCount - 1] & 2) != 0) { leftFlags[LeftLineCount - 1] |= 4; }
+            if (LeftLineCount > 0 && RightLineCount > 0)
+            {
+                if ((leftFlags[LeftLineCount - 1] & 2) != 0) { rightFlags[RightLineCount - 1] |= 4; }
+                if ((rightFlags[RightLineCount - 1] & 2) != 0) { leftFlags[LeftLineCount - 1] |= 4; }
+            }
         }
 
         public void SyncScroll(bool left)
