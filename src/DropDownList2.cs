@@ -208,8 +208,8 @@ namespace XmlEditor
 
                     // Turns out MeasureString() is now entirely based on GDI+, so we need a Graphics object
                     // to calculate string dimensions...
-                    var charSize = UiHelper.MeasureCharSize(CreateGraphics(), Font);
-                    charWidth = charSize.Width;
+                    using (var graphics = CreateGraphics())
+                        charWidth = UiHelper.MeasureCharSize(graphics, Font).Width;
                     // The old selection is restored, clamped to the last item, with
                     // SuppressSelection set during the assignment.
                     selectedIndex = Math.Min(selectedIndex, Items.Count - 1);
@@ -241,8 +241,7 @@ namespace XmlEditor
             // than the control; otherwise the previous extent stays. A widest item of 340 px in a
             // 200 px list gives 340.
             var maxWidth = 0;
-            var graphics = CreateGraphics();
-
+            using (var graphics = CreateGraphics())
             for (var i = 0; i < Items.Count; i++)
             {
                 var s = Items[i].ToString();
