@@ -61,9 +61,12 @@ namespace XmlEditor
 			{
 				if (start <= position)
 				{
-					// The cursor moves back by the full count even when it sat inside the removed
-					// range, so it can end below start.
-					position -= count;
+					// A cursor inside the removed range lands just before start; one after it
+					// moves back by the full count.
+					if (position < start + count)
+						position = start - 1;
+					else
+						position -= count;
 				}
 			}
 		}
