@@ -6,6 +6,7 @@ namespace XmlEditor
     using System.ComponentModel;
     using System.IO;
     using System.Linq;
+    using System.Security;
     using System.Text;
     using System.Threading;
     using System.Windows.Forms;
@@ -150,10 +151,10 @@ namespace XmlEditor
         public void AdvanceIndex()
         {
             // On the last entry this pushes currentNumber past the end so the next NextPath call
-            // returns the empty string. With direction -1 the end plus one is still at or above
-            // the end, so the range test stays true for that value.
+            // returns the empty string. Stepping one past the end in the current direction keeps
+            // this correct for descending ranges too.
             if (this.currentPath >= this.pathCount - 1)
-                this.currentNumber = this.currentEnd + 1;
+                this.currentNumber = this.currentEnd + this.direction;
             else
             {
                 this.currentPath += 1;
@@ -281,19 +282,19 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Values are inserted unescaped, so text containing "&lt;" or "&amp;" produces XML that
-        /// will not load. The second, empty entry is written as a template.
+        /// Values are escaped for XML, so text containing "&lt;" or "&amp;" is kept as text.
+        /// The second, empty entry is written as a template.
         /// </summary>
         public string BuildXml(string folder, string baseName, string start, string end, string digits)
         {
             string xml;
             xml = UiHelper.Decode(new byte[]{39,36,99,118,119,59,109,126,105,104,114,116,117,38,57,42,53,43,57,59,126,117,120,116,127,114,117,124,38,57,78,79,93,54,35,57,36,37,91}, 27) + "<" + this.rootName + ">@" +
                 "\t<" + this.entryName + ">@" +
-                "\t\t<" + this.folderTag + ">" + folder + "</" + this.folderTag + ">@" +
-                "\t\t<" + this.baseNameTag + ">" + baseName + "</" + this.baseNameTag + ">@" +
-                "\t\t<" + this.startTag + ">" + start + "</" + this.startTag + ">@" +
-                "\t\t<" + this.endTag + ">" + end + "</" + this.endTag + ">@" +
-                "\t\t<" + this.digitsTag + ">" + digits + "</" + this.digitsTag + ">@" +
+                "\t\t<" + this.folderTag + ">" + SecurityElement.Escape(folder) + "</" + this.folderTag + ">@" +
+                "\t\t<" + this.baseNameTag + ">" + SecurityElement.Escape(baseName) + "</" + this.baseNameTag + ">@" +
+                "\t\t<" + this.startTag + ">" + SecurityElement.Escape(start) + "</" + this.startTag + ">@" +
+                "\t\t<" + this.endTag + ">" + SecurityElement.Escape(end) + "</" + this.endTag + ">@" +
+                "\t\t<" + this.digitsTag + ">" + SecurityElement.Escape(digits) + "</" + this.digitsTag + ">@" +
                 "\t</" + this.entryName + ">@" +
                 "\t<" + this.entryName + ">@" +
                 "\t\t<" + this.folderTag + "/>@" +
@@ -634,11 +635,11 @@ namespace XmlEditor
         /// </summary>
         private void OnListMouseMove(object sender, MouseEventArgs e)
         {
-            // Hover rows are indexed into Candidates, not Items, so after filtering the hovered
-            // row can select a different text from the one shown.
+            // Hover rows are indexed into the shown Items, so the hovered row selects the text
+            // shown.
             int index = e.Y / this.ItemHeight + this.TopIndex;
-            if (index >= 0 && index < this.Candidates.Count)
-                this.SelectedItems.Add(this.Candidates[index]);
+            if (index >= 0 && index < this.Items.Count)
+                this.SelectedItems.Add(this.Items[index]);
         }
 
         /// <summary>

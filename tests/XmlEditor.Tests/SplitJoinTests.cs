@@ -112,4 +112,18 @@ public class SplitJoinTests
 		Assert.Single(Directory.GetFiles(Path.Combine(folder, "parts")));
 		AssertPartsJoinBack(folder, source, joinFile);
 	}
+
+	[Fact]
+	public void PartsInAFolderNamedWithAnAmpersandJoinBack()
+	{
+		string folder = MainWindow.Folder();
+		string source = WriteList(folder, 40);
+		string joinFile = Path.Combine(folder, "join.xml");
+		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "a & b"), joinFile))
+		{
+			split.Split();
+			Assert.False(split.IsOkBad, string.Join("\n", split.Messages));
+		}
+		AssertPartsJoinBack(folder, source, joinFile);
+	}
 }
