@@ -414,11 +414,12 @@ namespace XmlEditor
                         if (expression_value is List<long>)
                         {
                             // The incoming list is copied before the clear, so assigning a list to
-                            // itself still clears it and leaves it empty.
+                            // itself keeps its items.
+                            List<long> NewItems = new List<long>(expression_value as List<long>);
                             ValueAsList.Clear();
                             // A whole-list assignment replaces the contents and returns the new
                             // count, e.g. assigning a three-item list returns 3.
-                            ValueAsList.AddRange(new List<long>(expression_value as List<long>));
+                            ValueAsList.AddRange(NewItems);
                             return (long)ValueAsList.Count;
                         }
 
@@ -451,8 +452,9 @@ namespace XmlEditor
                         List<double> ValueAsList = expression1_Value as List<double>;
                         if (expression_value is List<double>)
                         {
+                            List<double> NewItems = new List<double>(expression_value as List<double>);
                             ValueAsList.Clear();
-                            ValueAsList.AddRange(new List<double>(expression_value as List<double>));
+                            ValueAsList.AddRange(NewItems);
                             return (long)ValueAsList.Count;
                         }
 
@@ -474,8 +476,9 @@ namespace XmlEditor
                         List<string> ValueAsList = expression1_Value as List<string>;
                         if (expression_value is List<string>)
                         {
+                            List<string> NewItems = new List<string>(expression_value as List<string>);
                             ValueAsList.Clear();
-                            ValueAsList.AddRange(new List<string>(expression_value as List<string>));
+                            ValueAsList.AddRange(NewItems);
                             return (long)ValueAsList.Count;
                         }
 
@@ -513,8 +516,9 @@ namespace XmlEditor
 
                         if (expression_value is List<XmlTreeNode>)
                         {
+                            List<XmlTreeNode> NewItems = new List<XmlTreeNode>(expression_value as List<XmlTreeNode>);
                             ValueAsList.Clear();
-                            ValueAsList.AddRange(new List<XmlTreeNode>(expression_value as List<XmlTreeNode>));
+                            ValueAsList.AddRange(NewItems);
                             return (long)ValueAsList.Count;
                         }
 
