@@ -388,7 +388,14 @@ namespace XmlEditor
                         {
                             try
                             {
-                                result = ((left is long) ? (long)left : (double)left) / ((right is long) ? (long)right : (double)right);
+                                if ((left is long) && (right is long))
+                                {
+                                    result = (long)left / (long)right;
+                                }
+                                else
+                                {
+                                    result = ((left is long) ? (long)left : (double)left) / ((right is long) ? (long)right : (double)right);
+                                }
                             }
                             catch
                             {

@@ -35,4 +35,20 @@ public class ScriptTests
 			Assert.Equal(2, result.LineNumber);
 		}
 	}
+
+	[Fact]
+	public void DividingTwoWholeNumbersGivesAWholeNumber()
+	{
+		string path = MainWindow.Write("div.txt", "D1 = 7 / 2\n");
+		using (MainForm form = MainWindow.Start())
+		{
+			NodeBuilder result;
+			ScriptFile script = form.Compiler.LoadFile(path, null, out result);
+			Assert.True(result.Success, result.Message);
+			script.RunScript(null);
+			script.Execute();
+			ScriptContext context = script.context;
+			Assert.Equal(3.0, ((List<double>)context.GetStorage(context.GetAddress(Defaults.Double, 0)))[1]);
+		}
+	}
 }
