@@ -927,7 +927,7 @@ namespace XmlEditor
 					UiHelper.ShowMessage(8, "Error in RunProgram", ex.Message + Environment.NewLine + Environment.NewLine + text, MessageBoxButtons.OK);
 					return 0L;
 				}
-				bool flag7 = flag4;
+				bool flag7 = flag4 && process != null;
 				if (flag7)
 				{
 					try
