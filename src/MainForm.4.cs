@@ -441,6 +441,7 @@ namespace XmlEditor
           {
             Graphics graphics = ItemsTertiary.CreateGraphics();
             int itemLeftPos = (int)graphics.MeasureString(text, ItemsTertiary.Font).Width;
+            graphics.Dispose();
             // A tooltip is shown only for items wider than the list, i.e. text that is clipped.
             // Toggling Active resets the tooltip so it reappears for the newly hovered item.
             if (itemLeftPos >= ItemsTertiary.Width)
@@ -600,7 +601,7 @@ namespace XmlEditor
             flag = true;
           }
         }
-        else if (ActiveEditor == editor)
+        else if (ActiveEditor == editor && editor != null)
         {
           flag = true;
         }

@@ -53,6 +53,16 @@ public class ValidateTests
 	}
 
 	[Fact]
+	public void SchemaAddedWithNoDocumentOpenJoinsTheList()
+	{
+		using (MainForm form = MainWindow.Start())
+		{
+			form.LoadFiles(new[] { MainWindow.Write("s.xsd", Schema) });
+			Assert.Single(form.StatusBarModel.Entries);
+		}
+	}
+
+	[Fact]
 	public void GoingToAnUnexpectedElementSelectsItsCell()
 	{
 		string folder = MainWindow.Folder();
