@@ -32,9 +32,9 @@ namespace XmlEditor {
 			string rightText = rightEditor.FallbackText;
 			var found = false;
 			foreach (DiffView view in diffViews) {
-				// Matches if any side of an existing view shares text with either editor, so a
-				// view sharing just one document counts as found.
-				if (view.LeftEditor.FallbackText == leftText || view.LeftEditor.FallbackText == rightText || view.RightEditor.FallbackText == leftText || view.RightEditor.FallbackText == rightText) {
+				// Matches only when both sides of an existing view hold the two editors' text, in
+				// either order.
+				if (view.LeftEditor.FallbackText == leftText && view.RightEditor.FallbackText == rightText || view.LeftEditor.FallbackText == rightText && view.RightEditor.FallbackText == leftText) {
 					found = true;
 					break;
 				}
@@ -47,9 +47,9 @@ namespace XmlEditor {
 			string rightText = rightEnd.DocumentText;
 			var found = false;
 			foreach (RelationConnector connector in connectors) {
-				// Same one-shared-side rule as the editor overload, applied to connector ends by
+				// Same both-sides rule as the editor overload, applied to connector ends by
 				// document text.
-				if (connector.LeftEnd.DocumentText == leftText || connector.LeftEnd.DocumentText == rightText || connector.RightEnd.DocumentText == leftText || connector.RightEnd.DocumentText == rightText) {
+				if (connector.LeftEnd.DocumentText == leftText && connector.RightEnd.DocumentText == rightText || connector.LeftEnd.DocumentText == rightText && connector.RightEnd.DocumentText == leftText) {
 					found = true;
 					break;
 				}

@@ -311,4 +311,21 @@ public class CompareTests
 			Assert.StartsWith("/books/book[2]", rightEditor.PathTextBox.Text);
 		}
 	}
+
+	[Fact]
+	public void ComparingWithAFileOpenedBesideGoesToItsFirstDifference()
+	{
+		string books = Books("A 1", "B 2", "C 3");
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", books), MainWindow.Write("b.xml", books)))
+		{
+			SplitEditorPanel panel = form.MainPanel;
+			XmlGridEditor leftEditor = panel.LeftTabs.ActiveEditor;
+			Assert.Equal(0, panel.Compare());
+			leftEditor.CountMatches("/books/book[3]/title", false);
+			panel.RightTabs.Load(MainWindow.Write("c.xml", Books("A 1", "B 9", "C 3")), null, 0);
+			Assert.Equal(1, panel.Compare());
+			Assert.Equal("2", leftEditor.Info.CurrentNode.Name);
+			Assert.Equal("9", panel.RightTabs.ActiveEditor.Info.CurrentNode.Name);
+		}
+	}
 }
