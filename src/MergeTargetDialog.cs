@@ -42,7 +42,7 @@ namespace XmlEditor {
                 }
                 // Ordinal match against the stored TargetColumn. When nothing matches, the first
                 // column stays selected.
-                if (string.Compare(_value, currentOptions.TargetColumn, StringComparison.Ordinal) == 0) {
+                if (string.Compare(_value, (currentOptions.IsAttribute ? "@ " : "") + currentOptions.TargetColumn, StringComparison.Ordinal) == 0) {
                     selectedIndex = index;
                 }
                 columnComboBox.Items.Add(_value);
@@ -67,9 +67,9 @@ namespace XmlEditor {
         }
 
         internal void ApplySelection() {
-            // The combo box is a DropDownList, so the selected item is always one of the strings
-            // added in the constructor.
-            Options.TargetColumn = (string) columnComboBox.SelectedItem;
+            // The combo box is a DropDownList, so the selected item is one of the strings
+            // added in the constructor, or null when none were added.
+            Options.TargetColumn = (string) columnComboBox.SelectedItem ?? string.Empty;
             if (Options.TargetColumn.StartsWith("@ ", StringComparison.Ordinal)) {
                 Options.TargetColumn = Options.TargetColumn.Remove(0, "@ ".Length);
                 Options.IsAttribute = true;

@@ -126,6 +126,23 @@ public class TableTests
 	}
 
 	[Fact]
+	public void MergingRowsOnAnAttributeColumnMatchesThatColumn()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<i a=\"1\" k=\"b\"><v>x</v></i>\n\t<i a=\"2\" k=\"c\"><v>y</v></i>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			XmlTreeNode table = SelectColumn(editor, "v").Group.Header;
+			editor.ApplyCell(table, true, true, true, false);
+			UiHelper.CopyToClipboard("9\tc\tz", form.IsAborted, form.IsSyntaxHighlighted);
+			MergeOptions options = new MergeOptions();
+			options.TargetColumn = "k";
+			options.IsAttribute = true;
+			Assert.Equal(1, editor.EditValueInPopup(options, true));
+			Assert.Equal("xz", Values(editor, "v"));
+		}
+	}
+
+	[Fact]
 	public void ExtendingToARowSelectsTheRowsBetween()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
