@@ -656,7 +656,7 @@ namespace XmlEditor
 
     public VisibilityTrackingTextBox()
     {
-      requestedVisible = Visible;
+      requestedVisible = base.Visible;
     }
 
     public new bool Visible
