@@ -431,7 +431,7 @@ namespace XmlEditor
                                             // Only rows whose source is this document get a path.
                                             // Rows from other sources keep an empty path, but the
                                             // row counter still moves back for them.
-                                            if (Document.DocumentText == errorSources[i])
+                                            if (Document.DocumentText == errorSources[row])
                                             {
                                                 string pendingName = pendingNames[i];
                                                 // A name starting with '@' was recorded for an
@@ -1227,7 +1227,7 @@ namespace XmlEditor
                             // entry. Only name entries are passed on as required.
                             for (int i = 0; i < attributeResult.NameCount; i++)
                                 if (attributeResult.MinOccurs[i] != -1)
-                                    required.Add(result, i);
+                                    required.Add(attributeResult, i);
                         }
                     }
 
@@ -1643,8 +1643,8 @@ namespace XmlEditor
                 path = errorPaths[i];
 
                 // A row with an empty path gets a null node when it is the notice row (flags 0) or
-                // when showAll is set. Otherwise it gets a node only if one is found, so
-                // errorNodes can end up shorter than the rows.
+                // when showAll is set. Otherwise it gets the found node, or null if none is
+                // found, so errorNodes stays aligned with the rows.
                 if (string.IsNullOrEmpty(path))
                 {
                     if (errorFlags[i] == 0 || showAll)
@@ -1664,8 +1664,8 @@ namespace XmlEditor
                 if (node != null)
                 {
                     nodes.Add(node);
-                    errorNodes.Add(node);
                 }
+                errorNodes.Add(node);
             }
             ActiveNodes = nodes;
             tracker.ExitWrite(nodeLock);

@@ -864,7 +864,7 @@ namespace XmlEditor
                 {
                     bool rebuild = false;
                     XmlTreeNode node = validator.GetNodeAt((int)errorIndex);
-                    XmlNode xmlNode = node.XmlNode;
+                    XmlNode xmlNode = node != null ? node.XmlNode : null;
                     // Errors reported on the root or the document node are redirected to
                     // editor.DragOrigin.
                     if (node == editor.RootNode ||

@@ -84,6 +84,23 @@ public class ValidateTests
 	}
 
 	[Fact]
+	public void GoingToAnErrorAfterAWarningOfTheSchemaSelectsItsCell()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), Schema.Replace("<xs:element name=\"r\">", "<xs:include schemaLocation=\"none.xsd\"/><xs:element name=\"r\">"));
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n>1</n>\n\t<m>2</m>\n</r>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Model.ValidateSchema(false, false, true);
+			Assert.Equal(2, editor.Model.ErrorCount);
+			form.GoToErrorLocation(editor.Model, editor, 1);
+			Assert.Equal("m", editor.Info.GetNode(editor.Info.CurrentRow, editor.Info.CurrentColumn).Name);
+		}
+	}
+
+	[Fact]
 	public void GoingToAValueErrorOfATableRowSelectsACellInThatRow()
 	{
 		string folder = MainWindow.Folder();
