@@ -740,6 +740,7 @@ namespace XmlEditor
 					}
 					else
 					{
+						blocks = new List<MergeBlock>();
 						XmlTreeNode lastNode = null;
 						for (int k = 0; k < lines.Count; k++)
 						{
