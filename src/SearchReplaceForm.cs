@@ -230,7 +230,7 @@ namespace XmlEditor
 		{
 			if (this.editor == closedEditor)
 			{
-				this.editor = closedEditor;
+				this.editor = null;
 			}
 		}
 		/// <summary>
@@ -279,7 +279,8 @@ namespace XmlEditor
 			}
 		}
 		/// <summary>
-		/// Without a bound editor this reads the active tab, so mainForm must be set.
+		/// Without a bound editor this reads the active tab, or is null when the bound editor was
+		/// closed while no main form was set.
 		/// </summary>
 		private XmlGridEditor CurrentEditor
 		{
@@ -289,7 +290,7 @@ namespace XmlEditor
 				{
 					return this.editor;
 				}
-				return this.mainForm.GetActiveTab();
+				return this.mainForm != null ? this.mainForm.GetActiveTab() : null;
 			}
 		}
 		public void SetFindText(string text)
