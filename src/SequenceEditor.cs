@@ -169,6 +169,7 @@ namespace XmlEditor
                         }
                         break;
                     }
+                    else if (lineNode == null) continue;
                     else if (lineNode.IsDescendantOf(node, false))
                     {
                         start = index; end = index;
@@ -177,7 +178,7 @@ namespace XmlEditor
                             int next = end + 1;
                             Line nextLine = Lines[next];
                             XmlTreeNode nextNode = nextLine.Node;
-                            bool isDescendant = nextNode.IsDescendantOf(node, false);
+                            bool isDescendant = (nextNode != null) && nextNode.IsDescendantOf(node, false);
                             if (isDescendant == false) break; end++;
                         }
                         break;
