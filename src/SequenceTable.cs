@@ -155,14 +155,15 @@ namespace XmlEditor {
 			LeftKeys.InsertRange(index, leftKeys);
 			RightKeys.InsertRange(index, rightKeys);
 			int count = LeftKeys.Count;
-			// New entries get Starts, Links, Offsets and Weights appended at the end, not at the
-			// insert index, so those lists stay aligned only by length.
+			// New entries get Starts appended at the end; Links, Offsets and Weights are inserted
+			// at the insert index so those lists stay aligned with the keys.
 			int next = (Starts.Count + 1);
 			for (int n = next; n <= count; n++) {
+				int at = index + (n - next);
 				Starts.Add(n);
-				Links.Add(-1);
-				Offsets.Add(0);
-				Weights.Add(0);
+				Links.Insert(at, -1);
+				Offsets.Insert(at < Offsets.Count ? at : Offsets.Count, 0);
+				Weights.Insert(at < Weights.Count ? at : Weights.Count, 0);
 			}
 		}
 	}
