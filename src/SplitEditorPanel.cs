@@ -1641,10 +1641,13 @@ namespace XmlEditor {
 		
 		private void OnFindClick(object sender,EventArgs e) {			
 			XmlGridEditor editor=GetActiveEditor();
-			// No null check: this assumes an active editor exists whenever the find button can be
-			// clicked.
-			editor.CompareIfReady();
-			editor.FocusEditor();
+			// A disabled button only gives focus back to the editor.
+			if(editor!=null) {
+				if(IsSenderEnabled(sender)) {
+					editor.CompareIfReady();
+				}
+				editor.FocusEditor();
+			}
 		}
 		private void OnNextDiffClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
