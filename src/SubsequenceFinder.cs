@@ -129,7 +129,7 @@ namespace XmlEditor {
 				extended = true;
 			}
 			position++;
-			lastReplaced = tails[position];
+			lastReplaced = extended ? int.MaxValue : tails[position];
 			tails[position] = value;
 			values.Add(value);
 			positions.Add(position);
