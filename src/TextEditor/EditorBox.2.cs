@@ -44,7 +44,7 @@ namespace TextEditor
 			if (LineOffsets == null) {
 				waitNeeded = true;
 			}
-			else if (LineTexts.Length < 0) {
+			else if (LineTexts.Length == 0) {
 				waitNeeded = true;
 			}
 			else if (LineTexts[LineTexts.Length - 1] == null) {
@@ -314,7 +314,7 @@ namespace TextEditor
 							// Border lines are drawn only on the first and last line of the
 							// unmatched block that contains MarginRight + 1, bounded by the
 							// surrounding matches.
-							if (index + 1 < matchedLines.Length) {
+							if (index >= 0 && index + 1 < matchedLines.Length) {
 								int cur = MarginRight + 1;
 								
 								if (matchedLines[index] < cur && cur < matchedLines[index + 1]) {
@@ -327,7 +327,7 @@ namespace TextEditor
 									}
 								}
 							}
-							else if (index + 1 == matchedLines.Length) {
+							else if (index >= 0 && index + 1 == matchedLines.Length) {
 								int last = MarginRight + 1;
 								
 								if (matchedLines[index] < last) {
