@@ -285,6 +285,9 @@ namespace XmlEditor
 
 		public void CommitPending()
 		{
+			while (IsWorking)
+				Thread.Sleep(10);
+
 			RedoHistory.Position -= 1;
 			RedoHistory.TruncateAfterPosition();
 			RedoHistory.Position += 1;
@@ -293,6 +296,9 @@ namespace XmlEditor
 
 		public void EndRecord(bool synchronous, XmlTreeNode tree)
 		{
+			while (IsWorking)
+				Thread.Sleep(10);
+
 			if (synchronous)
 			{
 				UndoHistory.EndRecord(tree);
@@ -309,6 +315,9 @@ namespace XmlEditor
 
 		public void MarkBoundary()
 		{
+			while (IsWorking)
+				Thread.Sleep(10);
+
 			UndoHistory.MarkBoundary(UndoHistory.Position);
 			// The redo list is offset by two here, compared with the undo cursor.
 			RedoHistory.MarkBoundary(RedoHistory.Position - 2);
