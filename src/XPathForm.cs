@@ -215,6 +215,7 @@ namespace XmlEditor {
             this.editor = sourceEditor;
             this.currentNode = node;
             this.particle = null;
+            structureTree.Nodes.Clear();
             if ((this.IsShowingActiveFile == true)) {
                 Text = (UiHelper.Decode(new byte[] {78, 107, 113, 118, 34, 47, 34}, 2) + System.IO.Path.GetFileName(this.editor.DocumentText));
                 // With no explicit node, the editor's own path text is copied into the box and

@@ -1,4 +1,6 @@
 using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
 using System.Xml;
 using XmlEditor;
 using Xunit;
@@ -54,6 +56,29 @@ public class XPathTests
 			form.Size = new Size(900, 420);
 			Rectangle box = form.RectangleToClient(editor.PathTextBox.RectangleToScreen(editor.PathTextBox.ClientRectangle));
 			Assert.True(box.Bottom <= form.ClientSize.Height);
+		}
+	}
+
+	[Fact]
+	public void StructureOfAPathThatFindsNoNodeListsNothingToCopy()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\"><xs:element name=\"r\"><xs:complexType><xs:sequence><xs:element name=\"b\" maxOccurs=\"unbounded\"/></xs:sequence></xs:complexType></xs:element></xs:schema>");
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, Xml.Replace("<r>", "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">"));
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Model.ValidateSchema(false, false, false);
+			form.HandleViewChange(form.MainPanel, MainForm.ControlKind.Split);
+			editor.PathTextBox.Text = "/r";
+			editor.ShowReplacePanel();
+			TreeView tree = (TreeView)form.tabCollection.Controls["structureTree"];
+			tree.SelectedNode = tree.Nodes[0];
+			editor.PathTextBox.Text = "/r/none";
+			editor.ShowReplacePanel();
+			tree.ContextMenuStrip.Items["copyStructureMenuItem"].PerformClick();
+			Assert.Empty(tree.Nodes);
 		}
 	}
 }
