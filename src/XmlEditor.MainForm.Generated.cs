@@ -927,7 +927,7 @@ namespace XmlEditor
                 else
                 {
                     int line, column;
-                    string errorPath = validator.GetErrorPath(ItemsTertiary.SelectedIndex, out line, out column);
+                    string errorPath = validator.GetErrorPath(errorIndex, out line, out column);
                     // A negative line means no position is known, and nothing is selected.
                     if (line >= 0)
                     {

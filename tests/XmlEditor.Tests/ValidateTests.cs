@@ -101,6 +101,26 @@ public class ValidateTests
 	}
 
 	[Fact]
+	public void GoingToAnErrorInTheTextViewPutsTheCaretOnItsLine()
+	{
+		string folder = MainWindow.Folder();
+		File.WriteAllText(Path.Combine(folder, "s.xsd"), Schema);
+		string path = Path.Combine(folder, "a.xml");
+		File.WriteAllText(path, "<r xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xsi:noNamespaceSchemaLocation=\"s.xsd\">\n\t<n>x</n>\n\t<n>1</n>\n\t<n>abc</n>\n</r>");
+		using (MainForm form = MainWindow.Start(path))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.TabHost.SelectedIndex = 0;
+			editor.Model.ValidateSchema(false, false, false);
+			Assert.Equal(2, editor.Model.ErrorCount);
+			form.GoToErrorLocation(editor.Model, editor, 1);
+			int fromLine, toLine, fromColumn, toColumn;
+			editor.Buffer.GetSelectionBounds(out fromLine, out toLine, out fromColumn, out toColumn);
+			Assert.Equal(3, fromLine);
+		}
+	}
+
+	[Fact]
 	public void GoingToAValueErrorOfATableRowSelectsACellInThatRow()
 	{
 		string folder = MainWindow.Folder();
