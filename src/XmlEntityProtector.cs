@@ -518,7 +518,7 @@ namespace XmlEditor
 						if (text.IndexOf('\'') >= 0) {
 							usedFlags[i] = true;
 						}
-					} else if (text.IndexOf(characters[i]) >= 0) {
+					} else if ((characters[i].Length > 0) && (text.IndexOf(characters[i], StringComparison.Ordinal) >= 0)) {
 						usedFlags[i] = true;
 					}
 				}
