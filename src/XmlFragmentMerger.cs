@@ -465,7 +465,7 @@ namespace XmlEditor
 			tailText = "";
 			if (File.Exists(fragmentPath))
 			{
-				using (FileStream rdrt = new FileStream(fragmentPath, FileMode.Open))
+				using (FileStream rdrt = new FileStream(fragmentPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 				{
 					fileLength = rdrt.Length;
 					bytesRead = rdrt.Read(buffer, 0, bufferLength);
@@ -987,7 +987,7 @@ namespace XmlEditor
 			int bytesRead;
 			long remainingByteLength;
 			byte[] my_framebuffer = new byte[arrayLength];
-			using (FileStream rdrt = new FileStream(rfl, FileMode.Open))
+			using (FileStream rdrt = new FileStream(rfl, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				// With nc false, blln counts bytes from the end of the file. For example, a length
 				// of 1000 with blln 40 copies from posn to byte 960.
@@ -1035,7 +1035,7 @@ namespace XmlEditor
 
 			char[] my_readbuffer1 = new char[arrayLength];
 			char[] my_readbuffer2 = new char[arrayLength];
-			using (FileStream rdrt = new FileStream(lcrn, FileMode.Open))
+			using (FileStream rdrt = new FileStream(lcrn, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
 			{
 				rdrt.Seek(positn, SeekOrigin.Begin);
 				using (StreamReader srdr = new StreamReader(rdrt, enc))

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -73,6 +74,32 @@ public class SplitJoinTests
 			split.Split();
 			Assert.True(split.IsOkBad);
 			Assert.True(split.Finished);
+		}
+	}
+
+	[Fact]
+	public void PartsHeldOpenByAnotherProgramJoinBack()
+	{
+		string folder = MainWindow.Folder();
+		string source = WriteList(folder, 40);
+		string joinFile = Path.Combine(folder, "join.xml");
+		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "parts"), joinFile))
+		{
+			split.Split();
+		}
+		// Another program keeps the parts open for writing and lets others read them.
+		List<FileStream> held = new List<FileStream>();
+		foreach (string part in Directory.GetFiles(Path.Combine(folder, "parts")))
+		{
+			held.Add(new FileStream(part, FileMode.Open, FileAccess.ReadWrite, FileShare.Read));
+		}
+		try
+		{
+			AssertPartsJoinBack(folder, source, joinFile);
+		}
+		finally
+		{
+			held.ForEach(stream => stream.Dispose());
 		}
 	}
 
