@@ -42,7 +42,7 @@ namespace XmlEditor
 				int IndexEdge = 0;
 
 				// Header cells arrive with index -1 and are left to the default painting.
-				if (ClashRow < 0 || ClashCol < 0)
+				if (e.RowIndex < 0 || ClashCol < 0)
 					return;
 
 				IsActive = selection.IsCellSelected(ClashRow, ClashCol) && !isUpdating;

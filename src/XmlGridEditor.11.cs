@@ -233,7 +233,7 @@ namespace XmlEditor
             int row = e.RowIndex + this.RowOffset;
             int column = e.ColumnIndex;
             // Negative indexes are header cells.
-            if (row < 0 || column < 0)
+            if (e.RowIndex < 0 || column < 0)
             {
                 return;
             }

@@ -562,7 +562,7 @@ namespace XmlEditor
             }
 
             // 超出数据行范围时恢复默认光标
-            if (row < 0 || row >= selection.RowCount)
+            if (e.RowIndex < 0 || row >= selection.RowCount)
             {
                 Grid.Cursor = Cursors.Default;
                 return;

@@ -440,7 +440,7 @@ namespace XmlEditor
       var row = args.RowIndex + RowOffset;
       var col = args.ColumnIndex;
       var handled = false; // user handled this mouse double click
-      if (row < 0 || row >= selection.RowCount)
+      if (args.RowIndex < 0 || row >= selection.RowCount)
         return;
 
       if (args.Button == MouseButtons.Left && Drag.IsCornerHover &&
@@ -690,7 +690,7 @@ namespace XmlEditor
     private void HandleCellContextClick(object sender,
       DataGridViewCellMouseEventArgs args)
     {
-      var row = args.RowIndex + RowOffset;
+      var row = args.RowIndex < 0 ? args.RowIndex : args.RowIndex + RowOffset;
       var col = args.ColumnIndex;
 
       var tabParent = TabHost.Parent;

@@ -279,6 +279,31 @@ public class EditTests
 	}
 
 	[Fact]
+	public void AScrolledGridShowsNoRowInItsColumnHeads()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Message message = Message.Create(editor.Grid.Handle, 0x020A, (IntPtr)(-120 << 16), IntPtr.Zero);
+			editor.Grid.WindowTarget.OnMessage(ref message);
+			Assert.Equal(4, editor.RowOffset);
+			// the head of the names' column stays plain; it does not show f4, the row above the view
+			Rectangle head = editor.Grid.GetCellDisplayRectangle(1, -1, false);
+			using (Bitmap shown = new Bitmap(editor.Grid.Width, editor.Grid.Height))
+			{
+				editor.Grid.DrawToBitmap(shown, new Rectangle(Point.Empty, shown.Size));
+				Color plain = shown.GetPixel(head.X + 3, head.Y + 3);
+				int marked = 0;
+				for (int x = head.X + 3; x < head.Right - 3; x++)
+					for (int y = head.Y + 3; y < head.Bottom - 3; y++)
+						if (shown.GetPixel(x, y) != plain)
+							marked++;
+				Assert.Equal(0, marked);
+			}
+		}
+	}
+
+	[Fact]
 	public void AKeyTheEditorHandledDoesNothingMoreInTheGrid()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
