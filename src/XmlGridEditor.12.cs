@@ -226,7 +226,7 @@ namespace XmlEditor
                                 // comparing the hovered column with the midpoint of the target's
                                 // visible column span. For example, if firstColumn is -2 and
                                 // lastColumn is 4, the midpoint is 1, so column 0 gets Left.
-                                if (column < (firstColumn+lastColumn)/2)
+                                if ((column - Grid.FirstDisplayedScrollingColumnIndex) < (firstColumn+lastColumn)/2)
                                 {
                                     Drag.Markers.Left = true;
                                 }
