@@ -237,7 +237,7 @@ namespace XmlEditor
             int row = rowNumber;
             int first = firstColumn;
             int last = lastColumn;
-            if (group != null && row >= 0 && first >= 0)
+            if (group != null && row >= 0 && row < group.Count && first >= 0)
             {
                 rowNode = group.Members[row];
                 ValidateNodes(rowNode);
@@ -624,6 +624,7 @@ namespace XmlEditor
                 }
                 else
                 {
+                    columnSpan = cell.ColumnSpan;rowSpan = cell.RowSpan;
                     if (respectGroups)
                     {
                         if(!cell.IsTextNode)

@@ -263,6 +263,22 @@ public class EditTests
 	}
 
 	[Fact]
+	public void CtrlDownStopsAtTheNextElementWithElementsInIt()
+	{
+		const string xml = "<r><a><x>1</x><y>2</y><z>3</z></a><b>t</b><d><p>q</p><s>w</s></d><c>u</c><e>v</e></r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/d/s/text()", false);
+			editor.CountMatches("/r/a/z/text()", false);
+			Assert.Equal(1, editor.CountMatches("/r/a", false));
+			// a spans three rows; b below it holds only text and is passed over
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Down));
+			Assert.Equal("d", editor.SelectedNode.Name);
+		}
+	}
+
+	[Fact]
 	public void OneWheelStepScrollsTheRowsOnce()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", ThirtyElements())))
