@@ -96,7 +96,7 @@ namespace XmlEditor {
 						merged.RemoveAt(merged.Count - 1);
 						overlap = 0;
 					}
-					merged.AddRange(children.GetRange(consumed + overlap, takeCount));
+					merged.AddRange(children.GetRange(consumed + overlap, takeCount - overlap));
 					// Finds the row just appended, so its XML node becomes the anchor for the
 					// edited rows that follow.
 					adjacent = FindAdjacentRow(merged, merged.Count, merged.Count - rangeEnd);
@@ -270,7 +270,7 @@ namespace XmlEditor {
 					merged.RemoveAt(merged.Count - 1);
 					tailOverlap = 0;
 				}
-				merged.AddRange(children.GetRange(consumed + tailOverlap, takeCount));
+				merged.AddRange(children.GetRange(consumed + tailOverlap, takeCount - tailOverlap));
 			}
 			// Positions are renumbered from 0. Row and Column are set to -1 so the grid places
 			// them again.
