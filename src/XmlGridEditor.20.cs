@@ -971,7 +971,7 @@ namespace XmlEditor
 					String.IsNullOrEmpty(
 						node.Parent.Children[0].Name))
 				{
-					placeholder=node;
+					placeholder=node.Parent.Children[0];
 				}
 				result=new XmlTreeNode(null, node.Parent, index, newName);
 				result.SetMarkedState(false);
