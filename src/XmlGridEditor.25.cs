@@ -321,11 +321,11 @@ namespace XmlEditor
                                 }
 
                                 int endpoint = start_index + 1;
-                                int num_cols = (ll_row.Header.Row + ll_row.Header.ColumnSpan);
+                                int num_cols = (ll_row.Header.Row + ll_row.Header.RowSpan);
                                 int col_index2;
-                                // Nodes in the columns to the right, from the anchor column up to
-                                // HeaderNode.Row + ColumnSpan, are applied first. A text node is
-                                // applied through its parent.
+                                // The column's nodes in the rows below the head, down to the
+                                // table's last row at HeaderNode.Row + RowSpan, are applied first.
+                                // A text node is applied through its parent.
                                 for (col_index2 = endpoint; col_index2 <= num_cols; col_index2++)
                                 {
                                     XmlTreeNode ll_node2 = selection.GetNode(col_index2, row_idx);
@@ -359,12 +359,15 @@ namespace XmlEditor
                 }
 
                 // The loop skips the rows covered by the node's RowSpan on top of its own step.
-                row_idx += ll_node.RowSpan;
+                if (ll_node != null)
+                {
+                    row_idx += ll_node.RowSpan;
+                }
             }
 
             // The header node is captured before the root is replaced. FindCurrent then locates it
             // in the rebuilt tree.
-            XmlTreeNode first_node = ll_node.Group.Header;
+            XmlTreeNode first_node = ll_row.Header;
 
             UiHelper.SuspendDrawing(Grid);
             ReplaceRootNode(rootNode, false);
@@ -1053,10 +1056,13 @@ namespace XmlEditor
             }
 
             // The query runs each time the window is shown.
-            mainForm.xpathQueryForm.Show();
-            mainForm.xpathQueryForm.BringToFront();
-            mainForm.xpathQueryForm.DoNothing();
-            mainForm.xpathQueryForm.RunQuery(true);
+            if (mainForm != null && mainForm.xpathQueryForm != null)
+            {
+                mainForm.xpathQueryForm.Show();
+                mainForm.xpathQueryForm.BringToFront();
+                mainForm.xpathQueryForm.DoNothing();
+                mainForm.xpathQueryForm.RunQuery(true);
+            }
         }
 
 
@@ -1080,9 +1086,12 @@ namespace XmlEditor
                 mainForm.tabCollection.Owner = (System.Windows.Forms.Form)mainForm;
             }
 
-            mainForm.tabCollection.Show();
-            mainForm.tabCollection.BringToFront();
-            mainForm.tabCollection.ShowSource(this, null);
+            if (mainForm != null && mainForm.tabCollection != null)
+            {
+                mainForm.tabCollection.Show();
+                mainForm.tabCollection.BringToFront();
+                mainForm.tabCollection.ShowSource(this, null);
+            }
         }
     }
 }

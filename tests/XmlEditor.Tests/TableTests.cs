@@ -247,4 +247,52 @@ public class TableTests
 			Assert.Equal("t", editor.Info.GetNode(first.Row - 1, first.Column).Name);
 		}
 	}
+
+	[Fact]
+	public void CtrlDeleteOnAColumnHeadTakesTheColumnOutOfEveryRow()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Delete));
+			Assert.Equal(0, editor.Document.SelectNodes("/r/i/v").Count);
+			Assert.Equal("000", Values(editor, "n"));
+		}
+	}
+
+	[Fact]
+	public void ColumnHeadsSelectedOnPastTheTableAreDeleted()
+	{
+		const string wide = "<r>\n\t<i><v>b</v></i>\n\t<i><v>c</v></i>\n\t<x><y>1</y><w><z>2</z></w></x>\n</r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", wide)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/x/w/z/text()", false);
+			XmlTreeNode head = SelectColumn(editor, "v");
+			// the selection goes on over the empty cells right of the table
+			editor.ApplyCellBounds(head.Row, head.Column, 0, editor.Info.ColumnCount - 1 - head.Column, true, true, true, false);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Delete));
+			Assert.Equal(0, editor.Document.SelectNodes("/r/i/v").Count);
+			Assert.Equal("12", editor.Document.SelectSingleNode("/r/x").InnerText);
+		}
+	}
+
+	[Fact]
+	public void TheXPathButtonOfATableWindowLeavesItWorking()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "v"));
+			editor.HandleKeyDown(editor, new KeyEventArgs(Keys.Control | Keys.T));
+			Form window = form.ForwardStack.Peek();
+			XmlGridEditor table = (XmlGridEditor)window.Tag;
+			table.ExecuteButton.PerformClick();
+			table.ApplyCell(table.Info.GetNode(1, 1), true, true, true, false);
+			Assert.Equal(3, table.NumberCells(1, 1, true));
+			window.Close();
+			Assert.Equal("123", Values(editor, "v"));
+		}
+	}
 }
