@@ -153,6 +153,14 @@ namespace XmlEditor
                                         sibling = sibling.NextSibling;
                                     }
                                 }
+                                else
+                                {
+                                    while ((sibling != null) && (sibling != lastWhitespace))
+                                    {
+                                        newNode.AppendChild(UiHelper.CopyNode(sibling));
+                                        sibling = sibling.NextSibling;
+                                    }
+                                }
                             }
                         }
                     }
