@@ -150,8 +150,8 @@ namespace XmlEditor
 
             // Go find the namespace key
             foreach (XmlTreeNode _XmlData in declaredNodes) {
-                if (_XmlData.ChildCount > 0 && _XmlData.Children[0].Name == prefix) {
-                    return _XmlData.Name;
+                if (_XmlData.ChildCount > 0 && (_XmlData.Name == prefix || _XmlData.Name == "xmlns:" + prefix)) {
+                    return _XmlData.Children[0].Name;
                 }
             }
             
@@ -753,8 +753,7 @@ namespace XmlEditor
                             isLoadAfterWrite = true;
                         }
                         else {
-                            stream.Position = 0;
-                            xmlDoc.Load(stream);
+                            xmlDoc.Load(new MemoryStream(stream.ToArray()));
                         }
                     }
                     // ====================================
