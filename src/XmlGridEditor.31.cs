@@ -119,7 +119,7 @@ namespace XmlEditor
 						bool hasEnd = selection.TryGetSelectionEnd(CanEditCurrent(), out endNode);
 						XmlTreeNode pathNode;
 						string path = GetNodePath(selectedNode, nextColumn, out pathNode);
-						if (selectedNode.IsTextNode && !selectedNode.IsDeleted && !CanEditCurrent()) {
+						if (selectedNode != null && selectedNode.IsTextNode && !selectedNode.IsDeleted && !CanEditCurrent()) {
 							if (selectedNode.NodeType == XmlNodeType.Element || selectedNode.NodeType == XmlNodeType.None) {
 								path += "/text()";
 							}
@@ -147,7 +147,7 @@ namespace XmlEditor
 							bool endNextColumn = nextColumn;
 							// The next-column shift only carries over to an end node in the same
 							// group as the start node.
-							if ((selectedNode.Group != endNode.Group)) {
+							if (selectedNode == null || (selectedNode.Group != endNode.Group)) {
 								endNextColumn = false;
 							}
 							string endPath = GetNodePath(endNode, endNextColumn);
@@ -165,7 +165,7 @@ namespace XmlEditor
 					Buffer.ClearSelectionAt(1);
 					string nodeText;
 
-					if ((!selectedNode.IsTextNode || nextColumn) && startLine <= endLine && ((endLine >= 0) && (endColumn >= 0))) {
+					if (selectedNode != null && (!selectedNode.IsTextNode || nextColumn) && startLine <= endLine && ((endLine >= 0) && (endColumn >= 0))) {
 						// The start column backs up 1, 2 or 4 columns, the lengths of "<", "<?"
 						// and "<!--", so a comment at column 6 starts the selection at 2; every
 						// value is clamped at 0.
@@ -182,7 +182,7 @@ namespace XmlEditor
 						Buffer.SelectPosition(startLine, startColumn, true);
 					} else {
 						XmlTreeNode textNode = selectedNode;
-						if (AllowCellOverflow && selectedNode.IsTextNode) {
+						if (AllowCellOverflow && selectedNode != null && selectedNode.IsTextNode) {
 							nodeText = textNode.Name;
 							nodeText = FragmentParser.EscapeJsonString(nodeText);
 							TryReplaceText(nodeText, startLine, startColumn);
@@ -590,7 +590,7 @@ namespace XmlEditor
 					return false;
 				}
 				var outerName = current.Name;
-				if (node.Parent.IsTextMarker) {
+				if (current.IsTextMarker) {
 					current = current.Parent;
 					outerName = current.Name;
 				}
