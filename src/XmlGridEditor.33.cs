@@ -264,7 +264,7 @@ namespace XmlEditor
                             {
                                 candidate = found;
                                 nextFound = rightKeys.IndexOf(leftKey, found + 1);
-                                if (candidate < rightTotal)
+                                if ((candidate < rightTotal) && ((rightNodes[candidate].IsInGroup) || (rightNodes[candidate].GroupIndex != -1)))
                                 {
                                     rightNode = rightNodes[candidate]; rightNodeGroup = rightNode.GroupIndex;
                                     rightNameList = (rightNode.IsInGroup ? rightNode.Group.Names : rightChildNames[-2 - rightNodeGroup].ToList());
@@ -340,7 +340,7 @@ namespace XmlEditor
                                         rankers[rank] = null;
                                         rightCorpora[rank] = null;
                                         order = matchOrder[rank];
-                                        matchCount = matchCounts[order];
+                                        matchCount = matchCounts[rank];
                                         if (matchCount == 0)
                                         {
                                             break;
@@ -357,7 +357,7 @@ namespace XmlEditor
                                             if (rank == (candidateCount - 1))
                                             {
                                                 firstTied = rank - 1;
-                                                for (; firstTied >= 0 && matchCounts[matchOrder[firstTied]] == matchCount; firstTied--)
+                                                for (; firstTied >= 0 && matchCounts[firstTied] == matchCount; firstTied--)
                                                 {
                                                 }
                                                 firstTied++;

@@ -328,4 +328,15 @@ public class CompareTests
 			Assert.Equal("9", panel.RightTabs.ActiveEditor.Info.CurrentNode.Name);
 		}
 	}
+
+	[Fact]
+	public void TwoTablesOfOneNameBesideASingleElementOfThatNameCompare()
+	{
+		string left = MainWindow.Write("a.xml", "<r>\n\t<a><x/></a>\n\t<a><x/></a>\n\t<b/>\n\t<a><y/></a>\n\t<a><y/></a>\n</r>");
+		string right = MainWindow.Write("b.xml", "<r>\n\t<a><z/></a>\n</r>");
+		using (MainForm form = MainWindow.Start(left, right))
+		{
+			Assert.Equal(1, form.MainPanel.Compare());
+		}
+	}
 }
