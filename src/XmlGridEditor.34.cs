@@ -132,10 +132,12 @@ namespace XmlEditor
 				if (leftRemaining + leftRefCount == 0 && rightRemaining > 0)
 				{
 					RecordRemovals(otherEditor, rightParent, leftParent, rightIndices, 0, rightRemaining);
+					rightRemaining = 0;
 				}
 				if (leftRemaining > 0 && rightRemaining + rightRefCount == 0)
 				{
 					RecordRemovals(this, leftParent, rightParent, leftIndices, 0, leftRemaining);
+					leftRemaining = 0;
 				}
 				// References stay out of hash matching. They are appended after the leftover
 				// elements only once merging is done.
