@@ -29,6 +29,7 @@ namespace XmlEditor
             int childCount;
             int prefixedCount = 0;
             XmlTreeNode widestNode = null;
+            int widestDistinct = 0;
             List<int> order = new List<int>();
             LinkedList<int>[] queues = new LinkedList<int>[2];
             queues[0] = new LinkedList<int>();
@@ -54,7 +55,8 @@ namespace XmlEditor
             {
                 capacity += nextNode.Group.Count;
             }
-            // The matrices must hold an index for every distinct name. The size is the larger of
+            // The matrices must hold an index for every distinct name.
+            // The size starts as the larger of
             // the orderer's capacity and the element counts summed from the declarations, or the
             // two child counts when neither start nor end has a declaration.
             int size = Math.Max(orderer.Capacity, capacity);
@@ -122,6 +124,13 @@ namespace XmlEditor
                 orderer.EnsureCapacity(count);
                 orderer.values[count] = 1;
             }
+            if (dictionary.Count > size)
+            {
+                size = dictionary.Count;
+                before = new int[size, size];
+                after = new int[size, size];
+                degrees = new int[size];
+            }
             // Second pass: record each adjacent pair of the same kind as an edge. For siblings A,B
             // the result is before[B,A]=1 and after[A,B]=1. Pairs where one child is deleted and
             // the other is live give no edge.
@@ -134,6 +143,7 @@ namespace XmlEditor
                 bool previousPrefixed = false;
                 childCount = node.ChildCount;
                 visibleCount = 0;
+                HashSet<string> seenKeys = new HashSet<string>();
                 for (int m = 0; m < childCount; m++)
                 {
                     XmlTreeNode child = node.Children[m];
@@ -141,6 +151,7 @@ namespace XmlEditor
                     {
                         string key = (child.IsDeleted ? ">" : "") + child.Name;
                         index = dictionary[key];
+                        seenKeys.Add(key);
                         isPrefixed = child.IsDeleted;
                         if ((previousIndex >= 0) && (previousPrefixed == isPrefixed))
                         {
@@ -158,6 +169,7 @@ namespace XmlEditor
                 {
                     maxCount = visibleCount;
                     widestNode = node;
+                    widestDistinct = seenKeys.Count;
                 }
                 node = node.NextSibling;
                 if (!continuous)
@@ -171,7 +183,7 @@ namespace XmlEditor
             // If one node already has as many element children as there are distinct keys, its own
             // child order is returned as it stands. Note that this copies every child of that
             // node, including group and text children.
-            if (maxCount == dictionary.Count)
+            if ((maxCount == dictionary.Count) && (widestDistinct == maxCount))
             {
                 node = widestNode;
                 childCount = node.ChildCount;
@@ -516,7 +528,7 @@ namespace XmlEditor
                     offset--;
                     if (offset <= this.RowOffset)
                     {
-                        offset++;
+                        offset = Math.Min(offset + 1, Math.Max(this.selection.RowCount - 1, 0));
                     }
                 }
                 int oldOffset = this.RowOffset;
