@@ -217,7 +217,7 @@ namespace XmlEditor
                         if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Name != newName)
                         {
                             //  Test for equal name
-                            int existingIndex = node.Group.IndexOf(node.Name, node.IsDeleted);
+                            int existingIndex = node.Group.IndexOf(newName, node.IsDeleted);
                             if (node.IsDeleted && !node.IsTextNode)
                             {
                                 // CheckXmlSpaceValues reports the first offending value and its

@@ -295,4 +295,23 @@ public class TableTests
 			Assert.Equal("123", Values(editor, "v"));
 		}
 	}
+
+	[Fact]
+	public void RenamingAColumnToTheNameOfAnotherAsksFirst()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "n"));
+			Assert.True(editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.F2)));
+			editor.Editor.PlainText = "v";
+			// the question whether to merge the columns is closed, as Cancel
+			using (MainWindow.CloseDialogs())
+			{
+				editor.OnEditBoxKeyDown(editor.Editor, new KeyEventArgs(Keys.Return));
+			}
+			Assert.Equal("bca", Values(editor, "v"));
+			Assert.Equal("000", Values(editor, "n"));
+		}
+	}
 }
