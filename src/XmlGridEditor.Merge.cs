@@ -304,7 +304,7 @@ namespace XmlEditor
                                     // When the paste brings its own leading formatting, the
                                     // existing whitespace anchor is dropped so that indentation is
                                     // not doubled; the anchor moves back to the node before it.
-                                    if (insertAfter && (pasted.HasChildNodes | sourceDeleted)) {
+                                    if (insertAfter && pasted != null && (pasted.HasChildNodes | sourceDeleted)) {
                                         if (UiHelper.IsWhitespaceNode(pasted.FirstChild) ||
                                             sourceDeleted) {
                                             if (UiHelper.IsWhitespace(anchor)) {
@@ -325,7 +325,7 @@ namespace XmlEditor
                                 }
                                 // The same rule applies at the end: pasted trailing formatting
                                 // replaces the existing trailing whitespace.
-                                if (parentXml.HasChildNodes && pasted.HasChildNodes) {
+                                if (parentXml.HasChildNodes && pasted != null && pasted.HasChildNodes) {
                                     if (trailing != null) {
                                         if (UiHelper.IsWhitespaceNode(pasted.LastChild) &&
                                             UiHelper.IsWhitespace(trailing)) {
@@ -343,13 +343,13 @@ namespace XmlEditor
                                     anchor = parentXml.FirstChild;
                                     insertAfter = false;
                                 }
-                                if (parentXml.Value != null && pasted.Value != null) {
+                                if (parentXml.Value != null && pasted != null && pasted.Value != null) {
                                     parentXml.Value = pasted.Value;
                                 }
                                 // Each move takes the node out of the paste, so the loop ends once
                                 // the paste is empty; a node that cannot be appended is dropped so
                                 // that the loop still ends.
-                                while (pasted.HasChildNodes) {
+                                while (pasted != null && pasted.HasChildNodes) {
                                     if (anchor == null) {
                                         try {
                                             parentXml.AppendChild(pasted.FirstChild);
@@ -506,7 +506,7 @@ namespace XmlEditor
                                         nextSource.IsDeleted == source.IsDeleted && !atTop) {
                                         sourceIndex++;
                                         source = sourceParent.Children[sourceIndex];
-                                        pasted = UiHelper.CopyNode(source.XmlNode);
+                                        pasted = source.XmlNode == null ? null : UiHelper.CopyNode(source.XmlNode);
                                         pastedTree = source.AppendNodeCopyWithText(pasted);
                                         XmlNode insertPoint = parentXml;
                                         XmlNode sourceIndent = source.PrecedingXmlNode;
