@@ -223,7 +223,8 @@ namespace XmlEditor {
                     // An empty node that is removed also takes the whitespace right after it, so
                     // no blank line is left behind. removing stays set until the next node that is
                     // kept.
-                    if (!isWhitespace & removeEmpty && childXml.InnerText.Length == 0) {
+                    if (!isWhitespace & removeEmpty && childXml.InnerText.Length == 0 && !childXml.HasChildNodes &&
+                        (childXml.Attributes == null || childXml.Attributes.Count == 0)) {
                         removed.Add(childXml);
                         removing = true;
                         continue;
