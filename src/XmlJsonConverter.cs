@@ -2203,6 +2203,13 @@ namespace XmlEditor
 			}
 			if( ended == false )
 			{
+				char last = source[ length - 1 ];
+				if( last == '+' || last == '-' || last == '.' || last == 'e' || last == 'E' )
+				{
+					errorIndex = length;
+					message = unrecognized;
+					return false;
+				}
 				end = length;
 			}
 			number = source.Substring( start, end - start );
@@ -2339,6 +2346,9 @@ namespace XmlEditor
 								case 'n':
 								chars[ index - 1 ] = '\x01';
 								chars[ index ] = '\n';
+								break;
+								case '/':
+								chars[ index - 1 ] = '\x01';
 								break;
 								case 'u':
 								if( index + 4 < length )

@@ -17,6 +17,25 @@ public class JsonConversionTests
 	}
 
 	[Fact]
+	public void TextLikeAnUnfinishedNumberIsWrittenQuoted()
+	{
+		XmlDocument document = new XmlDocument();
+		document.LoadXml("<r><a>-</a><b>1.</b><c>2e</c></r>");
+		string json = new XmlJsonConverter("").ConvertElement(document.DocumentElement, null, new Indenter('\t', 1, "\n"));
+		Assert.Contains("\"-\"", json);
+		Assert.Contains("\"1.\"", json);
+		Assert.Contains("\"2e\"", json);
+	}
+
+	[Fact]
+	public void AnEscapedSlashIsReadAsASlash()
+	{
+		XmlJsonConverter converter = new XmlJsonConverter("{\"url\": \"a\\/b\"}");
+		Assert.True(converter.TryParse(null));
+		Assert.Equal("a/b", converter.Document.SelectSingleNode("//url").InnerText);
+	}
+
+	[Fact]
 	public void BrokenJsonGivesTheLineAndColumnOfTheFault()
 	{
 		XmlJsonConverter converter = new XmlJsonConverter("{\n  \"a\": [1,, 2]\n}");
