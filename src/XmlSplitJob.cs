@@ -51,7 +51,7 @@ namespace XmlEditor
             this.joinFilePath = joinFilePath;
             this.sourceName = UiHelper.GetFileName(sourcePath);
             this.fileStem = Path.GetFileNameWithoutExtension(sourcePath);
-            this.partPathPrefix = Path.Combine(outputFolder, this.fileStem);
+            this.partPathPrefix = Path.Combine(this.outputFolder, this.fileStem);
             this.extension = UiHelper.GetExtension(sourcePath);
             // The leading dot is dropped because BuildPartPath adds its own "." before the
             // extension.
