@@ -48,7 +48,7 @@ namespace XmlEditor {
 			Reset(); CopyFrom(template);
 			Parent=newParent; Name=nodeName; IndexInParent=position;
 			if (newParent!=null) {
-				if (newParent.ChildCount<position) { newParent.AddChild(this); }
+				if (newParent.ChildCount<position) { IndexInParent=newParent.ChildCount; newParent.AddChild(this); }
 				else { newParent.InsertChildAt(position,this,false); }
 			}
 		}
@@ -244,12 +244,13 @@ namespace XmlEditor {
 						lines++;
 						// Counting stops at the display limit so the cached count never goes past
 						// it; text beyond that line is not measured.
-						if ( lines>iMaxLines ) { lines=iMaxLines; break; }
+						if ( lines>iMaxLines ) { lines=iMaxLines; lineStart=-1; break; }
 					}
 				}
 				// With no line break in the text the whole string is one line and its length is
 				// the width.
 				if ( maxWidth<0 ) { maxWidth=len; }
+				if ( lineStart>=0 && (len-lineStart) > maxWidth ) { maxWidth=len-lineStart; }
 				if ( maxWidth>iMaxLength ) { maxWidth=iMaxLength; }
 				// Packs the line count into the low 15 bits and the widest line into the bits
 				// above, so one int caches both; -1 or 0 means not yet measured. Example: 3 lines,
@@ -288,7 +289,7 @@ namespace XmlEditor {
 			// one so a surrogate pair is not split.
 			if ( LineCount==1 ) {
 				int iPos=iMaxLength;
-				if ( Char.IsLowSurrogate(name,iPos) ) { iPos++; }
+				if ( iPos<name.Length && Char.IsLowSurrogate(name,iPos) ) { iPos++; }
 				return name.Substring(0,iPos);
 			}
 			StringBuilder strbld=new StringBuilder();
@@ -309,6 +310,16 @@ namespace XmlEditor {
 					iLineStart=(pos+1);
 					lineCt++;
 					if ( lineCt > iMaxLines ) { break; }
+				}
+			}
+			if ( lineCt <= iMaxLines && iLineStart < z2 ) {
+				if ( (z2-iLineStart)>iMaxLength ) {
+					int iPos=iMaxLength;
+					if ( Char.IsLowSurrogate(name,iLineStart+iPos) ) { iPos++; }
+					strbld.Append(name.Substring(iLineStart,iPos));
+					strbld.Append("...");
+				} else {
+					strbld.Append(name.Substring(iLineStart));
 				}
 			}
 			return strbld.ToString();
@@ -1035,9 +1046,9 @@ namespace XmlEditor {
 			}
 		}
 		public bool InsertChildXmlNode( XmlTreeNode child, bool indentTabs ) {
-			// A new element whose only child already has a DOM value node needs no node of its
-			// own.
-			if ( child.XmlNode==null && child.ChildCount==1 && child.Children[0].IsNodeValue && child.Children[0].XmlNode!=null ) { return true; }
+			// A new element whose only child already has a DOM value node shares that node
+			// rather than getting one of its own.
+			if ( child.XmlNode==null && child.ChildCount==1 && child.Children[0].IsNodeValue && child.Children[0].XmlNode!=null ) { child.XmlNode=child.Children[0].XmlNode; return true; }
 			if ( child.XmlNode==null && XmlNode!=null ) {
 				XmlDocument doc=UiHelper.IlIlIllIlII(XmlNode);
 				string strNS=XmlNode.NamespaceURI;
@@ -1458,8 +1469,8 @@ namespace XmlEditor {
 					if ( top.XmlNode!=null ) { break;
 					} else if ( top.IsTextMarker ) {
 						// A text marker with other than one child is not written, and the search
-						// repeats.
-						if ( top.ChildCount != 1 ) { bAnyDelete=true; continue; }
+						// stops.
+						if ( top.ChildCount != 1 ) { bAnyDelete=true; break; }
 						top.Parent.InsertChildXmlNode(top.Children[0],indentTabs);
 						top.Children[0].IsWhitespace=false; top.Children[0].IsModified=false;
 						top.Children[0].IsMarked=false; top.Children[0].IsCreated=true;
