@@ -215,7 +215,7 @@ namespace XmlEditor
                 if (textMatches == 0)
                     score = 0;
                 else
-                    score = Math.Max(sourceCount / sourceTotal, targetCount / targetTotal);
+                    score = Math.Max(textMatches / sourceTotal, textMatches / targetTotal);
 
                 // Coverage of the rows on each side
                 Single sourceCoverage = (Single)sourceCoverageSet.Count / (Single)sourceRows;
