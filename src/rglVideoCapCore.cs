@@ -486,7 +486,22 @@ namespace XmlEditor {
                         if (!handled && head.StartsWith(entityTag, StringComparison.Ordinal)) {
                             handled = true;
                             tagStart = tagEnd;
-                            tagEnd = SourceText.IndexOf(">", (tagEnd + 1), StringComparison.Ordinal);
+                            char quote = '\0';
+                            for (tagEnd = tagStart + 1; tagEnd < textLength; tagEnd++) {
+                                char current = SourceText[tagEnd];
+                                if (quote != '\0') {
+                                    if (current == quote) {
+                                        quote = '\0';
+                                    }
+                                } else if (current == '"' || current == '\'') {
+                                    quote = current;
+                                } else if (current == '>') {
+                                    break;
+                                }
+                            }
+                            if (tagEnd >= textLength) {
+                                tagEnd = -1;
+                            }
                             if (tagEnd >= 0) {
                                 head = SourceText.Substring((tagStart + entityTag.Length), (tagEnd - tagStart - entityTag.Length));
                                 if (char.IsWhiteSpace(head[0])) {

@@ -104,6 +104,27 @@ public class SplitJoinTests
 	}
 
 	[Fact]
+	public void AnEntityWithMarkupDeclaredInALaterPartIsJoinedWhole()
+	{
+		string folder = MainWindow.Folder();
+		string source = Path.Combine(folder, "data.xml");
+		File.WriteAllText(source, File.ReadAllText(WriteList(folder, 40)).Replace("<list>", "<!DOCTYPE list [\n<!ENTITY a \"A\">\n]>\n<list>"));
+		string joinFile = Path.Combine(folder, "join.xml");
+		using (XmlSplitJob split = new XmlSplitJob(source, 300, Path.Combine(folder, "parts"), joinFile))
+		{
+			split.Split();
+			string part = split.GetPartPath(2);
+			File.WriteAllText(part, File.ReadAllText(part).Replace("]>", "<!ENTITY b \"<i>B</i>\">\n]>").Replace(">value 9<", ">&b;<"));
+		}
+		PathJoinState parts = ReadDefinition(joinFile);
+		string joined = Path.Combine(folder, "joined.xml");
+		new XmlFragmentMerger().integrate(parts, joined, new UTF8Encoding(false));
+		XmlDocument result = new XmlDocument();
+		result.Load(joined);
+		Assert.Equal("B", result.SelectSingleNode("//item[@n='9']").InnerText);
+	}
+
+	[Fact]
 	public void MissingAndBrokenPartsAreReported()
 	{
 		string folder = MainWindow.Folder();
