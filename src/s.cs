@@ -77,9 +77,9 @@ namespace XmlEditor
             // share one entry.
             string key = path.ToLowerInvariant();
             int index = paths.IndexOf(key);
-            // A cached path skips the existence check. A file deleted after caching is still
-            // served from the cache until it is marked dirty.
-            if (index < 0 && !File.Exists(path))
+            // A clean cached path skips the existence check. A file deleted after caching is
+            // still served from the cache until it is marked dirty.
+            if ((index < 0 || dirtyFlags[index]) && !File.Exists(path))
             {
                 result = new NodeBuilder(path);
                 result.AddError("File " + path + " not found");
@@ -714,11 +714,12 @@ namespace XmlEditor
                 {
                     evaluate = true;
                     // A statement with SkipTarget is the last one in a branch that has just run.
-                    // It jumps to the block end unless it is an If or ElseIf whose test failed, or
-                    // an EndLoop that repeats; those still need their normal jump.
+                    // It jumps to the block end unless it is an If or ElseIf whose test failed, an
+                    // EndLoop that repeats, or an ExitLoop or ContinueLoop; those still need their
+                    // normal jump.
                     if (node.SkipTarget >= 0)
                     {
-                        bool skip = true;
+                        bool skip = node.Statement != StatementKind.ExitLoop && node.Statement != StatementKind.ContinueLoop;
                         // Only a nonzero long counts as true. Any other type, including null,
                         // counts as false.
                         bool isTrue = value is long && (long)value != 0L;

@@ -51,4 +51,19 @@ public class ScriptTests
 			Assert.Equal(3.0, ((List<double>)context.GetStorage(context.GetAddress(Defaults.Double, 0)))[1]);
 		}
 	}
+
+	[Fact]
+	public void AScriptDeletedSinceItsLastRunIsReportedMissing()
+	{
+		string path = MainWindow.Write("gone.txt", "I1 = 1\n");
+		using (MainForm form = MainWindow.Start())
+		{
+			NodeBuilder result;
+			Assert.NotNull(form.Compiler.LoadFile(path, null, out result));
+			System.IO.File.Delete(path);
+			form.Compiler.MarkAllDirty();
+			Assert.Null(form.Compiler.LoadFile(path, null, out result));
+			Assert.False(result.Success);
+		}
+	}
 }
