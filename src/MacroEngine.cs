@@ -12,7 +12,7 @@ namespace XmlEditor
 		/// The built-in names the parser knows: FunctionNames lists them in the order of
 		/// OpcodeTable (a property's name starts with a dot), KnownNames holds every name the parser
 		/// accepts, and KnownObjects the names that take an object's priority. The names are
-		/// script text the program hides, and the first commit holds no list of them, so the lists
+		/// script text the program hides, and no list of them is held here, so the lists
 		/// start empty and the parser reports a built-in name as unknown.
 		/// </summary>
 		internal static readonly List<string> FunctionNames = new List<string>();

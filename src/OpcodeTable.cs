@@ -5,7 +5,7 @@ namespace XmlEditor
     /// <summary>
     /// The opcode of each built-in, in the order of MacroEngine.FunctionNames: the parser finds a
     /// name's index there, and MacroEngine.ExecuteOpcode switches on the opcode this table gives
-    /// for it. Like the names, the table is not in the first commit, so it starts empty.
+    /// for it. Like the names, the table is not held here, so it starts empty.
     /// </summary>
     internal static class OpcodeTable
     {
