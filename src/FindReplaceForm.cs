@@ -76,18 +76,18 @@ namespace XmlEditor
 			settings = appSettings;
 			InitializeComponent();
 			InitializeControls();
-			Icon = UiHelper.IllIlIlIIl();
+			Icon = UiHelper.GetAppIcon();
 			int x;
 			int y;
 			if (mainForm != null)
 			{
-				UiHelper.IllIIIlIIII(mainForm, Height, Width, out x, out y);
+				UiHelper.GetCenteredPosition(mainForm, Height, Width, out x, out y);
 				Left = y;
 				Top = x;
 			}
 			else if (ownerForm != null)
 			{
-				UiHelper.IllIIIlIIII(ownerForm, Height, Width, out x, out y);
+				UiHelper.GetCenteredPosition(ownerForm, Height, Width, out x, out y);
 				Left = y;
 				Top = x;
 			}
@@ -113,18 +113,18 @@ namespace XmlEditor
 			settings = appSettings;
 			InitializeComponent();
 			InitializeControls();
-			Icon = UiHelper.IllIlIlIIl();
+			Icon = UiHelper.GetAppIcon();
 			int x;
 			int y;
 			if (mainForm != null)
 			{
-				UiHelper.IllIIIlIIII(mainForm, Height, Width, out x, out y);
+				UiHelper.GetCenteredPosition(mainForm, Height, Width, out x, out y);
 				Left = y;
 				Top = x;
 			}
 			else if (ownerForm != null)
 			{
-				UiHelper.IllIIIlIIII(ownerForm, Height, Width, out x, out y);
+				UiHelper.GetCenteredPosition(ownerForm, Height, Width, out x, out y);
 				Left = y;
 				Top = x;
 			}
@@ -367,7 +367,7 @@ namespace XmlEditor
 				}
 			}
 			if (useWildcardsCheckBox.Checked &&
-			    UiHelper.lllllIIIlll(replaceTextBox.Text))
+			    UiHelper.ContainsNumberSign(replaceTextBox.Text))
 			{
 				expandButton.Show();
 				UpdateExpandToolTip();
@@ -415,7 +415,7 @@ namespace XmlEditor
 			// block.
 			if (wasVisible)
 			{
-				UiHelper.lIIIllllIl(this);
+				UiHelper.SuspendDrawing(this);
 			}
 			// Tables that allow cell overflow grow the dialog by the row gap between the value and
 			// number-result checkboxes. Every stored top and height is shifted by that same
@@ -455,7 +455,7 @@ namespace XmlEditor
 			replaceSuggestions.UpdatePosition();
 			if (wasVisible)
 			{
-				UiHelper.IIIlllIlII(this);
+				UiHelper.ResumeDrawing(this);
 			}
 		}
 
@@ -607,16 +607,16 @@ namespace XmlEditor
 			// transform before they are stored. The raw texts still go to history.
 			if (options.UseRegex)
 			{
-				options.FindText = UiHelper.llIIlllIIlI(findText);
+				options.FindText = UiHelper.UnescapeText(findText);
 			}
 			options.ReplaceText = replaceText;
 			if (options.RegexReplace)
 			{
-				options.ReplaceText = UiHelper.llIIlllIIlI(replaceText);
+				options.ReplaceText = UiHelper.UnescapeText(replaceText);
 			}
 			options.IsReplace = false;
 			if (useWildcardsCheckBox.Checked &&
-			    UiHelper.llIllIlllII(replaceTextBox.Text) && searchDialog != null)
+			    UiHelper.HasReplacePattern(replaceTextBox.Text) && searchDialog != null)
 			{
 				options.ReplacePattern = searchDialog.BuildSettings();
 			}
@@ -652,7 +652,7 @@ namespace XmlEditor
 
 		private bool IsReplacePatternReady()
 		{
-			if (UiHelper.llIllIlllII(replaceTextBox.Text))
+			if (UiHelper.HasReplacePattern(replaceTextBox.Text))
 			{
 				if (searchDialog != null && searchDialog.CanReplace())
 				{
@@ -666,7 +666,7 @@ namespace XmlEditor
 		private bool IsPatternValid()
 		{
 			return (!useWildcardsCheckBox.Checked ||
-			        UiHelper.lIIllllIIIl(findTextBox.Text,
+			        UiHelper.AreTextsValid(findTextBox.Text,
 			        	replaceTextBox.Text));
 		}
 
@@ -742,7 +742,7 @@ namespace XmlEditor
 					editor.CurrentMatch.Node = node;
 					if (!silent)
 					{
-						UiHelper.IlllllIIIII(
+						UiHelper.ShowMessageAt(
 							editor.Grid.FindForm().Left +
 							editor.Grid.Width / 2,
 							editor.Grid.FindForm().Top +
@@ -865,7 +865,7 @@ namespace XmlEditor
 				searchResultsForm.ApplyGridStyle(editor.Options3);
 				searchResultsForm.Hide();
 				editor.RefreshTableView(false);
-				Cursor previousCursor = UiHelper.lIllIllIlI(Cursors.WaitCursor);
+				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 				if (!collectOnly && searchAllFiles.Visible &&
 				    searchAllFiles.Checked && mainForm != null)
 				{
@@ -895,7 +895,7 @@ namespace XmlEditor
 						searchResultsForm.AddOrUpdateResult(editor, matches);
 					}
 				}
-				UiHelper.lIllIllIlI(previousCursor);
+				UiHelper.SetCursor(previousCursor);
 				// A cancelled multi-file run drops any partial results.
 				if (cancelled)
 				{
@@ -1052,13 +1052,13 @@ namespace XmlEditor
 			    mainForm != null)
 			{
 				string summary;
-				Cursor previousCursor = UiHelper.lIllIllIlI(Cursors.WaitCursor);
+				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 				ProcessAllFiles(BuildOptions(true), true, out summary);
-				UiHelper.lIllIllIlI(previousCursor);
+				UiHelper.SetCursor(previousCursor);
 				// The summary is empty after a cancel, so nothing is shown then.
 				if (summary.Length > 0)
 				{
-					UiHelper.IIIIllIlll(summary);
+					UiHelper.ShowMessage(summary);
 				}
 			}
 			else
@@ -1077,10 +1077,10 @@ namespace XmlEditor
 			{
 				int failedCount;
 				int unchangedCount;
-				Cursor previousCursor = UiHelper.lIllIllIlI(Cursors.WaitCursor);
+				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
 				replacedCount = ReplaceInEditor(editor, options,
 					out failedCount, out unchangedCount);
-				UiHelper.lIllIllIlI(previousCursor);
+				UiHelper.SetCursor(previousCursor);
 				Focus();
 				if (replacedCount > 0)
 				{
@@ -1096,12 +1096,12 @@ namespace XmlEditor
 				{
 					if (failedCount == 0)
 					{
-						UiHelper.IIIIllIlll(replacedCount +
+						UiHelper.ShowMessage(replacedCount +
 											  " replacement(s) has been done.");
 					}
 					else
 					{
-						UiHelper.IIIIllIlll(replacedCount +
+						UiHelper.ShowMessage(replacedCount +
 						                       " replacement(s) has been done." +
 											   Environment.NewLine + 
 											   failedCount.ToString() +

@@ -221,7 +221,7 @@ namespace XmlEditor
                 // A leading asterisk at position 0 is left out, so nothing would remain before it.
                 if (starPos > 0)
                 {
-                    suffix = UiHelper.lIlIIllllII(fileName);
+                    suffix = UiHelper.GetExtension(fileName);
                     // Keeps only the part of the first existing name before the asterisk position,
                     // drops one trailing underscore, and appends the suffix taken from that name.
                     fileName = fileName.Remove(starPos);
@@ -230,7 +230,7 @@ namespace XmlEditor
                     fileName = fileName + suffix;
                 }
 
-                fileName = UiHelper.lIIIlIlIlIl(fileName);
+                fileName = UiHelper.GetUniqueFilePath(fileName);
             }
 
             return fileName;
@@ -246,7 +246,7 @@ namespace XmlEditor
             this.Reset();
             while (!((path = NextPath()).Length <= 0))
             {
-                if (UiHelper.lIIlIIIlIlI(path))
+                if (UiHelper.IsExistingFile(path))
                     return path;
             }
 
@@ -776,13 +776,13 @@ namespace XmlEditor
         /// </summary>
         private void RefreshItems(string text)
         {
-            List<string> matches = UiHelper.IIIlIIlIlIl(this.Candidates, text, false, true);
+            List<string> matches = UiHelper.FilterCandidates(this.Candidates, text, false, true);
             // These helper calls bracket the item rebuild.
-            UiHelper.lIIIllllIl(this);
+            UiHelper.SuspendDrawing(this);
             this.Items.Clear();
             foreach (string match in matches)
                 this.Items.Add(match);
-            UiHelper.IIIlllIlII(this);
+            UiHelper.ResumeDrawing(this);
         }
 
         /// <summary>

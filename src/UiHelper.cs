@@ -61,11 +61,6 @@ namespace XmlEditor
 			return SetCursor(cursor);
 		}
 
-		public static Cursor lIllIllIlI(Cursor cursor)
-		{
-			return SetCursor(cursor);
-		}
-
 		#endregion
 
 		#region Redraw brackets
@@ -173,22 +168,6 @@ namespace XmlEditor
 			ResumeDrawing(control);
 		}
 
-		/// <summary>
-		/// Opens the redraw bracket around a rebuild of items or a change of layout.
-		/// </summary>
-		public static void lIIIllllIl(Control control)
-		{
-			SuspendDrawing(control);
-		}
-
-		/// <summary>
-		/// Closes the bracket lIIIllllIl opened.
-		/// </summary>
-		public static void IIIlllIlII(Control control)
-		{
-			ResumeDrawing(control);
-		}
-
 		#endregion
 
 		#region Messages and input
@@ -246,7 +225,7 @@ namespace XmlEditor
 
 		public static DialogResult ShowMessage(int kind, string caption, string text, MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton)
 		{
-			return IllIllIlll(Form.ActiveForm, kind, caption, text, buttons, defaultButton);
+			return ShowMessage(Form.ActiveForm, kind, caption, text, buttons, defaultButton);
 		}
 
 		public static DialogResult ShowMessage(MessageType type, string caption, string text, MessageBoxButtons buttons)
@@ -267,11 +246,6 @@ namespace XmlEditor
 			ShowMessage(2, TableConstants.SecondDecodedText, text, MessageBoxButtons.OK);
 		}
 
-		public static void IIIIllIlll(string text)
-		{
-			ShowMessage(text);
-		}
-
 		/// <summary>
 		/// Shows an error with an OK button and the program name as caption.
 		/// </summary>
@@ -288,20 +262,15 @@ namespace XmlEditor
 			ShowMessage(8, TableConstants.SecondDecodedText, "The file '" + path + "' could not be saved.", MessageBoxButtons.OK);
 		}
 
-		public static void IllIIlIllII(string path)
-		{
-			ShowSaveError(path);
-		}
-
 		/// <summary>
 		/// Shows a message box owned by the given window.
 		/// </summary>
-		public static DialogResult IllIllIlll(IWin32Window owner, int kind, string caption, string text, MessageBoxButtons buttons)
+		public static DialogResult ShowMessage(IWin32Window owner, int kind, string caption, string text, MessageBoxButtons buttons)
 		{
-			return IllIllIlll(owner, kind, caption, text, buttons, MessageBoxDefaultButton.Button1);
+			return ShowMessage(owner, kind, caption, text, buttons, MessageBoxDefaultButton.Button1);
 		}
 
-		public static DialogResult IllIllIlll(IWin32Window owner, int kind, string caption, string text, MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton)
+		public static DialogResult ShowMessage(IWin32Window owner, int kind, string caption, string text, MessageBoxButtons buttons, MessageBoxDefaultButton defaultButton)
 		{
 			if (owner == null)
 			{
@@ -353,11 +322,6 @@ namespace XmlEditor
 				box.Location = new Point(left, top);
 				box.ShowDialog(Form.ActiveForm);
 			}
-		}
-
-		public static void IlllllIIIII(int x, int y, string text, string caption, bool isError)
-		{
-			ShowMessageAt(x, y, text, caption, isError);
 		}
 
 		/// <summary>
@@ -1258,11 +1222,6 @@ namespace XmlEditor
 			return appIcon;
 		}
 
-		public static Icon IllIlIlIIl()
-		{
-			return GetAppIcon();
-		}
-
 		/// <summary>
 		/// The top-left corner that centres a window of the given size over the owner window,
 		/// kept inside the working area of the owner's screen.
@@ -1279,11 +1238,6 @@ namespace XmlEditor
 			top = bounds.Top + (bounds.Height - height) / 2;
 			left = Math.Max(area.Left, Math.Min(left, area.Right - width));
 			top = Math.Max(area.Top, Math.Min(top, area.Bottom - height));
-		}
-
-		public static void IllIIIlIIII(Control owner, int height, int width, out int top, out int left)
-		{
-			GetCenteredPosition(owner, height, width, out top, out left);
 		}
 
 		/// <summary>
@@ -1594,11 +1548,6 @@ namespace XmlEditor
 			return Path.GetExtension(path) ?? "";
 		}
 
-		public static string lIlIIllllII(string fileName)
-		{
-			return GetExtension(fileName);
-		}
-
 		/// <summary>
 		/// The path of a file address as the system writes it.
 		/// </summary>
@@ -1694,11 +1643,6 @@ namespace XmlEditor
 			return File.Exists(path);
 		}
 
-		public static bool lIIlIIIlIlI(string path)
-		{
-			return IsExistingFile(path);
-		}
-
 		/// <summary>
 		/// True when a file or a folder exists at the path.
 		/// </summary>
@@ -1773,7 +1717,7 @@ namespace XmlEditor
 		/// The path itself when no file has it yet, otherwise the first free name made by adding
 		/// "_2", "_3"... before the extension.
 		/// </summary>
-		public static string lIIIlIlIlIl(string path)
+		public static string GetUniqueFilePath(string path)
 		{
 			if (!File.Exists(path))
 			{
@@ -2037,11 +1981,6 @@ namespace XmlEditor
 			return node.OwnerDocument;
 		}
 
-		public static XmlDocument IlIlIllIlII(XmlNode node)
-		{
-			return GetOwnerDocument(node);
-		}
-
 		/// <summary>
 		/// True when the document element is the root of an XML schema (xs:schema).
 		/// </summary>
@@ -2055,7 +1994,7 @@ namespace XmlEditor
 		/// <summary>
 		/// True for a namespace declaration: an attribute named "xmlns" or "xmlns:prefix".
 		/// </summary>
-		public static bool llllIIIlIlI(string name, XmlNode node)
+		public static bool IsNamespaceDeclaration(string name, XmlNode node)
 		{
 			if (node != null && node.NodeType == XmlNodeType.Attribute)
 			{
@@ -2069,7 +2008,7 @@ namespace XmlEditor
 		/// <summary>
 		/// The most lines of a cell text the grid measures and shows.
 		/// </summary>
-		public static int llIlIlIIIII
+		public static int MaxCellLines
 		{
 			get { return maxCellLines; }
 		}
@@ -2077,7 +2016,7 @@ namespace XmlEditor
 		/// <summary>
 		/// The most characters of one line of a cell text the grid measures and shows.
 		/// </summary>
-		public static int llllIIIlIll
+		public static int MaxCellLineLength
 		{
 			get { return maxCellLineLength; }
 		}
@@ -2099,11 +2038,6 @@ namespace XmlEditor
 		/// The grid editor's name for IsWhitespaceNode.
 		/// </summary>
 		public static bool IsWhitespace(XmlNode node)
-		{
-			return IsWhitespaceNode(node);
-		}
-
-		public static bool IIlIIlIIllI(XmlNode node)
 		{
 			return IsWhitespaceNode(node);
 		}
@@ -2144,11 +2078,6 @@ namespace XmlEditor
 			XmlNode copy = node.CloneNode(true);
 			CopyFormatting(copy, node);
 			return copy;
-		}
-
-		public static XmlNode lllIlIlllII(XmlNode node)
-		{
-			return CopyNode(node);
 		}
 
 		/// <summary>
@@ -2319,7 +2248,7 @@ namespace XmlEditor
 		/// A new attribute of the name on the element, or on the owner element of the given
 		/// attribute; a prefix is resolved against the namespaces in scope there.
 		/// </summary>
-		public static XmlAttribute IIllIllIIII(XmlDocument document, string name, XmlNode node)
+		public static XmlAttribute CreateAttribute(XmlDocument document, string name, XmlNode node)
 		{
 			XmlNode scope = node is XmlAttribute ? ((XmlAttribute)node).OwnerElement : node;
 			int colon = name.IndexOf(':');
@@ -2482,11 +2411,6 @@ namespace XmlEditor
 			}
 		}
 
-		public static string IlIIIIIllIl(bool forAttribute, List<string> names, XmlAttributeCollection attributes)
-		{
-			return CreateUniqueName(forAttribute, names, attributes);
-		}
-
 		/// <summary>
 		/// The default name cleaned into a valid XML name.
 		/// </summary>
@@ -2596,11 +2520,6 @@ namespace XmlEditor
 			return result.ToString();
 		}
 
-		public static string llIIlllIIlI(string text)
-		{
-			return UnescapeText(text);
-		}
-
 		/// <summary>
 		/// A regular replacement after its groups are expanded: escapes unescaped, and on one line
 		/// when singleLine is set (line breaks become spaces).
@@ -2648,16 +2567,6 @@ namespace XmlEditor
 			return false;
 		}
 
-		public static bool lllllIIIlll(string text)
-		{
-			return ContainsNumberSign(text);
-		}
-
-		public static bool llIllIlllII(string text)
-		{
-			return HasReplacePattern(text);
-		}
-
 		/// <summary>
 		/// True when the find text is not empty and is a valid regular expression.
 		/// </summary>
@@ -2676,11 +2585,6 @@ namespace XmlEditor
 			{
 				return false;
 			}
-		}
-
-		public static bool lIIllllIIIl(string findText, string replaceText)
-		{
-			return AreTextsValid(findText, replaceText);
 		}
 
 		/// <summary>
@@ -2718,7 +2622,7 @@ namespace XmlEditor
 		/// at their start; case-sensitive when caseSensitive is set. An empty text matches every
 		/// candidate.
 		/// </summary>
-		public static List<string> IIIlIIlIlIl(List<string> candidates, string text, bool caseSensitive, bool matchAnywhere)
+		public static List<string> FilterCandidates(List<string> candidates, string text, bool caseSensitive, bool matchAnywhere)
 		{
 			List<string> matches = new List<string>();
 			if (candidates == null)

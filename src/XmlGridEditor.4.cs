@@ -30,7 +30,7 @@ namespace XmlEditor
 					// The previous sibling is read before the node is detached. It is removed
 					// first, and only when both neighbours pass the check.
 					XmlNode previousSibling = xmlNode.PreviousSibling;
-					if (UiHelper.IIlIIlIIllI(previousSibling) && UiHelper.IIlIIlIIllI(xmlNode.NextSibling)) {
+					if (UiHelper.IsWhitespaceNode(previousSibling) && UiHelper.IsWhitespaceNode(xmlNode.NextSibling)) {
 						xmlNode.ParentNode.RemoveChild(previousSibling);
 					}
 					xmlNode.ParentNode.RemoveChild(xmlNode);
@@ -51,7 +51,7 @@ namespace XmlEditor
 					text = FragmentParser.ConvertElement(xmlDocument.DocumentElement, null, FormatSettings);
 				}
 				if (ex != null) {
-					UiHelper.IIIIllIlll(ex.Message);
+					UiHelper.ShowMessage(ex.Message);
 					return false;
 				}
 				try {
@@ -83,7 +83,7 @@ namespace XmlEditor
 					}
 					return true;
 				} catch {
-					UiHelper.IllIIlIllII(path);
+					UiHelper.ShowSaveError(path);
 					return false;
 				}
 			}
@@ -103,7 +103,7 @@ namespace XmlEditor
 				UpdateFilePath(path);
 				return true;
 			} catch {
-				UiHelper.IllIIlIllII(path);
+				UiHelper.ShowSaveError(path);
 				return false;
 			}
 		}
@@ -142,7 +142,7 @@ namespace XmlEditor
 				hostControl.WindowState = FormWindowState.Normal;
 			}
 			IWin32Window parentWindow = Control.FromHandle(hostControl.Handle);
-			DialogResult dialogResult = UiHelper.IllIllIlll(parentWindow, 16, "File Reload", "External changes have been made to file" + Environment.NewLine + "'" + DocumentText + "'" + Environment.NewLine + "Do you want to reload it?", MessageBoxButtons.YesNo);
+			DialogResult dialogResult = UiHelper.ShowMessage(parentWindow, 16, "File Reload", "External changes have been made to file" + Environment.NewLine + "'" + DocumentText + "'" + Environment.NewLine + "Do you want to reload it?", MessageBoxButtons.YesNo);
 			if (dialogResult == DialogResult.Yes) {
 				LoadOptions position = null;
 				if (hostControl != null) {
@@ -167,7 +167,7 @@ namespace XmlEditor
 				}
 				TabContainer tabContainer = compareView.ActiveTabs;
 				XmlGridEditor activeEditor = tabContainer?.ActiveEditor;
-				UiHelper.lIIIllllIl(compareView);
+				UiHelper.SuspendDrawing(compareView);
 				// Both option flags are forced on for the reload and restored afterwards.
 				bool previousFirst = Options2.SyncLocked;
 				bool previousSecond = Options2.CursorAtLastEdit;
@@ -202,7 +202,7 @@ namespace XmlEditor
 						}
 					}
 				}
-				UiHelper.IIIlllIlII(compareView);
+				UiHelper.ResumeDrawing(compareView);
 				if (activeEditor != null) {
 					activeEditor.FocusEditor();
 					if (activeEditor.Buffer != null) {

@@ -54,7 +54,7 @@ namespace XmlEditor {
 		}
 		public XmlTreeNode( int position, XmlNode node, XmlNode precedingNode, XmlEntityProtector protector ) {
 			Reset(); xmlNode=node; precedingXmlNode=precedingNode; IndexInParent=position;
-			if (node!=null && !UiHelper.IIlIIlIIllI(node) ) {
+			if (node!=null && !UiHelper.IsWhitespaceNode(node) ) {
 				XmlNodeType xmlntType=node.NodeType;
 				switch(xmlntType) {
 				case XmlNodeType.Text:
@@ -190,14 +190,14 @@ namespace XmlEditor {
 		/// </summary>
 		public string TrailingWhitespace { get { if ( trailingWhitespace==null && xmlNode!=null ) {
 				XmlNode next=xmlNode.NextSibling;
-				if ( UiHelper.IIlIIlIIllI(next) ) { trailingWhitespace=next.Value; } }
+				if ( UiHelper.IsWhitespaceNode(next) ) { trailingWhitespace=next.Value; } }
 			if ( trailingWhitespace==null ) { return ""; } return trailingWhitespace; }
 			set { trailingWhitespace=value; } }
 		/// <summary>
 		/// Takes the inner value lazily from the preceding DOM node only when that node passes the
 		/// same check used for whitespace.
 		/// </summary>
-		public string InnerValue { get { if ( innerValue==null && xmlNode!=null && UiHelper.IIlIIlIIllI(precedingXmlNode) ) {
+		public string InnerValue { get { if ( innerValue==null && xmlNode!=null && UiHelper.IsWhitespaceNode(precedingXmlNode) ) {
 				innerValue=precedingXmlNode.Value; }
 			if ( innerValue==null ) { return ""; } return innerValue; }
 			set { innerValue=value; } }
@@ -209,7 +209,7 @@ namespace XmlEditor {
 		/// </summary>
 		public XmlNode PrecedingXmlNode { get { return precedingXmlNode; } set { precedingXmlNode=value;
 			if ( innerValue!=null && precedingXmlNode!=null ) {
-				if ( UiHelper.IIlIIlIIllI(precedingXmlNode) ) { innerValue=precedingXmlNode.Value; }
+				if ( UiHelper.IsWhitespaceNode(precedingXmlNode) ) { innerValue=precedingXmlNode.Value; }
 				else { innerValue = null; } } } }
 		public XmlNodeType NodeType { get { return nodeType; } set { nodeType=value; } }
 		public NodeGroup Group { get { return group; } set { group=value; } }
@@ -226,8 +226,8 @@ namespace XmlEditor {
 			// zero or less always means the cache must be rebuilt.
 			if ( lineMetricsCache<=0 ) {
 				int lines = 1;
-				int iMaxLines = UiHelper.llIlIlIIIII;
-				int iMaxLength = UiHelper.llllIIIlIll;
+				int iMaxLines = UiHelper.MaxCellLines;
+				int iMaxLength = UiHelper.MaxCellLineLength;
 				int maxWidth = -1;
 				int lineStart=0;
 				int len=name.Length;
@@ -268,8 +268,8 @@ namespace XmlEditor {
 			return lineMetricsCache >> 15;
 		} }
 		public string FormattedText { get {
-			int iMaxLines = UiHelper.llIlIlIIIII;
-			int iMaxLength = UiHelper.llllIIIlIll;
+			int iMaxLines = UiHelper.MaxCellLines;
+			int iMaxLength = UiHelper.MaxCellLineLength;
 			// Fast path: no line is too wide, so the text only needs cutting after the allowed
 			// number of lines.
 			if ( MaxLineWidth < iMaxLength ) {
@@ -417,7 +417,7 @@ namespace XmlEditor {
 		public bool IsSourceChanged { get { return isSourceChanged; } set { isSourceChanged=value; } }
 		public bool IsVisited { get { return isVisited; } set { isVisited=value;
 			if ( !isVisited ) { linePrefixWidth=0; } } }
-		public bool IsSpecialNode { get { return UiHelper.llllIIIlIlI(Name,XmlNode); } }
+		public bool IsSpecialNode { get { return UiHelper.IsNamespaceDeclaration(Name,XmlNode); } }
 		public bool IsLastInDocument { get {
 			bool bChecked=false;
 			XmlTreeNode node=this;
@@ -751,7 +751,7 @@ namespace XmlEditor {
 			if ( xmlnNode!=null ) {
 				// A node with no DOM parent, or whose parent is the document itself, cannot be
 				// moved.
-				if ( xmlnNode.ParentNode==null || xmlnNode.ParentNode==UiHelper.IlIlIllIlII(xmlnNode) ) { return false; }
+				if ( xmlnNode.ParentNode==null || xmlnNode.ParentNode==UiHelper.GetOwnerDocument(xmlnNode) ) { return false; }
 			}
 			return true;
 		}
@@ -857,7 +857,7 @@ namespace XmlEditor {
 		/// and attributes are moved to it.
 		/// </summary>
 		private void RenameXmlNode( XmlNode node, string newName, XmlNamespaceManager nsManager ) {
-			XmlDocument doc = UiHelper.IlIlIllIlII(node);
+			XmlDocument doc = UiHelper.GetOwnerDocument(node);
 			XmlNode xmlnChild;
 			try {
 				int i = newName.IndexOf(':');
@@ -1025,13 +1025,13 @@ namespace XmlEditor {
 					if ( Parent.XmlNode==null ) {
 						Parent.CreateMissingXmlNodes(indentTabs); }
 					if ( PrecedingXmlNode!=null && XmlNode!=PrecedingXmlNode ) {
-						if ( UiHelper.IIlIIlIIllI(PrecedingXmlNode) ) {
-							XmlNode xmlnText = UiHelper.lllIlIlllII(PrecedingXmlNode);
+						if ( UiHelper.IsWhitespaceNode(PrecedingXmlNode) ) {
+							XmlNode xmlnText = UiHelper.CopyNode(PrecedingXmlNode);
 							Parent.XmlNode.AppendChild(xmlnText);
 							PrecedingXmlNode=xmlnText;
 						} else {
 							PrecedingXmlNode=Parent.XmlNode.LastChild; } }
-					XmlNode xmlnNew = UiHelper.lllIlIlllII(XmlNode);
+					XmlNode xmlnNew = UiHelper.CopyNode(XmlNode);
 					Parent.XmlNode.AppendChild(xmlnNew);
 					Children[0].XmlNode=xmlnNew; XmlNode=xmlnNew;
 				}
@@ -1050,7 +1050,7 @@ namespace XmlEditor {
 			// rather than getting one of its own.
 			if ( child.XmlNode==null && child.ChildCount==1 && child.Children[0].IsNodeValue && child.Children[0].XmlNode!=null ) { child.XmlNode=child.Children[0].XmlNode; return true; }
 			if ( child.XmlNode==null && XmlNode!=null ) {
-				XmlDocument doc=UiHelper.IlIlIllIlII(XmlNode);
+				XmlDocument doc=UiHelper.GetOwnerDocument(XmlNode);
 				string strNS=XmlNode.NamespaceURI;
 				XmlTreeNode tPar=child.FindGroupPeerWithXmlNode();
 				if ( tPar!=null && strNS.Length>0 ) {
@@ -1092,7 +1092,7 @@ namespace XmlEditor {
 									// element sits one level deeper than the text before it.
 									strCompare += "\t";
 									XmlNode xmlnWhite = null;
-									if ( UiHelper.IIlIIlIIllI(xmlnNext) ) {
+									if ( UiHelper.IsWhitespaceNode(xmlnNext) ) {
 										xmlnWhite=xmlnNext;
 										xmlnWhite.Value=strCompare;
 									} else {
@@ -1106,7 +1106,7 @@ namespace XmlEditor {
 										child.NextSibling.innerValue=strCompare;
 									}
 								} else {
-									if ( UiHelper.IIlIIlIIllI(xmlnNext) ) {
+									if ( UiHelper.IsWhitespaceNode(xmlnNext) ) {
 										xmlnNext.ParentNode.RemoveChild(xmlnNext);
 										child.trailingWhitespace="";
 									}
@@ -1141,7 +1141,7 @@ namespace XmlEditor {
 						XmlNode xmlnWhite=xmlnPrev.NextSibling;
 						// Whitespace next to a new text node is removed so the text touches its
 						// neighbours.
-						if ( UiHelper.IIlIIlIIllI(xmlnWhite) ) {
+						if ( UiHelper.IsWhitespaceNode(xmlnWhite) ) {
 							xmlnWhite.ParentNode.RemoveChild(xmlnWhite);
 							tPrev.trailingWhitespace="";
 						}
@@ -1149,7 +1149,7 @@ namespace XmlEditor {
 						child.PrecedingXmlNode=xmlnPrev;
 						child.innerValue=""; child.trailingWhitespace="";
 						xmlnWhite=xmlnClone.NextSibling;
-						if ( UiHelper.IIlIIlIIllI(xmlnWhite) ) {
+						if ( UiHelper.IsWhitespaceNode(xmlnWhite) ) {
 							xmlnWhite.ParentNode.RemoveChild(xmlnWhite);
 						}
 						if ( child.NextSibling!=null ) {
@@ -1224,7 +1224,7 @@ namespace XmlEditor {
 							}
 							// The whitespace before the later sibling is removed because the new
 							// text node now comes before it.
-							if ( UiHelper.IIlIIlIIllI(xmlnExisting) ) { xmlnExisting.ParentNode.RemoveChild(xmlnExisting); }
+							if ( UiHelper.IsWhitespaceNode(xmlnExisting) ) { xmlnExisting.ParentNode.RemoveChild(xmlnExisting); }
 							child.PrecedingXmlNode=null;
 							child.innerValue=""; child.trailingWhitespace="";
 							tPrev.PrecedingXmlNode=xmlnClone;
@@ -1284,7 +1284,7 @@ namespace XmlEditor {
 									XmlNode xmlnLast=XmlNode.LastChild;
 									// Trailing whitespace at the end of the parent is replaced so
 									// the new indentation does not pile up after it.
-									if ( UiHelper.IIlIIlIIllI(xmlnLast) ) { xmlnLast.ParentNode.RemoveChild(xmlnLast); }
+									if ( UiHelper.IsWhitespaceNode(xmlnLast) ) { xmlnLast.ParentNode.RemoveChild(xmlnLast); }
 									XmlNode.AppendChild(xmlnWhite);
 									child.PrecedingXmlNode=xmlnWhite;
 								}
@@ -1313,7 +1313,7 @@ namespace XmlEditor {
 							}
 						} else {
 							XmlNode xmlnLast=XmlNode.LastChild;
-							if ( UiHelper.IIlIIlIIllI(xmlnLast) ) { xmlnLast.ParentNode.RemoveChild(xmlnLast); xmlnLast=XmlNode.LastChild; }
+							if ( UiHelper.IsWhitespaceNode(xmlnLast) ) { xmlnLast.ParentNode.RemoveChild(xmlnLast); xmlnLast=XmlNode.LastChild; }
 							// A value child, or text under a typed parent, sets the parent's Value
 							// rather than adding a text child.
 							if ( child.IsNodeValue || ( child.IsTextNode && child.Parent.NodeType != XmlNodeType.None ) ) {
@@ -1363,9 +1363,9 @@ namespace XmlEditor {
 				}
 			}
 			if ( XmlNode!=null ) {
-				XmlDocument doc = UiHelper.IlIlIllIlII(XmlNode);
+				XmlDocument doc = UiHelper.GetOwnerDocument(XmlNode);
 				XmlAttributeCollection xmlcMap = XmlNode.Attributes;
-				XmlAttribute xmlaNew = UiHelper.IIllIllIIII(doc,attrName,XmlNode);
+				XmlAttribute xmlaNew = UiHelper.CreateAttribute(doc,attrName,XmlNode);
 				xmlaNew.Value=attrValue;
 				if ( xmlcMap!=null ) {
 					int ctAttrs=xmlcMap.Count;
@@ -1410,7 +1410,7 @@ namespace XmlEditor {
 							}
 						}
 						foreach ( XmlAttribute xmlaAttr in clXmlns ) {
-							string strNewPrefix=UiHelper.IlIIIIIllIl(true,(List<string>)null,clMap);
+							string strNewPrefix=UiHelper.CreateUniqueName(true,(List<string>)null,clMap);
 							clRewrapPrefix.Add(xmlaAttr.Name);
 							clRewrap.Add(RenameAttribute(strNewPrefix,xmlaAttr.Name));
 						}
@@ -1430,10 +1430,10 @@ namespace XmlEditor {
 			XmlAttribute xmlaNew=null;
 			if ( XmlNode!=null && newName!=oldName ) {
 				// Rename the attribute itself.
-				XmlDocument doc=UiHelper.IlIlIllIlII(XmlNode);
+				XmlDocument doc=UiHelper.GetOwnerDocument(XmlNode);
 				XmlAttribute xmlaFind=XmlNode.Attributes[oldName];
 				if ( xmlaFind!=null ) {
-					xmlaNew=UiHelper.IIllIllIIII(doc,newName,xmlaFind);
+					xmlaNew=UiHelper.CreateAttribute(doc,newName,xmlaFind);
 					xmlaNew.Value=xmlaFind.Value;
 					// Inserts the renamed attribute before the old one before removing it, so the
 					// attribute order is kept.
@@ -1487,7 +1487,7 @@ namespace XmlEditor {
 		}
 		public bool ReplaceDocumentType( XmlEntityProtector protector ) {
 			if ( XmlNode!=null ) {
-				XmlDocument doc=UiHelper.IlIlIllIlII(XmlNode);
+				XmlDocument doc=UiHelper.GetOwnerDocument(XmlNode);
 				XmlDocumentType xmldoctype=(XmlDocumentType) XmlNode;
 				try {
 					// Document types cannot be edited in place, so a new one with the edited
@@ -1517,14 +1517,14 @@ namespace XmlEditor {
 						if (tPar.XmlNode==null) {
 							tPar.CreateMissingXmlNodes(protector.IsLinked); }
 						XmlTreeNode eSet; XmlNode xmlnPar=tPar.XmlNode;
-						XmlDocument doc=UiHelper.IlIlIllIlII(xmlnPar);
+						XmlDocument doc=UiHelper.GetOwnerDocument(xmlnPar);
 						XmlAttribute xmlaNew;
 						if ( Parent.IsTextMarker ) {
 							eSet=tPar;
-							xmlaNew=UiHelper.IIllIllIIII(doc,tPar.Name,xmlnPar);
+							xmlaNew=UiHelper.CreateAttribute(doc,tPar.Name,xmlnPar);
 						} else {
 							eSet=Parent;
-							xmlaNew=UiHelper.IIllIllIIII(doc,Parent.Name,xmlnPar);
+							xmlaNew=UiHelper.CreateAttribute(doc,Parent.Name,xmlnPar);
 						}
 						ApplyAttributeValue(xmlaNew,false,protector);
 						// The new attribute goes after the nearest earlier attribute sibling that
@@ -1607,7 +1607,7 @@ namespace XmlEditor {
 										if ( tPar.IsCreated && settings.ShortEmptyNewTags || settings.ShortEmptyAllTags ) {
 											xmlnNode.InnerText=""; }
 										else {
-											XmlDocument doc=UiHelper.IlIlIllIlII(tPar.XmlNode);
+											XmlDocument doc=UiHelper.GetOwnerDocument(tPar.XmlNode);
 											XmlAttribute xmlaAttr=doc.CreateAttribute("0j00--u");
 											xmlaAttr.Value="\uF0002";
 											xmlnNode.Attributes.Append(xmlaAttr);
@@ -1640,7 +1640,7 @@ namespace XmlEditor {
 					int ctAttrs = XmlNode.Attributes.Count;
 					if ( ctAttrs > 0 && XmlNode.Attributes[ctAttrs-1].Name == Name &&
 					     XmlNode.OuterXml.EndsWith(" />",StringComparison.Ordinal) ) {
-						XmlDocument doc = UiHelper.IlIlIllIlII(XmlNode);
+						XmlDocument doc = UiHelper.GetOwnerDocument(XmlNode);
 						XmlAttribute xmlaAttr = doc.CreateAttribute("0j00--u");
 						xmlaAttr.Value = "\uF0002";
 						XmlNode.Attributes.Append(xmlaAttr);
@@ -2284,7 +2284,7 @@ namespace XmlEditor {
 					}
 				}
 			}
-			return UiHelper.IlIIIIIllIl(forAttributes, lAttrNames,(XmlAttributeCollection)null); }
+			return UiHelper.CreateUniqueName(forAttributes, lAttrNames,(XmlAttributeCollection)null); }
 		public void SetMarkedState( bool merge ) {
 			bool bAllWhiteMerged=false;
 			if ( IsTextNode ) {
