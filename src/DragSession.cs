@@ -77,7 +77,7 @@ namespace XmlEditor
         /// </summary>
         public bool IsGroupMove;
         public bool IsMultiColumn;
-        public bool HasDeletedSource;
+        public bool HasAttributeSource;
         public bool HasFoldedSource;
         public bool IsRename;
         public string NewName;
@@ -149,13 +149,13 @@ namespace XmlEditor
             GroupColumn = -1;
             IsGroupMove = false;
             IsMultiColumn = false;
-            HasDeletedSource = false;
+            HasAttributeSource = false;
             HasFoldedSource = false;
             if (SourceNode == null)
             {
                 return;
             }
-            HasDeletedSource = SourceNode.IsDeleted;
+            HasAttributeSource = SourceNode.IsAttribute;
             HasFoldedSource = SourceNode.IsCollapsed;
             NodeGroup group = SourceNode.Group;
             if (group == null || !model.HasSelection())

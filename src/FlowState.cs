@@ -1360,13 +1360,13 @@ namespace XmlEditor
 								if (parentLink.ChildCount > 0)
 								{
 									XmlTreeNode target = parentLink.Children [0];
-									if (!node.IsDeleted)
+									if (!node.IsAttribute)
 									{
 										XmlTreeNode kept = target;
 										// Deleted partner children are skipped. If all are
 										// deleted, the last child is used. A deleted node keeps
 										// the first child.
-										while (kept != null && kept.IsDeleted)
+										while (kept != null && kept.IsAttribute)
 										{
 											kept = kept.NextSibling;
 										}
@@ -1450,7 +1450,7 @@ namespace XmlEditor
 											// sibling continues the same named run in the same
 											// partner group. Otherwise the link goes to that
 											// group's Anchor.
-											if (next.IsDeleted || next.IsTextNode || nextLink.GroupId != groupIndex || next.Name != previousLink.Name)
+											if (next.IsAttribute || next.IsTextNode || nextLink.GroupId != groupIndex || next.Name != previousLink.Name)
 											{
 												break;
 											}
@@ -1595,9 +1595,9 @@ namespace XmlEditor
 		{
 			if (candidate != null)
 			{
-				if (candidate.IsDeleted != node.IsDeleted)
+				if (candidate.IsAttribute != node.IsAttribute)
 				{
-					return !candidate.IsDeleted;
+					return !candidate.IsAttribute;
 				}
 				if (candidate.PreviousSibling == null && node.Parent != null)
 				{

@@ -840,7 +840,7 @@ namespace XmlEditor
                     Object expression1_Value = expression1.Evaluate(Context);
 
                     XmlTreeNode RowOrParagraph = expression1_Value as XmlTreeNode;
-                    if ((RowOrParagraph != null) && RowOrParagraph.IsDeleted)
+                    if ((RowOrParagraph != null) && RowOrParagraph.IsAttribute)
                     {
                         return (long)1;
                     }
@@ -980,7 +980,7 @@ namespace XmlEditor
                     Object expression1_Value = expression1.Evaluate(Context);
 
                     XmlTreeNode RowOrParagraph = expression1_Value as XmlTreeNode;
-                    if ((RowOrParagraph != null) && !RowOrParagraph.IsDeleted)
+                    if ((RowOrParagraph != null) && !RowOrParagraph.IsAttribute)
                     {
                         if ((RowOrParagraph.NodeType == XmlNodeType.None) || (RowOrParagraph.NodeType == XmlNodeType.Element))
                         {

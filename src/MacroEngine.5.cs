@@ -1230,14 +1230,14 @@ namespace XmlEditor
 					bool isScroll = num != 0L;
 					treeNode = editor.GetSelectedNode(isScroll, isBefore);
 				}
-				bool flag3 = treeNode != null && treeNode.IsDeleted;
+				bool flag3 = treeNode != null && treeNode.IsAttribute;
 				if (flag3)
 				{
 					NodeGroup group = treeNode.Parent.Group;
 					bool flag4 = group != null;
 					if (flag4)
 					{
-						int num2 = group.IndexOf(treeNode.Name, treeNode.IsDeleted);
+						int num2 = group.IndexOf(treeNode.Name, treeNode.IsAttribute);
 						treeNode = group.GetCell(0, num2);
 					}
 					else

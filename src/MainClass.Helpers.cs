@@ -258,16 +258,16 @@ namespace XmlEditor
         /// Reads what is needed to find a grouped node again after CommitEdit. Nodes outside a
         /// group give an empty name and a null groupFirst, so ResolveNode keeps them as they are.
         /// </summary>
-        private void ReadNodeInfo(XmlTreeNode node, out string name, out XmlTreeNode groupFirst, out bool isDeleted)
+        private void ReadNodeInfo(XmlTreeNode node, out string name, out XmlTreeNode groupFirst, out bool isAttribute)
         {
             name = "";
             groupFirst = null;
-            isDeleted = false;
+            isAttribute = false;
             if (node != null && node.IsFirstChildOfGroup && node.Group != null)
             {
                 name = node.Name;
                 groupFirst = node.Group.Header;
-                isDeleted = node.IsDeleted;
+                isAttribute = node.IsAttribute;
             }
         }
 
@@ -275,11 +275,11 @@ namespace XmlEditor
         /// Looks the node up again by name and deleted state in its group, and falls back to the
         /// node passed in when no node is found there.
         /// </summary>
-        private XmlTreeNode ResolveNode(XmlTreeNode node, string name, XmlTreeNode groupFirst, bool isDeleted)
+        private XmlTreeNode ResolveNode(XmlTreeNode node, string name, XmlTreeNode groupFirst, bool isAttribute)
         {
             if (groupFirst != null)
             {
-                var resolved = groupFirst.Group.GetColumnNode(groupFirst.Group.IndexOf(name, isDeleted));
+                var resolved = groupFirst.Group.GetColumnNode(groupFirst.Group.IndexOf(name, isAttribute));
                 if (resolved != null)
                 {
                     return resolved;
@@ -433,14 +433,14 @@ namespace XmlEditor
                         string currentName = "";
 
                         bool matchDeleted = false;
-                        bool currentDeleted = false;
+                        bool currentIsAttribute = false;
 
 
                         // Name and group are taken before CommitEdit, because committing can
                         // replace grouped nodes. The references are then looked up again
                         // afterwards.
                         ReadNodeInfo(match.Node, out matchName, out matchGroupFirst, out matchDeleted);
-                        ReadNodeInfo(CurrentMatch.Node, out currentName, out currentGroupFirst, out currentDeleted);
+                        ReadNodeInfo(CurrentMatch.Node, out currentName, out currentGroupFirst, out currentIsAttribute);
 
                         // Marks bulk runs (ReplaceAll or MarkAll) for the duration of the commit.
                         // It is cleared straight after.
@@ -449,7 +449,7 @@ namespace XmlEditor
                         isCommittingEdit = false;
 
                         match.Node = ResolveNode(match.Node, matchName, matchGroupFirst, matchDeleted);
-                        CurrentMatch.Node = ResolveNode(CurrentMatch.Node, currentName, currentGroupFirst, currentDeleted);
+                        CurrentMatch.Node = ResolveNode(CurrentMatch.Node, currentName, currentGroupFirst, currentIsAttribute);
 
                         // When the commit changed DragOrigin or touched a grouped source node,
                         // every held node reference is swapped for its current instance.
@@ -874,7 +874,7 @@ namespace XmlEditor
             }
             foreach (XmlTreeNode node in nodes)
             {
-                bool isAttribute = node.IsDeleted;
+                bool isAttribute = node.IsAttribute;
                 System.Xml.XmlElement owner = node.XmlNode as System.Xml.XmlElement;
                 if (owner == null || node.Parent == null || node.Parent == RootNode)
                 {

@@ -169,15 +169,15 @@ namespace XmlEditor
                 // and the first pair linked is (child 0, child 1).
                 XmlTreeNode child = subDomain.ChildrenOrEmpty[0];
                 int previousIndex = child.SourceIndex;
-                bool previousDeleted = child.IsDeleted;
+                bool previousIsAttribute = child.IsAttribute;
                 for (int id = 1; id < childCount; id++) {
                   child = subDomain.ChildrenOrEmpty[id];
                   if (!child.IsWhitespace) {
                     int currentIndex = child.SourceIndex;
-                    bool currentDeleted = child.IsDeleted;
+                    bool currentIsAttribute = child.IsAttribute;
                     // No arc is made when the predecessor is deleted and the current child is not.
                     // Every other pairing links predecessor to current.
-                    if (!previousDeleted || currentDeleted) {
+                    if (!previousIsAttribute || currentIsAttribute) {
                       // domain holds the arc as a row of the later child and feeds its degree.
                       // constraints holds the same arc seen from the earlier child and drives
                       // propagation.
@@ -185,7 +185,7 @@ namespace XmlEditor
                       constraints[previousIndex, currentIndex] = 1;
                     }
                     previousIndex = currentIndex;
-                    previousDeleted = currentDeleted;
+                    previousIsAttribute = currentIsAttribute;
                   }
                 } // id
               } // part

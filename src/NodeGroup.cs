@@ -99,7 +99,7 @@ namespace XmlEditor
             for (int i = 0; i < Keys.Count; i++)
             {
                 XmlTreeNode key = Keys[i];
-                if (key.Name == name && key.IsDeleted == isAttribute)
+                if (key.Name == name && key.IsAttribute == isAttribute)
                 {
                     return i;
                 }
@@ -144,7 +144,7 @@ namespace XmlEditor
             int count = 0;
             foreach (XmlTreeNode key in Keys)
             {
-                if (key.IsDeleted)
+                if (key.IsAttribute)
                 {
                     count++;
                 }
@@ -331,7 +331,7 @@ namespace XmlEditor
             Names = new List<string>();
             foreach (XmlTreeNode key in Keys)
             {
-                Names.Add(key.IsDeleted ? ">" + key.Name : key.Name);
+                Names.Add(key.IsAttribute ? ">" + key.Name : key.Name);
             }
         }
 

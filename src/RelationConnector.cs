@@ -854,7 +854,7 @@ namespace XmlEditor
 			}
 
 			// Make sure they are of the same kind.
-			if ((leftAnchor.IsTextNode != rightAnchor.IsTextNode) || (leftAnchor.IsDeleted != rightAnchor.IsDeleted))
+			if ((leftAnchor.IsTextNode != rightAnchor.IsTextNode) || (leftAnchor.IsAttribute != rightAnchor.IsAttribute))
 			{
 				return false;
 			}

@@ -1699,14 +1699,14 @@ namespace XmlEditor
                 }
                 else
                 {
-                    if (isAttribute && !node.IsDeleted)
+                    if (isAttribute && !node.IsAttribute)
                     {
                         XmlTreeNode candidate = null;
                         foreach (XmlTreeNode child in node.ChildrenOrEmpty)
                         {
                             // The loop stops at the first child that is not deleted, so only a
                             // leading run of deleted children is examined as candidates.
-                            if (!child.IsDeleted)
+                            if (!child.IsAttribute)
                                 break;
 
                             bool valid = child.IsVisited;

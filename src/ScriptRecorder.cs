@@ -373,7 +373,7 @@ namespace XmlEditor
                     {
                         this.scriptLines.Add(
                             UiHelper.Decode(new byte[] { 8, 123, 101, 31, 42, 41, 39, 46, 8, 36, 39, 25, 46, 37, 42, 38, 46, 99, 105 }, 75) +
-                            (textNode.IsDeleted ? "@" : "") +
+                            (textNode.IsAttribute ? "@" : "") +
                             textNode.Name + "\", \"" +
                             text + "\")");
                     }

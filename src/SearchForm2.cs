@@ -791,7 +791,7 @@ namespace XmlEditor
 		/// </summary>
 		private bool NeedsFullRefresh(XmlTreeNode node)
 		{
-			return node.IsFirstChildOfGroup || node.IsInGroup || (node.IsDeleted && node.Name.StartsWith("xmlns:", StringComparison.Ordinal));
+			return node.IsFirstChildOfGroup || node.IsInGroup || (node.IsAttribute && node.Name.StartsWith("xmlns:", StringComparison.Ordinal));
 		}
 
 		private void ApplyFilter()

@@ -522,10 +522,10 @@ namespace XmlEditor {
                             // For an element, this skips the run of deleted siblings that follows,
                             // so the new child lands after them rather than between them and their
                             // predecessor.
-                            if (((sibling.IsDeleted == true) 
+                            if (((sibling.IsAttribute == true) 
                                         && (isAttribute == false))) {
                                 while (((sibling.NextSibling != null) 
-                                            && (sibling.NextSibling.IsDeleted == true))) {
+                                            && (sibling.NextSibling.IsAttribute == true))) {
                                     sibling = sibling.NextSibling;
                                 }
                             }

@@ -105,7 +105,7 @@ namespace XmlEditor
 		{
 			if ((node.IsTextNode) && (node.XmlNode != null) && (node.NodeType != XmlNodeType.DocumentType)) {
 				if (node.Name.Contains('&')) {
-					if (node.IsDeleted) {
+					if (node.IsAttribute) {
 						XmlAttributeCollection ac = node.XmlNode.Attributes;
 						if (ac != null) {
 							XmlAttribute a = ac[node.Parent.Name];

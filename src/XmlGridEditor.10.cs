@@ -69,7 +69,7 @@ namespace XmlEditor
 
 					if (TheCell.IsNodeValue && !TheCell.IsPlaceholder)
 					{
-						if (TheCell.IsDeleted)
+						if (TheCell.IsAttribute)
 							BGColor = IsActive ? Options3.SelectedAttributeColor : Options3.AttributeColor;
 
 						// A value node with a source index takes the group colour, which overrides
@@ -131,7 +131,7 @@ namespace XmlEditor
                             XmlGridEditor Linked = CellWriter.GetOtherEnd(this);
 							XmlTreeNode Two = null;
 
-                            if (TheCell.ChildCount == 0 && TheCell.IsTextNode && TheCell.IsDeleted && TheCell.IsNodeValue && !TheCell.IsPlaceholder)
+                            if (TheCell.ChildCount == 0 && TheCell.IsTextNode && TheCell.IsAttribute && TheCell.IsNodeValue && !TheCell.IsPlaceholder)
                             {
 								// Validation of attribute values runs during painting and stores
 								// its result on the node through IsValidated, so each node is
@@ -165,7 +165,7 @@ namespace XmlEditor
                                                     // name in the matching group. A negative result
                                                     // means that group has no such column, so the value
                                                     // counts as validated.
-                                                    int TopLCol = Two.Group.IndexOf(Left.Name, Left.IsDeleted);
+                                                    int TopLCol = Two.Group.IndexOf(Left.Name, Left.IsAttribute);
 													if (TopLCol >= 0)
 													{
 														XmlTreeNode TopLeft = Two.FindChildByValue(TopLCol);
@@ -173,7 +173,7 @@ namespace XmlEditor
                                                         if (TopLeft != null)
 														{
                                                             XmlTreeNode Fork = TopLeft.FirstChildUnwrapped;
-                                                            if (!TopLeft.IsDeleted)
+                                                            if (!TopLeft.IsAttribute)
                                                             {
 																FlagNode<XmlTreeNode>(TheCell, 2, Fork);
                                                                 // A non-attribute counterpart is flagged in both
@@ -262,16 +262,16 @@ namespace XmlEditor
 							else if (Analyzer.IsRead<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColor : Options2.XmlInsertedNodeModifiedColor;
+									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColor : Options2.XmlInsertedNodeModifiedColor;
 								else
-									BGColor = TheCell.IsDeleted ? Options2.ReadAttributeColorInactive : Options2.XmlInsertedNodeColor;
+									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColorInactive : Options2.XmlInsertedNodeColor;
 							}
 							else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColor : Options2.XmlValueModifiedColor;
+									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColor : Options2.XmlValueModifiedColor;
 								else
-									BGColor = TheCell.IsDeleted ? Options2.DefinedAttributeColorInactive : Options2.XmlValueColor;
+									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColorInactive : Options2.XmlValueColor;
 							}
 
 							// Frame borders are computed for every member except the first of its
@@ -584,7 +584,7 @@ namespace XmlEditor
 
 								if (TheCell.IsInGroup)
 									CellText = CellText + " [" + TheCell.Group.Count + "]";
-								else if (TheCell.IsDeleted)
+								else if (TheCell.IsAttribute)
 								{
 									if (!TheCell.IsTextNode || TheCell.SourceIndex >= 0)
 										CellText = "@ " + CellText;

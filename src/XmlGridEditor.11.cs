@@ -560,7 +560,7 @@ namespace XmlEditor
                             XmlTreeNode firstWrapper = null;
                             XmlTreeNode lastWrapper = null;
                             XmlTreeNode wrapTarget = source;
-                            if (!wrapTarget.IsDeleted)
+                            if (!wrapTarget.IsAttribute)
                             {
                                 foreach (KeyValuePair<string, string> wrapper in this.Drag.Wrappers)
                                 {

@@ -161,17 +161,17 @@ namespace XmlEditor
                     }
 
                     // 丢弃原始行和可折叠行的拖放
-                    if (target.IsDeleted)
+                    if (target.IsAttribute)
                     {
                         // A deleted target accepts a drop only if it is an element whose
                         // counterpart is missing or not deleted, and then only below it. A deleted
                         // text node, or one whose counterpart is also deleted, is refused. This
                         // applies whenever the source is deleted or folded, or when the drag is
                         // neither a merge nor a combine.
-                        if (Drag.HasDeletedSource || Drag.HasFoldedSource ||
+                        if (Drag.HasAttributeSource || Drag.HasFoldedSource ||
                             (!Drag.IsMerging && !Drag.IsCombining))
                         {
-                            if (!target.IsTextNode && (target.FirstChildUnwrapped == null || !target.FirstChildUnwrapped.IsDeleted))
+                            if (!target.IsTextNode && (target.FirstChildUnwrapped == null || !target.FirstChildUnwrapped.IsAttribute))
                             {
                                 dropBelowOnly = true;
                             }
@@ -183,7 +183,7 @@ namespace XmlEditor
                     }
 
                     // 丢弃最终(合并)属性来回原始或可折叠行的拖放
-                    if (target.IsDeleted && target.IsTextNode && Drag.IsCombining)
+                    if (target.IsAttribute && target.IsTextNode && Drag.IsCombining)
                     {
                         canDrop = false;
                     }
@@ -481,12 +481,12 @@ namespace XmlEditor
                 }
 
                 // 丢弃原始行和可折叠行的拖放
-                if (node.IsDeleted)
+                if (node.IsAttribute)
                 {
-                    if (Drag.HasDeletedSource || Drag.HasFoldedSource ||
+                    if (Drag.HasAttributeSource || Drag.HasFoldedSource ||
                         (!Drag.IsMerging && !Drag.IsCombining))
                     {
-                        if (!node.IsTextNode && (node.FirstChildUnwrapped == null || !node.FirstChildUnwrapped.IsDeleted))
+                        if (!node.IsTextNode && (node.FirstChildUnwrapped == null || !node.FirstChildUnwrapped.IsAttribute))
                         {
                             dropBelowOnly = true;
                         }
@@ -498,7 +498,7 @@ namespace XmlEditor
                 }
 
                 // 丢弃最终(合并)属性来回原始或可折叠行的拖放
-                if (node.IsDeleted && node.IsTextNode && Drag.IsCombining)
+                if (node.IsAttribute && node.IsTextNode && Drag.IsCombining)
                 {
                     return false;
                 }
@@ -787,7 +787,7 @@ namespace XmlEditor
                                 {
                                     bool merged = false;
 
-                                    if (node.IsDeleted)// 改进功能：合并属性。
+                                    if (node.IsAttribute)// 改进功能：合并属性。
                                     {
                                         // When Evaluate makes the drag a merge, the move cursor is
                                         // not shown.
@@ -839,7 +839,7 @@ namespace XmlEditor
                         // 强制执行原行和可折叠行的显示，除非已经可见
                         if (IsLocked2)
                         {
-                            if (!node.IsDeleted)
+                            if (!node.IsAttribute)
                             {
                                 if (node.Parent != rootNode)
                                 {
@@ -905,7 +905,7 @@ namespace XmlEditor
                     // 强制执行原行和可折叠行的显示，除非已经可见
                     if (IsLocked2)
                     {
-                        if (!node.IsDeleted)
+                        if (!node.IsAttribute)
                         {
                             if (node.Parent != rootNode)
                             {
@@ -969,7 +969,7 @@ namespace XmlEditor
                     // 隐藏原始行和可折叠行，除非是模式加强功能下不需要隐藏则保持可见
                     if (IsLocked2)
                     {
-                        if (!node.IsDeleted)
+                        if (!node.IsAttribute)
                         {
                             node.IsCollapsed = false;
                         }

@@ -278,7 +278,7 @@ namespace XmlEditor
             text = text.Substring(0, lineEnd);
         }
 
-        if (node.IsDeleted)
+        if (node.IsAttribute)
           text = "@ " + text;
 
         if (node.IsInGroup)
@@ -927,7 +927,7 @@ namespace XmlEditor
               var cell = new XmlTreeNode(template, newRow, valueIndex, template.Name);
               cell.GroupId = -1;
               cell.GroupIndex = -1;
-              if (!cell.IsDeleted)
+              if (!cell.IsAttribute)
               {
                 if (cell.Name != "<Text>" && !Options3.RemoveEmptyElements)
                 {

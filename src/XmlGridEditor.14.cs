@@ -128,7 +128,7 @@ namespace XmlEditor {
 										// A deleted node here stands for an attribute. Renaming a
 										// child of a namespace declaration is recorded so the
 										// declarations can be rebuilt after the loop.
-										if (node.IsDeleted && parent != null) {
+										if (node.IsAttribute && parent != null) {
 											string parentName = parent.Name;
 											if (parentName.StartsWith("xmlns:", StringComparison.Ordinal)) {
 												renamedParents.Add(parent);
@@ -174,7 +174,7 @@ namespace XmlEditor {
 															}
 														}
 													}
-													node.Group.RenameColumn(node.SourceIndex, value, node.IsDeleted);
+													node.Group.RenameColumn(node.SourceIndex, value, node.IsAttribute);
 													node.Name = value;
 													node.IsModified = true;
 													node.WriteToXmlNode(Options3, Changes, namespaceManager);
@@ -185,7 +185,7 @@ namespace XmlEditor {
 									// An element whose first child is locked keeps its name.
 									if (!node.IsFirstChildOfGroup && !node.IsTextNode && node.ChildCount > 0 && node.Children[0].IsMarked)
 										value = node.Name;
-									if (node.IsDeleted) {
+									if (node.IsAttribute) {
 										// A namespace declaration that already exists on the
 										// parent keeps the old name, so no duplicate attribute is
 										// created.

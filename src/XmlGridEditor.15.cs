@@ -254,7 +254,7 @@ namespace XmlEditor
                             string columnName = group.GetColumnName(column);
                             // Deleted column nodes are removed from the copy as attributes; all
                             // other columns are removed as child nodes with that name.
-                            if(columnNode.IsDeleted)
+                            if(columnNode.IsAttribute)
                             {
                                 if (copy.Attributes != null)
                                 {
@@ -379,10 +379,10 @@ namespace XmlEditor
                             // A deleted cell is rendered through a copy of its nearest non-deleted
                             // ancestor, looking at most two levels up. Children that are not
                             // selected are stripped from that copy.
-                            if (node.IsDeleted)
+                            if (node.IsAttribute)
                             {
                                 XmlTreeNode parentNode = node.Parent;
-                                if (parentNode.IsDeleted)
+                                if (parentNode.IsAttribute)
                                 {
                                     parentNode = parentNode.Parent;
                                 }
@@ -393,7 +393,7 @@ namespace XmlEditor
                                     int lastGroupId = -1;
                                     foreach (XmlTreeNode child in copyNode.ChildrenOrEmpty)
                                     {
-                                        if (child.IsDeleted)
+                                        if (child.IsAttribute)
                                         {
                                             XmlTreeNode target = child;
                                             if (child.Row < 0 && !child.IsTextNode && child.ChildCount > 0)
@@ -694,10 +694,10 @@ namespace XmlEditor
                     }
                     else
                     {
-                        if (node.IsDeleted)
+                        if (node.IsAttribute)
                         {
                             XmlTreeNode parentNode = node.Parent;
-                            if (parentNode.IsDeleted)
+                            if (parentNode.IsAttribute)
                             {
                                 parentNode = parentNode.Parent;
                             }

@@ -267,7 +267,7 @@ namespace XmlEditor
                         containerCopy.InsertChildAt(-1, copy, false);
                         // A deleted row stands for an attribute of its container, so the attribute
                         // of that name is moved onto the container copy.
-                        if (copy.IsDeleted && copy.XmlNode != null)
+                        if (copy.IsAttribute && copy.XmlNode != null)
                         {
                             XmlAttribute attribute = copy.XmlNode.Attributes[copy.Name];
                             if (attribute != null)
@@ -293,7 +293,7 @@ namespace XmlEditor
                                 // row; then only the attribute with the source's name is kept. The
                                 // loop runs backwards so RemoveAt does not shift attributes still
                                 // to be checked.
-                                if (!source.IsDeleted)
+                                if (!source.IsAttribute)
                                 {
                                     containerCopyXml.Attributes.RemoveAll();
                                 }
@@ -321,7 +321,7 @@ namespace XmlEditor
                         // A deleted row's nodes are pointed at the container XML; their whitespace
                         // flag is set one step later, once the container copy has a parent whose
                         // whitespace is known.
-                        if (copy.IsDeleted)
+                        if (copy.IsAttribute)
                         {
                             copy.SetNodeRecursive(containerCopyXml);
                             copy.SetNodeRecursiveFlag(null);
@@ -455,7 +455,7 @@ namespace XmlEditor
                 for (int index = start; index < end; index++)
                 {
                     XmlTreeNode row = rows[index];
-                    if (!row.IsDeleted && row.XmlNode != null)
+                    if (!row.IsAttribute && row.XmlNode != null)
                     {
                         return row;
                     }
@@ -466,7 +466,7 @@ namespace XmlEditor
                 for (int index = start - 1; index >= end; index--)
                 {
                     XmlTreeNode row = rows[index];
-                    if (!row.IsDeleted && row.XmlNode != null)
+                    if (!row.IsAttribute && row.XmlNode != null)
                     {
                         return row;
                     }
@@ -567,7 +567,7 @@ namespace XmlEditor
                         {
                             // Deleted rows stand for attributes, so they are removed from the
                             // replacement's attributes instead of being skipped as child nodes.
-                            if (item.IsDeleted)
+                            if (item.IsAttribute)
                             {
                                 XmlAttribute attribute = replacement.Attributes[item.Name];
                                 if (attribute != null)
@@ -653,7 +653,7 @@ namespace XmlEditor
                             child.IndexInParent = newIndex++;
                             if (child.XmlNode != null)
                             {
-                                if (child.IsDeleted)
+                                if (child.IsAttribute)
                                 {
                                     child.XmlNode = replacement;
                                 }

@@ -75,7 +75,7 @@ namespace XmlEditor
 								// namespace binding, so the parent is queued together with its
 								// pre-conversion value. Both lists grow together and must stay
 								// index-aligned for ReplaceAttributes.
-								if (node.IsDeleted && parent != null)
+								if (node.IsAttribute && parent != null)
 								{
 									string parentName = parent.Name;
 									if (parentName.StartsWith("xmlns:", 
@@ -674,7 +674,7 @@ namespace XmlEditor
 					selection.StartColumn);
 				if(current != null)
 				{
-					bool isAttributeText=(current.IsDeleted & current.IsTextNode);
+					bool isAttributeText=(current.IsAttribute & current.IsTextNode);
 					bool isTextContent=false;
 					if(current.Parent != null)
 					{
@@ -694,7 +694,7 @@ namespace XmlEditor
 						// The current node is an attribute, so the comment goes before the first
 						// following non-attribute child. If there is none, it goes at the last
 						// child's index.
-						if(current.IsDeleted)
+						if(current.IsAttribute)
 						{
 							parent=current.Parent;
 							count=parent.ChildCount;
@@ -708,7 +708,7 @@ namespace XmlEditor
 							}
 							for(int i=current.IndexInParent+1; i < count; i++)
 							{
-								if(!parent.Children[i].IsDeleted)
+								if(!parent.Children[i].IsAttribute)
 								{
 									index=parent.Children[i].IndexInParent;
 									break;
@@ -809,7 +809,7 @@ namespace XmlEditor
 				// A new attribute is placed right after the last attribute that precedes the node.
 				// If there is none, it goes at the first child's index, so attributes stay ahead
 				// of element children.
-				if(!node.IsDeleted)
+				if(!node.IsAttribute)
 				{
 					count=parent.ChildCount;
 					if(count > 0)
@@ -822,7 +822,7 @@ namespace XmlEditor
 					}
 					for(previous=node.IndexInParent-1; previous >= 0; previous--)
 					{
-						if(parent.Children[previous].IsDeleted)
+						if(parent.Children[previous].IsAttribute)
 						{
 							index=parent.Children[previous].IndexInParent+1;
 							break;
@@ -844,7 +844,7 @@ namespace XmlEditor
 
 					foreach(XmlTreeNode sibling in parent.ChildrenOrEmpty)
 					{
-						if(sibling.IsDeleted && !sibling.IsTextNode && newName == 
+						if(sibling.IsAttribute && !sibling.IsTextNode && newName == 
 							sibling.Name)
 						{
 							existing=sibling;
@@ -874,7 +874,7 @@ namespace XmlEditor
 					newName=node.DocumentTypeInfo(true);
 				}
 				attribute=new XmlTreeNode(null, parent, index, newName);
-				attribute.IsDeleted=true;
+				attribute.IsAttribute=true;
 				attribute.IsModified=true;
 				attribute.XmlNode=parent.XmlNode;
 				attribute.PrecedingXmlNode=parent.PrecedingXmlNode;
@@ -894,14 +894,14 @@ namespace XmlEditor
 					newValue="";
 				}
 				child=new XmlTreeNode(null, attribute, 0, newValue);
-				child.IsDeleted=true;
+				child.IsAttribute=true;
 				child.IsTextNode=true;
 				child.XmlNode = attribute.XmlNode;
 				IsModified=true;
 			}
 			else
 			{
-				if(node.IsDeleted)
+				if(node.IsAttribute)
 				{
 					parent=node.Parent;
 					count=parent.ChildCount;
@@ -915,7 +915,7 @@ namespace XmlEditor
 					}
 					for(next=node.IndexInParent+1; next < count; next++)
 					{
-						if(!parent.Children[next].IsDeleted)
+						if(!parent.Children[next].IsAttribute)
 						{
 							index=parent.Children[next].IndexInParent;
 							break;

@@ -121,7 +121,7 @@ namespace XmlEditor
                 iiCurrent = NodeAtCursor(iiCurrent);
                 if (iiCurrent != null)
                 {
-                    bool bEnvelope = (iiCurrent.IsDeleted && iiCurrent.IsTextNode);
+                    bool bEnvelope = (iiCurrent.IsAttribute && iiCurrent.IsTextNode);
                     bool bDocElem = false;
                     if (iiCurrent.Parent != null)
                     {
@@ -137,7 +137,7 @@ namespace XmlEditor
                         // For a deleted current node, the new block goes before the next undeleted
                         // sibling, or after the last child if there is none. It is never placed
                         // before the parent's first child position.
-                        if (iiCurrent.IsDeleted)
+                        if (iiCurrent.IsAttribute)
                         {
                             XmlTreeNode iiParent = iiCurrent.Parent;
                             int iChildCount = iiParent.ChildCount;
@@ -147,7 +147,7 @@ namespace XmlEditor
                                 iPosition = 0;
                             for (int iChild = iiCurrent.IndexInParent + 1; iChild < iChildCount; ++iChild)
                             {
-                                if (iiParent.Children[iChild].IsDeleted == false)
+                                if (iiParent.Children[iChild].IsAttribute == false)
                                 {
                                     iPosition = iiParent.Children[iChild].IndexInParent;
                                     break;
@@ -436,7 +436,7 @@ namespace XmlEditor
         /// </summary>
         internal bool IsPlainElement(XmlTreeNode node)
         {
-            return ((node != null) && (node.Parent != rootNode) && (!IsLocked2) && (!node.IsDeleted) && (!node.IsTextNode) && (!node.IsInGroup) && (!node.IsWhitespace) && ((node.NodeType == XmlNodeType.None) || (node.NodeType == XmlNodeType.Element)));
+            return ((node != null) && (node.Parent != rootNode) && (!IsLocked2) && (!node.IsAttribute) && (!node.IsTextNode) && (!node.IsInGroup) && (!node.IsWhitespace) && ((node.NodeType == XmlNodeType.None) || (node.NodeType == XmlNodeType.Element)));
         }
 
         internal bool IsUnattachedNode(XmlTreeNode node)
@@ -516,7 +516,7 @@ namespace XmlEditor
             if ((selection.StartRow >= 0) && (selection.CurrentColumn >= 0))
             {
                 XmlTreeNode lCurrent = selection.GetNode(selection.StartRow, selection.CurrentColumn);
-                if ((lCurrent != null) && (!lCurrent.IsInGroup) && (!lCurrent.IsTextNode) && (!lCurrent.IsDeleted) && (!lCurrent.IsWhitespace))
+                if ((lCurrent != null) && (!lCurrent.IsInGroup) && (!lCurrent.IsTextNode) && (!lCurrent.IsAttribute) && (!lCurrent.IsWhitespace))
                 {
                     if ((lCurrent.NodeType == XmlNodeType.None) || (lCurrent.NodeType == XmlNodeType.Element))
                     {
@@ -713,7 +713,7 @@ namespace XmlEditor
                 for (int i = 0; i < llen; ++i)
                 {
                     XmlTreeNode lMerger = lSelMerger.ChildrenOrEmpty[i];
-                    bool lTagRow = ((!lMerger.IsDeleted) && (lMerger.Name == lTagName));
+                    bool lTagRow = ((!lMerger.IsAttribute) && (lMerger.Name == lTagName));
 
                     // rows keeps the first two matches and then overwrites slot 2 with each later
                     // match, because index stops at 2. A non-matching row resets the count unless
@@ -911,7 +911,7 @@ namespace XmlEditor
         private void RebindNamespaces(XmlTreeNode node, XmlNode scope, XmlDocument document, XmlNamespaceManager manager)
         {
             XmlElement element = node.XmlNode as XmlElement;
-            if (element != null && !node.IsDeleted && !node.IsTextNode)
+            if (element != null && !node.IsAttribute && !node.IsTextNode)
             {
                 foreach (XmlAttribute attribute in element.Attributes.Cast<XmlAttribute>().ToList())
                 {

@@ -239,7 +239,7 @@ namespace XmlEditor
 						XmlTreeNode lpNode = node.Parent;
 						if (lpXmlNode != null)
 						{
-							if (node.IsDeleted)
+							if (node.IsAttribute)
 							{
 								// For a deleted-state text node, the XML node is its owning
 								// element, and the attribute is found by the parent cell's name.
@@ -352,7 +352,7 @@ namespace XmlEditor
 				{
 					this.IsModified = true;
 					llReindent = true;
-					if (node.IsDeleted)
+					if (node.IsAttribute)
 					{
 						if (node.XmlNode != null)
 						{
@@ -566,7 +566,7 @@ namespace XmlEditor
 								lbChanged |= lnChanged > 0;
 								lbIndent |= lnChanged < 0;
 								this.selection.Invalidate(lpFocus.Row, lpFocus.Column, lpFocus.RowSpan, lpFocus.ColumnSpan, lpFocus);
-								if (!((lnChanged > 0) || ((lpFocus.IsDeleted && lpFocus.IsTextNode && removeContent))))
+								if (!((lnChanged > 0) || ((lpFocus.IsAttribute && lpFocus.IsTextNode && removeContent))))
 								{
 									if (lnChanged < 0)
 									{
@@ -771,7 +771,7 @@ namespace XmlEditor
 							XmlTreeNode liNode = liLines.GetColumnNode(i);
 							if (copyAll | this.selection.IsCellSelected(liNode.Row, liNode.Column))
 							{
-								if (liNode.IsDeleted)
+								if (liNode.IsAttribute)
 								{
 									lcTxt.Append(lcTab);
 									lcTxt.Append("@ ".Trim() + liNode.Name);

@@ -166,7 +166,7 @@ namespace XmlEditor
                                 }
                                 else if (!_c.IsFirstChildOfGroup)
                                 {
-                                    if (useXPath && _c.IsDeleted)
+                                    if (useXPath && _c.IsAttribute)
                                     {
                                         xpathMarkup = _c;
                                         if (_c.IsTextNode)
@@ -851,7 +851,7 @@ namespace XmlEditor
                                     col += _rowtop_inc;
                                     continue;   // skip header cells in the first row
                                 }
-                                if (_c.IsFirstChildOfGroup || _c.IsDeleted || _c.IsMarked)
+                                if (_c.IsFirstChildOfGroup || _c.IsAttribute || _c.IsMarked)
                                 {
                                     col += _rowtop_inc;
                                     continue;   // skip non-valid cells

@@ -315,7 +315,7 @@ namespace XmlEditor {
 						} else {
 							XmlTreeNode
 							parent = node.Parent;
-							if (parent != null && !parent.IsDeleted) {
+							if (parent != null && !parent.IsAttribute) {
 								XmlTreeNode textChild = parent.FirstTextChild;
 								if (textChild == null) {
 									textChild = new XmlTreeNode();
@@ -476,7 +476,7 @@ namespace XmlEditor {
 									continue;
 								}
 
-								if (node.IsFirstChildOfGroup || node.IsDeleted || node.IsPlaceholder) {
+								if (node.IsFirstChildOfGroup || node.IsAttribute || node.IsPlaceholder) {
 
 									column += columnSkip;
 									continue;
@@ -805,7 +805,7 @@ namespace XmlEditor {
 				// The nodes go in after the current node, which for a table row is the last row
 				// of its table when atEnd is set.
 				XmlTreeNode anchor = current;
-				while (anchor != null && (anchor.IsDeleted || anchor.IsTextNode || anchor.XmlNode == null || anchor.XmlNode.ParentNode == null || anchor.XmlNode is XmlDocument))
+				while (anchor != null && (anchor.IsAttribute || anchor.IsTextNode || anchor.XmlNode == null || anchor.XmlNode.ParentNode == null || anchor.XmlNode is XmlDocument))
 					anchor = anchor.Parent;
 				if (anchor != null && anchor.XmlNode.ParentNode is XmlElement) {
 					if (atEnd && anchor.IsInGroup && anchor.Group != null && anchor.Group.Count > 0)
@@ -910,7 +910,7 @@ namespace XmlEditor {
 		/// the text column), made when create is set and it is missing; otherwise null then.
 		/// </summary>
 		private static XmlNode FindColumnXml(XmlElement row, XmlTreeNode key, bool create) {
-			if (key.IsDeleted)
+			if (key.IsAttribute)
 				return row.GetAttributeNode(key.Name) ?? (create ? row.Attributes.Append(row.OwnerDocument.CreateAttribute(key.Name)) : null);
 			if (key.Name == "<Text>")
 				return row;

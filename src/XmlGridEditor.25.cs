@@ -95,7 +95,7 @@ namespace XmlEditor
                         int num_updated_cols = 0;
                         // First pass: a selected cell that will receive a column is blanked, so
                         // its old name does not block uniqueness checks for the new names. Cells
-                        // with IsDeleted set are tracked in new_attr_values and the rest in
+                        // with IsAttribute set are tracked in new_attr_values and the rest in
                         // new_elem_values. Each index holds a name in exactly one of the two lists
                         // and "" in the other, or "" in both for a blanked cell.
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
@@ -111,7 +111,7 @@ namespace XmlEditor
                                 num_updated_cols++;
                             }
 
-                            if (ll_cell.IsDeleted)
+                            if (ll_cell.IsAttribute)
                             {
                                 new_elem_values.Add("");
                                 new_attr_values.Add(cell_value);
@@ -138,9 +138,9 @@ namespace XmlEditor
                                 if ((ignoreSelection || selection.IsCellSelected(ll_cell2.Row, ll_cell2.Column)) && (num_updated_cols < num_cols))
                                 {
                                     cell_value = text_cols[num_updated_cols];
-                                    // A leading "@" is stripped only for IsDeleted cells, so "@id"
+                                    // A leading "@" is stripped only for IsAttribute cells, so "@id"
                                     // pasted there becomes "id".
-                                    if (ll_cell2.IsDeleted && cell_value.StartsWith("@", StringComparison.Ordinal))
+                                    if (ll_cell2.IsAttribute && cell_value.StartsWith("@", StringComparison.Ordinal))
                                     {
                                         cell_value = cell_value.Remove(0, 1);
                                     }
@@ -160,9 +160,9 @@ namespace XmlEditor
                                     cell_value = ll_cell2.Name;
                                 }
 
-                                if (ll_cell2.IsDeleted)
+                                if (ll_cell2.IsAttribute)
                                 {
-                                    // Names are made unique within their own list, so an IsDeleted
+                                    // Names are made unique within their own list, so an IsAttribute
                                     // cell and another cell may share a name, but two cells in the
                                     // same list never do.
                                     cell_value = UiHelper.CreateUniqueName(cell_value, new_attr_values);
@@ -176,7 +176,7 @@ namespace XmlEditor
                             }
                         }
 
-                        // Third pass builds an intermediate name for each IsDeleted cell whose
+                        // Third pass builds an intermediate name for each IsAttribute cell whose
                         // name changes. fill_cache starts with all final names and grows with
                         // every name handed out, so no intermediate name equals a final name or
                         // another intermediate name.
@@ -185,7 +185,7 @@ namespace XmlEditor
                         {
                             XmlTreeNode ll_cell3 = ll_row.GetColumnNode(cell_idx);
                             cell_value = ll_cell3.Name;
-                            // Cells whose final name is empty, which are the non-IsDeleted ones,
+                            // Cells whose final name is empty, which are the non-IsAttribute ones,
                             // get "" here and are not renamed in the next loop.
                             if (fill_cache[cell_idx].Length > 0)
                             {
@@ -221,7 +221,7 @@ namespace XmlEditor
                         for (cell_idx = 0; cell_idx < ll_cell_count; cell_idx++)
                         {
                             XmlTreeNode ll_cell4 = ll_row.GetColumnNode(cell_idx);
-                            if (ll_cell4.IsDeleted)
+                            if (ll_cell4.IsAttribute)
                             {
                                 cell_value = new_attr_values[cell_idx];
                             }
@@ -342,10 +342,10 @@ namespace XmlEditor
                                     }
                                 }
 
-                                // The cell is looked up by name and IsDeleted flag, not by
+                                // The cell is looked up by name and IsAttribute flag, not by
                                 // position, so an earlier removal in this loop does not shift the
                                 // lookup.
-                                int index = ll_row.IndexOf(ll_node.Name, ll_node.IsDeleted);
+                                int index = ll_row.IndexOf(ll_node.Name, ll_node.IsAttribute);
                                 if (index >= 0)
                                 {
                                     ll_row.RemoveAt(index);
@@ -401,8 +401,8 @@ namespace XmlEditor
 
 
         /// <summary>
-        /// Creates a cell named name in origin's row and places it next to origin. IsDeleted is set
-        /// from isAttribute. Cells with IsDeleted set are kept ahead of the others in the row's
+        /// Creates a cell named name in origin's row and places it next to origin. IsAttribute is set
+        /// from isAttribute. Cells with IsAttribute set are kept ahead of the others in the row's
         /// order.
         /// </summary>
         private XmlTreeNode InsertNode(XmlTreeNode origin, bool isAttribute, bool insertBefore, string name)
@@ -413,7 +413,7 @@ namespace XmlEditor
             ll_cell.Group = ll_row;
             ll_cell.Parent = null;
             ll_cell.IsMarked = true;
-            ll_cell.IsDeleted = isAttribute;
+            ll_cell.IsAttribute = isAttribute;
 
             // Only that one name makes the new cell a comment node.
             if (name == TableConstants.FirstDecodedText)
@@ -534,7 +534,7 @@ namespace XmlEditor
         }
         /// <summary>
         /// Reports whether the selected range of cells in the anchor column can move by offset.
-        /// message is set only for the case where IsDeleted cells and other cells would interlace;
+        /// message is set only for the case where IsAttribute cells and other cells would interlace;
         /// it stays "" for a plain boundary stop.
         /// </summary>
         internal bool CanMoveCells(int offset, out string message)
@@ -572,9 +572,9 @@ namespace XmlEditor
                 int col_count = ll_row.GetAttributeCount();
                 int attrib_count = ll_row.ColumnCount;
                 string i = "Attributes can't interlace elements and vice versa";
-                // A range that starts on an IsDeleted cell and ends on another kind spans both
+                // A range that starts on an IsAttribute cell and ends on another kind spans both
                 // blocks and cannot move as one.
-                if (ll_node.IsDeleted && !ll_last_node.IsDeleted)
+                if (ll_node.IsAttribute && !ll_last_node.IsAttribute)
                 {
                     message = i;
                     return false;
@@ -582,14 +582,14 @@ namespace XmlEditor
 
                 if (offset > 0)
                 {
-                    // Moving down stops at the row end. Moving an IsDeleted range down stops at
+                    // Moving down stops at the row end. Moving an IsAttribute range down stops at
                     // the end of its block, col_count, with a message.
                     if ((ll_last_node.SourceIndex + 1) >= attrib_count)
                     {
                         return false;
                     }
 
-                    if (ll_last_node.IsDeleted && (ll_last_node.SourceIndex + 1) >= col_count)
+                    if (ll_last_node.IsAttribute && (ll_last_node.SourceIndex + 1) >= col_count)
                     {
                         message = i;
                         return false;
@@ -599,7 +599,7 @@ namespace XmlEditor
                 if (offset < 0)
                 {
                     // Moving up stops at index 0. A range starting at col_count, the first cell
-                    // after the IsDeleted block, would cross into that block.
+                    // after the IsAttribute block, would cross into that block.
                     if (ll_node.SourceIndex == 0)
                     {
                         return false;
@@ -672,7 +672,7 @@ namespace XmlEditor
                     XmlTreeNode ll_last_node = selection.GetNode(start_index, selection.EndColumn);
                     int col_count = ll_row.GetAttributeCount();
                     int attrib_count = ll_row.ColumnCount;
-                    bool t = ll_node.IsDeleted;
+                    bool t = ll_node.IsAttribute;
 
                     if (ll_last_node != null)
                     {
@@ -680,7 +680,7 @@ namespace XmlEditor
                         // CellCount 6 and a range ending at 3 allow at most 2.
                         if (offset > 0)
                         {
-                            if (!ll_last_node.IsDeleted)
+                            if (!ll_last_node.IsAttribute)
                             {
                                 int h = attrib_count - (ll_last_node.SourceIndex + 1);
                                 offset = Math.Min(offset, h);
@@ -693,12 +693,12 @@ namespace XmlEditor
                         }
                     }
 
-                    // A negative offset is cut to the room above. Cells that are not IsDeleted
+                    // A negative offset is cut to the room above. Cells that are not IsAttribute
                     // cannot go above col_count. Example: col_count 2 and SubIndex 4 allow at most
                     // -2.
                     if (offset < 0)
                     {
-                        if (!ll_node.IsDeleted)
+                        if (!ll_node.IsAttribute)
                         {
                             offset = -Math.Min(-offset, ll_node.SourceIndex - col_count);
                         }
@@ -787,7 +787,7 @@ namespace XmlEditor
                                     }
                                 }
                             }
-                            else if ((node_next.SourceIndex == start_idx) && (node_next.IsDeleted == t))
+                            else if ((node_next.SourceIndex == start_idx) && (node_next.IsAttribute == t))
                             {
                                 node_cell_found = node_next;
                             }

@@ -89,7 +89,7 @@ namespace XmlEditor
                         // Deleted children are not copied into the new node. They are recorded so
                         // their text can be re-linked against the new parent and their own
                         // whitespace or node.
-                        if (child.IsDeleted)
+                        if (child.IsAttribute)
                         {
                             list.Add(child);
                             nodes_for_prev_elements.Add(newNode);
@@ -350,7 +350,7 @@ namespace XmlEditor
         private ParticleInfo BuildChoiceContext(XmlTreeNode element)
         {
             ParticleInfo info = new ParticleInfo();
-            if (((element != null) && !element.IsTextNode) && !element.IsDeleted)
+            if (((element != null) && !element.IsTextNode) && !element.IsAttribute)
             {
                 XmlNode node;
                 XmlTreeNode ancestor;
@@ -622,7 +622,7 @@ namespace XmlEditor
             }
             if (node.XmlNode != null)
             {
-                if (node.IsDeleted)
+                if (node.IsAttribute)
                 {
                     // A deleted node that is its own leading whitespace has a flag set for the new
                     // parent before it is re-parented.
@@ -677,7 +677,7 @@ namespace XmlEditor
             for (int i = childCount - 1; i >= 0; i--)
             {
                 XmlTreeNode child = element.ChildrenOrEmpty[i];
-                if ((!child.IsTextNode && !child.IsDeleted) && ((child.PrecedingXmlNode != null) && (child.XmlNode != null)))
+                if ((!child.IsTextNode && !child.IsAttribute) && ((child.PrecedingXmlNode != null) && (child.XmlNode != null)))
                 {
                     if (UiHelper.IsWhitespace(child.PrecedingXmlNode))
                     {
@@ -711,7 +711,7 @@ namespace XmlEditor
                                 flag3 = true;
                             }
                         }
-                        else if ((child.IsTextNode && !child.IsDeleted) && (child.Name.Length == 0))
+                        else if ((child.IsTextNode && !child.IsAttribute) && (child.Name.Length == 0))
                         {
                             flag3 = true;
                         }
@@ -797,7 +797,7 @@ namespace XmlEditor
                     changed = true;
                     XmlTreeNode newChild = new XmlTreeNode(null, element, -1, name)
                     {
-                        IsDeleted = isAttribute,
+                        IsAttribute = isAttribute,
                         IsModified = true,
                         IsTextNode = false,
                         IsMarked = false,
@@ -823,7 +823,7 @@ namespace XmlEditor
                     {
                         XmlTreeNode textChild = new XmlTreeNode(null, newChild, 0, "")
                         {
-                            IsDeleted = isAttribute,
+                            IsAttribute = isAttribute,
                             IsModified = true,
                             IsTextNode = true
                         };
@@ -849,7 +849,7 @@ namespace XmlEditor
                                 childCopy.SetMarkedState(false);
                                 XmlTreeNode textCopy = new XmlTreeNode(null, childCopy, 0, "")
                                 {
-                                    IsDeleted = child.IsDeleted,
+                                    IsAttribute = child.IsAttribute,
                                     IsModified = false,
                                     IsTextNode = true
                                 };
@@ -993,7 +993,7 @@ namespace XmlEditor
                             }
                             else
                             {
-                                if (!node.IsDeleted)
+                                if (!node.IsAttribute)
                                 {
                                     if (node.IsTextNode)
                                     {

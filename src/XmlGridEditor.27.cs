@@ -434,7 +434,7 @@ namespace XmlEditor
                                         {
                                             // A deleted item gets an "@" prefix, so it sorts apart
                                             // from a live item of the same name.
-                                            attributeName = (item.IsDeleted ? "@" : "") + item.Name;
+                                            attributeName = (item.IsAttribute ? "@" : "") + item.Name;
                                             if (item.ChildCount <= 0)
                                             {
                                                 break;
@@ -816,7 +816,7 @@ namespace XmlEditor
                 value = value.ToLowerInvariant();
             }
             // The kind marks keep an attribute, a value and an element of the same text apart.
-            text.Append(node.IsDeleted ? '@' : node.IsTextNode ? '#' : '<');
+            text.Append(node.IsAttribute ? '@' : node.IsTextNode ? '#' : '<');
             text.Append(value);
             text.Append('\u0001');
             if (subtree)

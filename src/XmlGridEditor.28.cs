@@ -927,7 +927,7 @@ namespace XmlEditor
                     continue;
                 }
                 XmlElement targetParent = (XmlElement)parentLink.XmlNode;
-                if (cell.IsDeleted)
+                if (cell.IsAttribute)
                 {
                     XmlAttribute attribute = cell.XmlNode.Attributes != null ? cell.XmlNode.Attributes[cell.Name] : null;
                     if (attribute != null && targetParent.Attributes[cell.Name] == null)
@@ -941,7 +941,7 @@ namespace XmlEditor
                 XmlNode reference = null;
                 for (XmlTreeNode previous = cell.PreviousSibling; previous != null && reference == null; previous = previous.PreviousSibling)
                 {
-                    XmlTreeNode previousLink = previous.IsDeleted || source.Analyzer.IsRead<XmlTreeNode>(previous) ? null : source.Analyzer.GetLink<XmlTreeNode>(previous);
+                    XmlTreeNode previousLink = previous.IsAttribute || source.Analyzer.IsRead<XmlTreeNode>(previous) ? null : source.Analyzer.GetLink<XmlTreeNode>(previous);
                     if (previousLink != null && previousLink.XmlNode != null && previousLink.XmlNode.ParentNode == targetParent)
                     {
                         reference = previousLink.XmlNode;

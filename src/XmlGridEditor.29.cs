@@ -97,11 +97,11 @@ namespace XmlEditor
 				bool isPartnerActive = activeTabs != null ? activeTabs.ActiveEditor == partner : false;
 				FlowState partnerFlow = Analyzer.Owner;
 				if (!isPartnerActive) {
-					if (!Analyzer.IsRead<XmlTreeNode>(thisResult) || !partnerFlow.IsRead<XmlTreeNode>(otherResult) || Analyzer.Phase == 2 || thisResult.Parent != null && thisResult.IsDeleted && !Analyzer.IsRead<XmlTreeNode>(thisResult.Parent)) {
+					if (!Analyzer.IsRead<XmlTreeNode>(thisResult) || !partnerFlow.IsRead<XmlTreeNode>(otherResult) || Analyzer.Phase == 2 || thisResult.Parent != null && thisResult.IsAttribute && !Analyzer.IsRead<XmlTreeNode>(thisResult.Parent)) {
 						CellWriter.StoreBounds();
 					}
 				}
-				else if (!partnerFlow.IsRead<XmlTreeNode>(otherResult) || !Analyzer.IsRead<XmlTreeNode>(thisResult) || Analyzer.Phase == 2 || otherResult.Parent != null && otherResult.IsDeleted && !partnerFlow.IsRead<XmlTreeNode>(otherResult.Parent)) {
+				else if (!partnerFlow.IsRead<XmlTreeNode>(otherResult) || !Analyzer.IsRead<XmlTreeNode>(thisResult) || Analyzer.Phase == 2 || otherResult.Parent != null && otherResult.IsAttribute && !partnerFlow.IsRead<XmlTreeNode>(otherResult.Parent)) {
 					CellWriter.StoreBounds();
 				}
 			}
@@ -443,7 +443,7 @@ namespace XmlEditor
 							// If the update deleted the node and its parent is an xmlns:
 							// attribute, the namespace change is applied with the old and new
 							// values and the whole root is rebuilt instead of just this node.
-							if (rows[N].IsDeleted && rows[N].Parent != null) {
+							if (rows[N].IsAttribute && rows[N].Parent != null) {
 								string value = rows[N].Parent.Name;
 								if (value.StartsWith("xmlns:", StringComparison.Ordinal)) {
 									documentTables[N].RemoveAttributeValue(ref value, ref name);

@@ -166,7 +166,7 @@ namespace XmlEditor
         /// <returns></returns>
         public bool HasDefaultNamespace(XmlTreeNode node) {
             foreach (XmlTreeNode _XmlData in declaredNodes) {
-                if (_XmlData.IsDeleted && _XmlData.IsTextNode == false && _XmlData.Name == "xmlns") {
+                if (_XmlData.IsAttribute && _XmlData.IsTextNode == false && _XmlData.Name == "xmlns") {
                     return node.IsDescendantOf(_XmlData.Parent, false);
                 }
             }
@@ -1272,7 +1272,7 @@ namespace XmlEditor
         private void ApplyPendingNamespaces(XmlTreeNode node, XmlDocument document, List<string> entityNames) {
             XmlNode xmlNode = node.XmlNode;
             if (node.IsTextNode && xmlNode != null && node.NodeType != XmlNodeType.DocumentType) {
-                if (node.IsDeleted) {
+                if (node.IsAttribute) {
                     XmlAttribute attribute = xmlNode.Attributes != null && node.Parent != null ? xmlNode.Attributes[node.Parent.Name] : null;
                     if (attribute != null)
                         attribute.Value = RemoveEntityMarkers(attribute.Value, entityNames);

@@ -24,7 +24,7 @@ namespace XmlEditor
             if (selection.StartRow >= 0 && selection.EndRow >= 0)
             {
                 XmlTreeNode selectedNode = selection.GetNode(selection.StartRow, selection.StartColumn);
-                if (selectedNode != null && selectedNode.IsFirstChildOfGroup && Math.Abs(selection.StartColumn - selection.EndColumn) == selectedNode.ColumnSpan && !selectedNode.IsDeleted && selectedNode.Name != "<Text>")
+                if (selectedNode != null && selectedNode.IsFirstChildOfGroup && Math.Abs(selection.StartColumn - selection.EndColumn) == selectedNode.ColumnSpan && !selectedNode.IsAttribute && selectedNode.Name != "<Text>")
                 {
                     if (!IsEmbedded)
                     {
@@ -408,7 +408,7 @@ namespace XmlEditor
                 // The non-short-circuit & evaluates every test. All of them must hold for the node
                 // to be considered for removal.
                 if (!node.IsTextNode &
-                        !node.IsDeleted &
+                        !node.IsAttribute &
                         node.SourceNode == null &
                         node.HasOnlyTextChild &
                         node.IsWhitespace)
@@ -652,7 +652,7 @@ namespace XmlEditor
                                 // attempt to merge with other subtable's items
                                 foreach (XmlTreeNode existingNode in sourceNode.ChildrenOrEmpty)
                                 {
-                                    if (existingNode.IsTextNode & !existingNode.IsDeleted)
+                                    if (existingNode.IsTextNode & !existingNode.IsAttribute)
                                     {
                                         // merge contents
                                         existingNode.Name = child.Name;
@@ -667,7 +667,7 @@ namespace XmlEditor
                                 // A deleted-flagged child is a control element. It updates the
                                 // matching control's text, or it is reinserted at the source's
                                 // text index.
-                                if (child.IsDeleted)
+                                if (child.IsAttribute)
                                 {
                                     // we have a control element
                                     bool keepEmpty = false;
@@ -713,7 +713,7 @@ namespace XmlEditor
                                     {
                                         // The last matching candidate wins when several control
                                         // elements share a name.
-                                        if (candidate.IsDeleted & !candidate.IsTextNode & candidate.Name == controlName)
+                                        if (candidate.IsAttribute & !candidate.IsTextNode & candidate.Name == controlName)
                                         {
                                             controlNode = candidate;
                                         }
@@ -756,7 +756,7 @@ namespace XmlEditor
                         {
                             foreach (XmlTreeNode mainNode in sourceNode.ChildrenOrEmpty)
                             {
-                                if (mainNode.IsTextNode & !mainNode.IsDeleted & !mainNode.IsWhitespace)
+                                if (mainNode.IsTextNode & !mainNode.IsAttribute & !mainNode.IsWhitespace)
                                 {
                                     // merge contents
                                     mainNode.Name = child.Name;

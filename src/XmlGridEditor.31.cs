@@ -119,7 +119,7 @@ namespace XmlEditor
 						bool hasEnd = selection.TryGetSelectionEnd(CanEditCurrent(), out endNode);
 						XmlTreeNode pathNode;
 						string path = GetNodePath(selectedNode, nextColumn, out pathNode);
-						if (selectedNode != null && selectedNode.IsTextNode && !selectedNode.IsDeleted && !CanEditCurrent()) {
+						if (selectedNode != null && selectedNode.IsTextNode && !selectedNode.IsAttribute && !CanEditCurrent()) {
 							if (selectedNode.NodeType == XmlNodeType.Element || selectedNode.NodeType == XmlNodeType.None) {
 								path += "/text()";
 							}
@@ -190,7 +190,7 @@ namespace XmlEditor
 							// Climbs past text markers and deleted text nodes to the first node
 							// whose name can be found in the text; a null parent ends the climb
 							// with nothing selected.
-							while (textNode.IsTextMarker || (textNode.IsTextNode && textNode.IsDeleted)) {
+							while (textNode.IsTextMarker || (textNode.IsTextNode && textNode.IsAttribute)) {
 								textNode = textNode.Parent;
 								if (textNode == null) {
 									break;
@@ -493,7 +493,7 @@ namespace XmlEditor
 			subOptions.ReplaceAll = false;
 			XmlTreeNode current = node;
 
-			if (options.SearchAttributes & !node.IsTextNode & node.IsDeleted) {
+			if (options.SearchAttributes & !node.IsTextNode & node.IsAttribute) {
 				candidate = true;
 			}
 			if (node.NodeType == XmlNodeType.Comment) {
@@ -504,7 +504,7 @@ namespace XmlEditor
 					candidate = true;
 				}
 			} else {
-				if (options.SearchNames & !node.IsTextNode & !node.IsDeleted) {
+				if (options.SearchNames & !node.IsTextNode & !node.IsAttribute) {
 					candidate = true;
 				}
 				if (options.SearchValues & node.IsTextNode) {
@@ -535,7 +535,7 @@ namespace XmlEditor
 			}
 
 			if (options.Condition1.Length > 0) {
-				if (!(node.IsTextNode && node.IsDeleted)) {
+				if (!(node.IsTextNode && node.IsAttribute)) {
 					return false;
 				}
 				current = current.Parent;
@@ -558,7 +558,7 @@ namespace XmlEditor
 				if (current == null) {
 					return false;
 				}
-				if (current.IsTextNode | current.IsDeleted) {
+				if (current.IsTextNode | current.IsAttribute) {
 					return false;
 				}
 				var ancestorName = current.Name;
@@ -586,7 +586,7 @@ namespace XmlEditor
 				if (current == null) {
 					return false;
 				}
-				if (current.IsTextNode | current.IsDeleted) {
+				if (current.IsTextNode | current.IsAttribute) {
 					return false;
 				}
 				var outerName = current.Name;

@@ -659,7 +659,7 @@ namespace XmlEditor
 			// Skipping applies to a live text node when skipParent is set, or when the parent
 			// starts a sibling run. The selection-start node then climbs two levels instead of
 			// one.
-			skip = ((!node.IsTextNode || node.IsDeleted) ? false : skipParent);
+			skip = ((!node.IsTextNode || node.IsAttribute) ? false : skipParent);
 			if (!skip && FindSiblingRun(node.Parent))
 			{
 				skip = true;
@@ -672,7 +672,7 @@ namespace XmlEditor
                     node = node.Parent;
                 }
             }
-			while (node != null && (node.IsTextNode || node.IsDeleted || (node.IsTextMarker && !node.IsPlaceholder) || node.XmlNode == null || node.NodeType != 0))
+			while (node != null && (node.IsTextNode || node.IsAttribute || (node.IsTextMarker && !node.IsPlaceholder) || node.XmlNode == null || node.NodeType != 0))
 			{
 				node = node.Parent;
 			}
@@ -861,7 +861,7 @@ namespace XmlEditor
 					// up to the element.
 					foreach (XmlTreeNode child in parent.ChildrenOrEmpty)
 					{
-						if (child.IsTextNode & !child.IsDeleted)
+						if (child.IsTextNode & !child.IsAttribute)
 						{
 							if (!child.IsCreated || child.Name.Length != 0)
 							{

@@ -92,7 +92,7 @@ namespace XmlEditor
                             hasLeft = true;
                         }
                     }
-                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
+                    else if ((!node.IsTextNode) && (!node.IsAttribute) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
                     {
                         key = GetNodeKey(node);
                         if (!leftPending.ContainsKey(key))
@@ -133,7 +133,7 @@ namespace XmlEditor
                                 // Deleted children are prefixed with ">" so that a deleted child
                                 // and a live child with the same name never count as a shared
                                 // name.
-                                names.Add((child.IsDeleted ? ">" : "") + child.Name);
+                                names.Add((child.IsAttribute ? ">" : "") + child.Name);
                             }
                         }
                     }
@@ -169,7 +169,7 @@ namespace XmlEditor
                             }
                         }
                     }
-                    else if ((!node.IsTextNode) && (!node.IsDeleted) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
+                    else if ((!node.IsTextNode) && (!node.IsAttribute) && (node.NodeType != System.Xml.XmlNodeType.Comment) && (!node.IsWhitespace))
                     {
                         pendingKey = GetNodeKey(node);
                         if (!rightPending.ContainsKey(pendingKey))
@@ -210,7 +210,7 @@ namespace XmlEditor
                             rightChild = node.ChildrenOrEmpty[rightChildPos];
                             if ((!rightChild.IsInGroup) && (!rightChild.IsTextNode) && (rightChild.NodeType != System.Xml.XmlNodeType.Comment) && (rightChild.IsWhitespace == false))
                             {
-                                rightNames.Add((rightChild.IsDeleted ? ">" : "") + rightChild.Name);
+                                rightNames.Add((rightChild.IsAttribute ? ">" : "") + rightChild.Name);
                             }
                         }
                     }

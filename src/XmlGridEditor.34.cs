@@ -5,7 +5,7 @@ namespace XmlEditor
 	public partial class XmlGridEditor : IDisposable
 	{
 		private delegate void NodePairAction (bool firstFlag, bool secondFlag, bool thirdFlag, XmlGridEditor sourceEditor, XmlGridEditor targetEditor);
-		private void DiffChildren (XmlTreeNode leftParent, XmlGridEditor otherEditor, XmlTreeNode rightParent, bool deleted)
+		private void DiffChildren (XmlTreeNode leftParent, XmlGridEditor otherEditor, XmlTreeNode rightParent, bool isAttribute)
 			{
 				int leftCount = leftParent.ChildCount;
 				int rightCount = rightParent.ChildCount;
@@ -30,7 +30,7 @@ namespace XmlEditor
 				for (leftIndex = 0; leftIndex < leftCount; leftIndex++)
 				{
 					child = leftParent.Children[leftIndex];
-					if (child.IsDeleted == deleted)
+					if (child.IsAttribute == isAttribute)
 					{
 						if (!child.IsTextNode)
 						{
@@ -51,7 +51,7 @@ namespace XmlEditor
 					}
 					// In the deleted pass only the leading run of deleted children is scanned; the
 					// first live child ends it. The live pass scans every child.
-					if (deleted && !child.IsDeleted)
+					if (isAttribute && !child.IsAttribute)
 					{
 						break;
 					}
@@ -60,7 +60,7 @@ namespace XmlEditor
 				for (rightIndex = 0; rightIndex < rightCount; rightIndex++)
 				{
 					child = rightParent.Children[rightIndex];
-					if (child.IsDeleted == deleted)
+					if (child.IsAttribute == isAttribute)
 					{
 						if (!child.IsTextNode)
 						{
@@ -79,7 +79,7 @@ namespace XmlEditor
 							rightTextIndices[rightTextCount++] = rightIndex;
 						}
 					}
-					if (deleted && !child.IsDeleted)
+					if (isAttribute && !child.IsAttribute)
 					{
 						break;
 					}
@@ -235,7 +235,7 @@ namespace XmlEditor
 					}
 					if (!child.IsTextNode)
 					{
-						if (child.IsDeleted)
+						if (child.IsAttribute)
 						{
 							key = "\u0001\u0003" + key;
 							leftHashes[leftHashCount++] = UiHelper.HashText(ref key);
@@ -269,7 +269,7 @@ namespace XmlEditor
 					}
 					if (!child.IsTextNode)
 					{
-						if (child.IsDeleted)
+						if (child.IsAttribute)
 						{
 							key = "\u0001\u0003" + key;
 							rightHashes[rightHashCount++] = UiHelper.HashText(ref key);
@@ -415,7 +415,7 @@ namespace XmlEditor
 							{
 								key = "\u0003\u0003" + key;
 							}
-							if (left.IsDeleted)
+							if (left.IsAttribute)
 							{
 								key = key + "\u0001\u0003" + childKey;
 							}
@@ -455,7 +455,7 @@ namespace XmlEditor
 							{
 								key = "\u0003\u0003" + key;
 							}
-							if (right.IsDeleted)
+							if (right.IsAttribute)
 							{
 								key = key + "\u0001\u0003" + childKey;
 							}
@@ -827,12 +827,12 @@ namespace XmlEditor
 			{
 				if (node.IsTextNode)
 				{
-					return (node.IsDeleted ? "@#" : "#") + node.NodeType.ToString() + "|" + node.Name;
+					return (node.IsAttribute ? "@#" : "#") + node.NodeType.ToString() + "|" + node.Name;
 				}
 				string localName = node.Name;
 				if (!Options2.XmlIgnorePrefixes && !Options2.XmlIgnorePrefixValues || localName.StartsWith("xmlns:", StringComparison.Ordinal) || localName == "xml:space")
 				{
-					return (node.IsDeleted ? "@" : "") + localName;
+					return (node.IsAttribute ? "@" : "") + localName;
 				}
 				string prefix;
 				string namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespace(out prefix);
@@ -842,7 +842,7 @@ namespace XmlEditor
 					namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespaceOfPrefix(localName.Substring(0, colon));
 					localName = localName.Substring(colon + 1);
 				}
-				return (node.IsDeleted ? "@" : "") + namespaceUri + "|" + localName;
+				return (node.IsAttribute ? "@" : "") + namespaceUri + "|" + localName;
 			}
 		/// <summary>
 		/// The child at index of sourceParent has no counterpart on the other side: it is flagged

@@ -478,8 +478,8 @@ namespace XmlEditor
 							if (node.NodeType == XmlNodeType.ProcessingInstruction) {
 								text2 = "processing-instruction()";
 							}
-						} else if (node.IsDeleted) {
-							// Nodes flagged IsDeleted are written as attribute steps.
+						} else if (node.IsAttribute) {
+							// Nodes flagged IsAttribute are written as attribute steps.
 							text2 = "@" + node.Name;
 						} else {
 							text2 = node.Name;
@@ -496,7 +496,7 @@ namespace XmlEditor
 							}
 							if (Options.TableContinuous) {
 								int num = -1;
-								if (!node.IsTextNode && !node.IsDeleted) {
+								if (!node.IsTextNode && !node.IsAttribute) {
 									XmlTreeNode parent = node.Parent;
 									int num2 = node.IndexInParent;
 									num = 0;
@@ -508,7 +508,7 @@ namespace XmlEditor
 										bool flag = false;
 										for (int i = 0; i < num2; i++) {
 											XmlTreeNode sibling = parent.Children[i];
-											if (!sibling.IsTextNode && !sibling.IsDeleted && sibling.Name == node.Name) {
+											if (!sibling.IsTextNode && !sibling.IsAttribute && sibling.Name == node.Name) {
 												flag = true;
 												num++;
 											}
@@ -559,7 +559,7 @@ namespace XmlEditor
 				if (node.IsFirstChildOfGroup || (node.NodeType != XmlNodeType.None && node.NodeType != XmlNodeType.Element)) {
 					return null;
 				}
-				if (node.IsDeleted) {
+				if (node.IsAttribute) {
 					XmlNode xmlNode = node.XmlNode;
 					if (xmlNode != null) {
 						XmlAttribute xmlAttribute = node.XmlNode.Attributes[node.Name];
@@ -581,9 +581,9 @@ namespace XmlEditor
 						stringLists.Names.Add((num >= 0) ? node.Name.Substring(num + 1) : node.Name);
 						stringLists.Notes.Add(node.Parent.XmlNode.NamespaceURI);
 					}
-					// Walks the sibling chain and stops at the first IsDeleted sibling.
+					// Walks the sibling chain and stops at the first IsAttribute sibling.
 					for (XmlTreeNode sibling = node.PreviousSibling; sibling != null; sibling = sibling.PreviousSibling) {
-						if (sibling.IsDeleted) {
+						if (sibling.IsAttribute) {
 							break;
 						}
 						if (!sibling.IsTextNode && (sibling.NodeType == XmlNodeType.None || sibling.NodeType == XmlNodeType.Element)) {

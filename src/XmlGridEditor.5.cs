@@ -130,7 +130,7 @@ namespace XmlEditor
             int count = -1, i, columnLimit;
             XmlTreeNode sibling;
 
-            if ((!node.IsTextNode) && (!node.IsDeleted))
+            if ((!node.IsTextNode) && (!node.IsAttribute))
             {
                 XmlTreeNode parent = node.Parent;
                 // Only siblings before this node's own position are counted. For table rows the
@@ -157,7 +157,7 @@ namespace XmlEditor
                     for (i = 0; i < columnLimit; i++)
                     {
                         sibling = parent.Children[i];
-                        if ((!sibling.IsTextNode) && (!sibling.IsDeleted))
+                        if ((!sibling.IsTextNode) && (!sibling.IsAttribute))
                         {
                             if (sibling.Name == node.Name)
                             {
@@ -263,7 +263,7 @@ namespace XmlEditor
             // "<Text>" cell is marked the same way but goes through its row below.
             if ((currNode.IsFirstChildOfGroup) && (currNode.SourceIndex >= 0) && (currNode.Parent == null))
             {
-                if (currNode.IsDeleted)
+                if (currNode.IsAttribute)
                 {
                     // "<ColHead>" marks the start of column-header steps. FindNode resolves the
                     // following step through the table's column lookup.
@@ -283,10 +283,10 @@ namespace XmlEditor
                 // The root itself contributes no step, so paths begin at its children.
                 if (currNode.Parent == null) { break; }
 
-                if (currNode.IsDeleted)
+                if (currNode.IsAttribute)
                 { // Attribute
-                    // In these paths a node flagged IsDeleted is written as an attribute step.
-                    // FindNode matches with IsDeleted == isAttribute, so both sides must agree.
+                    // In these paths a node flagged IsAttribute is written as an attribute step.
+                    // FindNode matches with IsAttribute == isAttribute, so both sides must agree.
                     s = "@" + currNode.Name;
                     path = "/" + s + path;
                 }
@@ -491,7 +491,7 @@ namespace XmlEditor
 
                         foreach (XmlTreeNode child in current.ChildrenOrEmpty)
                         {
-                            if ((child.Name == step) && (child.IsDeleted == isAttribute))
+                            if ((child.Name == step) && (child.IsAttribute == isAttribute))
                             {
                                 lastMatch = child;
                                 remaining--;
@@ -685,7 +685,7 @@ namespace XmlEditor
                         // Look for an attribute with the matching name
                         foreach (XmlTreeNode child in target.ChildrenOrEmpty)
                         {
-                            if ((!child.IsTextNode) && (child.IsDeleted) && (child.Name == firstMatch.Name))
+                            if ((!child.IsTextNode) && (child.IsAttribute) && (child.Name == firstMatch.Name))
                             {
                                 target = child;  // We found the attribute we want
                                 if (target.ChildCount > 0)
@@ -812,7 +812,7 @@ namespace XmlEditor
             RefreshTableView(false);
             CurrentCell2 = null;
 
-            if (node.IsDeleted)
+            if (node.IsAttribute)
             {  // Handle attribute cases
                 if ((node.IsTextNode == false) && (node.SourceIndex >= 0))
                 { // Select the value

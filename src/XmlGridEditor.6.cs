@@ -806,7 +806,7 @@ namespace XmlEditor
                             // When the matched grandparent is grouped, the match is found through
                             // the parent's index in the matched group, after expanding the group
                             // first if expand is set.
-                            int childIndex = found.Group.IndexOf(parent.Name, parent.IsDeleted);
+                            int childIndex = found.Group.IndexOf(parent.Name, parent.IsAttribute);
                             if (childIndex >= 0)
                             {
                                 if (expand)
@@ -946,7 +946,7 @@ namespace XmlEditor
         {
             foreach (XmlTreeNode child in node.ChildrenOrEmpty)
             {
-                if (child.IsDeleted && !child.IsTextNode &&
+                if (child.IsAttribute && !child.IsTextNode &&
                     (child.Name == "xmlns" || child.Name.StartsWith("xmlns:", StringComparison.Ordinal)))
                 {
                     declaredNodes.Add(child);

@@ -81,8 +81,8 @@ namespace XmlEditor
                     XmlTreeNode child = node.Children[i];
                     if (!child.IsInGroup && !child.IsTextNode)
                     {
-                        string key = (child.IsDeleted ? ">" : "") + child.Name;
-                        if (child.IsDeleted)
+                        string key = (child.IsAttribute ? ">" : "") + child.Name;
+                        if (child.IsAttribute)
                         {
                             if (!prefixedSet.Contains(key))
                             {
@@ -149,10 +149,10 @@ namespace XmlEditor
                     XmlTreeNode child = node.Children[m];
                     if (!child.IsInGroup && !child.IsTextNode)
                     {
-                        string key = (child.IsDeleted ? ">" : "") + child.Name;
+                        string key = (child.IsAttribute ? ">" : "") + child.Name;
                         index = dictionary[key];
                         seenKeys.Add(key);
-                        isPrefixed = child.IsDeleted;
+                        isPrefixed = child.IsAttribute;
                         if ((previousIndex >= 0) && (previousPrefixed == isPrefixed))
                         {
                             before[index, previousIndex] = 1;
@@ -189,7 +189,7 @@ namespace XmlEditor
                 childCount = node.ChildCount;
                 for (int n = 0; n < childCount; n++)
                 {
-                    result.Add((node.ChildrenOrEmpty[n].IsDeleted ? ">" : "") + node.ChildrenOrEmpty[n].Name);
+                    result.Add((node.ChildrenOrEmpty[n].IsAttribute ? ">" : "") + node.ChildrenOrEmpty[n].Name);
                 }
                 return result;
             }
@@ -419,7 +419,7 @@ namespace XmlEditor
                     // Editing a namespace declaration value or the document type can change how
                     // the whole tree reads, so the full tree is reloaded rather than only the
                     // node's rows.
-                    if ((node.IsDeleted && node.IsTextNode) && ((node.Parent != null) && node.Parent.Name.StartsWith("xmlns:", StringComparison.Ordinal)))
+                    if ((node.IsAttribute && node.IsTextNode) && ((node.Parent != null) && node.Parent.Name.StartsWith("xmlns:", StringComparison.Ordinal)))
                     {
                         isNamespaceAttribute = true;
                     }

@@ -32,7 +32,7 @@ namespace XmlEditor
             bool xmlnsValueMissing = false;
             XmlTreeNode mergeTarget = null;
             string mergeName = "";
-            bool mergeIsDeleted = false;
+            bool mergeIsAttribute = false;
             bool changed = false;
             XmlTreeNode node = null;
             XmlTreeNode valueNode = null;
@@ -126,7 +126,7 @@ namespace XmlEditor
                         // Here the edited cell is handled as an attribute. A text node is the
                         // value and its parent gives the name; otherwise the node is the name and
                         // its first child holds the value.
-                        if (node.IsDeleted)
+                        if (node.IsAttribute)
                         {
                             string attributeName = "";
                             string attributeValue = "";
@@ -217,8 +217,8 @@ namespace XmlEditor
                         if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Name != newName)
                         {
                             //  Test for equal name
-                            int existingIndex = node.Group.IndexOf(newName, node.IsDeleted);
-                            if (node.IsDeleted && !node.IsTextNode)
+                            int existingIndex = node.Group.IndexOf(newName, node.IsAttribute);
+                            if (node.IsAttribute && !node.IsTextNode)
                             {
                                 // CheckXmlSpaceValues reports the first offending value and its
                                 // zero-based row, shown as row + 1.
@@ -238,7 +238,7 @@ namespace XmlEditor
 
                             if (existingIndex >= 0 && node.SourceIndex != existingIndex)
                             {
-                                if (node.IsDeleted)
+                                if (node.IsAttribute)
                                 {
                                     //  colName found
                                     UiHelper.ShowMessage(4, "Attribute name exists", "The attribute column name '" + newName + "' already existed!" + Environment.NewLine + "This name can't be used.", MessageBoxButtons.OK);
@@ -258,7 +258,7 @@ namespace XmlEditor
                                         // merged column is looked up again by mergeName.
                                         mergeTarget = node.Group.Header;
                                         mergeName = newName;
-                                        mergeIsDeleted = node.IsDeleted;
+                                        mergeIsAttribute = node.IsAttribute;
                                     }
                                 }
                             }
@@ -331,7 +331,7 @@ namespace XmlEditor
                     if (mergeTarget != null && mergeTarget.Group != null)
                     {
                         //  has been merged
-                        int mergedIndex = mergeTarget.Group.IndexOf(mergeName, mergeIsDeleted);
+                        int mergedIndex = mergeTarget.Group.IndexOf(mergeName, mergeIsAttribute);
                         if (mergedIndex >= 0)
                         {
                             // node now points at the merged column, so that cell gets selected.
@@ -371,19 +371,19 @@ namespace XmlEditor
             }
             if (node.IsFirstChildOfGroup && node.SourceIndex >= 0 && node.Group != null)
             {
-                int existingIndex = node.Group.IndexOf(newName, node.IsDeleted);
+                int existingIndex = node.Group.IndexOf(newName, node.IsAttribute);
                 if (existingIndex >= 0 && existingIndex != node.SourceIndex)
                 {
                     return false;
                 }
-                if (node.IsDeleted && !node.IsTextNode && newName == "xml:space")
+                if (node.IsAttribute && !node.IsTextNode && newName == "xml:space")
                 {
                     string invalidValue;
                     int invalidRow;
                     return CheckXmlSpaceValues(node, out invalidValue, out invalidRow);
                 }
             }
-            else if (node.IsDeleted && !node.IsTextNode && node.Parent != null)
+            else if (node.IsAttribute && !node.IsTextNode && node.Parent != null)
             {
                 XmlTreeNode sibling = node.Parent.FindChildByName(newName);
                 if (sibling != null && sibling != node)
@@ -418,7 +418,7 @@ namespace XmlEditor
                         }
                     }
                 }
-                node.Group.RenameColumn(node.SourceIndex, newName, node.IsDeleted);
+                node.Group.RenameColumn(node.SourceIndex, newName, node.IsAttribute);
                 node.Name = newName;
                 node.IsModified = true;
                 return true;
@@ -429,7 +429,7 @@ namespace XmlEditor
 
         private void RenameSingleNode(XmlTreeNode node, string newName)
         {
-            if (node.IsDeleted && !node.IsTextNode)
+            if (node.IsAttribute && !node.IsTextNode)
             {
                 // An attribute's cell stands on its element, so the attribute is renamed there.
                 node.RenameAttribute(newName, node.Name);

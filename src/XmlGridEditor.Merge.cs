@@ -30,13 +30,13 @@ namespace XmlEditor
             }
             // A deleted text target is renamed to the source's label and its XML rebuilt before
             // the main merge.
-            if (target.IsDeleted & target.IsTextNode) {
+            if (target.IsAttribute & target.IsTextNode) {
                 target.Name = source.Label();
                 target.IsModified = true;
                 target.WriteToXmlNode(Options3, Changes, namespaceManager);
             }
             skipMerge = false;
-            if (!target.IsDeleted) {
+            if (!target.IsAttribute) {
                 if (target.IsPlaceholder) {
                     target.Name = source.Label();
                     target.IsModified = true;
@@ -67,7 +67,7 @@ namespace XmlEditor
                         pastedTree = source.AppendNodeCopyWithText(pasted);
                         // For a deleted pasted tree, the XML children of the scratch copy are
                         // removed so that only the node itself is merged.
-                        if (pastedTree.IsDeleted) {
+                        if (pastedTree.IsAttribute) {
                             sourceDeleted = true;
                             while (pasted.HasChildNodes) {
                                 pasted.RemoveChild(pasted.FirstChild);
@@ -234,7 +234,7 @@ namespace XmlEditor
 
                                                 parentXml.RemoveChild(removedXml);
                                                 removedAny = true;
-                                            } else if (child.IsDeleted) {
+                                            } else if (child.IsAttribute) {
                                                 XmlAttribute attribute =
                                                     parentXml.Attributes.GetNamedItem(child.Name)
                                                         as
@@ -258,7 +258,7 @@ namespace XmlEditor
                                         continue;
                                     }
                                 }
-                                if (!child.IsDeleted) {
+                                if (!child.IsAttribute) {
                                     // Until something is removed, the insert point follows the
                                     // last kept child; after a removal it is set only once, at the
                                     // kept child found there.
@@ -369,7 +369,7 @@ namespace XmlEditor
                                 bool reindex = false;
                                 foreach (XmlTreeNode pastedChild in pastedTree.ChildrenOrEmpty) {
                                     XmlTreeNode node = pastedChild;
-                                    if (node.IsDeleted & node.IsTextNode) {
+                                    if (node.IsAttribute & node.IsTextNode) {
                                         node = node.Parent;
                                         if (node == null) {
                                             continue;
@@ -388,7 +388,7 @@ namespace XmlEditor
                                     node.Parent = parent;
                                     // Deleted nodes still pointing at the scratch copy are unbound
                                     // and marked modified, so they build their own XML later.
-                                    if (node.IsDeleted && node.XmlNode == pasted) {
+                                    if (node.IsAttribute && node.XmlNode == pasted) {
                                         node.XmlNode = null;
                                         node.PrecedingXmlNode = null;
                                         node.IsModified = true;
@@ -404,7 +404,7 @@ namespace XmlEditor
                                     // A pasted deleted node whose name matches an existing
                                     // attribute overwrites that attribute's value instead of
                                     // adding a duplicate.
-                                    if (node.IsDeleted && !node.IsTextNode) {
+                                    if (node.IsAttribute && !node.IsTextNode) {
                                         int attributeIndex = parent.IndexOfAttribute(node.Name);
                                         if (attributeIndex >= 0) {
                                             XmlTreeNode existing = parent.Children[attributeIndex];
@@ -417,7 +417,7 @@ namespace XmlEditor
                                     }
                                     if (!merged) {
                                         if (anchor == null) {
-                                            if (node.IsDeleted) {
+                                            if (node.IsAttribute) {
                                                 // Deleted nodes are inserted after the existing
                                                 // attributes, keeping attributes ahead of other
                                                 // children.
@@ -433,7 +433,7 @@ namespace XmlEditor
                                                 firstInserted == null) {
                                                 firstInserted = parent.Children[insertIndex];
                                             }
-                                            if (node.IsDeleted) {
+                                            if (node.IsAttribute) {
                                                 parent.InsertChildAt(parent.DeletedChildCount, node, false);
                                             } else {
                                                 reindex = true;
@@ -482,7 +482,7 @@ namespace XmlEditor
                                     if (previous != null) {
                                         XmlNode previousXml = previous.XmlNode;
                                         if (previousXml != null) {
-                                            if (previous.IsDeleted && previousXml.HasChildNodes) {
+                                            if (previous.IsAttribute && previousXml.HasChildNodes) {
                                                 previousXml = previousXml.ChildNodes[0];
                                             }
                                             if (UiHelper.IsWhitespace(previousXml.NextSibling)) {
@@ -503,7 +503,7 @@ namespace XmlEditor
                                     // parent, each placed after the previous one with the source's
                                     // indentation and with its attributes cleared.
                                     if (nextSource.Name == source.Name &&
-                                        nextSource.IsDeleted == source.IsDeleted && !atTop) {
+                                        nextSource.IsAttribute == source.IsAttribute && !atTop) {
                                         sourceIndex++;
                                         source = sourceParent.Children[sourceIndex];
                                         pasted = source.XmlNode == null ? null : UiHelper.CopyNode(source.XmlNode);
@@ -644,7 +644,7 @@ namespace XmlEditor
                                 // table's column names.
                                 key = "<Text>";
                             } else {
-                                key = (child.IsDeleted
+                                key = (child.IsAttribute
                                     ? ">"
                                     : "") + child.Name;
                             }
@@ -688,7 +688,7 @@ namespace XmlEditor
                     if (child.IsTextNode) {
                         key = "<Text>";
                     } else {
-                        key = (child.IsDeleted ? ">" : "") +
+                        key = (child.IsAttribute ? ">" : "") +
                               child.Name;
                     }
                     if (previousKey != key) {

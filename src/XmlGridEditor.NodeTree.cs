@@ -148,7 +148,7 @@ namespace XmlEditor {
                         XmlTreeNode previousNode = child.PreviousNode;
                         // A deleted previous node does not count, so the element is treated as the
                         // first child and takes the parent's leading whitespace.
-                        if (previousNode != null && previousNode.IsDeleted) {
+                        if (previousNode != null && previousNode.IsAttribute) {
                             previousNode = null;
                         }
                         if (previousNode == null) {
@@ -200,7 +200,7 @@ namespace XmlEditor {
 
         /// <summary>
         /// Builds tree nodes for the children of node. Attributes become a name node with one value
-        /// child, and both are marked IsDeleted. With removeEmpty, empty elements and empty
+        /// child, and both are marked IsAttribute. With removeEmpty, empty elements and empty
         /// attributes are dropped from the XML itself.
         /// </summary>
         private void BuildNodeTree(XmlTreeNode parent, XmlNode node, XmlNode previousXml,
@@ -266,7 +266,7 @@ namespace XmlEditor {
                                         } else {
                                             XmlTreeNode nameNode =
                                                 new XmlTreeNode(element.ChildCount, childXml, previous, protector);
-                                            nameNode.IsDeleted = true;
+                                            nameNode.IsAttribute = true;
                                             nameNode.IsTextNode = false;
                                             nameNode.Name = attributeName;
                                             nameNode.Parent = element;
@@ -275,7 +275,7 @@ namespace XmlEditor {
                                                                                     childXml,
                                                                                     previous,
                                                                                     protector);
-                                            valueNode.IsDeleted = true;
+                                            valueNode.IsAttribute = true;
                                             valueNode.IsTextNode = true;
                                             valueNode.Name = attributeValue;
                                             valueNode.Parent = nameNode;
@@ -394,7 +394,7 @@ namespace XmlEditor {
             for (int i = 0; i < count; i++) {
                 current = node.Children[i];
                 string name = current.Name;
-                bool isDeleted = current.IsDeleted;
+                bool isAttribute = current.IsAttribute;
                 bool matched = false;
                 // Nodes already paired in an earlier merge, and text nodes, keep their state.
                 if (current.GroupId >= 0 || current.IsTextNode) {
@@ -411,7 +411,7 @@ namespace XmlEditor {
                     // In locked mode, a non-root element that is not deleted and is either
                     // unsourced or unbound is an orphan. An orphan forms a single-member group
                     // even when no partner is found.
-                    orphan = current.Parent != rootNode && current.IsDeleted == false &&
+                    orphan = current.Parent != rootNode && current.IsAttribute == false &&
                              current.IsTextNode == false && (current.SourceIndex < 0 || unbound);
                 }
                 if (orphan) {
@@ -464,7 +464,7 @@ namespace XmlEditor {
                             break;
                         }
                     }
-                    if (other.IsTextNode == false && name == other.Name && isDeleted == other.IsDeleted) {
+                    if (other.IsTextNode == false && name == other.Name && isAttribute == other.IsAttribute) {
                         current.GroupId = pairIndex;
                         other.GroupId = pairIndex;
                         matched = true;
@@ -620,7 +620,7 @@ namespace XmlEditor {
                                 string keyName = nodeGroup.Names[n];
                                 bool isAttribute = false;
                                 // A name beginning with ">" marks an attribute column. The prefix
-                                // is removed from the key name and the key is flagged IsDeleted,
+                                // is removed from the key name and the key is flagged IsAttribute,
                                 // which matches how attribute tree nodes are flagged.
                                 if (keyName.StartsWith(">", StringComparison.Ordinal)) {
                                     keyName = keyName.Remove(0, ">".Length);
@@ -630,7 +630,7 @@ namespace XmlEditor {
                                 keyNode.Group = group;
                                 keyNode.Parent = null;
                                 keyNode.IsMarked = true;
-                                keyNode.IsDeleted = isAttribute;
+                                keyNode.IsAttribute = isAttribute;
                                 if (keyName == TableConstants.FirstDecodedText) {
                                     keyNode.NodeType = XmlNodeType.Comment;
                                 }
@@ -649,14 +649,14 @@ namespace XmlEditor {
                         XmlTreeNode item = entry.Children[k];
                         if (item.IsWhitespace) {
                             if (siblingRun) {
-                                int emptyKey = group.IndexOf(item.Name, item.IsDeleted);
+                                int emptyKey = group.IndexOf(item.Name, item.IsAttribute);
                                 item.SourceNode = group.GetColumnNode(emptyKey);
                             }
                         } else {
                             if (item.IsTextNode) {
                                 continue;
                             }
-                            int key = group.IndexOf(item.Name, item.IsDeleted);
+                            int key = group.IndexOf(item.Name, item.IsAttribute);
                             if (key < 0) {
                                 keyNode = new XmlTreeNode();
                                 keyNode.Name = item.Name;
@@ -664,9 +664,9 @@ namespace XmlEditor {
                                 keyNode.Parent = null;
                                 keyNode.IsMarked = true;
                                 keyNode.NodeType = item.NodeType;
-                                keyNode.IsDeleted = item.IsDeleted;
+                                keyNode.IsAttribute = item.IsAttribute;
                                 key = group.AddKey(keyNode, item.Name,
-                                                   item.IsDeleted);
+                                                   item.IsAttribute);
                                 keyNode.OwnSourceIndex = key;
                             } else {
                                 keyNode = group.GetColumnNode(key);

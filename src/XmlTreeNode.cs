@@ -14,7 +14,7 @@ namespace XmlEditor {
 		private int row, column, columnSpan, rowSpan;
 		private string name, innerValue, trailingWhitespace;
 		private int groupId;
-		private bool isTextNode, isDeleted, isCollapsed, isModified, isMarked, isWhitespace, isPlaceholder, isNodeValue, isVisited, isCreated, isSourceChanged;
+		private bool isTextNode, isAttribute, isCollapsed, isModified, isMarked, isWhitespace, isPlaceholder, isNodeValue, isVisited, isCreated, isSourceChanged;
 		private int sourceIndex;
 		private XmlTreeNode sourceNode;
 		private int groupIndex;
@@ -25,12 +25,12 @@ namespace XmlEditor {
 		public XmlTreeNode Original;
 		private void Reset() {
 			Original = null; Children = null; xmlNode = null; precedingXmlNode = null; nodeType = XmlNodeType.None; row = -1; column = -1; sourceIndex = -1; sourceNode = null;
-			groupIndex = -1; innerValue = null; trailingWhitespace = null; parent = null; group = null; layout = null; indexInParent = -1; lineMetricsCache = -1; name=""; columnSpan=0; rowSpan=0; IsTextNode=false; IsDeleted=false; groupId=-1; IsCollapsed=false; IsModified=false; IsMarked=false; IsNodeValue=false; IsWhitespace=false; IsPlaceholder=false; IsVisited=false; IsSourceChanged=false; IsCreated=false; linePrefixWidth=0;Index=0;
+			groupIndex = -1; innerValue = null; trailingWhitespace = null; parent = null; group = null; layout = null; indexInParent = -1; lineMetricsCache = -1; name=""; columnSpan=0; rowSpan=0; IsTextNode=false; IsAttribute=false; groupId=-1; IsCollapsed=false; IsModified=false; IsMarked=false; IsNodeValue=false; IsWhitespace=false; IsPlaceholder=false; IsVisited=false; IsSourceChanged=false; IsCreated=false; linePrefixWidth=0;Index=0;
 		}
 		private void CopyFrom(XmlTreeNode source) {
 			if ( source!=null ) {
 				sourceIndex=source.sourceIndex; sourceNode=source.sourceNode; groupIndex=source.groupIndex; groupId=source.groupId; indexInParent=source.indexInParent; name=source.name;
-				IsTextNode=source.IsTextNode; IsDeleted=source.IsDeleted; IsCollapsed=source.IsCollapsed; IsMarked=source.IsMarked; IsNodeValue=source.IsNodeValue; IsWhitespace=source.IsWhitespace; IsPlaceholder=source.IsPlaceholder;
+				IsTextNode=source.IsTextNode; IsAttribute=source.IsAttribute; IsCollapsed=source.IsCollapsed; IsMarked=source.IsMarked; IsNodeValue=source.IsNodeValue; IsWhitespace=source.IsWhitespace; IsPlaceholder=source.IsPlaceholder;
 				nodeType=source.nodeType;
 			}
 		}
@@ -40,7 +40,7 @@ namespace XmlEditor {
 		public XmlTreeNode( XmlTreeNode source,bool copyChildren ) {
 			Original=source; parent=source.parent; xmlNode=source.xmlNode; precedingXmlNode=source.precedingXmlNode; nodeType=source.nodeType;
 			Children=null; if ( copyChildren && source.Children!=null ) { Children=new List<XmlTreeNode>(source.Children); }
-			row=source.row; column=source.column; ColumnSpan=source.ColumnSpan; rowSpan=source.rowSpan; name=source.name; trailingWhitespace=source.trailingWhitespace; innerValue=source.innerValue; IsTextNode=source.IsTextNode; IsDeleted=source.IsDeleted; groupId=source.groupId;
+			row=source.row; column=source.column; ColumnSpan=source.ColumnSpan; rowSpan=source.rowSpan; name=source.name; trailingWhitespace=source.trailingWhitespace; innerValue=source.innerValue; IsTextNode=source.IsTextNode; IsAttribute=source.IsAttribute; groupId=source.groupId;
 			IsCollapsed=source.IsCollapsed; IsModified=source.IsModified; IsMarked=source.IsMarked; IsWhitespace=source.IsWhitespace; IsPlaceholder=source.IsPlaceholder; IsNodeValue=source.IsNodeValue; IsVisited=source.IsVisited; linePrefixWidth=source.linePrefixWidth; IsCreated=source.IsCreated;
 			sourceIndex=source.sourceIndex; sourceNode=source.sourceNode; groupIndex=source.groupIndex; group=source.group; layout=source.layout; indexInParent=source.indexInParent; lineMetricsCache=source.lineMetricsCache; IsSourceChanged=false; Index=0;
 		}
@@ -105,15 +105,15 @@ namespace XmlEditor {
 			return sibling; } }
 		public XmlTreeNode NextSiblingNode { get { XmlTreeNode node = this;
 			do { node=node.NextInTree; }
-			while ( node!=null && (node.IsDeleted|node.IsTextNode) );
+			while ( node!=null && (node.IsAttribute|node.IsTextNode) );
 			return node; } }
 		public XmlTreeNode PreviousNonEmptyElement { get { XmlTreeNode node = this;
 			do { node=node.PreviousOrParent; }
-			while ( node!=null && (node.IsDeleted|node.IsTextNode|node.IsWhitespaceOnly) );
+			while ( node!=null && (node.IsAttribute|node.IsTextNode|node.IsWhitespaceOnly) );
 			return node; } }
 		public XmlTreeNode PreviousElement { get { XmlTreeNode node = this;
 			do { node=node.PreviousOrParent; }
-			while ( node!=null && (node.IsDeleted|node.IsTextNode) );
+			while ( node!=null && (node.IsAttribute|node.IsTextNode) );
 			return node; } }
 		/// <summary>
 		/// Climbs up through ancestors until one has a next sibling, so the result is the next node
@@ -164,7 +164,7 @@ namespace XmlEditor {
 		public int DeletedChildCount { get { if ( Children==null ) { return 0; }
 			int count=0;
 			foreach ( XmlTreeNode child in Children ) {
-				if ( child.IsDeleted ) { count++; } }
+				if ( child.IsAttribute ) { count++; } }
 			return count; } }
 		public int SourceIndex { get {
 			// Takes the index from the linked source node when there is one, so a wrapper follows
@@ -405,7 +405,7 @@ namespace XmlEditor {
 		}
 		public bool IsTextNode { get { return isTextNode; } set { isTextNode=value; } }
 		public bool IsMultilineText{ get { return (IsTextNode && LineCount>1); } }
-		public bool IsDeleted { get { return isDeleted; } set { isDeleted=value; } }
+		public bool IsAttribute { get { return isAttribute; } set { isAttribute=value; } }
 		public bool IsMarked { get { return isMarked; } set { isMarked=value; } }
 		public bool IsNodeValue { get { return isNodeValue; } set { isNodeValue=value; } }
 		public bool IsModified { get { return isModified; } set { isModified=value; } }
@@ -489,7 +489,7 @@ namespace XmlEditor {
 		/// non-empty text or a non-whitespace element makes it false.
 		/// </summary>
 		public bool IsWhitespaceOnly { get { if ( Children==null ) { return true; } foreach ( XmlTreeNode child in Children ) {
-				if ( child.IsDeleted ) { return false; }
+				if ( child.IsAttribute ) { return false; }
 				else if ( child.IsTextNode ) {
 					if ( child.Name.Length > 0 ) { return false; }
 					if ( child.IsWhitespace ) { continue; } else { return false; } }
@@ -650,7 +650,7 @@ namespace XmlEditor {
 		public void SetNodeRecursiveFlag( XmlNode newPrecedingNode ) {
 			PrecedingXmlNode=newPrecedingNode;
 			foreach ( XmlTreeNode xd in ChildrenOrEmpty ) {
-				if ( xd.IsDeleted ) {
+				if ( xd.IsAttribute ) {
 					if ( (xd.XmlNode!=null) || (!xd.IsWhitespace) ) {
 						xd.SetNodeRecursiveFlag(newPrecedingNode); } }
 			}
@@ -658,7 +658,7 @@ namespace XmlEditor {
 		public void SetNodeRecursive( XmlNode newXmlNode ) {
 			XmlNode=newXmlNode;
 			foreach ( XmlTreeNode xd in ChildrenOrEmpty ) {
-				if ( xd.IsDeleted ) {
+				if ( xd.IsAttribute ) {
 					if ( (xd.XmlNode!=null) || (!xd.IsWhitespace) ) {
 						xd.SetNodeRecursive(newXmlNode); } }
 			}
@@ -666,7 +666,7 @@ namespace XmlEditor {
 
 		public bool IsSameKind( XmlTreeNode other) {
 			if ( other==null ) { return false; }
-			if ( IsDeleted==other.IsDeleted && IsTextNode==other.IsTextNode && Name==other.Name ) {
+			if ( IsAttribute==other.IsAttribute && IsTextNode==other.IsTextNode && Name==other.Name ) {
 				return true; }
 			return false;
 		}
@@ -676,7 +676,7 @@ namespace XmlEditor {
 			for ( int z=0; z<2; z++ ) { XmlTreeNode lPos=poss[z];
 				// Matches a neighbour only if text flag, attribute flag, node type and name are
 				// all equal.
-				if ( poss[z]!=null && boolvar[z] && IsTextNode==lPos.IsTextNode && IsDeleted==lPos.IsDeleted && NodeType==lPos.NodeType && Name==lPos.Name ) { return true; } }
+				if ( poss[z]!=null && boolvar[z] && IsTextNode==lPos.IsTextNode && IsAttribute==lPos.IsAttribute && NodeType==lPos.NodeType && Name==lPos.Name ) { return true; } }
 			return false;
 		}
 		/// <summary>
@@ -714,7 +714,7 @@ namespace XmlEditor {
 			return true;
 		}
 		public bool CanMergeWith( XmlTreeNode target ) {
-			bool bIsTagText=IsDeleted && IsTextNode;
+			bool bIsTagText=IsAttribute && IsTextNode;
 			bool bTextInTag=false;
 			if ( Parent!=null ) { bTextInTag=IsTextNode && Parent.Name=="<Text>"; }
 			bool bTagStart=SourceIndex >= 0;
@@ -724,7 +724,7 @@ namespace XmlEditor {
 			return false;
 		}
 		public bool CanGroup() {
-			bool bIsTagText=IsDeleted|IsTextNode;
+			bool bIsTagText=IsAttribute|IsTextNode;
 			bool bTextInTag=Name=="<Text>";
 			bool bIsDocType=(NodeType!=XmlNodeType.None);
 			int ctTags=ChildCount;
@@ -746,7 +746,7 @@ namespace XmlEditor {
 			bool bInText=false;
 			if ( Parent!=null ) {
 				bInText=IsTextNode && Parent.Name=="<Text>"; }
-			if ( IsDeleted || IsNodeValue || IsPlaceholder || IsFirstChildOfGroup || bInText ) { return false; }
+			if ( IsAttribute || IsNodeValue || IsPlaceholder || IsFirstChildOfGroup || bInText ) { return false; }
 			XmlNode xmlnNode=XmlNode;
 			if ( xmlnNode!=null ) {
 				// A node with no DOM parent, or whose parent is the document itself, cannot be
@@ -831,7 +831,7 @@ namespace XmlEditor {
 				if ( t.IsFirstChildOfGroup ) {
 					NodeGroup lInline=t.Group;
 					if ( lInline!=null ) {
-						int iTagPos=lInline.IndexOf(t.Name,t.IsDeleted);
+						int iTagPos=lInline.IndexOf(t.Name,t.IsAttribute);
 						if ( iTagPos >= 0 ) {
 							t=lInline.GetCell(0,iTagPos); }
 					}
@@ -897,7 +897,7 @@ namespace XmlEditor {
 				par.ReplaceChild(xmlnChild,node);
 				XmlNode=xmlnChild;
 				foreach ( XmlTreeNode child in ChildrenOrEmpty ) {
-					if ( child.IsDeleted ) {
+					if ( child.IsAttribute ) {
 						if ( child.XmlNode==node ) {
 							child.XmlNode=xmlnChild;
 						}
@@ -919,7 +919,7 @@ namespace XmlEditor {
 			// and gives null if it is an attribute.
 			while ( sibling!=null ) {
 				if ( sibling.XmlNode != null ) {
-					if ( sibling.IsDeleted ) { sibling=null; }
+					if ( sibling.IsAttribute ) { sibling=null; }
 					break; }
 				if ( searchBackward ) { sibling=sibling.PreviousSibling; }
 				else { sibling=sibling.NextSibling; }
@@ -1016,7 +1016,7 @@ namespace XmlEditor {
 		/// </summary>
 		public void DetachXmlNodes( bool indentTabs ) {
 			bool bWriteBack=false;
-			if ( !IsTextNode && !IsInGroup && !IsDeleted ) {
+			if ( !IsTextNode && !IsInGroup && !IsAttribute ) {
 				if ( HasTextContent ) { bWriteBack=true; }
 			}
 			if ( bWriteBack ) {
@@ -1450,7 +1450,7 @@ namespace XmlEditor {
 				child=Children[i];
 				// Attribute children come first in the list, so the search stops at the first
 				// child that is not an attribute.
-				if ( !child.IsDeleted ) { break;
+				if ( !child.IsAttribute ) { break;
 				} else if ( child.Name==attrName ) { return i; }
 			}
 			return -1;
@@ -1506,7 +1506,7 @@ namespace XmlEditor {
 			bool rtn=false;
 			// Attribute value text writes to the owner's attribute, creating the owner element and
 			// the attribute when they are missing.
-			if ( IsDeleted ) {
+			if ( IsAttribute ) {
 				if ( IsTextNode ) {
 					if ( XmlNode!=null ) {
 						if ( XmlNode.Attributes[Parent.Name] != null ) {
@@ -1531,7 +1531,7 @@ namespace XmlEditor {
 						// has a DOM node, or first when there is none.
 						while (eSet!=null) {
 							eSet=eSet.PreviousSibling;
-							if ( eSet!=null && eSet.IsDeleted && eSet.XmlNode!=null ) { break; }
+							if ( eSet!=null && eSet.IsAttribute && eSet.XmlNode!=null ) { break; }
 						}
 						if ( eSet==null ) {
 							xmlnPar.Attributes.Prepend(xmlaNew);
@@ -1593,7 +1593,7 @@ namespace XmlEditor {
 			changedEntities=false; addedPlaceholder=false;
 			if ( !IsModified ) { if ( skipUnmodified ) { return rtn; } }
 			if ( IsModified ) { rtn=WriteToXmlNode(settings,protector,nsManager); }
-			if ( !IsDeleted ) {
+			if ( !IsAttribute ) {
 				if ( IsTextNode ) {
 					if ( (!skipUnmodified) && !IsNodeValue ) {
 						if ( IsWhitespace ) {
@@ -1634,7 +1634,7 @@ namespace XmlEditor {
 										// first child and that child becomes the linked node.
 										XmlNode = XmlNode.FirstChild; }
 									rtn=true; } } } } } }
-			if ( IsDeleted && XmlNode != null ) {
+			if ( IsAttribute && XmlNode != null ) {
 				// If empty element has a non-empty attribute, OuterXml will never output the short tag form.
 				if ( !skipUnmodified && XmlNode.Attributes != null && XmlNode.Value == null ) {
 					int ctAttrs = XmlNode.Attributes.Count;
@@ -1719,10 +1719,10 @@ namespace XmlEditor {
 							tWrap.IsMarked=true; tWrap.IsTextNode=false;
 							tWrap.IsWhitespace = true;
 							XmlTreeNode t = lOriginal[i];
-							bool bDeleted = t.IsDeleted;
+							bool bAttribute = t.IsAttribute;
 							XmlNodeType xmlntType=t.NodeType;
 							tWrap.SourceNode = t;
-							tWrap.IsDeleted=bDeleted;
+							tWrap.IsAttribute=bAttribute;
 							tWrap.NodeType=xmlntType;
 							tWrap.Parent=this;
 							if ( tWrap.IsTextMarker ) {
@@ -1738,7 +1738,7 @@ namespace XmlEditor {
 							}
 							XmlTreeNode tNew = new XmlTreeNode();
 							tNew.Name=""; tNew.IsMarked = true; tNew.IsTextNode=true;
-							tNew.IsDeleted=bDeleted;
+							tNew.IsAttribute=bAttribute;
 							tNew.IsWhitespace = true; tNew.Parent = tWrap;
 							tNew.NodeType=xmlntType;
 							if ( xmlntType != XmlNodeType.None ) { tNew.IsNodeValue=true; }
@@ -1777,7 +1777,7 @@ namespace XmlEditor {
 			tWrap.Name=Group.GetColumnName(groupLevel);
 			tWrap.IsMarked = true; tWrap.IsTextNode=false; tWrap.IsWhitespace = true;
 			tWrap.SourceNode = Group.GetColumnNode(groupLevel);
-			tWrap.IsDeleted=tWrap.SourceNode.IsDeleted;
+			tWrap.IsAttribute=tWrap.SourceNode.IsAttribute;
 			tWrap.NodeType=tWrap.SourceNode.NodeType;
 			tWrap.Parent = this;
 			if ( tWrap.IsTextMarker ) {
@@ -1801,7 +1801,7 @@ namespace XmlEditor {
 		public XmlTreeNode AppendTextChild() {
 			XmlTreeNode tNew = new XmlTreeNode();
 			tNew.Name=""; tNew.IsMarked = true; tNew.IsTextNode=true;
-			tNew.IsDeleted=IsDeleted;
+			tNew.IsAttribute=IsAttribute;
 			tNew.IsWhitespace = true; tNew.Parent = this;
 			tNew.NodeType=NodeType;
 			if ( tNew.NodeType != XmlNodeType.None ) { tNew.IsNodeValue=true; }
@@ -1812,7 +1812,7 @@ namespace XmlEditor {
 			int iPos = -1;
 			int ctLevels = ChildCount;
 			for ( int i=0; i<ctLevels; i++ ) {
-				if ( Group.IndexOf(Children[i].Name,Children[i].IsDeleted)>=groupLevel ) {
+				if ( Group.IndexOf(Children[i].Name,Children[i].IsAttribute)>=groupLevel ) {
 					iPos=i; break; } }
 			return iPos; }
 		public void ReplaceChildNode( XmlTreeNode newChild, XmlTreeNode oldChild, bool keepPreceding=false ) {
@@ -1901,7 +1901,7 @@ namespace XmlEditor {
 					bool bWhiteAfter=false;
 					if ( !child.IsTextNode ) {
 						if ( child.HasSingleTextLikeChild && (!keepWhitespaceAfter) ) {
-							if ( child.IsDeleted || child.XmlNode==null ) {
+							if ( child.IsAttribute || child.XmlNode==null ) {
 								XmlTreeNode eFirst=child.FirstChildUnwrapped;
 								if ( eFirst != null && eFirst.IsWhitespace ) { bWhiteAfter=true; }
 							}
@@ -2224,12 +2224,12 @@ namespace XmlEditor {
 			XmlTreeNode xdTag=ChildrenOrEmpty.Find( x=>(x.SourceIndex==value) );
 			return xdTag;
 		}
-		public XmlTreeNode FindChildByNameAndFlag( string childName, bool deleted ) {
+		public XmlTreeNode FindChildByNameAndFlag( string childName, bool isAttribute ) {
 			XmlTreeNode xdFind;
 			if ( childName=="<Text>" ) {
-				xdFind=ChildrenOrEmpty.Find( x=>(x.IsTextNode && !x.IsDeleted) );
+				xdFind=ChildrenOrEmpty.Find( x=>(x.IsTextNode && !x.IsAttribute) );
 			} else {
-				xdFind=ChildrenOrEmpty.Find( x=>(x.Name==childName && x.IsDeleted==deleted) );
+				xdFind=ChildrenOrEmpty.Find( x=>(x.Name==childName && x.IsAttribute==isAttribute) );
 			}
 			return xdFind;
 		}
@@ -2243,7 +2243,7 @@ namespace XmlEditor {
 				if ( !t.IsTextNode ) {
 					if ( skipWhitespace ) { if ( t.IsWhitespace ) { continue; } }
 					string strAdd = t.Name;
-					if ( t.IsDeleted ) { strAdd = "@" + strAdd; }
+					if ( t.IsAttribute ) { strAdd = "@" + strAdd; }
 					if ( strAdd != strToAdd ) { tagNames.Add(strAdd); }
 					else if ( t.IsInGroup && t.Group!=null ) { i=t.Group.LastRowNode.IndexInParent; } } }
 			return tagNames; }
@@ -2276,7 +2276,7 @@ namespace XmlEditor {
 		public string DocumentTypeInfo( bool forAttributes ) {
 			List<string> lAttrNames=new List<string>();
 			foreach ( XmlTreeNode ti in Parent.ChildrenOrEmpty ) {
-				if ( ti.IsDeleted==forAttributes && !ti.IsTextNode ) {
+				if ( ti.IsAttribute==forAttributes && !ti.IsTextNode ) {
 					lAttrNames.Add(ti.Name);
 					int iCol = ti.Name.IndexOf(':');
 					if ( iCol > 0 ) {
