@@ -15,7 +15,7 @@ namespace XmlEditor
         /// <summary>
         /// True while the Table page (the grid) is the selected page.
         /// </summary>
-        public bool CanUndo
+        public bool IsTableSelected
         {
             get { return SelectedTab != null && SelectedTab.Name == "Table"; }
         }
@@ -23,7 +23,7 @@ namespace XmlEditor
         /// <summary>
         /// True while the Text page (the text editor) is the selected page.
         /// </summary>
-        public bool CanRedo
+        public bool IsTextSelected
         {
             get { return SelectedTab != null && SelectedTab.Name == "Text"; }
         }

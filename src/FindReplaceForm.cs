@@ -931,9 +931,9 @@ namespace XmlEditor
 			foreach (TabPage page in pages)
 			{
 				XmlGridEditor tabEditor = mainForm.GetTabForPage(page);
-				// Only tabs whose editor reports CanUndo are searched. The tab whose document text
+				// Only tabs whose editor reports IsTableView are searched. The tab whose document text
 				// equals the excluded text (compared without regard to case) is left out.
-				if (tabEditor != null && tabEditor.CanUndo &&
+				if (tabEditor != null && tabEditor.IsTableView &&
 				    string.Compare(tabEditor.DocumentText, excludedText, true) != 0)
 				{
 					editors.Add(tabEditor);
@@ -947,7 +947,7 @@ namespace XmlEditor
 				foreach (TabPage secondPage in secondPages)
 				{
 					XmlGridEditor tabEditor = mainForm.GetTabForPage(secondPage);
-					if (tabEditor != null && tabEditor.CanUndo &&
+					if (tabEditor != null && tabEditor.IsTableView &&
 					    string.Compare(tabEditor.DocumentText, excludedText,
 					    	true) != 0)
 					{

@@ -204,7 +204,7 @@ namespace XmlEditor
         {
             XmlGridEditor xi = ActivePage;
 
-            if (!IsHeadless && HasArguments(args, 1) && (xi != null) && xi.CanUndo)
+            if (!IsHeadless && HasArguments(args, 1) && (xi != null) && xi.IsTableView)
             {
                 long I = (long)GetArgument(args, 1, Defaults.Long, (long)1);
                 if (xi.SortLines((int)I))
@@ -769,7 +769,7 @@ namespace XmlEditor
         {
             int Result = -1;
             XmlGridEditor xi = ActivePage;
-            if ((xi != null) && xi.CanUndo)
+            if ((xi != null) && xi.IsTableView)
             {
                 // Command 0 only counts duplicates; 1 and 2 remove them and, in headless mode,
                 // only when the current node is the first child of a group with a parent element.
@@ -1009,7 +1009,7 @@ namespace XmlEditor
             if (HasArguments(args, 1))
             {
                 XmlGridEditor xi = ActivePage;
-                if ((xi != null) && xi.CanUndo)
+                if ((xi != null) && xi.IsTableView)
                 {
                     long i = (long)GetArgument(args, 1, Defaults.Long, (long)0);
                     if (xi.TryExpandAt((int)i))
@@ -1117,7 +1117,7 @@ namespace XmlEditor
             Rectangle RectResult = new Rectangle(-1, -1, -1, -1);
 
             XmlGridEditor xi = ActivePage;
-            if ((xi != null) && xi.CanUndo && xi.HasSelection)
+            if ((xi != null) && xi.IsTableView && xi.HasSelection)
             {
                 RectResult = xi.Editor.ContentRectangle;
             }
@@ -1130,7 +1130,7 @@ namespace XmlEditor
             XmlGridEditor xi = ActivePage;
             if (xi != null)
             {
-                if (xi.CanUndo)
+                if (xi.IsTableView)
                 {
                     xi.FocusEditor();
 

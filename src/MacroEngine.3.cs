@@ -7,7 +7,7 @@ namespace XmlEditor
       private object InsertIndentation(System.Collections.Generic.List<ExpressionNode> args)
       {
          XmlGridEditor editor = ActivePage;
-         if (editor != null && editor.CanUndo)
+         if (editor != null && editor.IsTableView)
          {
             // Argument 1 is a space count (default 2), argument 2 a tab count (default 0) and
             // argument 3 selects the line ending. A space count below zero is treated as zero.
@@ -74,7 +74,7 @@ namespace XmlEditor
       private object WaitForResult(System.Collections.Generic.List<ExpressionNode> args)
       {
          XmlGridEditor editor = ActivePage;
-         if (editor != null && editor.CanUndo)
+         if (editor != null && editor.IsTableView)
          {
             XmlGridEditor previousPeer = PeerDocument;
 
@@ -307,7 +307,7 @@ namespace XmlEditor
             bool matchCase = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
             bool result = true;
-            if (editor.CanUndo)
+            if (editor.IsTableView)
             {
                result = editor.FormatWithWaitCursor(false, matchCase);
             }
@@ -498,7 +498,7 @@ namespace XmlEditor
                italic = true;
             }
 
-            if (editor.CanUndo)
+            if (editor.IsTableView)
             {
                editor.SyncView(bold, italic);
             }
@@ -518,7 +518,7 @@ namespace XmlEditor
          {
             System.Windows.Forms.Form hostWindow = HostWindow;
 
-            if (editor.CanUndo && hostWindow != null)
+            if (editor.IsTableView && hostWindow != null)
             {
                hostWindow.Close();
                return 1L;
@@ -532,7 +532,7 @@ namespace XmlEditor
       {
          long result = 0L;
          XmlGridEditor editor = ActivePage;
-         if (editor != null && editor.CanUndo)
+         if (editor != null && editor.IsTableView)
          {
             // Argument 1 equal to 1, the default, takes the first operation. Any other value takes
             // the second.
@@ -562,7 +562,7 @@ namespace XmlEditor
             // but still return 1.
             bool enable = mode > 0L;
 
-            if (editor.CanUndo)
+            if (editor.IsTableView)
             {
                switch (mode)
                {
@@ -728,7 +728,7 @@ namespace XmlEditor
          {
             bool onlyCurrentTab = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
-            if (editor.CanUndo)
+            if (editor.IsTableView)
             {
                editor.ExecuteWithCursor(onlyCurrentTab);
             }
@@ -818,7 +818,7 @@ namespace XmlEditor
                }
                // Returns 1 for an editor that supports undo, 2 for any other opened document, and
                // 0 on failure.
-               return editor.CanUndo ? 1L : 2L;
+               return editor.IsTableView ? 1L : 2L;
             }
          }
 
@@ -929,7 +929,7 @@ namespace XmlEditor
                   XmlGridEditor editor = mainForm.GetTabForPage(mainForm.MainPanel.FindTab(lfile));
                   if (editor != null)
                   {
-                     if (editor.CanUndo)
+                     if (editor.IsTableView)
                      {
                         editor.FocusEditor();
                      }
@@ -1077,7 +1077,7 @@ namespace XmlEditor
          {
             bool onlyCurrentTab = (bool)GetArgument(args, 1, Defaults.BoolArg, false);
 
-            if (editor.CanUndo)
+            if (editor.IsTableView)
             {
                editor.ApplyFormatting(onlyCurrentTab);
             }
@@ -1104,7 +1104,7 @@ namespace XmlEditor
 
             // A drop is requested only after the target is accepted. Argument 3 defaults to true
             // and the rest to false.
-            if (editor.CanUndo && node != null)
+            if (editor.IsTableView && node != null)
             {
                editor.Drag.SetSource(editor);
                if (editor.TrySetDropTarget(node, hReverse, hIncreaseRange, hclosePopups) == true)

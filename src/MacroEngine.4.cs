@@ -285,7 +285,7 @@ namespace XmlEditor
                 {
                     XmlGridEditor activePage = ActivePage;
                     if ((activePage != null) &&
-                        activePage.CanUndo)
+                        activePage.IsTableView)
                     {
                         if (node.IsDescendantOf(activePage.RootNode, false))
                         {

@@ -167,8 +167,8 @@ namespace XmlEditor
 					bool flag6 = editor != null;
 					if (flag6)
 					{
-						bool canUndo = editor.CanUndo;
-						if (canUndo)
+						bool isTableView = editor.IsTableView;
+						if (isTableView)
 						{
 							bool hasSelection = editor.HasSelection;
 							if (hasSelection)
@@ -241,11 +241,11 @@ namespace XmlEditor
 					bool flag5 = editor != null;
 					if (flag5)
 					{
-						bool canUndo = editor.CanUndo;
-						if (canUndo)
+						bool isTableView = editor.IsTableView;
+						if (isTableView)
 						{
 							Context.FindSettings.Silent = false;
-							bool flag6 = editor.CanUndo;
+							bool flag6 = editor.IsTableView;
 							if (flag6)
 							{
 								editor.EnsurePropertiesPanel(mainForm);
@@ -467,7 +467,7 @@ namespace XmlEditor
 		private object GetCaption(List<ExpressionNode> arguments)
 		{
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.CanUndo;
+			bool flag = editor != null && editor.IsTableView;
 			object result;
 			if (flag)
 			{
@@ -489,7 +489,7 @@ namespace XmlEditor
 		{
 			int num = 0;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.CanUndo;
+			bool flag = editor != null && editor.IsTableView;
 			if (flag)
 			{
 				double num2 = 1.0;
@@ -564,7 +564,7 @@ namespace XmlEditor
 							text2 = text2.Substring(1);
 						}
 						XmlGridEditor editor = ActivePage;
-						bool flag7 = editor != null && editor.CanUndo;
+						bool flag7 = editor != null && editor.IsTableView;
 						if (flag7)
 						{
 							bool flag8 = !treeNode.IsDescendantOf(editor.RootNode, false);
@@ -615,7 +615,7 @@ namespace XmlEditor
 				if (flag)
 				{
 					XmlGridEditor editor = ActivePage;
-					bool flag2 = editor != null && editor.CanUndo;
+					bool flag2 = editor != null && editor.IsTableView;
 					if (flag2)
 					{
 						bool flag3 = !treeNode.IsDescendantOf(editor.RootNode, false);
@@ -688,7 +688,7 @@ namespace XmlEditor
 		{
 			Context.FindSettings.Silent = true;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.CanUndo && HasArguments(arguments, 2);
+			bool flag = editor != null && editor.IsTableView && HasArguments(arguments, 2);
 			if (flag)
 			{
 				string text = GetArgument(arguments, 2, Defaults.Text, "") as string;
@@ -817,11 +817,11 @@ namespace XmlEditor
 						Context.FindSettings.ReplaceText = text2;
 					}
 					XmlGridEditor editor = ActivePage;
-					bool flag5 = editor != null && editor.CanRedo;
+					bool flag5 = editor != null && editor.IsTextView;
 					if (flag5)
 					{
 						Context.FindSettings.Silent = false;
-						bool flag6 = !editor.CanUndo;
+						bool flag6 = !editor.IsTableView;
 						if (flag6)
 						{
 							editor.EnsureTextPanel(mainForm);
@@ -1048,8 +1048,8 @@ namespace XmlEditor
 			}
 			else
 			{
-				bool canUndo = editor.CanUndo;
-				if (canUndo)
+				bool isTableView = editor.IsTableView;
+				if (isTableView)
 				{
 					result = (long)(editor.IsModified ? 1 : 0);
 				}
@@ -1215,7 +1215,7 @@ namespace XmlEditor
 		{
 			XmlTreeNode treeNode = null;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.CanUndo;
+			bool flag = editor != null && editor.IsTableView;
 			if (flag)
 			{
 				bool isBefore = (bool)GetArgument(arguments, 1, Defaults.Boolean, false);

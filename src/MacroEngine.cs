@@ -1235,7 +1235,7 @@ namespace XmlEditor
 			if ((editor != null) && HasArguments(args, 1))
 			{
 				bool modified = (bool)GetArgument(args, 1, Defaults.Boolean, false);
-				if (editor.CanUndo)
+				if (editor.IsTableView)
 				{
 					editor.IsModified = modified;
 				}
@@ -1504,7 +1504,7 @@ namespace XmlEditor
 		{
 			long count = 0L;
 			XmlGridEditor editor = ActivePage;
-			if ((editor != null) && editor.CanUndo && HasArguments(args, 2) && (editor.Info.ActiveGroup != null))
+			if ((editor != null) && editor.IsTableView && HasArguments(args, 2) && (editor.Info.ActiveGroup != null))
 			{
 				object names = args[0].Evaluate(Context);
 				List<string> columns = (names is List<string>) ? names as List<string> : new List<string> { ConvertTo(Defaults.String, names) as string };

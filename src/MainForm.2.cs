@@ -287,7 +287,7 @@ namespace XmlEditor
 			if (activeEditor != null)
 			{
 				// Here, a document counts as active only if its editor can undo.
-				if (activeEditor.CanUndo)
+				if (activeEditor.IsTableView)
 				{
 					return true;
 				}
@@ -641,10 +641,10 @@ namespace XmlEditor
 				packageTabPanel = GetTabForPage(packageTab);
 				if (packageTabPanel != null)
 				{
-					// CanRedo is treated here as meaning the editor is in design mode. viewMode 2
+					// IsTextView is kept here as designMode. viewMode 2
 					// switches to the text view and viewMode 1 switches to the table view, each
 					// only when the current mode differs.
-					bool designMode = packageTabPanel.CanRedo;
+					bool designMode = packageTabPanel.IsTextView;
 					if (viewMode > 0)
 					{
 						if (!designMode && viewMode == 2)
@@ -913,7 +913,7 @@ namespace XmlEditor
 						{
 							if (packageTabPanel != null && packageTabPanel.Model.SchemaEntries.Contains(editor))
 							{
-								if (packageTabPanel.CanUndo)
+								if (packageTabPanel.IsTableView)
 								{
 									packageTabPanel.CloseEditor(false);
 								}

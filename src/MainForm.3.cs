@@ -160,7 +160,7 @@ namespace XmlEditor
             // reset to the default.
             Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.ReloadAll();
             }
@@ -655,8 +655,8 @@ namespace XmlEditor
             {
                 if (editor != null)
                 {
-                    UndoMenuItem.Enabled = editor.CanSave;
-                    RedoMenuItem.Enabled = editor.CanPrint;
+                    UndoMenuItem.Enabled = editor.CanUndo;
+                    RedoMenuItem.Enabled = editor.CanRedo;
                     return;
                 }
             }
@@ -751,7 +751,7 @@ namespace XmlEditor
                 XmlGridEditor editor = panel.GetActiveEditor();
                 if (editor != null)
                 {
-                    if (panel.ActiveCanUndo())
+                    if (panel.ActiveIsTableView())
                     {
                         if (editor.CanNavigate)
                         {
@@ -808,7 +808,7 @@ namespace XmlEditor
                 XmlGridEditor editor = panel.GetActiveEditor();
                 if (editor != null)
                 {
-                    if (panel.ActiveCanUndo())
+                    if (panel.ActiveIsTableView())
                     {
                         if (editor.CanEditPath)
                         {
@@ -856,8 +856,8 @@ namespace XmlEditor
         /// </summary>
         public void RefreshToolbarState()
         {
-            bool flag = MainPanel.ActiveCanUndo();
-            bool flag2 = MainPanel.ActiveCanRedo();
+            bool flag = MainPanel.ActiveIsTableView();
+            bool flag2 = MainPanel.ActiveIsTextView();
             // The value of enabled drives visibility only, not the enabled state.
             bool enabled = flag || ActiveTabControl.TabCount == 0;
             FileMenuItem17.Enabled = flag;
@@ -873,7 +873,7 @@ namespace XmlEditor
             ToggleSplitMenuItem.Enabled = flag;
             ToggleSplitMenuItem.Visible = enabled;
             // EditMenuItem15 is set from the grid flag here. When tabs exist it is reset below to
-            // depend on CanUndo, so this value only stands when no tab is open.
+            // depend on IsTableView, so this value only stands when no tab is open.
             EditMenuItem15.Enabled = flag;
             EditMenuItem15.Visible = enabled;
             EditMenuSeparator4.Visible = enabled;
@@ -897,7 +897,7 @@ namespace XmlEditor
                 XmlGridEditor editor = GetActiveTab();
                 if (editor != null)
                 {
-                    if (editor.CanUndo)
+                    if (editor.IsTableView)
                     {
                         EditMenuItem15.Enabled = true;
                     }
@@ -992,7 +992,7 @@ namespace XmlEditor
             {
                 // For a panel target, the items are enabled only when its editor can redo. A
                 // direct text editor always passes this check.
-                if ((editor != null && editor.CanRedo) || flag)
+                if ((editor != null && editor.IsTextView) || flag)
                 {
                     // Sort by size is only ever enabled for a panel target, never for a direct
                     // text editor.
@@ -1105,7 +1105,7 @@ namespace XmlEditor
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 XmlGridEditor editor = panel.GetActiveEditor();
-                if (editor != null && panel.ActiveCanRedo())
+                if (editor != null && panel.ActiveIsTextView())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1127,7 +1127,7 @@ namespace XmlEditor
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 XmlGridEditor editor = panel.GetActiveEditor();
-                if (editor != null && panel.ActiveCanRedo())
+                if (editor != null && panel.ActiveIsTextView())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1148,7 +1148,7 @@ namespace XmlEditor
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 XmlGridEditor editor = panel.GetActiveEditor();
-                if (editor != null && panel.ActiveCanRedo())
+                if (editor != null && panel.ActiveIsTextView())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1169,7 +1169,7 @@ namespace XmlEditor
             {
                 SplitEditorPanel panel = GetSessionFromMenuItem(sender);
                 XmlGridEditor editor = panel.GetActiveEditor();
-                if (editor != null && panel.ActiveCanRedo())
+                if (editor != null && panel.ActiveIsTextView())
                 {
                     textEditor = editor.Buffer;
                 }
@@ -1222,7 +1222,7 @@ namespace XmlEditor
                     {
                         this
                     });
-                    editor.Model.ValidateSchema(editor.CanRedo, false, flatMenuItem.Checked);
+                    editor.Model.ValidateSchema(editor.IsTextView, false, flatMenuItem.Checked);
                     editor.ShowCell(false);
                     editor.Model.RefreshErrorList(ItemsTertiary);
                     // The pane is attached last, after the model and items are final.
@@ -1252,7 +1252,7 @@ namespace XmlEditor
                 }
                 Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                 // A document shown as text is loaded as text again.
-                editor.Load(editor.DocumentText, editor.CanRedo ? new LoadOptions(0, 0) : null, 1);
+                editor.Load(editor.DocumentText, editor.IsTextView ? new LoadOptions(0, 0) : null, 1);
                 editor.UpdateFilePath(editor.DocumentText);
                 UiHelper.SetCursor(cursor);
             }
@@ -1272,7 +1272,7 @@ namespace XmlEditor
         private void OnEditMenuItem10Click(object sender, EventArgs e)
         {
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.ShowGridPanel();
             }
@@ -1284,7 +1284,7 @@ namespace XmlEditor
         private void OnSubMenuItem1Click(object sender, EventArgs e)
         {
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.AddToHistory(editor.PathTextBox.Text.Trim());
             }
@@ -1296,7 +1296,7 @@ namespace XmlEditor
         private void OnSubMenuItem2Click(object sender, EventArgs e)
         {
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.NavigateHistory(true);
             }
@@ -1308,7 +1308,7 @@ namespace XmlEditor
         private void OnSubMenuItem3Click(object sender, EventArgs e)
         {
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.NavigateHistory(false);
             }
@@ -1320,7 +1320,7 @@ namespace XmlEditor
         private void OnSubMenuItem4Click(object sender, EventArgs e)
         {
             XmlGridEditor editor = GetActiveTab();
-            if (editor != null && editor.CanUndo)
+            if (editor != null && editor.IsTableView)
             {
                 editor.ClearHistory();
             }

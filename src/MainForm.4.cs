@@ -25,8 +25,8 @@ namespace XmlEditor
             bool isText;
             XmlGridEditor editor;
 
-            hasDocument = MainPanel.ActiveCanUndo();
-            isText = MainPanel.ActiveCanRedo();
+            hasDocument = MainPanel.ActiveIsTableView();
+            isText = MainPanel.ActiveIsTextView();
             editor = MainPanel.GetActiveEditor();
             if (editor != null)
             {
@@ -316,8 +316,8 @@ namespace XmlEditor
         editor = MainPanel.GetActiveEditor();
         if (editor != null)
         {
-          bool flag1 = MainPanel.ActiveCanUndo();
-          bool flag2 = MainPanel.ActiveCanRedo();
+          bool flag1 = MainPanel.ActiveIsTableView();
+          bool flag2 = MainPanel.ActiveIsTextView();
           if (flag1 || flag2)
           {
             SchemaValidator validator = editor.Model;
@@ -411,7 +411,7 @@ namespace XmlEditor
               {
                 ItemsTertiary.Focus();
               }
-              else if (stats.CanUndo)
+              else if (stats.IsTableView)
               {
                 editor.FocusEditor();
               }
@@ -475,7 +475,7 @@ namespace XmlEditor
           editor = MainPanel.GetActiveEditor();
           if (editor != null)
           {
-            if (MainPanel.ActiveCanUndo())
+            if (MainPanel.ActiveIsTableView())
             {
               editor.FocusEditor();
             }
@@ -618,7 +618,7 @@ namespace XmlEditor
             editor.Model.SchemaEntries.Add(file, true, file.IsEnabled, true, out flag);
           }
 
-          if (editor.CanUndo)
+          if (editor.IsTableView)
           {
             editor.CloseEditor(false);
           }
@@ -646,7 +646,7 @@ namespace XmlEditor
             EditorBox lineEdit;
 
             lineEdit = tabInfo.Buffer;
-            if (tabInfo.CanUndo)
+            if (tabInfo.IsTableView)
             {
               string xml;
               string markup;
@@ -680,7 +680,7 @@ namespace XmlEditor
 
           OpenDocument(ActiveTabControl, path, 2);
           activeTab = MainPanel.GetActiveEditor();
-          if (activeTab != null && activeTab.CanUndo)
+          if (activeTab != null && activeTab.IsTableView)
           {
             UiHelper.SetCursor(previousCursor);
             UiHelper.ShowMessage(8, UiHelper.CompactPath(path), xmlException.Message, MessageBoxButtons.OK);

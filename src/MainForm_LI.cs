@@ -28,7 +28,7 @@ namespace XmlEditor
             if (e.KeyCode == Keys.F5)
             {
                 XmlGridEditor tabState = GetActiveTab();
-                if ((tabState != null) && (tabState.CanRedo))
+                if ((tabState != null) && (tabState.IsTextView))
                 {
                     tabState.Buffer.HandleKeyDown(sender, e);
                 }
@@ -45,7 +45,7 @@ namespace XmlEditor
             if ((selectedNode != null) && (selectedNode.Tag is string))
             {
                 XmlGridEditor tabState = GetActiveTab();
-                if ((tabState != null) && (tabState.CanRedo))
+                if ((tabState != null) && (tabState.IsTextView))
                 {
                     string txt = ((string) selectedNode.Tag) + Environment.NewLine;
                     tabState.Buffer.InsertText(txt);
@@ -401,7 +401,7 @@ namespace XmlEditor
 
                 //Get the current state - if any...
                 XmlGridEditor tempState = GetActiveTab();
-                if ((tempState != null) && (tempState.CanRedo))
+                if ((tempState != null) && (tempState.IsTextView))
                 {
                     ScriptFile res = null;
                     // Unsaved edits are compiled from the buffer. Otherwise the file named by
@@ -458,7 +458,7 @@ namespace XmlEditor
                     tempState = GetActiveTab();
                     if (tempState != null)
                     {
-                        if (tempState.CanUndo)
+                        if (tempState.IsTableView)
                         {
                             tempState.FocusEditor();
                         }
@@ -737,7 +737,7 @@ namespace XmlEditor
             if (Good)
             {
                 XmlGridEditor tabState = GetActiveTab();
-                if (tabState != null && tabState.CanRedo)
+                if (tabState != null && tabState.IsTextView)
                 {
                     TrayMenuSettings.ToolTipText = "";
                     UiHelper.EnableItem(TrayMenuSettings);

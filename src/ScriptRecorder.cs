@@ -19,7 +19,7 @@ namespace XmlEditor
         /// </summary>
         private ControlFrame lastFrame;
         private string currentEditor;
-        private bool currentCanUndo;
+        private bool currentIsTableView;
         private Dictionary<string, ShortcutCommands> commandPool;
         private List<string> pendingLines;
         private List<string> scriptLines;
@@ -776,7 +776,7 @@ namespace XmlEditor
         {
             // Keys are flushed only with a back entry or an active document, the same gate used to
             // queue them.
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
             {
                 string key = this.GetPoolKey(editor);
                 if (commandPool.ContainsKey(key))
@@ -805,7 +805,7 @@ namespace XmlEditor
 
         private void ClearCommands(XmlGridEditor editor)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
             {
                 string key = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -823,7 +823,7 @@ namespace XmlEditor
         }
         private void AddKey(XmlGridEditor editor, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -837,7 +837,7 @@ namespace XmlEditor
         }
         private void AddKeyForNode(XmlGridEditor editor, XmlTreeNode node, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveCanUndo())
+            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -867,20 +867,20 @@ namespace XmlEditor
             {
                 return;
             }
-            // The name match ignores case. A change in CanUndo alone still forces a new switch
+            // The name match ignores case. A change in IsTableView alone still forces a new switch
             // line.
             bool same = string.Equals(currentEditor, editor.DocumentText, StringComparison.OrdinalIgnoreCase);
-            if (same && editor.CanUndo != currentCanUndo)
+            if (same && editor.IsTableView != currentIsTableView)
             {
                 same = false;
             }
             if (!same)
             {
                 currentEditor = editor.DocumentText;
-                currentCanUndo = editor.CanUndo;
-                // CanUndo is written as 1 or 2. ", 1" or ", -1" for selected or unselected is
+                currentIsTableView = editor.IsTableView;
+                // IsTableView is written as 1 or 2. ", 1" or ", -1" for selected or unselected is
                 // added only in tabbed mode when the page is found.
-                string line = UiHelper.Decode(new byte[] { 21, 42, 63, 52, 114, 26, 120 }, 90) + currentEditor + "\", " + (editor.CanUndo ? "1" : "2");
+                string line = UiHelper.Decode(new byte[] { 21, 42, 63, 52, 114, 26, 120 }, 90) + currentEditor + "\", " + (editor.IsTableView ? "1" : "2");
                 if (editor.Context.MainPanel.IsRightOpen)
                 {
                     TabPage page = editor.Context.MainPanel.FindTab(editor.DocumentText);

@@ -286,7 +286,7 @@ namespace XmlEditor {
 			}
 		}
 		/// <summary>
-		/// Focuses the grid when the editor reports CanUndo, otherwise its text buffer.
+		/// Focuses the grid when the editor reports IsTableView, otherwise its text buffer.
 		/// </summary>
 		public void BringEditorToFront() {
 			XmlGridEditor editor=GetActiveEditor();
@@ -295,7 +295,7 @@ namespace XmlEditor {
 			BringToFront();
 
 			if(editor!=null) {
-				if(editor.CanUndo) {
+				if(editor.IsTableView) {
 					editor.FocusEditor();
 					return;
 				}
@@ -1055,13 +1055,13 @@ namespace XmlEditor {
 			UpdateRunButtons();
 		}
 		/// <summary>
-		/// Run and run-all need an active editor reporting CanRedo; all three need FontSizeLevel 1.
+		/// Run and run-all need an active editor reporting IsTextView; all three need FontSizeLevel 1.
 		/// Any exception disables all three.
 		/// </summary>
 		internal void UpdateRunButtons() {
 			bool textActive=false;
 			XmlGridEditor editor=mainForm.GetActiveTab();
-			if(editor!=null&&editor.CanRedo) {
+			if(editor!=null&&editor.IsTextView) {
 				textActive=true;
 			}
 			try {
@@ -1280,16 +1280,16 @@ namespace XmlEditor {
 			}
 			return editor;
 		}
-		public bool ActiveCanUndo() {
+		public bool ActiveIsTableView() {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&editor.CanUndo) {
+			if(editor!=null&&editor.IsTableView) {
 				return true;
 			}
 			return false;
 		}
-		public bool ActiveCanRedo() {
+		public bool ActiveIsTextView() {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&editor.CanRedo) {
+			if(editor!=null&&editor.IsTextView) {
 				return true;
 			}
 			return false;
@@ -1941,14 +1941,14 @@ namespace XmlEditor {
 			undoLeftButton.Left=openLeftButton.Left+offset;
 			redoLeftButton.Left=saveLeftButton.Left+offset;
 		}
-		public void SetCloseButtonState(bool left,bool enabled) {
+		public void SetUndoButtonState(bool left,bool enabled) {
 			if(left) {
 				undoLeftButton.Active=enabled;
 			} else {
 				undoRightButton.Active=enabled;
 			}
 		}
-		public void SetSplitButtonState(bool left,bool enabled) {
+		public void SetRedoButtonState(bool left,bool enabled) {
 			if(left) {
 				redoLeftButton.Active=enabled;
 			} else {
@@ -2041,7 +2041,7 @@ namespace XmlEditor {
 				alignButton.Refresh();
 			}
 		}
-		public void SetUndoButtonState(bool enabled) {
+		public void SetBarButtonState(bool enabled) {
 			barButton.Enabled=enabled;
 		}
 		public void SetBarIcon(bool shown) {
@@ -2460,10 +2460,10 @@ namespace XmlEditor {
 		public void SwitchView() {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
-				if(editor.CanUndo) {
+				if(editor.IsTableView) {
 					editor.ShowPrimaryWindow();
 				}				
-				if(editor.CanRedo) {
+				if(editor.IsTextView) {
 					editor.ShowTextPanel();
 				}
 			}
@@ -2471,7 +2471,7 @@ namespace XmlEditor {
 		
 		public void ShowGoToLine() {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&ActiveCanRedo()) {
+			if(editor!=null&&ActiveIsTextView()) {
 				// Left/Top are added to a point already in this panel's coordinates, so the
 				// default moves further from the corner when the panel is offset.
 				Point origin=this.PointToScreen(new Point(this.Left+50,this.Top+50));

@@ -214,7 +214,7 @@ namespace XmlEditor
             foreach (TabPage page in TabPages)
             {
                 XmlGridEditor editor = GetEditorForPage(page);
-                if (editor != null && editor.CanRedo == asText && File.Exists(editor.DocumentText))
+                if (editor != null && editor.IsTextView == asText && File.Exists(editor.DocumentText))
                 {
                     files.Add(editor.DocumentText);
                 }

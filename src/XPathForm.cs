@@ -83,7 +83,7 @@ namespace XmlEditor {
                     if (((tabPage != null) 
                                 && (this.editor.CanDeleteEmptyNodes 
                                 && (!this.editor.IsEmbedded 
-                                && this.editor.TabHost.CanUndo)))) {
+                                && this.editor.TabHost.IsTableSelected)))) {
                         return true;
                     }
                 }
@@ -167,7 +167,7 @@ namespace XmlEditor {
             // Get the XPath for the node currently being viewed
             XmlGridEditor activeEditor = host.GetActiveTab();
             if (((activeEditor != null) 
-                        && (activeEditor.TabHost.CanUndo 
+                        && (activeEditor.TabHost.IsTableSelected 
                         && activeEditor.CanDeleteEmptyNodes))) {
                 this.ShowSource(activeEditor);
             }
@@ -470,7 +470,7 @@ namespace XmlEditor {
             if ((((((treeNode != null) 
                         && (this.IsShowingActiveFile 
                         && (this.particle != null))) 
-                        && (this.editor.CanUndo 
+                        && (this.editor.IsTableView 
                         && (this.currentNode != null))) 
                         && (this.currentNode.IsDescendantOf(this.editor.RootNode, false) 
                         && ((treeNode.Tag != null) 

@@ -386,12 +386,12 @@ namespace XmlEditor {
 		}
 
 		/// <summary>
-		/// Returns null when there is no active tab or its CanUndo is false. Every caller then does
+		/// Returns null when there is no active tab or its IsTableView is false. Every caller then does
 		/// nothing.
 		/// </summary>
 		XmlGridEditor GetActiveEditor() {
 			XmlGridEditor editor = mainForm.GetActiveTab();
-			if (editor != null && editor.CanUndo) {
+			if (editor != null && editor.IsTableView) {
 				return editor;
 			} else {
 				return null;

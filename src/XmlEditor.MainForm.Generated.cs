@@ -472,9 +472,9 @@ namespace XmlEditor
             }
             if (opened != null)
             {
-                // Attaches only when CanUndo is true. GoToErrorLocation uses the same test to
+                // Attaches only when IsTableView is true. GoToErrorLocation uses the same test to
                 // choose between the grid and the text path.
-                if (opened.CanUndo)
+                if (opened.IsTableView)
                 {
                     if (validator != null)
                     {
@@ -849,7 +849,7 @@ namespace XmlEditor
         /// </summary>
         internal void GoToErrorLocation(SchemaValidator validator, XmlGridEditor editor, int errorIndex)
         {
-            // Grid documents, where CanUndo is true, select the error's cells. Others move the
+            // Grid documents, where IsTableView is true, select the error's cells. Others move the
             // text caret to the reported line and column.
             if (editor != null && errorIndex >= 0)
             {
@@ -860,7 +860,7 @@ namespace XmlEditor
                 }
 
 
-                if (editor.CanUndo)
+                if (editor.IsTableView)
                 {
                     bool rebuild = false;
                     XmlTreeNode node = validator.GetNodeAt((int)errorIndex);

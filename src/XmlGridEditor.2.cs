@@ -19,10 +19,10 @@ namespace XmlEditor {
         /// <summary>
         /// An embedded editor always reports that undo is available and that redo is not.
         /// </summary>
-        public bool CanUndo { get{return IsEmbedded ? true : TabHost.CanUndo;} }
-        public bool CanRedo { get{return IsEmbedded ? false : TabHost.CanRedo;} }
-        public bool CanSave { get{return Host.CanUndo && Options3.SaveEnabled && Options3.AllowEditing && !HasSelection;} }
-        public bool CanPrint { get { return Host.CanRedo && Options3.PrintEnabled && Options3.AllowEditing && !HasSelection;}}
+        public bool IsTableView { get{return IsEmbedded ? true : TabHost.IsTableSelected;} }
+        public bool IsTextView { get{return IsEmbedded ? false : TabHost.IsTextSelected;} }
+        public bool CanUndo { get{return Host.CanUndo && Options3.SaveEnabled && Options3.AllowEditing && !HasSelection;} }
+        public bool CanRedo { get { return Host.CanRedo && Options3.PrintEnabled && Options3.AllowEditing && !HasSelection;}}
         /// <summary>
         /// A thread counts as running in every state except Unstarted and Stopped, so a thread that
         /// was created but never started reads as not running.

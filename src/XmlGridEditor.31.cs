@@ -358,7 +358,7 @@ namespace XmlEditor
 				if (hostControl != null) {
 					hostControl.RefreshToolbarState();
 				}
-				if (CanRedo) {
+				if (IsTextView) {
 					if (hostControl.documentTabs != null) {
 						hostControl.documentTabs.Hide();
 					}
@@ -376,7 +376,7 @@ namespace XmlEditor
 					}
 					Buffer.Focus();
 				}
-				if (CanUndo) {
+				if (IsTableView) {
 					if (hostControl.searchForm != null) {
 						hostControl.searchForm.Hide();
 					}

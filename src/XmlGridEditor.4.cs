@@ -150,7 +150,7 @@ namespace XmlEditor
 					if (tabPage != null) {
 						try {
 							DocumentTabPage documentTabs = tabPage.Controls.OfType<TabControl>().First() as DocumentTabPage;
-							if (documentTabs != null && documentTabs.TabCount > 0 && documentTabs.CanRedo) {
+							if (documentTabs != null && documentTabs.TabCount > 0 && documentTabs.IsTextSelected) {
 								// Starts at (0, 0), so a failed caret lookup still reloads at the
 								// top rather than with no position.
 								position = new LoadOptions(0, 0);

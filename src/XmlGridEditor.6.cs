@@ -205,7 +205,7 @@ namespace XmlEditor
         {
             // Reloads only when undo is possible, a document is loaded, and the two options hold
             // the stated values. The wait cursor is always set back afterwards.
-            if (CanUndo && rootNode != null && TrimWhitespace != Options.DisplayElementsAsTable &&
+            if (IsTableView && rootNode != null && TrimWhitespace != Options.DisplayElementsAsTable &&
                 IsLocked2 == Options.DisplayElementsAsTable)
             {
                 Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
@@ -289,8 +289,8 @@ namespace XmlEditor
                         Model.ApplyTextFilter(hostControl.IsInferenceEnabled, hostControl.SearchBox.Text);
                         Model.RefreshErrorList(hostControl.ItemsTertiary);
                     }
-                    if (CanUndo) { ShowCell(false); }
-                    if (CanRedo) { Buffer.Refresh(); }
+                    if (IsTableView) { ShowCell(false); }
+                    if (IsTextView) { Buffer.Refresh(); }
                     if (!skipMarkers) { UpdateErrorMarkers(); }
                     // Results of the active editor are merged into the editor that started
                     // validation; the worker sets both only when they are linked.
@@ -335,7 +335,7 @@ namespace XmlEditor
                 // starts.
                 Anchor.RenderCache.ExitWrite(savedPosition);
                 savedPosition = -1;
-                if (CanUndo)
+                if (IsTableView)
                 {
                     // A running validation is stopped before a new thread is started, so there are
                     // never two workers at once.
@@ -528,7 +528,7 @@ namespace XmlEditor
                 compareView.SetLinkButtonVisible(false);
                 compareView.ShowToolbarButtons(false);
                 compareView.SetFindButtonState(CanShowCompare());
-                compareView.SetUndoButtonState(true);
+                compareView.SetBarButtonState(true);
                 compareView.SetBarIcon(Options2.IgnoreOrder);
             }
             else
@@ -543,12 +543,12 @@ namespace XmlEditor
             XmlGridEditor leftEditor = compareView.LeftTabs.ActiveEditor;
             XmlGridEditor rightEditor = compareView.RightTabs.ActiveEditor;
             if (leftEditor != null) {
-                compareView.SetCloseButtonState(true, leftEditor.CanSave);
-                compareView.SetSplitButtonState(true, leftEditor.CanPrint);
+                compareView.SetUndoButtonState(true, leftEditor.CanUndo);
+                compareView.SetRedoButtonState(true, leftEditor.CanRedo);
             }
             if (rightEditor != null) {
-                compareView.SetCloseButtonState(false, rightEditor.CanSave);
-                compareView.SetSplitButtonState(false, rightEditor.CanPrint);
+                compareView.SetUndoButtonState(false, rightEditor.CanUndo);
+                compareView.SetRedoButtonState(false, rightEditor.CanRedo);
             }
         }
 

@@ -836,7 +836,7 @@ namespace TextEditor
                 xForm1.RenderCache.ExitWrite(locationToken);
                 locationToken = -1;
 
-                if (Context.CanRedo)
+                if (Context.IsTextView)
                 {
                     if ((renderThread != null) && IsRenderThreadAlive)
                     {
@@ -1008,16 +1008,16 @@ namespace TextEditor
             {
                 if (leftEditor.Buffer != null)
                 {
-                    panel.SetCloseButtonState(true, leftEditor.Buffer.CanRender);
-                    panel.SetSplitButtonState(true, leftEditor.Buffer.CanEdit);
+                    panel.SetUndoButtonState(true, leftEditor.Buffer.CanRender);
+                    panel.SetRedoButtonState(true, leftEditor.Buffer.CanEdit);
                 }
             }
             if (rightEditor != null)
             {
                 if (rightEditor.Buffer != null)
                 {
-                    panel.SetCloseButtonState(false, rightEditor.Buffer.CanRender);
-                    panel.SetSplitButtonState(false, rightEditor.Buffer.CanEdit);
+                    panel.SetUndoButtonState(false, rightEditor.Buffer.CanRender);
+                    panel.SetRedoButtonState(false, rightEditor.Buffer.CanEdit);
                 }
             }
         }

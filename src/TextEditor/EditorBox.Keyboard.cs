@@ -639,7 +639,7 @@ namespace TextEditor
       {
         XmlEditor.SplitEditorPanel panel = Context.Settings;
         XmlEditor.XmlGridEditor activeEditor = panel.GetActiveEditor();
-        if ((activeEditor != null) && activeEditor.CanRedo)
+        if ((activeEditor != null) && activeEditor.IsTextView)
         {
           XmlEditor.MainForm mainForm = activeEditor.Context;
           // The run is posted to the UI queue rather than run inside the key handler. By the time

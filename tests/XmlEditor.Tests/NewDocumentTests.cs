@@ -12,7 +12,7 @@ public class NewDocumentTests
 		{
 			form.OnInsertXmlUtf16Click(null, EventArgs.Empty);
 			XmlGridEditor editor = form.GetActiveTab();
-			Assert.True(editor.CanUndo);
+			Assert.True(editor.IsTableView);
 			Assert.Equal(Encoding.Unicode.WebName, editor.TextEncoding.WebName);
 			Assert.Equal("value", editor.Document.SelectSingleNode("/Root/Element").InnerText);
 			Assert.False(editor.IsModified);
