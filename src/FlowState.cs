@@ -1363,9 +1363,9 @@ namespace XmlEditor
 									if (!node.IsAttribute)
 									{
 										XmlTreeNode kept = target;
-										// Deleted partner children are skipped. If all are
-										// deleted, the last child is used. A deleted node keeps
-										// the first child.
+										// Attribute partner children are skipped. If all are
+										// attributes, the last child is used. An attribute node
+										// keeps the first child.
 										while (kept != null && kept.IsAttribute)
 										{
 											kept = kept.NextSibling;
@@ -1587,9 +1587,9 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// A candidate of a different deleted state substitutes only when it is not deleted. The
-		/// later checks cover the first position, the group head, and any non-ignorable read
-		/// candidate that is not a non-head group member.
+		/// A candidate with a different attribute flag substitutes only when it is not an
+		/// attribute. The later checks cover the first position, the group head, and any
+		/// non-ignorable read candidate that is not a non-head group member.
 		/// </summary>
 		public bool CanSubstitute (XmlTreeNode node, FlowState otherState, XmlTreeNode candidate)
 		{

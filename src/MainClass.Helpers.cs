@@ -272,7 +272,7 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Looks the node up again by name and deleted state in its group, and falls back to the
+        /// Looks the node up again by name and attribute flag in its group, and falls back to the
         /// node passed in when no node is found there.
         /// </summary>
         private XmlTreeNode ResolveNode(XmlTreeNode node, string name, XmlTreeNode groupFirst, bool isAttribute)

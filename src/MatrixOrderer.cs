@@ -175,8 +175,8 @@ namespace XmlEditor
                   if (!child.IsWhitespace) {
                     int currentIndex = child.SourceIndex;
                     bool currentIsAttribute = child.IsAttribute;
-                    // No arc is made when the predecessor is deleted and the current child is not.
-                    // Every other pairing links predecessor to current.
+                    // No arc is made when the predecessor is an attribute and the current child is
+                    // not. Every other pairing links predecessor to current.
                     if (!previousIsAttribute || currentIsAttribute) {
                       // domain holds the arc as a row of the later child and feeds its degree.
                       // constraints holds the same arc seen from the earlier child and drives

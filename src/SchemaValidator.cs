@@ -1704,8 +1704,8 @@ namespace XmlEditor
                         XmlTreeNode candidate = null;
                         foreach (XmlTreeNode child in node.ChildrenOrEmpty)
                         {
-                            // The loop stops at the first child that is not deleted, so only a
-                            // leading run of deleted children is examined as candidates.
+                            // The loop stops at the first child that is not an attribute, so only a
+                            // leading run of attribute children is examined as candidates.
                             if (!child.IsAttribute)
                                 break;
 

@@ -361,7 +361,7 @@ namespace XmlEditor
                     bool recorded = this.IsRecorded(editor);
                     this.FlushCommands(editor);
                     // Choice of line form: queued keys first, then the first child of a group
-                    // (name included, with "@" when deleted), then a value node that has a value,
+                    // (name included, "@" for an attribute), then a value node that has a value,
                     // then the general form.
                     if (recorded)
                     {

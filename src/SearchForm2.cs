@@ -786,7 +786,7 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// Changes to column heads, structural nodes and deleted namespace declarations can shift
+		/// Changes to column heads, structural nodes and attribute namespace declarations can shift
 		/// matches beyond the node itself, so the whole document is searched again.
 		/// </summary>
 		private bool NeedsFullRefresh(XmlTreeNode node)

@@ -519,9 +519,9 @@ namespace XmlEditor {
                             break;
                         }
                         else {
-                            // For an element, this skips the run of deleted siblings that follows,
-                            // so the new child lands after them rather than between them and their
-                            // predecessor.
+                            // For an element, this skips the run of attribute siblings that
+                            // follows, so the new child lands after them rather than between
+                            // them and their predecessor.
                             if (((sibling.IsAttribute == true) 
                                         && (isAttribute == false))) {
                                 while (((sibling.NextSibling != null) 

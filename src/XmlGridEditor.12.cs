@@ -163,11 +163,11 @@ namespace XmlEditor
                     // 丢弃原始行和可折叠行的拖放
                     if (target.IsAttribute)
                     {
-                        // A deleted target accepts a drop only if it is an element whose
-                        // counterpart is missing or not deleted, and then only below it. A deleted
-                        // text node, or one whose counterpart is also deleted, is refused. This
-                        // applies whenever the source is deleted or folded, or when the drag is
-                        // neither a merge nor a combine.
+                        // An attribute target accepts a drop only if it is an element whose
+                        // counterpart is missing or not an attribute, and then only below it. An
+                        // attribute text node, or one whose counterpart is also an attribute, is
+                        // refused. This applies whenever the source is an attribute or folded, or
+                        // when the drag is neither a merge nor a combine.
                         if (Drag.HasAttributeSource || Drag.HasFoldedSource ||
                             (!Drag.IsMerging && !Drag.IsCombining))
                         {
@@ -949,7 +949,7 @@ namespace XmlEditor
 
         /// <summary>
         /// This mirrors ExpandSubtree. When locked, a folded node is collapsed only if it is not
-        /// deleted.
+        /// an attribute.
         /// </summary>
         public void CollapseSubtree(XmlTreeNode node)
         {

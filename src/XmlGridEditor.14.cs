@@ -125,7 +125,7 @@ namespace XmlEditor {
 										node.IsModified = true;
 										node.WriteToXmlNode(Options3, Changes, namespaceManager);
 										XmlTreeNode parent = node.Parent;
-										// A deleted node here stands for an attribute. Renaming a
+										// An attribute node here is an XML attribute. Renaming a
 										// child of a namespace declaration is recorded so the
 										// declarations can be rebuilt after the loop.
 										if (node.IsAttribute && parent != null) {

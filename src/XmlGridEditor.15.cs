@@ -252,7 +252,7 @@ namespace XmlEditor
                         {
                             XmlTreeNode columnNode = group.GetColumnNode(column);
                             string columnName = group.GetColumnName(column);
-                            // Deleted column nodes are removed from the copy as attributes; all
+                            // Attribute column nodes are removed from the copy as attributes; all
                             // other columns are removed as child nodes with that name.
                             if(columnNode.IsAttribute)
                             {
@@ -376,9 +376,9 @@ namespace XmlEditor
                             {
                                 output.Append(previousXml.OuterXml);
                             }
-                            // A deleted cell is rendered through a copy of its nearest non-deleted
-                            // ancestor, looking at most two levels up. Children that are not
-                            // selected are stripped from that copy.
+                            // An attribute cell is rendered through a copy of its nearest
+                            // non-attribute ancestor, looking at most two levels up. Children
+                            // that are not selected are stripped from that copy.
                             if (node.IsAttribute)
                             {
                                 XmlTreeNode parentNode = node.Parent;

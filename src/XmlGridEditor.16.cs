@@ -265,8 +265,8 @@ namespace XmlEditor
                         // Reaching an existing container copy means this chain joins one built
                         // earlier, so the copy is only attached and the walk stops below.
                         containerCopy.InsertChildAt(-1, copy, false);
-                        // A deleted row stands for an attribute of its container, so the attribute
-                        // of that name is moved onto the container copy.
+                        // An attribute row stands for an attribute of its container, so the
+                        // attribute of that name is moved onto the container copy.
                         if (copy.IsAttribute && copy.XmlNode != null)
                         {
                             XmlAttribute attribute = copy.XmlNode.Attributes[copy.Name];
@@ -289,10 +289,10 @@ namespace XmlEditor
                             }
                             if (containerCopyXml.Attributes != null)
                             {
-                                // Container attributes are dropped unless the source is a deleted
-                                // row; then only the attribute with the source's name is kept. The
-                                // loop runs backwards so RemoveAt does not shift attributes still
-                                // to be checked.
+                                // Container attributes are dropped unless the source is an
+                                // attribute row; then only the attribute with the source's name is
+                                // kept. The loop runs backwards so RemoveAt does not shift
+                                // attributes still to be checked.
                                 if (!source.IsAttribute)
                                 {
                                     containerCopyXml.Attributes.RemoveAll();
@@ -318,9 +318,9 @@ namespace XmlEditor
                         containerCopy.Parent = null;
                         containerCopy.XmlNode = containerCopyXml;
                         containerCopy.PrecedingXmlNode = null;
-                        // A deleted row's nodes are pointed at the container XML; their whitespace
-                        // flag is set one step later, once the container copy has a parent whose
-                        // whitespace is known.
+                        // An attribute row's nodes are pointed at the container XML; their
+                        // whitespace flag is set one step later, once the container copy has a
+                        // parent whose whitespace is known.
                         if (copy.IsAttribute)
                         {
                             copy.SetNodeRecursive(containerCopyXml);
@@ -439,10 +439,10 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Returns the first row that is not deleted and has an XmlNode. With start &lt;= end it
-        /// scans rows[start] up to rows[end - 1]; otherwise it scans backwards from rows[start - 1]
-        /// down to rows[end]; for start 5 and end 2 it checks 4, 3, 2. Returns null for a negative
-        /// bound or when nothing qualifies.
+        /// Returns the first row that is not an attribute and has an XmlNode. With start &lt;= end
+        /// it scans rows[start] up to rows[end - 1]; otherwise it scans backwards from
+        /// rows[start - 1] down to rows[end]; for start 5 and end 2 it checks 4, 3, 2. Returns null
+        /// for a negative bound or when nothing qualifies.
         /// </summary>
         private XmlTreeNode FindAdjacentRow(List<XmlTreeNode> rows, int start, int end)
         {
@@ -565,7 +565,7 @@ namespace XmlEditor
                         XmlNode itemNode = item.XmlNode;
                         if (itemNode != null)
                         {
-                            // Deleted rows stand for attributes, so they are removed from the
+                            // Attribute rows stand for attributes, so they are removed from the
                             // replacement's attributes instead of being skipped as child nodes.
                             if (item.IsAttribute)
                             {

@@ -128,15 +128,15 @@ namespace XmlEditor
                         bDocElem = (iiCurrent.IsTextNode && (iiCurrent.Parent.Name == "<Text>"));
                     }
                     bool bAttribute = (iiCurrent.SourceIndex >= 0);
-                    // Nothing is inserted at the top level, into read-only nodes, on a deleted
+                    // Nothing is inserted at the top level, into read-only nodes, on an attribute
                     // text node, on an attribute (SourceIndex >= 0) or under a "<Text>" parent.
                     if ((iiCurrent.Parent != rootNode) && (iiCurrent.IsEditable()) && (!bEnvelope) && (!bAttribute) && (!bDocElem))
                     {
                         NavigateImmediate(false, true);
                         int iPosition;
-                        // For a deleted current node, the new block goes before the next undeleted
-                        // sibling, or after the last child if there is none. It is never placed
-                        // before the parent's first child position.
+                        // For an attribute current node, the new block goes before the next
+                        // non-attribute sibling, or after the last child if there is none. It is
+                        // never placed before the parent's first child position.
                         if (iiCurrent.IsAttribute)
                         {
                             XmlTreeNode iiParent = iiCurrent.Parent;
@@ -431,8 +431,8 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Elements only, or nodes of type None: not top level, not locked, deleted, text, grouped
-        /// or invalid.
+        /// Elements only, or nodes of type None: not top level, not locked, attribute, text,
+        /// grouped or invalid.
         /// </summary>
         internal bool IsPlainElement(XmlTreeNode node)
         {
@@ -679,7 +679,7 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// In envelope mode, finds a run of at least two same-named, undeleted children of the
+        /// In envelope mode, finds a run of at least two same-named, non-attribute children of the
         /// node's parent. In normal mode, widens the selected siblings outward to the full run of
         /// same-named element siblings. All outputs are null whenever false is returned.
         /// </summary>

@@ -241,7 +241,7 @@ namespace XmlEditor
 						{
 							if (node.IsAttribute)
 							{
-								// For a deleted-state text node, the XML node is its owning
+								// For an attribute-flagged text node, the XML node is its owning
 								// element, and the attribute is found by the parent cell's name.
 								XmlAttribute lpAttr = lpXmlNode.Attributes[node.Parent.Name];
 								lpXmlNode.Attributes.Remove(lpAttr);

@@ -86,7 +86,7 @@ namespace XmlEditor
                     childNode = child.XmlNode;
                     if (childNode != null)
                     {
-                        // Deleted children are not copied into the new node. They are recorded so
+                        // Attribute children are not copied into the new node. They are recorded so
                         // their text can be re-linked against the new parent and their own
                         // whitespace or node.
                         if (child.IsAttribute)
@@ -345,7 +345,7 @@ namespace XmlEditor
         /// <summary>
         /// Collects the names the schema allows under an element by using the nearest XML node,
         /// which is the element's own node or an ancestor's when the element has none yet. Text and
-        /// deleted nodes get an empty result.
+        /// attribute nodes get an empty result.
         /// </summary>
         private ParticleInfo BuildChoiceContext(XmlTreeNode element)
         {
@@ -610,9 +610,9 @@ namespace XmlEditor
         }
 
         /// <summary>
-        /// Appends a tree node's XML to the parent being rebuilt. A deleted node is re-parented in
-        /// place. Any other node is appended as a copy, with the whitespace template cloned ahead
-        /// of it, and the copy is returned.
+        /// Appends a tree node's XML to the parent being rebuilt. An attribute node is re-parented
+        /// in place. Any other node is appended as a copy, with the whitespace template cloned
+        /// ahead of it, and the copy is returned.
         /// </summary>
         private XmlTreeNode AttachNode(XmlTreeNode node, XmlNode parent, XmlNode whitespace)
         {
@@ -624,8 +624,8 @@ namespace XmlEditor
             {
                 if (node.IsAttribute)
                 {
-                    // A deleted node that is its own leading whitespace has a flag set for the new
-                    // parent before it is re-parented.
+                    // An attribute node that is its own leading whitespace has a flag set for the
+                    // new parent before it is re-parented.
                     if (node.PrecedingXmlNode == node.XmlNode)
                     {
                         node.SetNodeRecursiveFlag(parent);
@@ -828,7 +828,7 @@ namespace XmlEditor
                             IsTextNode = true
                         };
                         textChild.SetMarkedState(false);
-                        // Attribute placeholders are flagged as deleted and get default values
+                        // Attribute placeholders carry the attribute flag and get default values
                         // instead of an XML node in the fragment.
                         if (isAttribute)
                         {

@@ -432,8 +432,8 @@ namespace XmlEditor
                                     {
                                         if (!item.IsTextNode)
                                         {
-                                            // A deleted item gets an "@" prefix, so it sorts apart
-                                            // from a live item of the same name.
+                                            // An attribute item gets an "@" prefix, so it sorts
+                                            // apart from a non-attribute item of the same name.
                                             attributeName = (item.IsAttribute ? "@" : "") + item.Name;
                                             if (item.ChildCount <= 0)
                                             {

@@ -12,8 +12,8 @@ namespace XmlEditor
     {
         /// <summary>
         /// Opens the selected repeating group as a sub-table in its own window and returns that
-        /// window. Returns null when nothing usable is selected: a first-of-group node that is not
-        /// deleted, is not a "&lt;Text&gt;" cell, and whose selection width equals its column span.
+        /// window. Returns null when nothing usable is selected: a first-of-group non-attribute
+        /// node that is not a "&lt;Text&gt;" cell and whose selection width equals its column span.
         /// </summary>
         private OpacityForm OpenSubTable()
         {
@@ -664,7 +664,7 @@ namespace XmlEditor
                             }
                             if (child != null)
                             {
-                                // A deleted-flagged child is a control element. It updates the
+                                // An attribute-flagged child is a control element. It updates the
                                 // matching control's text, or it is reinserted at the source's
                                 // text index.
                                 if (child.IsAttribute)

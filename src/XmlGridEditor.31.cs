@@ -187,7 +187,7 @@ namespace XmlEditor
 							nodeText = FragmentParser.EscapeJsonString(nodeText);
 							TryReplaceText(nodeText, startLine, startColumn);
 						} else if (textNode != null) {
-							// Climbs past text markers and deleted text nodes to the first node
+							// Climbs past text markers and attribute text nodes to the first node
 							// whose name can be found in the text; a null parent ends the climb
 							// with nothing selected.
 							while (textNode.IsTextMarker || (textNode.IsTextNode && textNode.IsAttribute)) {

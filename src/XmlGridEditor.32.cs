@@ -639,7 +639,7 @@ namespace XmlEditor
 
 		/// <summary>
 		/// Climbs from the focused node to the nearest element cell that has an XmlNode, has Kind
-		/// 0, and is neither text, deleted nor a plain text marker. Returns null when there is
+		/// 0, and is neither text, an attribute nor a plain text marker. Returns null when there is
 		/// none.
 		/// </summary>
 		public XmlTreeNode GetTargetNode(bool skipParent)

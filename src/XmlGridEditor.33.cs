@@ -130,9 +130,9 @@ namespace XmlEditor
                             child = node.ChildrenOrEmpty[childPos];
                             if ((!child.IsInGroup) && (!child.IsTextNode) && (child.NodeType != System.Xml.XmlNodeType.Comment) && (child.IsWhitespace == false))
                             {
-                                // Deleted children are prefixed with ">" so that a deleted child
-                                // and a live child with the same name never count as a shared
-                                // name.
+                                // Attribute children are prefixed with ">" so that an attribute
+                                // child and a non-attribute child with the same name never count as
+                                // a shared name.
                                 names.Add((child.IsAttribute ? ">" : "") + child.Name);
                             }
                         }

@@ -49,8 +49,8 @@ namespace XmlEditor
 							leftTextIndices[leftTextCount++] = leftIndex;
 						}
 					}
-					// In the deleted pass only the leading run of deleted children is scanned; the
-					// first live child ends it. The live pass scans every child.
+					// In the attribute pass only the leading run of attribute children is scanned;
+					// the first non-attribute child ends it. The other pass scans every child.
 					if (isAttribute && !child.IsAttribute)
 					{
 						break;
@@ -220,8 +220,8 @@ namespace XmlEditor
 				}
 				// Second matching pass: unmatched nodes are hashed again by key alone, so nodes
 				// with the same name but different content can still pair. The prefixes keep apart
-				// unsourced references, deleted nodes, and live nodes with or without attributes,
-				// so two nodes sharing a key but in different groups never collide.
+				// unsourced references, attribute nodes, and other nodes with or without
+				// attributes, so two nodes sharing a key but in different groups never collide.
 				leftHashCount = 0;
 				rightHashCount = 0;
 				for (int n = 0; n < leftRemaining; n++)
@@ -720,8 +720,8 @@ namespace XmlEditor
 					DiffPairedChildren(leftNode, otherEditor, rightNode);
 					return;
 				}
-				// Deleted children are diffed before live ones. Each pass sees only the children
-				// in its own state.
+				// Attribute children are diffed before the others. Each pass sees only the children
+				// with its own attribute flag.
 				DiffChildren(leftNode, otherEditor, rightNode, true);
 				DiffChildren(leftNode, otherEditor, rightNode, false);
 			}

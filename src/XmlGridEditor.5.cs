@@ -125,7 +125,7 @@ namespace XmlEditor
 
         private int CountSiblingsBefore(XmlTreeNode node)
         {
-            // Returns -1 for text and deleted nodes. Callers test j >= 0 before using it as an
+            // Returns -1 for text and attribute nodes. Callers test j >= 0 before using it as an
             // index.
             int count = -1, i, columnLimit;
             XmlTreeNode sibling;

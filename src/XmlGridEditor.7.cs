@@ -11,8 +11,8 @@ namespace XmlEditor
     {
         /// <summary>
         /// Builds one column order for the element children of startNode and the siblings after it,
-        /// stopping before endNode. Deleted children get a "&gt;" prefix on their key, so a deleted
-        /// and a live element with the same name count as two distinct names.
+        /// stopping before endNode. Attribute children get a "&gt;" prefix on their key, so an
+        /// attribute and a non-attribute element with the same name count as two distinct names.
         /// </summary>
         private List<string> SortElementNames(XmlTreeNode startNode, XmlTreeNode endNode, XmlTreeNode previousNode, XmlTreeNode nextNode)
         {
@@ -108,7 +108,7 @@ namespace XmlEditor
                     }
                 }
             }
-            // Deleted keys take indices 0 to prefixedCount-1 and live keys follow. ComputeOrder
+            // Attribute keys take indices 0 to prefixedCount-1 and other keys follow. ComputeOrder
             // receives prefixedCount and depends on this split.
             prefixedCount = prefixedNames.Count;
             for (int j = 0; j < prefixedCount; j++)
@@ -132,8 +132,8 @@ namespace XmlEditor
                 degrees = new int[size];
             }
             // Second pass: record each adjacent pair of the same kind as an edge. For siblings A,B
-            // the result is before[B,A]=1 and after[A,B]=1. Pairs where one child is deleted and
-            // the other is live give no edge.
+            // the result is before[B,A]=1 and after[A,B]=1. Pairs where one child is an attribute
+            // and the other is not give no edge.
             node = startNode;
             while ((node != null) && (node != endNode))
             {

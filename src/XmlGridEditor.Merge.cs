@@ -28,7 +28,7 @@ namespace XmlEditor
                 }
                 index++;
             }
-            // A deleted text target is renamed to the source's label and its XML rebuilt before
+            // An attribute text target is renamed to the source's label and its XML rebuilt before
             // the main merge.
             if (target.IsAttribute & target.IsTextNode) {
                 target.Name = source.Label();
@@ -65,7 +65,7 @@ namespace XmlEditor
                     else {
                         pasted = UiHelper.CopyNode(source.XmlNode);
                         pastedTree = source.AppendNodeCopyWithText(pasted);
-                        // For a deleted pasted tree, the XML children of the scratch copy are
+                        // For an attribute pasted tree, the XML children of the scratch copy are
                         // removed so that only the node itself is merged.
                         if (pastedTree.IsAttribute) {
                             sourceDeleted = true;
@@ -386,7 +386,7 @@ namespace XmlEditor
                                     }
                                     result.FocusNode = focus;
                                     node.Parent = parent;
-                                    // Deleted nodes still pointing at the scratch copy are unbound
+                                    // Attributes still pointing at the scratch copy are unbound
                                     // and marked modified, so they build their own XML later.
                                     if (node.IsAttribute && node.XmlNode == pasted) {
                                         node.XmlNode = null;
@@ -401,7 +401,7 @@ namespace XmlEditor
                                         }
                                     }
                                     bool merged = false;
-                                    // A pasted deleted node whose name matches an existing
+                                    // A pasted attribute node whose name matches an existing
                                     // attribute overwrites that attribute's value instead of
                                     // adding a duplicate.
                                     if (node.IsAttribute && !node.IsTextNode) {
@@ -418,7 +418,7 @@ namespace XmlEditor
                                     if (!merged) {
                                         if (anchor == null) {
                                             if (node.IsAttribute) {
-                                                // Deleted nodes are inserted after the existing
+                                                // Attribute nodes are inserted after the existing
                                                 // attributes, keeping attributes ahead of other
                                                 // children.
                                                 parent.InsertChildAt(parent.DeletedChildCount, node, false);
@@ -498,7 +498,7 @@ namespace XmlEditor
                                 }
                                 nextSource = source.NextSibling;
                                 if (nextSource != null) {
-                                    // Following siblings with the same name and deleted state,
+                                    // Following siblings with the same name and attribute flag,
                                     // below the top level, are pasted into fresh copies of the
                                     // parent, each placed after the previous one with the source's
                                     // indentation and with its attributes cleared.
@@ -639,7 +639,7 @@ namespace XmlEditor
                         foreach (XmlTreeNode child in
                             row.ChildrenOrEmpty) {
                             if (child.IsTextNode) {
-                                // Text children and deleted children get keys that cannot clash
+                                // Text children and attribute children get keys that cannot clash
                                 // with an element name ("<Text>" and a ">" prefix), matching the
                                 // table's column names.
                                 key = "<Text>";

@@ -146,8 +146,8 @@ namespace XmlEditor {
                     } else {
                         XmlNode parentXml;
                         XmlTreeNode previousNode = child.PreviousNode;
-                        // A deleted previous node does not count, so the element is treated as the
-                        // first child and takes the parent's leading whitespace.
+                        // A previous node that is an attribute does not count, so the element is
+                        // treated as the first child and takes the parent's leading whitespace.
                         if (previousNode != null && previousNode.IsAttribute) {
                             previousNode = null;
                         }
@@ -408,7 +408,7 @@ namespace XmlEditor {
                 }
                 if (isLocked) {
                     bool unbound = current.SourceIndex >= 0 && current.IsCreated == false;
-                    // In locked mode, a non-root element that is not deleted and is either
+                    // In locked mode, a non-root element that is not an attribute and is either
                     // unsourced or unbound is an orphan. An orphan forms a single-member group
                     // even when no partner is found.
                     orphan = current.Parent != rootNode && current.IsAttribute == false &&
