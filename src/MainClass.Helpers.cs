@@ -432,14 +432,14 @@ namespace XmlEditor
                         string matchName = "";
                         string currentName = "";
 
-                        bool matchDeleted = false;
+                        bool matchIsAttribute = false;
                         bool currentIsAttribute = false;
 
 
                         // Name and group are taken before CommitEdit, because committing can
                         // replace grouped nodes. The references are then looked up again
                         // afterwards.
-                        ReadNodeInfo(match.Node, out matchName, out matchGroupFirst, out matchDeleted);
+                        ReadNodeInfo(match.Node, out matchName, out matchGroupFirst, out matchIsAttribute);
                         ReadNodeInfo(CurrentMatch.Node, out currentName, out currentGroupFirst, out currentIsAttribute);
 
                         // Marks bulk runs (ReplaceAll or MarkAll) for the duration of the commit.
@@ -448,7 +448,7 @@ namespace XmlEditor
                         CommitEdit(false);
                         isCommittingEdit = false;
 
-                        match.Node = ResolveNode(match.Node, matchName, matchGroupFirst, matchDeleted);
+                        match.Node = ResolveNode(match.Node, matchName, matchGroupFirst, matchIsAttribute);
                         CurrentMatch.Node = ResolveNode(CurrentMatch.Node, currentName, currentGroupFirst, currentIsAttribute);
 
                         // When the commit changed DragOrigin or touched a grouped source node,

@@ -118,7 +118,7 @@ namespace XmlEditor
                     }
                     group.Members.RemoveAt(group.Members.Count - 1);
                     int childCount=parent.ChildCount;
-                    int attributeCount = parent.DeletedChildCount;
+                    int attributeCount = parent.AttributeCount;
                     if(attributeCount > 0)
                     {
                         // Attribute children sit at the front of the child list and are always

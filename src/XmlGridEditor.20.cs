@@ -923,9 +923,9 @@ namespace XmlEditor
 					}
 					// New elements are never placed among the attributes. Their index is raised to
 					// at least AttributeCount.
-					if(index < parent.DeletedChildCount)
+					if(index < parent.AttributeCount)
 					{
-						index=parent.DeletedChildCount;
+						index=parent.AttributeCount;
 					}
 				}
 				else

@@ -153,8 +153,8 @@ namespace XmlEditor
                                     break;
                                 }
                             }
-                            if (iPosition < iiParent.DeletedChildCount)
-                                iPosition = iiParent.DeletedChildCount;
+                            if (iPosition < iiParent.AttributeCount)
+                                iPosition = iiParent.AttributeCount;
                         }
                         else
                         {

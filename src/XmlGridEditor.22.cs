@@ -296,7 +296,7 @@ namespace XmlEditor
 									// An element left with no children and no attributes is
 									// removed too. The same end-marker repair is then done for its
 									// own previous sibling.
-									if (lpXmlNode != null && lpXmlNode.HasChildNodes == false && lpNode.DeletedChildCount == 0)
+									if (lpXmlNode != null && lpXmlNode.HasChildNodes == false && lpNode.AttributeCount == 0)
 									{
 										liPrev = lpNode.PreviousSibling;
 										if (liPrev != null && liPrev.PrecedingXmlNode == lpNode.XmlNode)

@@ -82,7 +82,7 @@ namespace XmlEditor
                 if (parent != null)
                 {
                     int childCount = parent.ChildCount;
-                    int firstChild = parent.DeletedChildCount;
+                    int firstChild = parent.AttributeCount;
                     int next;
                     for (next = position + 1; next < count; next++)
                     {

@@ -17,7 +17,7 @@ namespace XmlEditor
             int childCount;
             int sourceIndex = 0;
             bool skipMerge = false;
-            bool sourceDeleted = false;
+            bool sourceIsAttribute = false;
             int index = 0;
             // The source's position among its siblings is needed so that later same-named siblings
             // can be pulled in by index; it stays 0 if the source is not found.
@@ -68,7 +68,7 @@ namespace XmlEditor
                         // For an attribute pasted tree, the XML children of the scratch copy are
                         // removed so that only the node itself is merged.
                         if (pastedTree.IsAttribute) {
-                            sourceDeleted = true;
+                            sourceIsAttribute = true;
                             while (pasted.HasChildNodes) {
                                 pasted.RemoveChild(pasted.FirstChild);
                             }
@@ -304,9 +304,9 @@ namespace XmlEditor
                                     // When the paste brings its own leading formatting, the
                                     // existing whitespace anchor is dropped so that indentation is
                                     // not doubled; the anchor moves back to the node before it.
-                                    if (insertAfter && pasted != null && (pasted.HasChildNodes | sourceDeleted)) {
+                                    if (insertAfter && pasted != null && (pasted.HasChildNodes | sourceIsAttribute)) {
                                         if (UiHelper.IsWhitespaceNode(pasted.FirstChild) ||
-                                            sourceDeleted) {
+                                            sourceIsAttribute) {
                                             if (UiHelper.IsWhitespace(anchor)) {
                                                 XmlNode previousXml = anchor.PreviousSibling;
                                                 if (anchor == trailing) {
@@ -421,7 +421,7 @@ namespace XmlEditor
                                                 // Attribute nodes are inserted after the existing
                                                 // attributes, keeping attributes ahead of other
                                                 // children.
-                                                parent.InsertChildAt(parent.DeletedChildCount, node, false);
+                                                parent.InsertChildAt(parent.AttributeCount, node, false);
                                             } else {
                                                 parent.InsertChildAt(-1, node, false);
                                             }
@@ -434,7 +434,7 @@ namespace XmlEditor
                                                 firstInserted = parent.Children[insertIndex];
                                             }
                                             if (node.IsAttribute) {
-                                                parent.InsertChildAt(parent.DeletedChildCount, node, false);
+                                                parent.InsertChildAt(parent.AttributeCount, node, false);
                                             } else {
                                                 reindex = true;
                                                 parent.InsertChildAt(insertIndex, node, true);

@@ -161,7 +161,7 @@ namespace XmlEditor {
 			// not add to this node.
 			if ( Children!=null ) { return Children; } return new List<XmlTreeNode>(); } }
 		public int ChildCount { get { if ( Children==null ) { return 0; } return Children.Count; } }
-		public int DeletedChildCount { get { if ( Children==null ) { return 0; }
+		public int AttributeCount { get { if ( Children==null ) { return 0; }
 			int count=0;
 			foreach ( XmlTreeNode child in Children ) {
 				if ( child.IsAttribute ) { count++; } }
@@ -2248,7 +2248,7 @@ namespace XmlEditor {
 					else if ( t.IsInGroup && t.Group!=null ) { i=t.Group.LastRowNode.IndexInParent; } } }
 			return tagNames; }
 		public XmlTreeNode FindChildByName( string childName ) {
-			int ctKids = DeletedChildCount;
+			int ctKids = AttributeCount;
 			for ( int i=0; i<ctKids; i++ ) {
 				// Only the leading attribute children are searched, by count.
 				XmlTreeNode xd = ChildrenOrEmpty[i];
