@@ -474,7 +474,7 @@ namespace XmlEditor
         List<int> iOpenTagsPosition = new List<int>();
 
         // breakpoints 
-        int iTaxBreakAt = 2147483643;
+        int iTaxBreakAt = TableConstants.MaxSafeInt;
         iBreakAt = iTaxBreakAt;
 
         _isNonConform = false;

@@ -788,7 +788,7 @@ namespace XmlEditor
             NameColumnWidth = 100;
             IndexBase = 1;
             IndexLimit = 9;
-            float scale = DpiX > 0 ? DpiX / 96f : 1f;
+            float scale = DpiX > 0 ? DpiX / TableConstants.DpiBase : 1f;
             CellPaddingX = (int)Math.Round(2 * scale);
             CellPaddingY = (int)Math.Round(1 * scale);
             IconWidth = (int)Math.Round(16 * scale);

@@ -357,7 +357,7 @@ namespace XmlEditor
                     rasterGraphics = null;
                 }
             }//using
-            DpiScale = DpiX / 96f;
+            DpiScale = DpiX / TableConstants.DpiBase;
 
             ItemsSecondary.AutoSize = true;
 

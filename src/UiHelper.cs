@@ -741,7 +741,7 @@ namespace XmlEditor
 			float scale;
 			using (Graphics graphics = Graphics.FromHwnd(IntPtr.Zero))
 			{
-				scale = graphics.DpiX / 96f;
+				scale = graphics.DpiX / TableConstants.DpiBase;
 			}
 			if (scale == 1f)
 			{
