@@ -666,13 +666,13 @@ namespace XmlEditor
 						CellWriter.ReplaceLinks(secondaryEditor, firstChild, anchor);
 						if (primary.IsInGroup)
 						{
-							primaryState.SetLink <ColumnKey>((ColumnKey) primary.Group, (ColumnKey) secondary);
+							primaryState.SetLink <ColumnKey>(primary.Group, secondary);
 						}
 					}
 					else
 					{
-						primaryState.SetLink <ColumnKey>((ColumnKey) primary.Group, (ColumnKey) secondary);
-						secondaryState.SetLink <ColumnKey>((ColumnKey) firstChild, (ColumnKey) primary.Group);
+						primaryState.SetLink <ColumnKey>(primary.Group, secondary);
+						secondaryState.SetLink <ColumnKey>(firstChild, primary.Group);
 						secondaryState.MergeFlags(secondary, 2);
 						primaryState.MergeFlags(primary.Group, 2);
 					}

@@ -385,7 +385,7 @@ namespace XmlEditor
                                             selection.SetCursor(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
 
                                             RebuildGrid(false, false);
-                                            UiHelper.EndUpdate((Control)Grid);
+                                            UiHelper.EndUpdate(Grid);
                                             RefreshView();
                                             RefreshCell();
                                             ScrollToCell(iiBlockStart.Row, iiBlockStart.Column, iiBlockStart.RowSpan, iiBlockStart.ColumnSpan);
@@ -544,7 +544,7 @@ namespace XmlEditor
 
                         ShowCell(false);
 
-                        UiHelper.EndUpdate((Control)Grid);
+                        UiHelper.EndUpdate(Grid);
                     }
                 }
             }
@@ -596,7 +596,7 @@ namespace XmlEditor
                         // A table row has no cell of its own: it is selected as its line of the table.
                         GoToNode(Builder.StartNode, false);
 
-                        UiHelper.EndUpdate((Control)Grid);
+                        UiHelper.EndUpdate(Grid);
                     }
                 }
             }

@@ -313,7 +313,7 @@ namespace XmlEditor
                                     if (rightPending.ContainsKey(leftKey))
                                     {
                                         entry = rightPending[leftKey]; entryNode = entry.Node;
-                                        Analyzer.SetLink<ColumnKey>((ColumnKey)leftNode.Group, (ColumnKey)entryNode);
+                                        Analyzer.SetLink<ColumnKey>(leftNode.Group, entryNode);
                                         rightPendingCounts[-2 - entry.GroupIndex]--; entryNode.GroupIndex = -1;
                                         pairedChanged = true;
                                     }

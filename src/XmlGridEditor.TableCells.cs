@@ -881,7 +881,7 @@ namespace XmlEditor
                         mainForm.documentTabs.BindWorkbook(mainForm);
                     }
 
-                    mainForm.documentTabs.Owner = (System.Windows.Forms.Form)mainForm;
+                    mainForm.documentTabs.Owner = mainForm;
                 }
 
                 // Links the companion form back to the find window and lays the window out for
@@ -944,7 +944,7 @@ namespace XmlEditor
                     mainForm.searchForm = new SearchForm(Settings, mainForm.ViewController, mainForm.SelectionController, mainForm.DocumentSettingsValue, fontStyler);
                 }
 
-                mainForm.searchForm.Owner = (System.Windows.Forms.Form)mainForm;
+                mainForm.searchForm.Owner = mainForm;
             }
         }
 
@@ -1006,7 +1006,7 @@ namespace XmlEditor
                         mainForm.tabWatcher.SetOwner(mainForm);
                     }
 
-                    mainForm.tabWatcher.Owner = (System.Windows.Forms.Form)mainForm;
+                    mainForm.tabWatcher.Owner = mainForm;
                 }
             }
         }
@@ -1052,7 +1052,7 @@ namespace XmlEditor
                     mainForm.xpathQueryForm.SetMainForm(mainForm);
                 }
 
-                mainForm.xpathQueryForm.Owner = (System.Windows.Forms.Form)mainForm;
+                mainForm.xpathQueryForm.Owner = mainForm;
             }
 
             // The query runs each time the window is shown.
@@ -1083,7 +1083,7 @@ namespace XmlEditor
                     mainForm.tabCollection.SetEditorHost(mainForm);
                 }
 
-                mainForm.tabCollection.Owner = (System.Windows.Forms.Form)mainForm;
+                mainForm.tabCollection.Owner = mainForm;
             }
 
             if (mainForm != null && mainForm.tabCollection != null)
