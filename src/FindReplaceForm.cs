@@ -420,7 +420,7 @@ namespace XmlEditor
 			// Tables that allow cell overflow grow the dialog by the row gap between the value and
 			// number-result checkboxes. Every stored top and height is shifted by that same
 			// amount. The Height check makes repeated calls do nothing.
-			if (editor.AllowCellOverflow)
+			if (editor.IsJsonMode)
 			{
 				int diff = numberResultCheckBox.Top - valueCheckBox.Top;
 				if (Height != baseHeight + diff)
@@ -940,7 +940,7 @@ namespace XmlEditor
 				}
 			}
 			// The second tab set is scanned only when that panel flag is set.
-			if (mainForm.MainPanel.IsRightOpen)
+			if (mainForm.MainPanel.IsSplit)
 			{
 				TabControl.TabPageCollection secondPages =
 						        mainForm.MainPanel.RightTabs.TabPages;

@@ -801,7 +801,7 @@ namespace XmlEditor
             }
             if (editor != null)
             {
-               if (mainForm.MainPanel.IsRightOpen)
+               if (mainForm.MainPanel.IsSplit)
                {
                   if (lactivate == -1L || lactivate == 1L)
                   {
@@ -918,7 +918,7 @@ namespace XmlEditor
                if (lclose == 1L || lclose == -1L)
                {
                   // Making a tab visible is refused when toggling is not allowed.
-                  if (lclose == 1 && !mainForm.MainPanel.IsRightOpen)
+                  if (lclose == 1 && !mainForm.MainPanel.IsSplit)
                   {
                      return -1L;
                   }

@@ -309,7 +309,7 @@ namespace XmlEditor
         private object GetPosition(List<ExpressionNode> arguments)
         {
             long result = -1L;
-            if (mainForm.MainPanel.IsLeftOpen)
+            if (mainForm.MainPanel.IsBottomPanelOpen)
             {
                 XmlGridEditor activePage = ActivePage;
                 if (activePage != null)
@@ -637,11 +637,11 @@ namespace XmlEditor
                                               MainForm.ControlKind.Wide);
                 }
 
-                if (mainForm.MainPanel.IsRightOpen)
+                if (mainForm.MainPanel.IsSplit)
                 {
                     return 2L;
                 }
-                if (mainForm.MainPanel.IsLeftOpen)
+                if (mainForm.MainPanel.IsBottomPanelOpen)
                 {
                     return 3L;
                 }
@@ -809,7 +809,7 @@ namespace XmlEditor
         {
             long result = -1L;
 
-            if (mainForm.MainPanel.IsRightOpen)
+            if (mainForm.MainPanel.IsSplit)
             {
                 result = mainForm.MainPanel.GetCaretOffset();
             }

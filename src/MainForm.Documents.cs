@@ -602,7 +602,7 @@ namespace XmlEditor
 					// With the right pane open, a new document triggers a comparison when
 					// automatic compare is on, or otherwise only when it was loaded into the right
 					// pane.
-					if (tabControl.ParentPanel.IsRightOpen)
+					if (tabControl.ParentPanel.IsSplit)
 					{
 						if (tabControl.ParentPanel.Owner.DocumentSettingsValue.CompareAutomatically)
 						{
@@ -1141,7 +1141,7 @@ namespace XmlEditor
 			RemoveTab(ref page, ref editor);
 			RefreshToolbarState();
 			// The pair shown by an open split has changed, so its comparison is redone.
-			if (tabControl != null && tabControl.ParentPanel.IsRightOpen)
+			if (tabControl != null && tabControl.ParentPanel.IsSplit)
 			{
 				tabControl.ParentPanel.RefreshComparison();
 				tabControl.ParentPanel.LeftPane.Refresh();

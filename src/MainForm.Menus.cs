@@ -923,7 +923,7 @@ namespace XmlEditor
             string text = "";
             // The pane marker is "<" when the left pane is active and ">" when the right is, and
             // it is shown only while the right pane is open.
-            if (MainPanel.IsRightOpen)
+            if (MainPanel.IsSplit)
             {
                 if (MainPanel.ActiveTabs == MainPanel.LeftTabs)
                 {

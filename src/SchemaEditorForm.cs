@@ -243,7 +243,7 @@ namespace XmlEditor
                     gridEditor.Grid.Columns[1].Width = gridEditor.Options3.NameColumnWidth + 30;
                     gridEditor.Grid.Columns[2].Width = gridEditor.Options3.FirstColumnWidth + 30;
                     gridEditor.Grid.Columns[3].Width += 20;
-                    gridEditor.AllowCellOverflow = true;
+                    gridEditor.IsJsonMode = true;
                     gridEditor.HasSelectionBorders = true;
                     // These fixed cells show how selected and found nodes look. They depend on the
                     // layout of the sample document.

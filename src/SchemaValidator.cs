@@ -131,9 +131,9 @@ namespace XmlEditor
             MainForm form = Document.Anchor;
             HasWarnings = false;
             HasErrors = false;
-            // Validation is skipped when AllowCellOverflow is set. HasErrors and HasWarnings were
+            // Validation is skipped when IsJsonMode is set. HasErrors and HasWarnings were
             // already reset, so they read false.
-            if (Document.AllowCellOverflow) return;
+            if (Document.IsJsonMode) return;
             if (SkipSchemaReload)
                 reloadSchemas = false;
 
@@ -160,7 +160,7 @@ namespace XmlEditor
                     return;
                 }
                 sourceText = "";
-                if (!Document.AllowCellOverflow)
+                if (!Document.IsJsonMode)
                 {
                     Document.SaveStripped(out Exception saveError, ref sourceText, false);
                 }
@@ -2038,7 +2038,7 @@ namespace XmlEditor
                     else
                     {
                         XmlDocument xmlDocument = (XmlDocument)document.RootNode.XmlNode;
-                        if (!document.AllowCellOverflow)
+                        if (!document.IsJsonMode)
                         {
                             Exception saveError = null;
                             document.Save(xmlDocument, out saveError, ref text);
@@ -2065,7 +2065,7 @@ namespace XmlEditor
                 line = errorLines[row];
                 position = errorPositions[row];
 
-                if (document.AllowCellOverflow)
+                if (document.IsJsonMode)
                 {
                     offset = document.Buffer.GetCumulativeOffset(line, position);
                     path = document.FragmentParser.GetNodePath(offset);

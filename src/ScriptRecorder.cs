@@ -881,7 +881,7 @@ namespace XmlEditor
                 // IsTableView is written as 1 or 2. ", 1" or ", -1" for selected or unselected is
                 // added only in tabbed mode when the page is found.
                 string line = UiHelper.Decode(new byte[] { 21, 42, 63, 52, 114, 26, 120 }, 90) + currentEditor + "\", " + (editor.IsTableView ? "1" : "2");
-                if (editor.Context.MainPanel.IsRightOpen)
+                if (editor.Context.MainPanel.IsSplit)
                 {
                     TabPage page = editor.Context.MainPanel.FindTab(editor.DocumentText);
                     if (page != null)

@@ -41,8 +41,8 @@ namespace XmlEditor
             AddItem("Insert comment", node => true, () => Editor.AddComment(false));
             AddItem("Insert GUIDs", node => node.IsTextNode, () => Editor.InsertGuids(false, false, true));
             AddItem("Format XML", node => node.IsTextNode, () => Editor.FormatXmlFragments());
-            AddItem("Quote literals", node => Editor.AllowCellOverflow, () => Editor.ToggleComments(false));
-            AddItem("Unquote literals", node => Editor.AllowCellOverflow, () => Editor.ToggleComments(true));
+            AddItem("Quote literals", node => Editor.IsJsonMode, () => Editor.ToggleComments(false));
+            AddItem("Unquote literals", node => Editor.IsJsonMode, () => Editor.ToggleComments(true));
             AddItem("Order rows as other side", node => Editor.CanCompare && node.IsInGroup, () => Editor.OnHighlightClick(this, EventArgs.Empty));
             AddItem("Matched rows first", node => Editor.CanCompare && node.IsInGroup, () => Editor.OnHighlightRangeClick(this, EventArgs.Empty));
         }

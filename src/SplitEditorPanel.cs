@@ -190,7 +190,7 @@ namespace XmlEditor {
 			LeftPane.Resize+=new System.EventHandler(OnLeftPaneResize);
 			// Dragging the center pane resizes column 1, allowed only while the right side is
 			// open.
-			paneResizer=new ColumnResizer(()=>{return IsRightOpen;},this,1,1,LeftPane);
+			paneResizer=new ColumnResizer(()=>{return IsSplit;},this,1,1,LeftPane);
 
 			Controls.Add(LeftTabs,0,1);
 			Controls.Add(LeftPane,1,1);
@@ -209,8 +209,8 @@ namespace XmlEditor {
 			
 			// Both resizers are made here, after InitializeLayout has created BottomLayout,
 			// BottomSplitter and rowHandlePanel.
-			bottomResizer=new ColumnResizer(()=>{return IsLeftOpen;},BottomLayout,0,1,BottomSplitter);
-			rowResizer=new RowResizeHandler(()=>{return (IsLeftOpen||IsCollapsed);},this,2,rowHandlePanel);
+			bottomResizer=new ColumnResizer(()=>{return IsBottomPanelOpen;},BottomLayout,0,1,BottomSplitter);
+			rowResizer=new RowResizeHandler(()=>{return (IsBottomPanelOpen||IsCollapsed);},this,2,rowHandlePanel);
 			
 			UiHelper.RegisterControl(this);
 			UiHelper.RegisterControl(LeftTabs);
@@ -277,7 +277,7 @@ namespace XmlEditor {
 		/// row, never below zero. For example, tabs at 150 px shrink a 200 px row to 150.
 		/// </summary>
 		private void OnPanelResize(object sender,EventArgs e) {
-			if(IsLeftOpen&&mainForm!=null&&mainForm.WindowState!=FormWindowState.Minimized) {
+			if(IsBottomPanelOpen&&mainForm!=null&&mainForm.WindowState!=FormWindowState.Minimized) {
 				int shortage=200-LeftTabs.Height;
 
 				if(shortage>0) {
@@ -1147,7 +1147,7 @@ namespace XmlEditor {
 				RestoreLayout();
 			}
 		}
-		public bool IsLeftOpen {
+		public bool IsBottomPanelOpen {
 			get {
 				return bottomPanelOpen;
 			}
@@ -1160,7 +1160,7 @@ namespace XmlEditor {
 				HideBottomPanel();
 			}
 		}
-		public bool IsRightOpen {
+		public bool IsSplit {
 			get {
 				return rightOpen;
 			}
@@ -1172,7 +1172,7 @@ namespace XmlEditor {
 		public int OpenPaneFlags {
 			get {
 				int flags=0;
-				if(IsRightOpen) {
+				if(IsSplit) {
 					TabPage leftPage=LeftTabs.GetSelectedPage();
 					if(leftPage!=null) {
 						flags|=leftPage.Name=="Table"?4:1;
@@ -1185,13 +1185,13 @@ namespace XmlEditor {
 				return flags;
 			}
 		}
-		public bool IsBothOpen {
+		public bool IsTableCompare {
 			get {
 				// 12 means both selected pages are "Table" pages, i.e. grid compare mode.
 				return OpenPaneFlags==12;
 			}
 		}
-		public bool IsRightOnly {
+		public bool IsTextCompare {
 			get {
 				// 3 means both selected pages are text pages, i.e. text compare mode; mixed pairs
 				// match neither.
@@ -1575,7 +1575,7 @@ namespace XmlEditor {
 		/// </summary>
 		private void TransferCells(object sender,bool toLeft,bool gridOnly,bool replace,bool add) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(IsRightOpen&&IsBothOpen&&editor!=null&&editor.CanCompare) {
+			if(IsSplit&&IsTableCompare&&editor!=null&&editor.CanCompare) {
 				if(IsSenderEnabled(sender)) {
 					Cursor previousCursor=UiHelper.SetCursor(Cursors.WaitCursor);
 
@@ -1588,7 +1588,7 @@ namespace XmlEditor {
 				}
 			}
 
-			if(IsRightOpen&&IsRightOnly&&!gridOnly&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
+			if(IsSplit&&IsTextCompare&&!gridOnly&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
 				editor.Buffer.Focus();
 				if(IsSenderEnabled(sender)) {
 					editor.Buffer.TransferSelectionToPane(toLeft);
@@ -1652,7 +1652,7 @@ namespace XmlEditor {
 		private void OnNextDiffClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
-				if(IsRightOpen&&IsBothOpen) {
+				if(IsSplit&&IsTableCompare) {
 					if(IsSenderEnabled(sender)) {
 						Cursor previousCursor=UiHelper.SetCursor(Cursors.WaitCursor);
 						// In grid mode, true steps forward and false steps back.
@@ -1662,7 +1662,7 @@ namespace XmlEditor {
 					}
 					editor.FocusEditor();
 				}
-				if(IsRightOpen&&IsRightOnly) {
+				if(IsSplit&&IsTextCompare) {
 					if(IsSenderEnabled(sender)) {
 						editor.Buffer.GoToNextMarker();
 						editor.Buffer.Focus();
@@ -1677,7 +1677,7 @@ namespace XmlEditor {
 		private void OnPrevDiffClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
-				if(IsRightOpen&&IsBothOpen) {
+				if(IsSplit&&IsTableCompare) {
 					if(IsSenderEnabled(sender)) {
 						Cursor previousCursor=UiHelper.SetCursor(Cursors.WaitCursor);
 						editor.ApplyChanges(false);
@@ -1686,7 +1686,7 @@ namespace XmlEditor {
 					}
 					editor.FocusEditor();
 				}
-				if(IsRightOpen&&IsRightOnly) {
+				if(IsSplit&&IsTextCompare) {
 					if(IsSenderEnabled(sender)) {
 						editor.Buffer.GoToPreviousMarker();
 						editor.Buffer.Focus();
@@ -1700,7 +1700,7 @@ namespace XmlEditor {
 		
 		private void OnTransferLeftClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(IsRightOpen&&IsRightOnly&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
+			if(IsSplit&&IsTextCompare&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
 				editor.Buffer.Focus();
 				if(IsSenderEnabled(sender)) {
 					editor.Buffer.TransferSelection(true);
@@ -1710,7 +1710,7 @@ namespace XmlEditor {
 		
 		private void OnTransferRightClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(IsRightOpen&&IsRightOnly&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
+			if(IsSplit&&IsTextCompare&&editor!=null&&editor.Buffer!=null&&editor.Buffer.IsCollapsed2) {
 				editor.Buffer.Focus();
 				if(IsSenderEnabled(sender)) {
 					editor.Buffer.TransferSelection(false);
@@ -1720,7 +1720,7 @@ namespace XmlEditor {
 		
 		private void OnNextOccurrenceClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&IsRightOpen&&IsRightOnly) {
+			if(editor!=null&&IsSplit&&IsTextCompare) {
 				if(IsSenderEnabled(sender)) {
 					editor.Buffer.SelectNextOccurrence();
 					editor.Buffer.Focus();
@@ -1734,7 +1734,7 @@ namespace XmlEditor {
 		
 		private void OnPrevOccurrenceClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&IsRightOpen&&IsRightOnly) {
+			if(editor!=null&&IsSplit&&IsTextCompare) {
 				if(IsSenderEnabled(sender)) {
 					editor.Buffer.SelectPreviousOccurrence();
 					editor.Buffer.Focus();
@@ -1822,10 +1822,10 @@ namespace XmlEditor {
 		/// </summary>
 		private void RefocusEditor(XmlGridEditor editor) {
 			if(editor!=null) {
-				if(IsBothOpen) {
+				if(IsTableCompare) {
 					editor.FocusEditor();
 				}
-				if(IsRightOnly) {
+				if(IsTextCompare) {
 					editor.Buffer.Focus();
 				}
 			}
@@ -1833,7 +1833,7 @@ namespace XmlEditor {
 		
 		private void OnCompareClick(object sender,EventArgs e) {
 			XmlGridEditor editor=GetActiveEditor();
-			if(editor!=null&&IsRightOpen) {
+			if(editor!=null&&IsSplit) {
 				if(IsSenderEnabled(sender)) {
 					Compare();
 				}
@@ -2058,7 +2058,7 @@ namespace XmlEditor {
 		public void UpdateButtonStates() {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
-				if(!IsRightOnly) {
+				if(!IsTextCompare) {
 					editor.UpdateButtonStates();
 				} else {
 					editor.Buffer.UpdateToolbarState();
@@ -2090,7 +2090,7 @@ namespace XmlEditor {
 			DocumentTabPage rightDocument=rightPage!=null?rightPage.Parent as DocumentTabPage:null;
 			XmlGridEditor leftEditor=leftDocument!=null?leftDocument.Editor:null;
 			XmlGridEditor rightEditor=rightDocument!=null?rightDocument.Editor:null;
-			if(!IsRightOpen||leftEditor==null||rightEditor==null) {
+			if(!IsSplit||leftEditor==null||rightEditor==null) {
 				if(leftEditor!=null) {
 					leftEditor.CellWriter=null;
 					leftEditor.Analyzer=null;
@@ -2105,8 +2105,8 @@ namespace XmlEditor {
 				}
 				return;
 			}
-			bool textMode=IsRightOnly;
-			bool gridMode=IsBothOpen;
+			bool textMode=IsTextCompare;
+			bool gridMode=IsTableCompare;
 			bool reused;
 			if(textMode) {
 				if(Owner.LayoutManager.FindMatch(leftEditor.Buffer,rightEditor.Buffer)!=null) {
@@ -2197,7 +2197,7 @@ namespace XmlEditor {
 		/// The resizing flag stops recursion, since changing the pane here raises Resize again.
 		/// </summary>
 		private void OnLeftPaneResize(object sender,EventArgs e) {
-			if(IsRightOpen&&!resizing) {
+			if(IsSplit&&!resizing) {
 				resizing=true;
 				AlignLeftPane();
 				LeftPane.Refresh();
@@ -2220,7 +2220,7 @@ namespace XmlEditor {
 			string leftName=leftEditor.DocumentText;
 			string rightName=rightEditor.DocumentText;
 
-			if(IsRightOnly&&ActiveDiff!=null&&ActiveDiff.ViewPanel==LeftPane) {
+			if(IsTextCompare&&ActiveDiff!=null&&ActiveDiff.ViewPanel==LeftPane) {
 				global::TextEditor.EditorBox diffLeft=ActiveDiff.LeftEditor;
 				global::TextEditor.EditorBox diffRight=ActiveDiff.RightEditor;
 				string diffLeftName=diffLeft.Context.DocumentText;
@@ -2238,7 +2238,7 @@ namespace XmlEditor {
 				}
 			}
 			
-			if(IsBothOpen&&PendingDiff!=null&&PendingDiff.Canvas==LeftPane) {
+			if(IsTableCompare&&PendingDiff!=null&&PendingDiff.Canvas==LeftPane) {
 				XmlGridEditor linkLeft=PendingDiff.LeftEnd;
 				XmlGridEditor linkRight=PendingDiff.RightEnd;
 				string linkLeftName=linkLeft.DocumentText;
@@ -2258,7 +2258,7 @@ namespace XmlEditor {
 		/// are identical.
 		/// </summary>
 		private void OnLeftPanePaint(object sender,PaintEventArgs e) {
-			if(IsRightOpen&&!resizing) {
+			if(IsSplit&&!resizing) {
 				AlignLeftPane();
 				
 				XmlGridEditor leftEditor=LeftTabs.ActiveEditor;
@@ -2274,7 +2274,7 @@ namespace XmlEditor {
 				string leftName=leftEditor.DocumentText;
 				string rightName=rightEditor.DocumentText;
 				bool identical=false;
-				if(IsRightOnly&&ActiveDiff!=null&&ActiveDiff.ViewPanel==LeftPane) {
+				if(IsTextCompare&&ActiveDiff!=null&&ActiveDiff.ViewPanel==LeftPane) {
 					global::TextEditor.EditorBox diffLeft=ActiveDiff.LeftEditor;
 					global::TextEditor.EditorBox diffRight=ActiveDiff.RightEditor;
 					string diffLeftName=diffLeft.Context.DocumentText;
@@ -2298,7 +2298,7 @@ namespace XmlEditor {
 					}
 				}
 
-				if(IsBothOpen&&PendingDiff!=null&&PendingDiff.Canvas==LeftPane) {
+				if(IsTableCompare&&PendingDiff!=null&&PendingDiff.Canvas==LeftPane) {
 					XmlGridEditor linkLeft=PendingDiff.LeftEnd;
 					XmlGridEditor linkRight=PendingDiff.RightEnd;
 					string linkLeftName=linkLeft.DocumentText;
@@ -2336,7 +2336,7 @@ namespace XmlEditor {
 		/// nothing.
 		/// </summary>
 		private void AlignLeftPane() {
-			if(IsRightOpen) {
+			if(IsSplit) {
 				XmlGridEditor leftEditor=LeftTabs.ActiveEditor;
 				int flags=OpenPaneFlags;
 				int top=-1;
@@ -2517,7 +2517,7 @@ namespace XmlEditor {
 		/// selected pair; showTable only links the pair, so it shows without a comparison.
 		/// </summary>
 		public void RunComparison(bool compare,bool showTable) {
-			if(!IsRightOpen) {
+			if(!IsSplit) {
 				SetSplit(true);
 			}
 			if(compare) {
@@ -2538,13 +2538,13 @@ namespace XmlEditor {
 
 		public int Compare(bool keepPosition) {
 			bool changed=false;
-			if(!IsRightOpen) {
+			if(!IsSplit) {
 				return -1;
 			}
 
-			bool textMode=IsRightOnly;
+			bool textMode=IsTextCompare;
 
-			if(!IsBothOpen&&!textMode) {
+			if(!IsTableCompare&&!textMode) {
 				return -1;
 			}
 

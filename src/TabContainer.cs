@@ -147,7 +147,7 @@ namespace XmlEditor
             XmlGridEditor editor = GetEditorForPage(page);
             if (editor != null)
             {
-                bool inner = this == parentPanel.RightTabs && parentPanel.IsRightOpen;
+                bool inner = this == parentPanel.RightTabs && parentPanel.IsSplit;
                 editor.AdjustScrollBarPosition(inner);
                 if (editor.Buffer != null)
                 {
@@ -330,7 +330,7 @@ namespace XmlEditor
         {
             base.OnSelectedIndexChanged(e);
             parentPanel.ActiveTabs = this;
-            if (suppressLayout && parentPanel.IsRightOpen)
+            if (suppressLayout && parentPanel.IsSplit)
             {
                 parentPanel.RefreshComparison();
                 parentPanel.LeftPane.Refresh();
@@ -356,8 +356,8 @@ namespace XmlEditor
                 SelectedIndex = index;
                 parentPanel.ActiveTabs = this;
                 // Moving a tab to the other side is offered only while both sides are shown.
-                form.ToggleCompactMenuItem.Visible = parentPanel.IsRightOpen;
-                form.ToggleCompactSeparator.Visible = parentPanel.IsRightOpen;
+                form.ToggleCompactMenuItem.Visible = parentPanel.IsSplit;
+                form.ToggleCompactSeparator.Visible = parentPanel.IsSplit;
                 form.EditorContextMenu.Show(this, e.Location);
             }
         }
@@ -368,7 +368,7 @@ namespace XmlEditor
         protected override void OnMouseDoubleClick(MouseEventArgs e)
         {
             base.OnMouseDoubleClick(e);
-            if (e.Button == MouseButtons.Left && parentPanel.IsRightOpen && GetTabIndexAt(e.Location) >= 0)
+            if (e.Button == MouseButtons.Left && parentPanel.IsSplit && GetTabIndexAt(e.Location) >= 0)
             {
                 parentPanel.MoveTab(SelectedTab);
             }

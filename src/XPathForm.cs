@@ -81,7 +81,7 @@ namespace XmlEditor {
                 if ((this.editor != null)) {
                     TabPage tabPage = this.host.MainPanel.FindTab(this.editor.DocumentText, this.editor.TableName);
                     if (((tabPage != null) 
-                                && (this.editor.CanDeleteEmptyNodes 
+                                && (this.editor.IsBottomPanelOpen 
                                 && (!this.editor.IsEmbedded 
                                 && this.editor.TabHost.IsTableSelected)))) {
                         return true;
@@ -168,7 +168,7 @@ namespace XmlEditor {
             XmlGridEditor activeEditor = host.GetActiveTab();
             if (((activeEditor != null) 
                         && (activeEditor.TabHost.IsTableSelected 
-                        && activeEditor.CanDeleteEmptyNodes))) {
+                        && activeEditor.IsBottomPanelOpen))) {
                 this.ShowSource(activeEditor);
             }
         }

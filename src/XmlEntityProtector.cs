@@ -71,7 +71,7 @@ namespace XmlEditor
 
 		public bool IsLinked {
 			get {
-				return (editor != null) && (editor.AllowCellOverflow);
+				return (editor != null) && (editor.IsJsonMode);
 			}
 		}
 

@@ -696,20 +696,20 @@ namespace XmlEditor
         {
             // Shows the single-line border while focused. The grid is repainted so the change
             // appears at once.
-            if (HasFocus)
+            if (IsSplit)
             {
                 Grid.BorderStyle = BorderStyle.FixedSingle;
                 Grid.Invalidate();
                 UpdateButtonStates();
             }
-            if (IsFiltered)
+            if (IsPanelCollapsed)
             {
                 UpdateButtonStates();
             }
         }
         private void OnLostFocus(object sender, EventArgs e)
         {
-            if (HasFocus)
+            if (IsSplit)
             {
                 Grid.BorderStyle = BorderStyle.Fixed3D;
                 Grid.Invalidate();

@@ -558,7 +558,7 @@ namespace XmlEditor
 
         private void OnEditBoxLeave(object sender, EventArgs e)
         {
-            if (this.CanDeleteEmptyNodes && this.AutoComplete.IsListShown)
+            if (this.IsBottomPanelOpen && this.AutoComplete.IsListShown)
             {
                 this.AutoComplete.SelectBestMatch(this.Editor.PlainText);
             }
@@ -569,7 +569,7 @@ namespace XmlEditor
             XmlTreeNode tag = this.Editor.Tag as XmlTreeNode;
             if (tag != null)
             {
-                if (this.CanDeleteEmptyNodes)
+                if (this.IsBottomPanelOpen)
                 {
                     if (this.AutoComplete.ShouldReopen)
                     {
@@ -596,7 +596,7 @@ namespace XmlEditor
                             return;
                         }
                     }
-                    if (this.HasPendingChanges)
+                    if (this.IsAutoCompleteShown)
                     {
                         if (e.KeyCode == Keys.Escape)
                         {

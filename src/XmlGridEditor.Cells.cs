@@ -252,7 +252,7 @@ namespace XmlEditor
         public void SaveEditPosition()
         {
             savedPosition = -1;
-            if (CanDeleteEmptyNodes && !IsEmbedded)
+            if (IsBottomPanelOpen && !IsEmbedded)
             { savedPosition = Anchor.RenderCache.EnterWrite(this); }
         }
 
@@ -327,7 +327,7 @@ namespace XmlEditor
             // skipValidation skips validation, comparing and button updates; the edit state above
             // is already reset.
             if (skipValidation) { return; }
-            if (CanDeleteEmptyNodes && !IsEmbedded)
+            if (IsBottomPanelOpen && !IsEmbedded)
             {
                 if (hostControl.tabCollection != null && hostControl.tabCollection.Visible)
                 { hostControl.tabCollection.RefreshNodeTexts(); }
@@ -400,7 +400,7 @@ namespace XmlEditor
             }
             // In compare mode, changes are recorded on both sides and compared again, with drawing
             // suspended on both grids until the compare ends.
-            if (CanEditCell && !IsEmbedded)
+            if (IsTableCompare && !IsEmbedded)
             {
                 if (CellWriter != null)
                 {
@@ -423,7 +423,7 @@ namespace XmlEditor
 
         public void HandleKeyDown(KeyEventArgs keyArgs)
         {
-            if (CanEditCell && CanCompare)
+            if (IsTableCompare && CanCompare)
             {
                 bool usedParent = false;
                 XmlTreeNode node = selection.CurrentNode;
@@ -460,7 +460,7 @@ namespace XmlEditor
 
         public void UpdateErrorMarkers()
         {
-            if (CanDeleteEmptyNodes)
+            if (IsBottomPanelOpen)
             {
                 XmlTreeNode focus = selection.CurrentNode;
                 List<int> errorRows = Model.GetErrorIndexes(focus);
@@ -486,7 +486,7 @@ namespace XmlEditor
             // Without a compare view there are no buttons to update. A filtered view disables them
             // all.
             if (compareView == null) { return; }
-            if (IsFiltered) { compareView.UpdateRunButtons(); return; }
+            if (IsPanelCollapsed) { compareView.UpdateRunButtons(); return; }
             if (CanCompare)
             {
                 // Only the active side sets copy and navigation buttons, so the two editors do not
@@ -512,7 +512,7 @@ namespace XmlEditor
                     compareView.SetMainButtonsState(false, rightAvailable, canPrevious, canNext, canLast);
                 }
             }
-            else if (HasFocus)
+            else if (IsSplit)
             {
                 compareView.SetHelpButtonState(true, false);
                 compareView.SetHelpButtonState(false, false);
@@ -520,7 +520,7 @@ namespace XmlEditor
                 compareView.SetMainButtonsState(true, false, false, false, true);
                 compareView.SetMainButtonsState(false, false, false, false, true);
             }
-            if (HasFocus && compareView.IsBothOpen)
+            if (IsSplit && compareView.IsTableCompare)
             {
                 compareView.SetCompareButtonState(true);
                 compareView.SetAlignButtonVisible(false);
@@ -534,7 +534,7 @@ namespace XmlEditor
             else
             {
                 compareView.SetCompareButtonState(false);
-                bool hasDocument = compareView.IsRightOnly;
+                bool hasDocument = compareView.IsTextCompare;
                 compareView.SetAlignButtonVisible(hasDocument);
                 compareView.HideToolbarButtons(false);
                 compareView.SetLinkButtonVisible(hasDocument);

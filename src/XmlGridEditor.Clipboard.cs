@@ -26,7 +26,7 @@ namespace XmlEditor {
 			int changedCount = 0; // number of changed nodes
 			bool rebuildFromRoot; // true if the tree has to be rebuilt from the root element
 
-			if (!Options3.CommentConversionEnabled || AllowCellOverflow || selection == null)
+			if (!Options3.CommentConversionEnabled || IsJsonMode || selection == null)
 				return 0;
 
 			rebuildFromRoot = false;
@@ -201,7 +201,7 @@ namespace XmlEditor {
 										XmlTreeNode wrapper = importedTree.ChildrenOrEmpty[0];
 
 										if (targetParent.XmlNode == null) {
-											targetParent.CreateMissingXmlNodes(AllowCellOverflow);
+											targetParent.CreateMissingXmlNodes(IsJsonMode);
 										}
 
 										foreach (XmlTreeNode newChild in wrapper.ChildrenOrEmpty) {
@@ -682,7 +682,7 @@ namespace XmlEditor {
 						document.RemoveChild(document.FirstChild);
 					}
 
-					if (!AllowCellOverflow) {
+					if (!IsJsonMode) {
 						ReindentChildren(document.DocumentElement, 0, FormatSettings.IndentChar, FormatSettings.IndentSize, FormatSettings.NewLine);
 					}
 

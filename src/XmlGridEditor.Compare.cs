@@ -169,7 +169,7 @@ namespace XmlEditor
 
 		public void FocusOtherSide()
 		{
-			if (HasFocus) {
+			if (IsSplit) {
 				try {
 					XmlGridEditor ise = null;
 					TabContainer tc1 = Settings.LeftTabs;
@@ -214,7 +214,7 @@ namespace XmlEditor
 
 		public bool CanShowCompare()
 		{
-			if (CanCompare && CanEditCell) {
+			if (CanCompare && IsTableCompare) {
 				XmlGridEditor thisDocumentTable = CellWriter.GetOtherEnd(this);
 				XmlTreeNode thisRow = selection.CurrentNode;
 				XmlTreeNode otherRow = thisDocumentTable.selection.CurrentNode;

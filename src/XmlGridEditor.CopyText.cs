@@ -265,7 +265,7 @@ namespace XmlEditor
                 {
                     _mXML = sb.ToString();
                 }
-                else if (AllowCellOverflow)
+                else if (IsJsonMode)
                 {
                     XmlJsonConverter xmli = new XmlJsonConverter("");
                     XmlEntityProtector _settings = new XmlEntityProtector(this);
@@ -349,7 +349,7 @@ namespace XmlEditor
         internal int ReplaceWithComments()
         {
             bool updateEvenIfNoChange = true;
-            if (!Options3.AllowUpdate || AllowCellOverflow || selection == null)
+            if (!Options3.AllowUpdate || IsJsonMode || selection == null)
                 return 0;
 
             bool bMultiCell = false;

@@ -101,7 +101,7 @@ namespace XmlEditor
             this.pendingText = "";
             // The in-place editor is already shown, so the grid's built-in edit is suppressed.
             e.Cancel = true;
-            if (!this.CanDeleteEmptyNodes)
+            if (!this.IsBottomPanelOpen)
             {
                 return;
             }

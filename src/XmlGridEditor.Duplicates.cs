@@ -420,7 +420,7 @@ namespace XmlEditor
             }
             bool result = false;
 
-            if (CanCompare && CanEditCell && selection.StartRow >= 0 && selection.StartColumn >= 0)
+            if (CanCompare && IsTableCompare && selection.StartRow >= 0 && selection.StartColumn >= 0)
             {
                 XmlTreeNode topLeft = selection.GetNode(selection.StartRow, selection.StartColumn);
                 if (topLeft != null && topLeft.IsInGroup && !topLeft.IsCollapsed && !applying)
@@ -613,7 +613,7 @@ namespace XmlEditor
             }
             bool result = false;
 
-            if (CanCompare && CanEditCell && selection.StartRow >= 0 && selection.StartColumn >= 0)
+            if (CanCompare && IsTableCompare && selection.StartRow >= 0 && selection.StartColumn >= 0)
             {
                 XmlTreeNode topLeft = selection.GetNode(selection.StartRow, selection.StartColumn);
                 if (topLeft != null && topLeft.IsInGroup && !topLeft.IsCollapsed && !applying)

@@ -44,7 +44,7 @@ namespace XmlEditor
 				XmlDocument xmlDocument = (XmlDocument)rootNode.XmlNode;
 				Exception ex;
 				string text = "";
-				if (!AllowCellOverflow) {
+				if (!IsJsonMode) {
 					Save(xmlDocument, out ex, ref text);
 				} else {
 					ex = null;
@@ -182,7 +182,7 @@ namespace XmlEditor
 				}
 				Options2.SyncLocked = previousFirst;
 				Options2.CursorAtLastEdit = previousSecond;
-				if (HasFocus) {
+				if (IsSplit) {
 					// Diff states are captured before the layout manager call below.
 					bool hasActiveDiff = compareView.ActiveDiff != null;
 					bool hasPendingDiff = compareView.PendingDiff != null;
@@ -190,13 +190,13 @@ namespace XmlEditor
 					if (RootNode != null) {
 						ChangeTracker.Rebuild(RootNode);
 						ChangeTracker.Flush();
-						if (CanCompare && CanEditCell) {
+						if (CanCompare && IsTableCompare) {
 							if (hasPendingDiff) {
 								compareView.Compare(true);
 							}
 						}
 					}
-					if (Buffer != null && Buffer.IsCollapsed2 && IsSorted) {
+					if (Buffer != null && Buffer.IsCollapsed2 && IsTextCompare) {
 						if (hasActiveDiff) {
 							compareView.Compare(true);
 						}
@@ -276,7 +276,7 @@ namespace XmlEditor
 				rowScrollBar.Location = new Point(Grid.Width, Grid.Top);
 				rowScrollBar.Height = Grid.Height;
 				rowScrollBar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
-				AdjustScrollBarPosition(showScrollBar & HasFocus);
+				AdjustScrollBarPosition(showScrollBar & IsSplit);
 				Editor.SetBackground(Options3.EditBackgroundColor);
 				Editor.SetForeground(Options3.EditTextColor);
 				HeaderLabel.Location = new Point(left, height - num2 + 8);
@@ -314,7 +314,7 @@ namespace XmlEditor
 				ModeLabel.Location = new Point(ModeBox.Location.X - ModeLabel.Width - 5, height - num2 + 8);
 				Buffer.Initialize(this, Container, num2, ValueBox);
 				Buffer.ApplyFont(Options3.EditorFont);
-				Buffer.AdjustScrollBarPosition(showScrollBar & HasFocus);
+				Buffer.AdjustScrollBarPosition(showScrollBar & IsSplit);
 				Container.Controls.Add(ValueBox);
 				Container.Controls.Add(Buffer);
 				Container.Controls.Add(ModeLabel);

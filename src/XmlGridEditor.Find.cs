@@ -21,7 +21,7 @@ namespace XmlEditor
 				string text = "";
 				bool converted = false;
 				XmlNode currentNode = null;
-				if (AllowCellOverflow) {
+				if (IsJsonMode) {
 					int row = selection.CurrentRow;
 					int column = selection.CurrentColumn;
 					XmlTreeNode node = selection.GetNode(row, column);
@@ -45,9 +45,9 @@ namespace XmlEditor
 				if (IsDirty || !IsTabSwitching) {
 					// A new document has no file to load the text from, so it is written out
 					// from the grid as a modified one is.
-					if (!IsModified && (AllowCellOverflow || System.IO.File.Exists(documentText))) {
+					if (!IsModified && (IsJsonMode || System.IO.File.Exists(documentText))) {
 						System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
-						if (!AllowCellOverflow) {
+						if (!IsJsonMode) {
 							TryApplyText(documentText, 0, 0, 0);
 						} else {
 							text = FragmentParser.ConvertElement(document.DocumentElement, currentNode, FormatSettings, out converted);
@@ -66,7 +66,7 @@ namespace XmlEditor
 						UiHelper.SetCursor(cursor);
 					} else {
 						System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
-						if (!AllowCellOverflow) {
+						if (!IsJsonMode) {
 							Save(document, out error, ref text);
 						} else {
 							text = FragmentParser.ConvertElement(document.DocumentElement, currentNode, FormatSettings, out converted);
@@ -98,7 +98,7 @@ namespace XmlEditor
 							IsTabSwitching = true;
 						}
 					}
-				} else if (AllowCellOverflow) {
+				} else if (IsJsonMode) {
 					FragmentParser.ComputeErrorPosition(currentNode);
 				}
 				if (error == null) {
@@ -114,7 +114,7 @@ namespace XmlEditor
 					int startColumn;
 					int endLine = -1;
 					int endColumn = -1;
-					if (!AllowCellOverflow) {
+					if (!IsJsonMode) {
 						XmlTreeNode endNode;
 						bool hasEnd = selection.TryGetSelectionEnd(CanEditCurrent(), out endNode);
 						XmlTreeNode pathNode;
@@ -182,7 +182,7 @@ namespace XmlEditor
 						Buffer.SelectPosition(startLine, startColumn, true);
 					} else {
 						XmlTreeNode textNode = selectedNode;
-						if (AllowCellOverflow && selectedNode != null && selectedNode.IsTextNode) {
+						if (IsJsonMode && selectedNode != null && selectedNode.IsTextNode) {
 							nodeText = textNode.Name;
 							nodeText = FragmentParser.EscapeJsonString(nodeText);
 							TryReplaceText(nodeText, startLine, startColumn);
@@ -198,7 +198,7 @@ namespace XmlEditor
 							}
 							if (textNode != null) {
 								nodeText = textNode.Name;
-								if (AllowCellOverflow) {
+								if (IsJsonMode) {
 									XmlElement element = textNode.XmlNode as XmlElement;
 									bool isArray;
 									nodeText = FragmentParser.GetElementName(element, out isArray);
@@ -217,7 +217,7 @@ namespace XmlEditor
 									textNode = textNode.Parent;
 									if (textNode != null) {
 										nodeText = textNode.Name;
-										if (AllowCellOverflow) {
+										if (IsJsonMode) {
 											XmlElement parentElement = textNode.XmlNode as XmlElement;
 											bool parentIsArray;
 											nodeText = FragmentParser.GetElementName(parentElement, out parentIsArray);
@@ -270,7 +270,7 @@ namespace XmlEditor
 				// selected again instead.
 				if (Buffer.TextByteCount >= 100000000L) {
 					SelectTabByName("Text");
-					UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, "File is too big for xml editor." + Environment.NewLine + (!AllowCellOverflow ? "You can try split/join tool in the menu" : ""), System.Windows.Forms.MessageBoxButtons.OK);
+					UiHelper.ShowMessage(8, TableConstants.SecondDecodedText, "File is too big for xml editor." + Environment.NewLine + (!IsJsonMode ? "You can try split/join tool in the menu" : ""), System.Windows.Forms.MessageBoxButtons.OK);
 				} else {
 					System.Windows.Forms.Cursor cursor = UiHelper.SetCursor(System.Windows.Forms.Cursors.WaitCursor);
 					int loadResult;
@@ -300,7 +300,7 @@ namespace XmlEditor
 					string bufferText = "";
 					Buffer.ReadAllText(ref bufferText);
 					string path;
-					if (AllowCellOverflow) {
+					if (IsJsonMode) {
 						long offset = Buffer.GetCumulativeOffset(line, column);
 						path = FragmentParser.GetNodePath(offset);
 					} else {
@@ -516,7 +516,7 @@ namespace XmlEditor
 				return false;
 			}
 
-			if (AllowCellOverflow && node.IsTextNode) {
+			if (IsJsonMode && node.IsTextNode) {
 				// When both flags are equal, either every text node passes (both set) or none does
 				// (both clear); otherwise only literals or only non-literals pass.
 				if (options.SearchStrings == options.SearchLiterals) {

@@ -502,7 +502,7 @@ namespace XmlEditor
                     // info f. Ausgabe wird gebraucht
                     RefreshCell();
 
-                    if (CanCompare && CanEditCell)
+                    if (CanCompare && IsTableCompare)
                     {
                         RevealNode(withBlock6, false);
                     }

@@ -182,7 +182,7 @@ namespace XmlEditor
 
                         XmlTreeNode iiBlockStart = new XmlTreeNode(null, iiCurrent.Parent, iPosition, strIdentLevel);
                         iiBlockStart.SetMarkedState(false);
-                        iiBlockStart.CreateMissingXmlNodes(AllowCellOverflow);
+                        iiBlockStart.CreateMissingXmlNodes(IsJsonMode);
 
                         // Invalid element:
                         if (iiCurrent.Parent.SourceIndex >= 0 && (iiCurrent.Parent.IsMarked & iiCurrent.Parent.IsWhitespace))
@@ -191,7 +191,7 @@ namespace XmlEditor
                         if (iiCurrent.Parent.IsMarked) // Mixed?
                         {
                             iiCurrent.Parent.SetMarkedState(false);
-                            iiCurrent.Parent.CreateMissingXmlNodes(AllowCellOverflow);
+                            iiCurrent.Parent.CreateMissingXmlNodes(IsJsonMode);
                         }
 
                         XmlTreeNode iiMask = new XmlTreeNode((XmlTreeNode)null, iiBlockStart, 0, "")

@@ -42,7 +42,7 @@ namespace XmlEditor
 			}
 			
 			// In compare mode these keys return first, so Alt+arrows never reach the move handling
-			// while CanEditCell holds.
+			// while IsTableCompare holds.
 			if (CanCompare)
 			{
 				// switch to the other side
@@ -56,7 +56,7 @@ namespace XmlEditor
 					return args.Handled;
 				}
 				
-				if (CanEditCell)
+				if (IsTableCompare)
 				{
 					if (args.KeyCode == Keys.Left || args.KeyCode == Keys.Right)
 					{
@@ -89,7 +89,7 @@ namespace XmlEditor
 
 			// With focus the move keys need Alt+Ctrl, without focus Alt alone. If the selection
 			// cannot move, the key falls through to plain cursor handling.
-			bool moveModifier = HasFocus ? args.Alt & args.Control : args.Alt;
+			bool moveModifier = IsSplit ? args.Alt & args.Control : args.Alt;
 			// move cells left
 			if (moveModifier & !args.Shift & args.KeyCode == Keys.Left)
 			{
@@ -1323,7 +1323,7 @@ namespace XmlEditor
 			// ctrl-shift-I
 			if (args.Control & args.Shift & !args.Alt & args.KeyCode == Keys.I)
 			{
-				if (CanDeleteEmptyNodes)
+				if (IsBottomPanelOpen)
 				{
 					ShowReplacePanel();
 				}
@@ -1362,7 +1362,7 @@ namespace XmlEditor
 			}
 
 			// F5
-			if (HasFocus && !args.Control & !args.Shift & !args.Alt & args.KeyCode == Keys.F5)
+			if (IsSplit && !args.Control & !args.Shift & !args.Alt & args.KeyCode == Keys.F5)
 			{
 				ResetView();
 
@@ -1370,7 +1370,7 @@ namespace XmlEditor
 			}
 
 			// alt+F2
-			if (HasFocus && !args.Control & !args.Shift & args.Alt & args.KeyCode == Keys.F2)
+			if (IsSplit && !args.Control & !args.Shift & args.Alt & args.KeyCode == Keys.F2)
 			{
 				CompareIfReady();
 
@@ -1379,7 +1379,7 @@ namespace XmlEditor
 
 			// No return comes before this, so with focus and this flag set, plain F5 runs both
 			// ResetView and RunFromCursor.
-			if (CanDeleteEmptyNodes)
+			if (IsBottomPanelOpen)
 			{
 				if (!args.Control & !args.Shift & !args.Alt & args.KeyCode == Keys.F5)
 				{

@@ -596,7 +596,7 @@ namespace XmlEditor
                     // Attempt to load, for a visual cue
                     SelectTabByName("Text");
                     IsDirty = true;
-                    AllowCellOverflow = false;
+                    IsJsonMode = false;
                     IsEditing = false;
                     if (!TabHost.Visible)
                         TabHost.Show();
@@ -628,7 +628,7 @@ namespace XmlEditor
                     // Attempt to load, for a visual cue
                     SelectTabByName("Text");
                     IsDirty = true;
-                    AllowCellOverflow = false;
+                    IsJsonMode = false;
                     IsEditing = false;
                     if (!TabHost.Visible)
                         TabHost.Show();
@@ -718,7 +718,7 @@ namespace XmlEditor
                         isLoadAfterWrite = true;
                     }
 
-                    AllowCellOverflow = true;
+                    IsJsonMode = true;
                     xmlDoc = FragmentParser.Document;  // Take over the parsed document
                 }
 
@@ -728,7 +728,7 @@ namespace XmlEditor
                 // ====================================
                 // Load XmlDocument
                 else {
-                    AllowCellOverflow = false;
+                    IsJsonMode = false;
 
                     if (fileExists) {
                         this.Options.AddRecentFile(filePath);
@@ -917,7 +917,7 @@ namespace XmlEditor
 
 
             // Read anything else..
-            if ((isLoadAfterWrite || Changes.elementCount < 0) && !AllowCellOverflow) {
+            if ((isLoadAfterWrite || Changes.elementCount < 0) && !IsJsonMode) {
                 lCorrectData.Start();
             }
             // ====================================

@@ -142,7 +142,7 @@ namespace XmlEditor
                                     parent.Children[0].Name = "";
                                 }
                             } else {
-                                parent.CreateMissingXmlNodes(AllowCellOverflow);
+                                parent.CreateMissingXmlNodes(IsJsonMode);
                             }
                         }
                         XmlNode parentXml = parent.XmlNode;

@@ -14,7 +14,7 @@ namespace XmlEditor {
 			}
 			XmlTreeNode node = editRows[0].Parent;
 			if (node.XmlNode == null) {
-				node.CreateMissingXmlNodes(AllowCellOverflow);
+				node.CreateMissingXmlNodes(IsJsonMode);
 			}
 			XmlNode root = node.XmlNode;
 			_ = node.PrecedingXmlNode;

@@ -236,7 +236,7 @@ namespace XmlEditor
 		{
 			// Quote toggling needs FragmentParser to recognise literals and is only offered when
 			// cell overflow is allowed. Otherwise nothing is recorded or edited.
-			if(FragmentParser == null || !AllowCellOverflow)
+			if(FragmentParser == null || !IsJsonMode)
 			{
 				return;
 			}
@@ -754,7 +754,7 @@ namespace XmlEditor
 						parent.IsTextNode = true;
 						parent.NodeType=XmlNodeType.Comment;
 						parent.SetMarkedState(false);
-						comment.CreateMissingXmlNodes(AllowCellOverflow);
+						comment.CreateMissingXmlNodes(IsJsonMode);
 						IsModified=true;
 						RebuildGrid(false, true);
 						selection.SelectRange(false, true, comment.Row, 
@@ -883,7 +883,7 @@ namespace XmlEditor
 				if (parent.IsWhitespace)
 				{
 					parent.SetMarkedState(false);
-					parent.CreateMissingXmlNodes(AllowCellOverflow);
+					parent.CreateMissingXmlNodes(IsJsonMode);
 				}
 				if(value.Length > 0)
 				{
@@ -965,7 +965,7 @@ namespace XmlEditor
 				placeholder=null;
 				// When empty nodes may be deleted and the parent still shows an empty placeholder
 				// first child, that node is removed once the real element has been added.
-				if(CanDeleteEmptyNodes && node.Parent != null && 
+				if(IsBottomPanelOpen && node.Parent != null && 
 					node.Parent.IsWhitespace && 
 					node.Parent.ChildCount > 0 && 
 					String.IsNullOrEmpty(
@@ -975,7 +975,7 @@ namespace XmlEditor
 				}
 				result=new XmlTreeNode(null, node.Parent, index, newName);
 				result.SetMarkedState(false);
-				result.CreateMissingXmlNodes(AllowCellOverflow);
+				result.CreateMissingXmlNodes(IsJsonMode);
 				if(node.Parent.SourceIndex >= 0)
 				{
 					if(node.Parent.IsWhitespace)
@@ -989,7 +989,7 @@ namespace XmlEditor
 				if(node.Parent.IsWhitespace)
 				{
 					node.Parent.SetMarkedState(false);
-					node.Parent.CreateMissingXmlNodes(AllowCellOverflow);
+					node.Parent.CreateMissingXmlNodes(IsJsonMode);
 				}
 				if(value.Length > 0)
 				{

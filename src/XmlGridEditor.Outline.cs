@@ -309,7 +309,7 @@ namespace XmlEditor
             size.Width += 2 * Options3.ExpanderPadding + 
               Options3.ExpanderWidth + 4;
         }
-        if (AllowCellOverflow)
+        if (IsJsonMode)
         {
           if (node.IsTextNode &&
             !node.IsNodeValue &&
@@ -562,7 +562,7 @@ namespace XmlEditor
 
             UpdateButtonStates();
 
-            if (CanDeleteEmptyNodes)
+            if (IsBottomPanelOpen)
             {
               var errorIndexes = Model.GetErrorIndexes(item);
               hostControl.ItemsTertiary.SelectFirstOf(errorIndexes);
@@ -886,7 +886,7 @@ namespace XmlEditor
           newRow.GroupIndex = afterIndex + 1;
           siblings.Insert(childIndex + 1, newRow);
 
-          var accepted = newRow.Parent.InsertChildXmlNode(newRow, AllowCellOverflow);
+          var accepted = newRow.Parent.InsertChildXmlNode(newRow, IsJsonMode);
           newRow.IsModified = true;
           // A row the parent refuses is already in siblings and marked modified, but it is not
           // added to group.Rows or counted. childIndex and afterIndex also stay unchanged, so the
@@ -931,7 +931,7 @@ namespace XmlEditor
               {
                 if (cell.Name != "<Text>" && !Options3.RemoveEmptyElements)
                 {
-                  cell.Parent.InsertChildXmlNode(cell, AllowCellOverflow);
+                  cell.Parent.InsertChildXmlNode(cell, IsJsonMode);
                 }
 
                 if (template.ChildCount > 0)

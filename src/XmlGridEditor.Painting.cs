@@ -290,7 +290,7 @@ namespace XmlEditor
 						}
 					}
 
-					if (CanDeleteEmptyNodes || HasSelectionBorders)
+					if (IsBottomPanelOpen || HasSelectionBorders)
 					{
 						if (TheCell != null)
 						{
@@ -392,7 +392,7 @@ namespace XmlEditor
 									Required = Analyzer.IsRequired<XmlTreeNode>(TheCell);
 								}
 
-								if (CanDeleteEmptyNodes || HasSelectionBorders)
+								if (IsBottomPanelOpen || HasSelectionBorders)
 								{
 									SchemaValidator Validator = Model;
 									if (Anchor.ActiveEditor != null)
@@ -421,7 +421,7 @@ namespace XmlEditor
 							if (GroupLeft)
 								IndexEdge = e.CellBounds.Left + e.CellBounds.Width - Options3.IndexColumnWidth - 1;
 
-							if (AllowCellOverflow && OwnerCell.IsTextNode && !OwnerCell.IsNodeValue && FragmentParser.IsJsonLiteral(OwnerCell.Name))
+							if (IsJsonMode && OwnerCell.IsTextNode && !OwnerCell.IsNodeValue && FragmentParser.IsJsonLiteral(OwnerCell.Name))
 							{
 								ShowInsertMarker = true;
 								// This leaves 5 px at the left for the insert marker drawn after
@@ -498,7 +498,7 @@ namespace XmlEditor
 								}
 							}
 
-							if (CanDeleteEmptyNodes)
+							if (IsBottomPanelOpen)
 							{
 								bool SelAtRow = IsLeft && (TheCell.Row == ClashRow || TheCell.Row + TheCell.RowSpan == ClashRow);
 								bool SelAtCol = IsTop && (TheCell.Column == ClashCol || TheCell.Column + TheCell.ColumnSpan == ClashCol);

@@ -276,7 +276,7 @@ namespace XmlEditor {
 						// attach fails, the count is decreased again.
 						row.Parent.InsertChild(position + 1, row);
 
-						bool attached = row.Parent.InsertChildXmlNode(row, AllowCellOverflow);
+						bool attached = row.Parent.InsertChildXmlNode(row, IsJsonMode);
 						row.IsModified = true;
 						if (!attached) {
 							inserted--;

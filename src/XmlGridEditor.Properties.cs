@@ -17,7 +17,7 @@ namespace XmlEditor {
         public SplitEditorPanel Settings { get {return compareView;}}
         internal AppContext ConfigStore { get {return fontStyler;}}
         /// <summary>
-        /// An embedded editor always reports that undo is available and that redo is not.
+        /// An embedded editor always reports the table view and never the text view.
         /// </summary>
         public bool IsTableView { get{return IsEmbedded ? true : TabHost.IsTableSelected;} }
         public bool IsTextView { get{return IsEmbedded ? false : TabHost.IsTextSelected;} }
@@ -39,22 +39,22 @@ namespace XmlEditor {
         /// The getter reads the outermost editor's jsonMode, but the setter writes this instance's
         /// field. Setting it on a nested editor therefore does not change what its getter returns.
         /// </summary>
-        public bool AllowCellOverflow { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.jsonMode;} set {jsonMode = value; if (TabHost.TabPages.ContainsKey("Table")) {if (value) { TabHost.TabPages["Table"].Text = "Table:Json";} else { TabHost.TabPages["Table"].Text = "Table";}}}}
+        public bool IsJsonMode { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.jsonMode;} set {jsonMode = value; if (TabHost.TabPages.ContainsKey("Table")) {if (value) { TabHost.TabPages["Table"].Text = "Table:Json";} else { TabHost.TabPages["Table"].Text = "Table";}}}}
         /// <summary>
-        /// Reads the root editor's flag but writes the local one, just like AllowCellOverflow.
+        /// Reads the root editor's flag but writes the local one, just like IsJsonMode.
         /// </summary>
         public bool IsEditing { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.editing;} set {editing = value;}}
         public bool IsLocked { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.locked;} set {locked = value;}}
-        public bool CanDeleteEmptyNodes { get { return Settings != null ? Settings.IsLeftOpen : false;} }
+        public bool IsBottomPanelOpen { get { return Settings != null ? Settings.IsBottomPanelOpen : false;} }
         public bool HasSelectionBorders { get { return selectionBorders; } set { selectionBorders = value;}}
-        public bool HasPendingChanges {get {return AutoComplete.IsListShown;}}
+        public bool IsAutoCompleteShown {get {return AutoComplete.IsListShown;}}
         public AutoCompleteSource AutoComplete {get {return hostControl.autoCompleteSource;}}
-        public bool CanCompare {get {return HasFocus && CellWriter != null && CellWriter.GetOtherEnd(this).CellWriter == CellWriter;} }
-        public bool HasFocus { get { return Settings != null ? Settings.IsRightOpen : false;} }
-        public bool CanEditCell { get { return Settings != null ? Settings.IsBothOpen : false;} }
-        public bool IsSorted { get { return Settings != null ? Settings.IsRightOnly : false;} }
-        public bool IsFiltered { get { return Settings != null ? Settings.IsCollapsed : false;} }
-        public bool IsLocked2 { get{return Options.DisplayElementsAsTable && !isRefreshing && !HasFocus && !CanDeleteEmptyNodes; } }
+        public bool CanCompare {get {return IsSplit && CellWriter != null && CellWriter.GetOtherEnd(this).CellWriter == CellWriter;} }
+        public bool IsSplit { get { return Settings != null ? Settings.IsSplit : false;} }
+        public bool IsTableCompare { get { return Settings != null ? Settings.IsTableCompare : false;} }
+        public bool IsTextCompare { get { return Settings != null ? Settings.IsTextCompare : false;} }
+        public bool IsPanelCollapsed { get { return Settings != null ? Settings.IsCollapsed : false;} }
+        public bool IsLocked2 { get{return Options.DisplayElementsAsTable && !isRefreshing && !IsSplit && !IsBottomPanelOpen; } }
         public string TableName { get{return tableName;} set{tableName = value;}}
         public string DocumentText {
             get {
@@ -185,7 +185,7 @@ namespace XmlEditor {
                 // dirty and everModified only ever gain true here. Clearing IsModified leaves them
                 // set.
                 modified = value; dirty |= value; everModified |= value;
-                if (value && !HasFocus && ChangeTracker != null) { ChangeTracker.IsDirty = true; if (RootNode != null) RootNode.IsModified = true; }
+                if (value && !IsSplit && ChangeTracker != null) { ChangeTracker.IsDirty = true; if (RootNode != null) RootNode.IsModified = true; }
                 // Assigning the property to itself reruns its setter, which redraws the " *"
                 // marker in the tab titles. This happens only when the modified flag actually
                 // flips.

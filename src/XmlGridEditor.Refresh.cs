@@ -268,7 +268,7 @@ namespace XmlEditor
         {
             if (this.Options3.AllowEditing)
             {
-                if (this.CanDeleteEmptyNodes && (this.selection.StartRow >= 0) && (this.selection.EndRow >= 0))
+                if (this.IsBottomPanelOpen && (this.selection.StartRow >= 0) && (this.selection.EndRow >= 0))
                 {
                     // The previous cursor is restored on every path that sets the wait cursor,
                     // including when the node list is empty.
@@ -618,7 +618,7 @@ namespace XmlEditor
         {
             if (node.XmlNode == null)
             {
-                node.CreateMissingXmlNodes(this.AllowCellOverflow);
+                node.CreateMissingXmlNodes(this.IsJsonMode);
             }
             if (node.XmlNode != null)
             {
@@ -737,13 +737,13 @@ namespace XmlEditor
                 if (element.XmlNode == null)
                 {
                     changed = true;
-                    element.CreateMissingXmlNodes(this.AllowCellOverflow);
+                    element.CreateMissingXmlNodes(this.IsJsonMode);
                 }
                 XmlNode original = element.XmlNode;
                 XmlNode copy = UiHelper.CopyNode(original);
                 element.XmlNode = copy;
                 XmlTreeNode dummy = new XmlTreeNode(null, element, -1, "dummy");
-                dummy.CreateMissingXmlNodes(this.AllowCellOverflow);
+                dummy.CreateMissingXmlNodes(this.IsJsonMode);
                 if (UiHelper.IsWhitespace(dummy.PrecedingXmlNode))
                 {
                     whitespace = dummy.PrecedingXmlNode;

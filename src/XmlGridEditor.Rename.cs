@@ -37,11 +37,11 @@ namespace XmlEditor
             XmlTreeNode node = null;
             XmlTreeNode valueNode = null;
 
-            if (CanDeleteEmptyNodes)
+            if (IsBottomPanelOpen)
             {
                 toolTip.SetToolTip(Editor, null);
 
-                if (HasPendingChanges)
+                if (IsAutoCompleteShown)
                 {
                     AutoComplete.DismissList(true);
                 }
@@ -704,12 +704,12 @@ namespace XmlEditor
             int startRow = selection.StartRow;
             int endRow = selection.EndRow;
 
-            // Idle lines need no focus and no CanDeleteEmptyNodes, focused lines need focus, and
-            // dirty lines need CanDeleteEmptyNodes. With selection borders any one enabled option
+            // Idle lines need no focus and no IsBottomPanelOpen, focused lines need focus, and
+            // dirty lines need IsBottomPanelOpen. With selection borders any one enabled option
             // is enough.
-            bool showLines = (Options3.ShowGroupLinesIdle && !CanDeleteEmptyNodes && !HasFocus)
-                || (Options3.ShowGroupLinesFocused && HasFocus)
-                || (Options3.ShowGroupLinesDirty && CanDeleteEmptyNodes);
+            bool showLines = (Options3.ShowGroupLinesIdle && !IsBottomPanelOpen && !IsSplit)
+                || (Options3.ShowGroupLinesFocused && IsSplit)
+                || (Options3.ShowGroupLinesDirty && IsBottomPanelOpen);
             if (HasSelectionBorders)
             {
                 showLines = Options3.ShowGroupLinesIdle || Options3.ShowGroupLinesFocused || Options3.ShowGroupLinesDirty;

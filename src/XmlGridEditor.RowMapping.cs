@@ -229,7 +229,7 @@ namespace XmlEditor
             XmlNode sourceNode = source.XmlNode;
             // Nodes are normalised only when going from an editor that allows cell overflow to one
             // that does not.
-            bool normalize = sourceEditor.AllowCellOverflow && !targetEditor.AllowCellOverflow;
+            bool normalize = sourceEditor.IsJsonMode && !targetEditor.IsJsonMode;
             if (sourceNode != null)
             {
                 copiedNode = targetDocument.ImportNode(sourceNode, true);

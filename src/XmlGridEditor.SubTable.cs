@@ -729,7 +729,7 @@ namespace XmlEditor
                                         {
                                             // move control element back up
                                             sourceNode.InsertChildAt(insertIndex, child, false);
-                                            child.CreateMissingXmlNodes(AllowCellOverflow);
+                                            child.CreateMissingXmlNodes(IsJsonMode);
                                         }
                                     }
                                 }
@@ -744,7 +744,7 @@ namespace XmlEditor
                                     newNode.SourceNode = null;
 
                                     sourceNode.InsertChildAt(insertIndex, newNode, false);
-                                    newNode.CreateMissingXmlNodes(AllowCellOverflow);
+                                    newNode.CreateMissingXmlNodes(IsJsonMode);
                                     newNode.SetMarkedState(Options3.RemoveEmptyElements);
 
                                 }
@@ -781,7 +781,7 @@ namespace XmlEditor
                                 {
                                     copiedChild.Parent = newNode;
                                 }
-                                newNode.CreateMissingXmlNodes(AllowCellOverflow);
+                                newNode.CreateMissingXmlNodes(IsJsonMode);
                                 sourceNode.SetMarkedState(Options3.RemoveEmptyElements);
                                 changed = true;
                             }

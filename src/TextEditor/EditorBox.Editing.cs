@@ -857,7 +857,7 @@ namespace TextEditor
 				return;
 			}
 
-			if (FloatingScrollBar && !(Context.Settings != null && Context.Settings.IsRightOpen)) {
+			if (FloatingScrollBar && !(Context.Settings != null && Context.Settings.IsSplit)) {
 				return;
 			}
 

@@ -32,7 +32,7 @@ namespace TextEditor
             if ( (Context          != null) &&
                  (lineNumberCanvas != null)    )
             {
-                if ( (Context.IsSorted          ) &&
+                if ( (Context.IsTextCompare          ) &&
                      (container.RequestedVisible) )
                 {
                     lineNumberCanvas.Width = 10;
@@ -902,7 +902,7 @@ namespace TextEditor
                 }
             }
 
-            if (Context.IsSorted)
+            if (Context.IsTextCompare)
             {
                 if (Engine != null)
                 {
@@ -982,7 +982,7 @@ namespace TextEditor
                 panel.SetForwardButtons(false);
                 panel.SetBackButtons(false);
             }
-            if (HasRedo && panel.IsRightOnly)
+            if (HasRedo && panel.IsTextCompare)
             {
                 panel.SetCompareButtonState(true);
                 panel.ShowToolbarButtons(true);

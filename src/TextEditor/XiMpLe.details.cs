@@ -265,7 +265,7 @@ namespace TextEditor
                 {
                     return false;
                 }
-                return this.Context.CanDeleteEmptyNodes;
+                return this.Context.IsBottomPanelOpen;
             }
         }
 
@@ -281,7 +281,7 @@ namespace TextEditor
         {
             get
             {
-                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsRightOpen;
+                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsSplit;
             }
         }
 
