@@ -140,8 +140,8 @@ namespace XmlEditor
                 if (!cacheit)
                 {
                     CrsrSetNormalScope = UiHelper.SetCursor(Cursors.WaitCursor);
-                    diffView.LeftEditor.Context.Settings.SetCompareIcon(true);
-                    diffView.LeftEditor.Context.Settings.TabsPanel.Refresh();
+                    diffView.LeftEditor.Context.SplitPanel.SetCompareIcon(true);
+                    diffView.LeftEditor.Context.SplitPanel.TabsPanel.Refresh();
                 }
 
                 // If SetCursorLines throws, the cursor and busy state set above are not restored, since
@@ -152,8 +152,8 @@ namespace XmlEditor
                 if (!cacheit)
                 {
                     UiHelper.SetCursor(CrsrSetNormalScope);
-                    diffView.LeftEditor.Context.Settings.SetCompareIcon(false);
-                    diffView.LeftEditor.Context.Settings.TabsPanel.Refresh();
+                    diffView.LeftEditor.Context.SplitPanel.SetCompareIcon(false);
+                    diffView.LeftEditor.Context.SplitPanel.TabsPanel.Refresh();
                 }
 
                 //add it to the matching dict ... empty the short list first, if it exceeds 1000

@@ -146,11 +146,11 @@ namespace XmlEditor
                 DiagramStyle style = new DiagramStyle();
                 if (leftEditor != null)
                 {
-                    style = leftEditor.Context.Options2;
+                    style = leftEditor.Context.CompareStyle;
                 }
                 else if (rightEditor != null)
                 {
-                    style = rightEditor.Context.Options2;
+                    style = rightEditor.Context.CompareStyle;
                 }
 
                 return style;
@@ -194,10 +194,10 @@ namespace XmlEditor
                 {
                     // BeginInvoke sends the busy-state update to the UI thread, because alignment
                     // may run on a worker thread.
-                    leftEditor.Context.Settings.BeginInvoke(new Action(() =>
+                    leftEditor.Context.SplitPanel.BeginInvoke(new Action(() =>
                     {
-                        leftEditor.Context.Settings.SetCompareIcon(value);
-                        leftEditor.Context.Settings.TabsPanel.Refresh();
+                        leftEditor.Context.SplitPanel.SetCompareIcon(value);
+                        leftEditor.Context.SplitPanel.TabsPanel.Refresh();
                     }));
                 }
             }
@@ -310,7 +310,7 @@ namespace XmlEditor
             get {
                 // The panel's mirrored state decides which editor is on the visible side.
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.Settings.IsRightPage(page))
+                if (leftEditor.Context.SplitPanel.IsRightPage(page))
                 {
                     return rightEditor;
                 }
@@ -321,7 +321,7 @@ namespace XmlEditor
         {
             get {
                 TabPage page = leftEditor.Parent.Parent.Parent as TabPage;
-                if (leftEditor.Context.Settings.IsRightPage(page))
+                if (leftEditor.Context.SplitPanel.IsRightPage(page))
                 {
                     return leftEditor;
                 }

@@ -862,7 +862,7 @@ namespace XmlEditor
 				// Results are hidden and the table view refreshed before the search. The window is
 				// shown again only if the run was not cancelled.
 				searchResultsForm.CurrentSearch = options;
-				searchResultsForm.ApplyGridStyle(editor.Options3);
+				searchResultsForm.ApplyGridStyle(editor.Scheme);
 				searchResultsForm.Hide();
 				editor.RefreshTableView(false);
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);

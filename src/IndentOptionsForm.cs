@@ -73,7 +73,7 @@ namespace XmlEditor
 			if (editor != null)
 			{
 				// Mode 1 is LF and 2 is CR. Any other value means CR LF.
-				switch (editor.Options3.LineBreakIndex)
+				switch (editor.Scheme.LineBreakIndex)
 				{
 				case 1:
 					lfCheckBox.Checked = true;
@@ -85,7 +85,7 @@ namespace XmlEditor
 					crlfCheckBox.Checked = true;
 					break;
 				}
-				if (editor.Options3.IndentText == "\t")
+				if (editor.Scheme.IndentText == "\t")
 				{
 					updatingIndentChoice = true;
 					tabsCheckBox.Checked = true;
@@ -99,8 +99,8 @@ namespace XmlEditor
 					spacesCheckBox.Checked = true;
 					updatingIndentChoice = false;
 				}
-				spaceCountTextBox.Text = editor.Options3.IndentSpaceCount.ToString();
-				tabCountTextBox.Text = editor.Options3.IndentTabCount.ToString();
+				spaceCountTextBox.Text = editor.Scheme.IndentSpaceCount.ToString();
+				tabCountTextBox.Text = editor.Scheme.IndentTabCount.ToString();
 			}
 		}
 

@@ -800,10 +800,10 @@ namespace XmlEditor
 				{
 					// In the table view, auto-indent is applied before saving. Drawing is
 					// suspended so the grid does not repaint on every change.
-					if (editor.Options3.NormalizeSpaceOnSave)
+					if (editor.Scheme.NormalizeSpaceOnSave)
 					{
 						UiHelper.SuspendDrawing(editor.Grid);
-						editor.ApplyIndent(editor.Options3.IndentChar, editor.Options3.IndentCount, editor.Options3.LineBreak);
+						editor.ApplyIndent(editor.Scheme.IndentChar, editor.Scheme.IndentCount, editor.Scheme.LineBreak);
 						UiHelper.ResumeDrawing(editor.Grid);
 					}
 					if (fileNameChanged)

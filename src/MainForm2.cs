@@ -195,7 +195,7 @@ namespace XmlEditor
 				// from appearing as unsaved documents.
 				editors[index].IsModified = false;
 				editors[index].IsDirty    = false;
-				ApplyPreviewOptions(editors[index].Options3);
+				ApplyPreviewOptions(editors[index].Scheme);
 
 				// Only the text samples reapply their options on invalidation, because their text
 				// box may reset these options when redrawn.
@@ -214,7 +214,7 @@ namespace XmlEditor
 		void OnPreviewInvalidated(object sender, InvalidateEventArgs e)
 		{
 			TextEditor.EditorBox editor = sender as TextEditor.EditorBox;
-			if (editor != null) ApplyPreviewOptions(editor.Context.Options3);
+			if (editor != null) ApplyPreviewOptions(editor.Context.Scheme);
 		}
 		//--------------------------------------
 		void CreateXmlPreview()
@@ -264,7 +264,7 @@ namespace XmlEditor
 				editors[index]            = xmlPanel.GetEditorForPage(tabs[index].SelectedTab);
 				editors[index].IsModified = false;
 				editors[index].IsDirty    = false;
-				ApplyPreviewOptions(editors[index].Options3);
+				ApplyPreviewOptions(editors[index].Scheme);
 			}
 
 			// The XML sample is shown without an immediate comparison. The subtrees are then

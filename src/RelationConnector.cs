@@ -196,11 +196,11 @@ namespace XmlEditor
 			{
 				if(leftEditor != null)
 				{
-					return leftEditor.Options2;
+					return leftEditor.CompareStyle;
 				}
 				if(rightEditor != null)
 				{
-					return rightEditor.Options2;
+					return rightEditor.CompareStyle;
 				}
 				// With no editors, a fresh default style is returned on each call.
 				return new DiagramStyle();

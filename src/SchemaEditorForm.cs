@@ -175,7 +175,7 @@ namespace XmlEditor
 		}
 
         /// <summary>
-        /// These overrides apply only to the preview copy. Every path that replaces Options3 must
+        /// These overrides apply only to the preview copy. Every path that replaces Scheme must
         /// call this before rebuilding the grid, or the sample shows extra columns and rows.
         /// </summary>
         void PreparePreviewSettings(EditorSettings schema)
@@ -214,9 +214,9 @@ namespace XmlEditor
                     gridEditor = new XmlGridEditor(mainForm, null, appSettings, diagramStyle, null, mainForm.DpiX, ConfigStore);
                     // The grid gets its own copy of the selected schema. Edits go there and are
                     // copied back into the list on switch, reset or save.
-                    gridEditor.Options3 = new EditorSettings(schemas[schemaComboBox.SelectedIndex], false, ConfigStore);
-                    PreparePreviewSettings(gridEditor.Options3);
-                    gridEditor.Options3.CreateFonts();
+                    gridEditor.Scheme = new EditorSettings(schemas[schemaComboBox.SelectedIndex], false, ConfigStore);
+                    PreparePreviewSettings(gridEditor.Scheme);
+                    gridEditor.Scheme.CreateFonts();
 					// This is called directly because the combo box event fired while gridEditor
 					// was still null and only set the buttons. Document is still null here, so it
 					// returns early again.
@@ -239,9 +239,9 @@ namespace XmlEditor
                     RefreshGridPreview();
                     // Column widths are set after the first rebuild, because RebuildGrid sizes the
                     // columns.
-                    gridEditor.Grid.Columns[0].Width = gridEditor.Options3.FirstColumnWidth;
-                    gridEditor.Grid.Columns[1].Width = gridEditor.Options3.NameColumnWidth + 30;
-                    gridEditor.Grid.Columns[2].Width = gridEditor.Options3.FirstColumnWidth + 30;
+                    gridEditor.Grid.Columns[0].Width = gridEditor.Scheme.FirstColumnWidth;
+                    gridEditor.Grid.Columns[1].Width = gridEditor.Scheme.NameColumnWidth + 30;
+                    gridEditor.Grid.Columns[2].Width = gridEditor.Scheme.FirstColumnWidth + 30;
                     gridEditor.Grid.Columns[3].Width += 20;
                     gridEditor.IsJsonMode = true;
                     gridEditor.HasSelectionBorders = true;
@@ -252,7 +252,7 @@ namespace XmlEditor
                     gridEditor.Model.ActiveNodes.Add(selectedNode);
                     gridEditor.Model.NodeClosure.Add(foundNode);
                     gridEditor.Grid.Show();
-					LoadSchemaControls(gridEditor.Options3);
+					LoadSchemaControls(gridEditor.Scheme);
                     textEditor = new global::TextEditor.EditorBox();
                     textEditor.Location = new Point(textPreviewPanel.Left, textPreviewPanel.Top);
                     // The text editor is shrunk by the system scroll bar sizes so its scroll bars
@@ -295,10 +295,10 @@ namespace XmlEditor
 
             if (node != null)
             {
-                node.SetMarkedState(gridEditor.Options3.RemoveEmptyElements);
+                node.SetMarkedState(gridEditor.Scheme.RemoveEmptyElements);
                 node = node.Parent;
 
-                if (gridEditor.Options3.RemoveEmptyElements)
+                if (gridEditor.Scheme.RemoveEmptyElements)
                 {
                     if (node.XmlNode != null)
                     {
@@ -396,12 +396,12 @@ namespace XmlEditor
         {
             if (textEditor != null)
             {
-                textEditor.ApplyFont(gridEditor.Options3.CustomEditorFont);
+                textEditor.ApplyFont(gridEditor.Scheme.CustomEditorFont);
                 // Colors are rebuilt from the settings before being read, so a value set just now
                 // shows up in the text preview.
-                gridEditor.Options3.UpdateColors();
-                textEditor.SetBackground(gridEditor.Options3.BackgroundColor);
-                textEditor.SetForeground(gridEditor.Options3.TextColor);
+                gridEditor.Scheme.UpdateColors();
+                textEditor.SetBackground(gridEditor.Scheme.BackgroundColor);
+                textEditor.SetForeground(gridEditor.Scheme.TextColor);
                 // This selection covers a fixed part of the sample text, so the selection colors
                 // are visible.
                 textEditor.SetSelection(12, 2, 13, 0);
@@ -542,159 +542,159 @@ namespace XmlEditor
 
 		void TextColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.TextColor = PickColor((Button)sender);
+			gridEditor.Scheme.TextColor = PickColor((Button)sender);
 			gridEditor.RefreshCell();
 			ApplyTextEditorStyle();
 		}
 
 		void SelectedTextColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.SelectedTextColor = PickColor((Button)sender);
+			gridEditor.Scheme.SelectedTextColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 			ApplyTextEditorStyle();
 		}
 
 		void BackgroundColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.BackgroundColor = PickColor((Button)sender);
+			gridEditor.Scheme.BackgroundColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
 
 		void SelectedBackgroundColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.SelectedBackgroundColor = PickColor((Button)sender);
+            gridEditor.Scheme.SelectedBackgroundColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
 
 		void HeaderColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.HeaderColor = PickColor((Button)sender);
+            gridEditor.Scheme.HeaderColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void SelectedHeaderColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.SelectedHeaderColor = PickColor((Button)sender);
+            gridEditor.Scheme.SelectedHeaderColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void AttributeColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.AttributeColor = PickColor((Button)sender);
+            gridEditor.Scheme.AttributeColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void SelectedAttributeColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.SelectedAttributeColor = PickColor((Button)sender);
+            gridEditor.Scheme.SelectedAttributeColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void GridLineColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.GridLineColor = PickColor((Button)sender);
+            gridEditor.Scheme.GridLineColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void CommentColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CommentColor = PickColor((Button)sender);
+			gridEditor.Scheme.CommentColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void SelectedCommentColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.SelectedCommentColor = PickColor((Button)sender);
+            gridEditor.Scheme.SelectedCommentColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void EditTextColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.EditTextColor = PickColor((Button)sender);
+            gridEditor.Scheme.EditTextColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void EditBackgroundColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.EditBackgroundColor = PickColor((Button)sender);
+            gridEditor.Scheme.EditBackgroundColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void EditSelectionTextColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.EditSelectionTextColor = PickColor((Button)sender);
+            gridEditor.Scheme.EditSelectionTextColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void EditSelectionBackgroundColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.EditSelectionBackgroundColor = PickColor((Button)sender);
+            gridEditor.Scheme.EditSelectionBackgroundColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void HighlightTextColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.HighlightTextColor = PickColor((Button)sender);
+			gridEditor.Scheme.HighlightTextColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void HighlightBackgroundColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.HighlightBackgroundColor = PickColor((Button)sender);
+            gridEditor.Scheme.HighlightBackgroundColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void JsonSignColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.JsonSignColor = PickColor((Button)sender);
+            gridEditor.Scheme.JsonSignColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void SelectedJsonSignColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.SelectedJsonSignColor = PickColor((Button)sender);
+            gridEditor.Scheme.SelectedJsonSignColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void ValidationErrorColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.ValidationErrorColor = PickColor((Button)sender);
+            gridEditor.Scheme.ValidationErrorColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
 		}
 
 		void CompareAddedColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CompareAddedColor = PickColor((Button)sender);
+			gridEditor.Scheme.CompareAddedColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
 
 		void CompareRemovedColorButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.CompareRemovedColor = PickColor((Button)sender);
+            gridEditor.Scheme.CompareRemovedColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
 
 		void CompareChangedColorButton_Click(object sender, EventArgs e)
         {
-			gridEditor.Options3.CompareChangedColor = PickColor((Button)sender);
+			gridEditor.Scheme.CompareChangedColor = PickColor((Button)sender);
             gridEditor.RefreshCell();
             ApplyTextEditorStyle();
         }
 
 		void CompareLineColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CompareLineColor = PickColor((Button)sender);
+			gridEditor.Scheme.CompareLineColor = PickColor((Button)sender);
 			gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
 
 		void CompareMarkerColorButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CompareMarkerColor = PickColor((Button)sender);
+			gridEditor.Scheme.CompareMarkerColor = PickColor((Button)sender);
 			gridEditor.RefreshCell();
             ApplyTextEditorStyle();
 		}
@@ -703,47 +703,47 @@ namespace XmlEditor
 		{
 			// The picker shows the current font, but the result is stored in the Custom property.
 			// CreateFonts must then run before the grid is rebuilt.
-			gridEditor.Options3.CustomTextFont = PickFont(gridEditor.Options3.TextFont, (Button)sender);
-			gridEditor.Options3.CreateFonts();
+			gridEditor.Scheme.CustomTextFont = PickFont(gridEditor.Scheme.TextFont, (Button)sender);
+			gridEditor.Scheme.CreateFonts();
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
 		}
 
 		void ElementFontButton_Click(object sender, EventArgs e)
 		{
-            gridEditor.Options3.CustomElementFont = PickFont(gridEditor.Options3.ElementFont, (Button)sender);
-            gridEditor.Options3.CreateFonts();
+            gridEditor.Scheme.CustomElementFont = PickFont(gridEditor.Scheme.ElementFont, (Button)sender);
+            gridEditor.Scheme.CreateFonts();
             gridEditor.RebuildGrid(false, true);
             RefreshGridPreview();
         }
 
 		void AttributeFontButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CustomAttributeFont = PickFont(gridEditor.Options3.AttributeFont, (Button)sender);
-			gridEditor.Options3.CreateFonts();
+			gridEditor.Scheme.CustomAttributeFont = PickFont(gridEditor.Scheme.AttributeFont, (Button)sender);
+			gridEditor.Scheme.CreateFonts();
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
 		}
 
         void HeaderFontButton_Click(object sender, EventArgs e)
         {
-			gridEditor.Options3.CustomHeaderFont = PickFont(gridEditor.Options3.HeaderFont, (Button)sender);
-			gridEditor.Options3.CreateFonts();
+			gridEditor.Scheme.CustomHeaderFont = PickFont(gridEditor.Scheme.HeaderFont, (Button)sender);
+			gridEditor.Scheme.CreateFonts();
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
 		}
 
         void CommentFontButton_Click(object sender, EventArgs e)
         {
-			gridEditor.Options3.CustomCommentFont = PickFont(gridEditor.Options3.CommentFont, (Button)sender);
-			gridEditor.Options3.CreateFonts();
+			gridEditor.Scheme.CustomCommentFont = PickFont(gridEditor.Scheme.CommentFont, (Button)sender);
+			gridEditor.Scheme.CreateFonts();
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
 		}
 
 		void EditorFontButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CustomEditorFont = PickFont(gridEditor.Options3.EditorFont, (Button)sender);
+			gridEditor.Scheme.CustomEditorFont = PickFont(gridEditor.Scheme.EditorFont, (Button)sender);
             ApplyTextEditorStyle();
 		}
 
@@ -751,12 +751,12 @@ namespace XmlEditor
 		{
 			// The schema tree and error list fonts do not appear in either preview, so nothing is
 			// refreshed.
-			gridEditor.Options3.CustomSchemaTreeFont = PickFont(gridEditor.Options3.SchemaTreeFont, (Button)sender);
+			gridEditor.Scheme.CustomSchemaTreeFont = PickFont(gridEditor.Scheme.SchemaTreeFont, (Button)sender);
 		}
 
 		void ErrorListFontButton_Click(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CustomErrorListFont = PickFont(gridEditor.Options3.ErrorListFont, (Button)sender);
+			gridEditor.Scheme.CustomErrorListFont = PickFont(gridEditor.Scheme.ErrorListFont, (Button)sender);
 		}
 
 		void RefreshTextPreview()
@@ -773,9 +773,9 @@ namespace XmlEditor
                 return;
             }
 
-            gridEditor.Options3.ShowRowLineStandard = rowLineStandardCheckBox.Checked;
-            gridEditor.Options3.ShowRowLineCompare = rowLineCompareCheckBox.Checked;
-            gridEditor.Options3.ShowRowLineValidation = rowLineValidationCheckBox.Checked;
+            gridEditor.Scheme.ShowRowLineStandard = rowLineStandardCheckBox.Checked;
+            gridEditor.Scheme.ShowRowLineCompare = rowLineCompareCheckBox.Checked;
+            gridEditor.Scheme.ShowRowLineValidation = rowLineValidationCheckBox.Checked;
             gridEditor.RebuildGrid(false, true);
             RefreshGridPreview();
             SetModified(true);
@@ -783,7 +783,7 @@ namespace XmlEditor
 
         void WrapTextCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.WrapCellText = wrapTextCheckBox.Checked;
+			gridEditor.Scheme.WrapCellText = wrapTextCheckBox.Checked;
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
 			SetModified(true);
@@ -791,7 +791,7 @@ namespace XmlEditor
 
         void ExpandButtonCheckBox_CheckedChanged(object sender, EventArgs e)
         {
-			gridEditor.Options3.ShowExpandButton = expandButtonCheckBox.Checked;
+			gridEditor.Scheme.ShowExpandButton = expandButtonCheckBox.Checked;
             gridEditor.RebuildGrid(false, true);
             RefreshGridPreview();
             SetModified(true);
@@ -799,25 +799,25 @@ namespace XmlEditor
 
         void HorizontalScrollCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.ShowEditHorizontalScrollBar = horizontalScrollCheckBox.Checked;
+			gridEditor.Scheme.ShowEditHorizontalScrollBar = horizontalScrollCheckBox.Checked;
 			SetModified(true);
 		}
 
         void VerticalScrollCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-            gridEditor.Options3.ShowEditVerticalScrollBar = verticalScrollCheckBox.Checked;
+            gridEditor.Scheme.ShowEditVerticalScrollBar = verticalScrollCheckBox.Checked;
             SetModified(true);
         }
 
 		void NormalizeSpaceCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.NormalizeSpaceOnSave = normalizeSpaceCheckBox.Checked;
+			gridEditor.Scheme.NormalizeSpaceOnSave = normalizeSpaceCheckBox.Checked;
 			SetModified(true);
 		}
 
         void LineBreakComboBox_SelectedIndexChanged(object sender, EventArgs e)
         {
-			gridEditor.Options3.LineBreakIndex = lineBreakComboBox.SelectedIndex;
+			gridEditor.Scheme.LineBreakIndex = lineBreakComboBox.SelectedIndex;
 			SetModified(true);
         }
 
@@ -833,7 +833,7 @@ namespace XmlEditor
             if (indentTabsCheckBox.Checked)
             {
                 indentSpacesCheckBox.Checked = false;
-                gridEditor.Options3.IndentText = "\t";
+                gridEditor.Scheme.IndentText = "\t";
                 SetModified(true);
                 return;
             }
@@ -858,7 +858,7 @@ namespace XmlEditor
             if (indentSpacesCheckBox.Checked)
             {
                 indentTabsCheckBox.Checked = false;
-                gridEditor.Options3.IndentText = " ";
+                gridEditor.Scheme.IndentText = " ";
                 SetModified(true);
                 return;
             }
@@ -883,7 +883,7 @@ namespace XmlEditor
 
 		void RemoveEmptyCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.RemoveEmptyElements = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.RemoveEmptyElements = ((CheckBox)sender).Checked;
 			UpdateEmptyElementPreview();
 			gridEditor.RebuildGrid(false, true);
 			RefreshGridPreview();
@@ -895,8 +895,8 @@ namespace XmlEditor
 		void ShortEmptyNewCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
 			// The setting is stored before the flag check. A forced change from the other
-			// short-empty box still reaches Options3 while skipping the refresh.
-			gridEditor.Options3.ShortEmptyNewTags = ((CheckBox)sender).Checked;
+			// short-empty box still reaches Scheme while skipping the refresh.
+			gridEditor.Scheme.ShortEmptyNewTags = ((CheckBox)sender).Checked;
 
 			if (updatingControls)
 			{
@@ -921,7 +921,7 @@ namespace XmlEditor
 
 		void ShortEmptyAllCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.ShortEmptyAllTags = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.ShortEmptyAllTags = ((CheckBox)sender).Checked;
 
 			if (updatingControls)
 			{
@@ -946,7 +946,7 @@ namespace XmlEditor
 
         void EscapeSpecialCheckBox_CheckedChanged(object sender, EventArgs e)
         {
-            gridEditor.Options3.EscapeSpecialChars = ((CheckBox)sender).Checked;
+            gridEditor.Scheme.EscapeSpecialChars = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
             ((CheckBox)sender).Focus();
@@ -954,7 +954,7 @@ namespace XmlEditor
 
         void EscapeQuotesCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.EscapeQuotes = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.EscapeQuotes = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
 			((CheckBox)sender).Focus();
@@ -962,7 +962,7 @@ namespace XmlEditor
 
 		void EscapeApostrophesCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.EscapeApostrophes = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.EscapeApostrophes = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
 			((CheckBox)sender).Focus();
@@ -970,7 +970,7 @@ namespace XmlEditor
 
 		void EscapeCarriageReturnCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.EscapeCarriageReturns = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.EscapeCarriageReturns = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
 			((CheckBox)sender).Focus();
@@ -978,7 +978,7 @@ namespace XmlEditor
 
 		void EscapeLineFeedCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.EscapeLineFeeds = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.EscapeLineFeeds = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
 			((CheckBox)sender).Focus();
@@ -986,7 +986,7 @@ namespace XmlEditor
 
 		void EscapeCustomCheckBox_CheckedChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.EscapeCustomChars = ((CheckBox)sender).Checked;
+			gridEditor.Scheme.EscapeCustomChars = ((CheckBox)sender).Checked;
 			RefreshTextPreview();
 			SetModified(true);
 			((CheckBox)sender).Focus();
@@ -997,7 +997,7 @@ namespace XmlEditor
             // Codes are shown in hex with an x prefix and a semicolon. For example, 160 becomes
             // "xA0;". Codes that already have a built-in escape are skipped. An empty list shows
             // "-".
-            List<long> codes = gridEditor.Options3.CustomEscapeCodes;
+            List<long> codes = gridEditor.Scheme.CustomEscapeCodes;
 
             if (codes.Count == 0)
             {
@@ -1025,7 +1025,7 @@ namespace XmlEditor
 
 		void CustomEscapeTextBox_TextChanged(object sender, EventArgs e)
 		{
-			gridEditor.Options3.CustomEscapeText = ((TextBox)sender).Text;
+			gridEditor.Scheme.CustomEscapeText = ((TextBox)sender).Text;
 			UpdateEscapeCodesLabel();
 			SetModified(true);
 		}
@@ -1104,17 +1104,17 @@ namespace XmlEditor
             // throw.
             if (previousIndex >= 0 && previousIndex < schemas.Count)
             {
-                schemas[previousIndex] = new EditorSettings(gridEditor.Options3, true, ConfigStore);
+                schemas[previousIndex] = new EditorSettings(gridEditor.Scheme, true, ConfigStore);
             }
 
-			gridEditor.Options3 = new EditorSettings(schemas[schemaComboBox.SelectedIndex], true, ConfigStore);
-            PreparePreviewSettings(gridEditor.Options3);
-            gridEditor.Options3.CreateFonts();
+			gridEditor.Scheme = new EditorSettings(schemas[schemaComboBox.SelectedIndex], true, ConfigStore);
+            PreparePreviewSettings(gridEditor.Scheme);
+            gridEditor.Scheme.CreateFonts();
 			UpdateEmptyElementPreview();
 			UpdateShortTagPreview();
             gridEditor.RebuildGrid(false, true);
             RefreshGridPreview();
-            LoadSchemaControls(gridEditor.Options3);
+            LoadSchemaControls(gridEditor.Scheme);
 			RefreshTextPreview();
 			// This must be updated only after the new schema has loaded. Otherwise the next switch
 			// would store the preview settings under the wrong index.
@@ -1126,18 +1126,18 @@ namespace XmlEditor
 		{
 			// The name is kept so a reset replaces only the settings, not the schema's identity.
 			string schemaName = schemas[schemaComboBox.SelectedIndex].Name;
-			gridEditor.Options3 = new EditorSettings(defaultSchema, true, ConfigStore);
-            gridEditor.Options3.Name = schemaName;
+			gridEditor.Scheme = new EditorSettings(defaultSchema, true, ConfigStore);
+            gridEditor.Scheme.Name = schemaName;
 			// The list entry is updated right away, so the reset holds even if the user saves
 			// without switching schemas.
-			schemas[schemaComboBox.SelectedIndex] = new EditorSettings(gridEditor.Options3, true, ConfigStore);
-            PreparePreviewSettings(gridEditor.Options3);
-            gridEditor.Options3.CreateFonts();
+			schemas[schemaComboBox.SelectedIndex] = new EditorSettings(gridEditor.Scheme, true, ConfigStore);
+            PreparePreviewSettings(gridEditor.Scheme);
+            gridEditor.Scheme.CreateFonts();
 			UpdateEmptyElementPreview();
 			UpdateShortTagPreview();
             gridEditor.RebuildGrid(false, true);
             RefreshGridPreview();
-            LoadSchemaControls(gridEditor.Options3);
+            LoadSchemaControls(gridEditor.Scheme);
 			RefreshTextPreview();
 			schemaComboBox.Focus();
 			SetModified(true);
@@ -1155,7 +1155,7 @@ namespace XmlEditor
 			{
 				// The new schema starts as a copy of the current preview settings, not of the
 				// defaults.
-				schemas.Add(new EditorSettings(gridEditor.Options3, true, ConfigStore));
+				schemas.Add(new EditorSettings(gridEditor.Scheme, true, ConfigStore));
 				schemas[schemas.Count - 1].Name = newName;
 				schemaComboBox.Items.Add(newName);
 				// Changing the selection raises the switch handler. That handler saves the current
@@ -1186,7 +1186,7 @@ namespace XmlEditor
 					schemaComboBox.Items[schemaComboBox.SelectedIndex] = newName;
 					renamingSchema = false;
 					schemas[schemaComboBox.SelectedIndex].Name = newName;
-					gridEditor.Options3.Name = newName;
+					gridEditor.Scheme.Name = newName;
 					SetModified(true);
 				}
 			}
@@ -1223,7 +1223,7 @@ namespace XmlEditor
 			document = UiHelper.LoadXmlDocument(filePath);
 			// The live preview settings are not in the list until the user switches schemas. They
 			// are copied in first so the latest edits are saved.
-			schemas[schemaComboBox.SelectedIndex] = new EditorSettings(gridEditor.Options3, true, ConfigStore);
+			schemas[schemaComboBox.SelectedIndex] = new EditorSettings(gridEditor.Scheme, true, ConfigStore);
 
             // Every schema from the last saved state is removed by name before the current list is
             // written. This drops deleted or renamed schemas from the file. Only originalSchemas
@@ -1363,12 +1363,12 @@ namespace XmlEditor
 
 			if (textBox == spaceCountTextBox)
 			{
-                gridEditor.Options3.IndentSpaceCount = count;
+                gridEditor.Scheme.IndentSpaceCount = count;
             }
 
             if (textBox == tabCountTextBox)
             {
-                gridEditor.Options3.IndentTabCount = count;
+                gridEditor.Scheme.IndentTabCount = count;
             }
 
             return count;

@@ -128,7 +128,7 @@ namespace XmlEditor
         /// <param name="reportWarnings">whether validation warnings are reported.</param>
         public void ValidateSchema(bool useBuffer, bool reloadSchemas, bool reportWarnings)
         {
-            MainForm form = Document.Anchor;
+            MainForm form = Document.HostForm;
             HasWarnings = false;
             HasErrors = false;
             // Validation is skipped when IsJsonMode is set. HasErrors and HasWarnings were
@@ -2265,7 +2265,7 @@ namespace XmlEditor
 
             list.BeginUpdate();
             list.Items.Clear();
-            Document.Anchor.ActiveEditor = Document;
+            Document.HostForm.ActiveEditor = Document;
 
             int lockId = tracker.EnterRead(errorMessages);
             List<string> messages = new List<string>(errorMessages);

@@ -761,9 +761,9 @@ namespace XmlEditor
             if (c > 0)
             {
                 XmlGridEditor top = context.BackStack.Peek();
-                if (top != null && top.ParentForm != null)
+                if (top != null && top.OwnerEditor != null)
                 {
-                    result = top.ParentForm.DocumentText + "*" + c.ToString();
+                    result = top.OwnerEditor.DocumentText + "*" + c.ToString();
                 }
             }
             else
@@ -776,7 +776,7 @@ namespace XmlEditor
         {
             // Keys are flushed only with a back entry or an active document, the same gate used to
             // queue them.
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
+            if (this.HasBackEntry(editor) || editor.SplitPanel.ActiveIsTableView())
             {
                 string key = this.GetPoolKey(editor);
                 if (commandPool.ContainsKey(key))
@@ -805,7 +805,7 @@ namespace XmlEditor
 
         private void ClearCommands(XmlGridEditor editor)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
+            if (this.HasBackEntry(editor) || editor.SplitPanel.ActiveIsTableView())
             {
                 string key = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -823,7 +823,7 @@ namespace XmlEditor
         }
         private void AddKey(XmlGridEditor editor, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
+            if (this.HasBackEntry(editor) || editor.SplitPanel.ActiveIsTableView())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;
@@ -837,7 +837,7 @@ namespace XmlEditor
         }
         private void AddKeyForNode(XmlGridEditor editor, XmlTreeNode node, Keys key, bool control, bool shift, bool alt)
         {
-            if (this.HasBackEntry(editor) || editor.Settings.ActiveIsTableView())
+            if (this.HasBackEntry(editor) || editor.SplitPanel.ActiveIsTableView())
             {
                 string poolKey = this.GetPoolKey(editor);
                 ShortcutCommands l;

@@ -988,7 +988,7 @@ namespace XmlEditor {
 		private void CollapseLayout() {
 			XmlGridEditor editor=mainForm.GetActiveTab();
 			if(editor!=null) {
-				mainForm.AssemblyTree.SelectSchema(editor.Options3.Name);
+				mainForm.AssemblyTree.SelectSchema(editor.Scheme.Name);
 			} else {
 				mainForm.AssemblyTree.SelectSchema(mainForm.SchemaEntries[0].Name);
 			}
@@ -1845,7 +1845,7 @@ namespace XmlEditor {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
 				if(IsSenderEnabled(sender)) {
-					DiagramStyle style=editor.Options2;
+					DiagramStyle style=editor.CompareStyle;
 					// The link, align and bar toggles change the editor's shared style object, so
 					// the change reaches every view using it.
 					style.LinkPanes=!style.LinkPanes;
@@ -1860,7 +1860,7 @@ namespace XmlEditor {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
 				if(IsSenderEnabled(sender)) {
-					DiagramStyle style=editor.Options2;
+					DiagramStyle style=editor.CompareStyle;
 					style.CursorAtLastEdit=!style.CursorAtLastEdit;
 					UpdateButtonStates();
 				}
@@ -1872,7 +1872,7 @@ namespace XmlEditor {
 			XmlGridEditor editor=GetActiveEditor();
 			if(editor!=null) {
 				if(IsSenderEnabled(sender)) {
-					DiagramStyle style=editor.Options2;
+					DiagramStyle style=editor.CompareStyle;
 					style.ShowBar=!style.ShowBar;
 					UpdateButtonStates();
 				}
@@ -2279,8 +2279,8 @@ namespace XmlEditor {
 					global::TextEditor.EditorBox diffRight=ActiveDiff.RightEditor;
 					string diffLeftName=diffLeft.Context.DocumentText;
 					string diffRightName=diffRight.Context.DocumentText;
-					if(diffLeft.Context.Options3!=null) {
-						textColor=diffLeft.Context.Options3.TextColor;
+					if(diffLeft.Context.Scheme!=null) {
+						textColor=diffLeft.Context.Scheme.TextColor;
 					}
 					if(leftName==diffLeftName||leftName==diffRightName) {
 						if(rightName==diffLeftName||rightName==diffRightName) {
@@ -2303,8 +2303,8 @@ namespace XmlEditor {
 					XmlGridEditor linkRight=PendingDiff.RightEnd;
 					string linkLeftName=linkLeft.DocumentText;
 					string linkRightName=linkRight.DocumentText;
-					if(linkLeft.Options3!=null) {
-						textColor=linkLeft.Options3.TextColor;
+					if(linkLeft.Scheme!=null) {
+						textColor=linkLeft.Scheme.TextColor;
 					}
 					if(leftName==linkLeftName||leftName==linkRightName) {
 						if(rightName==linkLeftName||rightName==linkRightName) {
@@ -2573,8 +2573,8 @@ namespace XmlEditor {
 					return -1;
 				}
 
-				leftEditor.Settings.SetCompareIcon(true);
-				leftEditor.Settings.TabsPanel.Refresh();
+				leftEditor.SplitPanel.SetCompareIcon(true);
+				leftEditor.SplitPanel.TabsPanel.Refresh();
 
 				Cursor previousCursor=UiHelper.SetCursor(Cursors.WaitCursor);
 				
@@ -2661,7 +2661,7 @@ namespace XmlEditor {
 							diff.RebuildLineFlags();
 							diff.Paused=false;
 
-							SplitEditorPanel owningPanel=leftEditor.Settings;
+							SplitEditorPanel owningPanel=leftEditor.SplitPanel;
 							IAsyncResult result=owningPanel.BeginInvoke(new Action(() => {
 								if(!leftEditor.IsClosing&&!rightEditor.IsClosing&&leftEditor.Buffer!=null&&rightEditor.Buffer!=null) {
 									leftEditor.Buffer.Cursor=Cursors.Default;
@@ -2673,14 +2673,14 @@ namespace XmlEditor {
 									leftEditor.Buffer.Refresh();
 									rightEditor.Buffer.Refresh();
 
-									leftEditor.Settings.UpdateButtonStates();
+									leftEditor.SplitPanel.UpdateButtonStates();
 
 									UiHelper.SetCursor(Cursors.Default);
 								}
 							}));
 							// The pending invoke is registered so it can be tracked when the
 							// editor closes.
-							leftEditor.Context.ServerController.TrackInvoke(result,leftEditor.Settings,leftEditor);
+							leftEditor.Context.ServerController.TrackInvoke(result,leftEditor.SplitPanel,leftEditor);
 						}
 					};
 
@@ -2688,8 +2688,8 @@ namespace XmlEditor {
 					alignThread.Start();
 				}
 				
-				leftEditor.Settings.SetCompareIcon(false);
-				leftEditor.Settings.TabsPanel.Refresh();
+				leftEditor.SplitPanel.SetCompareIcon(false);
+				leftEditor.SplitPanel.TabsPanel.Refresh();
 			} else {
 				if(leftEditor.Grid==null||rightEditor.Grid==null) {
 					return -1;
@@ -2718,8 +2718,8 @@ namespace XmlEditor {
 					rightEditor.ChangeTracker.Rebuild(rightEditor.RootNode);
 				}
 				
-				leftEditor.Settings.SetCompareIcon(true);
-				leftEditor.Settings.TabsPanel.Refresh();
+				leftEditor.SplitPanel.SetCompareIcon(true);
+				leftEditor.SplitPanel.TabsPanel.Refresh();
 				
 				// A side is stale if it is dirty, just recorded, or analyzed at most once
 				// (ChangeCount 0 or 1).
@@ -2840,8 +2840,8 @@ namespace XmlEditor {
 					UiHelper.SetCursor(previousCursor);
 				}
 				
-				leftEditor.Settings.SetCompareIcon(false);
-				leftEditor.Settings.TabsPanel.Refresh();
+				leftEditor.SplitPanel.SetCompareIcon(false);
+				leftEditor.SplitPanel.TabsPanel.Refresh();
 			}
 			
 			UpdateButtonStates();

@@ -570,7 +570,7 @@ namespace XmlEditor
 								{
 									if (lnChanged < 0)
 									{
-										lpFocus.WriteToXmlNode(this.Options3, this.Changes, this.namespaceManager);
+										lpFocus.WriteToXmlNode(this.Scheme, this.Changes, this.namespaceManager);
 									}
 								}
 							}
@@ -647,7 +647,7 @@ namespace XmlEditor
 					{
 						// A delete inside an open group runs only when the options allow it;
 						// otherwise nothing happens.
-						if (this.Options3.DeleteInTables || (this.Options3.AllowInTablesWithParent && piAlreadyNode.ParentElement() != null))
+						if (this.Scheme.DeleteInTables || (this.Scheme.AllowInTablesWithParent && piAlreadyNode.ParentElement() != null))
 						{
 							this.ApplyPendingEdit();
 							return;
@@ -655,7 +655,7 @@ namespace XmlEditor
 					}
 					else
 					{
-						if (this.Options3.AllowDelete)
+						if (this.Scheme.AllowDelete)
 						{
 							this.RefreshSelection(removeContent);
 						}
@@ -700,14 +700,14 @@ namespace XmlEditor
 					this.SaveEditPosition();
 					if (piAlreadyNode.IsInGroup && !this.selection.IsCellSelected(piAlreadyNode.Row, piAlreadyNode.Column))
 					{
-						if (this.Options3.AllowMoveInTables || (this.Options3.AllowInTablesWithParent && piAlreadyNode.ParentElement() != null))
+						if (this.Scheme.AllowMoveInTables || (this.Scheme.AllowInTablesWithParent && piAlreadyNode.ParentElement() != null))
 						{
 							lpDeep = this.MoveNodeInternal(!asChild);
 						}
 					}
 					else
 					{
-						if (piAlreadyNode.IsFirstChildOfGroup && this.Options3.AllowInsertInGroups)
+						if (piAlreadyNode.IsFirstChildOfGroup && this.Scheme.AllowInsertInGroups)
 						{
 							lpDeep = this.InsertRowsCore(before, asChild);
 							if (lpDeep != null && lpDeep.IsFirstChildOfGroup && lpDeep.Group != null)
@@ -723,7 +723,7 @@ namespace XmlEditor
 						}
 						else
 						{
-							if (this.Options3.AllowInsert)
+							if (this.Scheme.AllowInsert)
 							{
 								lpDeep = this.InsertNode(before, asChild);
 							}

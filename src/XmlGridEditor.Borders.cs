@@ -13,8 +13,8 @@ namespace XmlEditor
         /// </summary>
         private void DrawCellBorders(Graphics graphics, Rectangle bounds, SummaryFlags ownFlags, SummaryFlags neighborFlags, bool extendRight)
         {
-            Pen thinPen = new Pen(Options3.BorderColor, 1);
-            Pen thickPen = new Pen(Options3.BorderColor, 2);
+            Pen thinPen = new Pen(Scheme.BorderColor, 1);
+            Pen thickPen = new Pen(Scheme.BorderColor, 2);
             int extra = 0;
             if (extendRight)
             {
@@ -52,7 +52,7 @@ namespace XmlEditor
         /// </summary>
         private void DrawInsertMarker(DataGridViewCellPaintingEventArgs e, Rectangle cellBounds, int markerHeight, bool isActive)
         {
-            Color markerColor = isActive ? Options3.SelectedJsonSignColor : Options3.JsonSignColor;
+            Color markerColor = isActive ? Scheme.SelectedJsonSignColor : Scheme.JsonSignColor;
 
             Pen markerPen = new Pen(markerColor);
             markerPen.Width = 1;
@@ -89,9 +89,9 @@ namespace XmlEditor
             SchemaValidator validator;
             validator = Model;
             // A linked editor's model takes precedence over this editor's own model.
-            if (Anchor.ActiveEditor != null)
+            if (HostForm.ActiveEditor != null)
             {
-                validator = Anchor.ActiveEditor.Model;
+                validator = HostForm.ActiveEditor.Model;
             }
             if (validator is null)
             {

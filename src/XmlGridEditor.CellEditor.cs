@@ -285,7 +285,7 @@ namespace XmlEditor
             int lineHeight = grid.Font.Height;
             for (int row = Math.Max(first, 0); row < last && row < selection.RowCount; row++)
             {
-                selection.RowHeights[row] = baseHeight + (selection.GetRowLines(row, grid, Options3) - 1) * lineHeight;
+                selection.RowHeights[row] = baseHeight + (selection.GetRowLines(row, grid, Scheme) - 1) * lineHeight;
             }
         }
 
@@ -318,11 +318,11 @@ namespace XmlEditor
                     heightNode = node.GetRowHeight(this.selection);
                     if (node.IsInGroup)
                     {
-                        heightNode = Math.Max(heightNode, this.Options3.HeaderFont.Height);
+                        heightNode = Math.Max(heightNode, this.Scheme.HeaderFont.Height);
                     }
                     else
                     {
-                        heightNode = Math.Max(heightNode, this.Options3.ElementFont.Height);
+                        heightNode = Math.Max(heightNode, this.Scheme.ElementFont.Height);
                     }
                     heightNode += 3;
                 }
@@ -392,11 +392,11 @@ namespace XmlEditor
                     Font font = null;
                     if (node.IsTextNode)
                     {
-                        font = this.Options3.TextFont;
+                        font = this.Scheme.TextFont;
                     }
                     else
                     {
-                        font = this.Options3.ElementFont;
+                        font = this.Scheme.ElementFont;
                     }
                     this.Editor.ApplyFont(font);
                     this.Editor.Tag = node;
@@ -427,7 +427,7 @@ namespace XmlEditor
                     {
                         // The wait cursor is shown only when both options are on. The previous
                         // cursor is restored only if one was actually set.
-                        if (this.Options3.ShowWaitCursor && this.Options.UseUndo)
+                        if (this.Scheme.ShowWaitCursor && this.Options.UseUndo)
                         {
                             cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         }
@@ -440,7 +440,7 @@ namespace XmlEditor
                     else
                     {
                         cursor = null;
-                        if ((this.Options3.ShowWaitCursor && this.Options.UseUndo) && node.IsInGroup)
+                        if ((this.Scheme.ShowWaitCursor && this.Options.UseUndo) && node.IsInGroup)
                         {
                             cursor = UiHelper.SetCursor(Cursors.WaitCursor);
                         }
@@ -485,10 +485,10 @@ namespace XmlEditor
                 if ((e.Delta != 0) && !this.Editor.Visible)
                 {
                     bool zoomIn = e.Delta > 0;
-                    if (this.Options3.ZoomEnabled && this.Options3.ChangeZoom(zoomIn, false))
+                    if (this.Scheme.ZoomEnabled && this.Scheme.ChangeZoom(zoomIn, false))
                     {
                         Cursor cursor = UiHelper.SetCursor(Cursors.WaitCursor);
-                        this.Options3.ApplyTo(this.hostControl);
+                        this.Scheme.ApplyTo(this.hostControl);
                         this.RebuildGrid(true, true);
                         this.ScaleAllColumns(true, zoomIn ? 1.2 : 0.8);
                         UiHelper.SetCursor(cursor);
@@ -506,7 +506,7 @@ namespace XmlEditor
                     while ((offset > 0) && (linesLeft >= 0))
                     {
                         offset--;
-                        linesLeft -= this.selection.GetRowLines(offset, this.Grid, this.Options3);
+                        linesLeft -= this.selection.GetRowLines(offset, this.Grid, this.Scheme);
                     }
                     // The loop goes one row past the budget, and this steps back. The next check
                     // guarantees that the offset moves by at least one row.
@@ -520,7 +520,7 @@ namespace XmlEditor
                 {
                     while ((offset < this.selection.RowCount) && (linesLeft >= 0))
                     {
-                        linesLeft -= this.selection.GetRowLines(offset, this.Grid, this.Options3);
+                        linesLeft -= this.selection.GetRowLines(offset, this.Grid, this.Scheme);
                         offset++;
                     }
                     // Same overshoot correction when scrolling down. Again the offset always moves
@@ -536,7 +536,7 @@ namespace XmlEditor
                 int firstRow = this.RowOffset;
                 int visibleHeight = this.GetVisibleHeight(this.Grid);
                 int usedHeight = 0;
-                if (this.Options3.VariableRowHeights)
+                if (this.Scheme.VariableRowHeights)
                 {
                     // With variable row heights, heights are recomputed for the rows between the
                     // old and new offsets before the grid rows are sized.

@@ -64,11 +64,11 @@ namespace XmlEditor
             // while filling; otherwise it is filled fresh.
             if (preserveLayout)
             {
-                Grid.ApplyOptions(Options3);
-                selection.FillGridKeepingState(Grid, Options3, cellStyles);
+                Grid.ApplyOptions(Scheme);
+                selection.FillGridKeepingState(Grid, Scheme, cellStyles);
             }
             else
-            { selection.FillGrid(Grid, Options3, cellStyles); }
+            { selection.FillGrid(Grid, Scheme, cellStyles); }
             selection.ApplyColumns(Grid);
             // Mono makes the first cell current when rows are added to a grid without one; the
             // grid's own keys would move it (Ctrl+Down to the empty rows past the document).
@@ -179,7 +179,7 @@ namespace XmlEditor
             // selected, depending on an option. The grid's current cell is cleared in every case.
             if (selection.CurrentRow < 0)
             {
-                if (Options3.SelectOnRebuild)
+                if (Scheme.SelectOnRebuild)
                 {
                     target = selection.GetNode(row, column);
                     if (target != null) { ApplyCell(target, true, false, false, false); }
@@ -253,7 +253,7 @@ namespace XmlEditor
         {
             savedPosition = -1;
             if (IsBottomPanelOpen && !IsEmbedded)
-            { savedPosition = Anchor.RenderCache.EnterWrite(this); }
+            { savedPosition = HostForm.RenderCache.EnterWrite(this); }
         }
 
         internal void ApplyValidationResult(bool starting, bool skipMarkers, bool keepList,
@@ -285,7 +285,7 @@ namespace XmlEditor
                 {
                     if (!keepList)
                     {
-                        hostControl.LeftPane.EndValidation(this, Anchor);
+                        hostControl.LeftPane.EndValidation(this, HostForm);
                         Model.ApplyTextFilter(hostControl.IsInferenceEnabled, hostControl.SearchBox.Text);
                         Model.RefreshErrorList(hostControl.ItemsTertiary);
                     }
@@ -333,7 +333,7 @@ namespace XmlEditor
                 { hostControl.tabCollection.RefreshNodeTexts(); }
                 // The render position saved by SaveEditPosition is restored before validation
                 // starts.
-                Anchor.RenderCache.ExitWrite(savedPosition);
+                HostForm.RenderCache.ExitWrite(savedPosition);
                 savedPosition = -1;
                 if (IsTableView)
                 {
@@ -356,7 +356,7 @@ namespace XmlEditor
                     }
                     // These values are read on the UI thread and captured, so the worker does not
                     // touch the form's state.
-                    MainForm xForm1 = Anchor;
+                    MainForm xForm1 = HostForm;
                     XmlGridEditor xmlFormActive = xForm1.GetActiveTab();
                     bool bShowWarnings = xForm1.flatMenuItem.Checked;
                     XmlGridEditor xProtectOrigForm = hostControl.ActiveEditor;
@@ -529,7 +529,7 @@ namespace XmlEditor
                 compareView.ShowToolbarButtons(false);
                 compareView.SetFindButtonState(CanShowCompare());
                 compareView.SetBarButtonState(true);
-                compareView.SetBarIcon(Options2.IgnoreOrder);
+                compareView.SetBarIcon(CompareStyle.IgnoreOrder);
             }
             else
             {

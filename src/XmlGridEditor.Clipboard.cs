@@ -26,7 +26,7 @@ namespace XmlEditor {
 			int changedCount = 0; // number of changed nodes
 			bool rebuildFromRoot; // true if the tree has to be rebuilt from the root element
 
-			if (!Options3.CommentConversionEnabled || IsJsonMode || selection == null)
+			if (!Scheme.CommentConversionEnabled || IsJsonMode || selection == null)
 				return 0;
 
 			rebuildFromRoot = false;
@@ -346,7 +346,7 @@ namespace XmlEditor {
 									textChild.Name = commentText;
 									textChild.SetMarkedState(false);
 									textChild.MarkAncestorsModified();
-									textChild.WriteToXmlNode(Options3, Changes, namespaceManager);
+									textChild.WriteToXmlNode(Scheme, Changes, namespaceManager);
 									changedCount++;
 									IsModified = true;
 								}

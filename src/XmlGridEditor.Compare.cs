@@ -172,8 +172,8 @@ namespace XmlEditor
 			if (IsSplit) {
 				try {
 					XmlGridEditor ise = null;
-					TabContainer tc1 = Settings.LeftTabs;
-					TabContainer tc2 = Settings.RightTabs;
+					TabContainer tc1 = SplitPanel.LeftTabs;
+					TabContainer tc2 = SplitPanel.RightTabs;
 					// Four parents up from the grid is the tab container; the editor on the
 					// opposite container's selected page gets the focus.
 					if (Grid.Parent.Parent.Parent.Parent == tc1) {
@@ -205,7 +205,7 @@ namespace XmlEditor
 
 		public void CompareIfReady()
 		{
-			if (Options2.CompareOnSelect) {
+			if (CompareStyle.CompareOnSelect) {
 				if (CanShowCompare()) {
 					OpenCompareWindow();
 				}
@@ -225,7 +225,7 @@ namespace XmlEditor
 					otherRow.IsEditable()) {
 					// Without AlwaysUseTextEditors, both text nodes need the same parent and must
 					// not have been read by their analyzers yet.
-					if (Options2.AlwaysUseTextEditors ||
+					if (CompareStyle.AlwaysUseTextEditors ||
 						thisRow.Parent.IsSameKind(otherRow.Parent) &&
 						!Analyzer.IsRead<XmlTreeNode>(thisRow) &&
 						!thisDocumentTable.Analyzer.IsRead<XmlTreeNode>(otherRow)) {
@@ -251,7 +251,7 @@ namespace XmlEditor
 				return;
 			}
 
-			bool alwaysUseTextEditors = Options2.AlwaysUseTextEditors;
+			bool alwaysUseTextEditors = CompareStyle.AlwaysUseTextEditors;
 			if (compareView.ActiveTabs == compareView.LeftTabs) {
 				thisRow = left.selection.CurrentNode;
 				if (alwaysUseTextEditors) {
@@ -314,7 +314,7 @@ namespace XmlEditor
 				10,
 				(hostControl.Height - formHeight) / 2);
 
-			Rectangle leftTopWidthHeight = Settings.DragBounds;
+			Rectangle leftTopWidthHeight = SplitPanel.DragBounds;
 			// A stored rectangle with nonzero width overrides the computed position and size, so
 			// the dialog reopens where it was last closed.
 			if (leftTopWidthHeight.Width != 0) {
@@ -332,7 +332,7 @@ namespace XmlEditor
 				Left = left2,
 				Top = top,
 			};
-			DiagramStyle documentTable = new DiagramStyle(Options2);
+			DiagramStyle documentTable = new DiagramStyle(CompareStyle);
 			documentTable.NodeColor = documentTable.CompareNodeColor;
 			documentTable.TextColor = documentTable.CompareTextColor;
 			documentTable.LineColor = documentTable.CompareLineColor;
@@ -400,9 +400,9 @@ namespace XmlEditor
 			// or set Discarded.
 			form.ShowDialog();
 
-			Options2.SplitPosition = documentTable.SplitPosition;
-			Options2.ZoomLevel = documentTable.ZoomLevel;
-			Settings.DragBounds = new Rectangle(
+			CompareStyle.SplitPosition = documentTable.SplitPosition;
+			CompareStyle.ZoomLevel = documentTable.ZoomLevel;
+			SplitPanel.DragBounds = new Rectangle(
 				form.Left,
 				form.Top,
 				form.Width,
@@ -437,7 +437,7 @@ namespace XmlEditor
 							rows[N].Name = allTexts[N];
 							rows[N].MarkAncestorsModified();
 							rows[N].WriteToXmlNode(
-								documentTables[N].Options3,
+								documentTables[N].Scheme,
 								documentTables[N].Changes,
 								documentTables[N].namespaceManager);
 							// If the update deleted the node and its parent is an xmlns:

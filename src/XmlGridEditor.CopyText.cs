@@ -349,7 +349,7 @@ namespace XmlEditor
         internal int ReplaceWithComments()
         {
             bool updateEvenIfNoChange = true;
-            if (!Options3.AllowUpdate || IsJsonMode || selection == null)
+            if (!Scheme.AllowUpdate || IsJsonMode || selection == null)
                 return 0;
 
             bool bMultiCell = false;
@@ -428,7 +428,7 @@ namespace XmlEditor
                     }
 
                     _d = _c.XmlNode.OuterXml;
-                    RestoreValue(ref _d, Options3);
+                    RestoreValue(ref _d, Scheme);
                     sb.Append(_d);
                 }
             }

@@ -830,16 +830,16 @@ namespace XmlEditor
 					return (node.IsAttribute ? "@#" : "#") + node.NodeType.ToString() + "|" + node.Name;
 				}
 				string localName = node.Name;
-				if (!Options2.XmlIgnorePrefixes && !Options2.XmlIgnorePrefixValues || localName.StartsWith("xmlns:", StringComparison.Ordinal) || localName == "xml:space")
+				if (!CompareStyle.XmlIgnorePrefixes && !CompareStyle.XmlIgnorePrefixValues || localName.StartsWith("xmlns:", StringComparison.Ordinal) || localName == "xml:space")
 				{
 					return (node.IsAttribute ? "@" : "") + localName;
 				}
 				string prefix;
-				string namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespace(out prefix);
+				string namespaceUri = CompareStyle.XmlIgnorePrefixes ? "" : node.GetNamespace(out prefix);
 				int colon = localName.IndexOf(':');
 				if (colon >= 0)
 				{
-					namespaceUri = Options2.XmlIgnorePrefixes ? "" : node.GetNamespaceOfPrefix(localName.Substring(0, colon));
+					namespaceUri = CompareStyle.XmlIgnorePrefixes ? "" : node.GetNamespaceOfPrefix(localName.Substring(0, colon));
 					localName = localName.Substring(colon + 1);
 				}
 				return (node.IsAttribute ? "@" : "") + namespaceUri + "|" + localName;

@@ -81,7 +81,7 @@ namespace XmlEditor
             }
             // When editing is not allowed the event is left uncancelled, so the grid handles the
             // click itself.
-            if (!this.Options3.AllowEditing)
+            if (!this.Scheme.AllowEditing)
             {
                 return;
             }
@@ -92,7 +92,7 @@ namespace XmlEditor
                 e.Cancel = true;
                 return;
             }
-            if (this.Options3.CollapseOnEdit && node.IsMultilineText && node.IsCollapsed)
+            if (this.Scheme.CollapseOnEdit && node.IsMultilineText && node.IsCollapsed)
             {
                 this.CollapseSubtree(node);
                 NavigateToCell(node.Row, node.Column, false);
@@ -145,7 +145,7 @@ namespace XmlEditor
                 string[] items = completions.Names.ToArray();
                 string[] descriptions = completions.Descriptions.ToArray();
                 DropDownList2 completionList = this.hostControl.ItemsSecondary;
-                Font font = targetNode.IsTextNode ? this.Options3.TextFont : this.Options3.ElementFont;
+                Font font = targetNode.IsTextNode ? this.Scheme.TextFont : this.Scheme.ElementFont;
                 completionList.BeginUpdate();
                 completionList.ApplyFont(font);
                 completionList.Items.Clear();
@@ -182,7 +182,7 @@ namespace XmlEditor
             this.toolTip.Active = false;
             this.toolTip.Active = true;
             this.toolTip.SetToolTip(this.Editor, annotation);
-            this.toolTip.Show(annotation, this.Editor, 10, this.Options3.RowHeight + 5, 2000);
+            this.toolTip.Show(annotation, this.Editor, 10, this.Scheme.RowHeight + 5, 2000);
         }
         private void BeginEditOnClick(object sender, DataGridViewCellEventArgs e)
         {
@@ -202,7 +202,7 @@ namespace XmlEditor
             {
                 return;
             }
-            if (!Options3.AllowEditing)
+            if (!Scheme.AllowEditing)
             {
                 return;
             }
@@ -252,7 +252,7 @@ namespace XmlEditor
             {
                 return;
             }
-            if (this.Options3.SelectOnClick)
+            if (this.Scheme.SelectOnClick)
             {
                 XmlTreeNode node = selection.GetNode(row, column);
                 if (node != null)

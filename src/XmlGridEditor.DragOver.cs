@@ -269,9 +269,9 @@ namespace XmlEditor
                                 {
                                     Rectangle cellRect = Grid.GetCellDisplayRectangle(column, displayRow, false);
                                     // Only the expander strip at the cell's right edge,
-                                    // Options3.ExpanderWidth wide, picks a single line. Elsewhere
+                                    // Scheme.ExpanderWidth wide, picks a single line. Elsewhere
                                     // in the cell the drop falls through to the whole-node logic.
-                                    if (cellRect.Left + cellRect.Width - Options3.ExpanderWidth <= clientPoint.X && clientPoint.X <= cellRect.Right)
+                                    if (cellRect.Left + cellRect.Width - Scheme.ExpanderWidth <= clientPoint.X && clientPoint.X <= cellRect.Right)
                                     {
                                         TextLayout layout = header.LayoutSource;
                                         if (layout != null)
@@ -557,7 +557,7 @@ namespace XmlEditor
             // 必须优先处理调整列宽
             if (pendingRowHold >= 0)
             {
-                Cursor.Current = Options3.ResizeCursor;
+                Cursor.Current = Scheme.ResizeCursor;
                 return;
             }
 
@@ -678,7 +678,7 @@ namespace XmlEditor
                 if (location.X == 0 || location.X >= (Grid.Rows[displayRow].Cells[column].Size.Width - 2))
                 {
                     isColumnResizeHit = true;
-                    cursor = Options3.ResizeCursor;
+                    cursor = Scheme.ResizeCursor;
                 }
                 else
                 {
@@ -695,20 +695,20 @@ namespace XmlEditor
                         }
 
                         // isFirstCell=true 表示我们选定的鼠标悬停的行是内容元素的Start标记的第一行
-                        if ((!node.IsTextNode) && (!node.HasOnlyTextChild) || (Options3.PreserveSpaceMode && node.IsMultilineText))
+                        if ((!node.IsTextNode) && (!node.HasOnlyTextChild) || (Scheme.PreserveSpaceMode && node.IsMultilineText))
                         {
                             if (isFirstCell)
                             {
-                                if (Options3.CheckBoxLeft <= e.Location.X)
+                                if (Scheme.CheckBoxLeft <= e.Location.X)
                                 {
-                                    if (e.Location.X <= (Options3.CheckBoxLeft + Options3.CheckBoxWidth))
+                                    if (e.Location.X <= (Scheme.CheckBoxLeft + Scheme.CheckBoxWidth))
                                     {
-                                        if (Options3.CheckBoxTop <= e.Location.Y)
+                                        if (Scheme.CheckBoxTop <= e.Location.Y)
                                         {
-                                            if (e.Location.Y <= (Options3.CheckBoxTop + Options3.CheckBoxHeight))
+                                            if (e.Location.Y <= (Scheme.CheckBoxTop + Scheme.CheckBoxHeight))
                                             {
                                                 isCheckBoxHit = true;// 光标在可折叠内容元素的Start标记第一行上
-                                                cursor = Options3.CheckBoxCursor;
+                                                cursor = Scheme.CheckBoxCursor;
                                             }
                                         }
                                     }
@@ -720,7 +720,7 @@ namespace XmlEditor
 
                         if (node.IsInGroup && (!node.IsCollapsed) && node.Column == column && (!isFirstCell))   // 悬停行的节点是可折叠的
                         {
-                            if (cell.ContentBounds.Left + cell.Size.Width - Options3.ExpanderWidth <= e.Location.X)
+                            if (cell.ContentBounds.Left + cell.Size.Width - Scheme.ExpanderWidth <= e.Location.X)
                             {
                                 if (e.Location.X <= (cell.ContentBounds.Left + cell.Size.Width))
                                 {
@@ -734,7 +734,7 @@ namespace XmlEditor
                                     else
                                     {
                                         isCellExpanding = true;    // 光标在可折叠内容元素的Start标记上
-                                        cursor = Options3.ExpanderCursor;
+                                        cursor = Scheme.ExpanderCursor;
                                     }
                                 }
                             }
@@ -745,11 +745,11 @@ namespace XmlEditor
                         if (node.IsFirstChildOfGroup)     // 光标像要拖动那样放置在可折叠内容元素的所有其他内容行上
                         {
                             isCollapsing = true;
-                            cursor = Options3.GroupCursor;
+                            cursor = Scheme.GroupCursor;
                         }
 
                         // 角色加强功能：光标接近所需的拖动行开始或结束的角落，就更改光标形状
-                        if (Options3.EnhancedHover && !isCheckBoxHit && !Drag.IsDragging)     // 启用改进选项
+                        if (Scheme.EnhancedHover && !isCheckBoxHit && !Drag.IsDragging)     // 启用改进选项
                         {
                             int nodeRow = node.Row;
                             int nodeColumn = node.Column;
@@ -769,7 +769,7 @@ namespace XmlEditor
                                     {
                                         isCellExpanding = false;
                                         Drag.IsCornerHover = true;
-                                        cursor = Options3.MoveCursor;
+                                        cursor = Scheme.MoveCursor;
                                     }
                                 }
                             }// 止于 光标接近所需的拖动行开始或结束的角落
@@ -801,7 +801,7 @@ namespace XmlEditor
                                     if (!merged)
                                     {
                                         Drag.IsCornerHover = true;
-                                        cursor = Options3.MoveCursor;
+                                        cursor = Scheme.MoveCursor;
                                     }
                                 }
                             }
@@ -853,7 +853,7 @@ namespace XmlEditor
                                 }
                             }
                         }
-                        if (Options3.PreserveSpaceMode)   // 模式加强功能
+                        if (Scheme.PreserveSpaceMode)   // 模式加强功能
                         {
                             if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                             {
@@ -872,7 +872,7 @@ namespace XmlEditor
             else
             {
                 // 必要时显示相关行
-                if (Options3.PreserveSpaceMode)   // 模式加强功能
+                if (Scheme.PreserveSpaceMode)   // 模式加强功能
                 {
                     if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
@@ -919,7 +919,7 @@ namespace XmlEditor
                             }
                         }
                     }
-                    if (Options3.PreserveSpaceMode)   // 模式加强功能
+                    if (Scheme.PreserveSpaceMode)   // 模式加强功能
                     {
                         if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                         {
@@ -936,7 +936,7 @@ namespace XmlEditor
             }
             else // 必要时显示相关行
             {
-                if (Options3.PreserveSpaceMode)   // 模式加强功能
+                if (Scheme.PreserveSpaceMode)   // 模式加强功能
                 {
                     if (node.IsMultilineText)//在模式加强功能下 可折叠内容的原始行和相关行都需要显示
                     {
@@ -974,7 +974,7 @@ namespace XmlEditor
                             node.IsCollapsed = false;
                         }
                     }
-                    if (Options3.PreserveSpaceMode)   // 模式加强功能
+                    if (Scheme.PreserveSpaceMode)   // 模式加强功能
                     {
                         if (node.IsMultilineText)
                         {
@@ -991,7 +991,7 @@ namespace XmlEditor
             }
             else // 必要时隐藏相关行
             {
-                if (Options3.PreserveSpaceMode)   // 模式加强功能
+                if (Scheme.PreserveSpaceMode)   // 模式加强功能
                 {
                     if (node.IsMultilineText)
                     {
@@ -1033,7 +1033,7 @@ namespace XmlEditor
                     if (related != null)
                     {
                         node.Group.Header.IsCollapsed = related.IsCollapsed;
-                        if (!Options3.PreserveSpaceMode || !related.IsMultilineText)
+                        if (!Scheme.PreserveSpaceMode || !related.IsMultilineText)
                         {
                             related.IsCollapsed = false;
                         }

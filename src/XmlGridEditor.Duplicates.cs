@@ -832,7 +832,7 @@ namespace XmlEditor
         /// </summary>
         public void SwapSheets(bool fromSecondary, bool copyValues, bool copyLayout)
         {
-            if (!Options2.CompareEnabled)
+            if (!CompareStyle.CompareEnabled)
             {
                 return;
             }

@@ -169,10 +169,10 @@ namespace XmlEditor
 				XmlGridEditor activeEditor = tabContainer?.ActiveEditor;
 				UiHelper.SuspendDrawing(compareView);
 				// Both option flags are forced on for the reload and restored afterwards.
-				bool previousFirst = Options2.SyncLocked;
-				bool previousSecond = Options2.CursorAtLastEdit;
-				Options2.SyncLocked = true;
-				Options2.CursorAtLastEdit = true;
+				bool previousFirst = CompareStyle.SyncLocked;
+				bool previousSecond = CompareStyle.CursorAtLastEdit;
+				CompareStyle.SyncLocked = true;
+				CompareStyle.CursorAtLastEdit = true;
 				if (activeEditor != null) {
 					activeEditor.PathTextBox.TabStop = false;
 				}
@@ -180,8 +180,8 @@ namespace XmlEditor
 				if (activeEditor != null) {
 					activeEditor.PathTextBox.TabStop = true;
 				}
-				Options2.SyncLocked = previousFirst;
-				Options2.CursorAtLastEdit = previousSecond;
+				CompareStyle.SyncLocked = previousFirst;
+				CompareStyle.CursorAtLastEdit = previousSecond;
 				if (IsSplit) {
 					// Diff states are captured before the layout manager call below.
 					bool hasActiveDiff = compareView.ActiveDiff != null;
@@ -277,8 +277,8 @@ namespace XmlEditor
 				rowScrollBar.Height = Grid.Height;
 				rowScrollBar.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
 				AdjustScrollBarPosition(showScrollBar & IsSplit);
-				Editor.SetBackground(Options3.EditBackgroundColor);
-				Editor.SetForeground(Options3.EditTextColor);
+				Editor.SetBackground(Scheme.EditBackgroundColor);
+				Editor.SetForeground(Scheme.EditTextColor);
 				HeaderLabel.Location = new Point(left, height - num2 + 8);
 				tablePage.Controls.Add(rowScrollBar);
 				tablePage.Controls.Add(Editor);
@@ -313,7 +313,7 @@ namespace XmlEditor
 				ModeBox.Location = new Point(width - ModeBox.Width - 1, height - num2 + 5);
 				ModeLabel.Location = new Point(ModeBox.Location.X - ModeLabel.Width - 5, height - num2 + 8);
 				Buffer.Initialize(this, Container, num2, ValueBox);
-				Buffer.ApplyFont(Options3.EditorFont);
+				Buffer.ApplyFont(Scheme.EditorFont);
 				Buffer.AdjustScrollBarPosition(showScrollBar & IsSplit);
 				Container.Controls.Add(ValueBox);
 				Container.Controls.Add(Buffer);
@@ -337,8 +337,8 @@ namespace XmlEditor
 				Grid.TabStop = false;
 				rowScrollBar.Location = new Point(Grid.Width + 3, Grid.Top + 1);
 				rowScrollBar.Height = Grid.Height;
-				Editor.SetBackground(Options3.EditBackgroundColor);
-				Editor.SetForeground(Options3.EditTextColor);
+				Editor.SetBackground(Scheme.EditBackgroundColor);
+				Editor.SetForeground(Scheme.EditTextColor);
 				controls.Add(rowScrollBar);
 				controls.Add(Editor);
 				controls.Add(Grid);

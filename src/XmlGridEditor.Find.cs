@@ -12,11 +12,11 @@ namespace XmlEditor
 			Buffer.CaptureLocation();
 			if (rootNode != null) {
 				Exception error = null;
-				if (!UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont)) {
-					Buffer.ApplyFont(Options3.EditorFont);
+				if (!UiHelper.FontsEqual(Buffer.Font, Scheme.EditorFont)) {
+					Buffer.ApplyFont(Scheme.EditorFont);
 				}
-				Buffer.SetBackground(Options3.BackgroundColor);
-				Buffer.SetForeground(Options3.TextColor);
+				Buffer.SetBackground(Scheme.BackgroundColor);
+				Buffer.SetForeground(Scheme.TextColor);
 				XmlDocument document = (XmlDocument)rootNode.XmlNode;
 				string text = "";
 				bool converted = false;
@@ -326,9 +326,9 @@ namespace XmlEditor
 			if (container != null) {
 				container.RefreshTabs();
 			}
-			if (Options3.ReloadPending) {
-				Options3.ReloadPending = false;
-				Options3.ApplyTo(hostControl);
+			if (Scheme.ReloadPending) {
+				Scheme.ReloadPending = false;
+				Scheme.ApplyTo(hostControl);
 				RebuildGrid(false, true);
 			}
 			CloseEditor(false);

@@ -506,7 +506,7 @@ namespace XmlEditor
                     {
                         RevealNode(withBlock6, false);
                     }
-                    if (Options3.AllowEditing && withBlock6.IsEditable(withBlock6.Row, withBlock6.Column))
+                    if (Scheme.AllowEditing && withBlock6.IsEditable(withBlock6.Row, withBlock6.Column))
                     {
                         // When the match lies in the cell already being edited, the open editor is
                         // reused and only its selection moves.

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace XmlEditor {
     public partial class XmlGridEditor: IDisposable {
         private void OnPreviewKeyDown(object sender, PreviewKeyDownEventArgs e) {
-            if (!Options3.KeyboardEnabled) {
+            if (!Scheme.KeyboardEnabled) {
                 // Clearing the key when handling is off keeps a stale key from an earlier press
                 // from being acted on.
                 lastKey = Keys.None;

@@ -18,7 +18,7 @@ namespace XmlEditor
 			lastKey = Keys.None;
 			
 			// With the keyboard off, this returns false without touching Handled.
-			if (!Options3.KeyboardEnabled) return false;
+			if (!Scheme.KeyboardEnabled) return false;
 			
 			// The Apps key opens the node menu 5 pixels inside the cell's top-left corner. It does
 			// not return, so later blocks still see the key.
@@ -1037,7 +1037,7 @@ namespace XmlEditor
 			}
 
 			// Enter
-			if (args.KeyCode == Keys.Enter && !args.Control && !args.Shift && !args.Alt && Options3.OutlineEnabled)
+			if (args.KeyCode == Keys.Enter && !args.Control && !args.Shift && !args.Alt && Scheme.OutlineEnabled)
 			{
 				Cursor previous = UiHelper.SwapCursor(Cursors.WaitCursor);
 				// The outline action is recorded with the negated order and the cursor node before
@@ -1095,7 +1095,7 @@ namespace XmlEditor
 			{
 				if (args.KeyCode == Keys.Subtract || args.KeyCode == Keys.Add)
 				{
-					if (Options3.OutlineEnabled)
+					if (Scheme.OutlineEnabled)
 					{
 						Cursor previous = UiHelper.SwapCursor(Cursors.WaitCursor);
 						bool collapse = args.KeyCode == Keys.Subtract;
@@ -1115,7 +1115,7 @@ namespace XmlEditor
 			{
 				if (args.KeyCode == Keys.Multiply)
 				{
-					if (Options3.OutlineEnabled)
+					if (Scheme.OutlineEnabled)
 					{
 						Cursor previous = UiHelper.SwapCursor(Cursors.WaitCursor);
 						// Expand-all is recorded as 4 before it runs.
@@ -1426,7 +1426,7 @@ namespace XmlEditor
 						Grid, 
 						pendingRowHold, 
 						resizeStartWidth, 
-						Options3.AutoSizeColumns
+						Scheme.AutoSizeColumns
 					);
 					HandleGridMouseUp(null, null);
 
@@ -1480,7 +1480,7 @@ namespace XmlEditor
 									}
 
 									// edit mode
-									if (Options3.TypeToEdit)
+									if (Scheme.TypeToEdit)
 									{
 										if (text.Length > 0)
 										{

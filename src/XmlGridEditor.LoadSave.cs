@@ -610,11 +610,11 @@ namespace XmlEditor
                     // Update the TextEditor font if it hasn't been set
                     if (Buffer.HasLineBuffer == false)
                     {
-                        if (UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont) == false)
-                            Buffer.ApplyFont(Options3.EditorFont);
+                        if (UiHelper.FontsEqual(Buffer.Font, Scheme.EditorFont) == false)
+                            Buffer.ApplyFont(Scheme.EditorFont);
 
-                        Buffer.SetBackground(Options3.BackgroundColor);
-                        Buffer.SetForeground(Options3.TextColor);
+                        Buffer.SetBackground(Scheme.BackgroundColor);
+                        Buffer.SetForeground(Scheme.TextColor);
                     }
 
                     using (StreamReader b = new StreamReader(stream)) {
@@ -844,11 +844,11 @@ namespace XmlEditor
                     // Update the TextEditor font if it hasn't been set
                     if (Buffer.HasLineBuffer == false)
                     {
-                        if (UiHelper.FontsEqual(Buffer.Font, Options3.EditorFont) == false)
-                            Buffer.ApplyFont(Options3.EditorFont);
+                        if (UiHelper.FontsEqual(Buffer.Font, Scheme.EditorFont) == false)
+                            Buffer.ApplyFont(Scheme.EditorFont);
 
-                        Buffer.SetBackground(Options3.BackgroundColor);
-                        Buffer.SetForeground(Options3.TextColor);
+                        Buffer.SetBackground(Scheme.BackgroundColor);
+                        Buffer.SetForeground(Scheme.TextColor);
 
                         // Force UI update
                         Buffer.LoadWithEncoding(this.TextEncoding, ref sFileData);
@@ -1011,7 +1011,7 @@ namespace XmlEditor
 
             // ============================================
             // Check for auto-size-all... and force
-            if (Options3.AutoSizeColumns) {
+            if (Scheme.AutoSizeColumns) {
                 this.RebuildGrid(false, false);
                 ShowCell(true);
             }
@@ -1110,8 +1110,8 @@ namespace XmlEditor
 
 
             // Do some UI cleanup
-            this.RestoreValue(ref text, this.Options3);
-            RestoreNodeValues(this.rootNode.XmlNode, this.Options3, true);
+            this.RestoreValue(ref text, this.Scheme);
+            RestoreNodeValues(this.rootNode.XmlNode, this.Scheme, true);
 
 
             // Done!
@@ -1171,7 +1171,7 @@ namespace XmlEditor
 
 
             // Do some UI cleanup
-            this.RestoreValue(ref text, this.Options3, true);
+            this.RestoreValue(ref text, this.Scheme, true);
         }
 
 
@@ -1195,7 +1195,7 @@ namespace XmlEditor
                 return false;
 
             bool changedEntities, addedPlaceholder;
-            bool changed = node.UpdateXmlNode(this.Options3, this.Changes, this.namespaceManager, modifiedOnly, out changedEntities, out addedPlaceholder);
+            bool changed = node.UpdateXmlNode(this.Scheme, this.Changes, this.namespaceManager, modifiedOnly, out changedEntities, out addedPlaceholder);
             this.attributesChanged |= addedPlaceholder;
             if (collectEntities && node.IsTextNode && node.Name.IndexOf('&') >= 0) {
                 foreach (string entityName in this.Changes.documentEntityNames) {

@@ -33,14 +33,14 @@ namespace XmlEditor
             if (target.IsAttribute & target.IsTextNode) {
                 target.Name = source.Label();
                 target.IsModified = true;
-                target.WriteToXmlNode(Options3, Changes, namespaceManager);
+                target.WriteToXmlNode(Scheme, Changes, namespaceManager);
             }
             skipMerge = false;
             if (!target.IsAttribute) {
                 if (target.IsPlaceholder) {
                     target.Name = source.Label();
                     target.IsModified = true;
-                    target.WriteToXmlNode(Options3, Changes, namespaceManager);
+                    target.WriteToXmlNode(Scheme, Changes, namespaceManager);
                 }
                 if (!target.IsMarked & !target.IsPlaceholder) {
                     XmlTreeNode parent;
@@ -81,7 +81,7 @@ namespace XmlEditor
                             pastedTree.Children[0].IsTextNode) {
                             target.Name = pastedTree.Children[0].Name;
                             target.IsModified = true;
-                            target.WriteToXmlNode(Options3, Changes, namespaceManager);
+                            target.WriteToXmlNode(Scheme, Changes, namespaceManager);
                         }
                         skipMerge = true;
                     }
@@ -129,7 +129,7 @@ namespace XmlEditor
                     }
                     if (!skipMerge) {
                         if (parent.XmlNode == null) {
-                            target.WriteToXmlNode(Options3, Changes, namespaceManager);
+                            target.WriteToXmlNode(Scheme, Changes, namespaceManager);
                         }
                         if (parent.XmlNode == null) {
                             // A new parent with nothing to paste gets its text cleared instead of
@@ -264,7 +264,7 @@ namespace XmlEditor
                                     // kept child found there.
                                     if (!removedAny || anchor == null) {
                                         if (child.XmlNode == null) {
-                                            child.WriteToXmlNode(Options3, Changes, namespaceManager);
+                                            child.WriteToXmlNode(Scheme, Changes, namespaceManager);
                                         }
                                         anchor = child.XmlNode;
                                         if (!removedAny) {
@@ -279,7 +279,7 @@ namespace XmlEditor
                                     // whitespace later.
                                     if (removedAny && trailing == null) {
                                         if (child.XmlNode == null) {
-                                            child.WriteToXmlNode(Options3, Changes, namespaceManager);
+                                            child.WriteToXmlNode(Scheme, Changes, namespaceManager);
                                         }
                                         trailing = child.XmlNode;
                                         if (child.PrecedingXmlNode != null &&
@@ -448,11 +448,11 @@ namespace XmlEditor
                                         }
                                         // An empty text node that is its parent's only child marks
                                         // the parent as well and removes the parent's XML node.
-                                        if (Options3.RemoveEmptyElements && node.IsTextNode &&
+                                        if (Scheme.RemoveEmptyElements && node.IsTextNode &&
                                             node.Name.Length == 0) {
-                                            node.SetMarkedState(Options3.RemoveEmptyElements);
+                                            node.SetMarkedState(Scheme.RemoveEmptyElements);
                                             if (node.Parent.ChildCount == 1) {
-                                                node.Parent.SetMarkedState(Options3.RemoveEmptyElements);
+                                                node.Parent.SetMarkedState(Scheme.RemoveEmptyElements);
                                                 XmlNode emptyXml = node.Parent.XmlNode;
                                                 if (emptyXml != null) {
                                                     UiHelper.RemoveXmlNode(emptyXml,

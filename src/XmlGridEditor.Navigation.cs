@@ -16,7 +16,7 @@ namespace XmlEditor
 			// index out of range falls back to the current settings.
 			if (FormatSettings != null)
 			{
-				EditorSettings settings = ((index >= 0 && index < columnDefinitions.Count) ? columnDefinitions[index] : Options3);
+				EditorSettings settings = ((index >= 0 && index < columnDefinitions.Count) ? columnDefinitions[index] : Scheme);
 				FormatSettings.NewLine = settings.LineBreak;
 				FormatSettings.IndentChar = settings.IndentChar;
 				FormatSettings.IndentSize = (((FormatSettings.IndentChar == '\t') ? settings.IndentTabCount : settings.IndentSpaceCount));
@@ -30,15 +30,15 @@ namespace XmlEditor
 			if (index >= 0 && index < columnDefinitions.Count && rootNode != null)
 			{
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
-				Options3 = new EditorSettings(columnDefinitions[index], false, fontStyler);
-				Options3.CreateFonts();
-				Options3.ApplyTo(hostControl);
+				Scheme = new EditorSettings(columnDefinitions[index], false, fontStyler);
+				Scheme.CreateFonts();
+				Scheme.ApplyTo(hostControl);
 				RebuildGrid(false, true);
-				Buffer.ApplyFont(Options3.EditorFont);
-				Buffer.SetBackground(Options3.BackgroundColor);
-				Buffer.SetForeground(Options3.TextColor);
-				Editor.SetBackground(Options3.EditBackgroundColor);
-				Editor.SetForeground(Options3.EditTextColor);
+				Buffer.ApplyFont(Scheme.EditorFont);
+				Buffer.SetBackground(Scheme.BackgroundColor);
+				Buffer.SetForeground(Scheme.TextColor);
+				Editor.SetBackground(Scheme.EditBackgroundColor);
+				Editor.SetForeground(Scheme.EditTextColor);
 				UiHelper.SetCursor(previousCursor);
 				// Sync the other box under its guard so its handler returns at once, then clear
 				// the guard.
@@ -58,14 +58,14 @@ namespace XmlEditor
 			if (index >= 0 && index < columnDefinitions.Count && Buffer != null)
 			{
 				Cursor previousCursor = UiHelper.SetCursor(Cursors.WaitCursor);
-				Options3 = new EditorSettings(columnDefinitions[index], false, fontStyler);
-				Options3.CreateFonts();
-				Options3.ApplyTo(hostControl);
-				Buffer.ApplyFont(Options3.EditorFont);
-				Buffer.SetBackground(Options3.BackgroundColor);
-				Buffer.SetForeground(Options3.TextColor);
-				Editor.SetBackground(Options3.EditBackgroundColor);
-				Editor.SetForeground(Options3.EditTextColor);
+				Scheme = new EditorSettings(columnDefinitions[index], false, fontStyler);
+				Scheme.CreateFonts();
+				Scheme.ApplyTo(hostControl);
+				Buffer.ApplyFont(Scheme.EditorFont);
+				Buffer.SetBackground(Scheme.BackgroundColor);
+				Buffer.SetForeground(Scheme.TextColor);
+				Editor.SetBackground(Scheme.EditBackgroundColor);
+				Editor.SetForeground(Scheme.EditTextColor);
 				UiHelper.SetCursor(previousCursor);
 				NamespaceBox.Tag = ("1");
 				NamespaceBox.SelectedIndex = index;
@@ -103,7 +103,7 @@ namespace XmlEditor
 		{
 			// Names compare case-insensitively. With no match the first profile is used, so the
 			// list must not be empty then.
-			string currentName = Options3.Name.ToUpper();
+			string currentName = Scheme.Name.ToUpper();
 			int index = -1;
 			bool found = false;
 			if (columnDefinitions != null)
@@ -113,7 +113,7 @@ namespace XmlEditor
 					index++;
 					if (settings.Name.ToUpper() == currentName)
 					{
-						Options3 = new EditorSettings(settings, false, fontStyler);
+						Scheme = new EditorSettings(settings, false, fontStyler);
 						found = true;
 						break;
 					}
@@ -121,17 +121,17 @@ namespace XmlEditor
 				if (!found)
 				{
 					index = 0;
-					Options3 = new EditorSettings(columnDefinitions[0], false, fontStyler);
+					Scheme = new EditorSettings(columnDefinitions[0], false, fontStyler);
 				}
-				Options3.CreateFonts();
-				Options3.ApplyTo(hostControl);
+				Scheme.CreateFonts();
+				Scheme.ApplyTo(hostControl);
 				FillSettingsBoxes(columnDefinitions, index);
 				RebuildGrid(false, true);
-				Editor.SetBackground(Options3.EditBackgroundColor);
-				Editor.SetForeground(Options3.EditTextColor);
-				Buffer.ApplyFont(Options3.EditorFont);
-				Buffer.SetBackground(Options3.BackgroundColor);
-				Buffer.SetForeground(Options3.TextColor);
+				Editor.SetBackground(Scheme.EditBackgroundColor);
+				Editor.SetForeground(Scheme.EditTextColor);
+				Buffer.ApplyFont(Scheme.EditorFont);
+				Buffer.SetBackground(Scheme.BackgroundColor);
+				Buffer.SetForeground(Scheme.TextColor);
 			}
 		}
 
@@ -587,7 +587,7 @@ namespace XmlEditor
 			// entries are found by their recorded grid cell. Others are parsed from their text,
 			// and empty text stands for the root.
 			ChangeTracker.Clear();
-			if (Options3.UndoEnabled && Options.UseUndo && Host.CanUndo && Host.IsSynced)
+			if (Scheme.UndoEnabled && Options.UseUndo && Host.CanUndo && Host.IsSynced)
             {
 				// Polls every 10 ms with no timeout, blocking the calling thread until the host is
 				// idle.
@@ -620,14 +620,14 @@ namespace XmlEditor
 					xmlNode = ((text.Length <= 0) ? rootNode.XmlNode : GetNodeByPath(text, true));
 					target = rootNode.FindByXmlNode(xmlNode);
 				}
-				RestoreNodeValues(xmlNode, Options3, true);
+				RestoreNodeValues(xmlNode, Scheme, true);
 				Host.Record(false, target, xmlNode, text, IsModified, isInternal, false, startPath, endPath, currentPath, suppress);
 			}
 		}
 
 		public void SetSuppression(bool suppress)
 		{
-			if (Options3.UndoEnabled & Options.UseUndo)
+			if (Scheme.UndoEnabled & Options.UseUndo)
 			{
 				while (Host.IsWorking)
 				{
@@ -782,7 +782,7 @@ namespace XmlEditor
 			// CloseEditor tells the search results about the node once the step is over.
 			nodeDirty = true;
 			ChangeTracker.IsDirty = true;
-			if (Options3.UndoEnabled && Options.UseUndo)
+			if (Scheme.UndoEnabled && Options.UseUndo)
 			{
 				while (Host.IsWorking)
 				{
@@ -801,7 +801,7 @@ namespace XmlEditor
 					}
 				}
 				GetPathStrings(out var startPath, out var currentPath, out var endPath);
-				RestoreNodeValues(node.XmlNode, Options3, true);
+				RestoreNodeValues(node.XmlNode, Scheme, true);
 				if (deferred)
 				{
 					Host.Record2(true, node, node.XmlNode, text, IsModified, false, combine, startPath, endPath, currentPath, suppress);
@@ -895,7 +895,7 @@ namespace XmlEditor
 
         private void ShowNodeText(XmlTreeNode node, bool combine, bool suppress, bool deferred) {
             ChangeTracker.IsDirty = true;
-            if (Options3.UndoEnabled & Options.UseUndo && node != null) {
+            if (Scheme.UndoEnabled & Options.UseUndo && node != null) {
                 string path = GetPath(node);
                 if (deferred) {
                     // Text steps are recorded with empty text and the node's own path as start,
@@ -937,7 +937,7 @@ namespace XmlEditor
                     {
                         cell.Name = entry.Tree.Name;
                         cell.IsModified = true;
-                        cell.WriteToXmlNode(Options3, Changes, namespaceManager);
+                        cell.WriteToXmlNode(Scheme, Changes, namespaceManager);
                     }
                 }
                 else if (entry.Node != null)
@@ -996,7 +996,7 @@ namespace XmlEditor
             return Host.Undo.TryGetEntry(Host.UndoPosition + 1, out next) && next.IsMarked;
         }
 
-        internal bool CanEditPath => Host.CanRedo & Options3.UndoEnabled & Options.UseUndo;
+        internal bool CanEditPath => Host.CanRedo & Scheme.UndoEnabled & Options.UseUndo;
 
         /// <summary>
         /// Guarded like CanEditPath. StepOnce repeats until it returns false, with drawing
@@ -1005,7 +1005,7 @@ namespace XmlEditor
         /// </summary>
         public void StepBackward()
         {
-            if (!(Host.CanRedo & Options3.UndoEnabled & Options.UseUndo))
+            if (!(Host.CanRedo & Scheme.UndoEnabled & Options.UseUndo))
             {
                 return;
             }
@@ -1022,7 +1022,7 @@ namespace XmlEditor
             UiHelper.ResumeDrawing(Grid);
         }
 
-        internal bool CanNavigate => Host.CanUndo & Options3.UndoEnabled & Options.UseUndo;
+        internal bool CanNavigate => Host.CanUndo & Scheme.UndoEnabled & Options.UseUndo;
 
         public void StepForward()
         {

@@ -69,7 +69,7 @@ namespace XmlEditor
 								IsModified=true;
 								changed++;
 								node.IsModified=true;
-								node.WriteToXmlNode(Options3, Changes, namespaceManager);
+								node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 								XmlTreeNode parent=node.Parent;
 								// An attribute value under an "xmlns:" attribute changes a
 								// namespace binding, so the parent is queued together with its
@@ -219,7 +219,7 @@ namespace XmlEditor
 							IsModified=true;
 							count++;
 							node.IsModified=true;
-							node.WriteToXmlNode(Options3, Changes, namespaceManager);
+							node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 						}
 					}
 				}
@@ -293,7 +293,7 @@ namespace XmlEditor
 										node.Name=value;
 										count++;
 										node.IsModified=true;
-										node.WriteToXmlNode(Options3, Changes, namespaceManager);
+										node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 									}
 								}
 							}
@@ -306,7 +306,7 @@ namespace XmlEditor
 									node.Name="'"+value;
 									count++;
 									node.IsModified=true;
-									node.WriteToXmlNode(Options3, Changes, namespaceManager);
+									node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 								}
 							}
 						}
@@ -367,7 +367,7 @@ namespace XmlEditor
 									IsModified=true;
 									count++;
 									node.MarkAncestorsModified();
-									node.WriteToXmlNode(Options3, Changes, namespaceManager);
+									node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 								}
 							}
 							else
@@ -527,7 +527,7 @@ namespace XmlEditor
 													IsModified=true;
 													count++;
 													node.MarkAncestorsModified();
-													node.WriteToXmlNode(Options3, Changes, namespaceManager);
+													node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 												}
 											}
 											catch
@@ -857,7 +857,7 @@ namespace XmlEditor
 					if(existing != null && existing.ChildCount > 0)
 					{
 						existing.Children[0].Name=value;
-						existing.Children[0].WriteToXmlNode(Options3, Changes, namespaceManager);
+						existing.Children[0].WriteToXmlNode(Scheme, Changes, namespaceManager);
 						updated=true;
 						IsModified=true;
 						return null;
@@ -878,7 +878,7 @@ namespace XmlEditor
 				attribute.IsModified=true;
 				attribute.XmlNode=parent.XmlNode;
 				attribute.PrecedingXmlNode=parent.PrecedingXmlNode;
-				parent.ReplaceAttributeValue(Options3, Changes, namespaceManager, index, attribute.Name, value);
+				parent.ReplaceAttributeValue(Scheme, Changes, namespaceManager, index, attribute.Name, value);
 				result=attribute;
 				if (parent.IsWhitespace)
 				{

@@ -21,7 +21,7 @@ namespace XmlEditor {
             // Validation runs before the XML is rewritten. Relinking runs after it, because the
             // reindent pass replaces and inserts whitespace nodes that tree nodes point at.
             ValidateNodes(rootNode);
-            RestoreNodeValues(rootNode.XmlNode, Options3, true);
+            RestoreNodeValues(rootNode.XmlNode, Scheme, true);
             ReindentChildren(rootNode.XmlNode, 0, c, size, newline);
             RelinkNodes(rootNode);
             IsModified = true;
@@ -736,13 +736,13 @@ namespace XmlEditor {
             // covers the last group's member count. It is saved and applied only if it changed.
             if (group != null) {
                 bool widened = false;
-                while (group.Count > Options3.IndexLimit) {
-                    Options3.IndexLimit = Options3.IndexLimit * 10 + 9;
+                while (group.Count > Scheme.IndexLimit) {
+                    Scheme.IndexLimit = Scheme.IndexLimit * 10 + 9;
                     widened = true;
                 }
                 if (widened) {
-                    Options3.CreateFonts();
-                    Options3.ApplyTo(hostControl);
+                    Scheme.CreateFonts();
+                    Scheme.ApplyTo(hostControl);
                 }
             }
         }

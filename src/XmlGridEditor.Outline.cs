@@ -15,7 +15,7 @@ namespace XmlEditor
       {
         if (node.IsTextNode || node.IsSpecialNode) // special row?
         {
-          if (!Options3.EditTextNodes || !node.IsMultilineText)
+          if (!Scheme.EditTextNodes || !node.IsMultilineText)
           {
             return 0;
           }
@@ -42,7 +42,7 @@ namespace XmlEditor
         {
           var focusedNode = selection.GetNode(selection.CurrentRow, selection.CurrentColumn);
           if (focusedNode != null)
-          if (!focusedNode.IsTextNode && !focusedNode.IsSpecialNode || Options3.EditTextNodes && focusedNode.IsMultilineText)
+          if (!focusedNode.IsTextNode && !focusedNode.IsSpecialNode || Scheme.EditTextNodes && focusedNode.IsMultilineText)
             return GetNodeOrder(focusedNode);
         }
 
@@ -193,7 +193,7 @@ namespace XmlEditor
         FitColumnToContent(column);
       }
 
-      if (Options3.SyncColumnWidths)
+      if (Scheme.SyncColumnWidths)
       {
         RefreshSelection();
       }
@@ -212,7 +212,7 @@ namespace XmlEditor
         ScaleColumn(column, factor);
       }
 
-      if (Options3.SyncColumnWidths)
+      if (Scheme.SyncColumnWidths)
       {
         RefreshSelection();
       }
@@ -252,7 +252,7 @@ namespace XmlEditor
         width = maxWidth;
 
       if (width > Grid.Columns[column].Width)
-        UiHelper.SetColumnWidth(Grid, column, width, Options3.SyncColumnWidths);
+        UiHelper.SetColumnWidth(Grid, column, width, Scheme.SyncColumnWidths);
     }
 
     private int MeasureCellWidth(int row, int column, 
@@ -269,9 +269,9 @@ namespace XmlEditor
         if (node.MaxLineWidth >= maxWidth)
           return maxWidth;
 
-        var font = node.ResolveFont(Options3);
+        var font = node.ResolveFont(Scheme);
         var text = node.FormattedText;
-        if (Options3.EditTextNodes && node.IsCollapsed && node.IsMultilineText)
+        if (Scheme.EditTextNodes && node.IsCollapsed && node.IsMultilineText)
         {
           var lineEnd = text.IndexOfAny(new char[] { '\r', '\n' });
           if (lineEnd >= 0)
@@ -290,7 +290,7 @@ namespace XmlEditor
         // number font, and that number is what gets measured.
         if (number > 0)
         {
-          font = Options3.IndexFont;
+          font = Scheme.IndexFont;
           text = number.ToString();
         }
 
@@ -301,13 +301,13 @@ namespace XmlEditor
         size.Width += 2;
 
         if (!node.IsTextNode && !node.IsSpecialNode || 
-          Options3.EditTextNodes && node.IsMultilineText)
+          Scheme.EditTextNodes && node.IsMultilineText)
         {
           // Room for the expander is added only on the node's own first row, not on the rows it
           // spans below.
           if (node.Row == row)
-            size.Width += 2 * Options3.ExpanderPadding + 
-              Options3.ExpanderWidth + 4;
+            size.Width += 2 * Scheme.ExpanderPadding + 
+              Scheme.ExpanderWidth + 4;
         }
         if (IsJsonMode)
         {
@@ -367,11 +367,11 @@ namespace XmlEditor
       // When no row yields a width, all measurements are -1. The column then falls back to the
       // minimum width instead of collapsing.
       if (width < 0)
-        width = Options3.MinColumnWidth;
-      else if (width < Options3.MinColumnWidth)
-        width = Options3.MinColumnWidth;
+        width = Scheme.MinColumnWidth;
+      else if (width < Scheme.MinColumnWidth)
+        width = Scheme.MinColumnWidth;
 
-      UiHelper.SetColumnWidth(Grid, targetColumn, width, Options3.SyncColumnWidths);
+      UiHelper.SetColumnWidth(Grid, targetColumn, width, Scheme.SyncColumnWidths);
     }
     #endregion
 
@@ -429,10 +429,10 @@ namespace XmlEditor
       if (width > maxWidth)
         width = maxWidth;
 
-      if (width < Options3.MinColumnWidth)
-        width = Options3.MinColumnWidth;
+      if (width < Scheme.MinColumnWidth)
+        width = Scheme.MinColumnWidth;
 
-      UiHelper.SetColumnWidth(Grid, targetColumn, width, Options3.SyncColumnWidths);
+      UiHelper.SetColumnWidth(Grid, targetColumn, width, Scheme.SyncColumnWidths);
     }
 
     private void HandleCellMouseDown(DataGridViewCellMouseEventArgs args)
@@ -444,7 +444,7 @@ namespace XmlEditor
         return;
 
       if (args.Button == MouseButtons.Left && Drag.IsCornerHover &&
-        Options3.AllowDragDrop)
+        Scheme.AllowDragDrop)
       {
         Drag.IsCornerHover = false;
         Drag.IsDragging = true;
@@ -498,7 +498,7 @@ namespace XmlEditor
       else
         pendingRowHold = -1;
 
-      if (isCheckBoxHit && Options3.AllowCheckBoxes)
+      if (isCheckBoxHit && Scheme.AllowCheckBoxes)
       {
         var oldCursor = UiHelper.SwapCursor(Cursors.WaitCursor);
         var checkNode = selection.GetNode(row, col);
@@ -521,7 +521,7 @@ namespace XmlEditor
         UiHelper.SwapCursor(oldCursor);
       }
 
-      if (Options3.AllowMouseSelection)
+      if (Scheme.AllowMouseSelection)
       {
         if (isCellExpanding)
         {
@@ -568,7 +568,7 @@ namespace XmlEditor
               hostControl.ItemsTertiary.SelectFirstOf(errorIndexes);
             }
 
-            Cursor.Current = Options3.GroupSelectCursor;
+            Cursor.Current = Scheme.GroupSelectCursor;
             handled = true;
           }
         }
@@ -635,7 +635,7 @@ namespace XmlEditor
             expanderRow = row;
             hoverChanged = true;
 
-            Cursor.Current = Options3.ColumnSelectCursor;
+            Cursor.Current = Scheme.ColumnSelectCursor;
             handled = true;
           }
         }
@@ -702,7 +702,7 @@ namespace XmlEditor
       OnCellMouseMove(args);
 
       if (args.Button == MouseButtons.Right && args.Clicks <= 1 &&
-        Options3.EnableContextMenu)
+        Scheme.EnableContextMenu)
       {
         var node = selection.GetNode(row,
           col);
@@ -745,7 +745,7 @@ namespace XmlEditor
       // With synced widths, the selection is refreshed once on release rather than on every move.
       if (pendingRowHold >= 0)
       {
-        if (Options3.SyncColumnWidths)
+        if (Scheme.SyncColumnWidths)
         {
           RefreshSelection();
         }
@@ -766,7 +766,7 @@ namespace XmlEditor
         isResizeComplete = true;
       }
 
-      if (isCheckBoxHit && Options3.AllowCheckBoxes)
+      if (isCheckBoxHit && Scheme.AllowCheckBoxes)
       {
         RefreshCell();
       }
@@ -816,7 +816,7 @@ namespace XmlEditor
       {
         var delta = args.X - resizeStartX;
         UiHelper.SetColumnWidth(Grid, pendingRowHold, 
-          resizeStartWidth + delta, Options3.SyncColumnWidths);
+          resizeStartWidth + delta, Scheme.SyncColumnWidths);
       }
     }
 
@@ -920,7 +920,7 @@ namespace XmlEditor
             if (template.IsTextNode)
             {
               var textNode = new XmlTreeNode(template, newRow, valueIndex, value);
-              textNode.SetMarkedState(Options3.RemoveEmptyElements);
+              textNode.SetMarkedState(Scheme.RemoveEmptyElements);
             }
             else
             {
@@ -929,7 +929,7 @@ namespace XmlEditor
               cell.GroupIndex = -1;
               if (!cell.IsAttribute)
               {
-                if (cell.Name != "<Text>" && !Options3.RemoveEmptyElements)
+                if (cell.Name != "<Text>" && !Scheme.RemoveEmptyElements)
                 {
                   cell.Parent.InsertChildXmlNode(cell, IsJsonMode);
                 }
@@ -950,14 +950,14 @@ namespace XmlEditor
                   {
                     textNode.InnerValue = template.Children[0].InnerValue;
                   }
-                  textNode.SetMarkedState(Options3.RemoveEmptyElements);
+                  textNode.SetMarkedState(Scheme.RemoveEmptyElements);
                 }
               }
               else if (template.ChildCount > 0)
               {
                 var textNode = new XmlTreeNode(template.Children[0], cell, 0, value);
                 textNode.IsTextNode = true;
-                textNode.SetMarkedState(Options3.RemoveEmptyElements);
+                textNode.SetMarkedState(Scheme.RemoveEmptyElements);
               }
             }
 

@@ -51,10 +51,10 @@ namespace XmlEditor
 				if (CurrentCell2 != null && !IsGridFocused)
                     IsActive = false;
 
-				Color FGColor = IsActive ? Options3.SelectedTextColor : Options3.TextColor;
-				Color BGColor = IsActive ? Options3.SelectedBackgroundColor : Options3.BackgroundColor;
-				Color TextColor = IsActive ? Options3.SelectedHeaderColor : Options3.HeaderColor;
-				Color CZColor = Options3.BackgroundColor;
+				Color FGColor = IsActive ? Scheme.SelectedTextColor : Scheme.TextColor;
+				Color BGColor = IsActive ? Scheme.SelectedBackgroundColor : Scheme.BackgroundColor;
+				Color TextColor = IsActive ? Scheme.SelectedHeaderColor : Scheme.HeaderColor;
+				Color CZColor = Scheme.BackgroundColor;
 				Color CellColor = TextColor;
 
 				XmlTreeNode TheCell = selection.GetNode(ClashRow, ClashCol);
@@ -65,12 +65,12 @@ namespace XmlEditor
 					// every cell of a spanned node shares the origin's selection colour.
 					Boundary = selection.IsCellSelected(TheCell.Row, TheCell.Column);
 					if (Boundary)
-						CZColor = Options3.SelectedBackgroundColor;
+						CZColor = Scheme.SelectedBackgroundColor;
 
 					if (TheCell.IsNodeValue && !TheCell.IsPlaceholder)
 					{
 						if (TheCell.IsAttribute)
-							BGColor = IsActive ? Options3.SelectedAttributeColor : Options3.AttributeColor;
+							BGColor = IsActive ? Scheme.SelectedAttributeColor : Scheme.AttributeColor;
 
 						// A value node with a source index takes the group colour, which overrides
 						// the attribute colour set above.
@@ -78,7 +78,7 @@ namespace XmlEditor
 							BGColor = TextColor;
 					}
 
-					Font CellFont = TheCell.ResolveFont(Options3);
+					Font CellFont = TheCell.ResolveFont(Scheme);
 
 					if (TheCell.ColumnSpan > 0 && TheCell.Row == ClashRow)
 						IsLeft = true;
@@ -233,16 +233,16 @@ namespace XmlEditor
                                         if (Analyzer.IsRead<XmlTreeNode>(SlashToBase))
                                         {
                                             if (IsActive)
-                                                CellColor = Options2.XmlInsertedNodeModifiedColor;
+                                                CellColor = CompareStyle.XmlInsertedNodeModifiedColor;
                                             else
-                                                CellColor = Options2.XmlInsertedNodeColor;
+                                                CellColor = CompareStyle.XmlInsertedNodeColor;
                                         }
                                         else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
                                         {
                                             if (IsActive)
-                                                CellColor = Options2.XmlValueModifiedColor;
+                                                CellColor = CompareStyle.XmlValueModifiedColor;
                                             else
-                                                CellColor = Options2.XmlValueColor;
+                                                CellColor = CompareStyle.XmlValueColor;
                                         }
                                     }
                                 }
@@ -255,23 +255,23 @@ namespace XmlEditor
                                     Analyzer.ReplaceFlags(TheCell.Group, 2);
 
 								if (Analyzer.IsRead<NodeGroup>(TheCell.Group))
-									BGColor = IsActive ? Options2.XmlInsertedNodeModifiedColor : Options2.XmlInsertedNodeColor;
+									BGColor = IsActive ? CompareStyle.XmlInsertedNodeModifiedColor : CompareStyle.XmlInsertedNodeColor;
 								else if (Analyzer.IsDefined<NodeGroup>(TheCell.Group))
-									BGColor = IsActive ? Options2.XmlValueModifiedColor : Options2.XmlValueColor;
+									BGColor = IsActive ? CompareStyle.XmlValueModifiedColor : CompareStyle.XmlValueColor;
 							}
 							else if (Analyzer.IsRead<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColor : Options2.XmlInsertedNodeModifiedColor;
+									BGColor = TheCell.IsAttribute ? CompareStyle.ReadAttributeColor : CompareStyle.XmlInsertedNodeModifiedColor;
 								else
-									BGColor = TheCell.IsAttribute ? Options2.ReadAttributeColorInactive : Options2.XmlInsertedNodeColor;
+									BGColor = TheCell.IsAttribute ? CompareStyle.ReadAttributeColorInactive : CompareStyle.XmlInsertedNodeColor;
 							}
 							else if (Analyzer.IsDefined<XmlTreeNode>(TheCell))
 							{
 								if (IsActive)
-									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColor : Options2.XmlValueModifiedColor;
+									BGColor = TheCell.IsAttribute ? CompareStyle.DefinedAttributeColor : CompareStyle.XmlValueModifiedColor;
 								else
-									BGColor = TheCell.IsAttribute ? Options2.DefinedAttributeColorInactive : Options2.XmlValueColor;
+									BGColor = TheCell.IsAttribute ? CompareStyle.DefinedAttributeColorInactive : CompareStyle.XmlValueColor;
 							}
 
 							// Frame borders are computed for every member except the first of its
@@ -309,8 +309,8 @@ namespace XmlEditor
 						bool IsLeafOnly = !TheCell.IsTextNode & TheCell.IsCollapsed;
 						if (TheCell.IsTextNode || TheCell.Row == ClashRow || IsLeafOnly)
 						{
-							BGColor = Options3.HighlightBackgroundColor;
-							FGColor = Options3.HighlightTextColor;
+							BGColor = Scheme.HighlightBackgroundColor;
+							FGColor = Scheme.HighlightTextColor;
 						}
 					}
 
@@ -325,7 +325,7 @@ namespace XmlEditor
 						Rectangle TextRect = Rectangle.Empty;
 
 						TextFormatFlags Flags = TextFormatFlags.NoPrefix;
-						if (Options3.WrapCellText && TheCell.IsTextNode)
+						if (Scheme.WrapCellText && TheCell.IsTextNode)
 							Flags |= TextFormatFlags.WordBreak | TextFormatFlags.WordEllipsis;
 						else
 							Flags |= TextFormatFlags.WordEllipsis;
@@ -334,9 +334,9 @@ namespace XmlEditor
 						string IndexText = "";
 						if (BackSlashCol > 0)
 						{
-							CellFont = Options3.IndexFont;
-							if (Options3.UseIndexBase)
-								IndexText = (BackSlashCol + Options3.IndexBase - 1).ToString();
+							CellFont = Scheme.IndexFont;
+							if (Scheme.UseIndexBase)
+								IndexText = (BackSlashCol + Scheme.IndexBase - 1).ToString();
 							else
 								IndexText = BackSlashCol.ToString();
 
@@ -377,7 +377,7 @@ namespace XmlEditor
 
 						Rectangle SpanRect = new Rectangle(e.CellBounds.Left - OffsetX, e.CellBounds.Top - OffsetY, SpanWidth - 1, SpanHeight - 1);
 
-						bool ShowSpace = Options3.ShowSpacePreserve && TheCell.IsMultilineText;
+						bool ShowSpace = Scheme.ShowSpacePreserve && TheCell.IsMultilineText;
 						if (!TheCell.IsTextNode && !TheCell.HasOnlyTextChild || ShowSpace)
 						{
 							if (IsPartOfSVG || IsLeft || IsTop)
@@ -395,19 +395,19 @@ namespace XmlEditor
 								if (IsBottomPanelOpen || HasSelectionBorders)
 								{
 									SchemaValidator Validator = Model;
-									if (Anchor.ActiveEditor != null)
-										Validator = Anchor.ActiveEditor.Model;
+									if (HostForm.ActiveEditor != null)
+										Validator = HostForm.ActiveEditor.Model;
 
 									if (Validator != null && Validator.NodeClosure.Contains(TheCell))
 										InClosure = true;
 								}
 
-								PaintExpanderCell(e, e.CellBounds.Left - OffsetX + Options3.CellPaddingX, e.CellBounds.Top - OffsetY + Options3.CellPaddingY, TheCell.IsCollapsed, Written, Required, InClosure, ShowSpace);
+								PaintExpanderCell(e, e.CellBounds.Left - OffsetX + Scheme.CellPaddingX, e.CellBounds.Top - OffsetY + Scheme.CellPaddingY, TheCell.IsCollapsed, Written, Required, InClosure, ShowSpace);
 
 								// The icon takes padding on both sides. The text area shrinks by
 								// that amount and moves right by it, so the negative offset change
 								// adds to X.
-								int IconSpace = Options3.CellPaddingX + Options3.IconWidth + Options3.CellPaddingX;
+								int IconSpace = Scheme.CellPaddingX + Scheme.IconWidth + Scheme.CellPaddingX;
 								OffsetX -= IconSpace;
 								SpanWidth -= IconSpace;
 								FirstColWidth -= IconSpace;
@@ -419,7 +419,7 @@ namespace XmlEditor
 							TextRect = new Rectangle(e.CellBounds.Left - OffsetX, e.CellBounds.Top - OffsetY, SpanWidth - 1, SpanHeight - 1);
 
 							if (GroupLeft)
-								IndexEdge = e.CellBounds.Left + e.CellBounds.Width - Options3.IndexColumnWidth - 1;
+								IndexEdge = e.CellBounds.Left + e.CellBounds.Width - Scheme.IndexColumnWidth - 1;
 
 							if (IsJsonMode && OwnerCell.IsTextNode && !OwnerCell.IsNodeValue && FragmentParser.IsJsonLiteral(OwnerCell.Name))
 							{
@@ -432,9 +432,9 @@ namespace XmlEditor
 						}
 						else
 						{
-							IndexEdge = e.CellBounds.Left - OffsetX + SpanWidth - Options3.IndexColumnWidth - 1;
-							TextRect = new Rectangle(e.CellBounds.Left - OffsetX, e.CellBounds.Top - OffsetY, SpanWidth - Options3.IndexColumnWidth, SpanHeight);
-							IndexRect = new Rectangle(IndexEdge, e.CellBounds.Top - OffsetY, Options3.IndexColumnWidth, SpanHeight);
+							IndexEdge = e.CellBounds.Left - OffsetX + SpanWidth - Scheme.IndexColumnWidth - 1;
+							TextRect = new Rectangle(e.CellBounds.Left - OffsetX, e.CellBounds.Top - OffsetY, SpanWidth - Scheme.IndexColumnWidth, SpanHeight);
+							IndexRect = new Rectangle(IndexEdge, e.CellBounds.Top - OffsetY, Scheme.IndexColumnWidth, SpanHeight);
 						}
 
 						SolidBrush ForeBrush = new SolidBrush(FGColor);
@@ -561,7 +561,7 @@ namespace XmlEditor
 							{
 								int Indent = IndentWidth;
 
-								if (Options3.WrapCellText)
+								if (Scheme.WrapCellText)
 								{
 									int TextWidth = TextRect.Width;
 									// Enough lines are requested to fill the rectangle, plus 2
@@ -573,7 +573,7 @@ namespace XmlEditor
 								else
 									CellText = UiHelper.IndentText(OwnerCell.FormattedText, Indent);
 
-								if (Options3.ShowSpacePreserve && OwnerCell.IsCollapsed && OwnerCell.IsMultilineText)
+								if (Scheme.ShowSpacePreserve && OwnerCell.IsCollapsed && OwnerCell.IsMultilineText)
 								{
 									// With space-preserve marks on, a leaf shows only its first
 									// line.
@@ -622,8 +622,8 @@ namespace XmlEditor
 						}
 					}
 
-					Pen LeftMarginColor = (IsActive) ? new Pen(Options3.SelectedGridLineColor, 1.0F) : new Pen(Options3.GridLineColor, 1.0F);
-					Pen LeftMarginSpan = (IsActive) ? new Pen(Options3.SelectedGridLineColor, 1.0F) : new Pen(Options3.GridLineColor, 1.0F);
+					Pen LeftMarginColor = (IsActive) ? new Pen(Scheme.SelectedGridLineColor, 1.0F) : new Pen(Scheme.GridLineColor, 1.0F);
+					Pen LeftMarginSpan = (IsActive) ? new Pen(Scheme.SelectedGridLineColor, 1.0F) : new Pen(Scheme.GridLineColor, 1.0F);
 
 					if (GroupLeft)
 					{
@@ -686,12 +686,12 @@ namespace XmlEditor
 				if (ClashRow >= selection.RowCount)
 				{
 					Rectangle NonHookRegion = new Rectangle(e.CellBounds.Left, e.CellBounds.Top, e.CellBounds.Width, e.CellBounds.Height);
-					e.Graphics.FillRectangle(new SolidBrush(Options3.EmptyAreaColor), NonHookRegion);
+					e.Graphics.FillRectangle(new SolidBrush(Scheme.EmptyAreaColor), NonHookRegion);
 				}
 				else
 				{
 					Rectangle ParentRegion = new Rectangle(e.CellBounds.Left, e.CellBounds.Top, e.CellBounds.Width, e.CellBounds.Height);
-					e.Graphics.FillRectangle(new SolidBrush(Options3.EmptyRowColor), ParentRegion);
+					e.Graphics.FillRectangle(new SolidBrush(Scheme.EmptyRowColor), ParentRegion);
 				}
 
 				PaintCellBorders(e, -1, false);

@@ -123,7 +123,7 @@ namespace XmlEditor {
 										string oldName = node.Name;
 										node.Name = value;
 										node.IsModified = true;
-										node.WriteToXmlNode(Options3, Changes, namespaceManager);
+										node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 										XmlTreeNode parent = node.Parent;
 										// An attribute node here is an XML attribute. Renaming a
 										// child of a namespace declaration is recorded so the
@@ -147,11 +147,11 @@ namespace XmlEditor {
 												XmlTreeNode item = node.Group.Members[itemIndex];
 												item.Name = value;
 												item.IsModified = true;
-												item.WriteToXmlNode(Options3, Changes, namespaceManager);
+												item.WriteToXmlNode(Scheme, Changes, namespaceManager);
 											}
 											node.Name = value;
 											node.IsModified = true;
-											node.WriteToXmlNode(Options3, Changes, namespaceManager);
+											node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 										}
 									}
 									if (node.IsMarked) {
@@ -170,14 +170,14 @@ namespace XmlEditor {
 															if (item.Children[childIndex].SourceIndex == node.SourceIndex) {
 																item.Children[childIndex].Name = value;
 																item.Children[childIndex].IsModified = true;
-																item.Children[childIndex].WriteToXmlNode(Options3, Changes, namespaceManager);
+																item.Children[childIndex].WriteToXmlNode(Scheme, Changes, namespaceManager);
 															}
 														}
 													}
 													node.Group.RenameColumn(node.SourceIndex, value, node.IsAttribute);
 													node.Name = value;
 													node.IsModified = true;
-													node.WriteToXmlNode(Options3, Changes, namespaceManager);
+													node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 												}
 											}
 										}
@@ -205,7 +205,7 @@ namespace XmlEditor {
 										if (node.Name != value) {
 											node.Name = value;
 											node.IsModified = true;
-											node.WriteToXmlNode(Options3, Changes, namespaceManager);
+											node.WriteToXmlNode(Scheme, Changes, namespaceManager);
 										}
 									}
 								}

@@ -12,17 +12,17 @@ namespace XmlEditor {
         /// nested editors share one main form.
         /// </summary>
         public MainForm Context { get {if (ownerDocument != null) {XmlGridEditor root = ownerDocument; while (root.ownerDocument != null) { root = root.ownerDocument;}return root.hostControl;} return hostControl;}}
-        public XmlGridEditor ParentForm { get { return ownerDocument; }}
-        public MainForm Anchor { get {return hostControl;}}
-        public SplitEditorPanel Settings { get {return compareView;}}
+        public XmlGridEditor OwnerEditor { get { return ownerDocument; }}
+        public MainForm HostForm { get {return hostControl;}}
+        public SplitEditorPanel SplitPanel { get {return compareView;}}
         internal AppContext ConfigStore { get {return fontStyler;}}
         /// <summary>
         /// An embedded editor always reports the table view and never the text view.
         /// </summary>
         public bool IsTableView { get{return IsEmbedded ? true : TabHost.IsTableSelected;} }
         public bool IsTextView { get{return IsEmbedded ? false : TabHost.IsTextSelected;} }
-        public bool CanUndo { get{return Host.CanUndo && Options3.SaveEnabled && Options3.AllowEditing && !HasSelection;} }
-        public bool CanRedo { get { return Host.CanRedo && Options3.PrintEnabled && Options3.AllowEditing && !HasSelection;}}
+        public bool CanUndo { get{return Host.CanUndo && Scheme.SaveEnabled && Scheme.AllowEditing && !HasSelection;} }
+        public bool CanRedo { get { return Host.CanRedo && Scheme.PrintEnabled && Scheme.AllowEditing && !HasSelection;}}
         /// <summary>
         /// A thread counts as running in every state except Unstarted and Stopped, so a thread that
         /// was created but never started reads as not running.
@@ -45,15 +45,15 @@ namespace XmlEditor {
         /// </summary>
         public bool IsEditing { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.editing;} set {editing = value;}}
         public bool IsLocked { get {XmlGridEditor s = this;while (s.ownerDocument != null) { s = s.ownerDocument;} return s.locked;} set {locked = value;}}
-        public bool IsBottomPanelOpen { get { return Settings != null ? Settings.IsBottomPanelOpen : false;} }
+        public bool IsBottomPanelOpen { get { return SplitPanel != null ? SplitPanel.IsBottomPanelOpen : false;} }
         public bool HasSelectionBorders { get { return selectionBorders; } set { selectionBorders = value;}}
         public bool IsAutoCompleteShown {get {return AutoComplete.IsListShown;}}
         public AutoCompleteSource AutoComplete {get {return hostControl.autoCompleteSource;}}
         public bool CanCompare {get {return IsSplit && CellWriter != null && CellWriter.GetOtherEnd(this).CellWriter == CellWriter;} }
-        public bool IsSplit { get { return Settings != null ? Settings.IsSplit : false;} }
-        public bool IsTableCompare { get { return Settings != null ? Settings.IsTableCompare : false;} }
-        public bool IsTextCompare { get { return Settings != null ? Settings.IsTextCompare : false;} }
-        public bool IsPanelCollapsed { get { return Settings != null ? Settings.IsCollapsed : false;} }
+        public bool IsSplit { get { return SplitPanel != null ? SplitPanel.IsSplit : false;} }
+        public bool IsTableCompare { get { return SplitPanel != null ? SplitPanel.IsTableCompare : false;} }
+        public bool IsTextCompare { get { return SplitPanel != null ? SplitPanel.IsTextCompare : false;} }
+        public bool IsPanelCollapsed { get { return SplitPanel != null ? SplitPanel.IsCollapsed : false;} }
         public bool IsLocked2 { get{return Options.DisplayElementsAsTable && !isRefreshing && !IsSplit && !IsBottomPanelOpen; } }
         public string TableName { get{return tableName;} set{tableName = value;}}
         public string DocumentText {
@@ -441,7 +441,7 @@ this.Editor.EnableShortcuts = true;
 this.Editor.EnableCompletion = true;
 this.Editor.HighlightEnabled = true;
 this.Editor.IsEmbedded = true;
-this.Editor.ApplyFont(Options3.EditorFont);
+this.Editor.ApplyFont(Scheme.EditorFont);
 this.Editor.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnEditBoxKeyDown);
 this.Editor.TextChanged += new System.EventHandler(this.OnEditBoxLeave);
 this.Editor.Leave += new System.EventHandler(this.CloseEditor);

@@ -266,7 +266,7 @@ namespace XmlEditor
         /// </summary>
         internal void Refresh(bool recursive, List<XmlTreeNode> nodes)
         {
-            if (this.Options3.AllowEditing)
+            if (this.Scheme.AllowEditing)
             {
                 if (this.IsBottomPanelOpen && (this.selection.StartRow >= 0) && (this.selection.EndRow >= 0))
                 {
@@ -832,7 +832,7 @@ namespace XmlEditor
                         // instead of an XML node in the fragment.
                         if (isAttribute)
                         {
-                            textChild.WriteToXmlNode(this.Options3, this.Changes, this.namespaceManager);
+                            textChild.WriteToXmlNode(this.Scheme, this.Changes, this.namespaceManager);
                         }
                     }
                     else

@@ -203,7 +203,7 @@ namespace XmlEditor
                                             // If the rename fails, valueNode is set back to an
                                             // empty value further down.
                                             valueNode.Name = "-";
-                                            valueNode.WriteToXmlNode(Options3, Changes, namespaceManager);
+                                            valueNode.WriteToXmlNode(Scheme, Changes, namespaceManager);
                                         }
                                     }
                                     catch (Exception ex)
@@ -292,7 +292,7 @@ namespace XmlEditor
                             if (!renamed & xmlnsValueMissing)
                             {
                                 valueNode.Name = "";
-                                valueNode.WriteToXmlNode(Options3, Changes, namespaceManager);
+                                valueNode.WriteToXmlNode(Scheme, Changes, namespaceManager);
                             }
 
                             if (previousCursor != null)
@@ -439,7 +439,7 @@ namespace XmlEditor
             {
                 node.Name = newName;
                 node.IsModified = true;
-                node.WriteToXmlNode(Options3, Changes, namespaceManager);
+                node.WriteToXmlNode(Scheme, Changes, namespaceManager);
             }
             node.MarkAncestorsModified();
         }
@@ -651,45 +651,45 @@ namespace XmlEditor
 
             // Precedence is highlight, then marked, then selected, then the alternate or normal
             // color.
-            Color backColor = (isAlternate ? Options3.ExpanderAlternateBackColor : Options3.ExpanderBackColor);
+            Color backColor = (isAlternate ? Scheme.ExpanderAlternateBackColor : Scheme.ExpanderBackColor);
             if (isSelected)
             {
-                backColor = Options3.ExpanderSelectedBackColor;
+                backColor = Scheme.ExpanderSelectedBackColor;
             }
 
             //  Custom cell backcolor if needed
             if (isHighlighted)
             {
-                backColor = Options2.HighlightBackColor;
+                backColor = CompareStyle.HighlightBackColor;
             }
             else if (isMarked)
             {
-                backColor = Options2.MarkedBackColor;
+                backColor = CompareStyle.MarkedBackColor;
             }
 
-            var cellRectangle = new System.Drawing.Rectangle(left, top, Options3.ExpanderWidth, Options3.ExpanderHeight);
+            var cellRectangle = new System.Drawing.Rectangle(left, top, Scheme.ExpanderWidth, Scheme.ExpanderHeight);
             e.Graphics.FillRectangle(new System.Drawing.SolidBrush(backColor), cellRectangle);
 
             // draw cell borders
-            var pen = new System.Drawing.Pen(Options3.ExpanderLightBorderColor, 1);
+            var pen = new System.Drawing.Pen(Scheme.ExpanderLightBorderColor, 1);
             // Light top and left edges, dark bottom and right edges. The -1 keeps each line on the
             // last pixel inside the width and height.
-            e.Graphics.DrawLine(pen, left, top, left + Options3.ExpanderWidth - 1, top);
-            e.Graphics.DrawLine(pen, left, top, left, top + Options3.ExpanderHeight - 1);
+            e.Graphics.DrawLine(pen, left, top, left + Scheme.ExpanderWidth - 1, top);
+            e.Graphics.DrawLine(pen, left, top, left, top + Scheme.ExpanderHeight - 1);
 
-            pen = new System.Drawing.Pen(Options3.ExpanderDarkBorderColor, 1);
-            e.Graphics.DrawLine(pen, left, top + Options3.ExpanderHeight - 1, left + Options3.ExpanderWidth - 1, top + Options3.ExpanderHeight - 1);
-            e.Graphics.DrawLine(pen, left + Options3.ExpanderWidth - 1, top, left + Options3.ExpanderWidth - 1, top + Options3.ExpanderHeight - 1);
+            pen = new System.Drawing.Pen(Scheme.ExpanderDarkBorderColor, 1);
+            e.Graphics.DrawLine(pen, left, top + Scheme.ExpanderHeight - 1, left + Scheme.ExpanderWidth - 1, top + Scheme.ExpanderHeight - 1);
+            e.Graphics.DrawLine(pen, left + Scheme.ExpanderWidth - 1, top, left + Scheme.ExpanderWidth - 1, top + Scheme.ExpanderHeight - 1);
 
             // draw expander sign
-            pen = new System.Drawing.Pen(Options3.ExpanderSignColor, 1);
+            pen = new System.Drawing.Pen(Scheme.ExpanderSignColor, 1);
             // A minus sign runs from a quarter to three quarters of the width at half height, and
             // the collapsed state adds the vertical bar for a plus. With width 12 the bar runs
             // from left+3 to left+9, and the vertical line sits at left+6.
-            e.Graphics.DrawLine(pen, left + (Options3.ExpanderWidth / 4), top + (Options3.ExpanderHeight / 2), left + ((3 * Options3.ExpanderWidth) / 4), top + (Options3.ExpanderHeight / 2));
+            e.Graphics.DrawLine(pen, left + (Scheme.ExpanderWidth / 4), top + (Scheme.ExpanderHeight / 2), left + ((3 * Scheme.ExpanderWidth) / 4), top + (Scheme.ExpanderHeight / 2));
             if (isCollapsed)
             {
-                e.Graphics.DrawLine(pen, left + (Options3.ExpanderWidth / 2), top + (Options3.ExpanderHeight / 4), left + (Options3.ExpanderWidth / 2), top + ((3 * Options3.ExpanderHeight) / 4));
+                e.Graphics.DrawLine(pen, left + (Scheme.ExpanderWidth / 2), top + (Scheme.ExpanderHeight / 4), left + (Scheme.ExpanderWidth / 2), top + ((3 * Scheme.ExpanderHeight) / 4));
             }
         }
 
@@ -707,12 +707,12 @@ namespace XmlEditor
             // Idle lines need no focus and no IsBottomPanelOpen, focused lines need focus, and
             // dirty lines need IsBottomPanelOpen. With selection borders any one enabled option
             // is enough.
-            bool showLines = (Options3.ShowGroupLinesIdle && !IsBottomPanelOpen && !IsSplit)
-                || (Options3.ShowGroupLinesFocused && IsSplit)
-                || (Options3.ShowGroupLinesDirty && IsBottomPanelOpen);
+            bool showLines = (Scheme.ShowGroupLinesIdle && !IsBottomPanelOpen && !IsSplit)
+                || (Scheme.ShowGroupLinesFocused && IsSplit)
+                || (Scheme.ShowGroupLinesDirty && IsBottomPanelOpen);
             if (HasSelectionBorders)
             {
-                showLines = Options3.ShowGroupLinesIdle || Options3.ShowGroupLinesFocused || Options3.ShowGroupLinesDirty;
+                showLines = Scheme.ShowGroupLinesIdle || Scheme.ShowGroupLinesFocused || Scheme.ShowGroupLinesDirty;
             }
             if (!showLines)
             {
@@ -720,7 +720,7 @@ namespace XmlEditor
             }
 
             // draw underline dashline
-            var dashPen = new System.Drawing.Pen(Options3.GroupLineColor, 1);
+            var dashPen = new System.Drawing.Pen(Scheme.GroupLineColor, 1);
             dashPen.DashPattern = new float[] { 4f, 2f };
             dashPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Custom;
             // The offset is 0 or 1, by the parity of the cell's left edge.
@@ -902,13 +902,13 @@ namespace XmlEditor
                 drawVertical = true;
             }
 
-            var horizontalPen = new System.Drawing.Pen(Options3.GridLineColor, 1);
-            var verticalPen = new System.Drawing.Pen(Options3.GridLineColor, 1);
+            var horizontalPen = new System.Drawing.Pen(Scheme.GridLineColor, 1);
+            var verticalPen = new System.Drawing.Pen(Scheme.GridLineColor, 1);
 
             if (selection.IsCellSelected(row, column))
             {
-                horizontalPen = new System.Drawing.Pen(Options3.SelectedGridLineColor, 1);
-                verticalPen = new System.Drawing.Pen(Options3.SelectedGridLineColor, 1);
+                horizontalPen = new System.Drawing.Pen(Scheme.SelectedGridLineColor, 1);
+                verticalPen = new System.Drawing.Pen(Scheme.SelectedGridLineColor, 1);
             }
 
             if (drawHorizontal)
@@ -918,7 +918,7 @@ namespace XmlEditor
                 {
                     // The solid base line goes down first and the dashes over it, so the gaps show
                     // GroupBaseLineColor.
-                    e.Graphics.DrawLine(new System.Drawing.Pen(Options3.GroupBaseLineColor, 1), e.CellBounds.Left, e.CellBounds.Bottom - 1, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
+                    e.Graphics.DrawLine(new System.Drawing.Pen(Scheme.GroupBaseLineColor, 1), e.CellBounds.Left, e.CellBounds.Bottom - 1, e.CellBounds.Right - 1, e.CellBounds.Bottom - 1);
                 }
                 // With dashStart, the part up to dashStart keeps the grid line color and only the
                 // rest is dashed.
@@ -950,7 +950,7 @@ namespace XmlEditor
             // The 2-pixel pen is centred on the line, so the +1 and -2 offsets keep the stroke
             // inside bounds: with Top 0 and Bottom 20 the lines sit at y 1 and 18.
             int lineWidth = 2;
-            Color lineColor = Options3.SelectionBorderColor;
+            Color lineColor = Scheme.SelectionBorderColor;
             if (sides.Top)
             {
                 graphics.DrawLine(new Pen(lineColor, lineWidth), bounds.Left, bounds.Top + 1, bounds.Right, bounds.Top + 1);
@@ -976,19 +976,19 @@ namespace XmlEditor
             int lineWidth = 2;
             if (sides.Top)
             {
-                graphics.DrawLine(new Pen(Options2.HighlightBorderColor, lineWidth), bounds.Left, bounds.Top + 1, bounds.Right, bounds.Top + 1);
+                graphics.DrawLine(new Pen(CompareStyle.HighlightBorderColor, lineWidth), bounds.Left, bounds.Top + 1, bounds.Right, bounds.Top + 1);
             }
             if (sides.Bottom)
             {
-                graphics.DrawLine(new Pen(Options2.HighlightBorderColor, lineWidth), bounds.Left, bounds.Bottom - 2, bounds.Right, bounds.Bottom - 2);
+                graphics.DrawLine(new Pen(CompareStyle.HighlightBorderColor, lineWidth), bounds.Left, bounds.Bottom - 2, bounds.Right, bounds.Bottom - 2);
             }
             if (sides.Left)
             {
-                graphics.DrawLine(new Pen(Options2.HighlightBorderColor, lineWidth), bounds.Left + 1, bounds.Top, bounds.Left + 1, bounds.Bottom);
+                graphics.DrawLine(new Pen(CompareStyle.HighlightBorderColor, lineWidth), bounds.Left + 1, bounds.Top, bounds.Left + 1, bounds.Bottom);
             }
             if (sides.Right)
             {
-                graphics.DrawLine(new Pen(Options2.HighlightBorderColor, lineWidth), bounds.Right - 2, bounds.Top, bounds.Right - 2, bounds.Bottom);
+                graphics.DrawLine(new Pen(CompareStyle.HighlightBorderColor, lineWidth), bounds.Right - 2, bounds.Top, bounds.Right - 2, bounds.Bottom);
             }
         }
 

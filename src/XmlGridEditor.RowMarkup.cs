@@ -310,11 +310,11 @@ namespace XmlEditor
                     {
                         trailing = nextXml.OuterXml;
                     }
-                    RestoreNodeValues(rowXml, Options3,true);
+                    RestoreNodeValues(rowXml, Scheme,true);
                 }
             }
             trailingText = trailing;
-            RestoreValue(ref markup, Options3);
+            RestoreValue(ref markup, Scheme);
             return markup;
         }
         /// <summary>
@@ -426,7 +426,7 @@ namespace XmlEditor
                                         }
                                     }
                                     markup = copyXml.OuterXml;
-                                    RestoreValue(ref markup, Options3);
+                                    RestoreValue(ref markup, Scheme);
                                     output.Append(markup);
                                     node = parentNode;
                                 }
@@ -434,7 +434,7 @@ namespace XmlEditor
                             else
                             {
                                 markup = xmlNode.OuterXml;
-                                RestoreValue(ref markup, Options3);
+                                RestoreValue(ref markup, Scheme);
                                 output.Append(markup);
                             }
                             XmlNode nextXml = xmlNode.NextSibling;
@@ -450,7 +450,7 @@ namespace XmlEditor
                             {
                                 column += node.Children[0].ColumnSpan + 1;
                             }
-                            RestoreNodeValues(xmlNode, Options3,true);
+                            RestoreNodeValues(xmlNode, Scheme,true);
                         }
                     }
                     if (current.SourceIndex < 0 || current.RowSpan > selection.VisibleEndRow - selection.VisibleStartRow || current.ColumnSpan > selection.VisibleEndColumn - selection.VisibleStartColumn)

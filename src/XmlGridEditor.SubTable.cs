@@ -35,8 +35,8 @@ namespace XmlEditor
 
                     NodeGroup group = selectedNode.Group;
                     string tableName = selectedNode.Name;
-                    XmlGridEditor subEditor = new XmlGridEditor(null, null, Options, Options2, null, Options3.DpiX, fontStyler);
-                    subEditor.Options3 = new EditorSettings(Options3, false, fontStyler);
+                    XmlGridEditor subEditor = new XmlGridEditor(null, null, Options, CompareStyle, null, Scheme.DpiX, fontStyler);
+                    subEditor.Scheme = new EditorSettings(Scheme, false, fontStyler);
 
                     // ownerDocument always points at the top-level editor, while ownerEditor
                     // points at the direct parent. Nested sub-tables therefore share one root but
@@ -51,11 +51,11 @@ namespace XmlEditor
                         subEditor.ownerDocument = ownerDocument;
                         subEditor.ownerEditor = this;
                     }
-                    subEditor.Options3.ShowToolbar = false;
-                    subEditor.Options3.ShowStatusBar = false;
-                    subEditor.Options3.IsSubTable = true;
-                    subEditor.Options3.ShowTextTab = false;
-                    subEditor.Options3.AllowDocking = false;
+                    subEditor.Scheme.ShowToolbar = false;
+                    subEditor.Scheme.ShowStatusBar = false;
+                    subEditor.Scheme.IsSubTable = true;
+                    subEditor.Scheme.ShowTextTab = false;
+                    subEditor.Scheme.AllowDocking = false;
                     // Copying starts one row below the selected header row and runs through
                     // EndRow.
                     int row = selection.StartRow + 1;
@@ -745,7 +745,7 @@ namespace XmlEditor
 
                                     sourceNode.InsertChildAt(insertIndex, newNode, false);
                                     newNode.CreateMissingXmlNodes(IsJsonMode);
-                                    newNode.SetMarkedState(Options3.RemoveEmptyElements);
+                                    newNode.SetMarkedState(Scheme.RemoveEmptyElements);
 
                                 }
                             }
@@ -760,7 +760,7 @@ namespace XmlEditor
                                 {
                                     // merge contents
                                     mainNode.Name = child.Name;
-                                    mainNode.SetMarkedState(Options3.RemoveEmptyElements);
+                                    mainNode.SetMarkedState(Scheme.RemoveEmptyElements);
                                     child = null;
                                     break;
                                 }
@@ -782,7 +782,7 @@ namespace XmlEditor
                                     copiedChild.Parent = newNode;
                                 }
                                 newNode.CreateMissingXmlNodes(IsJsonMode);
-                                sourceNode.SetMarkedState(Options3.RemoveEmptyElements);
+                                sourceNode.SetMarkedState(Scheme.RemoveEmptyElements);
                                 changed = true;
                             }
                         }

@@ -270,7 +270,7 @@ namespace XmlEditor
             // The command is recorded before the permission check, so it is recorded even when
             // deletion is not allowed.
             Context.Dispatcher.RecordAction(this, EditCommand.DeleteCells, new object[] { 1 });
-            if (!Options3.AllowDelete)
+            if (!Scheme.AllowDelete)
             {
                 return;
             }
@@ -307,8 +307,8 @@ namespace XmlEditor
                     {
                         // The batch flag is forced on for each deletion and then set back to its
                         // prior value, so the caller's setting is kept.
-                        var ll_tableData = Options3.IsBatchUpdate;
-                        Options3.IsBatchUpdate = true;
+                        var ll_tableData = Scheme.IsBatchUpdate;
+                        Scheme.IsBatchUpdate = true;
                         if (start_index == selection.StartRow)
                         {
                             if (ll_node.IsMarked && (ll_node.SourceIndex >= 0))
@@ -354,7 +354,7 @@ namespace XmlEditor
                             }
                         }
 
-                        Options3.IsBatchUpdate = ll_tableData;
+                        Scheme.IsBatchUpdate = ll_tableData;
                     }
                 }
 
@@ -464,7 +464,7 @@ namespace XmlEditor
             // Recorded with the MoveNode command code and flag arguments 1 or 0. This happens
             // before the permission check.
             Context.Dispatcher.RecordAction(this, EditCommand.MoveNode, new object[] { insertAfter ? 1 : 0, isAttribute ? 1 : 0 });
-            if (!Options3.AllowInsert)
+            if (!Scheme.AllowInsert)
             {
                 return null;
             }
@@ -634,7 +634,7 @@ namespace XmlEditor
             // Recorded before the permission and feasibility checks. Moving uses the insert
             // permission.
             Context.Dispatcher.RecordAction(this, EditCommand.MoveCells, new object[1] { offset });
-            if (!Options3.AllowInsert)
+            if (!Scheme.AllowInsert)
             {
                 return;
             }
@@ -941,7 +941,7 @@ namespace XmlEditor
             {
                 if (mainForm.searchForm == null)
                 {
-                    mainForm.searchForm = new SearchForm(Settings, mainForm.ViewController, mainForm.SelectionController, mainForm.DocumentSettingsValue, fontStyler);
+                    mainForm.searchForm = new SearchForm(SplitPanel, mainForm.ViewController, mainForm.SelectionController, mainForm.DocumentSettingsValue, fontStyler);
                 }
 
                 mainForm.searchForm.Owner = mainForm;
@@ -1045,7 +1045,7 @@ namespace XmlEditor
             {
                 if (mainForm.xpathQueryForm == null)
                 {
-                    mainForm.xpathQueryForm = new XPathQueryForm(mainForm, Options3, Options);
+                    mainForm.xpathQueryForm = new XPathQueryForm(mainForm, Scheme, Options);
                 }
                 else
                 {

@@ -21,8 +21,8 @@ namespace XmlEditor
         private int lastRowIndex;
         private int lastColumnIndex;
         private List<EditorSettings> columnDefinitions;
-        public EditorSettings Options3;
-        public DiagramStyle Options2;
+        public EditorSettings Scheme;
+        public DiagramStyle CompareStyle;
         public RelationConnector CellWriter;
         public FlowState Analyzer;
         public AppSettings Options;
@@ -176,9 +176,9 @@ namespace XmlEditor
             // The DPI comes from the host form when there is one, and from the dpiX argument only
             // when form is null. For example, with no form and dpiX of 144, the settings are built
             // with 144.
-            Options3 = new EditorSettings("", form != null ? form.DpiX : dpiX, fontStyler);
+            Scheme = new EditorSettings("", form != null ? form.DpiX : dpiX, fontStyler);
             Changes = new XmlEntityProtector(this);
-            Options2 = style;
+            CompareStyle = style;
             indexTable = new MatrixOrderer();
             Model = new SchemaValidator(this);
             pendingNames = new System.Collections.Generic.List<string>();
@@ -472,17 +472,17 @@ namespace XmlEditor
             FormatSettings = null;
             indexTable = null;
             columnDefinitions = null;
-            // Options3 is created in the constructor, so this editor owns it and disposes it.
-            // Options2 comes in from the caller and is only dropped.
-            if (Options3 != null)
+            // Scheme is created in the constructor, so this editor owns it and disposes it.
+            // CompareStyle comes in from the caller and is only dropped.
+            if (Scheme != null)
             {
-                Options3.Dispose();
-                Options3 = null;
+                Scheme.Dispose();
+                Scheme = null;
             }
 
             CellWriter = null;
             Analyzer = null;
-            Options2 = null;
+            CompareStyle = null;
             ChangeTracker = null;
             Builder = null;
             namespaceManager = null;

@@ -17,7 +17,7 @@ namespace TextEditor
 			if (IsEmbedded)
 				return;
 
-			SplitEditorPanel statusPanel = this.Context.Settings;
+			SplitEditorPanel statusPanel = this.Context.SplitPanel;
 			if (statusPanel == null)
 				return;
 

@@ -12,7 +12,7 @@ namespace TextEditor
 	{
 		public void InsertText(string text)
 		{
-			if (Context.Settings != null && !Context.Settings.IsEditable)
+			if (Context.SplitPanel != null && !Context.SplitPanel.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -73,7 +73,7 @@ namespace TextEditor
 
 		public void DeleteAtCaret(bool wholeWord)
 		{
-			if (Context.Settings != null && !Context.Settings.IsEditable)
+			if (Context.SplitPanel != null && !Context.SplitPanel.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -109,7 +109,7 @@ namespace TextEditor
 
 		public void BackspaceCharacter()
 		{
-			if (Context.Settings != null && !Context.Settings.IsEditable)
+			if (Context.SplitPanel != null && !Context.SplitPanel.IsEditable)
 				return;
 
 			ClearSelectionAt(1);
@@ -157,7 +157,7 @@ namespace TextEditor
 
 		public void ReplaceSelectionWith(ref string text, bool force)
 		{
-			if (Context.Settings != null && !Context.Settings.IsEditable)
+			if (Context.SplitPanel != null && !Context.SplitPanel.IsEditable)
 				return;
 
 			if (!IsEmbedded)
@@ -857,7 +857,7 @@ namespace TextEditor
 				return;
 			}
 
-			if (FloatingScrollBar && !(Context.Settings != null && Context.Settings.IsSplit)) {
+			if (FloatingScrollBar && !(Context.SplitPanel != null && Context.SplitPanel.IsSplit)) {
 				return;
 			}
 
@@ -888,7 +888,7 @@ namespace TextEditor
 					bar.Maximum = maximum;
 
 					if (FloatingScrollBar) {
-						bar.borderColor = Context.Settings.Style.LineColor;
+						bar.borderColor = Context.SplitPanel.Style.LineColor;
 
 						// update position
 						bar.Location = new Point(Left, Top + Height);

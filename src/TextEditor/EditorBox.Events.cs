@@ -174,7 +174,7 @@ public partial class EditorBox : RichTextBox
     }
     private void OnDragEnterEditor(object sender, System.Windows.Forms.DragEventArgs e)
     {
-        SplitEditorPanel panel = Context.Settings;
+        SplitEditorPanel panel = Context.SplitPanel;
         if (panel != null)
         {
             panel.ActiveTabs.HandleDragEnter(sender, e);
@@ -182,7 +182,7 @@ public partial class EditorBox : RichTextBox
     }
     private void OnDragDropEditor(object sender, System.Windows.Forms.DragEventArgs e)
     {
-        SplitEditorPanel panel = Context.Settings;
+        SplitEditorPanel panel = Context.SplitPanel;
         if (panel != null)
         {
             panel.ActiveTabs.HandleDragDrop(sender, e);
@@ -201,13 +201,13 @@ public partial class EditorBox : RichTextBox
         {
             if (e.Delta != 0)
             {
-                if (Context.Options3.ZoomEnabled && Context.Options3.ChangeZoom(e.Delta > 0, true))
+                if (Context.Scheme.ZoomEnabled && Context.Scheme.ChangeZoom(e.Delta > 0, true))
                 {
                     // The caret is read before the font changes and restored after, since a new
                     // font changes the layout.
                     GetCaretPosition(out var line, out var column);
-                    ApplyFont(Context.Options3.EditorFont);
-                    Context.Options3.ApplyTo(Context.Anchor);
+                    ApplyFont(Context.Scheme.EditorFont);
+                    Context.Scheme.ApplyTo(Context.HostForm);
                     SelectPosition(line, column, true);
                 }
                 // Marking the event handled stops the base control from zooming as well; without
@@ -470,7 +470,7 @@ public partial class EditorBox : RichTextBox
             MainForm mainForm = Context.Context;
             if (mainForm != null)
             {
-                mainForm.BindMenuTags(IsEmbedded ? ((object)this) : ((object)Context.Settings));
+                mainForm.BindMenuTags(IsEmbedded ? ((object)this) : ((object)Context.SplitPanel));
                 mainForm.TrayContextMenu.Show(System.Windows.Forms.Cursor.Position);
             }
         }
@@ -549,13 +549,13 @@ public partial class EditorBox : RichTextBox
         }
         // Sync lock is held while both panes move so each move does not scroll the other pane; the
         // earlier state is put back afterwards.
-        bool syncLocked = Context.Options2.SyncLocked;
-        Context.Options2.SyncLocked = true;
+        bool syncLocked = Context.CompareStyle.SyncLocked;
+        Context.CompareStyle.SyncLocked = true;
         other.SelectPosition(otherLine, 0, false);
         other.SetCaretSelection(otherLine, 0, 0);
         SelectPosition(line, 0, false);
         SetCaretSelection(line, 0, 0);
-        Context.Options2.SyncLocked = syncLocked;
+        Context.CompareStyle.SyncLocked = syncLocked;
         other.Invalidate();
         Invalidate();
     }

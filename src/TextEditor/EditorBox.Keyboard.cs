@@ -166,7 +166,7 @@ namespace TextEditor
           try
           {
             XmlEditor.XmlGridEditor otherEditor = null;
-            XmlEditor.SplitEditorPanel panel = Context.Settings;
+            XmlEditor.SplitEditorPanel panel = Context.SplitPanel;
             XmlEditor.TabContainer leftTabs = panel.LeftTabs;
             XmlEditor.TabContainer rightTabs = panel.RightTabs;
             // The host panel's third ancestor is compared against each tab container to tell which
@@ -626,7 +626,7 @@ namespace TextEditor
       }
       if (HasRedo && !e.Control && !shift && !alt && (e.KeyCode == System.Windows.Forms.Keys.F5))
       {
-        XmlEditor.SplitEditorPanel panel = Context.Settings;
+        XmlEditor.SplitEditorPanel panel = Context.SplitPanel;
         XmlEditor.XmlGridEditor activeEditor = panel.GetActiveEditor();
         panel.MoveSelectedTab();
         if (activeEditor != null)
@@ -637,7 +637,7 @@ namespace TextEditor
       }
       if (CanRun && !shift && !alt && (e.KeyCode == System.Windows.Forms.Keys.F5))
       {
-        XmlEditor.SplitEditorPanel panel = Context.Settings;
+        XmlEditor.SplitEditorPanel panel = Context.SplitPanel;
         XmlEditor.XmlGridEditor activeEditor = panel.GetActiveEditor();
         if ((activeEditor != null) && activeEditor.IsTextView)
         {
@@ -672,12 +672,12 @@ namespace TextEditor
       }
       if (!IsEmbedded && e.Control && (e.KeyCode == System.Windows.Forms.Keys.F || e.KeyCode == System.Windows.Forms.Keys.H))
       {
-        Context.Settings.SwitchView();
+        Context.SplitPanel.SwitchView();
         e.Handled = true;
       }
       if (!IsEmbedded && e.Control && (e.KeyCode == System.Windows.Forms.Keys.G))
       {
-        Context.Settings.ShowGoToLine();
+        Context.SplitPanel.ShowGoToLine();
         e.Handled = true;
       }
       if (e.KeyCode == Keys.Apps)
@@ -686,7 +686,7 @@ namespace TextEditor
         XmlEditor.MainForm mainForm = Context.Context;
         if (mainForm != null)
         {
-          mainForm.BindMenuTags(!IsEmbedded ? (object)Context.Settings : (object)this);
+          mainForm.BindMenuTags(!IsEmbedded ? (object)Context.SplitPanel : (object)this);
           Point loc = PointToScreen(new Point(CaretX, CaretY));
           mainForm.TrayContextMenu.Show(loc);
         }
@@ -988,7 +988,7 @@ namespace TextEditor
       {
         Context.Context.Dispatcher.RecordAction(Context, XmlEditor.EditCommand.DeleteSelection, new object[] { 0 });
       }
-      if (!Context.Options3.AllowEditing)
+      if (!Context.Scheme.AllowEditing)
       {
         return;
       }

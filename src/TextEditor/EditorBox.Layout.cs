@@ -193,7 +193,7 @@ namespace TextEditor
             if (FloatingScrollBar)
 
             {
-                if (!Context.Options3.SyncScrolling)
+                if (!Context.Scheme.SyncScrolling)
                 {
                     return;
                 }
@@ -744,7 +744,7 @@ namespace TextEditor
                 {
                     var closeMessage = Environment.NewLine + "The file will be closed now.";
                     UiHelper.ShowMessage(8, "Open File Error", error.Message + closeMessage, MessageBoxButtons.OK);
-                    var TStrip = Context.Anchor;
+                    var TStrip = Context.HostForm;
                     if (TStrip != null)
                     {
                         TStrip.CloseTab(TStrip.ActiveTabControl.SelectedTab);
@@ -809,7 +809,7 @@ namespace TextEditor
             locationToken = -1;
             if (IsCoreReady)
             {
-                locationToken = Context.Anchor.RenderCache.EnterWrite(this);
+                locationToken = Context.HostForm.RenderCache.EnterWrite(this);
             }
         }
 
@@ -817,7 +817,7 @@ namespace TextEditor
         {
             if (IsCoreReady)
             {
-                Context.Anchor.RenderCache.ExitWrite(locationToken);
+                Context.HostForm.RenderCache.ExitWrite(locationToken);
                 locationToken = -1;
             }
         }
@@ -830,7 +830,7 @@ namespace TextEditor
         {
             if (IsCoreReady)
             {
-                var xForm1 = Context.Anchor;
+                var xForm1 = Context.HostForm;
                 var bShowWarnings = xForm1.flatMenuItem.Checked;
                 var xSchemaValidation = Context.Model;
                 xForm1.RenderCache.ExitWrite(locationToken);
@@ -910,13 +910,13 @@ namespace TextEditor
                     // are released in reverse order.
                     UiHelper.BeginUpdate(this);
                     UiHelper.BeginUpdate(Engine.GetOtherEditor(this));
-                    Context.Settings.Refresh();
+                    Context.SplitPanel.Refresh();
                     UiHelper.EndUpdate(Engine.GetOtherEditor(this));
                     UiHelper.EndUpdate(this);
                 }
                 else if (ColorScheme.CompareAutomatically)
                 {
-                    Context.Settings.Refresh();
+                    Context.SplitPanel.Refresh();
                 }
             }
 
@@ -933,7 +933,7 @@ namespace TextEditor
             {
                 return;
             }
-            var panel = Context.Settings;
+            var panel = Context.SplitPanel;
             if (panel == null)
             {
                 return;

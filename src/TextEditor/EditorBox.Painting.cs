@@ -69,7 +69,7 @@ namespace TextEditor
 			
 			bool nextOpenDrawn = true;
 			
-			Color newLineColor = !IsEmbedded ? Context.Options3.CompareLineColor : this.ForeColor;
+			Color newLineColor = !IsEmbedded ? Context.Scheme.CompareLineColor : this.ForeColor;
 				
 			isPainting = true;
 			
@@ -87,11 +87,11 @@ namespace TextEditor
 			
 			Color defaultForeColor = this.ForeColor;
 			
-			Color[][] colorSets = new Color[2][] { new Color[] { Context.Options3.SelectedBackgroundColor, Context.Options3.HighlightBackgroundColor }, new Color[] { Context.Options3.SelectedTextColor, Context.Options3.HighlightTextColor } };
+			Color[][] colorSets = new Color[2][] { new Color[] { Context.Scheme.SelectedBackgroundColor, Context.Scheme.HighlightBackgroundColor }, new Color[] { Context.Scheme.SelectedTextColor, Context.Scheme.HighlightTextColor } };
 			
 			if (IsEmbedded) {
-				colorSets[0][0] = Context.Options3.EditSelectionBackgroundColor;
-				colorSets[1][0] = Context.Options3.EditSelectionTextColor;
+				colorSets[0][0] = Context.Scheme.EditSelectionBackgroundColor;
+				colorSets[1][0] = Context.Scheme.EditSelectionTextColor;
 			}
 			
 			int[][] lineInfo = new int[2][] { new int[4], new int[4] };
@@ -612,7 +612,7 @@ namespace TextEditor
 				bool drawRect = Focused;
 				
 				if (!drawRect) {
-					if (Context.AnchorMatch.IsActive && Context.Settings.ActiveTabs.SelectedTab == hostControl.Parent.Parent.Parent) {
+					if (Context.AnchorMatch.IsActive && Context.SplitPanel.ActiveTabs.SelectedTab == hostControl.Parent.Parent.Parent) {
 						drawRect = true;
 					}
 				}
@@ -998,7 +998,7 @@ namespace TextEditor
 
 		public DiagramStyle DiffColors {
 			get {
-				return Context.Options2;
+				return Context.CompareStyle;
 			}
 		}
 

@@ -242,8 +242,8 @@ namespace TextEditor {
             }
             ApplyFont(Font);
             if (Context != null) {
-                SetBackground(Context.Options3.BackgroundColor);
-                SetForeground(Context.Options3.TextColor);
+                SetBackground(Context.Scheme.BackgroundColor);
+                SetForeground(Context.Scheme.TextColor);
             }
 
             ResetState();

@@ -273,7 +273,7 @@ namespace TextEditor
         {
             get
             {
-                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsCollapsed;
+                return !this.IsEmbedded && this.Context.SplitPanel != null && this.Context.SplitPanel.IsCollapsed;
             }
         }
 
@@ -281,7 +281,7 @@ namespace TextEditor
         {
             get
             {
-                return !this.IsEmbedded && this.Context.Settings != null && this.Context.Settings.IsSplit;
+                return !this.IsEmbedded && this.Context.SplitPanel != null && this.Context.SplitPanel.IsSplit;
             }
         }
 

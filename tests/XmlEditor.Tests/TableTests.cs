@@ -236,7 +236,7 @@ public class TableTests
 			{
 				XmlTreeNode table = editor.FindTreeNode(editor.Document.SelectSingleNode(path), editor.RootNode);
 				Rectangle cell = editor.Grid.GetCellDisplayRectangle(table.Column, table.Row - editor.RowOffset, false);
-				MainWindow.Click(editor.Grid, cell.Left + editor.Options3.CheckBoxLeft + 2, cell.Top + editor.Options3.CheckBoxTop + 2);
+				MainWindow.Click(editor.Grid, cell.Left + editor.Scheme.CheckBoxLeft + 2, cell.Top + editor.Scheme.CheckBoxTop + 2);
 			}
 			// The second b of row 1 has a line of its own, below the first, under the column heads.
 			XmlTreeNode first = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/s/b[1]/t/text()"), editor.RootNode);
