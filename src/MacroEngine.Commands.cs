@@ -25,16 +25,14 @@ namespace XmlEditor
 			{
 				ExpressionNode listNode = arguments[0];
 				ExpressionNode startNode = arguments[1];
-				bool flag = listNode == null || startNode == null;
-				if (flag)
+				if (listNode == null || startNode == null)
 				{
 					result = 0L;
 					return result;
 				}
 				object obj = startNode.Evaluate(Context);
 				object obj2;
-				bool flag2 = arguments.Count > 2;
-				if (flag2)
+				if (arguments.Count > 2)
 				{
 					obj2 = arguments[2].Evaluate(Context);
 				}
@@ -42,37 +40,32 @@ namespace XmlEditor
 				{
 					obj2 = obj;
 				}
-				bool flag3 = obj is long && obj2 is long;
-				if (flag3)
+				if (obj is long && obj2 is long)
 				{
 					// Indices are cut from long to int; a negative start is raised to 0, but a
 					// negative end is kept and simply leaves start above end.
 					int num = (int)(long)obj;
 					int num2 = (int)(long)obj2;
-					bool flag4 = num < 0;
-					if (flag4)
+					if (num < 0)
 					{
 						num = 0;
 					}
 					// EvaluateReference is used so the removal changes the variable's own list
 					// rather than a copy of its value.
 					object obj3 = listNode.GetStorage(Context);
-					bool flag5 = obj3 is List<long>;
-					if (flag5)
+					if (obj3 is List<long>)
 					{
 						List<long> list = obj3 as List<long>;
 						int count = list.Count;
 						// An end past the last item is clamped to the last index. Example: count
 						// 5, start 3, end 9 gives end 4 and 2 removed. A start at or past the
 						// count makes start greater than end, so nothing is removed.
-						bool flag6 = num2 >= count;
-						if (flag6)
+						if (num2 >= count)
 						{
 							num2 = count - 1;
 						}
 						int num3 = 0;
-						bool flag7 = num <= num2;
-						if (flag7)
+						if (num <= num2)
 						{
 							num3 = num2 - num + 1;
 							list.RemoveRange(num, num3);
@@ -80,19 +73,16 @@ namespace XmlEditor
 						result = (long)num3;
 						return result;
 					}
-					bool flag8 = obj3 is List<XmlTreeNode>;
-					if (flag8)
+					if (obj3 is List<XmlTreeNode>)
 					{
 						List<XmlTreeNode> list2 = obj3 as List<XmlTreeNode>;
 						int count2 = list2.Count;
-						bool flag9 = num2 >= count2;
-						if (flag9)
+						if (num2 >= count2)
 						{
 							num2 = count2 - 1;
 						}
 						int num4 = 0;
-						bool flag10 = num <= num2;
-						if (flag10)
+						if (num <= num2)
 						{
 							num4 = num2 - num + 1;
 							list2.RemoveRange(num, num4);
@@ -100,19 +90,16 @@ namespace XmlEditor
 						result = (long)num4;
 						return result;
 					}
-					bool flag11 = obj3 is List<string>;
-					if (flag11)
+					if (obj3 is List<string>)
 					{
 						List<string> list3 = obj3 as List<string>;
 						int count3 = list3.Count;
-						bool flag12 = num2 >= count3;
-						if (flag12)
+						if (num2 >= count3)
 						{
 							num2 = count3 - 1;
 						}
 						int num5 = 0;
-						bool flag13 = num <= num2;
-						if (flag13)
+						if (num <= num2)
 						{
 							num5 = num2 - num + 1;
 							list3.RemoveRange(num, num5);
@@ -156,16 +143,14 @@ namespace XmlEditor
 					result = 0L;
 					return result;
 				}
-				bool flag4 = keys != Keys.None;
-				if (flag4)
+				if (keys != Keys.None)
 				{
 					KeyEventArgs keyEventArgs = new KeyEventArgs((flag2 ? Keys.Control : Keys.None) | (flag ? Keys.Shift : Keys.None) | (flag3 ? Keys.Alt : Keys.None) | keys);
 					bool flag5 = false;
 					// The table view first hands the key to the edit box when a cell is selected,
 					// then to the editor's own key processing; the text view uses the buffer. Only
 					// if none of these reports it handled is it sent as a real keystroke.
-					bool flag6 = editor != null;
-					if (flag6)
+					if (editor != null)
 					{
 						bool isTableView = editor.IsTableView;
 						if (isTableView)
@@ -177,8 +162,7 @@ namespace XmlEditor
 								flag5 = flag7;
 								editor.OnEditBoxKeyDown(this, keyEventArgs);
 							}
-							bool flag8 = !flag5;
-							if (flag8)
+							if (!flag5)
 							{
 								flag5 = editor.HandleKeyDown(this, keyEventArgs);
 							}
@@ -188,8 +172,7 @@ namespace XmlEditor
 							flag5 = editor.Buffer.ProcessKeyCommand(this, keyEventArgs);
 						}
 					}
-					bool flag9 = !flag5;
-					if (flag9)
+					if (!flag5)
 					{
 						try
 						{
@@ -221,36 +204,30 @@ namespace XmlEditor
 		private object LoadFile(List<ExpressionNode> arguments)
 		{
 			Context.FindSettings.Silent = true;
-			bool flag = HasArguments(arguments, 2);
-			if (flag)
+			if (HasArguments(arguments, 2))
 			{
 				string text = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				string text2 = GetArgument(arguments, 3, Defaults.Text, null) as string;
 				bool flag2 = text2 != null;
-				bool flag3 = !string.IsNullOrEmpty(text);
-				if (flag3)
+				if (!string.IsNullOrEmpty(text))
 				{
 					Context.FindSettings.FindText = text;
-					bool flag4 = flag2;
-					if (flag4)
+					if (flag2)
 					{
 						Context.FindSettings.ReplaceText = text2;
 					}
 					XmlGridEditor editor = ActivePage;
 					XmlTreeNode found = null;
-					bool flag5 = editor != null;
-					if (flag5)
+					if (editor != null)
 					{
 						bool isTableView = editor.IsTableView;
 						if (isTableView)
 						{
 							Context.FindSettings.Silent = false;
-							bool flag6 = editor.IsTableView;
-							if (flag6)
+							if (editor.IsTableView)
 							{
 								editor.EnsurePropertiesPanel(mainForm);
-								bool flag7 = mainForm.documentTabs != null;
-								if (flag7)
+								if (mainForm.documentTabs != null)
 								{
 									mainForm.documentTabs.LoadOptions(Context.FindSettings);
 									mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
@@ -258,8 +235,7 @@ namespace XmlEditor
 									// A hit on the first FindNext is followed by a second, quiet
 									// one, so the anchor moves on past the first match before the
 									// node is read.
-									bool flag8 = mainForm.documentTabs.FindNextMatch(flag2, false, true);
-									if (flag8)
+									if (mainForm.documentTabs.FindNextMatch(flag2, false, true))
 									{
 										Context.FindSettings.Silent = true;
 										mainForm.documentTabs.FindNextMatch(false, false, true);
@@ -283,31 +259,26 @@ namespace XmlEditor
 		private object SaveFile(List<ExpressionNode> arguments)
 		{
 			XmlGridEditor editor = ActivePage;
-			bool flag = !IsHeadless && editor != null;
-			if (flag)
+			if (!IsHeadless && editor != null)
 			{
 				// The table view is refreshed first so pending edits are included in what is
 				// written.
 				editor.RefreshTableView(false);
 				string text = GetArgument(arguments, 1, Defaults.Text, "") as string;
-				bool flag2 = !string.IsNullOrEmpty(text);
-				if (flag2)
+				if (!string.IsNullOrEmpty(text))
 				{
-					bool flag3 = !UiHelper.IsAbsolutePath(text);
-					if (flag3)
+					if (!UiHelper.IsAbsolutePath(text))
 					{
 						text = CombinePath(Path.GetDirectoryName(editor.DocumentText), text);
 					}
-					bool flag4 = mainForm.ReplaceDocumentFile(editor, text);
-					if (flag4)
+					if (mainForm.ReplaceDocumentFile(editor, text))
 					{
 						return 1L;
 					}
 				}
 				else
 				{
-					bool flag5 = mainForm.ReplaceDocumentFile(editor, editor.DocumentText);
-					if (flag5)
+					if (mainForm.ReplaceDocumentFile(editor, editor.DocumentText))
 					{
 						return 1L;
 					}
@@ -322,16 +293,14 @@ namespace XmlEditor
 			if (HasArguments(arguments, 1))
 			{
 				long num = (long)GetArgument(arguments, 1, Defaults.Integer, 0L);
-				bool flag = num > 0L;
-				if (flag)
+				if (num > 0L)
 				{
 					// Waits in 16 ms slices so an abort can be checked between them; the remainder
 					// is slept first without a check. Example: 100 ms gives 6 slices (96 ms) after
 					// a 4 ms sleep.
 					int num2 = (int)(num >> 4);
 					int num3 = (int)(num % 16L);
-					bool flag2 = num3 > 0;
-					if (flag2)
+					if (num3 > 0)
 					{
 						Thread.Sleep(num3);
 					}
@@ -340,8 +309,7 @@ namespace XmlEditor
 					// as aborted and returns 0 with the rest of the wait unslept.
 					while (num4 < num2)
 					{
-						bool flag3 = ConfirmAbort(Frame.Path);
-						if (flag3)
+						if (ConfirmAbort(Frame.Path))
 						{
 							Context.Aborted = true;
 							result = 0L;
@@ -367,13 +335,11 @@ namespace XmlEditor
 			if (HasArguments(arguments, 1))
 			{
 				ExpressionNode node = arguments[0];
-				bool flag = node != null;
-				if (flag)
+				if (node != null)
 				{
 					object obj = node.Evaluate(Context);
 					XmlTreeNode treeNode = obj as XmlTreeNode;
-					bool flag2 = treeNode != null && treeNode.IsTextNode;
-					if (flag2)
+					if (treeNode != null && treeNode.IsTextNode)
 					{
 						result = 1L;
 						return result;
@@ -396,17 +362,14 @@ namespace XmlEditor
 		private object GetFileSize(List<ExpressionNode> arguments)
 		{
 			long num = -1L;
-			bool flag = HasArguments(arguments, 1);
-			if (flag)
+			if (HasArguments(arguments, 1))
 			{
 				string text = GetArgument(arguments, 1, Defaults.Text, "") as string;
-				bool flag2 = !UiHelper.IsAbsolutePath(text);
-				if (flag2)
+				if (!UiHelper.IsAbsolutePath(text))
 				{
 					text = CombinePath(Context.BaseDirectory, text);
 				}
-				bool flag3 = File.Exists(text);
-				if (flag3)
+				if (File.Exists(text))
 				{
 					try
 					{
@@ -431,13 +394,11 @@ namespace XmlEditor
 			if (HasArguments(arguments, 1))
 			{
 				ExpressionNode node = arguments[0];
-				bool flag = node != null;
-				if (flag)
+				if (node != null)
 				{
 					object obj = node.Evaluate(Context);
 					string text = "";
-					bool flag2 = obj is string || obj is long || obj is double;
-					if (flag2)
+					if (obj is string || obj is long || obj is double)
 					{
 						text = ((obj is string) ? ((string)obj) : ((obj is long) ? ((long)obj).ToString() : ((double)obj).ToString()));
 					}
@@ -489,18 +450,15 @@ namespace XmlEditor
 		{
 			int num = 0;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.IsTableView;
-			if (flag)
+			if (editor != null && editor.IsTableView)
 			{
 				double num2 = 1.0;
 				double num3 = 1.0;
 				bool flag2 = true;
-				bool flag3 = arguments.Count >= 1;
-				if (flag3)
+				if (arguments.Count >= 1)
 				{
 					object obj = arguments[0].Evaluate(Context);
-					bool flag4 = obj is long;
-					if (flag4)
+					if (obj is long)
 					{
 						num2 = (long)ConvertTo(Defaults.Integer, obj);
 					}
@@ -510,12 +468,10 @@ namespace XmlEditor
 						flag2 = false;
 					}
 				}
-				bool flag5 = arguments.Count >= 2;
-				if (flag5)
+				if (arguments.Count >= 2)
 				{
 					object obj2 = arguments[1].Evaluate(Context);
-					bool flag6 = obj2 is long;
-					if (flag6)
+					if (obj2 is long)
 					{
 						num3 = (long)ConvertTo(Defaults.Integer, obj2);
 					}
@@ -542,50 +498,41 @@ namespace XmlEditor
 			if (HasArguments(arguments, 3))
 			{
 				XmlTreeNode treeNode = GetArgument(arguments, 1, Defaults.Node, null) as XmlTreeNode;
-				bool flag = treeNode != null && treeNode.Children != null;
-				if (flag)
+				if (treeNode != null && treeNode.Children != null)
 				{
 					string text = GetArgument(arguments, 2, Defaults.Text, "") as string;
 					string text2 = GetArgument(arguments, 3, Defaults.Text, "") as string;
 					bool flag2 = (bool)GetArgument(arguments, 4, Defaults.Boolean, false);
-					bool flag3 = !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2);
-					if (flag3)
+					if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
 					{
 						bool flag4 = false;
-						bool flag5 = text.StartsWith("@", StringComparison.Ordinal);
-						if (flag5)
+						if (text.StartsWith("@", StringComparison.Ordinal))
 						{
 							flag4 = true;
 							text = text.Substring(1);
 						}
-						bool flag6 = text2.StartsWith("@", StringComparison.Ordinal);
-						if (flag6)
+						if (text2.StartsWith("@", StringComparison.Ordinal))
 						{
 							text2 = text2.Substring(1);
 						}
 						XmlGridEditor editor = ActivePage;
-						bool flag7 = editor != null && editor.IsTableView;
-						if (flag7)
+						if (editor != null && editor.IsTableView)
 						{
-							bool flag8 = !treeNode.IsDescendantOf(editor.RootNode, false);
-							if (flag8)
+							if (!treeNode.IsDescendantOf(editor.RootNode, false))
 							{
 								result = 0L;
 								return result;
 							}
 							int num = treeNode.Group.IndexOf(text, flag4);
-							bool flag9 = num >= 0;
-							if (flag9)
+							if (num >= 0)
 							{
 								treeNode = treeNode.Group.GetColumnNode(num);
 								// Renaming to the same name is skipped, so no change is recorded
 								// and 0 is returned.
-								bool flag10 = treeNode != null && editor.CanRenameNode(treeNode, text2) && treeNode.Name != text2;
-								if (flag10)
+								if (treeNode != null && editor.CanRenameNode(treeNode, text2) && treeNode.Name != text2)
 								{
 									editor.IsModified = true;
-									bool flag11 = editor.RenameNode(treeNode, text2);
-									if (flag11)
+									if (editor.RenameNode(treeNode, text2))
 									{
 										editor.ReplaceRootNode(editor.RootNode, false);
 										editor.RebuildGrid(false, true);
@@ -611,15 +558,12 @@ namespace XmlEditor
 				ExpressionNode node = arguments[0];
 				object obj = node.Evaluate(Context);
 				XmlTreeNode treeNode = obj as XmlTreeNode;
-				bool flag = treeNode != null;
-				if (flag)
+				if (treeNode != null)
 				{
 					XmlGridEditor editor = ActivePage;
-					bool flag2 = editor != null && editor.IsTableView;
-					if (flag2)
+					if (editor != null && editor.IsTableView)
 					{
-						bool flag3 = !treeNode.IsDescendantOf(editor.RootNode, false);
-						if (flag3)
+						if (!treeNode.IsDescendantOf(editor.RootNode, false))
 						{
 							result = "";
 							return result;
@@ -643,8 +587,7 @@ namespace XmlEditor
 			if (flag)
 			{
 				string text = GetArgument(arguments, 1, Defaults.Text, "") as string;
-				bool flag2 = !string.IsNullOrEmpty(text);
-				if (flag2)
+				if (!string.IsNullOrEmpty(text))
 				{
 					Context.BasePath = text;
 				}
@@ -688,8 +631,7 @@ namespace XmlEditor
 		{
 			Context.FindSettings.Silent = true;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.IsTableView && HasArguments(arguments, 2);
-			if (flag)
+			if (editor != null && editor.IsTableView && HasArguments(arguments, 2))
 			{
 				string text = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				long num = (long)GetArgument(arguments, 3, Defaults.Integer, 0L);
@@ -699,19 +641,16 @@ namespace XmlEditor
 				{
 					num = 1L;
 				}
-				bool flag3 = !string.IsNullOrEmpty(text) && num > 0L && num <= 10L;
-				if (flag3)
+				if (!string.IsNullOrEmpty(text) && num > 0L && num <= 10L)
 				{
 					string text2 = GetArgument(arguments, 4, Defaults.Text, "") as string;
 					string text3 = GetArgument(arguments, 5, Defaults.Text, "") as string;
 					editor.EnsureGridPanel(mainForm);
-					bool flag4 = mainForm.tabWatcher != null;
-					if (flag4)
+					if (mainForm.tabWatcher != null)
 					{
 						// The search starts from the current cell, so an unset one is seeded with
 						// the anchor match first.
-						bool flag5 = editor.CurrentCell2 == null;
-						if (flag5)
+						if (editor.CurrentCell2 == null)
 						{
 							editor.CurrentCell2 = editor.AnchorMatch.Node;
 						}
@@ -722,8 +661,7 @@ namespace XmlEditor
 						Context.FindSettings.SearchBackward = flag2;
 						Context.FindSettings.Silent = false;
 						mainForm.tabWatcher.LoadOptions(Context.FindSettings);
-						bool flag6 = mainForm.tabWatcher.FindWithDirection(flag2, false, true);
-						if (flag6)
+						if (mainForm.tabWatcher.FindWithDirection(flag2, false, true))
 						{
 							Context.FindSettings.Silent = true;
 							mainForm.tabWatcher.FindWithDirection(false, false, true);
@@ -747,13 +685,11 @@ namespace XmlEditor
 			if (flag)
 			{
 				ExpressionNode node = arguments[0];
-				bool flag2 = node != null;
-				if (flag2)
+				if (node != null)
 				{
 					object obj = node.Evaluate(Context);
 					string text = "";
-					bool flag3 = obj is string || obj is long || obj is double;
-					if (flag3)
+					if (obj is string || obj is long || obj is double)
 					{
 						text = ((obj is string) ? ((string)obj) : ((obj is long) ? ((long)obj).ToString() : ((double)obj).ToString()));
 					}
@@ -801,44 +737,36 @@ namespace XmlEditor
 		private object RunSearch(List<ExpressionNode> arguments)
 		{
 			Context.FindSettings.Silent = true;
-			bool flag = HasArguments(arguments, 2);
-			if (flag)
+			if (HasArguments(arguments, 2))
 			{
 				string text = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				string text2 = GetArgument(arguments, 3, Defaults.Text, null) as string;
 				bool flag2 = text2 != null;
-				bool flag3 = !string.IsNullOrEmpty(text);
-				if (flag3)
+				if (!string.IsNullOrEmpty(text))
 				{
 					Context.FindSettings.FindText = text;
-					bool flag4 = flag2;
-					if (flag4)
+					if (flag2)
 					{
 						Context.FindSettings.ReplaceText = text2;
 					}
 					XmlGridEditor editor = ActivePage;
-					bool flag5 = editor != null && editor.IsTextView;
-					if (flag5)
+					if (editor != null && editor.IsTextView)
 					{
 						Context.FindSettings.Silent = false;
-						bool flag6 = !editor.IsTableView;
-						if (flag6)
+						if (!editor.IsTableView)
 						{
 							editor.EnsureTextPanel(mainForm);
-							bool flag7 = mainForm.searchForm != null;
-							if (flag7)
+							if (mainForm.searchForm != null)
 							{
 								mainForm.searchForm.LoadSettings(Context.FindSettings);
 								mainForm.SelectionController.LoadSpinValues(Context.FindSettings);
 								mainForm.ViewController.LoadSettings(Context.GlobalFrame);
-								bool flag8 = mainForm.searchForm.RunSearch(flag2, false, true);
-								if (flag8)
+								if (mainForm.searchForm.RunSearch(flag2, false, true))
 								{
 									Context.FindSettings.Silent = true;
 									mainForm.searchForm.RunSearch(false, false, true);
 								}
-								bool flag9 = editor.AnchorMatch.Found;
-								if (flag9)
+								if (editor.AnchorMatch.Found)
 								{
 									return editor.AnchorMatch.Text;
 								}
@@ -863,8 +791,7 @@ namespace XmlEditor
 				string text = EvaluateString(arguments[0]);
 				string text2 = GetArgument(arguments, 2, Defaults.Text, "") as string;
 				string text3 = GetArgument(arguments, 3, Defaults.Text, "") as string;
-				bool flag2 = !string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2);
-				if (flag2)
+				if (!string.IsNullOrEmpty(text) && !string.IsNullOrEmpty(text2))
 				{
 					result = text.Replace(text2, text3);
 				}
@@ -888,16 +815,13 @@ namespace XmlEditor
 		private object RunProgram(List<ExpressionNode> arguments)
 		{
 			long num = 0L;
-			bool flag = HasArguments(arguments, 1);
-			if (flag)
+			if (HasArguments(arguments, 1))
 			{
 				string text = GetArgument(arguments, 1, Defaults.Text, "") as string;
-				bool flag2 = !UiHelper.IsAbsolutePath(text);
-				if (flag2)
+				if (!UiHelper.IsAbsolutePath(text))
 				{
 					string text2 = CombinePath(Context.BasePath, text);
-					bool flag3 = File.Exists(text2);
-					if (flag3)
+					if (File.Exists(text2))
 					{
 						text = text2;
 					}
@@ -907,13 +831,11 @@ namespace XmlEditor
 				string text4 = GetArgument(arguments, 4, Defaults.Text, "") as string;
 				ProcessStartInfo processStartInfo = new ProcessStartInfo();
 				processStartInfo.FileName = text;
-				bool flag5 = !string.IsNullOrEmpty(text3);
-				if (flag5)
+				if (!string.IsNullOrEmpty(text3))
 				{
 					processStartInfo.Arguments = text3;
 				}
-				bool flag6 = !string.IsNullOrEmpty(text4);
-				if (flag6)
+				if (!string.IsNullOrEmpty(text4))
 				{
 					processStartInfo.WorkingDirectory = text4;
 				}
@@ -927,8 +849,7 @@ namespace XmlEditor
 					UiHelper.ShowMessage(8, "Error in RunProgram", ex.Message + Environment.NewLine + Environment.NewLine + text, MessageBoxButtons.OK);
 					return 0L;
 				}
-				bool flag7 = flag4 && process != null;
-				if (flag7)
+				if (flag4 && process != null)
 				{
 					try
 					{
@@ -936,8 +857,7 @@ namespace XmlEditor
 						// caught so the exit wait below still runs.
 						while (!process.WaitForInputIdle(100))
 						{
-							bool flag8 = ConfirmAbort(text);
-							if (flag8)
+							if (ConfirmAbort(text))
 							{
 								Context.Aborted = true;
 								return 0L;
@@ -952,8 +872,7 @@ namespace XmlEditor
 					while (!process.HasExited)
 					{
 						process.WaitForExit(100);
-						bool flag9 = ConfirmAbort(text);
-						if (flag9)
+						if (ConfirmAbort(text))
 						{
 							Context.Aborted = true;
 							return 0L;
@@ -1016,11 +935,9 @@ namespace XmlEditor
 				ExpressionNode node = arguments[0];
 				object obj = node.Evaluate(Context);
 				XmlTreeNode treeNode = obj as XmlTreeNode;
-				bool flag2 = treeNode != null;
-				if (flag2)
+				if (treeNode != null)
 				{
-					bool flag3 = treeNode.Parent != null && treeNode.Parent.IsTextMarker;
-					if (flag3)
+					if (treeNode.Parent != null && treeNode.Parent.IsTextMarker)
 					{
 						result = treeNode.Parent.Parent;
 						return result;
@@ -1075,34 +992,28 @@ namespace XmlEditor
 				ExpressionNode listNode = arguments[0];
 				ExpressionNode startNode = arguments[1];
 				ExpressionNode endNode = arguments[2];
-				bool flag2 = listNode != null && startNode != null && endNode != null;
-				if (flag2)
+				if (listNode != null && startNode != null && endNode != null)
 				{
 					object obj = startNode.Evaluate(Context);
 					object obj2 = endNode.Evaluate(Context);
-					bool flag3 = obj is long && obj2 is long;
-					if (flag3)
+					if (obj is long && obj2 is long)
 					{
 						int num = (int)(long)obj;
 						int num2 = (int)(long)obj2;
-						bool flag4 = num < 0;
-						if (flag4)
+						if (num < 0)
 						{
 							num = 0;
 						}
 						object obj3 = listNode.GetStorage(Context);
-						bool flag5 = obj3 is List<long>;
-						if (flag5)
+						if (obj3 is List<long>)
 						{
 							List<long> list = obj3 as List<long>;
 							int count = list.Count;
-							bool flag6 = num2 >= count;
-							if (flag6)
+							if (num2 >= count)
 							{
 								num2 = count - 1;
 							}
-							bool flag7 = num <= num2;
-							if (flag7)
+							if (num <= num2)
 							{
 								result = list.GetRange(num, num2 - num + 1);
 								return result;
@@ -1112,18 +1023,15 @@ namespace XmlEditor
 						}
 						else
 						{
-							bool flag8 = obj3 is List<XmlTreeNode>;
-							if (flag8)
+							if (obj3 is List<XmlTreeNode>)
 							{
 								List<XmlTreeNode> list2 = obj3 as List<XmlTreeNode>;
 								int count2 = list2.Count;
-								bool flag9 = num2 >= count2;
-								if (flag9)
+								if (num2 >= count2)
 								{
 									num2 = count2 - 1;
 								}
-								bool flag10 = num <= num2;
-								if (flag10)
+								if (num <= num2)
 								{
 									result = list2.GetRange(num, num2 - num + 1);
 									return result;
@@ -1133,18 +1041,15 @@ namespace XmlEditor
 							}
 							else
 							{
-								bool flag11 = obj3 is List<string>;
-								if (flag11)
+								if (obj3 is List<string>)
 								{
 									List<string> list3 = obj3 as List<string>;
 									int count3 = list3.Count;
-									bool flag12 = num2 >= count3;
-									if (flag12)
+									if (num2 >= count3)
 									{
 										num2 = count3 - 1;
 									}
-									bool flag13 = num <= num2;
-									if (flag13)
+									if (num <= num2)
 									{
 										result = list3.GetRange(num, num2 - num + 1);
 										return result;
@@ -1171,8 +1076,7 @@ namespace XmlEditor
 			if (flag)
 			{
 				ExpressionNode node = arguments[0];
-				bool flag2 = node != null;
-				if (flag2)
+				if (node != null)
 				{
 					result = node.Evaluate(Context);
 					return result;
@@ -1189,13 +1093,11 @@ namespace XmlEditor
 			if (flag)
 			{
 				ExpressionNode node = arguments[0];
-				bool flag2 = node != null;
-				if (flag2)
+				if (node != null)
 				{
 					object obj = node.Evaluate(Context);
 					XmlTreeNode treeNode = obj as XmlTreeNode;
-					bool flag3 = treeNode != null && !treeNode.IsTextNode && treeNode.Group != null;
-					if (flag3)
+					if (treeNode != null && !treeNode.IsTextNode && treeNode.Group != null)
 					{
 						result = treeNode.Group.Names;
 						return result;
@@ -1215,13 +1117,11 @@ namespace XmlEditor
 		{
 			XmlTreeNode treeNode = null;
 			XmlGridEditor editor = ActivePage;
-			bool flag = editor != null && editor.IsTableView;
-			if (flag)
+			if (editor != null && editor.IsTableView)
 			{
 				bool isBefore = (bool)GetArgument(arguments, 1, Defaults.Boolean, false);
 				long num = (long)GetArgument(arguments, 2, Defaults.Integer, 0L);
-				bool flag2 = num == 2L;
-				if (flag2)
+				if (num == 2L)
 				{
 					treeNode = editor.AddComment(isBefore);
 				}
@@ -1230,12 +1130,10 @@ namespace XmlEditor
 					bool isScroll = num != 0L;
 					treeNode = editor.GetSelectedNode(isScroll, isBefore);
 				}
-				bool flag3 = treeNode != null && treeNode.IsAttribute;
-				if (flag3)
+				if (treeNode != null && treeNode.IsAttribute)
 				{
 					NodeGroup group = treeNode.Parent.Group;
-					bool flag4 = group != null;
-					if (flag4)
+					if (group != null)
 					{
 						int num2 = group.IndexOf(treeNode.Name, treeNode.IsAttribute);
 						treeNode = group.GetCell(0, num2);
@@ -1255,8 +1153,7 @@ namespace XmlEditor
 		/// </summary>
 		private object ExecuteMenu(List<ExpressionNode> arguments)
 		{
-			bool flag = !IsHeadless;
-			if (flag)
+			if (!IsHeadless)
 			{
 				long num = (long)GetArgument(arguments, 1, Defaults.Integer, 0L);
 				switch (num)
@@ -1278,8 +1175,7 @@ namespace XmlEditor
 					break;
 				}
 				XmlGridEditor editor = ActivePage;
-				bool flag2 = editor != null;
-				if (flag2)
+				if (editor != null)
 				{
 					return editor.DocumentText;
 				}
@@ -1311,18 +1207,15 @@ namespace XmlEditor
 				}
 				// Clamping start to the last index means a start beyond the string still returns
 				// its final character rather than "".
-				bool flag2 = num >= (long)text.Length;
-				if (flag2)
+				if (num >= (long)text.Length)
 				{
 					num = (long)(text.Length - 1);
 				}
-				bool flag3 = num2 >= (long)text.Length;
-				if (flag3)
+				if (num2 >= (long)text.Length)
 				{
 					num2 = (long)(text.Length - 1);
 				}
-				bool flag4 = num <= num2 && text.Length > 0;
-				if (flag4)
+				if (num <= num2 && text.Length > 0)
 				{
 					result = text.Substring((int)num, (int)(num2 - num + 1L));
 					return result;
