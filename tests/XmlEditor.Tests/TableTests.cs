@@ -100,6 +100,7 @@ public class TableTests
 			Form window = form.ForwardStack.Peek();
 			XmlGridEditor table = (XmlGridEditor)window.Tag;
 			Assert.Equal(3, table.RootNode.ChildCount);
+			table.ExecuteButton.PerformClick();
 			table.ApplyCell(table.Info.GetNode(1, 1), true, true, true, false);
 			Assert.Equal(3, table.NumberCells(1, 1, true));
 			window.Close();
@@ -275,24 +276,6 @@ public class TableTests
 			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.Delete));
 			Assert.Equal(0, editor.Document.SelectNodes("/r/i/v").Count);
 			Assert.Equal("12", editor.Document.SelectSingleNode("/r/x").InnerText);
-		}
-	}
-
-	[Fact]
-	public void TheXPathButtonOfATableWindowLeavesItWorking()
-	{
-		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
-		{
-			XmlGridEditor editor = form.GetActiveTab();
-			Assert.NotNull(SelectColumn(editor, "v"));
-			editor.HandleKeyDown(editor, new KeyEventArgs(Keys.Control | Keys.T));
-			Form window = form.ForwardStack.Peek();
-			XmlGridEditor table = (XmlGridEditor)window.Tag;
-			table.ExecuteButton.PerformClick();
-			table.ApplyCell(table.Info.GetNode(1, 1), true, true, true, false);
-			Assert.Equal(3, table.NumberCells(1, 1, true));
-			window.Close();
-			Assert.Equal("123", Values(editor, "v"));
 		}
 	}
 
