@@ -599,7 +599,7 @@ namespace XmlEditor
                     if (changes != 0)
                     {
                         changed = true;
-                        for (int slot = 0; slot < 4; slot++)
+                        for (int slot = 1; slot <= 4; slot++)
                         {
                             if ((changes & (1 << slot)) != 0)
                             {

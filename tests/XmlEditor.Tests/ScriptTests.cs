@@ -66,4 +66,33 @@ public class ScriptTests
 			Assert.False(result.Success);
 		}
 	}
+
+	[Fact]
+	public void RecordingAFindWritesTheFourthNumberChangedSinceTheLastFind()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n\t<b>cat</b>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			form.ToggleStatusPanel();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "^cat$";
+			options.ReplaceText = "#-#-#-#";
+			options.UseRegex = true;
+			options.SearchValues = true;
+			options.HasNums = true;
+			form.documentTabs.LoadOptions(options);
+			form.SelectionController.LoadSpinValues(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			options.numFix[3] = 7;
+			form.SelectionController.LoadSpinValues(options);
+			form.documentTabs.FindNextMatch(false, false, true);
+			// The line the recorder writes for one numbering slot: four on the first find, then
+			// one for the fourth slot alone.
+			string slotLine = UiHelper.Decode(new byte[] { 112, 24, 101, 83, 66, 123, 89, 82, 95, 80, 95, 83, 68, 69, 30, 77, 6, 75, 26, 22, 77, 7, 75, 26, 22, 77, 4, 75, 26, 22, 77, 5, 75, 26, 22, 77, 2, 75, 31 }, 54);
+			string[] lines = form.Dispatcher.GetScript().Split(new[] { System.Environment.NewLine }, System.StringSplitOptions.None);
+			Assert.Equal(5, System.Array.FindAll(lines, line => line == slotLine).Length);
+		}
+	}
 }
