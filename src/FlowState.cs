@@ -1148,7 +1148,7 @@ namespace XmlEditor
 					if (isTop)
 					{
 
-						RemoveFlagsUpward(node.Parent, 8, 1, node.GroupId);
+						RemoveFlagsUpward(node.Parent, 8, 2, node.GroupId);
 					}
 				}
 			}
