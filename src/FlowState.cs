@@ -1139,6 +1139,7 @@ namespace XmlEditor
 					SetFlags (node, (byte)(b | 4));
 				}
 			}
+			b = GetFlags<XmlTreeNode>(node);
 			if (!read)
 			{
 				if (written && !anyRead)
