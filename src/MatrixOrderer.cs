@@ -165,6 +165,7 @@ namespace XmlEditor
               for (int part = 0; part < subDomainCount; part++) { // create selfrelated relations in current component
                 XmlTreeNode subDomain = group.Members[part]; // sub-domain selected
                 int childCount = subDomain.ChildCount;
+                if (childCount == 0) continue; // a sub-domain without children adds no relation
                 // Element 0 is only the starting predecessor. Its exclusion flag is not checked,
                 // and the first pair linked is (child 0, child 1).
                 XmlTreeNode child = subDomain.ChildrenOrEmpty[0];
