@@ -769,7 +769,7 @@ namespace XmlEditor
                     _c = selection.GetNode(selection.StartRow, selection.StartColumn);
                     // When the selection starts inside a group, only the group rows that are
                     // selected are returned, and the rest of the grid is not scanned.
-                    if (_c.IsInGroup && !_c.IsMarked && _c.Group != null)
+                    if (_c != null && _c.IsInGroup && !_c.IsMarked && _c.Group != null)
                     {
                         NodeGroup _ima = _c.Group;
                         int _iStart = _c.LayoutSource.IndexOfLine(selection.StartRow - _ima.Header.Row - 2);

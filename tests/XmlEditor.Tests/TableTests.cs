@@ -297,4 +297,23 @@ public class TableTests
 			Assert.Equal("000", Values(editor, "n"));
 		}
 	}
+
+	[Fact]
+	public void CommentingOutFromAnEmptyCellOfAnInnerTableUpwardChangesNothing()
+	{
+		const string nested = "<r><i><v>1</v></i><i><v>2</v><t><k>a</k></t><t><k>b</k></t></i></r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", nested)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/i[2]/t[1]/k", false);
+			XmlTreeNode inner = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/i[2]/t[1]"), editor.RootNode).Group.Header;
+			// the row of the inner table's label, right of the label's first cell, and from there up
+			// onto the first row, which has no t
+			editor.Info.SelectRange(false, true, inner.Row, inner.Column + 1, 0, 0);
+			editor.Info.SelectRange(true, true, inner.Row - 1, inner.Column + 1, 0, 0);
+			Assert.Null(editor.Info.GetNode(editor.Info.StartRow, editor.Info.StartColumn));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			Assert.Equal(nested, editor.Document.OuterXml);
+		}
+	}
 }
