@@ -374,6 +374,7 @@ namespace XmlEditor
                 if (_c.Parent == RootNode)
                 {
                     _cells.RemoveAt(i);
+                    listOfNodeCounts.RemoveAt(i);
                 }
 
                 bMultiCell = bMultiCell || _c.SourceIndex >= 0

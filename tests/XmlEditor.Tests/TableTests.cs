@@ -316,4 +316,18 @@ public class TableTests
 			Assert.Equal(nested, editor.Document.OuterXml);
 		}
 	}
+
+	[Fact]
+	public void CommentingOutARootCommentWithTwoNeighbouringElementsPutsTheElementsInOneComment()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<!--c--><r><a>1</a><b>2</b><x/></r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			// from the root comment's text down to the value of b
+			XmlTreeNode b = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/b/text()"), editor.RootNode);
+			editor.Info.SelectRange(false, true, 0, 1, b.Row, b.Column - 1);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Control | Keys.K));
+			Assert.Equal("<!--c--><r><!--<a>1</a><b>2</b>--><x /></r>", editor.Document.OuterXml);
+		}
+	}
 }
