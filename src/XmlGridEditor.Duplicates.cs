@@ -509,7 +509,7 @@ namespace XmlEditor
                     {
                         order[k] = k + key1;
                     }
-                    int bucket, size, m;
+                    int bucket, size;
                     for (k = 0; k < total; ++k)
                     {
                         bucket = slots[k];
@@ -533,17 +533,11 @@ namespace XmlEditor
                         }
                         else
                         {
-                            end -= size;
-                            // The rows of an odd bucket come one after another in slots, so they
-                            // are numbered in a single pass, which advances k over the whole run.
-                            // The extra increment is undone after the loop.
-                            for (m = 1; m <= size; ++m)
-                            {
-                                targets[k] = end;
-                                ++k;
-                                ++end;
-                            }
-                            --k;
+                            // The rows of an odd bucket need not follow one another in slots (two
+                            // rows linked to the same node each bring their own), so each row takes
+                            // the first free position of its bucket, and the bucket shrinks by one.
+                            targets[k] = end - size;
+                            buckets[-bucket]--;
                         }
                     }
                     // Sorting targets with order as the paired array turns order into the list of
