@@ -840,6 +840,12 @@ namespace XmlEditor
                         layout = header.LayoutSource;
                     }
 
+                    if (layout == null)
+                    {
+                        // Without a layout there is no cell to show.
+                        return;
+                    }
+
                     Rectangle bounds = layout.GetBounds(-1, -1, node.GroupIndex, -1);
                     int top = bounds.Top;
                     int height = bounds.Height;
