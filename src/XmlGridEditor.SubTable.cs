@@ -426,9 +426,9 @@ namespace XmlEditor
                         }
                     }
 
-                    // An element with empty InnerText is kept, so only elements that are empty but
-                    // still have content are removed here.
-                    if (!isBlank)
+                    // Only an element whose InnerText is empty is removed; one that still has
+                    // content is kept.
+                    if (isBlank)
                     {
                         parent = node.Parent;
                         if (parent != null)
