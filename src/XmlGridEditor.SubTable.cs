@@ -380,6 +380,7 @@ namespace XmlEditor
                 {
                     // delete element
                     node.Parent.RemoveChildAt(node.IndexInParent);
+                    shift--;
                 }
                 else
                 {
