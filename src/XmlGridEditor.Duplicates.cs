@@ -751,9 +751,10 @@ namespace XmlEditor
             int result = 0;
             Context.Dispatcher.RecordAction(this, EditCommand.AddPointLine, new object[] { start, step });
             // Only the fractional part is used here, for counting decimals. For a negative value,
-            // the floor is moved up by one, so -1.5 gives -0.5 and the sign is then trimmed.
-            double startFraction = start - (System.Math.Floor(start) + (start < 0 ? 1 : 0));
-            double stepFraction = step - (System.Math.Floor(step) + (step < 0 ? 1 : 0));
+            // the floor is moved up by one, so -1.5 gives -0.5 and the sign is then trimmed. The
+            // subtraction is done in decimal, so 5.1 gives 0.1 and not the binary rest 0.0999...6.
+            double startFraction = (double)((decimal)start - (System.Math.Floor((decimal)start) + (start < 0 ? 1 : 0)));
+            double stepFraction = (double)((decimal)step - (System.Math.Floor((decimal)step) + (step < 0 ? 1 : 0)));
             string s1 = startFraction.ToString().TrimStart(new char[] { '-' });
             string s2 = stepFraction.ToString().TrimStart(new char[] { '-' });                       
             // The decimal count is the longer fraction string minus its "0." prefix. Start 1 with

@@ -330,4 +330,16 @@ public class TableTests
 			Assert.Equal("<!--c--><r><!--<a>1</a><b>2</b>--><x /></r>", editor.Document.OuterXml);
 		}
 	}
+
+	[Fact]
+	public void NumberingFromAStartWithOneDecimalWritesOneDecimal()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.NotNull(SelectColumn(editor, "n"));
+			Assert.Equal(3, editor.NumberCells(5.1, 1, false));
+			Assert.Equal("5.16.17.1", Values(editor, "n").Replace(',', '.'));
+		}
+	}
 }
