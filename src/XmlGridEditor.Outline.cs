@@ -888,11 +888,12 @@ namespace XmlEditor
 
           var accepted = newRow.Parent.InsertChildXmlNode(newRow, IsJsonMode);
           newRow.IsModified = true;
-          // A row the parent refuses is already in siblings and marked modified, but it is not
-          // added to group.Rows or counted. childIndex and afterIndex also stay unchanged, so the
-          // next line is inserted at the same position.
+          // A row the parent refuses is taken out of siblings again, and it is not added to
+          // group.Rows or counted. childIndex and afterIndex also stay unchanged, so the next line
+          // is inserted at the same position.
           if (!accepted)
           {
+            siblings.RemoveAt(childIndex + 1);
             inserted--;
             continue;
           }

@@ -99,6 +99,32 @@ public class EditTests
 		Assert.Equal("<root><title>t</title><note>n1</note></root>", File.ReadAllText(copy));
 	}
 
+	[Fact]
+	public void InsertOnARowOfTextRunsThatCannotBeAnElementLeavesTheRowsAsTheyWere()
+	{
+		const string mixed = "<r><i>a<b>1</b>c</i><i>d<b>2</b>e</i></r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", mixed)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			Assert.Equal(1, editor.CountMatches("/r/i[1]/text()[1]", false));
+			// the text runs a and c of the first i form a table of <Text> rows; row 1's number is pressed
+			XmlTreeNode run = editor.FindTreeNode(editor.Document.SelectSingleNode("/r/i[1]/text()[1]"), editor.RootNode);
+			Assert.True(run.IsInGroup);
+			Rectangle number = editor.Grid.GetCellDisplayRectangle(run.Column, run.Row + 2 - editor.RowOffset, false);
+			MainWindow.Click(editor.Grid, number.Right - 6, number.Top + number.Height / 2);
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Insert));
+			Assert.Equal(mixed, editor.Document.OuterXml);
+			XmlTreeNode row = run.Parent;
+			Assert.Equal(3, row.ChildCount);
+			for (int i = 0; i < row.ChildCount; i++)
+			{
+				Assert.Equal(i, row.Children[i].IndexInParent);
+				Assert.NotNull(row.Children[i].XmlNode);
+			}
+			Assert.Equal(2, run.Group.Count);
+		}
+	}
+
 	// A key as the message loop under Mono hands it to the grid: the key down (unless a shortcut
 	// takes it, as Save takes Ctrl+S), the character the key types, if any, and the key up.
 	static void Press(Control grid, Keys key, char typed)
