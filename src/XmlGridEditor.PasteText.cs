@@ -273,12 +273,13 @@ namespace XmlEditor {
 						row.GroupIndex = index + 1;
 
 						// The row is inserted into the tree before its XML is attached; if the
-						// attach fails, the count is decreased again.
+						// attach fails, the row is taken out again and the count is decreased.
 						row.Parent.InsertChild(position + 1, row);
 
 						bool attached = row.Parent.InsertChildXmlNode(row, IsJsonMode);
 						row.IsModified = true;
 						if (!attached) {
+							row.Parent.Children.RemoveAt(position + 1);
 							inserted--;
 						} else {
 							row.Group.Members.Insert(index + 1, row);
