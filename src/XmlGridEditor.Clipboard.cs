@@ -566,6 +566,7 @@ namespace XmlEditor {
 						wrapLevels--;
 				}
 
+				System.Xml.XmlNode container = root;
 				while (wrapLevels > 0) {
 					System.Xml.XmlNode wrapper;
 					// The outer wrapper is created first and the inner one later, so the result is
@@ -576,11 +577,12 @@ namespace XmlEditor {
 						wrapper = document.CreateElement("DummyColumn");
 					}
 					// Moves every child, whitespace included, into the new wrapper before it is
-					// attached to the root.
-					while (root.HasChildNodes) {
-						wrapper.AppendChild(root.FirstChild);
+					// attached to the root or to the outer wrapper.
+					while (container.HasChildNodes) {
+						wrapper.AppendChild(container.FirstChild);
 					}
-					root.AppendChild(wrapper);
+					container.AppendChild(wrapper);
+					container = wrapper;
 					wrapLevels--;
 				}
 			}
