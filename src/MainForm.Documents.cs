@@ -878,12 +878,8 @@ namespace XmlEditor
 					}
 					else
 					{
-						// Cancelling Save As counts as a failure only when the document has a
-						// folder. For a new document with no folder, cancelling returns true.
-						if (initialFolder.Length > 0)
-						{
-							return false;
-						}
+						// Cancelling Save As counts as a failure, for a new document too.
+						return false;
 					}
 				}
 				else
