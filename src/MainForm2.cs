@@ -130,10 +130,8 @@ namespace XmlEditor
 			options.ShowToolTips      = false;
 			options.AutoExpand        = false;
 			options.SpellCheck        = false;
-			// This also switches off the toolbar and status bar on the shared preview style each
-			// time it runs.
-			style.ShowToolbar   = false;
-			style.ShowStatusBar = false;
+			options.ShowToolbar       = false;
+			options.ShowStatusBar     = false;
 		}
 		//--------------------------------------
 		// creation of text comparer

@@ -1,5 +1,8 @@
+using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
 using System.Xml;
 using XmlEditor;
 using Xunit;
@@ -89,5 +92,52 @@ public class SettingsTests
 		Assert.Equal(3, loaded.IndentSpaceCount);
 		Assert.Equal("  ", loaded.IndentText);
 		Assert.Equal(saved.WrapCellText, loaded.WrapCellText);
+	}
+
+	// Opens the compare settings from the menu, runs the step on them and closes them, answering
+	// Yes to saving the changes.
+	static void ChangeCompareSettings(MainForm form, Action<Form> step)
+	{
+		form.DocumentSettingsValue.SettingsFolder = MainWindow.Folder();
+		ToolStripMenuItem item = (ToolStripMenuItem)typeof(MainForm).GetField("TrayMenuSeparator", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+		bool changed = false;
+		Timer timer = new Timer { Interval = 100 };
+		timer.Tick += delegate
+		{
+			foreach (Form open in Application.OpenForms)
+			{
+				if (open is MainForm2 && !changed)
+				{
+					changed = true;
+					step(open);
+					open.BeginInvoke((MethodInvoker)open.Close);
+					return;
+				}
+				if (open.Modal && open.GetType().Name.Contains("MessageBox"))
+				{
+					open.DialogResult = DialogResult.Yes;
+					return;
+				}
+			}
+		};
+		timer.Start();
+		item.PerformClick();
+		timer.Dispose();
+	}
+
+	static CheckBox Box(Form settings, string name)
+	{
+		return (CheckBox)settings.Controls.Find(name, true)[0];
+	}
+
+	[Fact]
+	public void SavingTheCompareSettingsLeavesTheToolbarAndStatusBarOn()
+	{
+		using (MainForm form = MainWindow.Start())
+		{
+			ChangeCompareSettings(form, settings => Box(settings, "textIgnoreLeadingCheckBox").Checked ^= true);
+			Assert.True(form.SchemaList.ShowToolbar);
+			Assert.True(form.SchemaList.ShowStatusBar);
+		}
 	}
 }
