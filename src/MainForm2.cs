@@ -565,7 +565,8 @@ namespace XmlEditor
 
 			// A trailing-space rule implies the line feed rule, matching the text compare options
 			// above.
-			if (style.ZoomIgnoreTrailingSpaces) style.ZoomIgnoreLineFeed = true;
+			if (style.ZoomIgnoreTrailingSpaces) zoomIgnoreLineFeedCheckBox.Checked = true;
+			zoomIgnoreLineFeedCheckBox.Enabled = !style.ZoomIgnoreTrailingSpaces;
 		}
 		//--------------------------------------
 		// change settings of text compare mode for xml comparing

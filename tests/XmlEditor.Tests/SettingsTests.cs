@@ -140,4 +140,24 @@ public class SettingsTests
 			Assert.True(form.SchemaList.ShowStatusBar);
 		}
 	}
+
+	[Fact]
+	public void IgnoringTrailingSpacesInTheZoomTicksAndLocksItsLineFeedBox()
+	{
+		using (MainForm form = MainWindow.Start())
+		{
+			bool lineFeedChecked = false, lineFeedEnabled = true;
+			ChangeCompareSettings(form, settings =>
+			{
+				Box(settings, "zoomIgnoreTrailingCheckBox").Checked = false;
+				Box(settings, "zoomIgnoreLineFeedCheckBox").Checked = false;
+				Box(settings, "zoomIgnoreTrailingCheckBox").Checked = true;
+				lineFeedChecked = Box(settings, "zoomIgnoreLineFeedCheckBox").Checked;
+				lineFeedEnabled = Box(settings, "zoomIgnoreLineFeedCheckBox").Enabled;
+			});
+			Assert.True(lineFeedChecked);
+			Assert.False(lineFeedEnabled);
+			Assert.True(form.SchemaList.ZoomIgnoreLineFeed);
+		}
+	}
 }
