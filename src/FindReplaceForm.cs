@@ -150,7 +150,7 @@ namespace XmlEditor
 		{
 			if (boundEditor == editor)
 			{
-				boundEditor = editor;
+				boundEditor = null;
 			}
 		}
 
