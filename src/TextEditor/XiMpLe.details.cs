@@ -1143,10 +1143,9 @@ namespace TextEditor
             float targetSize = size / (float)this.ReservedColumns * (float)width;
             float step = (size - targetSize) / 4f;
             Font font = null;
-            // The two loops walk the size in steps of the same sign until the measured width
-            // crosses ReservedColumns. If the step has the wrong sign for the gap, or is zero
-            // because targetSize equals size, a loop can keep going for as long as the width stays
-            // on the same side.
+            // The two loops walk the size until the measured width crosses ReservedColumns: the
+            // first grows it by step, which is positive whenever the width starts below, and the
+            // second always shrinks it, also when the first went past ReservedColumns.
             while (width < this.ReservedColumns)
             {
                 font = this.FontFactoryAccess.CreateFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
@@ -1159,7 +1158,7 @@ namespace TextEditor
                 font = this.FontFactoryAccess.CreateFont(this.Font.FontFamily.Name, targetSize, FontStyle.Regular, GraphicsUnit.Point);
                 this.SetCurrentFont(font);
                 width = this.GetTextWidth(ref value, null);
-                targetSize += step;
+                targetSize -= Math.Abs(step);
             }
             // The font chosen by the loops is applied to the control only if it differs from the
             // current size. If neither loop ran, font is still null and the control font is left

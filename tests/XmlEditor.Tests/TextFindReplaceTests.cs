@@ -37,6 +37,33 @@ public class TextFindReplaceTests
 		}
 	}
 
+	[Fact]
+	public void TheTextViewOpensWithALargeBookmanEditorFont()
+	{
+		// At 53pt URW Bookman measures a W narrower than the text view's column width, and the
+		// sizes tried to fit it step past that width.
+		string path = MainWindow.Write("a.xml", "<r>\n<book>1</book>\n</r>\n");
+		string shown = null;
+		// Runs on its own thread, so a font fitting that never ends fails the test instead of holding it.
+		System.Threading.Thread run = new System.Threading.Thread(() =>
+		{
+			using (MainForm form = MainWindow.Start(path))
+			{
+				XmlGridEditor editor = form.GetActiveTab();
+				editor.Scheme.CustomEditorFont = new System.Drawing.Font("URW Bookman", 53f);
+				editor.Scheme.CreateFonts();
+				editor.TabHost.SelectedIndex = 0;
+				form.MainPanel.SwitchView();
+				editor.Buffer.ReadAllText(ref shown);
+			}
+		});
+		run.IsBackground = true;
+		run.SetApartmentState(System.Threading.ApartmentState.STA);
+		run.Start();
+		Assert.True(run.Join(60000));
+		Assert.Equal("<r>\n<book>1</book>\n</r>\n", shown);
+	}
+
 	static ControlFrame Frame(string find, string replace)
 	{
 		ControlFrame frame = new ControlFrame();
