@@ -543,10 +543,10 @@ namespace TextEditor
 					for (var l = 0; l < linesInSegment; l++) {
 						total += segment.CharLengths[l];
 						// Offsets that land in the first line of a segment are given the line
-						// number of the previous segment's last line, since that line may go on
-						// across the segment boundary.
+						// number of the previous segment's last line when that line has no break,
+						// since it then goes on across the segment boundary.
 						if (total > offset) {
-							if (l == 0) {
+							if (l == 0 && lineStart != total - segment.CharLengths[l]) {
 								line = Buffer.GetLineNumber(lastSegmentIndex, lastLineInSegment);
 								column = (int)(offset - lineStart);
 								return;

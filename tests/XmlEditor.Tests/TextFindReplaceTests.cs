@@ -38,6 +38,32 @@ public class TextFindReplaceTests
 	}
 
 	[Fact]
+	public void ReplaceInTheFirstLineOfALaterBlockOfAValueReplacesTheHit()
+	{
+		// The text view keeps a value in blocks of 1024 lines; the hit is the first line of the second.
+		System.Text.StringBuilder value = new System.Text.StringBuilder();
+		for (int i = 0; i < 1024; i++)
+		{
+			value.Append("line\n");
+		}
+		value.Append("cat\nend");
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r><a>" + value + "</a></r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.Grid.Focus();
+			editor.ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.ReplaceText = "cow";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			form.documentTabs.FindNextMatch(true, false, true);
+			form.documentTabs.FindNextMatch(true, false, true);
+			Assert.Equal(value.ToString().Replace("cat", "cow"), editor.Document.SelectSingleNode("/r/a").InnerText);
+		}
+	}
+
+	[Fact]
 	public void TheTextViewOpensWithALargeBookmanEditorFont()
 	{
 		// At 53pt URW Bookman measures a W narrower than the text view's column width, and the
