@@ -929,7 +929,7 @@ namespace TextEditor
 				height -= bar.Height;
 			// A floating bar sits outside the control, so it takes no height from it.
 			if (FloatingScrollBar)
-				height = Height - bottomMargin;
+				height = Height;
 
 			if (Height != height)
 				Height = height;
