@@ -2231,17 +2231,24 @@ namespace XmlEditor
 		}
 
 		/// <summary>
-		/// Adds the neighbour a moved range of cells passes over to the lists of that range, in
-		/// front of the first list: whether the range moves up or down, the neighbour ends up
-		/// before it. Nothing for null.
+		/// Adds the neighbour a moved range of cells passes over to the lists of that range, so
+		/// that it ends up on the range's other side: one that stood before the range goes at the
+		/// end of the last list, one that stood after it in front of the first. Nothing for null.
 		/// </summary>
-		public static void InsertIntoGroups<T>(List<T>[] groups, T node) where T : class
+		public static void InsertIntoGroups(List<XmlTreeNode>[] groups, XmlTreeNode node)
 		{
 			if (node == null || groups == null || groups.Length == 0)
 			{
 				return;
 			}
-			groups[0].Insert(0, node);
+			if (groups[0].Count > 0 && node.IndexInParent < groups[0][0].IndexInParent)
+			{
+				groups[groups.Length - 1].Add(node);
+			}
+			else
+			{
+				groups[0].Insert(0, node);
+			}
 		}
 
 		/// <summary>

@@ -718,7 +718,7 @@ namespace XmlEditor
                     int ll_fi;
                     // start_idx is the neighbour source index the range passes over, found below
                     // as node_cell_found. end_idx is the index where the range ends up.
-                    int start_idx = (offset < 0) ? (row_index + offset - 1) : (row_index_end + offset);
+                    int start_idx = (offset < 0) ? (row_index + offset) : (row_index_end + offset);
                     int end_idx = (offset < 0) ? (row_index + offset) : (row_index_end + offset);
 
                     // One list per source index in the range, refilled for each row of the group.
@@ -744,8 +744,13 @@ namespace XmlEditor
                         XmlTreeNode row_node = ll_row.Members[rl];
 
                         // swap_column_index starts at the target cell's Order. When moving down it
-                        // advances over later siblings that share that source index.
+                        // advances over later siblings that share that source index. A row without
+                        // a cell there keeps its order.
                         XmlTreeNode node_next_cell = row_node.FindChildByValue(end_idx);
+                        if (node_next_cell == null)
+                        {
+                            continue;
+                        }
                         swap_column_index = node_next_cell.IndexInParent;
                         if (offset > 0)
                         {
@@ -804,7 +809,7 @@ namespace XmlEditor
                             UiHelper.InsertIntoGroups(cell_cache, node_cell_found);
                         }
 
-                        row_node.MoveChildren(cell_cache, swap_column_index);
+                        row_node.ReorderChildren(cell_cache, swap_column_index);
 
                     }
 

@@ -1885,6 +1885,37 @@ namespace XmlEditor {
 			}
 			Children=lTmp;
 		}
+		/// <summary>
+		/// MoveChildren, with the XML following: each moved node that has one goes, with the
+		/// whitespace before it, right after the XML of the nearest earlier sibling that has one
+		/// in the same parent, or first in the parent.
+		/// </summary>
+		public void ReorderChildren( List<XmlTreeNode>[] moves, int insertPos ) {
+			MoveChildren(moves,insertPos);
+			foreach ( List<XmlTreeNode> lMoved in moves ) {
+				foreach ( XmlTreeNode moved in lMoved ) {
+					XmlNode xmlnNode=moved.XmlNode;
+					if ( xmlnNode==null || XmlNode==null ) { continue; }
+					// An attribute cell's XML node is the element; its attribute follows the
+					// attribute cell before it.
+					if ( moved.IsAttribute ) {
+						XmlAttribute xmlaMoved=XmlNode.Attributes[moved.Name];
+						XmlTreeNode tPrevAttr=moved.PreviousSibling;
+						XmlAttribute xmlaPrev=( tPrevAttr!=null && tPrevAttr.IsAttribute ) ? XmlNode.Attributes[tPrevAttr.Name] : null;
+						if ( xmlaMoved==null ) { continue; }
+						if ( xmlaPrev!=null ) { XmlNode.Attributes.InsertAfter(xmlaMoved,xmlaPrev); }
+						else { XmlNode.Attributes.Prepend(xmlaMoved); }
+						continue; }
+					if ( xmlnNode.ParentNode!=XmlNode ) { continue; }
+					XmlNode xmlnWhite=moved.PrecedingXmlNode;
+					if ( xmlnWhite==xmlnNode || !UiHelper.IsWhitespaceNode(xmlnWhite) || xmlnWhite.ParentNode!=XmlNode ) { xmlnWhite=null; }
+					XmlTreeNode tPrev=moved.FindSiblingWithXmlNode(true);
+					XmlNode xmlnPrev=( tPrev!=null && tPrev.XmlNode.ParentNode==XmlNode ) ? tPrev.XmlNode : null;
+					XmlNode.InsertAfter(xmlnNode,xmlnPrev);
+					if ( xmlnWhite!=null ) { XmlNode.InsertBefore(xmlnWhite,xmlnNode); }
+				}
+			}
+		}
 		public void RemoveWhitespaceChildren( bool keepWhitespaceAfter ) {
 			int iCt = ChildCount; int iShift=0;
 			for ( int i=0; i<iCt; i++ ) {

@@ -185,6 +185,20 @@ public class TableTests
 	}
 
 	[Fact]
+	public void AltLeftOnAColumnHeadMovesTheColumnBeforeItsLeftNeighbourInTheFile()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<i><a>1</a><b>2</b><c>3</c></i>\n\t<i><a>4</a><c>6</c></i>\n</r>")))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.CountMatches("/r/i[1]/a", false);
+			Assert.NotNull(SelectColumn(editor, "c"));
+			editor.HandleKeyDown(editor.Grid, new KeyEventArgs(Keys.Alt | Keys.Left));
+			Assert.Equal("<i><a>1</a><c>3</c><b>2</b></i>", editor.Document.SelectNodes("/r/i")[0].OuterXml);
+			Assert.Equal("<i><a>4</a><c>6</c></i>", editor.Document.SelectNodes("/r/i")[1].OuterXml);
+		}
+	}
+
+	[Fact]
 	public void AnInsertedTableUndoneComesBackWithRedo()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", Xml)))
