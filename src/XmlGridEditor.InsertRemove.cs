@@ -200,6 +200,7 @@ namespace XmlEditor
                         };
                         iiMask.SetMarkedState(false);
 
+                        bool bWasModified = IsModified;
                         IsModified = true;
 
                         string strXMLBuffer = "";
@@ -372,9 +373,14 @@ namespace XmlEditor
                                                     }
                                                 }
                                             }
-                                            catch (System.Exception)
+                                            catch (System.Exception ex)
                                             {
-                                                // Runtime error:
+                                                // Runtime error: the empty block is taken out
+                                                // again and the error is shown.
+                                                UiHelper.RemoveXmlNode(iiBlockStart.XmlNode, iiBlockStart.PrecedingXmlNode, iiBlockStart.NextSibling);
+                                                iiBlockStart.Parent.RemoveChildAt(iiBlockStart.IndexInParent);
+                                                IsModified = bWasModified;
+                                                UiHelper.ShowMessage(8, "", ex.Message, MessageBoxButtons.OK);
                                             }
 
                                             // The grid is rebuilt and the selection reset on the

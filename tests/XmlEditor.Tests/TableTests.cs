@@ -185,6 +185,23 @@ public class TableTests
 	}
 
 	[Fact]
+	public void ATableTheDocumentsNamespaceCannotHoldLeavesTheDocumentAsItWas()
+	{
+		string text = "<r xmlns=\"urn:a?b=1&amp;c=2\">\n\t<i>1</i>\n</r>";
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", text)))
+		{
+			XmlGridEditor editor = form.GetActiveTab();
+			editor.HighlightNode(editor.FindTreeNode(editor.Document.DocumentElement.LastChild.PreviousSibling, editor.RootNode), true);
+			using (MainWindow.CloseDialogs())
+			{
+				Assert.Null(editor.CreateNodeFromTemplate(false, new InsertRequest("Table", 0, 2)));
+			}
+			Assert.Equal(text, editor.Document.OuterXml);
+			Assert.False(editor.IsModified);
+		}
+	}
+
+	[Fact]
 	public void AltLeftOnAColumnHeadMovesTheColumnBeforeItsLeftNeighbourInTheFile()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<i><a>1</a><b>2</b><c>3</c></i>\n\t<i><a>4</a><c>6</c></i>\n</r>")))
