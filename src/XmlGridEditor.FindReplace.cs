@@ -363,6 +363,10 @@ namespace XmlEditor
                         if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1 && match.Start >= CurrentMatch.Start)
                         {
                             // Wiederholung nicht finden -> Suche ist zuende
+                            if (showWaitCursor)
+                            {
+                                UiHelper.SetCursor(oldCursor);
+                            }
                             return new Line(null);
                         }
 
@@ -374,6 +378,10 @@ namespace XmlEditor
                         if (startNode == CurrentMatch.Node && CurrentMatch.Length == -1)
                         {
                             // Wiederholung nicht finden -> Suche ist zuende
+                            if (showWaitCursor)
+                            {
+                                UiHelper.SetCursor(oldCursor);
+                            }
                             return new Line(null);
                         }
 

@@ -165,6 +165,26 @@ public class FindReplaceTests
 	}
 
 	[Fact]
+	public void FindNextRoundAValueWithTwoHitsGivesTheCursorBack()
+	{
+		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat cat</a>\n\t<b>dog</b>\n</r>")))
+		{
+			form.GetActiveTab().Grid.Focus();
+			form.GetActiveTab().ShowPrimaryWindow();
+			ControlFrame options = new ControlFrame();
+			options.FindText = "cat";
+			options.SearchValues = true;
+			form.documentTabs.LoadOptions(options);
+			Cursor.Current = Cursors.Default;
+			for (int search = 0; search < 6; search++)
+			{
+				form.documentTabs.FindNextMatch(false, false, true);
+				Assert.Equal(Cursors.Default, Cursor.Current);
+			}
+		}
+	}
+
+	[Fact]
 	public void FindNextWithALookupInTheReplaceTextFindsTheHit()
 	{
 		using (MainForm form = MainWindow.Start(MainWindow.Write("a.xml", "<r>\n\t<a>cat</a>\n</r>")))
