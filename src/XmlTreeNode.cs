@@ -1892,17 +1892,18 @@ namespace XmlEditor {
 		/// </summary>
 		public void ReorderChildren( List<XmlTreeNode>[] moves, int insertPos ) {
 			MoveChildren(moves,insertPos);
+			if ( XmlNode==null ) { return; }
 			foreach ( List<XmlTreeNode> lMoved in moves ) {
 				foreach ( XmlTreeNode moved in lMoved ) {
 					XmlNode xmlnNode=moved.XmlNode;
-					if ( xmlnNode==null || XmlNode==null ) { continue; }
+					if ( xmlnNode==null ) { continue; }
 					// An attribute cell's XML node is the element; its attribute follows the
 					// attribute cell before it.
 					if ( moved.IsAttribute ) {
 						XmlAttribute xmlaMoved=XmlNode.Attributes[moved.Name];
+						if ( xmlaMoved==null ) { continue; }
 						XmlTreeNode tPrevAttr=moved.PreviousSibling;
 						XmlAttribute xmlaPrev=( tPrevAttr!=null && tPrevAttr.IsAttribute ) ? XmlNode.Attributes[tPrevAttr.Name] : null;
-						if ( xmlaMoved==null ) { continue; }
 						if ( xmlaPrev!=null ) { XmlNode.Attributes.InsertAfter(xmlaMoved,xmlaPrev); }
 						else { XmlNode.Attributes.Prepend(xmlaMoved); }
 						continue; }
